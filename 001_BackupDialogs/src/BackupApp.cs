@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace BackupDialogs
+{
+    public partial class BackupApp : Application
+    {
+    }
+}

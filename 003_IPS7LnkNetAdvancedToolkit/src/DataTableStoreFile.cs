@@ -1,0 +1,43 @@
+using System.Collections.Generic;
+
+using IPS7LnkR = IPS7Lnk;
+
+internal sealed partial class DataTableStoreFile
+    : SiemensStoreFileBase
+{
+    [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
+    public static readonly string TableName = ResourceStrings.caa(-1055691905);
+
+    [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
+    private List<IndexPair> entries;
+
+    [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
+    private BlockReadOnlyList2 readOnlyEntries;
+
+    public DataTableStoreFile(ProjectArchiveStore project, IPS7LnkR.Advanced.ProjectModel.PlcProjectFormat projectFormat)
+        : base(project, ResourceStrings.caa(-1055694824), projectFormat)
+    {
+        entries = new List<IndexPair>();
+        readOnlyEntries = new BlockReadOnlyList2(entries);
+    }
+
+    protected override void LoadCore()
+    {
+        entries.Clear();
+
+        TableDataReader _reader;
+        if (this.aii(out _reader))
+        {
+            try
+            {
+                System.Data.DataTable _data = new System.Data.DataTable();
+                _data.Load(_reader);
+                coa(_data);
+            }
+            finally
+            {
+                _reader.Close();
+            }
+        }
+    }
+}

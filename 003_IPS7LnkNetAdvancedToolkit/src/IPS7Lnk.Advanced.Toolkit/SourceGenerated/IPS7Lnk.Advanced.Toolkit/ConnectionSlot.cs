@@ -1,0 +1,14 @@
+internal sealed class ConnectionSlot
+{
+	private int index;
+
+	private LabeledValue label;
+
+	private int size;
+
+	private DataTypeCode dataType;
+
+	private ConnectionSlot()
+	{
+	}
+}

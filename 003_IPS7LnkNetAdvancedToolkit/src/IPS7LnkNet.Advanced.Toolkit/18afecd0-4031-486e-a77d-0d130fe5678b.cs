@@ -1,0 +1,9 @@
+using IPS7Lnk.Advanced.ProjectModel;
+using IPS7Lnk.Advanced.S7.Models;
+
+internal sealed class ProjectStoreFile : ProjectStoreBase
+{
+	public ProjectStoreFile(StoreDirectoryEntry directory, string name, PlcProjectFormat format, ProgramDataBlock block) : base(directory, name, format, block)
+	{
+	}
+}

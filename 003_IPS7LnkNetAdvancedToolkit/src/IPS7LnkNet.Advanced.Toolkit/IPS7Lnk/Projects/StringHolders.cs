@@ -1,0 +1,4 @@
+[Preserve]
+internal static class StringHolders
+{
+}

@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+
+internal sealed class TagReadOnlyList : ReadOnlyCollection<NamedRecordBase>
+{
+    public TagReadOnlyList(IList<NamedRecordBase> list) : base(list)
+    {
+    }
+}

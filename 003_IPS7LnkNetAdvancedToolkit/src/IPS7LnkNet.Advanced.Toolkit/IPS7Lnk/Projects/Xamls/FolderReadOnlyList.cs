@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+
+internal sealed class FolderReadOnlyList : ReadOnlyCollection<ProgramDataBlock>
+{
+    public FolderReadOnlyList(IList<ProgramDataBlock> list) : base(list)
+    {
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace System.Reflection
+{
+    [AttributeUsage( AttributeTargets.All, AllowMultiple = false, Inherited = false )]
+    internal sealed class PreserveAttribute : Attribute
+    {
+    }
+}

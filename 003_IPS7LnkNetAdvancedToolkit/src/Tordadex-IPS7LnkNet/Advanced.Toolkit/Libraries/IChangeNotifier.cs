@@ -1,0 +1,8 @@
+using System;
+
+internal interface IChangeNotifier : IDisposable
+{
+	void AddChangedHandler(EventHandler handler);
+
+	void RemoveChangedHandler(EventHandler handler);
+}

@@ -1,0 +1,6 @@
+internal interface IProjectDocument : IPS7Lnk.Advanced.ProjectModel.IPlcProjectDataStore, IPS7Lnk.Advanced.ProjectModel.IPlcProjectStore
+{
+	ProjectDefaults GetStorage();
+
+	HeReadOnlyList GetSettings();
+}

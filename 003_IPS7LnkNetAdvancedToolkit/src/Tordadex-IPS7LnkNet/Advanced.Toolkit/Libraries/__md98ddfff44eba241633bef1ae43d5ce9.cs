@@ -1,0 +1,8 @@
+internal interface IProjectComponents
+{
+	ProgramDataBlock[] GetItems();
+
+	NamedValueBase GetHeader();
+
+	NullEntry GetFooter();
+}

@@ -1,0 +1,115 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Runtime.InteropServices;
+
+internal sealed class RecordDateHeader
+{
+	[StructLayout(LayoutKind.Explicit, Pack=1, Size=32)]
+	private struct RecordDateHeaderLayout
+	{
+		[FieldOffset(0)]
+		[DebuggerBrowsable(DebuggerBrowsableState.Never)]
+		public byte Flag;
+
+		[FieldOffset(1)]
+		[DebuggerBrowsable(DebuggerBrowsableState.Never)]
+		public byte YearOffset;
+
+		[FieldOffset(2)]
+		[DebuggerBrowsable(DebuggerBrowsableState.Never)]
+		public byte Month;
+
+		[FieldOffset(3)]
+		[DebuggerBrowsable(DebuggerBrowsableState.Never)]
+		public byte Day;
+
+		[FieldOffset(4)]
+		[DebuggerBrowsable(DebuggerBrowsableState.Never)]
+		public uint Size;
+
+		[FieldOffset(8)]
+		[DebuggerBrowsable(DebuggerBrowsableState.Never)]
+		public ushort Kind;
+
+		[FieldOffset(10)]
+		[DebuggerBrowsable(DebuggerBrowsableState.Never)]
+		public ushort Attributes;
+
+		[FieldOffset(14)]
+		[DebuggerBrowsable(DebuggerBrowsableState.Never)]
+		public byte Level;
+
+		[FieldOffset(15)]
+		[DebuggerBrowsable(DebuggerBrowsableState.Never)]
+		public byte Category;
+
+		[FieldOffset(16)]
+		[MarshalAs(UnmanagedType.ByValArray, SizeConst=12)]
+		[DebuggerBrowsable(DebuggerBrowsableState.Never)]
+		private byte[] Reserved;
+
+		[FieldOffset(28)]
+		[DebuggerBrowsable(DebuggerBrowsableState.Never)]
+		public byte Revision;
+
+		[FieldOffset(29)]
+		[DebuggerBrowsable(DebuggerBrowsableState.Never)]
+		public byte Status;
+
+		[FieldOffset(30)]
+		[DebuggerBrowsable(DebuggerBrowsableState.Never)]
+		private ushort Padding;
+	}
+
+	private DateTime date;
+
+	private RecordDateHeaderLayout header;
+
+	private RecordDateHeader(RecordDateHeaderLayout layout)
+	{
+		header = layout;
+		if (header.Month < 1 || header.Month > 12 || header.Day < 1 || header.Day > DateTime.DaysInMonth(header.YearOffset + 1900, header.Month))
+		{
+			date = DateTime.MinValue;
+		}
+		else
+		{
+			date = new DateTime(header.YearOffset + 1900, header.Month, header.Day);
+		}
+	}
+
+	public int GetRecordType()
+	{
+		return header.Kind;
+	}
+
+	public DateTime GetDate()
+	{
+		return date;
+	}
+
+	public long GetSize()
+	{
+		return header.Size;
+	}
+
+	public int GetFlags()
+	{
+		return header.Attributes;
+	}
+
+	internal static RecordDateHeader Read(BinaryReader reader)
+	{
+		int num = Marshal.SizeOf(typeof(RecordDateHeaderLayout));
+		byte[] array = reader.ReadBytes(num);
+		if (array.Length == num)
+		{
+			GCHandle gCHandle = GCHandle.Alloc(array, GCHandleType.Pinned);
+			RecordDateHeaderLayout result = (RecordDateHeaderLayout)Marshal.PtrToStructure(gCHandle.AddrOfPinnedObject(), typeof(RecordDateHeaderLayout));
+			gCHandle.Free();
+			return new RecordDateHeader(result);
+		}
+		return null;
+	}
+}

@@ -1,0 +1,107 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Runtime.InteropServices;
+using System.Text;
+
+internal sealed class StorageEntry
+{
+	[StructLayout(LayoutKind.Explicit, Pack=1, Size=32)]
+	private struct StorageEntryLayout
+	{
+		[FieldOffset(0)]
+		[MarshalAs(UnmanagedType.ByValArray, SizeConst=11)]
+		[DebuggerBrowsable(DebuggerBrowsableState.Never)]
+		public byte[] NameBytes;
+
+		[FieldOffset(11)]
+		[DebuggerBrowsable(DebuggerBrowsableState.Never)]
+		public DbfFieldType EntryKind;
+
+		[FieldOffset(12)]
+		[DebuggerBrowsable(DebuggerBrowsableState.Never)]
+		public uint Size;
+
+		[FieldOffset(16)]
+		[DebuggerBrowsable(DebuggerBrowsableState.Never)]
+		public byte Revision;
+
+		[FieldOffset(17)]
+		[DebuggerBrowsable(DebuggerBrowsableState.Never)]
+		public byte Flags;
+
+		[FieldOffset(18)]
+		[DebuggerBrowsable(DebuggerBrowsableState.Never)]
+		private ushort Reserved1;
+
+		[FieldOffset(20)]
+		[DebuggerBrowsable(DebuggerBrowsableState.Never)]
+		public byte Attributes;
+
+		[FieldOffset(21)]
+		[DebuggerBrowsable(DebuggerBrowsableState.Never)]
+		private ushort Reserved2;
+
+		[FieldOffset(23)]
+		[DebuggerBrowsable(DebuggerBrowsableState.Never)]
+		public byte Extra;
+
+		[FieldOffset(31)]
+		[DebuggerBrowsable(DebuggerBrowsableState.Never)]
+		public byte Tail;
+	}
+
+	private string name;
+
+	private StorageEntryLayout entry;
+
+	private StorageEntry(StorageEntryLayout layout)
+	{
+		entry = layout;
+		name = Encoding.ASCII.GetString(entry.NameBytes).TrimEnd(new char[1]);
+	}
+
+	public int GetRevision()
+	{
+		return entry.Revision;
+	}
+
+	public string GetName()
+	{
+		return name;
+	}
+
+	public long GetSize()
+	{
+		return entry.Size;
+	}
+
+	public int GetFlags()
+	{
+		return entry.Flags;
+	}
+
+	public DbfFieldType GetEntryKind()
+	{
+		return entry.EntryKind;
+	}
+
+	internal static StorageEntry Read(BinaryReader reader)
+	{
+		int num = Marshal.SizeOf(typeof(StorageEntryLayout));
+		byte[] array = reader.ReadBytes(num);
+		if (array.Length == num)
+		{
+			GCHandle gCHandle = GCHandle.Alloc(array, GCHandleType.Pinned);
+			StorageEntryLayout result = (StorageEntryLayout)Marshal.PtrToStructure(gCHandle.AddrOfPinnedObject(), typeof(StorageEntryLayout));
+			gCHandle.Free();
+			return new StorageEntry(result);
+		}
+		return null;
+	}
+
+	public override string ToString()
+	{
+		return string.Format(ResourceStrings.caa(-1055691580), name, GetEntryKind(), GetRevision());
+	}
+}

@@ -1,0 +1,36 @@
+using System;
+using Codabix.Host.Web.Middleware.StaticFiles;
+
+internal sealed class GzipAwareFileResolver : IStaticFileResolver
+{
+    private readonly IStaticFileResolver resolver;
+
+    public GzipAwareFileResolver(IStaticFileResolver resolver)
+    {
+        this.resolver = resolver;
+    }
+
+    public (StaticFile? file, bool isFolderContained, bool hasSubLevels) FindFile(string[] decodedSegments)
+    {
+        var result = resolver.FindFile(decodedSegments);
+
+        if (result.file == null)
+        {
+            var newSegments = new string[decodedSegments.Length];
+            Array.Copy(decodedSegments, newSegments, decodedSegments.Length);
+            newSegments[newSegments.Length - 1] = $"{newSegments[newSegments.Length - 1]}.gz";
+
+            var result2 = resolver.FindFile(newSegments);
+
+            if (result2.file != null)
+            {
+                var file = result2.file.Value;
+                file.IsGzipCompressed = true;
+                result2.file = file;
+                return result2;
+            }
+        }
+        
+        return result;
+    }
+}

@@ -1,0 +1,12 @@
+using Codabix.Engine.Backup;
+
+internal sealed class ExclusionFilter
+	: IBackupEntrySource
+{
+	private readonly ZipBackupWriter context;
+
+	public ExclusionFilter(ZipBackupWriter context)
+	{
+		this.context = context;
+	}
+}

@@ -1,0 +1,11 @@
+using System.Collections.Generic;
+
+internal sealed class PathSource
+{
+	private readonly IEnumerable<string> paths;
+
+	public PathSource(IEnumerable<string> paths)
+	{
+		this.paths = paths;
+	}
+}

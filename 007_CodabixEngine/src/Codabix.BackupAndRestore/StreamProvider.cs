@@ -1,0 +1,18 @@
+using System;
+using System.IO;
+using Lorvirix;
+
+internal sealed class StreamProvider
+	: ScanItem
+{
+	private readonly Func<Stream> openStream;
+	private readonly string[] path;
+
+	public StreamProvider(Func<Stream> openStream, string[] path)
+	{
+		Guard.DenyNull(openStream, nameof(openStream), false);
+		Guard.DenyNull(path, nameof(path), false);
+		this.openStream = openStream;
+		this.path = path;
+	}
+}

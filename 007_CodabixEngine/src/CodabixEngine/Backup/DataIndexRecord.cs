@@ -1,0 +1,11 @@
+using Codabix.Engine.Backup;
+
+internal sealed class DataIndexRecord : ScanItem
+{
+	private readonly CodabixBackupDataIndex index;
+
+	public DataIndexRecord(CodabixBackupDataIndex index)
+	{
+		this.index = index;
+	}
+}

@@ -1,0 +1,15 @@
+using Codabix.Configuration;
+using Lorvirix;
+
+internal sealed class ProjectSettingsRecord : ScanItem
+{
+	private readonly CodabixProjectSettings settings;
+	private readonly bool enabled;
+
+	public ProjectSettingsRecord(CodabixProjectSettings settings, bool enabled)
+	{
+		Guard.DenyNull(settings, "", false);
+		this.settings = settings;
+		this.enabled = enabled;
+	}
+}

@@ -1,0 +1,12 @@
+using System;
+using System.IO;
+
+internal sealed class StreamSource : IBackupSinkFactory
+{
+	private readonly Func<Stream> streamGetter;
+
+	public StreamSource(Func<Stream> streamGetter)
+	{
+		this.streamGetter = streamGetter;
+	}
+}

@@ -1,0 +1,11 @@
+using System.Collections.Generic;
+
+internal sealed class ValueRow : BackupItem, ScanItem
+{
+	private readonly IReadOnlyList<object> values;
+
+	public ValueRow(IReadOnlyList<object> values)
+	{
+		this.values = values;
+	}
+}

@@ -1,0 +1,12 @@
+using Codabix;
+
+internal sealed class NodeEventArgs : EventArgs
+{
+	[global::System.Diagnostics.DebuggerBrowsable(global::System.Diagnostics.DebuggerBrowsableState.Never)]
+	private readonly Phase _value;
+
+	public NodeEventArgs(Phase value)
+	{
+		_value = value;
+	}
+}

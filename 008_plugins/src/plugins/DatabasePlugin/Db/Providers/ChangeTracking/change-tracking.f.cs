@@ -1,0 +1,12 @@
+using Codabix;
+
+internal abstract class NodeRecord : NodeBase
+{
+	readonly ICodabixNode _node;
+
+	protected NodeRecord(string tracePrefix, ICodabixNode node)
+		: base(tracePrefix)
+	{
+		_node = node;
+	}
+}

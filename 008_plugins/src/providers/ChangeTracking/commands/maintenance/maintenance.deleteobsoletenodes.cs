@@ -1,0 +1,7 @@
+using Codabix;
+
+internal sealed class NodeValueWriter(ICodabixNode node, string dbConnectionName) : NodeLinkBase
+{
+	private readonly ICodabixNode _node = node;
+	private readonly string _dbConnectionName = dbConnectionName;
+}

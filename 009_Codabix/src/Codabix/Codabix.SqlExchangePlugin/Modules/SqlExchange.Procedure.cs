@@ -1,0 +1,28 @@
+#nullable enable
+using Oracle.ManagedDataAccess.Client;
+using System.Data.Common;
+using System.Data.Odbc;
+using System.Linq.Expressions;
+using MySqlConnector;
+using Npgsql;
+using Codabix.EntityModel;
+using Codabix.EntityModel.Modules.Exchange;
+using Codabix.NodeConfiguration;
+using Codabix.Plugin;
+using Microsoft.Data.SqlClient;
+using System.ComponentModel.DataAnnotations;
+using Codabix.SqlExchangePlugin;
+
+/// <summary>
+/// Defines an operation without a return value.
+/// </summary>
+internal sealed class VoidOperation : ExchangeOperation
+{
+    /// <summary>
+    /// Gets a value indicating whether this instance has return value.
+    /// </summary>
+    public override bool HasReturnValue
+    {
+        get { return false; }
+    }
+}

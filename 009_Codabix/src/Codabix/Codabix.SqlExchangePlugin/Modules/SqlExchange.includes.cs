@@ -1,0 +1,13 @@
+using Oracle.ManagedDataAccess.Client;
+using System.Data.Common;
+using System.Data.Odbc;
+using System.Linq.Expressions;
+using MySqlConnector;
+using Npgsql;
+using Codabix.EntityModel;
+using Codabix.EntityModel.Modules.Exchange;
+using Codabix.NodeConfiguration;
+using Codabix.Plugin;
+using Microsoft.Data.SqlClient;
+using System.ComponentModel.DataAnnotations;
+using Codabix.SqlExchangePlugin;

@@ -1,0 +1,33 @@
+using Beltanix;
+using Beltanix.EntityModel;
+using Beltanix.SqlExchangePlugin;
+using Microsoft.Data.SqlClient;
+using MySqlConnector;
+using Npgsql;
+using Oracle.ManagedDataAccess.Client;
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Data.Common;
+using System.Data.Odbc;
+using System.Runtime.CompilerServices;
+using System.Text.RegularExpressions;
+
+internal sealed partial class NodeCommandHost
+{
+	private readonly SqlExchangeChannel entity;
+	private readonly IBeltanixEntityService entityService;
+	private readonly long? timeout;
+
+	public NodeCommandHost(SqlExchangeChannel data, long? timeout)
+	{
+		entity = data;
+		this.timeout = timeout;
+		entityService = ((BeltanixEntity)data).Binding.Service ?? throw new ArgumentException();
+		subscriptions = new Dictionary<TableEntity, (SqlNodeReader, SqlNodeWriter, SqlNodeReader, SqlNodeWriter, NotifyCollectionChangedRecursiveEventHandler, NotifyCollectionChangedRecursiveEventHandler)>();
+		pendingRequests = new();
+		requestSignal = new(0);
+	}
+
+	private static readonly Regex validationPattern = new(@"(?=(?:^|(?:[^a-zA-Z_]))DECLARE[ \t\r\n]+(?!\z))", RegexOptions.Compiled);
+}

@@ -1,0 +1,8 @@
+namespace Codabix.XmlExchangePlugin
+{
+    internal enum XmlExchangeMode
+    {
+        Implicit,
+        Explicit
+    }
+}

@@ -1,0 +1,8 @@
+namespace Codabix
+{
+    public enum CodabixWebServerMode
+    {
+        Kestrel = 1,
+        WindowsHttpSys = 2,
+    }
+}

@@ -1,0 +1,9 @@
+namespace Codabix
+{
+    public enum CodabixWriteNodeValueOption
+    {
+        Default = 0,
+        Include = 1,
+        Exclude = 2,
+    }
+}

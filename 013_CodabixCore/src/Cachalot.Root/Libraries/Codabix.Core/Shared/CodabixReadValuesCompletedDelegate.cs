@@ -1,0 +1,6 @@
+using System.Collections.Generic;
+
+namespace Codabix
+{
+    public delegate void CodabixReadValuesCompletedDelegate(IReadOnlyList<CodabixNodeValue> values);
+}

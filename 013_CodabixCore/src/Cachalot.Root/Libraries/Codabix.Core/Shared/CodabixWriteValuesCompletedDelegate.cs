@@ -1,0 +1,6 @@
+using System.Collections.Generic;
+
+namespace Codabix
+{
+    public delegate void CodabixWriteValuesCompletedDelegate(IReadOnlyList<CodabixNodeValueStatus?> statusList);
+}

@@ -1,0 +1,8 @@
+namespace Codabix.Configuration
+{
+    public enum CodabixHistoryValueMode
+    {
+        Default = 0,
+        TablePerNode = 1,
+    }
+}

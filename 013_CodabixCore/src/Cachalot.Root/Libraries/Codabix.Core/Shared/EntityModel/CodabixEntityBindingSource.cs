@@ -1,0 +1,9 @@
+namespace Codabix.EntityModel
+{
+    public enum CodabixEntityBindingSource
+    {
+        Self = 0,
+        Parent = 1,
+        Child = 2,
+    }
+}

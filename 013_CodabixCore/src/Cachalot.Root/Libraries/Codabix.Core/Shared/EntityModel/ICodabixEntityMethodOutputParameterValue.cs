@@ -1,0 +1,9 @@
+using System;
+
+namespace Codabix.EntityModel
+{
+    public interface ICodabixEntityMethodOutputParameterValue
+    {
+        Object Value { get; set; }
+    }
+}

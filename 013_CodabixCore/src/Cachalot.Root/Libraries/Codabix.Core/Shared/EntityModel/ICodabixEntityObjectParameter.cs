@@ -1,0 +1,9 @@
+using Codabix.EntityModel.Schema;
+
+namespace Codabix.EntityModel
+{
+    public interface ICodabixEntityObjectParameter : ICodabixEntityObjectMember, ICodabixEntityParameter
+    {
+        new ICodabixEntityObjectParameterSchema Schema { get; }
+    }
+}

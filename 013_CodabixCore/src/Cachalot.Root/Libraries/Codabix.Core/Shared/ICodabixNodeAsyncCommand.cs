@@ -1,0 +1,9 @@
+using System.Threading.Tasks;
+
+namespace Codabix
+{
+    public interface ICodabixNodeAsyncCommand : ICodabixNodeCommand
+    {
+        Task ExecuteAsync(CodabixNodeCommandContext context);
+    }
+}

@@ -1,0 +1,7 @@
+namespace Codabix
+{
+    public interface ICodabixTypeProvider
+    {
+        CodabixType GetCodabixType();
+    }
+}

@@ -1,0 +1,7 @@
+namespace Codabix
+{
+    public interface ICodabixTypeValidator
+    {
+        void Validate(string value);
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace Codabix
+{
+    public interface ICodabixUserPasswordTransformation
+    {
+        Byte[] TransformPassword(String password);
+    }
+}

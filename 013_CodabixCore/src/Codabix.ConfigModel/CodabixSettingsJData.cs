@@ -1,0 +1,198 @@
+#region Using
+
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Diagnostics.CodeAnalysis;
+using System.IO;
+using System.Linq;
+using Newtonsoft.Json.Linq;
+using Lorvirix;
+
+#endregion
+
+namespace Codabix.Configuration;
+
+public class CodabixSettingsJData : CodabixSettingsData
+{
+    #region Constructors
+
+    public CodabixSettingsJData() { this.arc = new JObject(); }
+
+    public CodabixSettingsJData(JObject raw) {
+        Guard.DenyNull(raw, aa.mo(111066458));
+        this.arc = raw;
+    }
+
+    #endregion
+
+    #region Data
+
+    [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+    private readonly JObject arc;
+
+    #endregion
+
+    #region Public Properties
+
+    public JObject Raw => this.arc;
+
+    #endregion
+
+    #region Public Methods
+
+    #region Load
+
+    public static CodabixSettingsJData Load(Stream stream) {
+        Guard.DenyNull(stream, aa.mo(111066432));
+
+        using (var reader = new StreamReader(stream)) {
+            return new CodabixSettingsJData(reader.ReadToEnd().ParseJObject());
+        }
+    }
+
+    public static CodabixSettingsJData Load(string filePath) {
+        Guard.DenyNullOrEmpty(filePath, aa.mo(111066419));
+
+        using (var stream = File.Open(filePath, FileMode.Open, FileAccess.Read,
+                                      FileShare.Read)) {
+            return CodabixSettingsJData.Load(stream);
+        }
+    }
+
+    #endregion
+
+    public override void ClearSection(string sectionName) {
+        Guard.DenyNullOrEmpty(sectionName, aa.mo(111066476));
+        this.arc.Remove(sectionName);
+    }
+
+    public override void ClearSections() {
+        foreach (JObject section in this.arc.Children<JObject>().ToArray())
+            section.Remove();
+    }
+
+    public override void ClearValue(string propertyName) {
+        Guard.DenyNullOrEmpty(propertyName, aa.mo(111066404));
+        this.arc.Remove(propertyName);
+    }
+
+    public override CodabixSettingsData GetSection(
+        string sectionName,
+        CodabixSettingsSectionRetrievalOptions options =
+            CodabixSettingsSectionRetrievalOptions.Default) {
+        Guard.DenyNullOrEmpty(sectionName, aa.mo(111066476));
+
+        JObject result = null;
+
+        if (options.IsSet(CodabixSettingsSectionRetrievalOptions.CreateNew)) {
+            result = new JObject();
+            this.arc[sectionName] = result;
+        } else {
+            var resultToken = this.arc[sectionName];
+
+            if (resultToken == null &&
+                options.IsSet(CodabixSettingsSectionRetrievalOptions.CreateIfMissing)) {
+                result = new JObject();
+                this.arc[sectionName] = result;
+            } else if (resultToken != null)
+                result = resultToken.Value<JObject>();
+        }
+
+        if (result == null) return null;
+
+        if (options.IsSet(CodabixSettingsSectionRetrievalOptions.ClearIfExist))
+            result.RemoveAll();
+
+        return new CodabixSettingsJData(result);
+    }
+
+    public override IEnumerable<CodabixSettingsData> GetSections() {
+        foreach (var section in this.arc.Children<JObject>())
+            yield return new CodabixSettingsJData(section);
+    }
+
+    public override IEnumerable<CodabixSettingsData> GetSections(
+        string sectionName,
+        CodabixSettingsSectionRetrievalOptions options =
+            CodabixSettingsSectionRetrievalOptions.Default) {
+        Guard.DenyNullOrEmpty(sectionName, aa.mo(111066476));
+
+        if (options.IsSet(CodabixSettingsSectionRetrievalOptions.CreateNew)) {
+            var newSection = new JArray();
+
+            this.arc.Add(new JProperty(sectionName, newSection));
+        } else {
+            var container      = this.arc[sectionName];
+            JArray currentArray = null;
+
+            if (container == null &&
+                options.IsSet(CodabixSettingsSectionRetrievalOptions.CreateIfMissing)) {
+                currentArray = new JArray();
+
+                this.arc.Add(new JProperty(sectionName, currentArray));
+            } else if (container != null) {
+                currentArray = container.Value<JArray>();
+            }
+
+            if (currentArray != null) {
+                if (options.IsSet(
+                        CodabixSettingsSectionRetrievalOptions.ClearIfExist))
+                    currentArray.RemoveAll();
+                else {
+                    foreach (var section in currentArray.Children<JObject>())
+                        yield return new CodabixSettingsJData(section);
+                }
+            }
+        }
+    }
+
+    [return: MaybeNull]
+    public override T GetValue<T>(string propertyName, [AllowNull] T defaultValue = default) {
+        Guard.DenyNullOrEmpty(propertyName, aa.mo(111066404));
+
+        if (this.arc.Property(propertyName) == null)
+            return defaultValue;
+
+        return this.arc.Value<T>(propertyName);
+    }
+
+    public IEnumerable<T> GetArrayValue<T>(string propertyName) {
+        Guard.DenyNullOrEmpty(propertyName, aa.mo(111066404));
+
+        var propertyArray = this.arc[propertyName];
+
+        if (propertyArray == null)
+            return Array.Empty<T>();
+
+        var jsonArray = (JArray)propertyArray;
+        
+        return jsonArray.Select(j => j.Value<T>());
+    }
+
+    public override void Save(Stream stream) {
+        Guard.DenyNull(stream, aa.mo(111066432));
+
+        using (var writer = new StreamWriter(stream, System.Text.Encoding.UTF8, 8192,
+                                             leaveOpen: true))
+            this.Save(writer);
+    }
+
+    public override void Save(TextWriter writer) {
+        Guard.DenyNull(writer, aa.mo(111066385));
+
+        writer.Write(this.arc.ToString());
+    }
+
+    public override void SetValue<T>(string propertyName, T value) {
+        Guard.DenyNullOrEmpty(propertyName, aa.mo(111066404));
+
+        this.arc[propertyName] = value != null ? JToken.FromObject(value) : null;
+    }
+
+    public override string ToString() {
+        return this.arc.ToString();
+    }
+
+    #endregion
+}

@@ -1,0 +1,7 @@
+namespace Codabix;
+
+public enum CodabixDeleteNodeResult
+{
+    OK = 0,
+    NodeNotFound = 1,
+}

@@ -1,0 +1,7 @@
+namespace Codabix;
+
+public enum CodabixHttpBindingType
+{
+    Normal = 0,
+    Loopback = 1,
+}

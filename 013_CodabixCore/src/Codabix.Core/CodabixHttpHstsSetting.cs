@@ -1,0 +1,10 @@
+namespace Codabix;
+
+public enum CodabixHttpHstsSetting
+{
+    No = 0,
+    Yes = 1,
+    YesWithIncludeSubdomains = 2,
+    YesWithIncludeSubdomainsAndPreload = 3,
+    YesDisableHsts = 4,
+}

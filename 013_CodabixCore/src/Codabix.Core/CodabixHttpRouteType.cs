@@ -1,0 +1,7 @@
+namespace Codabix;
+
+public enum CodabixHttpRouteType
+{
+    Default = 0,
+    Script = 1,
+}

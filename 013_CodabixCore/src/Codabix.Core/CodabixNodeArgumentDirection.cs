@@ -1,0 +1,7 @@
+namespace Codabix;
+
+public enum CodabixNodeArgumentDirection
+{
+    Input = 0,
+    Output = 1,
+}

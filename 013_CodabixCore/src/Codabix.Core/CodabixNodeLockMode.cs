@@ -1,0 +1,7 @@
+namespace Codabix;
+
+public enum CodabixNodeLockMode
+{
+    Read = 0,
+    ReadWrite = 1,
+}

@@ -1,0 +1,37 @@
+namespace Codabix;
+
+[Flags]
+public enum CodabixNodePropertyAccess : long
+{
+    Description = 1L,
+    DisplayName = 2L,
+    HistoryInterval = 4L,
+    HistoryOptions = 8L,
+    Hysteresis = 16L,
+    Location = 32L,
+    MinValue = 64L,
+    MaxValue = 128L,
+    MaxValueAge = 256L,
+    Name = 512L,
+    OperationAccess = 1024L,
+    Parent = 2048L,
+    Path = 4096L,
+    PathType = 8192L,
+    Position = 16384L,
+    Format = 32768L,
+    ReadPropertyAccess = 131072L,
+    ScalingFactor = 2097152L,
+    ScalingOffset = 4194304L,
+    Token = 8388608L,
+    Type = 16777216L,
+    Unit = 33554432L,
+    Value = 67108864L,
+    ValueType = 134217728L,
+    VirtualLinkDestination = 268435456L,
+    WritePropertyAccess = 536870912L,
+    HistoryResolution = 1073741824L,
+    MaxHistoryValues = 2147483648L,
+    MaxHistoryAge = 4294967296L,
+    IsReadOnly = 8589934592L,
+    Full = 17179869183L,
+}

@@ -1,0 +1,9 @@
+namespace Codabix;
+
+[Flags]
+public enum CodabixNodeRetrievalOptions
+{
+    None = 0,
+    CreateIfMissing = 1,
+    UpdateIfExists = 2,
+}

@@ -1,0 +1,48 @@
+namespace Codabix.EntityModel
+{
+    public partial class CodabixEntitySaveSettings
+    {
+        private CodabixEntitySaveOptions options;
+
+        private CodabixEntitySaveSettings original;
+
+        public CodabixEntitySaveSettings(CodabixEntitySaveOptions options)
+        {
+            this.Options = options;
+        }
+
+        public CodabixEntitySaveSettings(CodabixEntitySaveSettings original)
+        {
+            Lorvirix.Guard.DenyNull(original, nameof(original));
+            this.setOriginal(original);
+            this.Options = original.Options;
+        }
+
+        public static readonly CodabixEntitySaveSettings Default = new();
+
+        public CodabixEntitySaveOptions Options
+        {
+            get => this.options;
+            set => this.options = value;
+        }
+
+        public CodabixEntitySaveSettings Original => this.original;
+
+        private void setOriginal(CodabixEntitySaveSettings original)
+        {
+            this.original = original;
+        }
+
+        public CodabixEntitySaveSettings Clone()
+        {
+            var clone = new CodabixEntitySaveSettings(this.Options);
+            clone.setOriginal(Original);
+            return clone;
+        }
+
+        public bool IsEnabled(CodabixEntitySaveOptions options)
+        {
+            return (this.Options & options) == options;
+        }
+    }
+}

@@ -1,0 +1,10 @@
+using System;
+using System.Collections.Generic;
+
+namespace Codabix.EntityModel
+{
+    public interface ICodabixEntityTypeProvider
+    {
+        IEnumerable<Type> GetTypes();
+    }
+}

@@ -1,0 +1,7 @@
+namespace Codabix.EntityModel
+{
+    public interface ICodabixEntityValueTypeProvider
+    {
+        CodabixType GetCodabixType();
+    }
+}

@@ -1,0 +1,7 @@
+namespace Codabix.EntityModel
+{
+    public interface ICodabixInitializableEntityObject : ICodabixEntityObject
+    {
+        void Initialize();
+    }
+}

@@ -1,0 +1,9 @@
+namespace Codabix.EntityModel.Schema
+{
+    public interface ICodabixEntityMethodMemberSchema : ICodabixEntityMemberSchema
+    {
+        ICodabixEntityParameterSchema GetParameter(string name);
+
+        ICodabixEntityParameterSchema[] GetParameters();
+    }
+}

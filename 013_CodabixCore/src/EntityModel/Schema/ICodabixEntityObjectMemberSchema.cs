@@ -1,0 +1,7 @@
+namespace Codabix.EntityModel.Schema
+{
+    public interface ICodabixEntityObjectMemberSchema : ICodabixEntityMemberSchema
+    {
+        ICodabixEntityObjectSchema Schema { get; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Codabix.EntityModel.Schema
+{
+    public interface ICodabixEntityParameterSchema : ICodabixEntityMemberSchema
+    {
+        CodabixNodeArgumentDirection Direction { get; }
+    }
+}

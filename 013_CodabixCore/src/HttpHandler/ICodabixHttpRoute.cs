@@ -1,0 +1,11 @@
+using System.Threading.Tasks;
+
+namespace Codabix.HttpHandler
+{
+    public interface ICodabixHttpRoute
+    {
+        bool CanRoute(ICodabixHttpRouteContext context);
+
+        Task RouteAsync(ICodabixHttpRouteContext context);
+    }
+}

@@ -1,0 +1,7 @@
+namespace Codabix.HttpHandler
+{
+    public interface ICodabixHttpRouteRequest : ICodabixHttpRequest
+    {
+        string RoutePath { get; }
+    }
+}

@@ -1,0 +1,12 @@
+using Codabix.Framework;
+
+namespace Codabix.EntityModel
+{
+    public class CodabixEntityPasswordBlobValueTypeProvider : ICodabixEntityValueTypeProvider
+    {
+        public CodabixType GetCodabixType()
+        {
+            return CodabixTypes.PasswordBlob;
+        }
+    }
+}

@@ -1,0 +1,12 @@
+using Codabix.Framework;
+
+namespace Codabix.EntityModel
+{
+    public class CodabixEntityPasswordValueTypeProvider : ICodabixEntityValueTypeProvider
+    {
+        public CodabixType GetCodabixType()
+        {
+            return CodabixTypes.Password;
+        }
+    }
+}

@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace Codabix.EntityModel.Modules.Device
+{
+    public interface ICodabixDevice : ICodabixModule
+    {
+        new IEnumerable<CodabixDeviceChannel> Channels { get; }
+    }
+}

@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace Codabix.EntityModel.Modules.Interface
+{
+    public interface ICodabixInterface : ICodabixModule
+    {
+        new IEnumerable<CodabixInterfaceChannel> Channels { get; }
+    }
+}

@@ -1,0 +1,17 @@
+namespace Codabix.NodeConfiguration
+{
+    public enum CodabixNodeConfigurationType
+    {
+        Unknown = 0,
+
+        Textbox = 1,
+
+        PasswordTextbox = 2,
+
+        NumericTextbox = 3,
+
+        Combobox = 4,
+
+        Checkbox = 5,
+    }
+}

@@ -1,0 +1,12 @@
+namespace Codabix.NodeConfiguration.ContextMenu
+{
+    public sealed class CodabixContextMenuWizardUITextboxControl : CodabixContextMenuWizardUIControl
+    {
+        public static readonly CodabixContextMenuWizardUITextboxControl Instance;
+
+        static CodabixContextMenuWizardUITextboxControl()
+        {
+            Instance = new CodabixContextMenuWizardUITextboxControl();
+        }
+    }
+}

@@ -1,0 +1,4 @@
+internal sealed class BackupServiceCatalog : CodabixServiceProviderBase
+{
+    private static readonly BackupServiceCatalog defaultInstance = new BackupServiceCatalog();
+}

@@ -1,0 +1,15 @@
+using System;
+
+namespace Codabix.Handlers.Configuration
+{
+    public partial class ConfigurationHandler
+    {
+        internal sealed class RuntimeLogEntry
+        {
+            private Guid id;
+            private string message;
+            private CodabixRuntimeLogCategory category;
+            private DateTime timestamp;
+        }
+    }
+}

@@ -1,0 +1,4 @@
+internal interface INodeObserver
+{
+    void Notify(MetadataAttribute attribute);
+}

@@ -1,0 +1,6 @@
+internal interface IDynamicAccessor
+{
+    object Invoke(object target);
+
+    void Invoke(object target, object value);
+}

@@ -1,0 +1,8 @@
+internal interface IStateProvider
+{
+    bool IsAvailable();
+
+    object GetState();
+
+    void Reset();
+}

@@ -1,0 +1,11 @@
+using System.Collections.Generic;
+
+namespace Codabix.Handlers.Configuration.DbConfig
+{
+  interface IAttributedConfigObject
+  {
+    IList<string> GetFieldsToIgnoreUpdate();
+
+    void Validate();
+  }
+}

@@ -1,0 +1,4 @@
+// Singleton (thread safe)
+internal sealed class CoreServiceCatalog : CodabixServiceProviderBase {
+    private static readonly CoreServiceCatalog _Instance = new CoreServiceCatalog();
+}

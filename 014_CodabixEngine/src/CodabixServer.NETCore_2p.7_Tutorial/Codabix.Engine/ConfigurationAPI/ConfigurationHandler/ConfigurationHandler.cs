@@ -1,0 +1,622 @@
+using System;
+using System.Collections.Generic;
+using System.Data.Common;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using System.Threading;
+using System.Threading.Tasks;
+using Codabix.Common;
+using Codabix.Engine;
+using Codabix.Engine.Backup;
+using Codabix.Engine.HttpHandler;
+using Codabix.Handlers.Configuration.DbConfig;
+using Codabix.Handlers.Configuration.DbConfig.Customer;
+using Codabix.NodeConfiguration;
+using Codabix.NodeConfiguration.AttachedNodeConfiguration;
+using Codabix.NodeConfiguration.ContextMenu;
+using Codabix.Security;
+using Codabix.Threading;
+using Newtonsoft.Json.Linq;
+using Lorvirix;
+
+namespace Codabix.Handlers.Configuration
+{
+    public partial class ConfigurationHandler
+    {
+        public const string UrlPath = "/ConfigurationHandler";
+
+
+
+        static ChangeRegistry changeRegistry;
+        static bool isStopping;
+        static bool isInitialized;
+        static (Guid, Exception)? lastError;
+        readonly (bool, string, int) endpoint;
+        AsyncBufferedWriter nodeUpdater;
+        bool isDirty;
+        (byte[], byte[])? cachedKeys;
+        readonly Dictionary<long, QueuedDispatcher> pendingRequests = new Dictionary<long, QueuedDispatcher>();
+        long lastSequence;
+        readonly Dictionary<Guid, CodabixContextMenuWizardResult> wizardResults = new Dictionary<Guid, CodabixContextMenuWizardResult>();
+
+        Task runningTask;
+        SemaphoreSlim workerSignal;
+
+        FileStream logStream;
+
+        CodabixBackupPeek backupPeek;
+
+        internal ConfigurationHandler((bool htpps, string host, int port) c)
+        {
+            this.endpoint = c;
+
+            this.nodeManager = CodabixEngine.GetServiceHost().GetServices<ICodabixNodeService>().OfType<NodeService>().First();
+        }
+
+        readonly static string BuildId = new Lorvirix.Reflection.AssemblyInfo(typeof(ConfigurationHandler).Assembly).BuildId;
+
+
+        static readonly object SyncLock = new object();
+
+        static readonly HashSet<ConfigurationHandler> Instances = new HashSet<ConfigurationHandler>();
+
+        internal NodeService GetNodeService()
+        {
+            return this.nodeManager;
+        }
+
+        internal static void Initialize()
+        {
+            lock (SyncLock)
+            {
+                isStopping = false;
+                isInitialized = false;
+            }
+
+            changeRegistry = new ChangeRegistry();
+            changeRegistry.Start();
+        }
+
+        internal static void StopAll()
+        {
+            lock (SyncLock)
+            {
+                isStopping = true;
+                foreach (var iterKonfigurationHandler in Instances)
+                {
+                    iterKonfigurationHandler.nodeUpdater.Write(default(Memory<byte>?), false);
+                }
+            }
+        }
+
+        internal static void ReleaseSession()
+        {
+            changeRegistry.Stop();
+            changeRegistry = null;
+        }
+
+        private static ConfigurationHandler CreateFromContext(ICodabixEngineHttpContext c)
+        {
+            return new ConfigurationHandler((c.Request.IsHttps, c.Request.ServerHost, c.Request.ServerPort));
+        }
+
+        private static object ConvertValue(CodabixType c, string b, object o)
+        {
+            if (o == null)
+            {
+                return null;
+            }
+
+            if (c == CodabixTypes.Password)
+            {
+                o = CodabixPasswordSecurity.Instance.EncryptPassword(o.ToString(), true);
+            }
+            else if (c.TypeCode == CodabixTypeCode.Object)
+            {
+                var objectRaw = o.ToString();
+
+                // Sub-Node objekte
+                if (objectRaw.StartsWith('['))
+                {
+                    var objects = JLinq.ParseJArray(objectRaw).Select(node => CodabixObjectExtensions.FromJson((JObject)node, c));
+                    o = objects;
+                }
+                else
+                {
+                    var @object = CodabixObjectExtensions.FromJson(JLinq.ParseJObject(objectRaw), c);
+                    o = @object;
+                }
+            }
+            else if (o is string s)
+            {
+                if (c.IsArray && s.StartsWith("[\"", StringComparison.Ordinal) && s.EndsWith("\"]", StringComparison.Ordinal))
+                {
+                    o = s.Substring(1, s.Length - 1 - 1).Split(',');
+                }
+
+                if (c.TypeCode == CodabixTypeCode.DateTime)
+                {
+                    if (o is string value)
+                    {
+                        if (!string.IsNullOrEmpty(b) &&
+                            DateTime.TryParseExact(value, b, null, DateTimeStyles.AssumeLocal, out var d))
+                        {
+                            o = d;
+                        }
+                        else
+                        {
+                            o = DateTime.Parse(value, null, DateTimeStyles.AssumeLocal);
+                        }
+                    }
+                    else
+                    {
+                        var strings = (string[])o;
+                        var dateTimes = new DateTime[strings.Length];
+                        for (int i = 0; i < dateTimes.Length; i++)
+                        {
+                            if (!string.IsNullOrEmpty(b) &&
+                                DateTime.TryParseExact(strings[i], b, null, DateTimeStyles.AssumeLocal, out var d))
+                            {
+                                dateTimes[i] = d;
+                            }
+                            else
+                            {
+                                dateTimes[i] = DateTime.Parse(strings[i], null, DateTimeStyles.AssumeLocal);
+                            }
+                        }
+
+                        o = dateTimes;
+                    }
+                }
+                else if (c.TypeCode == CodabixTypeCode.TimeSpan)
+                {
+                    if (o is string value)
+                    {
+                        if (!string.IsNullOrEmpty(b) &&
+                            TimeSpan.TryParseExact(value, b, null, out var d))
+                        {
+                            o = d;
+                        }
+                        else
+                        {
+                            o = TimeSpan.Parse(value);
+                        }
+                    }
+                    else
+                    {
+                        var strings = (string[])o;
+                        var dateTimes = new TimeSpan[strings.Length];
+                        for (int i = 0; i < dateTimes.Length; i++)
+                        {
+                            if (!string.IsNullOrEmpty(b) &&
+                                TimeSpan.TryParseExact(strings[i], b, null, out var d))
+                            {
+                                dateTimes[i] = d;
+                            }
+                            else
+                            {
+                                dateTimes[i] = TimeSpan.Parse(strings[i]);
+                            }
+                        }
+
+                        o = dateTimes;
+                    }
+                }
+            }
+
+            return o;
+        }
+
+        private void StartWorker()
+        {
+            var gate = new ConnectionGate();
+            gate.Owner = this;
+            gate.Payload = null;
+            gate.Prepare();
+
+            Thread.MemoryBarrier();
+
+            gate.Gate = this.workerSignal = new SemaphoreSlim(0);
+
+            this.runningTask = CodabixTaskFactory.Start(() => gate.RunAsync());
+        }
+
+        private Task StartAsync()
+        {
+            var stateMachine = default(ReleaseResourcesStateMachine);
+            stateMachine.Builder = AsyncTaskMethodBuilder.Create();
+            stateMachine.Owner = this;
+            stateMachine.State = -1;
+            stateMachine.Builder.Start(ref stateMachine);
+            return stateMachine.Builder.Task;
+        }
+
+        private Task RunAsync(CancellationToken c)
+        {
+            var stateMachine = default(MessageLoopStateMachine);
+            stateMachine.Builder = AsyncTaskMethodBuilder.Create();
+            stateMachine.Owner = this;
+            stateMachine.CancelToken = c;
+            stateMachine.State = -1;
+            stateMachine.Builder.Start(ref stateMachine);
+            return stateMachine.Builder.Task;
+        }
+
+        private void SendMessage(long c, JObject o)
+        {
+            this.SaveJson(new JObject
+            {
+                ["Type"] = "AppendToMessageTable",
+                ["ObjectId"] = c,
+                ["Data"] = o
+            });
+        }
+
+        private Task ExecuteAsync()
+        {
+            var stateMachine = default(CacheDisposer);
+            stateMachine.Builder = AsyncTaskMethodBuilder.Create();
+            stateMachine.Owner = this;
+            stateMachine.State = -1;
+            stateMachine.Builder.Start(ref stateMachine);
+            return stateMachine.Builder.Task;
+        }
+
+        private void SaveJson(JObject o)
+        {
+            var json = o.ToString(Newtonsoft.Json.Formatting.None);
+            this.nodeUpdater.Write(json, false);
+        }
+
+        private Task<JObject> RequestAsync(long invokeId, JObject o, CancellationToken c)
+        {
+            var stateMachine = default(ApplyConfigurationStateMachine);
+            stateMachine.Builder = AsyncTaskMethodBuilder<JObject>.Create();
+            stateMachine.Owner = this;
+            stateMachine.ExpectedLicenseId = invokeId;
+            stateMachine.Result = o;
+            stateMachine.Token = c;
+            stateMachine.State = -1;
+            stateMachine.Builder.Start(ref stateMachine);
+            return stateMachine.Builder.Task;
+        }
+
+        private Task SendAsync(long invokeId, JObject o, CancellationToken c)
+        {
+            var stateMachine = default(RestoreBackupStateMachine);
+            stateMachine.Builder = AsyncTaskMethodBuilder.Create();
+            stateMachine.Owner = this;
+            stateMachine.Ticks = invokeId;
+            stateMachine.Document = o;
+            stateMachine.Token = c;
+            stateMachine.State = -1;
+            stateMachine.Builder.Start(ref stateMachine);
+            return stateMachine.Builder.Task;
+        }
+
+        private void MapContextMenuResult(CodabixContextMenuResult o, JObject json)
+        {
+            if (o == null)
+            {
+                throw new Exception("ContextMenuResult was null");
+            }
+
+            if (o is CodabixContextMenuVoidResult voidResult)
+            {
+                json["Type"] = "VoidResult";
+                if (voidResult.RefreshTable == true)
+                {
+                    json["RefreshTable"] = true;
+                }
+
+                return;
+            }
+
+            if (o is CodabixContextMenuDownloadResult downloadResult)
+            {
+                json["Type"] = "DownloadResponse";
+                if (downloadResult.MimeType != null)
+                {
+                    json["MimeType"] = downloadResult.MimeType;
+                }
+
+                if (downloadResult.FileName != null)
+                {
+                    json["FileName"] = downloadResult.FileName;
+                }
+
+                if (downloadResult.StringUtf8Content != null)
+                {
+                    json["StringUtf8Content"] = downloadResult.StringUtf8Content;
+                }
+                else
+                {
+                    json["Base64Content"] = Convert.ToBase64String(downloadResult.ByteContent);
+                }
+
+                return;
+            }
+
+            if (o is CodabixContextMenuWizardResult wizardResult)
+            {
+                var guid = Guid.NewGuid();
+                this.wizardResults.Add(guid, wizardResult);
+                json["Type"] = "WizardResponse";
+                json["WizardId"] = guid.ToString(null, CultureInfo.InvariantCulture);
+                json["WizardTitle"] = wizardResult.WizardTitle;
+                var uiEntriesArray = new JArray();
+                json["UIEntries"] = uiEntriesArray;
+
+                foreach (var iterUIEntry in wizardResult.UIEntries)
+                {
+                    var element = new JObject();
+                    var o3 = new JObject(new JProperty("Title", iterUIEntry.Title), new JProperty("Element", element));
+                    if (iterUIEntry.TitleIsHtml == true)
+                    {
+                        o3["TitleIsHtml"] = true;
+                    }
+
+                    uiEntriesArray.Add(o3);
+
+                    string type;
+
+                    switch (iterUIEntry.Control)
+                    {
+                        case CodabixContextMenuWizardUILabelControl:
+                            {
+                                type = "Label";
+                            }
+                            break;
+                        case CodabixContextMenuWizardUITextboxControl:
+                            {
+                                type = "Textbox";
+                            }
+                            break;
+                        case CodabixContextMenuWizardUICheckboxControl checkbox:
+                            {
+                                type = "Checkbox";
+                                element["Checked"] = checkbox.Checked;
+                            }
+                            break;
+                        case CodabixContextMenuWizardUIComboboxControl combobox:
+                            {
+                                type = "Combobox";
+                                element["Placeholder"] = combobox.Placeholder;
+                                element["Entries"] = new JArray((object[])combobox.Entries);
+                            }
+                            break;
+                        case CodabixContextMenuWizardUIFileUploadControl file:
+                            {
+                                type = "FileUpload";
+                                if (file.AcceptFilter != null)
+                                {
+                                    element["AcceptFilter"] = file.AcceptFilter;
+                                }
+                            }
+                            break;
+                        default:
+                            {
+                                throw new InvalidOperationException();
+                            }
+                    }
+
+                    element["Type"] = type;
+                }
+            }
+            else
+            {
+                throw new Exception("Unknown ContextMenu response: " + (o?.GetType().ToString() ?? "<null>"));
+            }
+        }
+
+        private static Task LoadConfigurationAsync(ICodabixNodeSession _connection, Action action, Action pending, TreeNode databaseCompletionToken)
+        {
+            var stateMachine = default(LoadConfigurationAsyncMachine);
+            stateMachine.Builder = AsyncTaskMethodBuilder.Create();
+            stateMachine.Source = _connection;
+            stateMachine.OnFinally = action;
+            stateMachine.OnStart = pending;
+            stateMachine.Node = databaseCompletionToken;
+            stateMachine.State = -1;
+            stateMachine.Builder.Start(ref stateMachine);
+            return stateMachine.Builder.Task;
+        }
+
+        private static void BuildVirtualProperties(Node node, CodabixAttachedNodeConfiguration o, ICodabixNode d)
+        {
+            List<NamedValueKey> properties = new List<NamedValueKey>();
+
+            foreach (var iterConfigEntry in o.Entries)
+            {
+                List<BoundParameter> options = null;
+                var isPassword = false;
+
+                Type type;
+                FieldKind codabixType;
+                string defaultValue;
+
+                switch (iterConfigEntry.ConfigurationType)
+                {
+                    case CodabixNodeConfigurationType.String:
+                        {
+                            type = typeof(string);
+                            codabixType = FieldKind.String;
+                            defaultValue = $"-";
+                        }
+                        break;
+                    case CodabixNodeConfigurationType.Password:
+                        {
+                            type = typeof(string);
+                            codabixType = FieldKind.Password;
+                            defaultValue = $"-";
+                            isPassword = true;
+                        }
+                        break;
+                    case CodabixNodeConfigurationType.Number:
+                        {
+                            type = typeof(double);
+                            codabixType = FieldKind.String;
+                            defaultValue = $"-";
+                        }
+                        break;
+                    case CodabixNodeConfigurationType.Enum:
+                        {
+                            type = typeof(string);
+                            codabixType = FieldKind.Enum;
+                            defaultValue = $"-";
+                            options = new List<BoundParameter>();
+                            foreach (var iterConfigValue in iterConfigEntry.EnumValues)
+                            {
+                                options.Add(new BoundParameter(iterConfigValue.Value, iterConfigValue.DisplayName));
+                            }
+                        }
+                        break;
+                    case CodabixNodeConfigurationType.Boolean:
+                        {
+                            type = typeof(bool);
+                            codabixType = FieldKind.Enum;
+                            defaultValue = $"-";
+                            options = new List<BoundParameter>
+                            {
+                                new BoundParameter(false, "Disabled"),
+                                new BoundParameter(true, "Enabled")
+                            };
+                        }
+                        break;
+                    default:
+                        continue;
+                }
+                var displayName = iterConfigEntry.DisplayName;
+
+                NamedValueKey virtualDomainProperty = new NamedValueKey(displayName, type, new MetadataAttribute
+                {
+                    Description = iterConfigEntry.DisplayName,
+                    DefaultValue = defaultValue,
+                    ConfigurationGroup = iterConfigEntry.DisplayName,
+                    Filter = new[] { "NewValue" },
+                    Required = true,
+                    ValueFlags = codabixType,
+                    OptionsFunc = options == null ? null : new ConnectionQueryWrapper((connection, filter, rowId) => Task.FromResult<IList<BoundParameter>>(options)),
+                });
+                if (!isPassword)
+                {
+                    if (d == null)
+                    {
+                        virtualDomainProperty.Invoke(null, iterConfigEntry.DefaultValue);
+                    }
+                    else
+                    {
+                        var value = d.FindNode(iterConfigEntry.NodePath)?.Value?.Value;
+                        virtualDomainProperty.Invoke(null, value);
+                    }
+                }
+
+                properties.Add(virtualDomainProperty);
+            }
+
+            node.VirtualProperties = properties;
+
+            node.HiddenNativeProperties = new[]
+            {
+                CodabixDbConfigurationNodeColumn.Batch,
+                CodabixDbConfigurationNodeColumn.CallbackFunction,
+                CodabixDbConfigurationNodeColumn.DynamicFileStream,
+                CodabixDbConfigurationNodeColumn.FileStreamContext
+            };
+
+            foreach (var iterHiddenProperty in node.HiddenNativeProperties)
+            {
+                node.GetFieldsToIgnoreUpdate().Add(iterHiddenProperty);
+            }
+        }
+
+        private static void WriteNodeValues(ICodabixNodeSession _connection, Node node, CodabixAttachedNodeConfiguration prog, ICodabixNode d)
+        {
+            using var transaction = _connection.BeginTransaction();
+
+            foreach (var iterConfigEntry in prog.Entries)
+            {
+                var virtualDomainProperty = node.VirtualProperties.FirstOrDefault(p => p.Name == iterConfigEntry.DisplayName);
+
+                if (virtualDomainProperty == null)
+                {
+                    continue;
+                }
+
+                var node2 = d.FindNode(iterConfigEntry.NodePath);
+
+                if (node2 == null)
+                {
+                    continue;
+                }
+
+                try
+                {
+                    var value = virtualDomainProperty.Invoke(node);
+
+                    if (!(iterConfigEntry.ConfigurationType == CodabixNodeConfigurationType.Password && value as string == string.Empty))
+                    {
+                        if (node2.ValueType == CodabixTypes.Password)
+                        {
+                            value = CodabixPasswordSecurity.Instance.EncryptPassword(value.ToString(), true);
+                        }
+
+                        _connection.WriteNodeValuesScheduled(new[] { new CodabixWriteNodeValueTuple(node2, new CodabixNodeValue(value), null, default, default) });
+                    }
+                }
+                catch (Exception ex) when (ex.CanCatch())
+                {
+                    CodabixRuntimeLog.LogWarning($"Exception ConfigPropsToNodes: {ex.Message}");
+                }
+            }
+
+            transaction.Commit();
+        }
+
+        private static List<KeyValuePair<string, object>> BuildScriptParameters(bool isInsert, DbCommand command, BasicConfigObject basicConfigMessageTemplate, string sender)
+        {
+            List<KeyValuePair<string, object>> keyValuePairs = new List<KeyValuePair<string, object>>();
+
+            if (basicConfigMessageTemplate is Script script)
+            {
+                if (isInsert || script.scriptObject?.TryGetValue("columns_json", out _) == true)
+                {
+                    var seqVal = command.GetNextSequenceValue("msg", 1);
+                    keyValuePairs.Add(new KeyValuePair<string, object>("msg", seqVal));
+                }
+
+                if (script.scriptObject != null)
+                {
+                    var jsCode = (string)script.scriptObject["JsCode"];
+
+                    if (jsCode.Length > 1000000)
+                    {
+                        throw new ArgumentException($"Js Code is limited to 1000000");
+                    }
+
+                    keyValuePairs.Add(new KeyValuePair<string, object>("jscode_short", jsCode));
+
+                    if (script.scriptObject.TryGetValue("columns_json", out var columnsJson))
+                    {
+                        var tableName = (string)columnsJson;
+                        var methodName = (string)script.scriptObject["MethodName"];
+                        var parameterInJsonRaw = (string)script.scriptObject["Parameter"];
+                        if (tableName.Length > 1000000 || methodName.Length > 1000000 || parameterInJsonRaw.Length > 1000000)
+                        {
+                            throw new ArgumentException($"Js Code is limited to 1000000");
+                        }
+
+                        keyValuePairs.Add(new KeyValuePair<string, object>("jscode_long", jsCode));
+                        keyValuePairs.Add(new KeyValuePair<string, object>("columns_json", tableName));
+                        keyValuePairs.Add(new KeyValuePair<string, object>("tableschema_json", methodName));
+                        keyValuePairs.Add(new KeyValuePair<string, object>("datatables_json", parameterInJsonRaw));
+                    }
+                }
+            }
+            return keyValuePairs;
+        }
+
+    }
+}

@@ -1,0 +1,4 @@
+internal sealed class PassThroughHandler : CodabixServiceProviderBase
+{
+    private static readonly PassThroughHandler PassThroughInstance = new PassThroughHandler();
+}

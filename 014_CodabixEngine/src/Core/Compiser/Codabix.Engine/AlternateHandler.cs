@@ -1,0 +1,4 @@
+internal sealed class AlternateHandler : CodabixServiceProviderBase
+{
+    private static readonly AlternateHandler AlternateInstance = new AlternateHandler();
+}

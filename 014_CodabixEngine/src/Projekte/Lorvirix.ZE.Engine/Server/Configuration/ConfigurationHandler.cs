@@ -1,0 +1,169 @@
+using Newtonsoft.Json.Linq;
+using System.Data;
+using System.Data.Common;
+using System.Net.WebSockets;
+using Codabix.Common;
+
+namespace Codabix.Handlers.Configuration;
+
+public partial class ConfigurationHandler
+{
+	async Task<JArray> QueryConfigObjectsAsync(ProjectContext project, string context, long? limit, long? skip, string tableName,
+		DbConnection connection, string baseUri)
+	{
+		var result = new JArray();
+		var construct = project.cqa();
+		var basicConfigObject = typeof(DbConfig.BasicConfigObject).IsAssignableFrom(project.cqa().wk());
+		// read from db
+		var list = new List<DbConfig.IAttributedConfigObject>();
+		var queriedTracegeQueue = construct.wk(StringTable.GetString2(-1202330342), context);
+		if (project.cpz() == StringTable.GetString2(-1202368656))
+		{
+			if (context == "listing")
+			{
+				if (queriedTracegeQueue.Length > 0)
+					queriedTracegeQueue = queriedTracegeQueue + ", ";
+				queriedTracegeQueue = queriedTracegeQueue + "id";
+			}
+		}
+
+		var withPagination = project.cqa().cmo().clm;
+
+		var sql = StringTable.GetString2(-1202363340)
+			+ (basicConfigObject ? StringTable.GetString2(-1202330223) : StringTable.GetString2(-1202330114))
+			+ StringTable.GetString2(-1202386104)
+			+ (queriedTracegeQueue.Length > 0 ? ", " + queriedTracegeQueue : string.Empty)
+			+ StringTable.GetString2(-1202330210)
+			+ Codabix.Common.Database.QuoteIdentifier(construct.cmp(), Codabix.Common.Database.IdentifierQuoteChar.Default)
+			+ StringTable.GetString2(-1202330195)
+			+ construct.cmo().cli
+			+ StringTable.GetString2(-1202330183)
+			+ (limit.HasValue ? StringTable.GetString2(-1202330029) : StringTable.GetString2(-1202330041))
+			+ StringTable.GetString2(-1202330008)
+			+ (skip.HasValue
+				? StringTable.GetString2(-1202329996) + Codabix.Common.Database.QuoteIdentifier(tableName, Codabix.Common.Database.IdentifierQuoteChar.Default) + StringTable.GetString2(-1202329986)
+				: StringTable.GetString2(-1202330041));
+		if (construct.cmq())
+		{
+			sql += StringTable.GetString2(-1202330094);
+		}
+		if (project.cqa().wm() != null)
+		{
+			sql = sql + StringTable.GetString2(-1202378867) + project.cqa().wm() + StringTable.GetString2(-1202362673);
+		}
+		if (typeof(DbConfig.Customer.Node).IsAssignableFrom(project.cqa().wk()) && !limit.HasValue)
+		{
+			if (context == StringTable.GetString2(-1202369103) ||
+				context == StringTable.GetString2(-1202368348) ||
+				context == StringTable.GetString2(-1202365285))
+				sql += StringTable.GetString2(-1202330060);
+			else
+				sql += StringTable.GetString2(-1202329900);
+		}
+		if (project.cqa().cmo().clm)
+		{
+			if (basicConfigObject)
+				sql += StringTable.GetString2(-1202329865);
+		}
+		else
+		{
+			if (basicConfigObject)
+				sql += StringTable.GetString2(-1202329964);
+		}
+		if (withPagination)
+		{
+			sql += !connection.IsMSSQL() ? StringTable.GetString2(-1202329764) : StringTable.GetString2(-1202329938);
+		}
+		sql += StringTable.GetString2(-1202387251);
+
+		using (var dbcmd = connection.CreateCommand())
+		{
+			dbcmd.CommandText = sql;
+			if (limit != null) dbcmd.AddParameterExt("p0", limit.Value);
+			if (skip != null) dbcmd.AddParameterExt("p1", skip.Value);
+			using (var reader = dbcmd.ExecuteReader())
+			{
+				while (reader.Read())
+				{
+					var value = construct.cmr();
+					construct.wk(value, reader, context);
+
+					if (basicConfigObject)
+					{
+						var id = reader.GetInt64("id");
+						((DbConfig.BasicConfigObject)value).ID = id; // store to allow creation  of valid context menu context
+					}
+
+					list.Add(value);
+				}
+			}
+		}
+		// load external data
+		if (basicConfigObject)
+		{
+			var bls = new List<DbConfig.BasicConfigObject>(list.Count);
+			for (var bsu = 0; bsu < list.Count; bsu++)
+				bls.Add((DbConfig.BasicConfigObject)list[bsu]);
+			construct.wk(connection, bls, context);
+		}
+		ICodabixNodeSession session = null;
+		if (project.cpz() == StringTable.GetString2(-1202368560))
+		{
+			session = await this.nodeManager.cnd(CodabixNodeLockMode.Read, default(CodabixNodeLockAccessLevel));
+		}
+		// build
+		using (session)
+		{
+			for (var blq = 0; blq < list.Count; blq++)
+			{
+				var blr = new Newtonsoft.Json.Linq.JObject();
+				construct.wk(this.nodeManager, list[blq], blr, context, baseUri);
+				result.Add(blr);
+			}
+		}
+		return result;
+	}
+
+	async Task<PayloadBuffer?> ReceiveMessageAsync(CancellationToken cancellationToken)
+	{
+		try
+		{
+			return await this.nodeUpdater.__n564c6db2365a740b761d9080(this.isDirty ? 104857600 : 1048576, cancellationToken);
+		}
+		catch (WebSocketException wsex)
+		{
+			throw new OperationCanceledException(new OperationCanceledException().Message, wsex); // terminated socket connection
+		}
+	}
+
+	async Task DisposeCachesAsync()
+	{
+		if (this.isDirty)
+		{
+			var bik = this.pendingRequests.Values.GetEnumerator();
+			try
+			{
+				while (bik.MoveNext())
+				{
+					var bil = bik.Current;
+					await bil.bhc(this.LockRootNodeAsync);
+				}
+			}
+			finally
+			{
+				bik.Dispose();
+			}
+
+			this.pendingRequests.Clear();
+
+			if (this.logStream is not null)
+			{
+				await this.logStream.DisposeAsync();
+				this.logStream = null;
+			}
+
+			this.isDirty = false;
+			this.cachedKeys = null;
+		}
+	}
+}

@@ -1,0 +1,39 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Codabix;
+
+internal abstract partial class CodabixServiceProviderBase : ICodabixServiceHost, ICodabixServiceProvider
+{
+    private readonly List<ICodabixService> services = new List<ICodabixService>();
+
+    public IEnumerable<T> GetServices<T>()
+        where T : ICodabixService
+    {
+        foreach (var service in this.GetServiceSnapshot())
+        {
+            if (service is T typedService)
+            {
+                yield return typedService;
+            }
+        }
+    }
+
+    protected abstract IEnumerable<ICodabixService> GetServiceSources();
+    protected abstract void StartServices(Action<String> debug);
+    protected abstract void StopServices(Action<String> debug);
+
+    public void Start(Action<String> log = null)
+    {
+        services.AddRange(this.GetServiceSources().Where(serviceObject => serviceObject != null));
+
+        this.StartServices(log);
+    }
+
+    public void Stop(Action<String> log = null)
+    {
+        this.StopServices(log);
+
+        services.Clear();
+    }
+}

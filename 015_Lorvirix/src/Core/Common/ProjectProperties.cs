@@ -1,0 +1,8 @@
+namespace Lorvirix;
+
+internal static class ProjectProperties
+{
+    public static string AssemblyName => "ModbusLibNet";
+
+    public static string RootNamespace => "ModbusLibNet";
+}

@@ -1,0 +1,52 @@
+internal interface IBlockList : IBlockValue, IDescriptorProvider, System.Collections.IEnumerable
+{
+	int GetCount();
+
+	object this[int index] { get; }
+}
+internal interface IBlockValue : IDescriptorProvider
+{
+	BlockLayout GetLayout();
+
+	object GetValue();
+
+	void SetLayout(object value);
+
+	new ReadOutcome GetDescriptor();
+
+	void SetLayout(ReadOutcome value);
+}
+internal interface IBlockSource
+{
+	IBlockCursor GetCursor();
+}
+internal interface IBlockCollection<T0> : IBlockSource
+{
+	IBlockCursor2<T0> GetEnumerator();
+}
+internal interface IResettable
+{
+	void Release();
+}
+internal interface ITypedBlockValue<T0> : IBlockValue, IDescriptorProvider
+{
+	new T0 GetValue();
+
+	void SetLayout(T0 value);
+}
+internal interface IDescriptorProvider
+{
+	ReadOutcome GetDescriptor();
+}
+internal interface IBlockCursor
+{
+	bool MoveNext();
+
+	object GetCurrent();
+
+	void Reset();
+}
+internal interface IBlockCursor2<T0> : IBlockCursor, IResettable
+{
+	new T0 GetCurrent();
+}

@@ -1,0 +1,18 @@
+using Lorvirix;
+
+/// <summary>
+/// Represents a single column of a CSV file.
+/// </summary>
+internal abstract class ColumnBase
+{
+    private int columnIndex;
+    private readonly string columnName;
+
+    public ColumnBase(int columnIndex, string columnName)
+    {
+        Guard.DenyOutOfRange(columnIndex, nameof(columnIndex), 0, int.MaxValue);
+
+        this.columnIndex = columnIndex;
+        this.columnName = columnName;
+    }
+}

@@ -1,0 +1,10 @@
+namespace Codabix.CsvExchangePlugin
+{
+    enum CsvFileServerSyncAction
+    {
+        KeepFile,
+        TruncateFile,
+        DeleteFile,
+        MoveFile
+    }
+}

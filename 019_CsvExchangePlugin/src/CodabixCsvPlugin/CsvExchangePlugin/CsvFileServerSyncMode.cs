@@ -1,0 +1,8 @@
+namespace Codabix.CsvExchangePlugin
+{
+    public enum CsvFileServerSyncMode
+    {
+        FileToSystem,
+        SystemToFile
+    }
+}

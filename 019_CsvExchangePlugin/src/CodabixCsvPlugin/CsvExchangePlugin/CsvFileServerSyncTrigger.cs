@@ -1,0 +1,7 @@
+namespace Codabix.CsvExchangePlugin
+{
+    public enum CsvFileServerSyncTrigger
+    {
+        FileChanged
+    }
+}

@@ -1,0 +1,9 @@
+namespace Codabix.CsvExchangePlugin
+{
+    public enum CsvFileType
+    {
+        LocalFile,
+        SftpFile,
+        ScpFile
+    }
+}

@@ -1,0 +1,4 @@
+internal interface IIterableSource
+{
+    IUntypedIterator GetUntypedIterator();
+}

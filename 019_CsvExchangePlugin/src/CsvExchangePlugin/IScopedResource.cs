@@ -1,0 +1,4 @@
+internal interface IScopedResource : IDisposable
+{
+    void ReleaseHandle();
+}

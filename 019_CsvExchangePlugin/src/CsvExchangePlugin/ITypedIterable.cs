@@ -1,0 +1,4 @@
+internal interface ITypedIterable<T> : IIterableSource
+{
+    ITypedIterator<T> GetEnumerator();
+}

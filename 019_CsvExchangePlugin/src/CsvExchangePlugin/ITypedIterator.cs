@@ -1,0 +1,4 @@
+internal interface ITypedIterator<T> : IUntypedIterator, IResettable
+{
+    new T Current();
+}

@@ -1,0 +1,8 @@
+internal interface IUntypedIterator
+{
+    bool MoveNext();
+
+    object Current();
+
+    void Reset();
+}

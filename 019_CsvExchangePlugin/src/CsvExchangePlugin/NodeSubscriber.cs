@@ -1,0 +1,4 @@
+internal class NodeSubscriber : NodeBoundOperation
+{
+    private Codabix.ICodabixNodeSubscription? subscription;
+}

@@ -1,0 +1,5 @@
+internal enum TimeValueKind
+{
+    DateTime,
+    TimeSpan
+}

@@ -1,0 +1,5 @@
+internal enum TimestampKind
+{
+    TriggerTimestamp,
+    CreationTimestamp
+}

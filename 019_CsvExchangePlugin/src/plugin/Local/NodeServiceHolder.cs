@@ -1,0 +1,15 @@
+using Codabix;
+
+using Lorvirix;
+
+internal sealed class NodeServiceHolder
+{
+    private readonly ICodabixNodeService _nodeService;
+
+    public NodeServiceHolder(ICodabixNodeService nodeService)
+    {
+        Guard.DenyNull(nodeService, nameof(nodeService));
+
+        _nodeService = nodeService;
+    }
+}

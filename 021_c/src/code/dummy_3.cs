@@ -1,0 +1,79 @@
+using Codabix.EntityModel;
+using Codabix.EntityModel.Modules.Device;
+
+[CodabixEntityResources(typeof(UiMessages))]
+internal sealed partial class ConnectionSettings : CodabixDeviceChannelSettings
+{
+	[CodabixEntity(Order = 10, DefaultValue = "")]
+	public string Address
+	{
+		get
+		{
+			return base.GetValue<string>("h3J4232562bcGXq2T24", null);
+		}
+	}
+
+	[CodabixEntity(Order = 20, DefaultValue = 80)]
+	public int Port
+	{
+		get
+		{
+			return base.GetValue<int>("H1K21", 0);
+		}
+	}
+
+	public bool UseSsl
+	{
+		get
+		{
+			return false;
+		}
+	}
+
+	[CodabixEntity(Order = 30, DefaultValue = -1)]
+	public int ConnectTimeout
+	{
+		get
+		{
+			return base.GetValue<int>("fhD60DK", 0);
+		}
+	}
+
+	[CodabixEntity(Order = 40, DefaultValue = -1)]
+	public int ReceiveTimeout
+	{
+		get
+		{
+			return base.GetValue<int>("Y23d22S70932{8G5VnWN27x[70k763", 0);
+		}
+	}
+
+	[CodabixEntity(Order = 50, DefaultValue = -1)]
+	public int TransmitTimeout
+	{
+		get
+		{
+			return base.GetValue<int>("m1`65[p274y6w14Z18Y20566b33J", 0);
+		}
+	}
+
+	public sealed partial class SettingsSnapshot
+	{
+		internal SettingsSnapshot(ConnectionSettings settings)
+		{
+			this.address = settings.Address;
+			this.port = settings.Port;
+			this.useSsl = settings.UseSsl;
+			this.connectTimeout = em(settings.ConnectTimeout);
+			this.receiveTimeout = em(settings.ReceiveTimeout);
+			this.transmitTimeout = em(settings.TransmitTimeout);
+		}
+
+		private readonly string address;
+		private readonly int port;
+		private readonly bool useSsl;
+		private readonly int connectTimeout;
+		private readonly int receiveTimeout;
+		private readonly int transmitTimeout;
+	}
+}

@@ -1,0 +1,8 @@
+interface ICursor
+{
+    bool MoveNext();
+
+    object CurrentObject();
+
+    void Reset();
+}

@@ -1,0 +1,4 @@
+interface ICursorSource
+{
+    ICursor GetCursor();
+}

@@ -1,0 +1,6 @@
+using System;
+
+interface IInitializable : IDisposable
+{
+    void Initialize();
+}

@@ -1,0 +1,4 @@
+interface IRefreshable
+{
+    void Refresh();
+}

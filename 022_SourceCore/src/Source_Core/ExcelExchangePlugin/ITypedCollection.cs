@@ -1,0 +1,4 @@
+interface ITypedCollection<T> : ICursorSource
+{
+    ITypedCursor<T> GetEnumerator();
+}

@@ -1,0 +1,4 @@
+interface ITypedCursor<T> : ICursor, IRefreshable
+{
+    new T CurrentObject();
+}

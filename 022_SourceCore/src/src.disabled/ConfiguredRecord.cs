@@ -1,0 +1,10 @@
+internal sealed class ConfiguredRecord : ExcelFileBase
+{
+    private readonly SftpSource Source;
+
+    public ConfiguredRecord(SftpSource source, string name, string localPath, string remotePath)
+        : base(name, localPath, remotePath)
+    {
+        Source = source;
+    }
+}

@@ -1,0 +1,30 @@
+namespace System.Reflection
+{
+    /// <summary>
+    /// An attribute to convey build specific information such as build date.
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Assembly, AllowMultiple = false, Inherited = false)]
+    internal sealed class AssemblyBuildInfoAttribute : Attribute
+    {
+        private readonly DateTime buildDate;
+        private readonly int buildNumber;
+        private readonly string buildId;
+
+        public AssemblyBuildInfoAttribute(string buildDate, int buildNumber)
+        {
+            this.buildDate = DateTime.ParseExact(buildDate, "u", System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.RoundtripKind);
+            this.buildNumber = buildNumber;
+        }
+
+        public AssemblyBuildInfoAttribute(string buildDate, int buildNumber, string buildId) : this(buildDate, buildNumber)
+        {
+            this.buildId = buildId;
+        }
+
+        public DateTime BuildDate { get => buildDate; }
+
+        public int BuildNumber { get => buildNumber; }
+
+        public string BuildId { get => buildId; }
+    }
+}

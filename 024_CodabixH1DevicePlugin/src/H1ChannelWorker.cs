@@ -1,0 +1,201 @@
+using Codabix;
+using Codabix.EntityModel;
+using Codabix.Plugin;
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Linq;
+using System.Text.RegularExpressions;
+using Lorvirix;
+
+internal sealed partial class H1ChannelWorker : CodabixBasicChannelWorker<H1Request, ModuleVariable, (ChannelHost, ChannelHost)?>
+{
+    public H1ChannelWorker(H1DeviceChannel channel, long? volumeRestriction = null) : base(nameof(H1ChannelWorker), channel)
+    {
+        settings = channel.Settings as AdapterChannelSettings;
+        this.volumeRestriction = volumeRestriction;
+    }
+    [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+    private readonly AdapterChannelSettings settings;
+    [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+    private readonly long? volumeRestriction;
+    [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+    private static readonly Regex addressPattern = new Regex(@"(?in)^([a-z]+)([0-9]+)(z([0-9]+)s(reg|nor|ext|bea))?$");
+    protected override int ConnectionCheckInterval
+    {
+        get
+        {
+            return 2000;
+        }
+    }
+    protected override bool CanMergeWriteJobs
+    {
+        get
+        {
+            return false;
+        }
+    }
+    protected override void CloseConnectionCore(ConnectionState connection)
+    {
+        (ChannelHost primary, ChannelHost secondary) = connection.Connection.Value;
+        try
+        {
+            secondary?.Dispose();
+        }
+        finally
+        {
+            primary.Dispose();
+        }
+    }
+    protected override IReadOnlyList<CodabixWriteNodeValueTuple> ReadValuesFromDevice(ConnectionState connection, IReadOnlyList<(ICodabixNode, object, object, CodabixType, CodabixNodeValue)> nodes, object state)
+    {
+        ChannelHost host = connection.Connection.Value.Item1;
+        (IChannelSource Source, CodabixNodeValue Value)[] jobs = new (IChannelSource, CodabixNodeValue)[nodes.Count];
+        for (int i = 0; i < nodes.Count; ++i)
+        {
+            var item = nodes[i];
+            var address = item.Item2;
+            var type = item.Item4;
+            try
+            {
+                var parsed = ic((string)address ?? string.Empty);
+                H1Address h1Address;
+                int? length;
+                H1Format format;
+                h1Address = parsed.Item1;
+                length = parsed.Item2;
+                format = parsed.Item3;
+                if (!type.IsArray)
+                {
+                    length = null;
+                }
+                jobs[i].Source = ic(h1Address, length, format, type);
+            }
+            catch (Exception ex) when (ex.CanCatch())
+            {
+                jobs[i].Value = new CodabixNodeValue((object)null, new CodabixNodeValueStatus(CodabixNodeValueStatusCode.Bad, ex.Message));
+            }
+        }
+        try
+        {
+            host.ck(jobs.Select(job => job.Source).Where(source => source is not null));
+        }
+        catch (Exception ex) when (ex.CanCatch())
+        {
+            for (int i = 0; i < jobs.Length; ++i)
+            {
+                if (jobs[i].Value is null)
+                {
+                    jobs[i].Value = new CodabixNodeValue((object)null, new CodabixNodeValueStatus(CodabixNodeValueStatusCode.Bad, ex.Message));
+                }
+            }
+        }
+        for (int i = 0; i < jobs.Length; ++i)
+        {
+            if (jobs[i].Value is null && jobs[i].Source is not null)
+            {
+                ValueWrapper descriptor = jobs[i].Source.GetDescriptor();
+                var status = new CodabixNodeValueStatus(descriptor.hg() == null ? CodabixNodeValueStatusCode.Good : CodabixNodeValueStatusCode.Bad, descriptor.hg()?.Message);
+                try
+                {
+                    jobs[i].Value = new CodabixNodeValue(status.IsBad() ? null : jobs[i].Source.GetData(), status);
+                }
+                catch (Exception ex) when (ex.CanCatch())
+                {
+                    jobs[i].Value = new CodabixNodeValue((object)null, new CodabixNodeValueStatus(CodabixNodeValueStatusCode.Bad, ex.Message));
+                }
+            }
+        }
+        var changes = new List<CodabixWriteNodeValueTuple>();
+        for (int i = 0; i < nodes.Count; ++i)
+        {
+            var item = nodes[i];
+            var node = item.Item1;
+            var oldValue = item.Item5;
+            var value = jobs[i].Value;
+            if (oldValue is null || !SubscriptionNodeValueEquals(value, oldValue))
+            {
+                changes.Add(new CodabixWriteNodeValueTuple(node, value, null, default, default));
+            }
+        }
+        return changes;
+    }
+
+    protected override IReadOnlyList<CodabixNodeValueStatus?> WriteValuesToDevice(ConnectionState connection, IReadOnlyList<(ICodabixNode, object, object, CodabixNodeValue, object)> values, object state)
+    {
+        var results = new CodabixNodeValueStatus?[values.Count];
+        var hosts = connection.Connection.Value;
+        ChannelHost primary = hosts.Item1;
+        ChannelHost secondary = hosts.Item2;
+        var jobs = new List<(IChannelSource job, int wpos)>();
+        for (int i = 0; i < values.Count; ++i)
+        {
+            var item = values[i];
+            var address = item.Item2;
+            var value = item.Item4;
+            try
+            {
+                var parsed = ic((string)address ?? string.Empty);
+                H1Address h1Address;
+                H1Format format;
+                h1Address = parsed.Item1;
+                format = parsed.Item3;
+                var job = ic(h1Address, format, value);
+                jobs.Add((job, i));
+            }
+            catch (Exception ex) when (ex.CanCatch())
+            {
+                results[i] = new CodabixNodeValueStatus(CodabixNodeValueStatusCode.Bad, ex.Message);
+                Log(ex.Message, CodabixRuntimeLogCategory.Error);
+            }
+        }
+        var sw = Stopwatch.StartNew();
+
+        Exception exception = null;
+
+        try
+        {
+            (secondary ?? primary).cl(jobs.Select(x => x.job));
+        }
+        catch (Exception ex) when (ex.CanCatch())
+        {
+            exception = ex;
+        }
+
+        sw.Stop();
+        Log($"批量指令完成：{jobs.Count}个, {sw.ElapsedMilliseconds}milliseconds{(exception is null ? string.Empty : ($"（失败，{exception.Message}）"))}", CodabixRuntimeLogCategory.Information);
+        if (exception is not null)
+        {
+            string message = exception.Message;
+            Log($"批量指令失败，{message}", CodabixRuntimeLogCategory.Error);
+            foreach (var entry in jobs)
+            {
+                var position = entry.wpos;
+                if (results[position] == null)
+                {
+                    results[position] = new CodabixNodeValueStatus(CodabixNodeValueStatusCode.Bad, message);
+                }
+            }
+            return results;
+        }
+        else
+        {
+            foreach (var entry in jobs)
+            {
+                var source = entry.job;
+                var position = entry.wpos;
+                if (source.GetDescriptor().hg() != null)
+                {
+                    string message = source.GetDescriptor().hg().Message;
+                    Log($@"批量指令内容 [{source.GetState().jf()}] 操作失败，此内容已被忽略：{message}", CodabixRuntimeLogCategory.Error);
+                    results[position] = new CodabixNodeValueStatus(CodabixNodeValueStatusCode.Bad, message);
+                }
+                else
+                {
+                    results[position] = new CodabixNodeValueStatus(CodabixNodeValueStatusCode.Good, null);
+                }
+            }
+            return results;
+        }
+    }
+}

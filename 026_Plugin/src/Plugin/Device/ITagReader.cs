@@ -1,0 +1,8 @@
+internal interface ITagReader
+{
+    bool IsValid();
+
+    object GetValue();
+
+    void Reset();
+}

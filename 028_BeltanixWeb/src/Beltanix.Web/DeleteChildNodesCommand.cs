@@ -1,0 +1,11 @@
+using System;
+using System.ComponentModel.DataAnnotations;
+
+namespace Beltanix.Web
+{
+    public class DeleteChildNodesCommand
+    {
+        [Required]
+        public String Id { get; set; }
+    }
+}

@@ -1,0 +1,13 @@
+using System.ComponentModel.DataAnnotations;
+using Newtonsoft.Json;
+
+namespace Beltanix.Web
+{
+    public class DeleteChildNodesRequest
+    {
+        [Required]
+        public DeleteChildNodesCommand Command { get; set; }
+
+        public bool IsSingleTransaction { get; set; } = true;
+    }
+}

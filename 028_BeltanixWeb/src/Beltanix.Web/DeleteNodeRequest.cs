@@ -1,0 +1,10 @@
+using System.ComponentModel.DataAnnotations;
+
+namespace Beltanix.Web
+{
+    public class DeleteNodeRequest
+    {
+        [Required]
+        public DeleteNodeCommand Command { get; set; }
+    }
+}

@@ -1,0 +1,15 @@
+using System.Collections.Generic;
+using System.ComponentModel.DataAnnotations;
+using System.Text.Json.Serialization;
+
+namespace Beltanix.Web
+{
+    public class DeleteNodesRequest
+    {
+        [Required]
+        public IEnumerable<DeleteNodeCommand> Commands { get; set; }
+
+        [JsonIgnore(Condition = JsonIgnoreCondition.WhenWritingDefault)]
+        public bool IsSingleTransaction { get; set; } = true;
+    }
+}

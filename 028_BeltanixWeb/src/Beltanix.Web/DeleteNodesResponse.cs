@@ -1,0 +1,10 @@
+namespace Beltanix.Web
+{
+    public class DeleteNodesResponse : WebBatchResponse<DeleteNodeResult>
+    {
+        internal void AddResult(string id)
+        {
+            AddTypedResult(new DeleteNodeResult(id));
+        }
+    }
+}

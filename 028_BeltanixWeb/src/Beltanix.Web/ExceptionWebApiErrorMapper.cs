@@ -1,0 +1,21 @@
+using System;
+using System.Collections.Generic;
+
+namespace Beltanix.Web
+{
+    public static class ExceptionWebApiErrorMapper
+    {
+        public static WebError Map(Exception ex, params ValueTuple<string, object>[] parameters)
+        {
+            return ex is ArgumentException
+                ? new WebError("ARGUMENT", 400, ex.Message, parameters)
+                : ex is InvalidOperationException
+                    ? new WebError("INVALID_OPERATION", 400, ex.Message, parameters)
+                    : ex is UnauthorizedAccessException
+                        ? (WebError)new UnauthorizedWebApiError(ex.Message, parameters)
+                        : ex is KeyNotFoundException
+                            ? (WebError)new NotFoundWebApiError(ex.Message, parameters)
+                            : new WebError("DEFAULT", 400, ex.Message, parameters);
+        }
+    }
+}

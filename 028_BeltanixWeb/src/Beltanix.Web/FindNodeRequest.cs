@@ -1,0 +1,18 @@
+using System.Collections.Generic;
+using System.ComponentModel.DataAnnotations;
+using System.Text.Json.Serialization;
+
+namespace Beltanix.Web
+{
+    public class FindNodeRequest
+    {
+        [Required]
+        public string Path { get; set; }
+
+        [JsonIgnore(Condition = JsonIgnoreCondition.WhenWritingNull)]
+        public List<NodePropertyEnum> Properties { get; set; }
+        
+        [JsonIgnore(Condition = JsonIgnoreCondition.WhenWritingNull)]
+        public string BaseNode { get; set; }
+    }
+}

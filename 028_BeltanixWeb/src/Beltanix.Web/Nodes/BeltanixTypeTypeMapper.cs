@@ -1,0 +1,49 @@
+using NJsonSchema;
+using NJsonSchema.Generation;
+using NJsonSchema.Generation.TypeMappers;
+
+namespace Beltanix.Web;
+
+public class BeltanixTypeTypeMapper : CustomTypeMapper<BeltanixType>
+{
+    public override void GenerateSchema(JsonSchema schema, TypeMapperContext context)
+    {
+        CreateAndAddDefaultSchema<BeltanixTypeCode>(schema, context, null);
+
+        if (!context.JsonSchemaResolver.HasSchema(MappedType, false))
+        {
+            var mappedSchema = new JsonSchema
+            {
+                Description = "Describes the allowed value of variables" +
+                              "If it is using another scheme (e.g. schema.org) use " +
+                              "the official name as a base name and combine it " +
+                              "with an URL like https://umati.org/120/int mapping a namespace/scheme to the official namespace or scheme " +
+                              "domain. The suffix is the native type as a string.",
+                Example = new TypeArrayPair<string, bool>(
+                    BeltanixTypeCode.Int.ToString().ToLowerInvariant(),
+                    true)
+            };
+                
+            mappedSchema.Type = JsonObjectType.Object;
+            
+            var baseTypeSchema = new JsonSchemaProperty
+            {
+                Reference = context.JsonSchemaResolver.GetSchema(typeof(BeltanixTypeCode), false)
+            };
+            
+            var arraySchema = new JsonSchemaProperty
+            {
+                Type = JsonObjectType.Boolean,
+                Default = false
+            };
+            
+            mappedSchema.Properties.Add("baseType", baseTypeSchema);
+            mappedSchema.Properties.Add("isArray", arraySchema);
+            mappedSchema.RequiredProperties.Add("baseType");
+            
+            context.JsonSchemaResolver.AddSchema(MappedType, false, mappedSchema);
+        }
+
+        schema.Reference = context.JsonSchemaResolver.GetSchema(MappedType, false);
+    }
+}

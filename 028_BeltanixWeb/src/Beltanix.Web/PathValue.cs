@@ -1,0 +1,14 @@
+using Newtonsoft.Json;
+
+namespace Beltanix.Web;
+
+public class PathValue
+{
+    public PathValue(object value)
+    {
+        Value = value;
+    }
+
+    [JsonIgnore]
+    public object Value { get; set; }
+}

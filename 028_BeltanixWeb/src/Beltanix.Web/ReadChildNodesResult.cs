@@ -1,0 +1,9 @@
+namespace Beltanix.Web;
+
+public class ReadChildNodesResult : PageableReadNodesResult
+{
+    public ReadChildNodesResult()
+    {
+        Status = 200;
+    }
+}

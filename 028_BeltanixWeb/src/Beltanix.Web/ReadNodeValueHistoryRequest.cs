@@ -1,0 +1,9 @@
+using System.ComponentModel.DataAnnotations;
+
+namespace Beltanix.Web;
+
+public class ReadNodeValueHistoryRequest : ReadValueHistoryRequest
+{
+    [Required]
+    public ReadNodeValueHistoryCommand Command { get; set; }
+}

@@ -1,0 +1,8 @@
+namespace Codabix.Web;
+
+public enum WebResponseStatus
+{
+    Success = 0
+    , Error = 1
+    , PartialSuccess = 2
+}

@@ -1,0 +1,9 @@
+namespace Codabix.Web.Settings;
+
+public interface IDiagnosticsSettings
+{
+    /// <summary>
+    /// When to track diagnostic informations.
+    /// </summary>
+    bool LoggingEnabled { get; set; }
+}

@@ -1,0 +1,22 @@
+namespace Codabix.Web;
+
+public class LinkNodeResponse : WebResponse<LinkNodeResult>
+{
+    public LinkNodeResponse(LinkNodeResult result)
+    {
+        Result = result;
+    }
+}
+
+public class LinkNodeResult : WebResult
+{
+    private readonly string id;
+    
+    public LinkNodeResult(string id)
+    {
+        Status = 200;
+        this.id = id;
+    }
+
+    public string Id => id;
+}

@@ -1,0 +1,28 @@
+using System.Security.Claims;
+
+using Microsoft.AspNetCore.Http;
+using Microsoft.AspNetCore.Mvc;
+
+namespace Beltanix.Web.Controllers;
+
+public class ServiceControllerBase : ControllerBase
+{
+    private readonly HttpContext httpContext;
+
+    private readonly ClaimsPrincipal user;
+
+    private readonly IBeltanixUserService userService;
+
+    public ServiceControllerBase(IBeltanixUserService userService, ClaimsPrincipal user, HttpContext httpContext)
+    {
+        this.userService = userService;
+        this.user = user;
+        this.httpContext = httpContext;
+    }
+
+    public new HttpContext HttpContext => httpContext;
+
+    public new ClaimsPrincipal User => user;
+
+    public IBeltanixUserService UserService => userService;
+}

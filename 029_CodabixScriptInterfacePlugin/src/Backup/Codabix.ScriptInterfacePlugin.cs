@@ -1,0 +1,166 @@
+using System;
+using System.Buffers;
+using System.Diagnostics;
+using System.IO;
+using System.Text;
+using System.Threading.Tasks;
+using Codabix.Threading;
+using Jurassic;
+using Jurassic.Library;
+
+internal sealed partial class FileSystemModule2: ObjectInstance
+{
+	[DebuggerBrowsable(DebuggerBrowsableState.Never)]
+	readonly ScriptRuntime engine;
+
+	[DebuggerBrowsable(DebuggerBrowsableState.Never)]
+	readonly StreamReaderHost streamReaderHost;
+
+	[DebuggerBrowsable(DebuggerBrowsableState.Never)]
+	readonly FileWriter fileWriter;
+
+	public FileSystemModule2(ScriptRuntime engine): base(engine.GetEngineObject().GetObjectPrototype())
+	{
+		this.engine = engine;
+
+		streamReaderHost = new StreamReaderHost(engine);
+		fileWriter = new FileWriter(engine);
+
+		engine.SetGlobalFunction(this, StringLookup.Get(2120453203), (Func<object, object[], object>)ScriptFunction1, 1, false, null);
+		engine.SetGlobalFunction(this, StringLookup.Get(2120453392), (Func<object, object[], object>)ScriptFunction2, 2, false, null);
+		engine.SetGlobalFunction(this, StringLookup.Get(2120453261), (Func<object, object[], object>)ScriptFunction3, 2, false, null);
+		engine.SetGlobalFunction(this, StringLookup.Get(2120453247), (Func<object, object[], object>)ScriptFunction4, 1, false, null);
+		engine.SetGlobalFunction(this, StringLookup.Get(2120453408), (Func<object, object[], object>)ScriptFunction5, 1, false, null);
+		engine.SetGlobalFunction(this, StringLookup.Get(2120453435), (Func<object, object[], object>)ScriptFunction6, 2, false, null);
+		engine.SetGlobalFunction(this, StringLookup.Get(2120453459), (Func<object, object[], object>)ScriptFunction7, 1, false, null);
+		engine.SetGlobalFunction(this, StringLookup.Get(2120453483), (Func<object, object[], object>)ScriptFunction8, 2, false, null);
+		engine.SetGlobalFunction(this, StringLookup.Get(2120453504), (Func<object, object[], object>)ScriptFunction9, 1, false, null);
+		engine.SetGlobalFunction(this, StringLookup.Get(2120453530), (Func<object, object[], object>)ScriptFunction10, 1, false, null);
+		engine.SetGlobalFunction(this, StringLookup.Get(2120453556), (Func<object, object[], object>)ScriptFunction11, 2, false, null);
+		engine.SetGlobalFunction(this, StringLookup.Get(2120453568), (Func<object, object[], object>)ScriptFunction12, 2, false, null);
+		engine.SetGlobalFunction(this, StringLookup.Get(2120453596), (Func<object, object[], object>)ScriptFunction13, 1, false, null);
+		engine.SetGlobalFunction(this, StringLookup.Get(2120453622), (Func<object, object[], object>)ScriptFunction14, 1, false, null);
+		engine.SetGlobalFunction(this, StringLookup.Get(2120450572), (Func<object, object[], object>)ScriptFunction15, 1, false, null);
+		engine.SetGlobalFunction(this, StringLookup.Get(2120450594), streamReaderHost);
+		engine.SetGlobalFunction(this, StringLookup.Get(2120450615), fileWriter);
+	}
+
+	[DebuggerBrowsable(DebuggerBrowsableState.Never)]
+	private static readonly UTF8Encoding EncodingNoBom = new(encoderShouldEmitUTF8Identifier: false, throwOnInvalidBytes: true);
+	[DebuggerBrowsable(DebuggerBrowsableState.Never)]
+	private static readonly UTF8Encoding EncodingWithBom = new(encoderShouldEmitUTF8Identifier: true, throwOnInvalidBytes: true);
+	[DebuggerBrowsable(DebuggerBrowsableState.Never)]
+	private static readonly Encoding DestinationEncoding = Encoding.GetEncoding(StringLookup.Get(2120450616));
+
+	private async Task<string> readAllTextAsync(Func<FileStream> openStream)
+	{
+		FileStream fileStream = await CodabixSimpleThreadPool.RunUserWorkItemAsync(openStream);
+		using MemoryStream memoryStream = new MemoryStream();
+		await using (fileStream)
+		{
+			byte[] array = ArrayPool<byte>.Shared.Rent(4096);
+			try
+			{
+				int num;
+				long num2 = 0L;
+				while ((num = await fileStream.ReadAsync(array)) > 0)
+				{
+					if ((num2 += num) > 500 * 1024 * 1024)
+						throw new ArgumentException(StringLookup.Get(2120453327) + StringLookup.Get(2120453372) + 500 + StringLookup.Get(2120457061) + StringLookup.Get(2120453389));
+					memoryStream.Write(array.AsSpan(0, num));
+				}
+			}
+			finally
+			{
+				ArrayPool<byte>.Shared.Return(array);
+			}
+		}
+
+		try
+		{
+			memoryStream.Position = 0L;
+			using StreamReader streamReader = new(memoryStream, EncodingWithBom, true, -1, true);
+			return streamReader.ReadToEnd();
+		}
+		catch (DecoderFallbackException _)
+		{
+		}
+
+		memoryStream.Position = 0L;
+		using StreamReader streamReader2 = new(memoryStream, DestinationEncoding, true, -1, true);
+		return streamReader2.ReadToEnd();
+	}
+
+	private async Task<Memory<byte>> readAllBytesAsync(Func<FileStream> openStream)
+	{
+		FileStream fileStream = await CodabixSimpleThreadPool.RunUserWorkItemAsync(openStream);
+		using MemoryStream memoryStream = new MemoryStream();
+		await using (fileStream)
+		{
+			byte[] array = ArrayPool<byte>.Shared.Rent(4096);
+			try
+			{
+				int num;
+				long num2 = 0L;
+				while ((num = await fileStream.ReadAsync(array)) > 0)
+				{
+					if ((num2 += num) > 500 * 1024 * 1024)
+						throw new ArgumentException(StringLookup.Get(2120453327) + StringLookup.Get(2120453372) + 500 + StringLookup.Get(2120457061) + StringLookup.Get(2120453389));
+					memoryStream.Write(array.AsSpan(0, num));
+				}
+			}
+			finally
+			{
+				ArrayPool<byte>.Shared.Return(array);
+			}
+		}
+
+		if (!memoryStream.TryGetBuffer(out ArraySegment<byte> buffer))
+			throw new InvalidOperationException();
+
+		return buffer.AsMemory();
+	}
+
+	private async Task<Undefined> writeBytesAsync(Func<FileStream> openStream, byte[] bytes)
+	{
+		await using FileStream stream = await CodabixSimpleThreadPool.RunUserWorkItemAsync(openStream);
+		await stream.WriteAsync(bytes);
+		return Undefined.Value;
+	}
+
+	private async Task<Undefined> writeAllTextAsync(Func<FileStream> openStream, bool writeBom, string content)
+	{
+		FileStream stream = await CodabixSimpleThreadPool.RunUserWorkItemAsync(openStream);
+		await using StreamWriter streamWriter = new StreamWriter(stream, writeBom ? EncodingWithBom : EncodingNoBom);
+		await streamWriter.WriteAsync(content);
+		return Undefined.Value;
+	}
+
+	private async Task<BoxedValue<StreamReaderHost.FileReaderContext>> openReaderAsync(Func<FileStream> openStream, StreamReaderHost.FileReaderContext handle, BoxedValue<StreamReaderHost.FileReaderContext> result)
+	{
+		FileStream fileStream = await CodabixSimpleThreadPool.RunUserWorkItemAsync(openStream);
+		StreamReader streamReader = new StreamReader(fileStream, Encoding.UTF8, true, -1, true);
+
+		lock (engine.GetEngineObject().GetSyncRoot())
+		{
+			handle.Add(fileStream);
+			handle.Add(streamReader);
+		}
+
+		return result;
+	}
+
+	private async Task<BoxedValue<FileWriter.FileWriterSession>> openWriterAsync(Func<FileStream> openStream, bool writeBom, FileWriter.FileWriterSession handle, BoxedValue<FileWriter.FileWriterSession> result)
+	{
+		FileStream fileStream = await CodabixSimpleThreadPool.RunUserWorkItemAsync(openStream);
+		StreamWriter streamWriter = new StreamWriter(fileStream, writeBom ? EncodingWithBom : EncodingNoBom);
+
+		lock (engine.GetEngineObject().GetSyncRoot())
+		{
+			handle.Add(fileStream);
+			handle.Add(streamWriter);
+		}
+
+		return result;
+	}
+}

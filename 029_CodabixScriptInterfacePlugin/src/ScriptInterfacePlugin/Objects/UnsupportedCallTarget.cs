@@ -1,0 +1,11 @@
+using Jurassic;
+using Jurassic.Library;
+using System.Runtime.CompilerServices;
+
+internal sealed class UnsupportedCallTarget : GenericNativeFunction<TypeMemberModule.TypeMemberHandle>
+{
+    protected override object CallLateBoundCore(object thisObject, params object[] argumentValues)
+    {
+        throw new JavaScriptException(Engine, ErrorType.TypeError, StringLookup.Get(2120454193));
+    }
+}

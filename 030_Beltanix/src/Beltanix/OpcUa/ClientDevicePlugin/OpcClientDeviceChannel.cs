@@ -1,0 +1,285 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Threading.Tasks;
+using Beltanix;
+using Beltanix.EntityModel;
+using Beltanix.EntityModel.Modules;
+using Beltanix.EntityModel.Modules.Device;
+using Beltanix.NodeConfiguration.ContextMenu;
+using Beltanix.OpcUa.ClientDevicePlugin;
+using Beltanix.Plugin;
+using Opc.UaFx;
+using Opc.UaFx.Client;
+
+#nullable enable
+
+internal sealed partial class OpcClientChannel
+    : BeltanixDeviceChannel,
+      IBeltanixBasicChannel<OpcClientDeviceChannelVariables, EntityTypeModuleVariable>
+{
+    private readonly StatusTracker StatusLog;
+
+    private readonly BeltanixContextMenuAction LOAD_ACTION;
+
+    private readonly BeltanixContextMenuAction LOAD_LISTED_ACTION;
+
+    private readonly BrowseCommand LOAD_COMMAND;
+
+    private IBeltanixNodeService? ChannelService
+        = null;
+
+    private volatile IBeltanixNode ChannelLoadNode
+        = null!;
+
+    private IBeltanixNode Node
+        = null!;
+
+    private volatile OpcUaNodeMonitor? ChannelWorker
+        = null;
+
+    private volatile BeltanixSimulationChannelWorker<OpcClientDeviceChannelVariables, EntityTypeModuleVariable, object>? ChannelSimulationWorker
+        = null;
+
+    private IBeltanixPluginLicenseVolumeResourceManager LicenseManager
+        = null!;
+
+    private bool IsLicenseAcquired
+        = false;
+
+    public OpcClientChannel(Guid guid)
+        : base(guid)
+    {
+        this.StatusLog = new StatusTracker((BeltanixEntityStatus)this.Status);
+
+        this.LOAD_ACTION = new DelegateContextMenuAction(
+            false,
+            ConsoleAsync
+        );
+
+        this.LOAD_LISTED_ACTION = new DelegateContextMenuAction(
+            true,
+            ConsoleAsync
+        );
+
+        this.LOAD_COMMAND = new BrowseCommand(this);
+
+        this.Variables.Binding.Bound += OnVariableBind;
+        this.Variables.Binding.Unbound += OnVariableUnbind;
+    }
+
+    public OpcUaNodeMonitor Worker
+    {
+        get
+        {
+            var self = this;
+
+            return self.ChannelWorker!;
+        }
+    }
+
+    [BeltanixEntityType(typeof(OpcClientChannelSettings))]
+    public override BeltanixModuleChannelSettings Settings
+    {
+        get
+        {
+            return base.Settings;
+        }
+    }
+
+    [BeltanixEntity(Order = 40)]
+    public OpcClientDeviceChannelVariables Variables
+    {
+        get
+        {
+            return GetValue<OpcClientDeviceChannelVariables?>(nameof(Variables), null)!;
+        }
+    }
+
+    [BeltanixEntity(Name = "Alarms + Events", Order = 50)]
+    public OpcClientDeviceChannelEvents? Events
+    {
+        get
+        {
+            return GetValue<OpcClientDeviceChannelEvents?>(nameof(Events), null);
+        }
+    }
+
+    public async Task Browse(string? nodeId, bool? browseChildren)
+    {
+        var worker = this.ChannelWorker;
+
+        if (worker == null)
+        {
+            throw new InvalidOperationException("The channel is not started.");
+        }
+
+        var service = this.Binding.Service;
+
+        if (service == null)
+        {
+            throw new InvalidOperationException();
+        }
+
+        IBeltanixNodeLock? idk_lock = null;
+
+        if (nodeId != null)
+        {
+            idk_lock = await service.LockReadAsync();
+        }
+
+        Task browseTask;
+
+        try
+        {
+            IBeltanixNode? node = null;
+
+            if (nodeId != null)
+            {
+                Guid guid;
+                long num;
+
+                if (Guid.TryParse(nodeId, out guid))
+                {
+                    node = this.ChannelLoadNode.FindNode(guid, BeltanixFindNodeOptions.Recursive);
+                }
+                else if (long.TryParse(nodeId, NumberStyles.Integer, CultureInfo.InvariantCulture, out num))
+                {
+                    node = this.ChannelLoadNode.FindNode(
+                        num,
+                        BeltanixFindNodeOptions.Recursive
+                    );
+                }
+                else
+                {
+                    node = this.ChannelLoadNode.FindNode(
+                        nodeId,
+                        BeltanixFindNodeOptions.Recursive
+                    );
+                }
+
+                if (node == null)
+                {
+                    throw new ArgumentException("Node with '" + nodeId + "' ID was not found! Please check the node existance or node ID");
+                }
+
+                if (node == this.ChannelLoadNode)
+                {
+                    node = null;
+                }
+            }
+
+            browseTask = worker.BrowseAsync(
+                node,
+                browseChildren.HasValue ? browseChildren.GetValueOrDefault() : true
+            );
+        }
+        finally
+        {
+            idk_lock?.Dispose();
+        }
+
+        await browseTask;
+    }
+
+    protected override bool StartCore()
+    {
+        if (!base.StartCore())
+        {
+            return false;
+        }
+
+        var service = this.Binding.Service;
+
+        if (service == null)
+        {
+            return false;
+        }
+
+        using (service.LockWrite())
+        {
+            this.OnVariableUnbind();
+        }
+
+        this.StatusLog.SetStatus("CONNECTING", 0);
+
+        this.LicenseManager = OpcClientPlugin.GetInstance().GetLicenseVolumeResourceManager();
+
+        var (acquired, available) = this.LicenseManager.TryAcquireVolumeResource(1L);
+
+        // if volume is acquired
+        this.IsLicenseAcquired = (acquired > 0L);
+
+        // get settings
+        bool isSimulation;
+
+        using (this.Binding.Service!.LockWrite())
+        {
+            this.Settings.Load();
+
+            isSimulation = ((OpcClientChannelSettings)(object)this.Settings).IsSimulation;
+        }
+
+        if (isSimulation)
+        {
+            this.ChannelSimulationWorker = new BeltanixSimulationChannelWorker<OpcClientDeviceChannelVariables, EntityTypeModuleVariable, object>(
+                this,
+                this.IsLicenseAcquired ? null : (long?)available
+            );
+
+            this.ChannelSimulationWorker.Start();
+        }
+        else
+        {
+            this.ChannelWorker = new OpcUaNodeMonitor(
+                this.StatusLog,
+                this,
+                this.IsLicenseAcquired ? null : (long?)available
+            );
+
+            this.ChannelWorker.Start();
+        }
+
+        return true;
+    }
+
+    protected override void PrepareStopCore()
+    {
+        this.ChannelWorker?.PrepareStop();
+
+        this.ChannelSimulationWorker?.PrepareStop();
+
+        base.PrepareStopCore();
+    }
+
+    protected override bool StopCore()
+    {
+        var self = this;
+
+        if (self.ChannelWorker != null)
+        {
+            self.ChannelWorker.Stop();
+        }
+
+        self.ChannelWorker = null;
+
+        if (self.ChannelSimulationWorker != null)
+        {
+            self.ChannelSimulationWorker.Stop();
+        }
+
+        self.ChannelSimulationWorker = null;
+
+        if (this.IsLicenseAcquired)
+        {
+            this.LicenseManager.ReleaseVolumeResource(1L);
+        }
+
+        this.StatusLog.SetStatus("STOPPED", 100);
+
+        base.StopCore();
+
+        return true;
+    }
+}

@@ -1,0 +1,5 @@
+#nullable enable
+
+internal static class ClientConfigurations
+{
+}

@@ -1,0 +1,10 @@
+namespace Codabix.OpcUa.ClientDevicePlugin;
+
+enum OpcClientDeviceChannelClassicOrganization
+{
+    Query,
+
+    Flat,
+
+    Hierarchical
+}

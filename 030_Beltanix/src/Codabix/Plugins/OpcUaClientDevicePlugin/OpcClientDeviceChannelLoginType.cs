@@ -1,0 +1,10 @@
+namespace Codabix.OpcUa.ClientDevicePlugin;
+
+enum OpcClientDeviceChannelLoginType
+{
+    Anonymous,
+
+    UserPassword,
+
+    Certificate
+}

@@ -1,0 +1,8 @@
+namespace Codabix.OpcUa.ClientDevicePlugin;
+
+enum OpcClientDeviceChannelSubscriptionType
+{
+    OpcSubscription,
+
+    Polling
+}

@@ -1,0 +1,11 @@
+namespace Codabix.WebServiceClientDevicePlugin
+{
+    enum ChannelMode
+    {
+        [CodabixTypeValue(Name = "SOAP", DisplayName = "SOAP")]
+        Soap = 0,
+
+        [CodabixTypeValue(Name = "REST", DisplayName = "REST")]
+        Rest = 1
+    }
+}

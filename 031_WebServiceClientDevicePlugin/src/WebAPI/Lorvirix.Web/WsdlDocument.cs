@@ -1,0 +1,254 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Xml.Linq;
+
+namespace Lorvirix.Web
+{
+    public class WsdlDocument
+    {
+        public static readonly XNamespace Namespace = "http://schemas.xmlsoap.org/wsdl/";
+
+        public static readonly XNamespace SchemaNamespace = "http://www.w3.org/2001/XMLSchema";
+
+        public static readonly XNamespace SoapNamespace = "http://schemas.xmlsoap.org/wsdl/soap/";
+
+        public static readonly XNamespace Soap12Namespace = "http://schemas.xmlsoap.org/wsdl/soap12/";
+
+        [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+        private readonly XDocument document;
+
+        [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+        private readonly List<WsdlTypes> types;
+
+        [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+        private readonly List<WsdlMessage> messages;
+
+        [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+        private readonly List<WsdlPortType> portTypes;
+
+        [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+        private readonly List<WsdlBinding> bindings;
+
+        [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+        private readonly List<WsdlService> services;
+
+        [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+        private readonly XNamespace defaultNamespace;
+
+        public XNamespace DefaultNamespace => defaultNamespace;
+
+        public WsdlDocument(XDocument document)
+        {
+            this.document = document;
+            defaultNamespace = document.Root.GetDefaultNamespace();
+            types = new List<WsdlTypes>();
+            messages = new List<WsdlMessage>();
+            portTypes = new List<WsdlPortType>();
+            bindings = new List<WsdlBinding>();
+            services = new List<WsdlService>();
+            XElement root = document.Root;
+            foreach (XElement item in root.Elements(WsdlElementNames.ServiceName))
+            {
+                types.Add(new WsdlTypes(this, item));
+            }
+            foreach (XElement item2 in root.Elements(WsdlElementNames.PortTypeName))
+            {
+                messages.Add(new WsdlMessage(this, item2));
+            }
+            foreach (XElement item3 in root.Elements(WsdlElementNames.MessageName))
+            {
+                portTypes.Add(new WsdlPortType(this, item3));
+            }
+            foreach (XElement item4 in root.Elements(WsdlElementNames.FaultName))
+            {
+                bindings.Add(new WsdlBinding(this, item4));
+            }
+            foreach (XElement item5 in root.Elements(WsdlElementNames.PartName))
+            {
+                services.Add(new WsdlService(this, item5));
+            }
+        }
+
+        public static WsdlDocument Load(string uri)
+        {
+            XDocument xDocument = XDocument.Load(uri);
+            if (xDocument == null)
+            {
+                throw new ArgumentException("Invalid WSDL document.");
+            }
+            return new WsdlDocument(xDocument);
+        }
+
+        public static WsdlDocument Parse(string text)
+        {
+            return new WsdlDocument(XDocument.Parse(text));
+        }
+
+        public IEnumerable<WsdlTypes> Types()
+        {
+            return types.AsReadOnly();
+        }
+
+        public IEnumerable<WsdlTypes> Types(string targetNamespace)
+        {
+            foreach (WsdlTypes type in types)
+            {
+                foreach (WsdlTypesSchema schema in type.Schemes)
+                {
+                    if (schema.TargetNamespace.Equals(targetNamespace, StringComparison.OrdinalIgnoreCase))
+                    {
+                        yield return type;
+                        break;
+                    }
+                }
+            }
+        }
+
+        public IEnumerable<WsdlElement> Elements()
+        {
+            foreach (WsdlTypes type in types)
+            {
+                foreach (WsdlTypesSchema schema in type.Schemes)
+                {
+                    foreach (WsdlElement element in schema.Elements)
+                    {
+                        yield return element;
+                    }
+                }
+            }
+        }
+
+        public WsdlElement Element(XName name)
+        {
+            string localName = name.LocalName;
+            foreach (WsdlElement element in Elements())
+            {
+                if ((XName)localName == element.Name)
+                {
+                    return element;
+                }
+            }
+            return null;
+        }
+
+        public IEnumerable<WsdlComplexType> ComplexTypes()
+        {
+            foreach (WsdlTypes type in types)
+            {
+                foreach (WsdlTypesSchema schema in type.Schemes)
+                {
+                    foreach (WsdlComplexType complexType in schema.ComplexTypes)
+                    {
+                        yield return complexType;
+                    }
+                }
+            }
+        }
+
+        public WsdlComplexType ComplexType(XName name)
+        {
+            string localName = name.LocalName;
+            foreach (WsdlComplexType complexType in ComplexTypes())
+            {
+                if (localName == complexType.Name)
+                {
+                    return complexType;
+                }
+            }
+            return null;
+        }
+
+        public IEnumerable<WsdlMessage> Messages()
+        {
+            return messages.AsReadOnly();
+        }
+
+        public WsdlMessage Message(XName name)
+        {
+            string localName = name.LocalName;
+            foreach (WsdlMessage message in messages)
+            {
+                XName name2 = message.Name;
+                if (name2 == name || name2.LocalName.Equals(localName, StringComparison.Ordinal))
+                {
+                    return message;
+                }
+            }
+            return null;
+        }
+
+        public IEnumerable<WsdlPortType> PortTypes()
+        {
+            return portTypes.AsReadOnly();
+        }
+
+        public WsdlPortType PortType(XName name)
+        {
+            string localName = name.LocalName;
+            foreach (WsdlPortType portType in portTypes)
+            {
+                XName name2 = portType.Name;
+                if (name2 == name || name2.LocalName.Equals(localName, StringComparison.Ordinal))
+                {
+                    return portType;
+                }
+            }
+            return null;
+        }
+
+        public IEnumerable<WsdlBinding> Bindings()
+        {
+            return bindings.AsReadOnly();
+        }
+
+        public WsdlBinding Binding(XName name)
+        {
+            string localName = name.LocalName;
+            foreach (WsdlBinding binding in bindings)
+            {
+                XName name2 = binding.Name;
+                if (name2 == name || name2.LocalName.Equals(localName, StringComparison.Ordinal))
+                {
+                    return binding;
+                }
+            }
+            return null;
+        }
+
+        public IEnumerable<WsdlService> Services()
+        {
+            return services.AsReadOnly();
+        }
+
+        public WsdlService Service(string name)
+        {
+            foreach (WsdlService service in services)
+            {
+                if (service.Name.Equals(name, StringComparison.Ordinal))
+                {
+                    return service;
+                }
+            }
+            return null;
+        }
+
+        internal XName ResolveQualifiedName(string name)
+        {
+            XNamespace defaultNamespace = this.defaultNamespace;
+            int num = name.IndexOf(':');
+            if (num != -1)
+            {
+                string prefix = name.Substring(0, num);
+                defaultNamespace = LookupNamespacePrefix(prefix) ?? defaultNamespace;
+                name = name.Substring(num + 1);
+            }
+            return defaultNamespace.GetName(name);
+        }
+
+        internal XNamespace LookupNamespacePrefix(string prefix)
+        {
+            return document.Root.GetNamespaceOfPrefix(prefix);
+        }
+    }
+}

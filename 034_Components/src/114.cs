@@ -1,0 +1,8 @@
+internal interface ICursor
+{
+    bool IsActive();
+
+    object GetCurrent();
+
+    void Refresh();
+}

@@ -1,0 +1,5 @@
+internal abstract class Record
+{
+    public abstract string GetName();
+
+}

@@ -1,0 +1,8 @@
+internal sealed class Handler : OutcomeSource<BindingDescriptor>
+{
+    string text; 
+    sealed class Entry
+    {
+        public string Label;
+    }
+}

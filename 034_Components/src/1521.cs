@@ -1,0 +1,8 @@
+internal sealed class ChildListing : OutcomeSource<ReadOnlyItemList>
+{
+    DeviceConfig config;
+    sealed class Entry
+    {
+        public string label;
+    }
+}

@@ -1,0 +1,5 @@
+internal interface ISequence<T0> : ISourceProvider
+{
+    ICursor<T0> GetEnumerator();
+
+}

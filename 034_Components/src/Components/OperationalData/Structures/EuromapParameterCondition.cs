@@ -1,0 +1,7 @@
+using System.Diagnostics;
+
+internal sealed class SharedDefault : EmptyBase
+{
+    [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+    public static readonly SharedDefault Instance = new SharedDefault();
+}

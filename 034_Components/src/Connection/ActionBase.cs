@@ -1,0 +1,15 @@
+using Lorvirix;
+
+internal abstract class ActionBase
+{
+    private readonly string m_name;
+
+    public abstract string Evaluate(EvaluationContext context);
+
+    protected ActionBase(string name)
+    {
+        Guard.DenyNullOrEmpty(name, nameof(name));
+
+        this.m_name = name;
+    }
+}

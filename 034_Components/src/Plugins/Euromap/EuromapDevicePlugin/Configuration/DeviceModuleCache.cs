@@ -1,0 +1,16 @@
+#nullable enable
+using System;
+using Lorvirix;
+
+internal sealed class DailyTimeSpan : RangeBase
+{
+    private readonly TimeSpan _maximumEntryTime;
+
+    public DailyTimeSpan(TimeSpan maximumEntryTime)
+    {
+        Guard.DenyNull(maximumEntryTime, nameof(maximumEntryTime), allowEmpty: false);
+        Guard.DenyOutOfRange(maximumEntryTime, nameof(maximumEntryTime), TimeSpan.Zero, new TimeSpan(1, 0, 0, 0) - TimeSpan.FromTicks(1));
+
+        _maximumEntryTime = maximumEntryTime;
+    }
+}

@@ -1,0 +1,20 @@
+using Hellang.Middleware.ProblemDetails;
+using Microsoft.AspNetCore.Http;
+
+namespace Beltanix.RestInterfacePlugin
+{
+    internal class FormatProblemDetails : Microsoft.AspNetCore.Mvc.ProblemDetails
+    {
+        string error;
+
+        public FormatProblemDetails(System.FormatException ex)
+        {
+            Error = "InvalidRequestFormat";
+            Title = "Input request is invalid.";
+            Detail = ex.Message;
+            Status = 406;
+        }
+
+        public string Error { get => error; set => error = value; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace Codabix.Rfc1006DevicePlugin
+{
+    internal enum Rfc1006DeviceChannelMode
+    {
+        Client,
+        Server
+    }
+}
