@@ -6,23 +6,23 @@ using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Runtime.ExceptionServices;
 using System.Threading.Tasks;
-using Beltanix.EntityModel.Schema;
+using Codabix.EntityModel.Schema;
 
-using SchemaCollection = System.Collections.ObjectModel.Collection<Beltanix.EntityModel.Schema.IBeltanixEntityParameterSchema>;
-using ParameterCollection = Beltanix.EntityModel.BeltanixEntityParameterCollection;
+using SchemaCollection = System.Collections.ObjectModel.Collection<Codabix.EntityModel.Schema.ICodabixEntityParameterSchema>;
+using ParameterCollection = Codabix.EntityModel.CodabixEntityParameterCollection;
 
-namespace Beltanix.EntityModel {
-    public partial class BeltanixEntityMethodMember : BeltanixEntityMember, IBeltanixEntityMethodMember {
+namespace Codabix.EntityModel {
+    public partial class CodabixEntityMethodMember : CodabixEntityMember, ICodabixEntityMethodMember {
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
         private ExecuteAsyncDelegate callback;
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
         private bool disposed;
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        private BeltanixEntityParameterCollection parameters;
+        private CodabixEntityParameterCollection parameters;
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        private IBeltanixEntityMethodMemberSchema methodSchema;
+        private ICodabixEntityMethodMemberSchema methodSchema;
 
-        protected internal BeltanixEntityMethodMember(IBeltanixEntityMethodMemberSchema schema, Guid identifier)
+        protected internal CodabixEntityMethodMember(ICodabixEntityMethodMemberSchema schema, Guid identifier)
             : base(schema, identifier) {
             InitializeParameters();
         }
@@ -32,12 +32,12 @@ namespace Beltanix.EntityModel {
             set { callback = value; }
         }
 
-        public virtual IEnumerable<IBeltanixEntityObject> Children {
+        public virtual IEnumerable<ICodabixEntityObject> Children {
             get {
                 return (from t in parameters.Select(
                         parameter => new {
                                Parameter = parameter,
-                               ObjectParameter = parameter as IBeltanixEntityObjectParameter
+                               ObjectParameter = parameter as ICodabixEntityObjectParameter
                            }
                     ) where t.ObjectParameter != null
                     select new {
@@ -49,27 +49,27 @@ namespace Beltanix.EntityModel {
             }
         }
 
-        public BeltanixEntityParameterCollection Parameters {
+        public CodabixEntityParameterCollection Parameters {
             get { return parameters; }
         }
 
-        IBeltanixEntityMemberSchema IBeltanixEntityMember.Schema {
+        ICodabixEntityMemberSchema ICodabixEntityMember.Schema {
             get { return methodSchema; }
         }
 
-        public IBeltanixEntityMethodMemberSchema Schema {
+        public ICodabixEntityMethodMemberSchema Schema {
             get { return methodSchema; }
         }
 
-        public override BeltanixEntityState State {
+        public override CodabixEntityState State {
             get {
                 var value = base.State;
-                if (value == BeltanixEntityState.InSync) {
+                if (value == CodabixEntityState.InSync) {
                     var count = parameters.Count;
                     for (var i = 0; i < count; i++) {
                         var item = parameters[i];
-                        if (GetState(item) != BeltanixEntityState.InSync) {
-                            value = BeltanixEntityState.Modified;
+                        if (GetState(item) != CodabixEntityState.InSync) {
+                            value = CodabixEntityState.Modified;
                             break;
                         }
                     }
@@ -93,9 +93,9 @@ namespace Beltanix.EntityModel {
         }
 
         private static Argument[] BuildArguments(ParameterInfo[] parameters,
-            IBeltanixEntityParameter[] entityParameters,
-            IReadOnlyList<BeltanixNodeArgument> inputs,
-            IReadOnlyList<BeltanixNodeArgument> outputs,
+            ICodabixEntityParameter[] entityParameters,
+            IReadOnlyList<CodabixNodeArgument> inputs,
+            IReadOnlyList<CodabixNodeArgument> outputs,
             out Argument contextArgument
         ) {
             contextArgument = null;
@@ -119,7 +119,7 @@ namespace Beltanix.EntityModel {
                     }
                 }
 
-                foreach (var param in direction == BeltanixNodeArgumentDirection.Input? inputs: outputs) {
+                foreach (var param in direction == CodabixNodeArgumentDirection.Input? inputs: outputs) {
                     if (param.Name != name) continue;
                     argument.NodeArgument(param);
                     break;
@@ -134,14 +134,14 @@ namespace Beltanix.EntityModel {
             GC.SuppressFinalize(this);
         }
 
-        public async Task ExecuteAsync(BeltanixNodeCommandContext context) {
+        public async Task ExecuteAsync(CodabixNodeCommandContext context) {
             var d = this.callback;
             if (d != null) {
                 await d(context);
                 return;
             }
 
-            var schema = methodSchema as BeltanixEntityMethodTypeMemberSchema;
+            var schema = methodSchema as CodabixEntityMethodTypeMemberSchema;
             if (schema == null)
                 return;
 
@@ -165,7 +165,7 @@ namespace Beltanix.EntityModel {
                 if (!parameter.IsContext()) {
                     if (parameter.IsOutput()) {
                         var value = Activator.CreateInstance(parameter.Parameter().ParameterType);
-                        var methodParameter = (IBeltanixEntityMethodOutputParameterValue)value;
+                        var methodParameter = (ICodabixEntityMethodOutputParameterValue)value;
                         methodParameter.Value = parameter.Value();
                         p.Add(methodParameter);
                     } else {
@@ -196,7 +196,7 @@ namespace Beltanix.EntityModel {
                 }
 
                 if (parameter.IsOutputArgument()) {
-                    var methodParameter = p[index] as IBeltanixEntityMethodOutputParameterValue;
+                    var methodParameter = p[index] as ICodabixEntityMethodOutputParameterValue;
                     if (methodParameter != null)
                         parameter.Value(methodParameter.Value);
                     else
@@ -209,11 +209,11 @@ namespace Beltanix.EntityModel {
             context.Handled = true;
         }
 
-        public IBeltanixEntityParameter GetParameter([CallerMemberName] string name = "") {
+        public ICodabixEntityParameter GetParameter([CallerMemberName] string name = "") {
             return parameters.Contains(name) ? this.parameters[name] : null;
         }
 
-        public IBeltanixEntityParameter[] GetParameters() {
+        public ICodabixEntityParameter[] GetParameters() {
             return parameters.ToArray();
         }
 
@@ -225,16 +225,16 @@ namespace Beltanix.EntityModel {
                 parameters[i].BeginInit();
         }
 
-        protected override BeltanixEntityBinding CreateBinding() {
+        protected override CodabixEntityBinding CreateBinding() {
             return new InternalBinding(this);
         }
 
-        protected IBeltanixEntityObject? CreateChild(string parameterName) {
-            var parameter = GetParameter(parameterName) as IBeltanixEntityObjectParameter;
+        protected ICodabixEntityObject? CreateChild(string parameterName) {
+            var parameter = GetParameter(parameterName) as ICodabixEntityObjectParameter;
             return parameter != null? CreateChild(parameter): null;
         }
 
-        protected virtual IBeltanixEntityObject? CreateChild(IBeltanixEntityObjectParameter parameter) {
+        protected virtual ICodabixEntityObject? CreateChild(ICodabixEntityObjectParameter parameter) {
             if (parameter == null)
                 return null;
 
@@ -242,7 +242,7 @@ namespace Beltanix.EntityModel {
             if (schema == null)
                 return null;
 
-            return schema.Schema?.CreateEntity() as IBeltanixEntityObject;
+            return schema.Schema?.CreateEntity() as ICodabixEntityObject;
         }
 
         protected override void DeleteCore() {
@@ -255,7 +255,7 @@ namespace Beltanix.EntityModel {
             if (disposing) {
                 var count = parameters.Count;
                 for (var i = 0; i < count; i++) {
-                    var parameter = parameters[i] as BeltanixEntityObjectParameter;
+                    var parameter = parameters[i] as CodabixEntityObjectParameter;
                     if (parameter != null)
                         parameter.Instance?.Dispose();
                 }
@@ -272,14 +272,14 @@ namespace Beltanix.EntityModel {
             base.EndInitCore();
         }
 
-        protected virtual BeltanixEntityState GetState(IBeltanixEntityParameter parameter) {
+        protected virtual CodabixEntityState GetState(ICodabixEntityParameter parameter) {
             var item = parameter;
             return item.State;
         }
 
-        protected override void LoadCore(BeltanixEntityLoadSettings settings) {
+        protected override void LoadCore(CodabixEntityLoadSettings settings) {
             if (Binding.Node.IsDetached == false) {
-                var recursive = settings.IsEnabled(BeltanixEntityLoadOptions.Recursive);
+                var recursive = settings.IsEnabled(CodabixEntityLoadOptions.Recursive);
                 var originalSettings = settings.Original ?? settings;
                 var loadSettings = originalSettings;
 
@@ -297,17 +297,17 @@ namespace Beltanix.EntityModel {
             base.LoadCore(settings);
         }
 
-        protected virtual void LoadCore(BeltanixEntityLoadSettings settings, IBeltanixEntityParameter parameter) {
-            ((IBeltanixEntity)parameter).Load(settings);
+        protected virtual void LoadCore(CodabixEntityLoadSettings settings, ICodabixEntityParameter parameter) {
+            ((ICodabixEntity)parameter).Load(settings);
         }
 
-        protected override void SaveCore(BeltanixEntitySaveSettings settings) {
+        protected override void SaveCore(CodabixEntitySaveSettings settings) {
             if (Binding.Node.IsDetached == false) {
-                var recursive = settings.IsEnabled(BeltanixEntitySaveOptions.Recursive);
+                var recursive = settings.IsEnabled(CodabixEntitySaveOptions.Recursive);
                 var originalSettings = settings.Original ?? settings;
-                var saveSettings = new BeltanixEntitySaveSettings(originalSettings);
-                saveSettings.Options &= ~BeltanixEntitySaveOptions.External;
-                saveSettings.Options &= ~BeltanixEntitySaveOptions.Recursive;
+                var saveSettings = new CodabixEntitySaveSettings(originalSettings);
+                saveSettings.Options &= ~CodabixEntitySaveOptions.External;
+                saveSettings.Options &= ~CodabixEntitySaveOptions.Recursive;
 
                 var count = parameters.Count;
                 for (var i = 0; i < count; i++) {
@@ -323,18 +323,18 @@ namespace Beltanix.EntityModel {
             base.SaveCore(settings);
         }
 
-        protected virtual void SaveCore(BeltanixEntitySaveSettings settings, IBeltanixEntityParameter parameter) {
-            ((IBeltanixEntity)parameter).Save(settings);
+        protected virtual void SaveCore(CodabixEntitySaveSettings settings, ICodabixEntityParameter parameter) {
+            ((ICodabixEntity)parameter).Save(settings);
         }
 
         private void InitializeParameters() {
-            methodSchema = (IBeltanixEntityMethodMemberSchema)base.Schema;
-            parameters = new BeltanixEntityParameterCollection(this);
+            methodSchema = (ICodabixEntityMethodMemberSchema)base.Schema;
+            parameters = new CodabixEntityParameterCollection(this);
             var items = methodSchema.GetParameters();
             foreach (var item in items) {
                 var name = item.Name;
                 if (!parameters.Contains(name)) {
-                    var parameter = item.CreateEntity() as IBeltanixEntityParameter;
+                    var parameter = item.CreateEntity() as ICodabixEntityParameter;
                     if (parameter != null) {
                         parameter.BeginInit();
                         parameter.Method = this;
@@ -344,36 +344,36 @@ namespace Beltanix.EntityModel {
             }
         }
 
-        public delegate Task ExecuteAsyncDelegate(BeltanixNodeCommandContext context);
+        public delegate Task ExecuteAsyncDelegate(CodabixNodeCommandContext context);
 
-        private sealed class InternalBinding : BeltanixEntityBinding, IBeltanixNodeAsyncCommand {
-            public InternalBinding(BeltanixEntityMethodMember entity)
+        private sealed class InternalBinding : CodabixEntityBinding, ICodabixNodeAsyncCommand {
+            public InternalBinding(CodabixEntityMethodMember entity)
                 : base(entity) {
             }
 
             protected override void OnBound(EventArgs e) {
-                if (this.TryGetEntity<IBeltanixEntityMethodMember>(out var entity)) {
+                if (this.TryGetEntity<ICodabixEntityMethodMember>(out var entity)) {
                     var service = Service;
                     var node = Node;
 
-                    var inputFolder = node.FindNode("Inputs", BeltanixFindNodeOptions.FollowVirtualLinks);
-                    var outputFolder = node.FindNode("Outputs", BeltanixFindNodeOptions.FollowVirtualLinks);
+                    var inputFolder = node.FindNode("Inputs", CodabixFindNodeOptions.FollowVirtualLinks);
+                    var outputFolder = node.FindNode("Outputs", CodabixFindNodeOptions.FollowVirtualLinks);
                     var parameters = entity.Parameters;
                     var count = parameters.Count;
                     for (var i = 0; i < count; i++) {
                         var parameter = parameters[i];
                         var direction = parameter.Schema.Direction;
-                        if (parameter is IBeltanixEntityObjectParameter && BeltanixNodeTypeExtensions.IsFolderNode(node.Type) == false)
+                        if (parameter is ICodabixEntityObjectParameter && CodabixNodeTypeExtensions.IsFolderNode(node.Type) == false)
                             continue;
                         
-                        var query = BeltanixNodeQueryIdentifier.Of(parameter);
+                        var query = CodabixNodeQueryIdentifier.Of(parameter);
 
-                        IBeltanixNode? folderNode = null;
-                        if (direction == BeltanixNodeArgumentDirection.Input)
-                            folderNode = inputFolder?.FindNode(query, BeltanixFindNodeOptions.FollowVirtualLinks);
+                        ICodabixNode? folderNode = null;
+                        if (direction == CodabixNodeArgumentDirection.Input)
+                            folderNode = inputFolder?.FindNode(query, CodabixFindNodeOptions.FollowVirtualLinks);
                         else
-                        if (direction == BeltanixNodeArgumentDirection.Output)
-                            folderNode = outputFolder?.FindNode(query, BeltanixFindNodeOptions.FollowVirtualLinks);
+                        if (direction == CodabixNodeArgumentDirection.Output)
+                            folderNode = outputFolder?.FindNode(query, CodabixFindNodeOptions.FollowVirtualLinks);
 
                         if (folderNode != null)
                             parameter.Binding.Bind(service, folderNode);
@@ -392,7 +392,7 @@ namespace Beltanix.EntityModel {
                     return;
                 }
 
-                if (this.TryGetEntity<IBeltanixEntityMethodMember>(out var entity)) {
+                if (this.TryGetEntity<ICodabixEntityMethodMember>(out var entity)) {
                     var parameters = entity.Parameters;
                     var count = parameters.Count;
                     for (var i = 0; i < count; i++) {
@@ -410,7 +410,7 @@ namespace Beltanix.EntityModel {
                     return;
                 }
 
-                if (this.TryGetEntity<IBeltanixEntityMethodMember>(out var entity)) {
+                if (this.TryGetEntity<ICodabixEntityMethodMember>(out var entity)) {
                     var parameters = entity.Parameters;
                     var count = parameters.Count;
                     for (var i = 0; i < count; i++) {
@@ -426,7 +426,7 @@ namespace Beltanix.EntityModel {
                 if (IsEnabled)
                     Node?.UnregisterCommand(this);
 
-                if (this.TryGetEntity<IBeltanixEntityMethodMember>(out var entity)) {
+                if (this.TryGetEntity<ICodabixEntityMethodMember>(out var entity)) {
                     var parameters = entity.Parameters;
                     var count = parameters.Count;
                     for (var i = 0; i < count; i++) {
@@ -438,16 +438,20 @@ namespace Beltanix.EntityModel {
                 base.OnUnbound(e);
             }
 
-            async Task IBeltanixNodeAsyncCommand.ExecuteAsync(BeltanixNodeCommandContext context) {
-                if (this.TryGetEntity<IBeltanixEntityMethodMember>(out var target))
+            async Task ICodabixNodeAsyncCommand.ExecuteAsync(CodabixNodeCommandContext context) {
+                if (this.TryGetEntity<ICodabixEntityMethodMember>(out var target))
                     await target.ExecuteAsync(context);
+            }
+
+            void ICodabixNodeCommand.Execute(CodabixNodeCommandContext context) {
+                ((ICodabixNodeAsyncCommand)this).ExecuteAsync(context).GetAwaiter().GetResult();
             }
         }
 
         private sealed partial class Argument {
             private readonly ParameterInfo parameter;
-            private BeltanixNodeArgument argument;
-            private IBeltanixEntityParameter entityParameter;
+            private CodabixNodeArgument argument;
+            private ICodabixEntityParameter entityParameter;
 
             public Argument(ParameterInfo parameter) {
                 this.parameter = parameter;

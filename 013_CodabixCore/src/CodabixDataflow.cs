@@ -4,13 +4,13 @@ using System.Threading.Tasks;
 
 namespace Codabix.ComponentModel.Dataflow;
 
-public static class CodabixDataflow
+public static partial class CodabixDataflow
 {
 	private sealed class StartupTaskSource<T, TDataflow> where TDataflow : CodabixDataflow<T>
 	{
 		internal CodabixDataflow<T>.Sink<TDataflow>[] sinks;
 
-		internal TDataflow dataflow;
+		internal CodabixDataContext dataflow;
 
 		internal IEnumerable<Task> GetStartupTasks(CancellationToken cancellationToken)
 		{

@@ -4,7 +4,7 @@ using System.Diagnostics;
 
 namespace Codabix;
 
-public struct CodabixNodeLockAccessLevelContext : IDisposable
+public struct CodabixNodeLockAccessLevelContext : ICodabixNodeLockAccessLevelContext
 {
 	[DebuggerBrowsable(DebuggerBrowsableState.Never)]
 	private readonly Stack<CodabixNodeLockAccessLevel> stack;

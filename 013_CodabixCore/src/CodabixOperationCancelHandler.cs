@@ -2,6 +2,7 @@ using System;
 using System.Threading.Tasks;
 using System.Threading;
 using System.Diagnostics;
+using System.Runtime.ExceptionServices;
 
 namespace Codabix.Threading.Utils
 {

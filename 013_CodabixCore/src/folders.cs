@@ -511,8 +511,8 @@ namespace Codabix
                 underlyingTypeCode: CodabixTypeCode.Blob
             );
 
-            CodabixType.RegisterType(Password);
-            CodabixType.RegisterType(PasswordBlob);
+            CodabixType.AddLegacyUser(Password);
+            CodabixType.AddLegacyUser(PasswordBlob);
         }
         #endregion
 

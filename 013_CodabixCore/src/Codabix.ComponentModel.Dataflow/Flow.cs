@@ -5,14 +5,14 @@ using System.Threading.Tasks;
 namespace Codabix.ComponentModel.Dataflow;
 
 #region Infrastructure
-public static class CodabixDataflow {
+public static partial class CodabixDataflow {
     #region Virtual Machine
 
     //
     // Summary:
     //      Yields the flow of every sink bound to the target, then the startup of
     //      the target's driver if it has one.
-    private static IEnumerable<Task> FlowAsync<T, TSink>(CodabixDataflow<T>.Sink<TSink>[] Sinks, TSink Target, CancellationToken token) where TSink : CodabixDataflow<T> {
+    private static IEnumerable<Task> FlowAsync<T, TSink>(CodabixDataflow<T>.Sink<TSink>[] Sinks, CodabixDataContext Target, CancellationToken token) where TSink : CodabixDataflow<T> {
         foreach (var Sink in Sinks) {
             yield return Sink.Use(Target).FlowAsync(token);
         }

@@ -8,6 +8,7 @@ using System.IO;
 using System.Linq;
 using Newtonsoft.Json.Linq;
 using Lorvirix;
+using Codabix.Extensions;
 
 #endregion
 

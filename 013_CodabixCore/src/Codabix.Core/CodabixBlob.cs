@@ -8,6 +8,10 @@ namespace Codabix
 
     public sealed class CodabixBlob : CodabixArrayBase<byte>
     {
+        public CodabixBlob(byte[] value) : this(value, null, null)
+        {
+        }
+
         public CodabixBlob(byte[] value, string mediaType, string fileName) : base(value)
         {
             this.mediaType = mediaType;

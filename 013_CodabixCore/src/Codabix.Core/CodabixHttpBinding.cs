@@ -154,6 +154,14 @@ namespace Codabix
             }
         }
 
+        internal static void EnsureHost(string hostname)
+        {
+            if (!IPAddress.TryParse(hostname, out _))
+            {
+                CodabixHttpBinding.ValidateHostname(hostname);
+            }
+        }
+
         internal static void ValidateHostname(string hostname)
         {
             var invalidHostnameChars = @"@/°^!\""§$%&/()=?+*~#',;.:_¡<>";

@@ -7,4 +7,9 @@ public enum CodabixHttpHstsSetting
     YesWithIncludeSubdomains = 2,
     YesWithIncludeSubdomainsAndPreload = 3,
     YesDisableHsts = 4,
+    MaximumAgeTwoYearsAndIncludeSubdomainsAndPreloading = 5,
+    None = No,
+    MaximumAgeSevenDays = Yes,
+    MaximumAgeSevenDaysAndIncludeSubdomains = YesWithIncludeSubdomains,
+    MaximumAgeSevenDaysAndIncludeSubdomainsAndPreloading = YesWithIncludeSubdomainsAndPreload,
 }

@@ -4,4 +4,6 @@ public enum CodabixNodeArgumentDirection
 {
     Input = 0,
     Output = 1,
+    In = Input,
+    Out = Output,
 }

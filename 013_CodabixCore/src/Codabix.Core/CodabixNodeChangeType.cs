@@ -7,4 +7,7 @@ public enum CodabixNodeChangeType
     PropertyChanged = 2,
     ValueChanged = 3,
     ChildrenChanged = 4,
+    New = Created,
+    Removed = Deleted,
+    Changed = PropertyChanged,
 }

@@ -7,4 +7,11 @@ public enum CodabixNodeHistoryOptions
     Active = 1,
     ValueChange = 3,
     Subscription = 5,
+    AllValues = 8,
+
+    // Names under which callers use the same options.
+    None = Inactive,
+    Enabled = Active,
+    AutoSubscribe = Subscription,
+    MaskRead = Active,
 }

@@ -35,4 +35,5 @@ public enum CodabixNodeProperty
     ValueType = 30,
     VirtualLinkDestination = 31,
     WritePropertyAccess = 32,
+    Children = 33,
 }

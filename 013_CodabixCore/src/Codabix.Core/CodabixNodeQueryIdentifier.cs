@@ -205,6 +205,9 @@ public class CodabixNodeQueryIdentifier : IEquatable<CodabixNodeQueryIdentifier>
         if (other is null)
             return 1;
 
+        if (this.value is IEnumerable<long> thisVirtual && other.value is IEnumerable<long> otherVirtual)
+            return CompareVirtualIdentifiers(thisVirtual, otherVirtual);
+
         var thisType = this.value.GetType();
         var otherType = other.value.GetType();
 
@@ -225,8 +228,29 @@ public class CodabixNodeQueryIdentifier : IEquatable<CodabixNodeQueryIdentifier>
             case CodabixNodeIdentifier thisIdentifier:
                 var otherIdentifier = (CodabixNodeIdentifier)other.value;
                 return thisIdentifier.Local > otherIdentifier.Local ? 1 : -1;
+            case CodabixNodePath thisPath:
+                return string.Compare(thisPath.ToString(), other.value.ToString(), StringComparison.Ordinal);
             default:
                 return 0;
+        }
+    }
+
+    private static int CompareVirtualIdentifiers(IEnumerable<long> left, IEnumerable<long> right)
+    {
+        using var leftEnumerator = left.GetEnumerator();
+        using var rightEnumerator = right.GetEnumerator();
+
+        while (true)
+        {
+            var leftHasNext = leftEnumerator.MoveNext();
+            var rightHasNext = rightEnumerator.MoveNext();
+
+            if (!leftHasNext || !rightHasNext)
+                return leftHasNext.CompareTo(rightHasNext);
+
+            var result = leftEnumerator.Current.CompareTo(rightEnumerator.Current);
+            if (result != 0)
+                return result;
         }
     }
 
@@ -237,7 +261,7 @@ public class CodabixNodeQueryIdentifier : IEquatable<CodabixNodeQueryIdentifier>
     public bool Equals(CodabixNodeQueryIdentifier? other) => this.CompareTo(other) == 0;
 
     /// <inheritdoc/>
-    public override int GetHashCode() => this.value.GetHashCode();
+    public override int GetHashCode() => this.value is long or Guid ? this.value.GetHashCode() : this.ToString().GetHashCode();
 
     /// <inheritdoc/>
     public override string ToString()

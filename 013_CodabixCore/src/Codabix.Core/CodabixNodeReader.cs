@@ -9,6 +9,11 @@ public abstract class CodabixNodeReader : ICodabixNodeReader
 {
     public static readonly CodabixNodeReader Default = new NullNodeReader();
 
+    protected CodabixNodeReader()
+        : this(0)
+    {
+    }
+
     protected CodabixNodeReader(int level) =>
         this.level = level;
 

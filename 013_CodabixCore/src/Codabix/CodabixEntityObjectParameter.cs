@@ -18,6 +18,11 @@ namespace Codabix.EntityModel
 
         #region Constructors
 
+        public CodabixEntityObjectParameter(Schema.ICodabixEntityObjectParameterSchema schema) : base(schema)
+        { 
+            this.schema = schema;
+        }
+
         public CodabixEntityObjectParameter(Schema.ICodabixEntityObjectParameterSchema schema, Guid identifier) : base(schema, identifier)
         { 
             this.schema = schema;

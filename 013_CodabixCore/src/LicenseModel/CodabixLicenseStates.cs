@@ -9,6 +9,9 @@ namespace Codabix.LicenseModel
         
         Invalid = 1,
 
+        /// <summary>Same as <see cref="Invalid"/>: there is no valid license.</summary>
+        Missing = Invalid,
+
         Expired = 2,
 
         SupportExpired = 4

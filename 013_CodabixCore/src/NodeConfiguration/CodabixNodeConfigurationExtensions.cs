@@ -59,12 +59,12 @@ namespace Codabix.NodeConfiguration
 
         public static void SetAttachedConfiguration(this ICodabixEntity entity, params CodabixNodePath[] entityPaths)
         {
-            SetAttachedConfiguration(entity, () => entity.Binding?.Service?.Schema, schema => CodabixNodeConfiguration.Of(schema, entityPaths));
+            SetAttachedConfiguration(entity, () => entity.Schema, schema => CodabixNodeConfiguration.Of(schema, entityPaths));
         }
 
         public static void SetAttachedConfiguration(this ICodabixEntity entity, string title, params CodabixNodePath[] entityPaths)
         {
-            SetAttachedConfiguration(entity, () => entity.Binding?.Service?.Schema, schema => CodabixNodeConfiguration.Of(schema, title, entityPaths));
+            SetAttachedConfiguration(entity, () => entity.Schema, schema => CodabixNodeConfiguration.Of(schema, title, entityPaths));
         }
 
         public static void SetAttachedItemConfiguration<T>(this ICodabixEntityCollection<T> entity, params CodabixNodePath[] entityPaths) where T : ICodabixEntity

@@ -13,5 +13,16 @@ namespace Codabix.NodeConfiguration
         Combobox = 4,
 
         Checkbox = 5,
+
+        // Names under which the engine asks for the same types.
+        String = Textbox,
+
+        Password = PasswordTextbox,
+
+        Number = NumericTextbox,
+
+        Enum = Combobox,
+
+        Boolean = Checkbox,
     }
 }

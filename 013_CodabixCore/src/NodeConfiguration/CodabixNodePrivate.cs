@@ -100,6 +100,14 @@ public class CodabixAccessSecurity
         }
     }
 
+    /// <summary>
+    /// Applies the permissions of this sandbox below the given project directory (the default directories of
+    /// <see cref="CodabixFileAccessLevel.Normal"/> are taken relative to it). Must be called before access checks.
+    /// </summary>
+    internal void ApplyDirectoryNeedAccess(string projectDirectory) => Init(projectDirectory);
+
+    internal CodabixFileAccessContext bxl(string path, bool requiredRead, bool requiredWrite) => GetAccessContext(path, requiredRead, requiredWrite);
+
     internal CodabixFileAccessContext GetAccessContext(string path, bool requiredRead, bool requiredWrite)
     {
         if (effectivePermissions == null)
@@ -187,6 +195,16 @@ public class CodabixFileAccessContext
             networkConnection.Run(action);
         else
             action();
+    }
+
+    public T RunImpersonated<T>(Func<T> func)
+    {
+        if (networkConnection == null)
+            return func();
+
+        T result = default!;
+        networkConnection.Run(() => result = func());
+        return result;
     }
 }
 

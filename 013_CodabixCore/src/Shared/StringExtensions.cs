@@ -12,14 +12,14 @@ public static class StringExtensions
 {
     public static bool ContainsCase(this string source, string text)
     {
-        Guard.DenyNull(source, nameof(source), exactTypeCheck: false);
+        Guard.DenyNull(source, nameof(source));
 
         return source.Contains(text, StringComparison.Ordinal);
     }
 
     public static bool ContainsCase(this IEnumerable<string> source, string text)
     {
-        Guard.DenyNull(source, nameof(source), exactTypeCheck: false);
+        Guard.DenyNull(source, nameof(source));
 
         foreach (var val in source)
         {
@@ -34,14 +34,14 @@ public static class StringExtensions
 
     public static bool ContainsIgnoreCase(this string source, string text)
     {
-        Guard.DenyNull(source, nameof(source), exactTypeCheck: false);
+        Guard.DenyNull(source, nameof(source));
 
         return source.Contains(text, StringComparison.OrdinalIgnoreCase);
     }
 
     public static bool ContainsIgnoreCase(this IEnumerable<string> source, string text)
     {
-        Guard.DenyNull(source, nameof(source), exactTypeCheck: false);
+        Guard.DenyNull(source, nameof(source));
 
         foreach (var val in source)
         {
@@ -90,7 +90,7 @@ public static class StringExtensions
 
     public static string Partition(this string value, int partitionSize, char paddingChar)
     {
-        Guard.DenyNull(value, nameof(value), exactTypeCheck: false);
+        Guard.DenyNull(value, nameof(value));
         Guard.DenyOutOfRangeExclusive(partitionSize, nameof(partitionSize), 0, int.MaxValue);
 
         var numRows = (int)Math.Ceiling((double)value.Length / partitionSize);
@@ -121,8 +121,8 @@ public static class StringExtensions
 
     public static byte[] ToByteArray(this string value, Encoding encoding)
     {
-        Guard.DenyNull(value, nameof(value), exactTypeCheck: false);
-        Guard.DenyNull(encoding, nameof(encoding), exactTypeCheck: false);
+        Guard.DenyNull(value, nameof(value));
+        Guard.DenyNull(encoding, nameof(encoding));
 
         return encoding.GetBytes(value);
     }
@@ -136,8 +136,8 @@ public static class StringExtensions
     [Obsolete("Use 'ToSHA256' instead.")]
     public static string ToMD5(this string value, Encoding encoding)
     {
-        Guard.DenyNull(value, nameof(value), exactTypeCheck: false);
-        Guard.DenyNull(encoding, nameof(encoding), exactTypeCheck: false);
+        Guard.DenyNull(value, nameof(value));
+        Guard.DenyNull(encoding, nameof(encoding));
 
         var data = Array.Empty<byte>();
 
@@ -165,8 +165,8 @@ public static class StringExtensions
     [Obsolete("Use 'ToSHA256' instead.")]
     public static string ToSHA1(this string value, Encoding encoding)
     {
-        Guard.DenyNull(value, nameof(value), exactTypeCheck: false);
-        Guard.DenyNull(encoding, nameof(encoding), exactTypeCheck: false);
+        Guard.DenyNull(value, nameof(value));
+        Guard.DenyNull(encoding, nameof(encoding));
 
         var data = Array.Empty<byte>();
 
@@ -192,8 +192,8 @@ public static class StringExtensions
 
     public static string ToSHA256(this string value, Encoding encoding)
     {
-        Guard.DenyNull(value, nameof(value), exactTypeCheck: false);
-        Guard.DenyNull(encoding, nameof(encoding), exactTypeCheck: false);
+        Guard.DenyNull(value, nameof(value));
+        Guard.DenyNull(encoding, nameof(encoding));
 
         var data = Array.Empty<byte>();
 

@@ -114,7 +114,7 @@ public partial class CodabixProductOptions
         {
             lock (this.synchronizationObject)
             {
-                return (this.currentProductModel, this.volumeResources.Where(x => x.Value.Limit > 0).Select(x => (x.Key, x.Value.Acquired, x.Value.Limit)).ToArray(), this.options.ToImmutableDictionary());
+                return (this.currentProductModel, this.volumeResources.Where(x => x.Value.Limit > 0).Select(x => (x.Key, x.Value.Limit, x.Value.Acquired)).ToArray(), this.options.ToImmutableDictionary());
             }
         }
     }
@@ -189,7 +189,7 @@ public partial class CodabixProductOptions
             newOptions.Add(OpcUaServerLimitOption, UnlimitedConstant);
             foreach (var kvp in OpcUaServerOptions)
             {
-                newOptions.Add(kvp.Key, kvp.Value);
+                newOptions.TryAdd(kvp.Key, kvp.Value);
             }
 
             foreach (var kvp in EnterpriseOptions)
@@ -207,7 +207,7 @@ public partial class CodabixProductOptions
             newOptions.Add(OpcUaServerLimitOption, UnlimitedConstant);
             foreach (var kvp in OpcUaServerOptions)
             {
-                newOptions.Add(kvp.Key, kvp.Value);
+                newOptions.TryAdd(kvp.Key, kvp.Value);
             }
 
             foreach (var kvp in EnterpriseOptions)

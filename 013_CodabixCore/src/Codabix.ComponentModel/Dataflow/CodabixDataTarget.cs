@@ -1,6 +1,5 @@
 using System.Diagnostics;
 using System.Threading.Tasks.Dataflow;
-using Codabix.ComponentModel.Dataflow.Worker;
 using Lorvirix;
 
 namespace Codabix.ComponentModel.Dataflow
@@ -9,7 +8,7 @@ namespace Codabix.ComponentModel.Dataflow
     /// Input side of a dataflow slot.
     /// </summary>
     /// <typeparam name="T">Type of the data to be provided.</typeparam>
-    public class CodabixDataTarget<T> : ICodabixDataTarget<T>, IObserver<T>
+    public partial class CodabixDataTarget<T> : ICodabixDataTarget<T>, IObserver<T>
     {
         //
         //--- _observers

@@ -2,7 +2,6 @@ using System.Diagnostics;
 using System.Runtime.CompilerServices;
 using System.Runtime.Serialization;
 using System.Threading.Tasks.Dataflow;
-using Codabix.ComponentModel.Dataflow.Worker;
 using Lorvirix;
 
 namespace Codabix.ComponentModel.Dataflow
@@ -10,7 +9,7 @@ namespace Codabix.ComponentModel.Dataflow
     /// <summary>
     /// Provides functions and data streams.
     /// </summary>
-    public static class CodabixDataflow
+    public static partial class CodabixDataflow
     {
         //
         //--- Run
@@ -37,35 +36,7 @@ namespace Codabix.ComponentModel.Dataflow
         public static Controller RunWith<T, TDataflow>(CodabixDataContext context, params CodabixDataflow<T>.Sink<TDataflow>[] dataflowSinks)
             where TDataflow : CodabixDataflow<T>
         {
-            return new(context, (ct) => {
-                var flows = new Task[dataflowSinks.Length];
-                for (var index = 0; index < flows.Length; ++index)
-                {
-                    var namer = $"";
-                    var branch = context.GetBranchContext(dataflowSinks[index].Branch);
-                    var dataOut = new CodabixDataTarget<T>(branch.Buffer);
-                    var dataIn = new CodabixDataSource<T>(context.Buffer)
-                        .OnFault(namer, branch.Cancel)
-                        .CreateSlot()
-                            .UntilCanceled(branch.Token)
-                            .OnFault(namer, branch.Cancel);
-                    var driver = context.Driver;
-                    if (driver is null)
-                    {
-                        flows[index] = dataflowSinks[index].Flow(dataIn, dataOut, CancellationToken.None);
-                    }
-                    else
-                    {
-                        var req = driver.LaunchAsync(dataIn, dataOut, ct);
-                        var cancellation = ct.Register(
-                            dataflowSinks[index].Function,
-                            new CodabixDataflow<T>.Parameter(dataIn, dataOut, CancellationToken.None));
-                        flows[index] = CodabixDataflow<T>.WhenCompleteOrCancel(namer, req, cancellation);
-                    }
-                }
-
-                return flows;
-            });
+            return new(context, (ct) => FlowAsync<T, TDataflow>(dataflowSinks, context, ct));
         }
 
         //
@@ -320,7 +291,7 @@ namespace Codabix.ComponentModel.Dataflow
 
             public Task ShutdownAsync()
             {
-                _context.GetCancellationSource().Cancel();
+                _context.GetCancellationTokenSource().Cancel();
                 var driver = _context.Driver;
                 if (driver is null)
                     return _task;
@@ -346,7 +317,7 @@ namespace Codabix.ComponentModel.Dataflow
     //
 
     [Serializable]
-    public class CodabixDataflowException : Exception
+    public partial class CodabixDataflowException : Exception
     {
         //
         //--- _code

@@ -15,6 +15,14 @@ namespace Codabix.EntityModel.Modules
 		/// <summary>
 		/// Creates a new instance.
 		/// </summary>
+		public CodabixModuleChannelControl()
+		{
+			Initialize();
+		}
+
+		/// <summary>
+		/// Creates a new instance.
+		/// </summary>
 		public CodabixModuleChannelControl(Guid identifier)
 			: base(identifier)
 		{

@@ -12,7 +12,7 @@ namespace Codabix.EntityModel.Modules
 		protected override string GetReportFileName()
 		{
 			var channel = Parent as CodabixModuleChannel;
-			var moduleName = (channel?.Parent?.Parent as Core.Modules.ICodabixModule)?.Name;
+			var moduleName = (channel?.Parent?.Parent as ICodabixModule)?.Name;
 			var channelName = channel?.Name;
 			return (moduleName ?? "<Unknown>") + @"\" + (channelName ?? "<Unknown>") + @".Status.xml";
 		}

@@ -1,6 +1,4 @@
-using Codabix.Core.Diagnostics;
 using Codabix.EntityModel;
-using Codabix.Networking;
 using Codabix.Threading;
 using System;
 using System.Linq;
@@ -15,6 +13,14 @@ namespace Codabix.EntityModel.Modules
 	public class CodabixModuleControl : CodabixEntityObject
 	{
 		#region Constructors
+
+		/// <summary>
+		/// Creates a new instance.
+		/// </summary>
+		public CodabixModuleControl()
+		{
+			Initialize();
+		}
 
 		/// <summary>
 		/// Creates a new instance.

@@ -1,4 +1,3 @@
-using Codabix.Core.Modules;
 
 namespace Codabix.EntityModel.Modules
 {
@@ -13,7 +12,7 @@ namespace Codabix.EntityModel.Modules
 		/// <inheritdoc />
 		protected override string GetReportFileName()
 		{
-			var module = Parent as Core.Modules.ICodabixModule;
+			var module = Parent as ICodabixModule;
 			return (module?.Name ?? "<Unknown>") + @"\General.Status.xml";
 		}
 

@@ -497,7 +497,7 @@ public class CodabixProjectSettings : CodabixSettings
                         plainPassword = _sqlPassword ?? string.Empty;
                     else
                     {
-                        if (!_passwordSecurity.TryDecryptPassword(encryptedPassword, out plainPassword!, isBase64Encoded: false))
+                        if (!_passwordSecurity.TryDecryptPassword(encryptedPassword, out plainPassword!, doNotEncryptEmptyString: false))
                             plainPassword = string.Empty;
                     }
                 }
@@ -520,7 +520,7 @@ public class CodabixProjectSettings : CodabixSettings
                         plainPassword = _sqlPassword ?? string.Empty;
                     else
                     {
-                        if (!_passwordSecurity.TryDecryptPassword(encryptedPassword, out plainPassword!, isBase64Encoded: false))
+                        if (!_passwordSecurity.TryDecryptPassword(encryptedPassword, out plainPassword!, doNotEncryptEmptyString: false))
                             plainPassword = string.Empty;
                     }
                 }
@@ -550,9 +550,9 @@ public class CodabixProjectSettings : CodabixSettings
         else
             _webServerMode = (CodabixWebServerMode)serverSettingsSection.GetValue<int>(s_prefix + "webServerMode", (int)_webServerMode);
 
-        if (_webServerMode == CodabixWebServerMode.Kestrel)
+        if (!Enum.IsDefined(_webServerMode))
         {
-            _webServerMode = CodabixWebServerMode.WindowsHttpSys;
+            _webServerMode = CodabixWebServerMode.Kestrel;
         }
 
         _httpPort = serverSettingsSection.GetValue<int?>(serverSettingsFromSystemSettingsSection ? "server_httpPort" : "httpPort", _httpPort);
@@ -588,7 +588,7 @@ public class CodabixProjectSettings : CodabixSettings
                             if ((string?)jToken is string base64EncodedPfxBlobEncrypted)
                             {
                                 var encryptedBlob = Convert.FromBase64String(base64EncodedPfxBlobEncrypted);
-                                kestrelCertificatePfxBlob = _passwordSecurity.DecryptPassword(encryptedBlob, isBase64Encoded: false);
+                                kestrelCertificatePfxBlob = _passwordSecurity.DecryptPassword(encryptedBlob, doNotEncryptEmptyString: false);
                             }
                         }
                         catch (Exception ex) when (ex.CanCatch())
@@ -612,7 +612,7 @@ public class CodabixProjectSettings : CodabixSettings
 
                     if (entry.TryGetValue(serverSettingsFromSystemSettingsSection ? "kestrelHttpsCertificatePfxPassword" : "kestrelCertificatePfxPassword", out jToken))
                     {
-                        _passwordSecurity.TryDecryptPassword((string)jToken!, out kestrelCertificatePfxPassword, isBase64Encoded: false);
+                        _passwordSecurity.TryDecryptPassword((string)jToken!, out kestrelCertificatePfxPassword, doNotEncryptEmptyString: false);
                     }
 
                     if (entry.TryGetValue(serverSettingsFromSystemSettingsSection ? "server_https_http2Disabled" : "httpSysHttpsDisableHttp2", out jToken))
@@ -650,7 +650,7 @@ public class CodabixProjectSettings : CodabixSettings
                     hostname: (string)entry[serverSettingsFromSystemSettingsSection ? "server_hostname" : "hostname"]!,
                     port: (int)entry[serverSettingsFromSystemSettingsSection ? "server_port" : "port"]!,
                     isHttps: (bool)entry[serverSettingsFromSystemSettingsSection ? "server_https" : "https"]!,
-                    type: CodabixHttpBindingType.Normal,
+                    bindingType: CodabixHttpBindingType.Normal,
                     // kestrel
                     kestrelHttpsCertificatePfxBlob: kestrelCertificatePfxBlob,
                     kestrelHttpsCertificatePfxPassword: kestrelCertificatePfxPassword,
@@ -749,7 +749,7 @@ public class CodabixProjectSettings : CodabixSettings
                         else
                         {
                             var encryptedPassword = (string)jNetworkCredential[isAlternativeFormat ? "PasswordE" : "passwordE"]!;
-                            if (!_passwordSecurity.TryDecryptPassword(encryptedPassword, out decryptedPassword, isBase64Encoded: false))
+                            if (!_passwordSecurity.TryDecryptPassword(encryptedPassword, out decryptedPassword, doNotEncryptEmptyString: false))
                                 decryptedPassword = string.Empty;
                         }
 
@@ -785,7 +785,7 @@ public class CodabixProjectSettings : CodabixSettings
                         readAccess: readAccess,
                         writeAccess: writeAccess,
                         fileCredential: networkCredential,
-                        networkConnectionPath: (string?)fileAccessPermission[isAlternativeFormat ? "NetPath" : "netpath"]
+                        networkConnectionDrive: (string?)fileAccessPermission[isAlternativeFormat ? "NetPath" : "netpath"]
                     );
 
                     clsr_fileAccessPermissions.Add(fileAccess);
@@ -864,7 +864,7 @@ public class CodabixProjectSettings : CodabixSettings
                 ["port"] = binding.Port,
 
                 // kestrel
-                ["kestrelCertificatePfxBlob"] = binding.KestrelHttpsCertificatePfxBlob == null ? null : Convert.ToBase64String(_passwordSecurity.EncryptPassword(binding.KestrelHttpsCertificatePfxBlob.Value.Span, isBase64Encoded: false)),
+                ["kestrelCertificatePfxBlob"] = binding.KestrelHttpsCertificatePfxBlob == null ? null : Convert.ToBase64String(_passwordSecurity.EncryptPassword(binding.KestrelHttpsCertificatePfxBlob.Value.Span, doNotEncryptEmptyString: false)),
                 ["kestrelCertificatePfxPassword"] = _passwordSecurity.EncryptPassword(binding.KestrelHttpsCertificatePfxPassword),
 
                 // windows http api

@@ -15,6 +15,11 @@ namespace Codabix.EntityModel.Modules
     {
         private readonly object sequenceSync = new();
 
+        protected CodabixModule()
+        {
+            InitializeModule();
+        }
+
         protected CodabixModule(Guid identifier):
             base(identifier)
         {

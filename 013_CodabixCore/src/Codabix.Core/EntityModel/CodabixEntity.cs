@@ -33,6 +33,11 @@ namespace Codabix.EntityModel
 
         #region Constructor
 
+        protected CodabixEntity()
+            : this(TakeActivationIdentifier())
+        {
+        }
+
         protected CodabixEntity(Guid identifier)
         {
             _schema = GetSchema() ?? CodabixEntityNullSchema.Instance;
@@ -64,6 +69,14 @@ namespace Codabix.EntityModel
 
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
         internal static readonly CodabixNodePropertyAccess EmptyPropertyAccess = default(CodabixNodePropertyAccess);
+
+        // The access a schema grants when nothing is declared (see CodabixEntitySchema): the default operations,
+        // all properties readable, no property writable.
+        internal static readonly CodabixNodeOperationAccess NoOperationAccess = DefaultOperationAccess;
+
+        internal static readonly CodabixNodePropertyAccess NoReadAccess = DefaultPropertyAccess;
+
+        internal static readonly CodabixNodePropertyAccess NoWriteAccess = EmptyPropertyAccess;
 
         #endregion
 
@@ -260,9 +273,13 @@ namespace Codabix.EntityModel
 
         protected virtual object EntityPath => null;
 
+        protected virtual CodabixType EntityPathType => EntityType.PathType;
+
         protected virtual CodabixNodePropertyAccess EntityReadAccess => _schema.ReadAccess;
 
         protected virtual CodabixEntityType EntityType => _schema.Type;
+
+        protected virtual CodabixType EntityValueType => EntityType.ValueType;
 
         protected virtual CodabixNodePropertyAccess EntityWriteAccess => _schema.WriteAccess;
 
@@ -516,8 +533,6 @@ namespace Codabix.EntityModel
 
         #region Helpers
 
-        CodabixEntityBinding ICodabixEntityNode.Binding => Binding;
-
         string ICodabixEntityNode.Description => EntityDescription;
 
         string ICodabixEntityNode.DisplayName => EntityDisplayName;
@@ -589,8 +604,39 @@ namespace Codabix.EntityModel
 
         #region Privates
 
+        [ThreadStatic]
+        private static Guid? activationIdentifier;
+
+        /// <summary>
+        /// Creates an entity through its parameterless constructor, which then takes the specified identifier.
+        /// </summary>
+        internal static T Activate<T>(Guid identifier, Func<T> create)
+        {
+            Guid? previous = activationIdentifier;
+            activationIdentifier = identifier;
+
+            try
+            {
+                return create();
+            }
+            finally
+            {
+                activationIdentifier = previous;
+            }
+        }
+
+        private static Guid TakeActivationIdentifier()
+        {
+            Guid identifier = activationIdentifier ?? Guid.Empty;
+            activationIdentifier = null;
+            return identifier;
+        }
+
         private void SetIdentifier(Guid identifier)
         {
+            // An identifier handed to Activate belongs to this entity only, never to the children it creates.
+            activationIdentifier = null;
+
             _identifier = identifier;
 
             if (_identifier == Guid.Empty)

@@ -2,7 +2,7 @@ using System;
 using Codabix.Threading;
 
 namespace Codabix.EntityModel {
-    public class CodabixEntityObjectBinding : CodabixEntityBinding {
+    public partial class CodabixEntityObjectBinding : CodabixEntityBinding {
 
         protected override void OnBound(EventArgs e) {
             if (TryGetEntity(out ICodabixEntityObject entity)) {

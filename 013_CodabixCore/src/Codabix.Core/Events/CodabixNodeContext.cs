@@ -152,7 +152,7 @@ namespace Codabix
         /// <summary>
         /// Enters and holds the lock with the lock mode <c><see cref="CodabixNodeLockMode.ReadWrite"/></c>.
         /// </summary>
-        public ICodabixNodeLock LockRead() => Lock( CodabixNodeLockMode.ReadWrite );
+        public ICodabixNodeLock LockRead() => Lock( CodabixNodeLockMode.Read );
 
         /// <summary>
         /// Enters and holds the lock with the lock mode <c><see cref="CodabixNodeLockMode.ReadWrite"/></c>.

@@ -275,7 +275,7 @@ namespace Codabix.IO
 
         private void SerializeItem(T item, int index)
         {
-            var name = $"{index}." + (retrieveFileName?.Invoke(item) ?? string.Empty);
+            var name = $"{index}." + (retrieveFileName?.Invoke(item) ?? "serialize");
 
             using (var stream = File.Open(Path.Combine(directory.FullName, name), FileMode.Create, FileAccess.Write, FileShare.Read))
             {

@@ -70,7 +70,7 @@ namespace Lorvirix.ComponentModel
         /// </summary>
         public IEnumerator<T> GetEnumerator()
         {
-            return new EnumEnumerator<T>(this);
+            return new global::Codabix.Core.Utilities.Enumerator<T>(this);
         }
 
         /// <summary>

@@ -9,7 +9,7 @@ using Lorvirix;
 
 [DebuggerDisplay("Count = {Count}")]
 [CodabixEntityOperationAccess(Include = CodabixNodeOperationAccess.AddChildNode | CodabixNodeOperationAccess.RemoveChildNode)]
-public partial class CodabixEntityCollection<T> : CodabixEntity, ICodabixEntityCollection<T>
+public partial class CodabixEntityCollection<T> : CodabixEntityObject, ICodabixEntityCollection<T>
 	where T : ICodabixEntity
 {
 
@@ -23,7 +23,7 @@ public partial class CodabixEntityCollection<T> : CodabixEntity, ICodabixEntityC
 	private NotifyCollectionChangedEventHandler collectionChanged;
 
 	public CodabixEntityCollection(ICodabixEntitySchema schema, ICodabixEntitySchema itemSchema, Guid identifier)
-			: base(schema, identifier)
+			: base((ICodabixEntityObjectSchema)schema, identifier)
 	{
 		Initialize(itemSchema);
 	}
@@ -361,7 +361,7 @@ public partial class CodabixEntityCollection<T> : CodabixEntity, ICodabixEntityC
 					item.Binding.Bind(service, childNode);
 					items.Insert(position++, item);
 				}
-				LoadCore(settings, item);
+				if (item != null) LoadCore(settings, item);
 			}
 		}
 
@@ -545,7 +545,7 @@ public partial class CodabixEntityCollection<T> : CodabixEntity, ICodabixEntityC
 		}
 	}
 
-	protected partial class ItemsBinding : CodabixEntityBinding
+	protected partial class ItemsBinding : CodabixEntityObjectBinding
 	{
 		protected override void OnBound(EventArgs e)
 		{

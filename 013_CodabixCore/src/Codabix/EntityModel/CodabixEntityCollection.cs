@@ -55,8 +55,8 @@ namespace Codabix.EntityModel.Modules
         /// Gets or sets the description of the node.
         /// </summary>
         [CodabixEntity(DefaultValue = "")]
-        public string Description { get => this.GetValue(string.Empty);
-            set => this.SetValue(value);
+        public string Description { get => this.GetValue(defaultValue: string.Empty);
+            set => this.SetValue(value: value);
         }
 
         /// <summary>
@@ -66,12 +66,12 @@ namespace Codabix.EntityModel.Modules
         [CodabixEntity]
         public string Name
         {
-            get => this.GetValue(string.Empty);
+            get => this.GetValue(defaultValue: string.Empty);
             set
             {
                 Guard.DenyNullOrEmpty(value);
 
-                this.SetValue(value);
+                this.SetValue(value: value);
             }
         }
 

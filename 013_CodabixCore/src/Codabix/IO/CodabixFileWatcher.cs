@@ -421,7 +421,7 @@ namespace Codabix.IO
             /// <summary>
             /// The last known state of a single file.
             /// </summary>
-            public struct FileState
+            public partial struct FileState
             {
                 [DebuggerBrowsable(DebuggerBrowsableState.Never)]
                 private bool isKnown;

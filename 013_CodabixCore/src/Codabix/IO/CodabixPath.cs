@@ -8,7 +8,7 @@ namespace Codabix.IO
     /// <summary>
     /// Provides various path-related utilities
     /// </summary>
-    public static class CodabixPath
+    public static partial class CodabixPath
     {
         #region Variables (private)
         /// <summary>

@@ -12,6 +12,21 @@ namespace Codabix.EntityModel
 {
     public class CodabixEntityObject : CodabixEntity, ICodabixEntityObject
     {
+        protected CodabixEntityObject()
+            :
+            base()
+        {
+            Initialize();
+        }
+
+
+        protected internal CodabixEntityObject(ICodabixEntityObjectSchema schema)
+            :
+            this(schema, Guid.Empty)
+        {
+        }
+
+
         protected CodabixEntityObject(Guid identifier)
             :
             base(identifier)
@@ -634,7 +649,7 @@ namespace Codabix.EntityModel
             {
                 var memberName = memberSchema.Name;
 
-                if (!this.members.Contains(memberName) && memberSchema.Quantity == CodabixEntityQuantity.Single)
+                if (!this.members.Contains(memberName) && memberSchema.Quantity == CodabixEntityMemberQuantity.Once)
                 {
                     var memberEntity = (memberSchema.CreateEntity() as ICodabixEntityMember);
 

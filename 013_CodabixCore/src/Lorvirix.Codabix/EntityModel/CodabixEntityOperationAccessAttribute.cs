@@ -21,6 +21,14 @@ namespace Codabix.EntityModel
 
         #region Constructors
 
+        /// <summary>
+        /// Starts from the default operation access of an entity; use <see cref="Include"/> and <see cref="Exclude"/> to change it.
+        /// </summary>
+        public CodabixEntityOperationAccessAttribute()
+            : this(CodabixEntity.DefaultOperationAccess)
+        {
+        }
+
         public CodabixEntityOperationAccessAttribute(CodabixNodeOperationAccess access)
         {
             this.access = access;

@@ -1,4 +1,3 @@
-using Codabix.Framework;
 using System;
 using System.Diagnostics;
 
@@ -18,12 +17,12 @@ namespace Codabix.EntityModel
 
         public CodabixEntityPathTypeAttribute(Type type)
         {
-            this.type = Framework.CodabixType.GetType(type);
+            this.type = CodabixType.GetType(type);
         }
 
         public CodabixEntityPathTypeAttribute(CodabixTypeCode typeCode)
         {
-            this.type = Framework.CodabixType.GetType(typeCode);
+            this.type = CodabixType.GetType(typeCode);
         }
 
         #endregion

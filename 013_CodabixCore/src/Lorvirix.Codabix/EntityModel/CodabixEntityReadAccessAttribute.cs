@@ -21,6 +21,14 @@ namespace Codabix.EntityModel
 
         #region Constructors
 
+        /// <summary>
+        /// Starts from the default read access of an entity; use <see cref="Include"/> and <see cref="Exclude"/> to change it.
+        /// </summary>
+        public CodabixEntityReadAccessAttribute()
+            : this(CodabixEntity.DefaultPropertyAccess)
+        {
+        }
+
         public CodabixEntityReadAccessAttribute(CodabixNodePropertyAccess access)
         {
             this.access = access;

@@ -46,6 +46,16 @@ namespace Codabix.NodeConfiguration.ContextMenu
         /// <summary>
         /// Signals that any node may inherit actions from its parent node.
         /// </summary>
-        AllNodes = (FolderLikeNodes | NonFolderLikeNodes)
+        AllNodes = (FolderLikeNodes | NonFolderLikeNodes),
+
+        /// <summary>
+        /// Same as <see cref="AllNodes"/>.
+        /// </summary>
+        All = AllNodes,
+
+        /// <summary>
+        /// Same as <see cref="AllNodes"/>: the action applies to the node and every node of its subtree.
+        /// </summary>
+        NodeAndSubtree = AllNodes
     }
 }

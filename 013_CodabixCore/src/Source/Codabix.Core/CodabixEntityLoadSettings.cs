@@ -6,6 +6,11 @@ namespace Codabix.EntityModel
 	public partial class CodabixEntityLoadSettings
 	{
 
+		/// <summary>Creates a new instance of the <see cref="CodabixEntityLoadSettings" /> class with the default options.</summary>
+		public CodabixEntityLoadSettings() : this(CodabixEntityLoadOptions.Default)
+		{
+		}
+
 		/// <summary>Creates a new instance of the <see cref="CodabixEntityLoadSettings" /> class with specified options.</summary>
 		/// <param name="options">A valid combination of the <see cref="CodabixEntityLoadOptions" /> enumeration.</param>
 		public CodabixEntityLoadSettings(CodabixEntityLoadOptions options)

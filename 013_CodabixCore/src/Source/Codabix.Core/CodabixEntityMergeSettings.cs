@@ -6,6 +6,11 @@ namespace Codabix.EntityModel
 	public partial class CodabixEntityMergeSettings
 	{
 
+		/// <summary>Creates a new instance of the <see cref="CodabixEntityMergeSettings" /> class merging both the entity and the store.</summary>
+		public CodabixEntityMergeSettings() : this(CodabixEntityMergeTargets.Both)
+		{
+		}
+
 		/// <summary>Creates a new instance of the <see cref="CodabixEntityMergeSettings" /> class with specified options.</summary>
 		/// <param name="targets">The <see cref="CodabixEntityMergeTargets" /> enumeration value to set.</param>
 		public CodabixEntityMergeSettings(CodabixEntityMergeTargets targets)

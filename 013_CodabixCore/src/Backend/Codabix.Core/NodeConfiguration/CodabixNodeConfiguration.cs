@@ -4,7 +4,6 @@ using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using Codabix.EntityModel;
 using Codabix.EntityModel.Schema;
-using Codabix.Helpers;
 using Codabix.NodeConfiguration.AttachedNodeConfiguration;
 using Lorvirix;
 using Lorvirix.Reflection;

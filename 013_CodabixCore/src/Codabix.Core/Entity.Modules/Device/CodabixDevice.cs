@@ -11,6 +11,11 @@ namespace Codabix.EntityModel.Modules.Device
         ICodabixDevice
         where T : CodabixDeviceChannel
     {
+        protected CodabixDevice()
+        {
+            InitializeDevice();
+        }
+
         /// <summary>
         /// Internal.
         /// </summary>

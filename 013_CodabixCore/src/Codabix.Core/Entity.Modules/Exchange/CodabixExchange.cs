@@ -11,6 +11,11 @@ namespace Codabix.EntityModel.Modules.Exchange
         ICodabixExchange
         where T : CodabixExchangeChannel
     {
+        protected CodabixExchange()
+        {
+            InitializeExchange();
+        }
+
         /// <summary>
         /// Internal.
         /// </summary>

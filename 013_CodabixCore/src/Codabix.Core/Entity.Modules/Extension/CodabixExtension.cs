@@ -11,6 +11,11 @@ namespace Codabix.EntityModel.Modules.Extension
         ICodabixExtension
         where T : CodabixExtensionChannel
     {
+        protected CodabixExtension()
+        {
+            InitializeExtension();
+        }
+
         protected CodabixExtension(Guid identifier) :
             base(identifier)
         {

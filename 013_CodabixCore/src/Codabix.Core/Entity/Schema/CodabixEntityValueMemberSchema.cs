@@ -71,6 +71,27 @@ namespace Codabix.EntityModel.Schema
         }
 
         /// <summary>
+        /// Initializes a new instance of the <see cref="CodabixEntityValueMemberSchema"/> class for values of a CLR type.
+        /// </summary>
+        public CodabixEntityValueMemberSchema(ICodabixEntitySchema owner, Type type, string name) : this(owner, GetSignature(type), type, name)
+        {
+        }
+
+        /// <summary>
+        /// Initializes a new instance of the <see cref="CodabixEntityValueMemberSchema"/> class for values of a CLR type.
+        /// </summary>
+        public CodabixEntityValueMemberSchema(ICodabixEntitySchema owner, string signature, Type type, string name) : this(owner, signature, CodabixEntityType.GetType(type, null, type), name)
+        {
+        }
+
+        /// <summary>
+        /// Initializes a new instance of the <see cref="CodabixEntityValueMemberSchema"/> class named after its entity type.
+        /// </summary>
+        public CodabixEntityValueMemberSchema(ICodabixEntitySchema owner, CodabixEntityType type, string name) : this(owner, GetSignature(type), type, name)
+        {
+        }
+
+        /// <summary>
         /// Gets the default value of the member.
         /// </summary>
         public object DefaultValue
@@ -99,6 +120,20 @@ namespace Codabix.EntityModel.Schema
                 return new CodabixEntityValueMember(this);
             }
             return new CodabixEntityValueMember(this, identifier.Value);
+        }
+
+        private static string GetSignature(Type type)
+        {
+            Guard.DenyNull(type, @"type");
+
+            return type.Name;
+        }
+
+        private static string GetSignature(CodabixEntityType type)
+        {
+            Guard.DenyNull(type, @"type");
+
+            return type.Name;
         }
 
         /// <summary>

@@ -50,3 +50,19 @@ namespace System.ComponentModel
         }
     }
 }
+
+namespace System.ComponentModel
+{
+    /// <summary>
+    /// Represents the method that handles a property change of an object or of one of its descendants.
+    /// </summary>
+    public delegate void PropertyChangedRecursiveEventHandler(object sender, PropertyChangedRecursiveEventArgs e);
+
+    /// <summary>
+    /// Notifies listeners of property changes of an object and of its descendants.
+    /// </summary>
+    public interface INotifyPropertyChangedRecursive
+    {
+        event PropertyChangedRecursiveEventHandler PropertyChangedRecursive;
+    }
+}

@@ -50,3 +50,19 @@ namespace System.ComponentModel
         }
     }
 }
+
+namespace System.ComponentModel
+{
+    /// <summary>
+    /// Represents the method that handles a property that is about to change on an object or on one of its descendants.
+    /// </summary>
+    public delegate void PropertyChangingRecursiveEventHandler(object sender, PropertyChangingRecursiveEventArgs e);
+
+    /// <summary>
+    /// Notifies listeners of property changes that are about to happen on an object and on its descendants.
+    /// </summary>
+    public interface INotifyPropertyChangingRecursive
+    {
+        event PropertyChangingRecursiveEventHandler PropertyChangingRecursive;
+    }
+}

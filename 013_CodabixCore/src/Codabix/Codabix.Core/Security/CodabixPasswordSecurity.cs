@@ -7,7 +7,6 @@ using System.Text;
 using Codabix.Extensions;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using Lorvirix.Buffers;
 using Lorvirix.Security.Cryptography;
 
 namespace Codabix.Security;
@@ -29,6 +28,14 @@ public class CodabixPasswordSecurity
         _associatedData = passwordKey.AssociatedData;
         _keySupportsAssociatedData = keySupportsAssociatedData;
         _aead = new AuthenticatedEncryption(_key, _associatedData, keySupportsAssociatedData, false);
+    }
+
+    /// <summary>
+    /// Creates the password security with a newly generated key (see <see cref="GeneratePasswordKey"/>).
+    /// </summary>
+    public CodabixPasswordSecurity(bool keySupportsAssociatedData)
+        : this(GeneratePasswordKey(), keySupportsAssociatedData)
+    {
     }
 
     public static CodabixPasswordSecurity? Instance
@@ -87,6 +94,16 @@ public class CodabixPasswordSecurity
 
         return LoadFromStream(settingsKeyFileStream);
     }
+
+    // Salted hashes of user login passwords (the codabix_user password_salt/password_hash columns): PBKDF2 with SHA-256.
+    private const int SaltedPasswordHashIterations = 100_000;
+    private const int SaltedPasswordHashLength = 32;
+
+    public static byte[] CreateSaltedPasswordHash(string password, byte[] salt)
+        => Rfc2898DeriveBytes.Pbkdf2(password, salt, SaltedPasswordHashIterations, HashAlgorithmName.SHA256, SaltedPasswordHashLength);
+
+    public static bool VerifySaltedPasswordHash(string password, byte[] salt, byte[] passwordHash)
+        => CryptographicOperations.FixedTimeEquals(CreateSaltedPasswordHash(password, salt), passwordHash);
 
     public static void DeleteFromDirectory(string dataDirectory)
     {

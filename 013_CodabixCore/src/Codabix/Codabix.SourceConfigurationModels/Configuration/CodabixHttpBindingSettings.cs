@@ -34,6 +34,15 @@ public class CodabixHttpBindingSettings
     }
 
     /// <summary>
+    /// Initializes the default settings: no explicit bindings and no HSTS.
+    /// </summary>
+    /// <param name="useLocalPort">Indicates whether to use the local port.</param>
+    public CodabixHttpBindingSettings(bool useLocalPort)
+        : this(Array.Empty<CodabixHttpBinding>(), CodabixHttpHstsSetting.No, useLocalPort)
+    {
+    }
+
+    /// <summary>
     /// Determines whether to use the local port.
     /// </summary>
     public bool UseLocalPort

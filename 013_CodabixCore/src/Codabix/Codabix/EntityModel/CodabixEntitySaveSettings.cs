@@ -6,6 +6,11 @@ namespace Codabix.EntityModel
 
         private CodabixEntitySaveSettings original;
 
+        public CodabixEntitySaveSettings()
+            : this(CodabixEntitySaveOptions.Default)
+        {
+        }
+
         public CodabixEntitySaveSettings(CodabixEntitySaveOptions options)
         {
             this.Options = options;

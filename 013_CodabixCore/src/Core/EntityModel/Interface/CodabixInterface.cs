@@ -11,6 +11,11 @@ namespace Codabix.EntityModel.Modules.Interface
 
     public abstract class CodabixInterface<T> : CodabixModule<T>, ICodabixInterface where T : CodabixInterfaceChannel
     {
+        protected CodabixInterface()
+        {
+            UpdateFromAttributes();
+        }
+
         protected CodabixInterface(Guid identifier) : base(identifier)
         {
             UpdateFromAttributes();

@@ -22,6 +22,10 @@ namespace Codabix.EntityModel.Schema
             this.quantity = (CodabixEntityMemberQuantity)quantity;
         }
 
+        protected CodabixEntityMemberSchema(ICodabixEntitySchema owner, string signature, CodabixEntityType type, string name, CodabixEntityMemberQuantity quantity) : this(owner, signature, type, name, (int)quantity)
+        {
+        }
+
         public sealed override string Name => name;
 
         public virtual int Order => -1;

@@ -15,6 +15,13 @@ namespace Codabix.EntityModel.Schema
             LoadParameters(parameters);
         }
 
+        /// <summary>
+        /// Creates a method schema whose parameters are loaded on first use from <see cref="GetParametersCore"/>.
+        /// </summary>
+        protected CodabixEntityMethodMemberSchema(ICodabixEntityObjectSchema owner, string signature, string name) : base(owner, signature, CodabixEntityType.GetType(CodabixNodeType.Method), name)
+        {
+        }
+
         public override ICodabixEntity CreateEntity(Guid? identifier)
         {
             return (identifier != null) ? new CodabixEntityMethodMember(this, identifier.Value) : new CodabixEntityMethodMember(this);

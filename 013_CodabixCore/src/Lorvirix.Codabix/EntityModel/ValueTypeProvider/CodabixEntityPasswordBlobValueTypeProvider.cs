@@ -1,4 +1,3 @@
-using Codabix.Framework;
 
 namespace Codabix.EntityModel
 {

@@ -11,7 +11,7 @@ using Lorvirix.Reflection;
 namespace Lorvirix.Licensing;
 
 [Preserve]
-public class License
+public partial class License
 {
     #region Member Variables
 

@@ -11,6 +11,10 @@ namespace Codabix.Configuration
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
         private Version? version;
 
+        protected CodabixSettings()
+        {
+        }
+
         protected CodabixSettings(CodabixSettingsData data) : this()
         {
             Lorvirix.Guard.DenyNull(data, nameof(data));

@@ -9,7 +9,7 @@ using System.Resources;
 using Lorvirix;
 using Lorvirix.Resources;
 
-public class CodabixEntityObjectTypeMemberSchema : CodabixEntityObjectMemberSchema, ICodabixEntityReflectionSchema
+public class CodabixEntityObjectTypeMemberSchema : CodabixEntityObjectMemberSchema, ICodabixEntityReflectionSchema, ICodabixEntityResourceContainer
 {
     private CodabixEntityAttribute? entityAttribute;
 
@@ -55,11 +55,11 @@ public class CodabixEntityObjectTypeMemberSchema : CodabixEntityObjectMemberSche
         CodabixEntityBindingMode b => b
     };
 
-    public override string Description => ResourceLookup.Resolve(this, "DESCRIPTION_RESOURCE_KEY") ?? this.entityAttribute?.Description ?? this.typeSchema.Description ?? base.Description;
+    public override string Description => ResourceLookup.Resolve(this, "Description") ?? this.entityAttribute?.Description ?? this.typeSchema.Description ?? base.Description;
 
     public override string DisplayName => ResourceLookup.ResolveDisplayName(this) ?? this.entityAttribute?.DisplayName ?? this.typeSchema.DisplayName ?? base.DisplayName;
 
-    public override bool HasDescription => !string.IsNullOrEmpty(ResourceLookup.Resolve(this, "DESCRIPTION_RESOURCE_KEY")) || !string.IsNullOrEmpty(this.entityAttribute?.Description) ? true : this.typeSchema.HasDescription;
+    public override bool HasDescription => !string.IsNullOrEmpty(ResourceLookup.Resolve(this, "Description")) || !string.IsNullOrEmpty(this.entityAttribute?.Description) ? true : this.typeSchema.HasDescription;
 
     public override bool HasDisplayName => !string.IsNullOrEmpty(ResourceLookup.ResolveDisplayName(this)) || !string.IsNullOrEmpty(this.entityAttribute?.DisplayName) ? true : this.typeSchema.HasDisplayName;
 

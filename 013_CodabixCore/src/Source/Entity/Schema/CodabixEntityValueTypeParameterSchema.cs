@@ -3,7 +3,6 @@ namespace Codabix.EntityModel.Schema
     using Codabix;
     using Codabix.Extensions;
     using Codabix.Logging;
-    using Codabix.NodeModel;
     using System;
     using System.Collections.Generic;
     using System.Collections.Immutable;
@@ -13,7 +12,6 @@ namespace Codabix.EntityModel.Schema
     using System.Resources;
     using Lorvirix;
     using Lorvirix.IO;
-    using Lorvirix.Logging;
     using Lorvirix.Resources;
 
     public class CodabixEntityValueTypeParameterSchema : CodabixEntityValueParameterSchema, ICodabixEntityReflectionSchema, ICodabixEntityResourceContainer

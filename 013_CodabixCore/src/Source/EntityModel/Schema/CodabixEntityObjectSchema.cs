@@ -32,6 +32,15 @@ namespace Codabix.EntityModel.Schema
         } // Codabix::EntityModel::Schema::CodabixEntityObjectSchema::CodabixEntityObjectSchema
 
         /// <summary>
+        /// Initializes a new instance of the CodabixEntityObjectSchema class whose members are loaded on first use from <see cref="GetMembersCore"/>
+        /// </summary>
+        /// <param name="signature">The schema signature</param>
+        /// <param name="type">The schema type</param>
+        protected CodabixEntityObjectSchema(string signature, CodabixEntityType type) : base(signature, type)
+        {
+        }
+
+        /// <summary>
         /// Creates codabix entity
         /// </summary>
         /// <param name="identifier">The code identifier</param>

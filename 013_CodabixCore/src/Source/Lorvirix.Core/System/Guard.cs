@@ -3,6 +3,7 @@ using System.ComponentModel;
 using System.Diagnostics;
 using System.Diagnostics.CodeAnalysis;
 using System.Globalization;
+using System.Runtime.CompilerServices;
 
 namespace Lorvirix;
 
@@ -50,7 +51,7 @@ public static class Guard
     /// <param name="recursive"><see langword="true"/> to check elements of a collection recursively; otherwise, <see langword="false"/>.</param>
     /// <exception cref="ArgumentNullException"><paramref name="value"/> is <see langword="null"/>.</exception>
     [DebuggerStepThrough]
-    public static void DenyNull([NotNull] object? value, string valueName, bool recursive = false)
+    public static void DenyNull([NotNull] object? value, [CallerArgumentExpression(nameof(value))] string valueName = "", bool recursive = false)
     {
         if (value is null)
             throw new ArgumentNullException(valueName);
@@ -81,7 +82,7 @@ public static class Guard
     /// <exception cref="ArgumentNullException"><paramref name="value"/> is <see langword="null"/>.</exception>
     /// <exception cref="ArgumentException"><paramref name="value"/> is <see cref="string.Empty"/>.</exception>
     [DebuggerStepThrough]
-    public static void DenyNullOrEmpty([NotNull] string? value, string valueName)
+    public static void DenyNullOrEmpty([NotNull] string? value, [CallerArgumentExpression(nameof(value))] string valueName = "")
     {
         DenyNull(value, valueName);
         if (value.Length == 0)

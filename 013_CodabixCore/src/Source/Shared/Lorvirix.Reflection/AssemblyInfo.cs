@@ -37,7 +37,7 @@ namespace Lorvirix.Reflection
                 this.file = new FileInfo(location);
             }
 
-            const string metaDataAttributeTypeName = "System.Reflection.AssemblyMetadataAttribute";
+            const string metaDataAttributeTypeName = "System.Reflection.AssemblyBuildInfoAttribute";
             Type metaDataAttributeType = assembly.GetType(metaDataAttributeTypeName);
             if (metaDataAttributeType != null)
             {
@@ -45,9 +45,9 @@ namespace Lorvirix.Reflection
 
                 if (metaDataAttribute != null)
                 {
-                    this.buildDate = Property.CreateDelegates<DateTime>(metaDataAttribute, "Value").GetMethod;
-                    this.buildId = Property.CreateDelegates<string>(metaDataAttribute, "Value").GetMethod;
-                    this.buildNumber = Property.CreateDelegates<int>(metaDataAttribute, "Value").GetMethod;
+                    this.buildDate = Property.CreateDelegates<DateTime>(metaDataAttribute, "BuildDate").GetMethod;
+                    this.buildId = Property.CreateDelegates<string>(metaDataAttribute, "BuildId").GetMethod;
+                    this.buildNumber = Property.CreateDelegates<int>(metaDataAttribute, "BuildNumber").GetMethod;
                 }
             }
         }

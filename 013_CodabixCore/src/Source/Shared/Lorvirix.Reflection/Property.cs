@@ -3,7 +3,7 @@ namespace Lorvirix.Reflection
     using System;
     using System.Diagnostics;
 
-    public static class Property
+    public static partial class Property
     {
         public struct Delegates<T>
         {

@@ -25,6 +25,20 @@ namespace Codabix.EntityModel
 		public event EventHandler Changed;
 		#endregion
 
+		#region public types
+
+		//============================================================
+		// Arguments
+
+		/// <summary>
+		/// Texts passed along with a status (e.g. as name of a channel worker).
+		/// </summary>
+		public static class Arguments
+		{
+			public const string ChannelStatusSimulation = "Simulation";
+		}
+		#endregion
+
 		#region public properties
 
 		//============================================================
@@ -139,6 +153,14 @@ namespace Codabix.EntityModel
 		}
 
 		//............................................................
+		// Update with named arguments: Update(message: ...), Update(progress: 100, message: ...),
+		// Update(percentCompleted: 100, message: ...); the progress is the code (negative for an error).
+		public void Update(string message = null, int? progress = null, int? percentCompleted = null)
+		{
+			Update(progress ?? percentCompleted ?? 0, message ?? string.Empty);
+		}
+
+		//............................................................
 		public void Update(int code, string text, CodabixEntityStatusCategory category)
 		{
 			CodabixEntityStatusSeverity severity = category > CodabixEntityStatusCategory.Warning ? CodabixEntityStatusSeverity.High : CodabixEntityStatusSeverity.Moderate;
@@ -204,6 +226,11 @@ namespace Codabix.EntityModel
 		#endregion
 
 		#region protected methods
+
+		//============================================================
+		// Name
+
+		protected string Name => EntityName;
 
 		//============================================================
 		// GetReportFileName
@@ -301,7 +328,7 @@ namespace Codabix.EntityModel
 			{
 				Save(settings);
 			}
-			catch (Exception e) when (e.Rethrow())
+			catch (Exception e) when (Lorvirix.ExceptionExtensions.CanCatch(e))
 			{
 			}
 		}

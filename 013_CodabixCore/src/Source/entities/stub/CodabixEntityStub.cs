@@ -1,9 +1,6 @@
-using Codabix.EntityModel.Serialization;
 using Codabix.EntityModel.Schema;
 using System;
 using System.Collections.Immutable;
-using Codabix.EntityModel.Schema.Attribute;
-using Codabix.RTL;
 
 namespace Codabix.EntityModel
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Reflection;
-using Codabix.RTL;
 using Lorvirix;
 using Lorvirix.Reflection;
 

@@ -6,7 +6,7 @@ namespace Lorvirix.Licensing;
 /// <summary>
 /// Represents a structure of data used in generation or validation of a license code.
 /// </summary>
-public readonly struct LicenseCodeData
+public readonly partial struct LicenseCodeData
 {
     private readonly LicenseCodeParameters parameters;
     private readonly DateTime dateGenerated;

@@ -16,7 +16,7 @@ namespace Lorvirix.Licensing;
 /// An implementation of <see cref="LicenseCodeJsonStore" /> that uses a file on local filesystem for storing
 /// its licenses json.
 /// </summary>
-public class LicenseCodeJsonFileStore : LicenseCodeJsonStore
+public partial class LicenseCodeJsonFileStore : LicenseCodeJsonStore
 {
     private readonly string filePath;
     private FileStream? file;
@@ -140,7 +140,7 @@ public class LicenseCodeJsonFileStore : LicenseCodeJsonStore
 
         file.Seek(0, SeekOrigin.Begin);
         file.SetLength(0);
-        var bytes = System.Text.Encoding.UTF8.GetBytes(json);
+        var bytes = System.Text.Encoding.UTF8.GetBytes(json ?? string.Empty);
         file.Write(bytes, 0, bytes.Length);
     }
 

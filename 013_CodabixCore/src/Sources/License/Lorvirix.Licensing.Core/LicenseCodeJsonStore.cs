@@ -90,7 +90,7 @@ public abstract class LicenseCodeJsonStore : ILicenseCodeStore
                 var product = export.SecondaryData.Remove(x => x.Value.Equals(predicate, out _));
                 if (product == null)
                 {
-                    return null;
+                    return text;
                 }
             }
 

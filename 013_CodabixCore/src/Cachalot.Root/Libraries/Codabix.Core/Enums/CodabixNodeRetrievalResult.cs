@@ -6,5 +6,7 @@ namespace Codabix
         Existing = 1,
         Created = 2,
         Updated = 3,
+        PrototypeChanged = 4,
+        Retrieved = Existing,
     }
 }

@@ -6,5 +6,9 @@ namespace Codabix
         Info = 1,
         Warning = 2,
         Error = 3,
+        Critical = 4,
+        Information = Info,
+        Load = Info,
+        DatabaseConnect = Info,
     }
 }

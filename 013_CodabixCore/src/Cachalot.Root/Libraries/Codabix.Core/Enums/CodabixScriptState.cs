@@ -7,5 +7,6 @@ namespace Codabix
         Stopped = 400, // running stopped
         StoppedAndFaulted = 401, // running stopped due to exception
         StoppedAndScheduledForRestart = 402,
+        Error = StoppedAndFaulted,
     }
 }

@@ -23,5 +23,14 @@ namespace Codabix
         TimeSpan = 33, // TimeSpan
 
         Object = 100, // custom object serialized as json
+        Decimal = 34,
+
+        // Names under which callers use the same type codes.
+        Int8 = SByte,
+        UInt8 = Byte,
+        Struct = Object,
+        Class = Object,
+        Element = Object,
+        any = Object,
     }
 }

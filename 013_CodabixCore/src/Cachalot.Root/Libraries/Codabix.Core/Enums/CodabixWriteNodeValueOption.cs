@@ -5,5 +5,8 @@ namespace Codabix
         Default = 0,
         Include = 1,
         Exclude = 2,
+        None = Default,
+        Enabled = Include,
+        Disabled = Exclude,
     }
 }

@@ -320,7 +320,7 @@ namespace Codabix.ComponentModel.Dataflow.Specialized
                             statuses = values.Select(value => status).ToList();
                         }
 
-                        CodabixTaskFactory.WrapCallContextChange(() => writeRequest.Complete(values, statuses));
+                        CodabixTaskFactory.WrapCallContextChange(() => writeRequest.Respond(statuses));
                     }, false);
                 }
             }

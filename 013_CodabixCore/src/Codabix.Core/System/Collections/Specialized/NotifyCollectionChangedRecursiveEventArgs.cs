@@ -238,3 +238,19 @@ namespace System.Collections.Specialized
         }
     }
 }
+
+namespace System.Collections.Specialized
+{
+    /// <summary>
+    /// Represents the method that handles a collection change of an object or of one of its descendants.
+    /// </summary>
+    public delegate void NotifyCollectionChangedRecursiveEventHandler(object sender, NotifyCollectionChangedRecursiveEventArgs e);
+
+    /// <summary>
+    /// Notifies listeners of collection changes of an object and of its descendants.
+    /// </summary>
+    public interface INotifyCollectionChangedRecursive
+    {
+        event NotifyCollectionChangedRecursiveEventHandler CollectionChangedRecursive;
+    }
+}

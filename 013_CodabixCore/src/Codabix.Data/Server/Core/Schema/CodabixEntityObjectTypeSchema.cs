@@ -191,7 +191,7 @@ namespace Codabix.EntityModel.Schema
             this.resourcesAttribute = this.objectType.GetCustomAttribute<CodabixEntityResourcesAttribute>();
             this.readAccessAttribute = this.objectType.GetCustomAttribute<CodabixEntityReadAccessAttribute>();
             this.writeAccessAttribute = this.objectType.GetCustomAttribute<CodabixEntityWriteAccessAttribute>();
-            this.implicitConstructor = this.objectType.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, CodabixEntityObjectTypeSchema.ConstructorBinder, Type.EmptyTypes, CodabixEntityObjectTypeSchema.ConstructorModifiers);
+            this.implicitConstructor = this.objectType.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, CodabixEntityObjectTypeSchema.ConstructorBinder, System.Type.EmptyTypes, CodabixEntityObjectTypeSchema.ConstructorModifiers);
             this.explicitConstructor = this.objectType.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, CodabixEntityObjectTypeSchema.ConstructorBinder, CodabixEntityObjectTypeSchema.IdentifierConstructorParameters, CodabixEntityObjectTypeSchema.ConstructorModifiers);
         }
 
@@ -257,6 +257,10 @@ namespace Codabix.EntityModel.Schema
                 else if (identifier.HasValue && this.explicitConstructor != null)
                 {
                     return (ICodabixEntity)this.explicitConstructor.Invoke(new Object[] { identifier.Value });
+                }
+                else if (identifier.HasValue && this.implicitConstructor != null)
+                {
+                    return CodabixEntity.Activate(identifier.Value, () => (ICodabixEntity)this.implicitConstructor.Invoke(new Object[0]));
                 }
             }
             catch (TargetInvocationException ex)

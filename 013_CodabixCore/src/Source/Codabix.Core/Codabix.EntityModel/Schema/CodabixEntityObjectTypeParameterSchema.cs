@@ -5,7 +5,6 @@ using System.Resources;
 using Codabix;
 using Codabix.EntityModel;
 using Codabix.EntityModel.Resources;
-using Codabix.ObjectModel.Core;
 using Lorvirix;
 using Lorvirix.Resources;
 

@@ -67,7 +67,7 @@ namespace Codabix.ComponentModel.Dataflow
         {
             Guard.DenyNull(target, nameof(target));
 
-            return Block().LinkTo(target.Block());
+            return Block().LinkTo(target.Block);
         }
 
         IDisposable ICodabixDataSource<TOutput>.LinkTo(ICodabixDataTarget<TOutput> target)

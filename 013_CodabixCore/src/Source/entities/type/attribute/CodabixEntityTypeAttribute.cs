@@ -1,5 +1,4 @@
 using System;
-using Codabix.RTL;
 using Lorvirix;
 
 namespace Codabix.EntityModel

@@ -1,5 +1,4 @@
 using Lorvirix;
-using Lorvirix.Extensions;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -43,6 +42,11 @@ namespace Codabix.EntityModel.Schema
 
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
         private MethodInfo targetMethodInfo;
+
+        /// <summary>
+        /// The name of the parameter that takes a method's return value when its attribute names none.
+        /// </summary>
+        public const string ReturnValueName = "ReturnValue";
 
         public CodabixEntityMethodTypeMemberSchema(
             ICodabixEntityObjectTypeSchema owner,
@@ -644,7 +648,7 @@ namespace Codabix.EntityModel.Schema
                             type,
                             name,
                             direction,
-                            parameterInfo: parameterInfo);
+                            target: parameterInfo);
                 }
             }
 

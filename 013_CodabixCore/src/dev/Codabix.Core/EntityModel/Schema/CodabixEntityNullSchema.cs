@@ -3,7 +3,7 @@ using System;
 using System.Diagnostics;
 
 namespace Codabix.EntityModel.Schema;
-public sealed class CodabixEntityNullSchema : CodabixEntitySchema
+public sealed partial class CodabixEntityNullSchema : CodabixEntitySchema
 {
     [DebuggerBrowsable(DebuggerBrowsableState.Never)]
     private static CodabixEntityNullSchema? instance;

@@ -10,5 +10,6 @@ namespace Codabix.EntityModel
         OneWay = 0x0002,
         OneWayToNode = 0x0003,
         TwoWay = 0x0004,
+        Inherited = Default,
     }
 }

@@ -5,5 +5,6 @@ namespace Codabix.EntityModel
         Self = 0,
         Parent = 1,
         Child = 2,
+        Default = Self,
     }
 }

@@ -5,5 +5,6 @@ namespace Codabix.EntityModel
         Created = 0,
         Modified = 1,
         InSync = 2,
+        Materializing = 3,
     }
 }

@@ -1,5 +1,3 @@
-using Codabix.EntityModel.Modules.Primitive;
-using Codabix.EntityModel.Modules.Services.Node;
 using Codabix.EntityModel.Schema;
 using System;
 using System.Collections.Generic;

@@ -23,6 +23,14 @@ namespace Codabix.EntityModel
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
         private CodabixNodePropertyAccess _include;
 
+        /// <summary>
+        /// Starts from the default write access of an entity (none); use <see cref="Include"/> and <see cref="Exclude"/> to change it.
+        /// </summary>
+        public CodabixEntityWriteAccessAttribute()
+            : this(CodabixEntity.EmptyPropertyAccess)
+        {
+        }
+
         public CodabixEntityWriteAccessAttribute(CodabixNodePropertyAccess access)
         {
             _access     = access;

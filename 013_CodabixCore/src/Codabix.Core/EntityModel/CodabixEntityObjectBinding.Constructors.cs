@@ -1,0 +1,7 @@
+namespace Codabix.EntityModel {
+    public partial class CodabixEntityObjectBinding {
+        public CodabixEntityObjectBinding(ICodabixEntityObject entity)
+            : base(entity) {
+        }
+    }
+}

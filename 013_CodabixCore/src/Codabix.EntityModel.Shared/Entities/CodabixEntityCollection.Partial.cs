@@ -1,0 +1,23 @@
+namespace Codabix.EntityModel;
+
+using Codabix.EntityModel.Schema;
+
+public partial class CodabixEntityCollection<T>
+{
+	/// <summary>
+	/// Creates a collection whose own schema is taken from its type (see <see cref="CodabixEntityObject.GetSchema"/>).
+	/// </summary>
+	/// <param name="itemSchema">The schema of the items.</param>
+	protected CodabixEntityCollection(ICodabixEntitySchema itemSchema)
+	{
+		Initialize(itemSchema);
+	}
+
+	protected partial class ItemsBinding
+	{
+		public ItemsBinding(CodabixEntityCollection<T> entity)
+			: base(entity)
+		{
+		}
+	}
+}

@@ -1,0 +1,6 @@
+namespace Codabix.EntityModel.Schema
+{
+    public interface ICodabixEntityValueParameterSchema : ICodabixEntityValueMemberSchema, ICodabixEntityParameterSchema
+    {
+    }
+}
