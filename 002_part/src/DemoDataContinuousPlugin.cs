@@ -23,7 +23,7 @@ using StringComparer = System.StringComparer;
 namespace Codabix.DemoDataContinuous
 {
     [CodabixPlugin("e323d451-7f43-4584-8ddf-947dac67df95")]
-    public class DemoDataContinuousPlugin : CodabixPlugin
+    public partial class DemoDataContinuousPlugin : CodabixPlugin
     {
         private readonly List<DemoNodeSettings> _devices = new List<DemoNodeSettings>
             {

@@ -8,7 +8,7 @@ using System.IO.Compression;
 using System.Linq;
 using System.Xml;
 using System.Xml.Linq;
-using Beltanix.Common;
+using Codabix.Common;
 
 internal sealed partial class BackupScanner : BackupSourceBase, IEnumerable<ScanItem>, IEnumerable {
     private IEnumerable<ScanItem> EnumerateDirectory(DirectoryInfo directory, List<string> path) {

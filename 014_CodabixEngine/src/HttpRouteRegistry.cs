@@ -3,7 +3,7 @@ using Codabix;
 using Codabix.HttpHandler;
 using Lorvirix;
 
-internal sealed class HttpRouteRegistry : ICodabixRequestHandlerService
+internal sealed partial class HttpRouteRegistry : ICodabixRequestHandlerService
 {
     private static readonly HttpRouteRegistry S_Default = new HttpRouteRegistry();
     private readonly object syncRoot;
@@ -17,7 +17,7 @@ internal sealed class HttpRouteRegistry : ICodabixRequestHandlerService
     private HttpRouteRegistry()
     {
         this.syncRoot = new object();
-        this.routes = new Dictionary<CodabixHttpRouteType, List<ICodabixHttpRoute>>() { { CodabixHttpRouteType.RawRequestHandlers, new List<ICodabixHttpRoute>() }, { CodabixHttpRouteType.BackendRequestHandlers, new List<ICodabixHttpRoute>() } };
+        this.routes = new Dictionary<CodabixHttpRouteType, List<ICodabixHttpRoute>>() { { CodabixHttpRouteType.RawRequestHandlers, new List<ICodabixHttpRoute>() }, { CodabixHttpRouteType.BackendRequestHandlers, new List<ICodabixHttpRoute>() }, { CodabixHttpRouteType.Default, new List<ICodabixHttpRoute>() }, { CodabixHttpRouteType.Script, new List<ICodabixHttpRoute>() }, { CodabixHttpRouteType.Manager, new List<ICodabixHttpRoute>() }, { CodabixHttpRouteType.Listener, new List<ICodabixHttpRoute>() } };
         this.middlewars = new List<ICodabixHttpMiddleware>();
     }
 

@@ -1,7 +1,7 @@
 using System;
 using Lorvirix;
 
-internal sealed class NamedValueKey : IDynamicAccessor
+internal sealed partial class NamedValueKey : IDynamicAccessor
 {
     private readonly string name;
     private readonly Type type;

@@ -6,9 +6,9 @@ using System.IO;
 using System.IO.Compression;
 using System.Xml;
 using System.Xml.Linq;
-using Beltanix.Configuration;
-using Beltanix.Engine.Backup;
-using Beltanix.Security;
+using Codabix.Configuration;
+using Codabix.Engine.Backup;
+using Codabix.Security;
 
 internal sealed partial class BackupArchiveReader : BackupSourceBase, IEnumerable<ScanItem>, IEnumerable
 {
@@ -19,11 +19,11 @@ internal sealed partial class BackupArchiveReader : BackupSourceBase, IEnumerabl
         IgnoreWhitespace = true
     };
 
-    private readonly BeltanixBackupScanOptions scanOptions;
+    private readonly CodabixBackupScanOptions scanOptions;
     private readonly Stream sourceStream;
     private readonly Func<FileInfo, IReadOnlyList<string>, bool> entryFilter;
 
-    public BackupArchiveReader(BeltanixBackupScanOptions scanOptions, Stream sourceStream, Func<FileInfo, IReadOnlyList<string>, bool> entryFilter = null)
+    public BackupArchiveReader(CodabixBackupScanOptions scanOptions, Stream sourceStream, Func<FileInfo, IReadOnlyList<string>, bool> entryFilter = null)
     {
         this.scanOptions = scanOptions;
         this.sourceStream = sourceStream;
@@ -55,13 +55,13 @@ internal sealed partial class BackupArchiveReader : BackupSourceBase, IEnumerabl
             var timestamp = new DateTime(long.Parse(indexElement.Attribute(StringLookup.Get(-374815930)).Value, CultureInfo.InvariantCulture), DateTimeKind.Utc);
             string description = indexElement.Attribute(StringLookup.Get(-374815915)).Value;
             string optionsText = indexElement.Attribute(StringLookup.Get(-374815887))?.Value;
-            BeltanixBackupScanOptions? storedOptions = optionsText != null
-                ? (BeltanixBackupScanOptions)long.Parse(optionsText, CultureInfo.InvariantCulture)
-                : default(BeltanixBackupScanOptions?);
+            CodabixBackupScanOptions? storedOptions = optionsText != null
+                ? (CodabixBackupScanOptions)long.Parse(optionsText, CultureInfo.InvariantCulture)
+                : default(CodabixBackupScanOptions?);
 
-            yield return new DataIndexRecord(new BeltanixBackupDataIndex(timestamp, description, version, storedOptions));
+            yield return new DataIndexRecord(new CodabixBackupDataIndex(timestamp, description, version, storedOptions));
 
-            if (scanOptions.IsSet(BeltanixBackupScanOptions.ProjectSettings))
+            if (scanOptions.IsSet(CodabixBackupScanOptions.ProjectSettings))
             {
                 XElement settingsElement = indexElement.Element(StringLookup.Get(-374815969));
                 string settingsPath = null;
@@ -74,7 +74,7 @@ internal sealed partial class BackupArchiveReader : BackupSourceBase, IEnumerabl
 
                 if (settingsPath != null)
                 {
-                    BeltanixPasswordSecurity passwordSecurity = null;
+                    CodabixPasswordSecurity passwordSecurity = null;
                     if (securityPath != null)
                     {
                         ZipArchiveEntry securityEntry = archiveContext.Archive.GetEntry(securityPath);
@@ -82,19 +82,19 @@ internal sealed partial class BackupArchiveReader : BackupSourceBase, IEnumerabl
                         {
                             using (Stream securityStream = securityEntry.Open())
                             {
-                                passwordSecurity = BeltanixPasswordSecurity.LoadFromStream(securityStream);
+                                passwordSecurity = CodabixPasswordSecurity.LoadFromStream(securityStream);
                             }
                         }
                     }
 
                     bool hasPasswordSecurity = passwordSecurity is not null;
                     if (passwordSecurity is null)
-                        passwordSecurity = new BeltanixPasswordSecurity(false);
+                        passwordSecurity = new CodabixPasswordSecurity(false);
 
                     ZipArchiveEntry settingsEntry = archiveContext.Archive.GetEntry(settingsPath);
                     if (settingsEntry != null)
                     {
-                        var projectSettings = new BeltanixProjectSettings(passwordSecurity);
+                        var projectSettings = new CodabixProjectSettings(passwordSecurity);
                         using (Stream settingsStream = settingsEntry.Open())
                         {
                             projectSettings.Load(settingsStream);
@@ -105,7 +105,7 @@ internal sealed partial class BackupArchiveReader : BackupSourceBase, IEnumerabl
                 }
             }
 
-            if (scanOptions.IsSet(BeltanixBackupScanOptions.Database))
+            if (scanOptions.IsSet(CodabixBackupScanOptions.Database))
             {
                 XElement databaseElement = indexElement.Element(StringLookup.Get(-374816290));
                 if (databaseElement != null)
@@ -118,7 +118,7 @@ internal sealed partial class BackupArchiveReader : BackupSourceBase, IEnumerabl
                 }
             }
 
-            if (scanOptions.IsSet(BeltanixBackupScanOptions.Files))
+            if (scanOptions.IsSet(CodabixBackupScanOptions.Files))
             {
                 XElement filesElement = indexElement.Element(StringLookup.Get(-374815793));
                 if (filesElement != null)

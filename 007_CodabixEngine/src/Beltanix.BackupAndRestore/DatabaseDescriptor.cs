@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using Beltanix.Common;
+using Codabix.Common;
 
 internal sealed class DatabaseDescriptor
 {
@@ -13,4 +13,10 @@ internal sealed class DatabaseDescriptor
         this.name = name;
         this.columns = columns;
     }
+
+    public DatabaseKind GetDatabaseKind() => databaseKind;
+
+    public string GetName() => name;
+
+    public IReadOnlyList<ColumnDefinition> GetColumns() => columns;
 }

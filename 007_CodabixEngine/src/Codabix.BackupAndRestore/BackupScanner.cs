@@ -9,11 +9,11 @@ internal sealed partial class BackupScanner
 	: BackupSourceBase, IEnumerable<ScanItem>
 {
 	public static readonly IReadOnlyList<(string relativePath, CodabixBackupScanOptions? scanOption)> SubfolderRules = new (string, CodabixBackupScanOptions?)[] {
-		("Codabix.Core.dll", null),
-		("Codabix.Core.deps.json", CodabixBackupScanOptions.JSON),
-		("Codabix.Core.runtimeconfig.json", null),
-		("Codabix.Core.xml", null),
-		("Codabix.Engine.dll", null),
+		(CodabixProjectSettings.UserdataFolderName, null),
+		("logs", CodabixBackupScanOptions.JSON),
+		(CodabixProjectSettings.WebfilesFolderName, null),
+		(CodabixProjectSettings.CodabixDashboardsFolderName, null),
+		(CodabixProjectSettings.PluginsFolderName, null),
 	};
 
 	private readonly CodabixBackupScanOptions options;

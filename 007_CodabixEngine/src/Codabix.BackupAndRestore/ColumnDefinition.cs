@@ -10,4 +10,12 @@ internal sealed class ColumnDefinition
 		this.name = name;
 		this.dataType = dataType;
 	}
+
+	public string GetName() => name;
+
+	public DbType GetDataType() => dataType;
+
+	public string cf() => name;
+
+	public DbType ob() => dataType;
 }

@@ -13,4 +13,12 @@ internal sealed class DatabaseTarget
 		this.version = version;
 		this.totalBytes = totalBytes;
 	}
+
+	public DatabaseKind GetDatabaseKind() => databaseKind;
+
+	/// <summary>The name of the sequence.</summary>
+	public string GetName() => version;
+
+	/// <summary>The current value of the sequence.</summary>
+	public long GetId() => totalBytes;
 }

@@ -9,4 +9,9 @@ internal sealed class ExclusionFilter
 	{
 		this.context = context;
 	}
+
+	/// <summary>
+	/// Creates the archive entry of the project file at <paramref name="entryPath"/> and returns the stream its content is written to.
+	/// </summary>
+	public System.IO.Stream OpenEntryStream(string[] entryPath) => context.CreateFileEntryStream(entryPath);
 }

@@ -10,4 +10,8 @@ internal sealed class ParameterDefinition
 		this.name = name;
 		this.dataType = dataType;
 	}
+
+	public string GetName() => name;
+
+	public DbType GetDataType() => dataType;
 }

@@ -8,4 +8,6 @@ internal sealed class PathSource
 	{
 		this.paths = paths;
 	}
+
+	public IEnumerable<string> GetPaths() => paths;
 }

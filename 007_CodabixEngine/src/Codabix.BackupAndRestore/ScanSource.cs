@@ -7,4 +7,6 @@ internal sealed class ScanSource
 	{
 		this.database = database;
 	}
+
+	public DatabaseDescriptor GetDescriptor() => database;
 }

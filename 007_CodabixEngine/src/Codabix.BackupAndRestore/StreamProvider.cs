@@ -15,4 +15,9 @@ internal sealed class StreamProvider
 		this.openStream = openStream;
 		this.path = path;
 	}
+
+	public Stream OpenDataStream() => openStream();
+
+	/// <summary>The path of the file relative to the project directory, one segment per directory.</summary>
+	public string[] GetFilePath() => path;
 }

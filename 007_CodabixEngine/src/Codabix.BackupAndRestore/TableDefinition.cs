@@ -10,4 +10,14 @@ internal sealed class TableDefinition
 		this.tables = tables;
 		this.columns = columns;
 	}
+
+	public IReadOnlyList<TableDescriptor> GetTables() => tables;
+
+	/// <summary>The sequences of the database (their current values are carried over).</summary>
+	public IReadOnlyList<ParameterDefinition> GetSequences() => columns;
+
+	public TableDefinition(List<TableDescriptor> tables, List<ParameterDefinition> columns)
+		: this((IReadOnlyList<TableDescriptor>)tables, columns)
+	{
+	}
 }

@@ -14,7 +14,7 @@ using Codabix.Extensions;
 
 namespace Codabix.Configuration;
 
-public class CodabixSettingsJData : CodabixSettingsData
+public partial class CodabixSettingsJData : CodabixSettingsData
 {
     #region Constructors
 

@@ -1,4 +1,4 @@
-internal sealed class BackupServiceCatalog : CodabixServiceProviderBase
+internal sealed partial class BackupServiceCatalog : CodabixServiceProviderBase
 {
     private static readonly BackupServiceCatalog defaultInstance = new BackupServiceCatalog();
 }

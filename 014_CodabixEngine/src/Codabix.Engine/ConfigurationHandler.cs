@@ -4,7 +4,7 @@ namespace Codabix.Handlers.Configuration
 {
     public partial class ConfigurationHandler
     {
-        internal sealed class RuntimeLogEntry
+        internal sealed partial class RuntimeLogEntry
         {
             private Guid id;
             private string message;

@@ -1,6 +1,6 @@
 using System;
 
-internal sealed class HistoryServiceCatalog : CodabixServiceProviderBase
+internal sealed partial class HistoryServiceCatalog : CodabixServiceProviderBase
 {
     private readonly string path;
     private readonly string name;

@@ -4,7 +4,7 @@ using Codabix.EntityModel.Modules.Interface;
 using System.Linq;
 
 
-internal sealed class InterfaceManager : PluginModuleBase<ICodabixInterface, ICodabixInterfaceProvider>, ICodabixInterfaceService, ICodabixService
+internal sealed partial class InterfaceManager : PluginModuleBase<ICodabixInterface, ICodabixInterfaceProvider>, ICodabixInterfaceService, ICodabixService
 {
     public IEnumerable<T> GetInterfaces<T>() where T : ICodabixInterface
     {

@@ -42,8 +42,8 @@ namespace Codabix.Common
 		public static string GetSqlForGettingLastInsertedID(this DbCommand cmd)
 		{
 			if (cmd.IsMySqlCommand()) return "SELECT CAST(LAST_INSERT_ID() AS SIGNED)";
-			if (cmd.IsMsSqlCommand()) return "SELECT SCOPE_IDENTITY()";
-			return "SELECT LAST_INSERT_ID()";
+			if (cmd.IsMsSqlCommand()) return "SELECT CAST(SCOPE_IDENTITY() AS BIGINT)";
+			return "SELECT last_insert_rowid()";
 		}
 
 		public static string GetNowExpression(this DbCommand cmd)
@@ -59,7 +59,7 @@ namespace Codabix.Common
 			long start;
 			if (cmd.IsMySqlCommand())
 			{
-				cmd.CommandText = "INSERT INTO btm_key (key_name, next_high) VALUES (@SequenceName, @SequenceCount) ON DUPLICATE KEY UPDATE next_high = LAST_INSERT_ID(next_high) + @SequenceCount; ";
+				cmd.CommandText = "INSERT INTO btm_key (key_name, next_high) VALUES (@SequenceName, LAST_INSERT_ID(@SequenceCount)) ON DUPLICATE KEY UPDATE next_high = LAST_INSERT_ID(next_high + @SequenceCount); ";
 				cmd.AddParameterExt("@SequenceName", seqName);
 				cmd.AddParameterExt("@SequenceCount", count);
 				int affected = cmd.ExecuteNonQuery();
@@ -92,14 +92,14 @@ namespace Codabix.Common
 						$"{nameof(count)} parameter must be 1 while there is no transaction. Call {nameof(DbConnectionExtensions.BeginTransactionExt)} first.");
 				}
 
-				cmd.CommandText = $"CREATE TABLE IF NOT EXISTS {Database.QuoteIdentifier($"seq_{seqName}", Database.IdentifierQuoteChar.Default)} (seq BIGINT NOT NULL, PRIMARY KEY (seq));\n"
-					+ $"INSERT INTO {Database.QuoteIdentifier($"seq_{seqName}", Database.IdentifierQuoteChar.Default)} (seq) VALUES (0);\n"
+				cmd.CommandText = $"CREATE TABLE IF NOT EXISTS {Database.QuoteIdentifier($"seq_{seqName}", Database.IdentifierQuoteChar.Default)} (seq INTEGER PRIMARY KEY);\n"
+					+ $"INSERT INTO {Database.QuoteIdentifier($"seq_{seqName}", Database.IdentifierQuoteChar.Default)} (seq) VALUES (NULL);\n"
 					+ GetSqlForGettingLastInsertedID(cmd);
 				start = (long)cmd.ExecuteScalar()!;
 
 				if (count > 1)
 				{
-					cmd.CommandText = $"CREATE TABLE IF NOT EXISTS {Database.QuoteIdentifier($"seq_{seqName}", Database.IdentifierQuoteChar.Default)} (seq BIGINT NOT NULL, PRIMARY KEY (seq));\n"
+					cmd.CommandText = $"CREATE TABLE IF NOT EXISTS {Database.QuoteIdentifier($"seq_{seqName}", Database.IdentifierQuoteChar.Default)} (seq INTEGER PRIMARY KEY);\n"
 						+ $"INSERT INTO {Database.QuoteIdentifier($"seq_{seqName}", Database.IdentifierQuoteChar.Default)} (seq) VALUES (@MaxSeq);\n";
 					cmd.AddParameterExt("@MaxSeq", checked(start + count - 1));
 					cmd.ExecuteNonQuery();

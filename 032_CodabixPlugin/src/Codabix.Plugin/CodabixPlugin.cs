@@ -43,7 +43,7 @@ namespace Codabix.Plugin
 	/// <summary>
 	/// Codabix 플러그인을 구현할 때의 기본 클래스를 정의합니다.
 	/// </summary>
-	public abstract class CodabixPlugin<T> : CodabixPlugin where T : CodabixSettings, new()
+	public abstract partial class CodabixPlugin<T> : CodabixPlugin where T : CodabixSettings, new()
 	{
 		#region 생성
 		/// <summary>

@@ -509,7 +509,7 @@ public static class CodabixPluginManager {
         }
 
         if (isAssemblyNameAccepted(assembly.GetName())) {
-            return new(new PluginHost(alc, assembly, Path.Combine(new[] { nativesDirectory }.Concat(isa).ToArray()), Path.Combine(isa), engineLicenseProductOptions, engineLicenseIsInGracePeriod));
+            return new(new PluginHost(alc, assembly, Path.Combine(new[] { nativesDirectory }.Concat(isa).ToArray()), Path.Combine(isa), engineLicenseProductOptions, false, engineLicenseIsInGracePeriod));
         }
 
         alc?.Unload();
@@ -520,7 +520,7 @@ public static class CodabixPluginManager {
     private static IDictionary<string, FileInfo> getPredefinedAssemblies() {
         var allRootParameters = CodabixEnvironment.ProcessedCommandLineArguments;
 
-        var selection = allRootParameters.Select(p => (Name: p.Split('=', StringSplitOptions.TrimEntries)[0], Value: p.Split('=', StringSplitOptions.TrimEntries).ElementAtOrDefault(1))).Where(p => p.Name == PluginListCommandLineArgumentPrefix).SelectMany(p => p.Item2.Split(','));
+        var selection = allRootParameters.Select(p => (Name: p.Split('=', StringSplitOptions.TrimEntries)[0], Value: p.Split('=', StringSplitOptions.TrimEntries).ElementAtOrDefault(1))).Where(p => p.Name == PluginListCommandLineArgumentPrefix).SelectMany(p => (p.Value ?? string.Empty).Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries));
 
         return selection.Select(p => new FileInfo(p)).ToDictionary(f => f.Name);
     }
@@ -596,6 +596,11 @@ public static class CodabixPluginManager {
             }
 
             return false;
+        }
+
+        // plugin assemblies are named after the software (Codabix.S7DevicePlugin, Codabix.DemoDataContinuous, ...); the host's own assemblies beside it are none
+        if (assemblyName.StartsWith($"{CodabixEnvironment.SoftwareName}.", StringComparison.Ordinal)) {
+            return !AssemblyLoadContext.Default.Assemblies.Any(a => a.GetName().Name == assemblyName);
         }
 
         if (assemblyName.StartsWith("Lorvirix.", StringComparison.Ordinal)) {

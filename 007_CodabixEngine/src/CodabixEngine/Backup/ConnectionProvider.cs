@@ -14,4 +14,10 @@ internal sealed class ConnectionProvider
 		this.settings = settings;
 		this.connectionGetter = connectionGetter;
 	}
+
+	public string GetPath() => path;
+
+	public CodabixProjectSettings GetSettings() => settings;
+
+	public Func<string, CodabixProjectSettings, DatabaseKind, ValueTuple<System.Data.Common.DbConnection, DatabaseDialect>> GetConnectionGetter() => connectionGetter;
 }

@@ -8,4 +8,6 @@ internal sealed class DataIndexRecord : ScanItem
 	{
 		this.index = index;
 	}
+
+	public CodabixBackupDataIndex GetBackupIndex() => index;
 }

@@ -20,4 +20,7 @@ internal sealed class DatabaseSource : IBackupSinkFactory
 		this.triggerTableScan = triggerTableScan;
 		this.beginOperation = beginOperation;
 	}
+
+	public IBackupSink CreateSink(Codabix.Engine.Backup.CodabixBackupScanOptions scanOptions)
+		=> new BackupDirectoryWriter(scanOptions, path, settings, connectionGetter, triggerTableScanBegin!, triggerTableScan!, beginOperation!);
 }

@@ -8,15 +8,16 @@ using Codabix;
 using Codabix.Common;
 using Codabix.Configuration;
 using Codabix.Engine.Backup;
+using EnumExtensions = Codabix.Engine.Backup.EnumExtensions;
 
 internal sealed partial class EntryCollection : IEnumerable<BackupItem>
 {
-	private const string SequenceQueryPrefix = "";
+	private const string SequenceQueryPrefix = "SELECT NEXT VALUE FOR ";
 	private const string SequenceNamePrefix = "";
-	private const string SequenceQuery = "";
-	private const string AutoIncrementQuery = "";
-	private const string SequenceNameParameter = "";
-	private const string HighestIdCondition = "";
+	private const string SequenceQuery = "SELECT COALESCE(MAX(\"seq\"), 0) FROM ";
+	private const string AutoIncrementQuery = "SELECT COALESCE((SELECT next_high FROM btm_key WHERE key_name = @SequenceName), 0);";
+	private const string SequenceNameParameter = "@SequenceName";
+	private const string HighestIdCondition = " WHERE \"" + Database.TableSequenceFieldName + "\"<=";
 
 	private readonly string path;
 	private readonly CodabixProjectSettings settings;
@@ -162,7 +163,7 @@ internal sealed partial class EntryCollection : IEnumerable<BackupItem>
 							}
 							else if (dialect == DatabaseDialect.SQLite)
 							{
-								command.CommandText = SequenceQuery;
+								command.CommandText = GetSQLiteSequenceQuery(command, sequence.GetName());
 								command.AddParameterExt(SequenceNameParameter, (object)sequence.GetName());
 								using (var sequenceReader = command.ExecuteReader())
 								{
@@ -215,7 +216,7 @@ internal sealed partial class EntryCollection : IEnumerable<BackupItem>
 					{
 						string tableName2 = table.GetName();
 						if (filterFieldValue != null)
-							tableName2 = string.Concat(tableName2, Database.NodeHistoryValuesTableName, NumberExtensions.ToInvariantString(filterFieldValue.Value));
+							tableName2 = string.Concat(Database.NodeHistoryValuesTableName, NumberExtensions.ToInvariantString(filterFieldValue.Value));
 						long nextTableSequence = 0;
 						{
 							using var command2 = connection.CreateCommand();
@@ -241,7 +242,7 @@ internal sealed partial class EntryCollection : IEnumerable<BackupItem>
 								{
 									if (selectFieldIndex > 0)
 										commandTextBuilder.Append(',');
-									if (filterFieldValue != null && table.GetColumns()[selectFieldIndex].GetName() == Database.TableSequenceFieldName)
+									if (filterFieldValue != null && table.GetColumns()[selectFieldIndex].GetName() == HistoryNodeIdFieldName)
 									{
 										string maxRowIdValue = NumberExtensions.ToInvariantString(filterFieldValue.Value);
 										if (dialect == DatabaseDialect.MySQL)
@@ -254,7 +255,7 @@ internal sealed partial class EntryCollection : IEnumerable<BackupItem>
 								}
 								commandTextBuilder.Append($" FROM {Database.QuoteIdentifier(tableName2)}{HighestIdCondition}{NumberExtensions.ToInvariantString(nextTableSequence)}");
 								if (filterFieldValue == null)
-									commandTextBuilder.Append($" WHERE {Database.QuoteIdentifier(Database.TableSequenceFieldName)}>{NumberExtensions.ToInvariantString(maxId)}");
+									commandTextBuilder.Append($" AND {Database.QuoteIdentifier(HistoryNodeIdFieldName)}<={NumberExtensions.ToInvariantString(maxId)}");
 								if (lastPrimaryKeyValue != null)
 									commandTextBuilder.Append($" AND {Database.QuoteIdentifier(Database.TableSequenceFieldName)}>{NumberExtensions.ToInvariantString(lastPrimaryKeyValue.Value)}");
 								commandTextBuilder.Append($" ORDER BY {Database.QuoteIdentifier(Database.TableSequenceFieldName)}");

@@ -12,4 +12,9 @@ internal sealed class ProjectSettingsRecord : ScanItem
 		this.settings = settings;
 		this.enabled = enabled;
 	}
+
+	public CodabixProjectSettings GetProjectSettings() => settings;
+
+	/// <summary>Whether the settings come with their password security key (the project's <c>project.cbxkeys</c>).</summary>
+	public bool IsProjectCreation() => enabled;
 }

@@ -6,4 +6,6 @@ internal sealed class StoreHandle : BackupItem, ScanItem
 	{
 		this.pathSource = pathSource;
 	}
+
+	public PathSource GetPathSource() => pathSource;
 }

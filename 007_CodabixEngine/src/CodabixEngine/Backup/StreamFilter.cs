@@ -12,4 +12,7 @@ internal sealed class StreamFilter : IBackupScanner
 		this.stream = stream;
 		this.fileFilter = fileFilter;
 	}
+
+	public BackupSourceBase Scan(Codabix.Engine.Backup.CodabixBackupScanOptions scanOptions)
+		=> new BackupArchiveReader(scanOptions, stream, fileFilter);
 }

@@ -9,4 +9,7 @@ internal sealed class StreamSource : IBackupSinkFactory
 	{
 		this.streamGetter = streamGetter;
 	}
+
+	public IBackupSink CreateSink(Codabix.Engine.Backup.CodabixBackupScanOptions scanOptions)
+		=> new ZipBackupWriter(streamGetter);
 }

@@ -8,4 +8,6 @@ internal sealed class ValueRow : BackupItem, ScanItem
 	{
 		this.values = values;
 	}
+
+	public IReadOnlyList<object> GetValues() => values;
 }

@@ -52,6 +52,8 @@ public class CodabixProjectSettings : CodabixSettings
     private int? _sqlPort;
     private bool _sqlUseSsl;
     private string _sqlDatabaseName;
+
+    private string _sqlHistoryDatabaseName = string.Empty;
     private string _sqlUsername;
     private string _sqlPassword;
     private bool _forceGarbageCollection;
@@ -275,6 +277,20 @@ public class CodabixProjectSettings : CodabixSettings
         }
     }
 
+    /// <summary>
+    /// The name of the SQL database that holds the history values; empty means the main database (<see cref="SqlDatabaseName"/>).
+    /// </summary>
+    public string SqlHistoryDatabaseName
+    {
+        get => _sqlHistoryDatabaseName;
+        set
+        {
+            ThrowIfReadOnly();
+
+            _sqlHistoryDatabaseName = value;
+        }
+    }
+
     public string SqlHostname
     {
         get => _sqlHostname;
@@ -380,6 +396,7 @@ public class CodabixProjectSettings : CodabixSettings
             _sqlPort = content._sqlPort;
             _sqlUseSsl = content._sqlUseSsl;
             _sqlDatabaseName = content._sqlDatabaseName;
+            _sqlHistoryDatabaseName = content._sqlHistoryDatabaseName;
             _sqlUsername = content._sqlUsername;
             _sqlPassword = content._sqlPassword;
 
@@ -411,6 +428,7 @@ public class CodabixProjectSettings : CodabixSettings
         content._sqlPort = _sqlPort;
         content._sqlUseSsl = _sqlUseSsl;
         content._sqlDatabaseName = _sqlDatabaseName;
+        content._sqlHistoryDatabaseName = _sqlHistoryDatabaseName;
         content._sqlUsername = _sqlUsername;
         content._sqlPassword = _sqlPassword;
 
@@ -486,6 +504,7 @@ public class CodabixProjectSettings : CodabixSettings
                 _sqlPort = sqlSection.GetValue<int?>("port", _sqlPort);
                 _sqlUseSsl = sqlSection.GetValue<bool>("useSsl", _sqlUseSsl);
                 _sqlDatabaseName = sqlSection.GetValue<string>("databaseName", _sqlDatabaseName) ?? string.Empty;
+                _sqlHistoryDatabaseName = sqlSection.GetValue<string>("historyDatabaseName", _sqlHistoryDatabaseName) ?? string.Empty;
                 _sqlUsername = sqlSection.GetValue<string>("username", _sqlUsername) ?? string.Empty;
 
                 var plainPassword = sqlSection.GetValue<string>("password", null);
@@ -841,6 +860,7 @@ public class CodabixProjectSettings : CodabixSettings
         sqlSection.SetValue("port", _sqlPort);
         sqlSection.SetValue("useSsl", _sqlUseSsl);
         sqlSection.SetValue("databaseName", _sqlDatabaseName);
+        sqlSection.SetValue("historyDatabaseName", _sqlHistoryDatabaseName);
         sqlSection.SetValue("username", _sqlUsername);
         sqlSection.SetValue("passwordE", _passwordSecurity.EncryptPassword(_sqlPassword));
 

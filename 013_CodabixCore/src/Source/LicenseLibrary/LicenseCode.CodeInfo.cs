@@ -30,10 +30,11 @@ public partial class LicenseCode
     /// signature for this product is applied (<see cref="ValueIsStored"/> becomes <see langword="true"/>). When the store
     /// holds no such value, this license code keeps its value.
     /// </summary>
+    /// <returns><see langword="true"/> when a stored value has been applied, <see langword="false"/> when the store holds none.</returns>
     /// <exception cref="InvalidOperationException">
     /// Thrown, when <see cref="Store"/> returns <see langword="null" />.
     /// </exception>
-    public void Load()
+    public bool Load()
     {
         if (this.store == null)
         {
@@ -63,7 +64,10 @@ public partial class LicenseCode
         if (value != null)
         {
             this.Change(value, false, true);
+            return true;
         }
+
+        return false;
     }
 
     /// <summary>

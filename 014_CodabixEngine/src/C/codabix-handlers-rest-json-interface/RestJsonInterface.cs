@@ -16,13 +16,13 @@ namespace Codabix.Handlers.RestJsonInterface
     {
         private static readonly string[] lookupKeys = new[]
         {
-            "Values",
-            "Object",
-            "With",
-            "Where",
-            "Order",
-            "Skip",
-            "Take"
+            StringTable.GetString2(-1202323475),
+            StringTable.GetString2(-1202324410),
+            StringTable.GetString2(-1202323618),
+            StringTable.GetString2(-1202323744),
+            StringTable.GetString2(-1202323734),
+            StringTable.GetString2(-1202323719),
+            StringTable.GetString2(-1202339758)
         };
 
         private static readonly IDictionary<CodabixNodeType, string> nodeTypeNames = new Dictionary<CodabixNodeType, string>();
@@ -40,29 +40,29 @@ namespace Codabix.Handlers.RestJsonInterface
 
         static RestJsonInterface()
         {
-            nodeTypeNames.Add(CodabixNodeType.Object, "OBJECT");
-            nodeTypeNames.Add(CodabixNodeType.Branch, "BRANCH");
-            nodeTypeNames.Add(CodabixNodeType.Leaf, "LEAF");
-            nodeTypeNames.Add(CodabixNodeType.List, "LIST");
-            nodeTypeNames.Add(CodabixNodeType.Array, "ARRAY");
+            nodeTypeNames.Add(CodabixNodeType.Folder, "FOLDER");
+            nodeTypeNames.Add(CodabixNodeType.Directory, "DIRECTORY");
+            nodeTypeNames.Add(CodabixNodeType.Value, "VALUE");
+            nodeTypeNames.Add(CodabixNodeType.Method, "METHOD");
+            nodeTypeNames.Add(CodabixNodeType.File, "FILE");
 
-            typeCodeNames.Add(CodabixTypeCode.Boolean, "BYTE");
-            typeCodeNames.Add(CodabixTypeCode.String, "OBJECT");
-            typeCodeNames.Add(CodabixTypeCode.Blob, "SBYTE");
-            typeCodeNames.Add(CodabixTypeCode.Object, "FLOAT");
-            typeCodeNames.Add(CodabixTypeCode.SByte, "DOUBLE");
-            typeCodeNames.Add(CodabixTypeCode.Byte, "SHORT");
-            typeCodeNames.Add(CodabixTypeCode.Int16, "USHORT");
-            typeCodeNames.Add(CodabixTypeCode.UInt16, "INT");
-            typeCodeNames.Add(CodabixTypeCode.Int32, "UINT");
-            typeCodeNames.Add(CodabixTypeCode.UInt32, "LONG");
-            typeCodeNames.Add(CodabixTypeCode.Int64, "ULONG");
-            typeCodeNames.Add(CodabixTypeCode.UInt64, "DATETIME");
-            typeCodeNames.Add(CodabixTypeCode.Single, "TIMESPAN");
-            typeCodeNames.Add(CodabixTypeCode.Double, "DECIMAL");
-            typeCodeNames.Add(CodabixTypeCode.Decimal, "CHAR");
-            typeCodeNames.Add(CodabixTypeCode.DateTime, "BOOLEAN");
-            typeCodeNames.Add(CodabixTypeCode.TimeSpan, "STRING");
+            typeCodeNames.Add(CodabixTypeCode.Boolean, "BOOLEAN");
+            typeCodeNames.Add(CodabixTypeCode.String, "STRING");
+            typeCodeNames.Add(CodabixTypeCode.Blob, "BLOB");
+            typeCodeNames.Add(CodabixTypeCode.Object, "OBJECT");
+            typeCodeNames.Add(CodabixTypeCode.SByte, "SBYTE");
+            typeCodeNames.Add(CodabixTypeCode.Byte, "BYTE");
+            typeCodeNames.Add(CodabixTypeCode.Int16, "SHORT");
+            typeCodeNames.Add(CodabixTypeCode.UInt16, "USHORT");
+            typeCodeNames.Add(CodabixTypeCode.Int32, "INT");
+            typeCodeNames.Add(CodabixTypeCode.UInt32, "UINT");
+            typeCodeNames.Add(CodabixTypeCode.Int64, "LONG");
+            typeCodeNames.Add(CodabixTypeCode.UInt64, "ULONG");
+            typeCodeNames.Add(CodabixTypeCode.Single, "FLOAT");
+            typeCodeNames.Add(CodabixTypeCode.Double, "DOUBLE");
+            typeCodeNames.Add(CodabixTypeCode.Decimal, "DECIMAL");
+            typeCodeNames.Add(CodabixTypeCode.DateTime, "DATETIME");
+            typeCodeNames.Add(CodabixTypeCode.TimeSpan, "TIMESPAN");
         }
 
         internal static IDictionary<CodabixNodeType, string> GetNodeTypeNames()
@@ -107,7 +107,7 @@ namespace Codabix.Handlers.RestJsonInterface
             if (isEncrypted)
             {
                 var decrypted = default(ArraySegment<byte>);
-                if (!Codabix.Security.CodabixPasswordSecurity.Instance.TryDecryptPassword(blob.Memory.Span, ref decrypted, false))
+                if (!Codabix.Security.CodabixPasswordSecurity.Instance.TryDecryptPassword(blob.Memory.Span, out decrypted, false))
                 {
                     return null;
                 }
@@ -499,7 +499,7 @@ namespace Codabix.Handlers.RestJsonInterface
             {
                 if (type.TypeCode == CodabixTypeCode.Object)
                 {
-                    return obj.FromJson(type);
+                    return CodabixObjectExtensions.FromJson(obj, type);
                 }
                 return ParseBlob(obj, false);
             }

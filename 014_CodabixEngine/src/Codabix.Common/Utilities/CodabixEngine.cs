@@ -849,8 +849,8 @@ example: /codabix/bin/resources/en-gb.messages.json -> LicenseHandlingSettingsSt
                     {
                         c.Transaction = t;
 
-                        c.SetCommandTextExt("UPDATE User SET Password = @password, " +
-                                            "PasswordSalt = @salt WHERE Admin <> 0");
+                        c.SetCommandTextExt("UPDATE tUser SET uLoginPassword = @password, " +
+                                            "uLoginSalt = @salt WHERE uIndex = 1");
 
                         c.AddParameterExt("@password", passwordHash);
                         c.AddParameterExt("@salt", passwordSalt);
@@ -923,7 +923,7 @@ example: /codabix/bin/resources/en-gb.messages.json -> LicenseHandlingSettingsSt
                         if (projectSettings.HistoryValueMode == CodabixHistoryValueMode.PerNode)
                         {
                             foreach (var id in Database.EnumeratePerNodeHistoryValueTables(c, null).ToArray())
-                                ExecuteIdentifierCommand(c, "HistoryValues-" + id.ToInvariantString());
+                                ExecuteIdentifierCommand(c, Database.PerNodeHistoryValueTablePrefix + id.ToInvariantString());
                         }
                         else
                             ExecuteIdentifierCommand(c, "HistoryValues");

@@ -15,4 +15,6 @@ internal interface ICodabixNodeSession : ICodabixNodeLock, IDisposable
     void Execute(Action action);
 
     Task ExecuteAsync(Func<Task> action);
+
+    TreeNode GetRootNode();
 }

@@ -6,13 +6,13 @@ using Codabix;
 
 internal sealed partial class NodeService : ICodabixNodeService, ICodabixService
 {
-    public event EventHandler<ICodabixNodeService, CodabixNodeChangedEventArgs> NodeChanged
+    public event Codabix.EventHandler<ICodabixNodeService, CodabixNodeChangedEventArgs> NodeChanged
     {
         add { this.nodeStore.AddEventHandler(value, CodabixNodeLockAccessLevel.Write); }
         remove { this.nodeStore.RemoveEventHandler(value, CodabixNodeLockAccessLevel.Write); }
     }
 
-    public event EventHandler<ICodabixNodeService, CodabixNodeChangeCompletedEventArgs> NodeChangeCompleted
+    public event Codabix.EventHandler<ICodabixNodeService, CodabixNodeChangeCompletedEventArgs> NodeChangeCompleted
     {
         add { this.nodeStore.AddEventHandler(value, CodabixNodeLockAccessLevel.Write); }
         remove { this.nodeStore.RemoveEventHandler(value, CodabixNodeLockAccessLevel.Write); }

@@ -24,7 +24,25 @@ namespace Codabix.Engine.Backup
             CodabixBackupScanOptions.SecurityKeys |
             CodabixBackupScanOptions.Database |
             CodabixBackupScanOptions.ProjectDirectory |
-            CodabixBackupScanOptions.HistoryValues
+            CodabixBackupScanOptions.HistoryValues,
+
+        // Names under which callers use the same flags: the backup scanner and reader (007), the backup schema (007)
+        // and the backup dialogs (001: "Files" shows IncludeProjectSettings, "History" IncludeLooseFiles, "secrets" IncludeStubs).
+        MetadataOnly = ProjectSettings,
+        CODABIX_APPLICATION = ProjectSettings,
+        JSON_SCHEMA = SecurityKeys,
+        DATA = Database,
+        CODABIX_ENVIRONMENT = ProjectDirectory,
+        JSON = Logfiles,
+        Files = ProjectDirectory,
+        no_data = SecurityKeys,
+        skip_schema = HistoryValues,
+        IncludeDatabase = Database,
+        IncludeProjectSettings = ProjectDirectory,
+        IncludeLooseFiles = HistoryValues,
+        IncludeStubs = SecurityKeys,
+        IncludeDuplicateFiles = ProjectSettings,
+        IncludeUserFiles = Logfiles
     }
 
     public interface ICodabixBackupProvider

@@ -86,6 +86,9 @@ internal sealed class UserRecord : ICodabixUser
         get => passwordTransformation;
     }
 
+    /// <summary>Adds a group of the user (while the users are loaded).</summary>
+    internal void AddUserGroup(ICodabixUserGroup userGroup) => userGroups.Add(userGroup);
+
     public override bool Equals(object obj)
     {
         if (this == obj)

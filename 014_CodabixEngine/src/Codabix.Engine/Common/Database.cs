@@ -1,6 +1,5 @@
 using Codabix.Configuration;
 using Codabix.Engine;
-using Codabix.PluginInterface;
 using Codabix.Security;
 using MySqlConnector;
 using System.Data;
@@ -120,7 +119,7 @@ public static partial class Database
                 {
                     var create = createIndex == 0;
                     var resourceName =
-                        $"{StringTable.GetString2(-1202387644)}{variantName}{StringTable.GetString2(-1202387605)}{(create ? StringTable.GetString2(-1202387588) : StringTable.GetString2(-1202387597))}{StringTable.GetString2(-1202387605)}{databaseMode}.sql";
+                        $"{StringTable.GetString2(-1202387644)}{variantName}{StringTable.GetString2(-1202387605)}{(create ? StringTable.GetString2(-1202387588) : StringTable.GetString2(-1202387597))}{StringTable.GetString2(-1202387605)}{(modeIndex == 0 ? "LocalSqlite" : modeIndex == 1 ? "MySql" : "Mssql")}.sql";
                     using var reader = new StreamReader(Commons.GetEmbeddedResourceStream(StringTable.GetString2(-1202387692) + resourceName));
                     schemaScriptCache[(variantIndex != 0, databaseMode, create)] = reader.ReadToEnd();
                 }
@@ -180,7 +179,7 @@ public static partial class Database
         {
             if (logWarnings)
             {
-                CodabixRuntimeLog.LogWarning($"{StringTable.GetString2(-1202387047)}{StringTable.GetString2(-1202387032)}{StringTable.GetString2(-1202387010)}{StringTable.GetString2(-1202386839)}{StringTable.GetString2(-1202386903)}{Environment.NewLine}" +
+                CodabixRuntimeLog.LogWarning($"{StringTable.GetString2(-1202387047)}{StringTable.GetString2(-1202387032)}{StringTable.GetString2(-1202387010)}{StringTable.GetString2(-1202386839)}{StringTable.GetString2(-1202386903)}{System.Environment.NewLine}" +
                                              $"{StringTable.GetString2(-1202386715)}{ex.Message}");
             }
         }
@@ -206,7 +205,7 @@ public static partial class Database
         using (var reader = cmd.ExecuteReader())
         {
             reader.Read();
-            databaseCharset = reader.GetString(0);
+            databaseCharset = reader.GetString(1);
         }
 
         if (!string.Equals(databaseCharset, "utf8mb4", StringComparison.OrdinalIgnoreCase))
@@ -220,7 +219,7 @@ public static partial class Database
     public static void InitializeMsSqlConnection(DbCommand cmd)
     {
         cmd.CommandText =
-            "SET DATEFIRST 1; SET DATEFORMAT ymd; SET ROWCOUNT 0; SET DEADLOCK_PRIORITY LOW; SET LOCK_TIMEOUT -1; SET ANSI_DEFAULTS OFF; SET ANSI_NULLS OFF; SET ANSI_PADDING OFF; SET ANSI_WARNINGS ON; SET ARITHIGNORE OFF; SET ARITHABORT ON; SET NOCOUNT OFF; SET SHOWPLAN_XML OFF; SET SHOWPLAN_TEXT OFF; SET STATISTICS XML OFF; SET NUMERIC_ROUNDABORT OFF; SET XACT_ABORT ON;";
+            "SET DATEFIRST 1; SET DATEFORMAT ymd; SET ROWCOUNT 0; SET DEADLOCK_PRIORITY LOW; SET LOCK_TIMEOUT -1; SET ANSI_DEFAULTS OFF; SET ANSI_NULLS OFF; SET ANSI_PADDING OFF; SET ANSI_WARNINGS ON; SET ARITHIGNORE OFF; SET ARITHABORT ON; SET NOCOUNT OFF; SET SHOWPLAN_XML OFF; SET SHOWPLAN_TEXT OFF; SET STATISTICS XML OFF; SET NUMERIC_ROUNDABORT OFF; SET XACT_ABORT ON; SET QUOTED_IDENTIFIER ON;";
         var rowsAffected = cmd.ExecuteNonQuery();
     }
 
@@ -293,15 +292,15 @@ public static partial class Database
         using var conn = OpenDbConnection(DatabaseKind.Main);
         using var cmd = conn.CreateCommand();
 
-        cmd.SetCommandTextExt("SELECT password_salt, password_hash FROM codabix_user WHERE id = 1");
+        cmd.SetCommandTextExt("SELECT uLoginSalt, uLoginPassword FROM tUser WHERE uIndex = 1");
         using var reader = cmd.ExecuteReader();
         if (!reader.Read())
         {
             throw new InvalidOperationException("Required database entry for DataServer user does not exist.");
         }
 
-        var @byte = reader.GetBytesExt("password_salt");
-        var bytes = reader.GetBytesExt("password_hash");
+        var @byte = reader.GetBytesExt("uLoginSalt");
+        var bytes = reader.GetBytesExt("uLoginPassword");
         passwordSalt = @byte;
         passwordHash = bytes;
 
@@ -1025,9 +1024,9 @@ public static partial class Database
                                     ts2 = targetCmd.AddParameterExt(StringTable.GetString2(-1202364235), DbType.Int64);
                                     ts3 = targetCmd.AddParameterExt(StringTable.GetString2(-1202364087), DbType.Int32);
                                     ts4 = targetCmd.AddParameterExt(StringTable.GetString2(-1202364071), DbType.Int64);
-                                    ts5 = targetCmd.AddParameterExt(StringTable.GetString2(-1202364054), DbType.String, maxLength: int.MaxValue);
+                                    ts5 = targetCmd.AddParameterExt(StringTable.GetString2(-1202364054), DbType.String, size: int.MaxValue);
                                     ts6 = targetCmd.AddParameterExt(StringTable.GetString2(-1202364039), DbType.Int32);
-                                    ts7 = targetCmd.AddParameterExt(StringTable.GetString2(-1202364153), DbType.String, maxLength: 2048);
+                                    ts7 = targetCmd.AddParameterExt(StringTable.GetString2(-1202364153), DbType.String, size: 2048);
                                     ts8 = targetCmd.AddParameterExt(StringTable.GetString2(-1202364135), DbType.DateTime);
                                     ts9 = targetCmd.AddParameterExt(StringTable.GetString2(-1202364112), DbType.Int64);
                                     ts10 = targetCmd.AddParameterExt(StringTable.GetString2(-1202363954), DbType.DateTime);
@@ -1097,9 +1096,9 @@ public static partial class Database
                                 var ts3 = transactionalClearCmd.AddParameterExt(StringTable.GetString2(-1202364235), DbType.Int64);
                                 var ts4 = transactionalClearCmd.AddParameterExt(StringTable.GetString2(-1202364087), DbType.Int32);
                                 var ts5 = transactionalClearCmd.AddParameterExt(StringTable.GetString2(-1202364071), DbType.Int64);
-                                var ts6 = transactionalClearCmd.AddParameterExt(StringTable.GetString2(-1202364054), DbType.String, maxLength: int.MaxValue);
+                                var ts6 = transactionalClearCmd.AddParameterExt(StringTable.GetString2(-1202364054), DbType.String, size: int.MaxValue);
                                 var ts7 = transactionalClearCmd.AddParameterExt(StringTable.GetString2(-1202364039), DbType.Int32);
-                                var ts8 = transactionalClearCmd.AddParameterExt(StringTable.GetString2(-1202364153), DbType.String, maxLength: 2048);
+                                var ts8 = transactionalClearCmd.AddParameterExt(StringTable.GetString2(-1202364153), DbType.String, size: 2048);
                                 var ts9 = transactionalClearCmd.AddParameterExt(StringTable.GetString2(-1202364135), DbType.DateTime);
                                 var ts10 = transactionalClearCmd.AddParameterExt(StringTable.GetString2(-1202364112), DbType.Int64);
                                 var ts11 = transactionalClearCmd.AddParameterExt(StringTable.GetString2(-1202363954), DbType.DateTime);
@@ -1195,15 +1194,15 @@ public static partial class Database
                               StringTable.GetString2(-1202362694) + cmd.GetNowExpression() + ";");
 
         var idParam = cmd.AddParameterExt(StringTable.GetString2(-1202376818), DbType.Int64);
-        var nameParam = cmd.AddParameterExt(StringTable.GetString2(-1202377046), DbType.String, maxLength: 2048);
-        var displayNameParam = cmd.AddParameterExt(StringTable.GetString2(-1202362468), DbType.String, maxLength: int.MaxValue);
-        var descParam = cmd.AddParameterExt(StringTable.GetString2(-1202362447), DbType.String, maxLength: int.MaxValue);
-        var fullNameParam = cmd.AddParameterExt(StringTable.GetString2(-1202362302), DbType.String, maxLength: int.MaxValue);
+        var nameParam = cmd.AddParameterExt(StringTable.GetString2(-1202377046), DbType.String, size: 2048);
+        var displayNameParam = cmd.AddParameterExt(StringTable.GetString2(-1202362468), DbType.String, size: int.MaxValue);
+        var descParam = cmd.AddParameterExt(StringTable.GetString2(-1202362447), DbType.String, size: int.MaxValue);
+        var fullNameParam = cmd.AddParameterExt(StringTable.GetString2(-1202362302), DbType.String, size: int.MaxValue);
         var typeCodeParam = cmd.AddParameterExt(StringTable.GetString2(-1202362286), DbType.Int32);
         var lengthParam = cmd.AddParameterExt(StringTable.GetString2(-1202362270), DbType.Int32);
-        var arrayDimensionsParam = cmd.AddParameterExt(StringTable.GetString2(-1202362256), DbType.String, maxLength: 2048);
+        var arrayDimensionsParam = cmd.AddParameterExt(StringTable.GetString2(-1202362256), DbType.String, size: 2048);
         var isValueRestrictedParam = cmd.AddParameterExt(StringTable.GetString2(-1202362366), DbType.Boolean);
-        var validationExpressionParam = cmd.AddParameterExt(StringTable.GetString2(-1202362339), DbType.String, maxLength: int.MaxValue);
+        var validationExpressionParam = cmd.AddParameterExt(StringTable.GetString2(-1202362339), DbType.String, size: int.MaxValue);
         if (types.AtLeast(2))
         {
             cmd.Prepare();
@@ -1238,10 +1237,10 @@ public static partial class Database
                 cmd.GetSqlForGettingLastInsertedID());
 
             var typeIdParam = cmd.AddParameterExt(StringTable.GetString2(-1202361864), DbType.Int64);
-            var memberNameParam = cmd.AddParameterExt(StringTable.GetString2(-1202377046), DbType.String, maxLength: 750);
-            var memberDisplayNameParam = cmd.AddParameterExt(StringTable.GetString2(-1202362468), DbType.String, maxLength: int.MaxValue);
-            var memberDescParam = cmd.AddParameterExt(StringTable.GetString2(-1202362447), DbType.String, maxLength: int.MaxValue);
-            var fieldValueParam = cmd.AddParameterExt(StringTable.GetString2(-1202364054), DbType.String, maxLength: int.MaxValue);
+            var memberNameParam = cmd.AddParameterExt(StringTable.GetString2(-1202377046), DbType.String, size: 750);
+            var memberDisplayNameParam = cmd.AddParameterExt(StringTable.GetString2(-1202362468), DbType.String, size: int.MaxValue);
+            var memberDescParam = cmd.AddParameterExt(StringTable.GetString2(-1202362447), DbType.String, size: int.MaxValue);
+            var fieldValueParam = cmd.AddParameterExt(StringTable.GetString2(-1202364054), DbType.String, size: int.MaxValue);
             var fieldTypeParam = cmd.AddParameterExt(StringTable.GetString2(-1202361978), DbType.Int64);
             cmd.Prepare();
             foreach (var type in types)
@@ -1577,7 +1576,6 @@ public static partial class Database
         {
             DataSource = filename,
             FailIfMissing = !createIfMissing,
-            NoMutex = true,
             DateTimeKind = DateTimeKind.Utc,
             SetDefaults = false,
             Pooling = false

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using Codabix;
 
-internal sealed class AlternateHandler : CodabixServiceProviderBase
+internal sealed partial class AlternateHandler : CodabixServiceProviderBase
 {
     protected override IEnumerable<ICodabixService> EnumerateExportedServices()
     {

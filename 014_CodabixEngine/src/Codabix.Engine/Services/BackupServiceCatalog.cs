@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using Codabix;
 
-internal sealed class BackupServiceCatalog : CodabixServiceProviderBase
+internal sealed partial class BackupServiceCatalog : CodabixServiceProviderBase
 {
     protected override IEnumerable<ICodabixService> EnumerateExportedServices()
     {

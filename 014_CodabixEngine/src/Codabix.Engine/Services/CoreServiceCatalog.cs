@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using Codabix;
 
-internal sealed class CoreServiceCatalog : CodabixServiceProviderBase
+internal sealed partial class CoreServiceCatalog : CodabixServiceProviderBase
 {
     protected override IEnumerable<ICodabixService> EnumerateExportedServices()
     {

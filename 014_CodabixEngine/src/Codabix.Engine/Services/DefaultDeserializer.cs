@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using Codabix;
 
-internal sealed class DefaultDeserializer : CodabixServiceProviderBase
+internal sealed partial class DefaultDeserializer : CodabixServiceProviderBase
 {
     protected override IEnumerable<ICodabixService> EnumerateExportedServices()
     {

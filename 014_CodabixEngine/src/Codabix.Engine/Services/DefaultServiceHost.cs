@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using Codabix;
 
-internal sealed class DefaultServiceHost : CodabixServiceProviderBase
+internal sealed partial class DefaultServiceHost : CodabixServiceProviderBase
 {
     protected override IEnumerable<ICodabixService> EnumerateExportedServices()
     {

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using Codabix;
 
-internal sealed class HistoryServiceCatalog : CodabixServiceProviderBase
+internal sealed partial class HistoryServiceCatalog : CodabixServiceProviderBase
 {
     protected override IEnumerable<ICodabixService> EnumerateExportedServices()
     {

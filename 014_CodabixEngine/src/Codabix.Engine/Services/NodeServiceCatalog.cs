@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using Codabix;
 
-internal sealed class NodeServiceCatalog : CodabixServiceProviderBase
+internal sealed partial class NodeServiceCatalog : CodabixServiceProviderBase
 {
     protected override IEnumerable<ICodabixService> EnumerateExportedServices()
     {

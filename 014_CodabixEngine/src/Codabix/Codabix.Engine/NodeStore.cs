@@ -43,8 +43,8 @@ internal sealed partial class NodeStore : IDisposable {
 
   private int writeVersion;
 
-  private readonly List<(EventHandler<ICodabixNodeService, CodabixNodeChangedEventArgs>, CodabixNodeLockAccessLevel)> changedHandlers;
-  private readonly List<(EventHandler<ICodabixNodeService, CodabixNodeChangeCompletedEventArgs>, CodabixNodeLockAccessLevel)> changeCompletedHandlers;
+  private readonly List<(Codabix.EventHandler<ICodabixNodeService, CodabixNodeChangedEventArgs>, CodabixNodeLockAccessLevel)> changedHandlers;
+  private readonly List<(Codabix.EventHandler<ICodabixNodeService, CodabixNodeChangeCompletedEventArgs>, CodabixNodeLockAccessLevel)> changeCompletedHandlers;
 
   private DbCommandPipeline? systemdatenbank;
   private ThreadedNodeUpdater? changeTracker;
@@ -145,8 +145,8 @@ internal sealed partial class NodeStore : IDisposable {
     typesById = new Dictionary<long, CodabixType>();
     asyncRwLock = new CodabixSemaphoreAsyncReaderWriterLockSlim();
 
-    changedHandlers = new List<(EventHandler<ICodabixNodeService, CodabixNodeChangedEventArgs>, CodabixNodeLockAccessLevel)>();
-    changeCompletedHandlers = new List<(EventHandler<ICodabixNodeService, CodabixNodeChangeCompletedEventArgs>, CodabixNodeLockAccessLevel)>();
+    changedHandlers = new List<(Codabix.EventHandler<ICodabixNodeService, CodabixNodeChangedEventArgs>, CodabixNodeLockAccessLevel)>();
+    changeCompletedHandlers = new List<(Codabix.EventHandler<ICodabixNodeService, CodabixNodeChangeCompletedEventArgs>, CodabixNodeLockAccessLevel)>();
 
     scheduler = new CodabixScheduler();
     backgroundTracker = new CodabixBackgroundOperationTracker();

@@ -119,7 +119,7 @@ namespace Codabix {
           }
 
           operations = _timeoutOperations.Where(pair => pair.Value.ElapsedMilliseconds > pair.Value.Timeout).ToArray();
-          var validOperations = _timeoutOperations.Where(pair => !pair.Value.Suspended);
+          var validOperations = _timeoutOperations.Where(pair => pair.Value.Suspended && !pair.Value.Executed);
           if (!validOperations.Any()) {
             suspensionTimeout = null;
           } else {

@@ -10,7 +10,7 @@ using Newtonsoft.Json.Linq;
 
 using Lorvirix;
 
-using static Codabix.Common;
+using Codabix.Common;
 
 #pragma warning disable 1591
 
@@ -61,7 +61,7 @@ internal sealed partial class ConfigRecordLoader
         Array.Sort(_ColumnAttributes, (a, b) => string.CompareOrdinal(a.GetAttribute().Name, b.GetAttribute().Name));
     }
 
-    internal struct StringPair
+    internal partial struct StringPair
     {
         private readonly string _ColumnDefinition;
 

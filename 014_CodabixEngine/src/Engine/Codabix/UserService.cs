@@ -9,13 +9,14 @@ using Lorvirix;
 
 sealed partial class UserService : ICodabixUserService
 {
-	public static readonly Regex LoginNamePattern = new(@"^[a-zA-Z0-9.!#$%&'*+/=?^_`{|}~-]+@[a-zA-Z0-9](?:[a-zA-Z0-9-]{0,61}[a-zA-Z0-9])?(?:\.[a-zA-Z0-9](?:[a-zA-Z0-9-]{0,61}[a-zA-Z0-9])?)*$");
-	public static readonly Regex PhoneNormalizePattern = new(@"^\+?\d+$");
-	public static readonly Regex EmailPattern = new(@"^[a-zA-Z0-9_.-]+$");
+	public static readonly Regex LoginNamePattern = new(@"^[a-zA-Z0-9_.-]+$");
+	public static readonly Regex PhoneNormalizePattern = new(@"[\s\-./()]");
+	public static readonly Regex EmailPattern = new(@"^[a-zA-Z0-9.!#$%&'*+/=?^_`{|}~-]+@[a-zA-Z0-9](?:[a-zA-Z0-9-]{0,61}[a-zA-Z0-9])?(?:\.[a-zA-Z0-9](?:[a-zA-Z0-9-]{0,61}[a-zA-Z0-9])?)*$");
+	public static readonly Regex PhonePattern = new(@"^\+?\d+$");
 
 	public (IEnumerable<ICodabixUser> Users, IEnumerable<ICodabixUserGroup> UserGroups) GetUsers(bool noOne = false, string? loginName = null, long? userID = null, Func<ICodabixUser, bool>? filter = null)
 	{
-		using DbConnection dbCon = Database.OpenDbConnection(DatabaseKind.Main, throwExceptionIfCannotOpen: false);
+		using DbConnection dbCon = Database.OpenDbConnection(DatabaseKind.Main);
 		using DbCommand cmd = dbCon.CreateCommand();
 		var userGroupsList = new Dictionary<long, CodabixUserGroup>();
 		var userDict = new Dictionary<long, UserRecord>();
@@ -37,17 +38,17 @@ sealed partial class UserService : ICodabixUserService
 			whereClause = string.Empty;
 		}
 
-		cmd.SetCommandTextExt("SELECT u.uIndex AS uIndex, u.uFirstName AS uFirstName, u.uLastName AS uLastName, u.uLoginName AS uLoginName, u.uLoginEmail AS uLoginEmail, u.uLoginPhone AS uLoginPhone, u.uLoginPassword AS uLoginPassword, u.uLoginSalt AS uLoginSalt, uug.uUserGroup AS uug_uUserGroup, ug.uName AS ugName, ug.uAccessType AS ugAccessType FROM tUser u LEFT JOIN tUser_UserGroup uug ON uug.uUser = u.uIndex LEFT JOIN tUserGroup ug ON ug.uIndex = uug.uUserGroup" + whereClause + " ORDER BY u.uIndex");
+		cmd.SetCommandTextExt("SELECT u.uIndex AS uIndex, u.uFirstName AS uFirstName, u.uLastName AS uLastName, u.uLoginName AS uLoginName, u.uLoginEmail AS uLoginEmail, u.uLoginPhone AS uLoginPhone, u.uLoginPassword AS uLoginPassword, u.uLoginSalt AS uLoginSalt, uug.uUserGroup AS uug_uUserGroup, ug.uName AS ugName, ug.uAccessType AS ugAccessType FROM (SELECT * FROM tUser WHERE uIsDeleted = 0) u LEFT JOIN (tUser_UserGroup uug INNER JOIN tUserGroup ug ON ug.uIndex = uug.uUserGroup AND ug.uIsDeleted = 0) ON uug.uUser = u.uIndex" + whereClause + " ORDER BY u.uIndex");
 
 		if (!noOne)
 		{
 			if (loginName != null)
 			{
-				cmd.AddParameterExt("LoginName", loginName);
+				cmd.AddParameterExt("@LoginName", loginName);
 			}
 			else if (userID != null)
 			{
-				cmd.AddParameterExt("User", userID);
+				cmd.AddParameterExt("@User", userID);
 			}
 		}
 
@@ -84,7 +85,7 @@ sealed partial class UserService : ICodabixUserService
 					}
 
 					ug.Users.Add(user);
-					user.UserGroups.Add(ug);
+					user.AddUserGroup(ug);
 				}
 			}
 		}
@@ -134,24 +135,24 @@ sealed partial class UserService : ICodabixUserService
 
 		return (userDict.Values, userGroupsList.Values);
 	}
-	public void AddNodeUserGroup(IEnumerable<(long node, long userGroup)> assignments)
+	public void AddNodeUserGroup(IEnumerable<(long GroupId, long NodeId)> assignments)
 	{
-		using DbConnection dbCon = Database.OpenDbConnection(DatabaseKind.Main, throwExceptionIfCannotOpen: false);
+		using DbConnection dbCon = Database.OpenDbConnection(DatabaseKind.Main);
 		using DbTransaction transaction = dbCon.BeginTransactionExt();
 		try
 		{
 			using DbCommand cmd = dbCon.CreateCommand();
 			cmd.Transaction = transaction;
 			cmd.SetCommandTextExt($"{(cmd.IsMsSqlCommand() ? "BEGIN TRY " : string.Empty)}INSERT {(cmd.IsMySqlCommand() ? "IGNORE " : !cmd.IsMsSqlCommand() ? "OR IGNORE " : string.Empty)}INTO tNode_UserGroup (uNode, uUserGroup, uModifiedBy, uModifiedAt, uCreatedBy, uCreatedAt) VALUES (@Node, @UserGroup, @uUser, {cmd.GetNowExpression()}, @uUser, {cmd.GetNowExpression()}){(cmd.IsMsSqlCommand() ? " END TRY BEGIN CATCH END CATCH" : string.Empty)}");
-			DbParameter nodeParam = cmd.AddParameterExt("Node", DbType.Int64);
-			DbParameter userGroupParam = cmd.AddParameterExt("UserGroup", DbType.Int64);
-			cmd.AddParameterExt("uUser", 1L);
+			DbParameter nodeParam = cmd.AddParameterExt("@Node", DbType.Int64);
+			DbParameter userGroupParam = cmd.AddParameterExt("@UserGroup", DbType.Int64);
+			cmd.AddParameterExt("@uUser", 1L);
 			cmd.Prepare();
 
 			foreach (var ass in assignments)
 			{
-				nodeParam.Value = ass.node;
-				userGroupParam.Value = ass.userGroup;
+				nodeParam.Value = ass.NodeId;
+				userGroupParam.Value = ass.GroupId;
 				cmd.ExecuteNonQuery();
 			}
 
@@ -163,24 +164,24 @@ sealed partial class UserService : ICodabixUserService
 			throw;
 		}
 	}
-	public void AddUserUserGroup(IEnumerable<(long node, long userGroup)> assignments)
+	public void AddUserUserGroup(IEnumerable<(long GroupId, long UserId)> assignments)
 	{
-		using DbConnection dbCon = Database.OpenDbConnection(DatabaseKind.Main, throwExceptionIfCannotOpen: false);
+		using DbConnection dbCon = Database.OpenDbConnection(DatabaseKind.Main);
 		using DbTransaction transaction = dbCon.BeginTransactionExt();
 		try
 		{
 			using DbCommand cmd = dbCon.CreateCommand();
 			cmd.Transaction = transaction;
 			cmd.SetCommandTextExt($"{(cmd.IsMsSqlCommand() ? "BEGIN TRY " : string.Empty)}INSERT {(cmd.IsMySqlCommand() ? "IGNORE " : !cmd.IsMsSqlCommand() ? "OR IGNORE " : string.Empty)}INTO tUser_UserGroup (uUser, uUserGroup, uModifiedBy, uModifiedAt, uCreatedBy, uCreatedAt) VALUES (@User, @UserGroup, @uUser, {cmd.GetNowExpression()}, @uUser, {cmd.GetNowExpression()}){(cmd.IsMsSqlCommand() ? " END TRY BEGIN CATCH END CATCH" : string.Empty)}");
-			DbParameter userParam = cmd.AddParameterExt("User", DbType.Int64);
-			DbParameter userGroupParam = cmd.AddParameterExt("UserGroup", DbType.Int64);
-			cmd.AddParameterExt("uUser", 1L);
+			DbParameter userParam = cmd.AddParameterExt("@User", DbType.Int64);
+			DbParameter userGroupParam = cmd.AddParameterExt("@UserGroup", DbType.Int64);
+			cmd.AddParameterExt("@uUser", 1L);
 			cmd.Prepare();
 
 			foreach (var ass in assignments)
 			{
-				userParam.Value = ass.node;
-				userGroupParam.Value = ass.userGroup;
+				userParam.Value = ass.UserId;
+				userGroupParam.Value = ass.GroupId;
 				cmd.ExecuteNonQuery();
 			}
 
@@ -192,23 +193,23 @@ sealed partial class UserService : ICodabixUserService
 			throw;
 		}
 	}
-	public void RemoveNodeUserGroup(IEnumerable<(long node, long userGroup)> assignments)
+	public void RemoveNodeUserGroup(IEnumerable<(long GroupId, long NodeId)> assignments)
 	{
-		using DbConnection dbCon = Database.OpenDbConnection(DatabaseKind.Main, throwExceptionIfCannotOpen: false);
+		using DbConnection dbCon = Database.OpenDbConnection(DatabaseKind.Main);
 		using DbTransaction transaction = dbCon.BeginTransactionExt();
 		try
 		{
 			using DbCommand cmd = dbCon.CreateCommand();
 			cmd.Transaction = transaction;
 			cmd.SetCommandTextExt("DELETE FROM tNode_UserGroup WHERE uNode = @Node AND uUserGroup = @UserGroup");
-			DbParameter nodeParam = cmd.AddParameterExt("Node", DbType.Int64);
-			DbParameter userGroupParam = cmd.AddParameterExt("UserGroup", DbType.Int64);
+			DbParameter nodeParam = cmd.AddParameterExt("@Node", DbType.Int64);
+			DbParameter userGroupParam = cmd.AddParameterExt("@UserGroup", DbType.Int64);
 			cmd.Prepare();
 
 			foreach (var ass in assignments)
 			{
-				nodeParam.Value = ass.node;
-				userGroupParam.Value = ass.userGroup;
+				nodeParam.Value = ass.NodeId;
+				userGroupParam.Value = ass.GroupId;
 				cmd.ExecuteNonQuery();
 			}
 
@@ -220,23 +221,23 @@ sealed partial class UserService : ICodabixUserService
 			throw;
 		}
 	}
-	public void RemoveUserUserGroup(IEnumerable<(long node, long userGroup)> assignments)
+	public void RemoveUserUserGroup(IEnumerable<(long GroupId, long UserId)> assignments)
 	{
-		using DbConnection dbCon = Database.OpenDbConnection(DatabaseKind.Main, throwExceptionIfCannotOpen: false);
+		using DbConnection dbCon = Database.OpenDbConnection(DatabaseKind.Main);
 		using DbTransaction transaction = dbCon.BeginTransactionExt();
 		try
 		{
 			using DbCommand cmd = dbCon.CreateCommand();
 			cmd.Transaction = transaction;
 			cmd.SetCommandTextExt("DELETE FROM tUser_UserGroup WHERE uUser = @User AND uUserGroup = @UserGroup");
-			DbParameter userParam = cmd.AddParameterExt("User", DbType.Int64);
-			DbParameter userGroupParam = cmd.AddParameterExt("UserGroup", DbType.Int64);
+			DbParameter userParam = cmd.AddParameterExt("@User", DbType.Int64);
+			DbParameter userGroupParam = cmd.AddParameterExt("@UserGroup", DbType.Int64);
 			cmd.Prepare();
 
 			foreach (var ass in assignments)
 			{
-				userParam.Value = ass.node;
-				userGroupParam.Value = ass.userGroup;
+				userParam.Value = ass.UserId;
+				userGroupParam.Value = ass.GroupId;
 				cmd.ExecuteNonQuery();
 			}
 
@@ -252,7 +253,7 @@ sealed partial class UserService : ICodabixUserService
 	{
 		Validate(userGroup, true);
 
-		using DbConnection dbCon = Database.OpenDbConnection(DatabaseKind.Main, throwExceptionIfCannotOpen: false);
+		using DbConnection dbCon = Database.OpenDbConnection(DatabaseKind.Main);
 		using DbTransaction transaction = dbCon.BeginTransaction();
 		try
 		{
@@ -261,9 +262,9 @@ sealed partial class UserService : ICodabixUserService
 			cmd.SetCommandTextExt($"INSERT INTO tUserGroup (uName, uAccessType, uModifiedBy, uModifiedAt, uCreatedBy, uCreatedAt) VALUES (@Name, @AccessType, @uUser, {cmd.GetNowExpression()}, @uUser, {cmd.GetNowExpression()});");
 			cmd.CommandText += cmd.GetSqlForGettingLastInsertedID();
 
-			cmd.AddParameterExt("Name", userGroup.Name);
-			cmd.AddParameterExt("AccessType", (int)userGroup.AccessType);
-			cmd.AddParameterExt("uUser", 1L);
+			cmd.AddParameterExt("@Name", userGroup.Name);
+			cmd.AddParameterExt("@AccessType", (int)userGroup.AccessType);
+			cmd.AddParameterExt("@uUser", 1L);
 
 			long ugID = Database.ValidateGeneratedID((long)cmd.ExecuteScalar());
 			cmd.Parameters.Clear();
@@ -290,7 +291,7 @@ sealed partial class UserService : ICodabixUserService
 			}
 		}
 
-		using DbConnection dbCon = Database.OpenDbConnection(DatabaseKind.Main, throwExceptionIfCannotOpen: false);
+		using DbConnection dbCon = Database.OpenDbConnection(DatabaseKind.Main);
 		using DbTransaction transaction = dbCon.BeginTransactionExt();
 		try
 		{
@@ -315,8 +316,8 @@ sealed partial class UserService : ICodabixUserService
 			}
 
 			cmd.CommandText = @$"UPDATE tUserGroup SET {set}, uModifiedAt = {cmd.GetNowExpression()}, uModifiedBy = @uUser WHERE uIndex = @Index";
-			cmd.AddParameterExt("Index", userGroupId);
-			cmd.AddParameterExt("uUser", 1L);
+			cmd.AddParameterExt("@Index", userGroupId);
+			cmd.AddParameterExt("@uUser", 1L);
 			int count = cmd.ExecuteNonQuery();
 			cmd.Parameters.Clear();
 
@@ -335,15 +336,15 @@ sealed partial class UserService : ICodabixUserService
 	}
 	public void DeleteUserGroup(long userGroupId)
 	{
-		using DbConnection dbCon = Database.OpenDbConnection(DatabaseKind.Main, throwExceptionIfCannotOpen: false);
+		using DbConnection dbCon = Database.OpenDbConnection(DatabaseKind.Main);
 		using DbTransaction transaction = dbCon.BeginTransactionExt();
 		try
 		{
 			using DbCommand cmd = dbCon.CreateCommand();
 			cmd.Transaction = transaction;
 			cmd.CommandText = @$"UPDATE tUserGroup SET uIsDeleted = 1, uModifiedAt = {cmd.GetNowExpression()}, uModifiedBy = @uUser WHERE uIndex = @Index";
-			cmd.AddParameterExt("Index", userGroupId);
-			cmd.AddParameterExt("uUser", 1L);
+			cmd.AddParameterExt("@Index", userGroupId);
+			cmd.AddParameterExt("@uUser", 1L);
 			int count = cmd.ExecuteNonQuery();
 			cmd.Parameters.Clear();
 
@@ -373,7 +374,7 @@ sealed partial class UserService : ICodabixUserService
 		byte[] newUserSalt = ByteOrderMarks.CreatePasswordSalt();
 		byte[] newUserPasswordHash = ByteOrderMarks.CreatePasswordHash(user.LoginPassword, newUserSalt);
 
-		using DbConnection dbCon = Database.OpenDbConnection(DatabaseKind.Main, throwExceptionIfCannotOpen: false);
+		using DbConnection dbCon = Database.OpenDbConnection(DatabaseKind.Main);
 		using DbTransaction transaction = dbCon.BeginTransaction();
 		try
 		{
@@ -382,14 +383,14 @@ sealed partial class UserService : ICodabixUserService
 			cmd.SetCommandTextExt($"INSERT INTO tUser (uFirstName, uLastName, uLoginName, uLoginEmail, uLoginPhone, uLoginPassword, uLoginSalt, uModifiedBy, uModifiedAt, uCreatedBy, uCreatedAt) VALUES (@FirstName, @LastName, @LoginName, @LoginEmail, @LoginPhone, @LoginPassword, @LoginSalt, @uUser, {cmd.GetNowExpression()}, @uUser, {cmd.GetNowExpression()});");
 			cmd.CommandText += cmd.GetSqlForGettingLastInsertedID();
 
-			cmd.AddParameterExt("FirstName", user.FirstName);
-			cmd.AddParameterExt("LastName", user.LastName);
-			cmd.AddParameterExt("LoginName", user.LoginName);
-			cmd.AddParameterExt("LoginEmail", user.LoginEmail);
-			cmd.AddParameterExt("LoginPhone", loginPhone);
-			cmd.AddParameterExt("LoginPassword", newUserPasswordHash);
-			cmd.AddParameterExt("LoginSalt", newUserSalt);
-			cmd.AddParameterExt("uUser", 1L);
+			cmd.AddParameterExt("@FirstName", user.FirstName);
+			cmd.AddParameterExt("@LastName", user.LastName);
+			cmd.AddParameterExt("@LoginName", user.LoginName);
+			cmd.AddParameterExt("@LoginEmail", user.LoginEmail);
+			cmd.AddParameterExt("@LoginPhone", loginPhone);
+			cmd.AddParameterExt("@LoginPassword", newUserPasswordHash);
+			cmd.AddParameterExt("@LoginSalt", newUserSalt);
+			cmd.AddParameterExt("@uUser", 1L);
 
 			long id = Database.ValidateGeneratedID((long)cmd.ExecuteScalar());
 			cmd.Parameters.Clear();
@@ -432,7 +433,7 @@ sealed partial class UserService : ICodabixUserService
 			loginPhone = PhoneNormalizePattern.Replace(loginPhone, string.Empty);
 		}
 
-		using DbConnection dbCon = Database.OpenDbConnection(DatabaseKind.Main, throwExceptionIfCannotOpen: false);
+		using DbConnection dbCon = Database.OpenDbConnection(DatabaseKind.Main);
 		using DbTransaction transaction = dbCon.BeginTransaction();
 		try
 		{
@@ -480,8 +481,8 @@ sealed partial class UserService : ICodabixUserService
 			}
 
 			cmd.CommandText = @$"UPDATE tUser SET {set}, uModifiedAt = {cmd.GetNowExpression()}, uModifiedBy = @uUser WHERE uIndex = @Index";
-			cmd.AddParameterExt("Index", userId);
-			cmd.AddParameterExt("uUser", 1L);
+			cmd.AddParameterExt("@Index", userId);
+			cmd.AddParameterExt("@uUser", 1L);
 			int count = cmd.ExecuteNonQuery();
 			cmd.Parameters.Clear();
 
@@ -510,15 +511,15 @@ sealed partial class UserService : ICodabixUserService
 			throw new InvalidOperationException("The admin entity cannot be deleted");
 		}
 
-		using DbConnection dbCon = Database.OpenDbConnection(DatabaseKind.Main, throwExceptionIfCannotOpen: false);
+		using DbConnection dbCon = Database.OpenDbConnection(DatabaseKind.Main);
 		using DbTransaction transaction = dbCon.BeginTransaction();
 		try
 		{
 			using DbCommand cmd = dbCon.CreateCommand();
 			cmd.Transaction = transaction;
 			cmd.CommandText = @$"UPDATE tUser SET uIsDeleted = 1, uLoginName = NULL, uLoginEmail = NULL, uLoginPhone = NULL, uModifiedAt = {cmd.GetNowExpression()}, uModifiedBy = @uUser WHERE uIndex = @Index";
-			cmd.AddParameterExt("Index", userId);
-			cmd.AddParameterExt("uUser", 1L);
+			cmd.AddParameterExt("@Index", userId);
+			cmd.AddParameterExt("@uUser", 1L);
 
 			int count = cmd.ExecuteNonQuery();
 			cmd.Parameters.Clear();

@@ -6,7 +6,7 @@ using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using System.Security.Cryptography;
 
-namespace Beltanix.Common
+namespace Codabix.Common
 {
     /// <summary>
     /// Provides shared utility methods for BeltanixEngine.

@@ -1,6 +1,6 @@
 using System.Runtime.InteropServices;
 
-namespace Beltanix.Common
+namespace Codabix.Common
 {
     /// <summary>
     /// Configuration variable definitions for <c>BeltanixEngine</c>.

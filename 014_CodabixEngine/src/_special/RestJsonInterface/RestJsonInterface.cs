@@ -581,7 +581,7 @@ namespace Codabix.Handlers.RestJsonInterface
 
                         if (readChildren)
                         {
-                            CollectChildren(node, depth, ref depthLimit, ref collector);
+                            CollectChildren(node, depth, depthLimit.Limit, collector.Children);
                         }
 
                         await session.ReadNodeValuesAsync(collector.Children, maximumAge);

@@ -52,7 +52,7 @@ internal sealed partial class LicenseManager
 
         licenseCode = new LicenseCode(
             Guid.Parse("f41dd545-6e21-4223-b854-f250bc34ff24"),
-            "mio.dat", null,
+            ValidationKey, null,
             GetDemoLicenseCodeData(),
             CodabixLicenseCode.CodabixLicenseStore,
             "mio.dat", false);

@@ -2,7 +2,7 @@ using Codabix.LicenseModel;
 using Codabix.Plugin;
 using Lorvirix;
 
-internal sealed class InMemoryVolumeResourceManager : ICodabixPluginLicenseVolumeResourceManager
+internal sealed partial class InMemoryVolumeResourceManager : ICodabixPluginLicenseVolumeResourceManager
 {
   private readonly object mGate = new object();
 
@@ -10,7 +10,7 @@ internal sealed class InMemoryVolumeResourceManager : ICodabixPluginLicenseVolum
 
   private long mCurrentCount;
 
-  public (long count, long limit) TryAcquireVolumeResource(long count)
+  public (long acquiredCount, long from) TryAcquireVolumeResource(long count)
   {
     if (count < 0) { throw new ArgumentOutOfRangeException(); }
 
@@ -55,7 +55,7 @@ internal sealed class ProductVolumeResourceManager : ICodabixPluginLicenseVolume
     this.mResourceName = resourceName;
   }
 
-  public (long count, long limit) TryAcquireVolumeResource(long count)
+  public (long acquiredCount, long from) TryAcquireVolumeResource(long count)
   {
     return this.mLicenseProductOptions.TryAcquireVolumeResource(this.mResourceName, count);
   }

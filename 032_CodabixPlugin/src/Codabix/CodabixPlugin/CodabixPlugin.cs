@@ -12,7 +12,9 @@ using System.Diagnostics.CodeAnalysis;
 
 namespace Codabix.Plugin
 {
-   public abstract class CodabixPlugin : ICodabixPlugin
+   using Environment = System.Environment;
+
+   public abstract partial class CodabixPlugin : ICodabixPlugin
    {
       //
       // Fields

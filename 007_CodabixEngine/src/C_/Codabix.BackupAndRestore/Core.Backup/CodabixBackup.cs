@@ -24,17 +24,11 @@ public static partial class CodabixBackup
     /// </summary>
     public const string FileExtension = ".cbx";
 
-    private static readonly string[] TableNames = new string[]
-    {
-        "Table01", "Table02", "Table03", "Table04", "Table05", "Table06", "Table07", "Table08", "Table09", "Table10",
-        "Table11", "Table12", "Table13", "Table14", "Table15", "Table16", "Table17", "Table18", "Table19", "Table20",
-        "Table21", "Table22", "Table23", "Table24", "Table25", "Table26",
-    };
+    // The engine's tables of the main database (with the MySQL sequence table) and of the history database (with its
+    // schema marker), dropped before a restore into an existing server database.
+    private static readonly string[] TableNames = SchemaRegistry.GetDefault().GetTableNames(DatabaseKind.Main).Append("btm_key").ToArray();
 
-    private static readonly string[] AdditionalTableNames = new string[]
-    {
-        "Table28", "Table29", "Table30", "Table31", "Table32",
-    };
+    private static readonly string[] AdditionalTableNames = SchemaRegistry.GetDefault().GetTableNames(DatabaseKind.History).Append("tHistorySchema").ToArray();
 
     /// <summary>
     /// Gets the default file name of a new backup of the project described by the specified <paramref name="projectSettings"/>.
@@ -144,7 +138,7 @@ public static partial class CodabixBackup
         var projectDirectoryInfo = new DirectoryInfo(projectDirectory);
 
         var dbConnectionCreator = CodabixBackup.CreateDbConnectionCreator(true);
-        var targetDataIterator = new DatabaseSource(projectDirectory, projectSettings, dbConnectionCreator, () => CodabixEngine.DisposeOfLockFile(projectDirectoryInfo), CodabixEngine.DisposeOfLockFile, databaseCreatedCallback);
+        var targetDataIterator = new DatabaseSource(projectDirectory, projectSettings, dbConnectionCreator, () => CodabixEngine.CreateLockFile(projectDirectoryInfo.FullName), CodabixEngine.DisposeOfLockFile, databaseCreatedCallback);
         CodabixBackup.CreateOrRestoreBackup(sourceDataIterator, targetDataIterator, scanOptions, checkCancelDelegate, updateStatusDelegate);
     }
 
@@ -387,7 +381,7 @@ public static partial class CodabixBackup
             if (allowNonExistent && !Database.InitializeMySqlDatabase(dbCommand, databaseName, true, false).Item1)
             {
                 var valueTableIds = Database.EnumeratePerNodeHistoryValueTables(dbCommand, null);
-                string[] allTableNames = TableNames.Append("Table27").Concat(valueTableIds.Select(rValueTableId => $@"{Database.HistoryValueTablePrefix}{rValueTableId}")).ToArray();
+                string[] allTableNames = TableNames.Concat(AdditionalTableNames).Concat(valueTableIds.Select(rValueTableId => $@"{Database.HistoryValueTablePrefix}{rValueTableId}")).ToArray();
 
                 dbCommand.CommandText = @"SET FOREIGN_KEY_CHECKS = 0;";
                 dbCommand.ExecuteNonQuery();

@@ -6,7 +6,7 @@ namespace Codabix.Environment;
 
 #nullable enable
 
-public static class CodabixEnvironment
+public static partial class CodabixEnvironment
 {
     #region [====== Command line arguments ======]
 

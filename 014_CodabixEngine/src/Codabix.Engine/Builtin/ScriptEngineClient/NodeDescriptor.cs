@@ -1,7 +1,7 @@
 using Codabix;
 using Newtonsoft.Json.Linq;
 
-internal sealed class NodeDescriptor : QueuedDispatcher
+internal sealed partial class NodeDescriptor : QueuedDispatcher
 {
     #region Fields
 

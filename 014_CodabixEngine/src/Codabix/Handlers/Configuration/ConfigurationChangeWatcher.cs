@@ -1,6 +1,6 @@
 using Codabix.Handlers.Configuration;
 
-internal sealed class ConfigurationChangeWatcher : QueuedDispatcher {
+internal sealed partial class ConfigurationChangeWatcher : QueuedDispatcher {
     private readonly ConfigurationHandler.ChangeRegistry _configurationHandlerInternal;
     private readonly List<ConfigurationHandler.RuntimeLogEntry> _ownRegistrations;
     private bool _stop;

@@ -1,7 +1,6 @@
 using Codabix.Engine;
 using Codabix.Engine.Backup;
 using Codabix.Threading;
-using CodabixPlugin;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
@@ -29,7 +28,7 @@ namespace Codabix.Handlers.Configuration
             }
         }
 
-        internal sealed class ChangeRegistry : ICodabixRuntimeLogListener
+        internal sealed partial class ChangeRegistry : ICodabixRuntimeLogListener
         {
             private readonly object SyncRoot;
             private readonly List<RuntimeLogEntry> Entries;
@@ -59,7 +58,7 @@ namespace Codabix.Handlers.Configuration
             return payload.Value.cqq();
         }
 
-        private static async Task LoadConfigurationAsync(ICodabixNodeSession session, Action onStart, Action onFinally, TreeNode node)
+        private static async Task LoadConfigurationAsync(ICodabixNodeSession session, Action onFinally, Action onStart, TreeNode node)
         {
             var holder = new CompletionHolder();
             IEnumerable<TreeNode> nodes;

@@ -87,4 +87,10 @@ internal static class EnumDescriptions
             HtmlInputPatternExtend,
             StringTable.GetString2(-1202324932));
     }
+
+    /// <summary>The type name under which the configuration client knows the field kind.</summary>
+    public static string GetDescription(FieldKind kind)
+    {
+        return descriptions.TryGetValue(kind, out var description) ? description : kind.ToString().ToLowerInvariant();
+    }
 }

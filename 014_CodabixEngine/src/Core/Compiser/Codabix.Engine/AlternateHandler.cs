@@ -1,4 +1,4 @@
-internal sealed class AlternateHandler : CodabixServiceProviderBase
+internal sealed partial class AlternateHandler : CodabixServiceProviderBase
 {
     private static readonly AlternateHandler AlternateInstance = new AlternateHandler();
 }

@@ -5,7 +5,7 @@ using Lorvirix;
 using Codabix;
 using Codabix.Collections.Specialized;
 
-internal sealed class VirtualNode : ICodabixNode
+internal sealed partial class VirtualNode : ICodabixNode
 {
     private readonly NodeStore _store;
 
@@ -13,8 +13,8 @@ internal sealed class VirtualNode : ICodabixNode
 
     private readonly CodabixVirtualNodeIdentifier _identifier;
 
-    private readonly List<(EventHandler<ICodabixNode, CodabixNodeChildrenChangedEventArgs>, EventHandler<ICodabixNode, CodabixNodeChildrenChangedEventArgs>)> _childrenChangedRegister =
-        new List<(EventHandler<ICodabixNode, CodabixNodeChildrenChangedEventArgs>, EventHandler<ICodabixNode, CodabixNodeChildrenChangedEventArgs>)>();
+    private readonly List<(Codabix.EventHandler<ICodabixNode, CodabixNodeChildrenChangedEventArgs>, Codabix.EventHandler<ICodabixNode, CodabixNodeChildrenChangedEventArgs>)> _childrenChangedRegister =
+        new List<(Codabix.EventHandler<ICodabixNode, CodabixNodeChildrenChangedEventArgs>, Codabix.EventHandler<ICodabixNode, CodabixNodeChildrenChangedEventArgs>)>();
 
     public VirtualNode(NodeStore store, TreeNode sourceNode, CodabixNodeIdentifierReadOnlyCollection identifiers)
     {
@@ -97,29 +97,29 @@ internal sealed class VirtualNode : ICodabixNode
 
     #region -- Public properties --
 
-    public event EventHandler<ICodabixNode, CodabixNodeValueChangedEventArgs> ValueChanged
+    public event Codabix.EventHandler<ICodabixNode, CodabixNodeValueChangedEventArgs> ValueChanged
     {
         add => ((ICodabixNode)_sourceNode).ValueChanged += value;
         remove => ((ICodabixNode)_sourceNode).ValueChanged -= value;
     }
 
-    public event EventHandler<ICodabixNode, CodabixNodePropertyChangedEventArgs> PropertyChanged
+    public event Codabix.EventHandler<ICodabixNode, CodabixNodePropertyChangedEventArgs> PropertyChanged
     {
         add => ((ICodabixNode)_sourceNode).PropertyChanged += value;
         remove => ((ICodabixNode)_sourceNode).PropertyChanged -= value;
     }
 
-    public event EventHandler<ICodabixNode, CodabixNodeChildrenChangedEventArgs> ChildrenChanged
+    public event Codabix.EventHandler<ICodabixNode, CodabixNodeChildrenChangedEventArgs> ChildrenChanged
     {
         add
         {
             if (value != null)
             {
-                EventHandler<ICodabixNode, CodabixNodeChildrenChangedEventArgs> g = (o, args) =>
+                Codabix.EventHandler<ICodabixNode, CodabixNodeChildrenChangedEventArgs> g = (o, args) =>
                 {
                     value(this,
-                        new CodabixNodeChildrenChangedEventArgs(args.AddedNode != null ? new VirtualNode(_store, (TreeNode)args.AddedNode, _identifier.SourceIdentifiers) : null,
-                            args.RemovedNode != null ? new VirtualNode(_store, (TreeNode)args.RemovedNode, _identifier.SourceIdentifiers) : null));
+                        new CodabixNodeChildrenChangedEventArgs(args.NodeLock, args.Added.SelectList(n => (ICodabixNode)new VirtualNode(_store, (TreeNode)n, _identifier.SourceIdentifiers)),
+                            args.Removed.SelectList(n => (ICodabixNode)new VirtualNode(_store, (TreeNode)n, _identifier.SourceIdentifiers)), args.Moved.SelectList(n => (ICodabixNode)new VirtualNode(_store, (TreeNode)n, _identifier.SourceIdentifiers)), args.MoveDirection));
                 };
 
                 lock (_childrenChangedRegister)
@@ -135,7 +135,7 @@ internal sealed class VirtualNode : ICodabixNode
         {
             if (value != null)
             {
-                EventHandler<ICodabixNode, CodabixNodeChildrenChangedEventArgs> g = null;
+                Codabix.EventHandler<ICodabixNode, CodabixNodeChildrenChangedEventArgs> g = null;
                 lock (_childrenChangedRegister)
                 {
                     var i = _childrenChangedRegister.FindIndex(o => o.Item1 == value);

@@ -19,9 +19,9 @@ internal abstract partial class CodabixServiceProviderBase : ICodabixServiceHost
         }
     }
 
-    protected abstract IEnumerable<ICodabixService> GetServiceSources();
-    protected abstract void StartServices(Action<String> debug);
-    protected abstract void StopServices(Action<String> debug);
+    protected virtual IEnumerable<ICodabixService> GetServiceSources() => this.EnumerateExportedServices();
+    protected virtual void StartServices(Action<String> debug) => this.StartHostedServices(debug);
+    protected virtual void StopServices(Action<String> debug) => this.StopHostedServices(debug);
 
     public void Start(Action<String> log = null)
     {

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using Codabix;
 
-internal sealed class ServiceHost : ICodabixServiceProvider
+internal sealed partial class ServiceHost : ICodabixServiceProvider
 {
     private static ServiceHost instance;
     private ServiceNodeCollection hosts;

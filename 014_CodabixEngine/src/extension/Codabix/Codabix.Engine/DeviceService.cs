@@ -3,7 +3,7 @@ using System.Linq;
 using Codabix;
 using Codabix.EntityModel.Modules.Device;
 
-internal sealed class DeviceService : PluginModuleBase<ICodabixDevice, ICodabixDeviceProvider>, ICodabixDeviceService
+internal sealed partial class DeviceService : PluginModuleBase<ICodabixDevice, ICodabixDeviceProvider>, ICodabixDeviceService
 {
     public IEnumerable<T> GetDevices<T>() where T : ICodabixDevice
     {

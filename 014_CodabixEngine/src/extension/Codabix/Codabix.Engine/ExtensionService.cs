@@ -3,7 +3,7 @@ using System.Linq;
 using Codabix;
 using Codabix.EntityModel.Modules.Extension;
 
-internal sealed class ExtensionService : PluginModuleBase<ICodabixExtension, ICodabixExtensionProvider>, ICodabixExtensionService
+internal sealed partial class ExtensionService : PluginModuleBase<ICodabixExtension, ICodabixExtensionProvider>, ICodabixExtensionService
 {
     public IEnumerable<T> GetExtensions<T>() where T : ICodabixExtension
     {

@@ -9,7 +9,7 @@ using Beltanix.EntityModel.Modules;
 using Beltanix.EntityModel.Modules.Device;
 using Beltanix.NodeConfiguration.ContextMenu;
 using Beltanix.OpcUa.ClientDevicePlugin;
-using Beltanix.Plugin;
+using Codabix.Plugin;
 using Opc.UaFx;
 using Opc.UaFx.Client;
 

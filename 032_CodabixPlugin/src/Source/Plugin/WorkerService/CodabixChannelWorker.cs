@@ -748,8 +748,9 @@ namespace Codabix.Plugin
         return completionSource.Task;
       }
 
-      public override void SubscriptionCreated(IEnumerable<(ICodabixNode Node, int? PublishingInterval, bool SupportsInitialValues)> nodes)
+      public override void SubscriptionCreated(IEnumerable<(ICodabixNode, int?, bool)> subscriptions)
       {
+        IEnumerable<(ICodabixNode Node, int? PublishingInterval, bool SupportsInitialValues)> nodes = subscriptions;
         if (!worker.isReadWriteEnabled) {
           return;
         }
@@ -821,7 +822,7 @@ namespace Codabix.Plugin
     /// <summary>
     /// State of the device connection that is passed to all functions executed in the worker thread.
     /// </summary>
-    protected class ConnectionState
+    protected partial class ConnectionState
     {
       public Exception? ConnectionErrorState {
         get => connectionError;

@@ -25,6 +25,15 @@ internal interface IBackupSink : IDisposable
     void Write(CodabixBackupDataIndex dataIndex);
 
     void Write(CodabixProjectSettings projectSettings, bool isProjectCreation);
+
+    /// <summary>Gets the writer of the database tables, or null when the target takes no database data.</summary>
+    IBackupWriter? GetWriter();
+
+    /// <summary>Gets the target of the project files, or null when the target takes no files.</summary>
+    IBackupEntrySource? GetEntrySource();
+
+    /// <summary>Finishes the target after all items have been written.</summary>
+    void Complete();
 }
 
 internal interface IBackupWriter : IDisposable

@@ -1,14 +1,16 @@
+using System;
+using Codabix.Engine.Backup;
 using System.Collections.Generic;
 using System.IO;
-using Beltanix.Configuration;
+using Codabix.Configuration;
 
 internal sealed class ProjectMigrator : IBackupScanner
 {
-	private readonly BeltanixProjectSettings _settings;
+	private readonly CodabixProjectSettings _settings;
 	private readonly ConnectionProvider _connectionProvider;
 	private readonly DirectoryInfo _resultDirectory;
 
-	public ProjectMigrator(BeltanixProjectSettings settings, ConnectionProvider connection_provider, DirectoryInfo result_directory)
+	public ProjectMigrator(CodabixProjectSettings settings, ConnectionProvider connection_provider, DirectoryInfo result_directory)
 	{
 		this._settings = settings;
 		this._connectionProvider = connection_provider;
@@ -40,4 +42,28 @@ internal sealed class ProjectMigrator : IBackupScanner
 		[6] = 35,
 		[5] = 32,
 	};
+
+	public BackupSourceBase Scan(CodabixBackupScanOptions scanOptions)
+	{
+		var dataTables = new EntryCollection(
+			this._connectionProvider.GetPath(),
+			this._settings,
+			scanOptions,
+			this._connectionProvider.GetConnectionGetter(),
+			SchemaRegistry.GetDefault());
+
+		return new BackupScanner(scanOptions, this._settings, dataTables, this._resultDirectory);
+	}
+
+	/// <summary>
+	/// Checks that the backup described by <paramref name="dataIndex"/> has a format version this engine can read
+	/// and returns the database schema version of its data.
+	/// </summary>
+	public static int RenewBackupSchemaVersion(CodabixBackupDataIndex dataIndex)
+	{
+		if (!ProjectVersionMap.TryGetValue(dataIndex.CreationBackupVersion, out int schemaVersion))
+			throw new NotSupportedException($"The backup has the format version {dataIndex.CreationBackupVersion}, which this Codabix version cannot read.");
+
+		return schemaVersion;
+	}
 }

@@ -1,8 +1,8 @@
 using System;
-using Beltanix.Core.Configuration;
-using Beltanix.Core.Configuration.Data;
+using Codabix.Handlers.Configuration;
+using Codabix.Handlers.Configuration.DbConfig;
 
-namespace Beltanix.Handlers.Configuration.DbConfig.Customer;
+namespace Codabix.Handlers.Configuration.DbConfig.Customer;
 
 [Datasource(
     nameof(Notification), "Notification", IsConfidential = false, CanCreateIndex = true)]
@@ -33,7 +33,7 @@ internal class Notification : BasicConfigObject
     }
 
     [Metadata(
-        FieldName = "NodeID",
+        FieldName = "Node",
         DBKey = "nodeid",
         DBType = "long",
         Name = "Node",
@@ -43,9 +43,9 @@ internal class Notification : BasicConfigObject
         Order = 0,
 
         KeyTable = "Node",
-        KeyDisplayExpression = $"'[' || \"ID\" || '] ' || COALESCE(\"DisplayName\", \"Name\")",
-        KeyDisplayExpressionMsSql = $"N'[' + \"ID\" + N'] ' + COALESCE(\"DisplayName\", \"Name\")",
-        ParentKeyFieldName = "ParentNodeID"
+        KeyDisplayExpression = $"'[' || \"uIndex\" || '] ' || COALESCE(\"uDisplayName\", \"uName\")",
+        KeyDisplayExpressionMsSql = $"N'[' + CAST(\"uIndex\" AS NVARCHAR(20)) + N'] ' + COALESCE(\"uDisplayName\", \"uName\")",
+        ParentKeyFieldName = "Parent"
     )]
     public long nodeId
     {
@@ -54,7 +54,7 @@ internal class Notification : BasicConfigObject
     }
 
     [Metadata(
-        FieldName = "NodeConditionID",
+        FieldName = "Condition",
         DBKey = "conditionid",
         DBType = "long",
         Name = "Condition",
@@ -64,8 +64,8 @@ internal class Notification : BasicConfigObject
         Order = 10,
 
         KeyTable = "Condition",
-        KeyDisplayExpression = $"'[' || \"ID\" || '] ' || \"Name\"",
-        KeyDisplayExpressionMsSql = $"N'[' + \"ID\" + N'] ' + \"Name\"")]
+        KeyDisplayExpression = $"'[' || \"uIndex\" || '] ' || \"uName\"",
+        KeyDisplayExpressionMsSql = $"N'[' + CAST(\"uIndex\" AS NVARCHAR(20)) + N'] ' + \"uName\"")]
     public long conditionId
     {
         get => _conditionId;

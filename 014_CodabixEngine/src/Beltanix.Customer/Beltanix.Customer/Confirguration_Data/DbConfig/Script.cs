@@ -1,10 +1,10 @@
-using Beltanix.Core.Configuration;
-using Beltanix.Core.Configuration.Data;
+using Codabix.Handlers.Configuration;
+using Codabix.Handlers.Configuration.DbConfig;
 using Newtonsoft.Json.Linq;
 
-namespace Beltanix.Handlers.Configuration.DbConfig.Customer;
+namespace Codabix.Handlers.Configuration.DbConfig.Customer;
 
-[Datasource("ScriptPlugin", "Script", IsConfidential = true)]
+[Datasource("Script", "Script", IsConfidential = true)]
 [Metadata(
     Name = "Actions",
     Type = FieldKind.Actions,
@@ -86,7 +86,7 @@ internal partial class Script : BasicConfigObject
     }
 
     [Metadata(
-        FieldName = "EditorStrictnessLevel",
+        FieldName = "EditorStrictness",
         DBKey = "editorstrictness",
         Name = "Editor Strictness Level",
         Type = FieldKind.Select,

@@ -1,11 +1,11 @@
 using System;
-using Beltanix.Core.Configuration;
-using Beltanix.Core.Configuration.Data;
+using Codabix.Handlers.Configuration;
+using Codabix.Handlers.Configuration.DbConfig;
 
-namespace Beltanix.Handlers.Configuration.DbConfig.Customer;
+namespace Codabix.Handlers.Configuration.DbConfig.Customer;
 
 [Datasource(DatasourceName, nameof(User), IsConfidential = true,
-    IgnoreSecurityRestrictions = true, NullResolutionExpression = "\"ID\" <> 1")]
+    IgnoreSecurityRestrictions = true, NullResolutionExpression = "\"uIndex\" <> 1")]
 [Metadata(
     Name = "Actions",
     Type = FieldKind.Actions,
@@ -131,11 +131,11 @@ internal class User : BasicConfigObject
         Name = "",
         ActionRestriction = new[] { "usergroups" },
         CanWrite = true,
-        ReferenceKeyTable = "UserUserGroup",
-        ReferencingFK = "UserID",
-        ReferencedPK = "UserGroupID",
+        ReferenceKeyTable = "User_UserGroup",
+        ReferencingFK = "User",
+        ReferencedPK = "UserGroup",
         KeyTable = "UserGroup",
-        KeyDisplayExpression = "\"Name\"",
+        KeyDisplayExpression = "\"uName\"",
         Order = 70
     )]
     public long[] usergroupIDs

@@ -1,10 +1,10 @@
 using System;
-using Beltanix.Core.Configuration;
-using Beltanix.Core.Configuration.Data;
+using Codabix.Handlers.Configuration;
+using Codabix.Handlers.Configuration.DbConfig;
 
-namespace Beltanix.Handlers.Configuration.DbConfig.Customer;
+namespace Codabix.Handlers.Configuration.DbConfig.Customer;
 
-[Datasource("Usergroup", nameof(UserGroup), IsConfidential = true)]
+[Datasource("UserGroup", nameof(UserGroup), IsConfidential = true)]
 [Metadata(
     Name = "Actions",
     Type = FieldKind.Actions,
@@ -73,12 +73,12 @@ internal partial class UserGroup : BasicConfigObject
         Name = "",
         ActionRestriction = new[] { "users" },
         CanWrite = true,
-        ReferenceKeyTable = "UserUserGroup",
-        ReferencingFK = "UserGroupID",
-        ReferencedPK = "UserID",
+        ReferenceKeyTable = "User_UserGroup",
+        ReferencingFK = "UserGroup",
+        ReferencedPK = "User",
         KeyTable = "User",
-        KeyDisplayExpression = "\"FirstName\" || ', ' || \"LastName\"",
-        KeyDisplayExpressionMsSql = "\"FirstName\" + N', ' + \"LastName\"",
+        KeyDisplayExpression = "\"uFirstName\" || ', ' || \"uLastName\"",
+        KeyDisplayExpressionMsSql = "\"uFirstName\" + N', ' + \"uLastName\"",
         Order = 30
     )]
     public long[] UserIDs
@@ -95,9 +95,9 @@ internal partial class UserGroup : BasicConfigObject
         ActionRestriction = new[] { "nodes" },
         CanWrite = true,
         Order = 0,
-        ReferenceKeyTable = "NodeUserGroup",
-        ReferencingFK = "UserGroupID",
-        ReferencedPK = "NodeID",
+        ReferenceKeyTable = "Node_UserGroup",
+        ReferencingFK = "UserGroup",
+        ReferencedPK = "Node",
         KeyTable = "Node",
         SelectEnumType = typeof(Node.NodeKind))]
     public long[] NodeIDs

@@ -1,4 +1,4 @@
-internal sealed class ExchangeService : PluginModuleBase<Codabix.EntityModel.Modules.Exchange.ICodabixExchange, Codabix.EntityModel.Modules.Exchange.ICodabixExchangeProvider>, Codabix.ICodabixExchangeService, Codabix.ICodabixService
+internal sealed partial class ExchangeService : PluginModuleBase<Codabix.EntityModel.Modules.Exchange.ICodabixExchange, Codabix.EntityModel.Modules.Exchange.ICodabixExchangeProvider>, Codabix.ICodabixExchangeService, Codabix.ICodabixService
 {
     public System.Collections.Generic.IEnumerable<T> GetExchange<T>() where T : Codabix.EntityModel.Modules.Exchange.ICodabixExchange
     {

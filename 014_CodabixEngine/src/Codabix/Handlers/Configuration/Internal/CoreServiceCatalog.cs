@@ -1,4 +1,4 @@
 // Singleton (thread safe)
-internal sealed class CoreServiceCatalog : CodabixServiceProviderBase {
+internal sealed partial class CoreServiceCatalog : CodabixServiceProviderBase {
     private static readonly CoreServiceCatalog _Instance = new CoreServiceCatalog();
 }

@@ -1,4 +1,4 @@
 // Singleton (thread safe)
-internal sealed class DefaultDeserializer : CodabixServiceProviderBase {
+internal sealed partial class DefaultDeserializer : CodabixServiceProviderBase {
     private static readonly DefaultDeserializer _Instance = new DefaultDeserializer();
 }

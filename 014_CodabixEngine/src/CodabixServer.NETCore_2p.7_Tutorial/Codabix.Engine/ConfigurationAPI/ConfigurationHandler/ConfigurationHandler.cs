@@ -225,23 +225,12 @@ namespace Codabix.Handlers.Configuration
 
         private Task StartAsync()
         {
-            var stateMachine = default(ReleaseResourcesStateMachine);
-            stateMachine.Builder = AsyncTaskMethodBuilder.Create();
-            stateMachine.Owner = this;
-            stateMachine.State = -1;
-            stateMachine.Builder.Start(ref stateMachine);
-            return stateMachine.Builder.Task;
+            return this.ReleaseResourcesAsync();
         }
 
         private Task RunAsync(CancellationToken c)
         {
-            var stateMachine = default(MessageLoopStateMachine);
-            stateMachine.Builder = AsyncTaskMethodBuilder.Create();
-            stateMachine.Owner = this;
-            stateMachine.CancelToken = c;
-            stateMachine.State = -1;
-            stateMachine.Builder.Start(ref stateMachine);
-            return stateMachine.Builder.Task;
+            return this.RunMessageLoopAsync(c);
         }
 
         private void SendMessage(long c, JObject o)
@@ -256,12 +245,7 @@ namespace Codabix.Handlers.Configuration
 
         private Task ExecuteAsync()
         {
-            var stateMachine = default(CacheDisposer);
-            stateMachine.Builder = AsyncTaskMethodBuilder.Create();
-            stateMachine.Owner = this;
-            stateMachine.State = -1;
-            stateMachine.Builder.Start(ref stateMachine);
-            return stateMachine.Builder.Task;
+            return this.DisposeCachesAsync();
         }
 
         private void SaveJson(JObject o)
@@ -270,6 +254,7 @@ namespace Codabix.Handlers.Configuration
             this.nodeUpdater.Write(json, false);
         }
 
+#if false // second copy of RequestAsync (a decompiled state machine stub); the method is in Handlers/ConfigurationHandler.cs
         private Task<JObject> RequestAsync(long invokeId, JObject o, CancellationToken c)
         {
             var stateMachine = default(ApplyConfigurationStateMachine);
@@ -282,18 +267,11 @@ namespace Codabix.Handlers.Configuration
             stateMachine.Builder.Start(ref stateMachine);
             return stateMachine.Builder.Task;
         }
+#endif
 
         private Task SendAsync(long invokeId, JObject o, CancellationToken c)
         {
-            var stateMachine = default(RestoreBackupStateMachine);
-            stateMachine.Builder = AsyncTaskMethodBuilder.Create();
-            stateMachine.Owner = this;
-            stateMachine.Ticks = invokeId;
-            stateMachine.Document = o;
-            stateMachine.Token = c;
-            stateMachine.State = -1;
-            stateMachine.Builder.Start(ref stateMachine);
-            return stateMachine.Builder.Task;
+            return this.RestoreBackupAsync(o, c, invokeId);
         }
 
         private void MapContextMenuResult(CodabixContextMenuResult o, JObject json)
@@ -411,6 +389,7 @@ namespace Codabix.Handlers.Configuration
             }
         }
 
+#if false // second copy of LoadConfigurationAsync (a decompiled state machine stub); the method is in CodabixIDE/Handlers/Configuration/ConfigurationHandler.cs
         private static Task LoadConfigurationAsync(ICodabixNodeSession _connection, Action action, Action pending, TreeNode databaseCompletionToken)
         {
             var stateMachine = default(LoadConfigurationAsyncMachine);
@@ -423,6 +402,7 @@ namespace Codabix.Handlers.Configuration
             stateMachine.Builder.Start(ref stateMachine);
             return stateMachine.Builder.Task;
         }
+#endif
 
         private static void BuildVirtualProperties(Node node, CodabixAttachedNodeConfiguration o, ICodabixNode d)
         {

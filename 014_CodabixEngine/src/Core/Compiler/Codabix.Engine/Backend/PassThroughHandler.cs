@@ -1,4 +1,4 @@
-internal sealed class PassThroughHandler : CodabixServiceProviderBase
+internal sealed partial class PassThroughHandler : CodabixServiceProviderBase
 {
     private static readonly PassThroughHandler PassThroughInstance = new PassThroughHandler();
 }

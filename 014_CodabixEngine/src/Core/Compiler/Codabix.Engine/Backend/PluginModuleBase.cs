@@ -38,15 +38,15 @@ internal abstract partial class PluginModuleBase<TModule, TProvider> : EntityReg
             OnPluginLoaded);
     }
 
-    protected override void __nfec5a62dea1c33261d650347()
+    protected override void ClearEntityMappings()
     {
         CodabixPluginManager.PluginLoaded
             -= new EventHandler<CodabixPluginHostEventArgs>(
             OnPluginLoaded);
-        base.__nfec5a62dea1c33261d650347();
+        base.ClearEntityMappings();
     }
 
-    protected override void __nfba9f62e6bc9dacea248a696(TModule module)
+    protected override void DetachEntity(TModule module)
     {
         Stopwatch stopwatch = Stopwatch.StartNew();
         try
@@ -59,7 +59,7 @@ internal abstract partial class PluginModuleBase<TModule, TProvider> : EntityReg
             int sequence = module
                    .Control.Sequence;
         }
-        base.__nfba9f62e6bc9dacea248a696(module);
+        base.DetachEntity(module);
     }
 
     private IEnumerable<Type> GetPluginTypes(ICodabixPluginHost host)

@@ -14,4 +14,16 @@ internal struct PayloadBuffer
         this.arrayCache = null;
         this.stringCache = null;
     }
+
+    /// <summary>Gets the kind of the data (text or binary message, stream chunk).</summary>
+    public ChunkFlags Flags => this.flags;
+
+    /// <summary>Gets the received bytes as UTF-8 text.</summary>
+    public string Text => this.stringCache ??= System.Text.Encoding.UTF8.GetString(this.memory.Span);
+
+    public ChunkFlags GetFlags() => this.flags;
+
+    public ChunkFlags cqp() => this.flags;
+
+    public Memory<byte> cqq() => this.memory;
 }

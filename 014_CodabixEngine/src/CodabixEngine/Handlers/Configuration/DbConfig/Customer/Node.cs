@@ -7,10 +7,6 @@ using Codabix.ComponentModel;
 using Codabix.Engine;
 using Codabix.Handlers.Configuration.DbConfig;
 using Codabix.Handlers.Configuration.DbConfig.Customer;
-using Codabix.Handlers.Configuration.Serialization;
-using Codabix.Handlers.Data.Memory;
-using Codabix.Handlers.Data.Database;
-using Codabix.Handlers.Objects;
 using Codabix.Plugin;
 
 namespace Codabix.Handlers.Configuration.DbConfig.Customer {
@@ -270,7 +266,7 @@ namespace Codabix.Handlers.Configuration.DbConfig.Customer {
         }
 
         [Metadata(Key = "usergroups", DataType = "long[]", Caption = "", Kind = FieldKind.Join, Views = new string[] { "usergroups" }, IsEditable = true, Order = 0,
-                  JoinTable = "NodeUserGroup", JoinSourceColumn = "NodeID", JoinTargetColumn = "UserGroupID", JoinTargetDatasource = "UserGroup", JoinNameColumn = "\"Name\"")]
+                  JoinTable = "Node_UserGroup", JoinSourceColumn = "Node", JoinTargetColumn = "UserGroup", JoinTargetDatasource = "UserGroup", JoinNameColumn = "\"uName\"")]
         public long[] usergroupIDs {
             get => memberIDs;
             set => memberIDs = value;
@@ -343,7 +339,7 @@ namespace Codabix.Handlers.Configuration.DbConfig.Customer {
         }
 
         public static string GetConfigNodeTypeFromNodeType(CodabixNodeType nodeType, CodabixType valueType) {
-            if (nodeType == CodabixNodeType.GenericType) {
+            if (nodeType == CodabixNodeType.Variable) {
                 return StringTable.GetString2(-1202326497) + (valueType ?? CodabixTypes.Null).Identifier.Value.ToInvariantString();
             } else {
                 return StringTable.GetString2(-1202326490) + ((int)nodeType).ToInvariantString();

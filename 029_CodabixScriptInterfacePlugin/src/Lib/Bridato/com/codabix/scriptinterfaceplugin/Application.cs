@@ -1,3 +1,5 @@
+// This file is compiled by two projects: the script interface plugin (EnvironmentObject, WebSocketReadStream; Jurassic)
+// and the engine, which defines CODABIX_ENGINE (ScriptRepository runs the engine's database).
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -10,11 +12,14 @@ using System.Threading;
 using System.Threading.Tasks;
 using Codabix;
 using Codabix.Common;
+#if !CODABIX_ENGINE
 using Jurassic.Library;
+#endif
 using Lorvirix;
 
 #pragma warning disable IDE0018
 
+#if !CODABIX_ENGINE
 internal sealed partial class EnvironmentObject : ObjectInstance
 {
     [DebuggerBrowsable(DebuggerBrowsableState.Never)]
@@ -38,7 +43,9 @@ internal sealed partial class EnvironmentObject : ObjectInstance
         DefineProperty(StringLookup.beb(2120465712), new PropertyDescriptor(new HostFunctionsObject(runtime), PropertyAttributes.Sealed), true);
     }
 }
+#endif
 
+#if CODABIX_ENGINE
 internal sealed partial class ScriptRepository : ICodabixScriptService, ICodabixService
 {
     [DebuggerBrowsable(DebuggerBrowsableState.Never)]
@@ -350,7 +357,9 @@ internal sealed partial class ScriptRepository : ICodabixScriptService, ICodabix
         }
     }
 }
+#endif
 
+#if !CODABIX_ENGINE
 internal sealed class WebSocketReadStream : Stream
 {
     [DebuggerBrowsable(DebuggerBrowsableState.Never)]
@@ -456,3 +465,4 @@ internal sealed class WebSocketReadStream : Stream
         throw new NotSupportedException();
     }
 }
+#endif

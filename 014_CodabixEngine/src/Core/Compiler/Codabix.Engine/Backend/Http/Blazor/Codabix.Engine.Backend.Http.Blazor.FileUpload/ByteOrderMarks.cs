@@ -1,4 +1,4 @@
-internal static class ByteOrderMarks
+internal static partial class ByteOrderMarks
 {
     private static readonly byte[] bigEndianUtf16 = new byte[2]
     {

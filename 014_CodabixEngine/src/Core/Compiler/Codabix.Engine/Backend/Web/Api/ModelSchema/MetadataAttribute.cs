@@ -3,7 +3,7 @@ using System;
 [AttributeUsage(
     AttributeTargets.Class | AttributeTargets.Property,
     AllowMultiple = true)]
-internal sealed class MetadataAttribute : Attribute
+internal sealed partial class MetadataAttribute : Attribute
 {
     private string name;
     private string displayName;
