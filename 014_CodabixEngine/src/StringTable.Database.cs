@@ -58,6 +58,7 @@
 //         uValue TEXT NN (the value as text), uStatusCode INT NN (CodabixNodeValueStatusCode), uStatusText VARCHAR(2048),
 //         uTimestamp DATETIME NN (value time, UTC), uTimestampTicks BIGINT NN (the same as DateTime.Ticks, exact),
 //         uServerTimestamp DATETIME NN (time stored), uServerTimestampTicks BIGINT NN
+//      (written by DbCommandPipeline, modules/Codabix.Engine/Data/History: a null value is stored as uValue '', no type as uValueType 0)
 //  tHistorySchema (uVersion BIGINT NN)  -- one row (54); marks an initialized history database in both history modes
 //  HistoryValues (uIndex auto, uNode BIGINT NN, <value columns>, audit)   -- CodabixHistoryValueMode.Default (one table);
 //      index (uNode, uTimestampTicks)

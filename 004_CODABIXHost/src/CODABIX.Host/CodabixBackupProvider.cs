@@ -31,7 +31,7 @@ internal sealed class BackupProvider : ICodabixBackupProvider
         return CodabixBackup.PeekBackup(stream);
     }
 
-    public void ScheduleRestoreBackup(FileStream stream, CodabixBackupScanOptions options, (byte[] publicKey, byte[] privateKey)? encryptionKeys, Action onRestartPending, Action<Exception> onError)
+    public void ScheduleRestoreBackup(FileStream stream, CodabixBackupScanOptions options, (byte[] hashedMasterPassword, byte[] hashedPasswordSalt)? encryptionKeys, Action onRestartPending, Action<Exception> onError)
     {
         if (scheduleRestoreBackup == null)
             throw new NotSupportedException();

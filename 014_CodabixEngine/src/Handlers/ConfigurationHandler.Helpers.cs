@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
+using Codabix;
 using Codabix.Engine;
 using Codabix.Engine.Backup;
 using Codabix.NodeConfiguration.ContextMenu;

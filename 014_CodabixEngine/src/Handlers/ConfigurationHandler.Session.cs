@@ -8,6 +8,8 @@ using System.Threading.Tasks;
 using Codabix.Common;
 using Codabix.Engine;
 using Codabix.Handlers.Configuration.DbConfig.Customer;
+using Codabix.Threading;
+using Codabix.Utils;
 using Lorvirix;
 using Newtonsoft.Json.Linq;
 
@@ -134,12 +136,12 @@ namespace Codabix.Handlers.Configuration
                 throw new ArgumentException($"{StringTable.GetString2(-1202368611)}{parentId.Value}{StringTable.GetString2(-1202379972)}");
             }
 
-            // the history database is read outside of the node lock
+            // the history database is read outside of the node lock (the newest 1000 values)
             endCallback();
             List<CodabixStoredNodeValue> values;
             try
             {
-                values = await CodabixSimpleThreadPool.RunUserWorkItemAsync(() => this.nodeManager.ReadNodeHistoryValues(node, null, null, 1000).ToList());
+                values = await CodabixSimpleThreadPool.RunUserWorkItemAsync(() => this.nodeManager.ReadHistoryValuesCore(node, null, null, 1000, true).ToList());
             }
             finally
             {

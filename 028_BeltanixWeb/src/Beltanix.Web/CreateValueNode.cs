@@ -2,13 +2,13 @@ using System;
 using System.ComponentModel.DataAnnotations;
 using Newtonsoft.Json;
 
-namespace Beltanix.Web
+namespace Codabix.Web
 {
-    public class CreateValueNode : CreateNode
+    public partial class CreateValueNode : CreateNode
     {
         [JsonRequired]
-        [RequiredIfDependent("Type", BeltanixNodeType.Value, typeof(BeltanixNodeType))]
-        public BeltanixType ValueType
+        [RequiredIfDependent("Type", CodabixNodeType.Value, typeof(CodabixNodeType))]
+        public CodabixType ValueType
         {
             get { return NodeStructure == null ? null : NodeStructure.ValueType; }
             set { NodeStructure.ValueType = value; }
@@ -63,7 +63,7 @@ namespace Beltanix.Web
             set { NodeStructure.Format = value; }
         }
 
-        public BeltanixNodeHistoryOptions? HistoryOptions
+        public CodabixNodeHistoryOptions? HistoryOptions
         {
             get { return NodeStructure.HistoryOptionsIsSet ? NodeStructure.HistoryOptions : null; }
             set

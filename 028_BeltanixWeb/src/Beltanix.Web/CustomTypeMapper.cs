@@ -4,7 +4,7 @@ using NJsonSchema.Generation;
 using NJsonSchema.Generation.TypeMappers;
 using Newtonsoft.Json;
 
-namespace Beltanix.Web
+namespace Codabix.Web
 {
     public abstract class CustomTypeMapper<T> : ITypeMapper
     {
@@ -42,7 +42,7 @@ namespace Beltanix.Web
                 var settings = context.JsonSchemaGenerator.Settings;
                 if (serializerSettings != null)
                 {
-                    settings.SerializerSettings = serializerSettings;
+                    ((NJsonSchema.NewtonsoftJson.Generation.NewtonsoftJsonSchemaGeneratorSettings)settings).SerializerSettings = serializerSettings;
                 }
                 var jsonSchema = JsonSchema.FromType<TType>(settings);
                 jsonSchema.Title = null; // do not override type name of composed schema

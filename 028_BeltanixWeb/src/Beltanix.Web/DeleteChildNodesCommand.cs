@@ -1,7 +1,7 @@
 using System;
 using System.ComponentModel.DataAnnotations;
 
-namespace Beltanix.Web
+namespace Codabix.Web
 {
     public class DeleteChildNodesCommand
     {

@@ -1,6 +1,6 @@
 using System.ComponentModel.DataAnnotations;
 
-namespace Beltanix.Web
+namespace Codabix.Web
 {
     public class DeleteNodeCommand : WebCommand
     {

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-namespace Beltanix.Web
+namespace Codabix.Web
 {
     public static class ExceptionWebApiErrorMapper
     {

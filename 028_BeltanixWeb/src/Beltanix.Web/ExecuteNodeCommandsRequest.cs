@@ -1,7 +1,7 @@
 using System.ComponentModel.DataAnnotations;
 using Newtonsoft.Json;
 
-namespace Beltanix.Web
+namespace Codabix.Web
 {
     public class ExecuteNodeCommandsRequest
     {

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace Beltanix.Web
+namespace Codabix.Web
 {
     public class ExecuteNodeCommandsResult : WebResult
     {

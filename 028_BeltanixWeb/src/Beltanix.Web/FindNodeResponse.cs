@@ -1,6 +1,6 @@
-namespace Beltanix.Web
+namespace Codabix.Web
 {
-    public class FindNodeResponse : WebResponse<FindNodeResult>
+    public partial class FindNodeResponse : WebResponse<FindNodeResult>
     {
         public FindNodeResponse(FindNodeResult result)
         {

@@ -1,4 +1,4 @@
-namespace Beltanix.Web
+namespace Codabix.Web
 {
     public class FindNodeResult : WebResult
     {

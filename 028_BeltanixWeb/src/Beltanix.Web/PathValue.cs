@@ -1,8 +1,8 @@
 using Newtonsoft.Json;
 
-namespace Beltanix.Web;
+namespace Codabix.Web;
 
-public class PathValue
+public partial class PathValue
 {
     public PathValue(object value)
     {

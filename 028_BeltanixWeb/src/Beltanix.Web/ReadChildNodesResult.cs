@@ -1,6 +1,6 @@
-namespace Beltanix.Web;
+namespace Codabix.Web;
 
-public class ReadChildNodesResult : PageableReadNodesResult
+public partial class ReadChildNodesResult : PageableReadNodesResult
 {
     public ReadChildNodesResult()
     {

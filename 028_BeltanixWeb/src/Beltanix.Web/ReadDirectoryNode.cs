@@ -1,15 +1,15 @@
 using System;
 
-namespace Beltanix.Web;
+namespace Codabix.Web;
 
 public class ReadDirectoryNode : ReadNode
 {
-    public ReadDirectoryNode(IBeltanixNode beltanixNode) : base(beltanixNode)
+    public ReadDirectoryNode(ICodabixNode beltanixNode) : base(beltanixNode)
     {
-        if (beltanixNode.Type != BeltanixNodeType.Directory)
+        if (beltanixNode.Type != CodabixNodeType.Directory)
         {
             throw new InvalidOperationException(
-                $"Type must be '{BeltanixNodeType.Directory}', but '{beltanixNode.Type}' was given");
+                $"Type must be '{CodabixNodeType.Directory}', but '{beltanixNode.Type}' was given");
         }
     }
 }

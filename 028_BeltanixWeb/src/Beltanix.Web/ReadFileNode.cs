@@ -1,15 +1,15 @@
 using System;
 
-namespace Beltanix.Web;
+namespace Codabix.Web;
 
 public class ReadFileNode : ReadNode
 {
-    public ReadFileNode(IBeltanixNode beltanixNode) : base(beltanixNode)
+    public ReadFileNode(ICodabixNode beltanixNode) : base(beltanixNode)
     {
-        if (beltanixNode.Type != BeltanixNodeType.File)
+        if (beltanixNode.Type != CodabixNodeType.File)
         {
             throw new InvalidOperationException(
-                $"Type must be '{BeltanixNodeType.File}', but '{beltanixNode.Type}' was given");
+                $"Type must be '{CodabixNodeType.File}', but '{beltanixNode.Type}' was given");
         }
     }
 }

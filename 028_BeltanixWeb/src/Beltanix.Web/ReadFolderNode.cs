@@ -1,15 +1,15 @@
 using System;
 
-namespace Beltanix.Web;
+namespace Codabix.Web;
 
 public class ReadFolderNode : ReadNode
 {
-    public ReadFolderNode(IBeltanixNode beltanixNode) : base(beltanixNode)
+    public ReadFolderNode(ICodabixNode beltanixNode) : base(beltanixNode)
     {
-        if (beltanixNode.Type != BeltanixNodeType.Folder)
+        if (beltanixNode.Type != CodabixNodeType.Folder)
         {
             throw new InvalidOperationException(
-                $"Type must be '{BeltanixNodeType.Folder}', but '{beltanixNode.Type}' was given");
+                $"Type must be '{CodabixNodeType.Folder}', but '{beltanixNode.Type}' was given");
         }
     }
 }

@@ -1,15 +1,15 @@
 using System;
 
-namespace Beltanix.Web;
+namespace Codabix.Web;
 
 public class ReadMethodNode : ReadNode
 {
-    public ReadMethodNode(IBeltanixNode beltanixNode) : base(beltanixNode)
+    public ReadMethodNode(ICodabixNode beltanixNode) : base(beltanixNode)
     {
-        if (beltanixNode.Type != BeltanixNodeType.Method)
+        if (beltanixNode.Type != CodabixNodeType.Method)
         {
             throw new InvalidOperationException(
-                $"Type must be '{BeltanixNodeType.Method}', but '{beltanixNode.Type}' was given");
+                $"Type must be '{CodabixNodeType.Method}', but '{beltanixNode.Type}' was given");
         }
     }
 }

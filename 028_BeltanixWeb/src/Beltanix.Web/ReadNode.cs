@@ -9,7 +9,7 @@ using System.Text;
 using System.Text.Json;
 using NJsonSchema.Annotations;
 
-namespace Beltanix.Web;
+namespace Codabix.Web;
 
 [Newtonsoft.Json.JsonConverter(typeof(DiscriminatorConverter), "type")]
 [KnownType(typeof(ReadValueNode))]
@@ -23,16 +23,16 @@ namespace Beltanix.Web;
 [TypeMapping(typeof(ReadMethodNode), "method")]
 [TypeMapping(typeof(ReadFileNode), "file")]
 [JsonSchemaAbstract]
-public class ReadNode : BaseNode
+public partial class ReadNode : BaseNode
 {
     private readonly IEnumerable<NodePropertyEnum> _propertySelector;
 
-    public ReadNode(IBeltanixNode beltanixNode) : base(beltanixNode.Type)
+    public ReadNode(ICodabixNode beltanixNode) : base(beltanixNode.Type)
     {
         Description = beltanixNode.Description;
         DisplayName = beltanixNode.DisplayName;
         Name = beltanixNode.Name;
-        Id = beltanixNode.Identifier?.ToString();
+        Id = ((CodabixNodeQueryIdentifier)beltanixNode.Identifier)?.ToString();
         NodePath = beltanixNode.GetNodePath().ToString();
         Path = new PathValue(beltanixNode.Path);
         PathType = beltanixNode.PathType;
@@ -40,7 +40,7 @@ public class ReadNode : BaseNode
 
         if (beltanixNode.Parent is not null)
         {
-            ParentId = beltanixNode.Parent?.Identifier?.ToString();
+            ParentId = ((CodabixNodeQueryIdentifier)beltanixNode.Parent?.Identifier)?.ToString();
         }
 
         Location = beltanixNode.Location;
@@ -50,7 +50,7 @@ public class ReadNode : BaseNode
             LinkDestination = beltanixNode.VirtualLinkDestination?.Identifier?.Local.ToString();
         }
 
-        if (Type == BeltanixNodeType.Value)
+        if (Type == CodabixNodeType.Value)
         {
             HistoryInterval = beltanixNode.HistoryInterval;
             HistoryOptions = beltanixNode.HistoryOptions;
@@ -70,7 +70,7 @@ public class ReadNode : BaseNode
         }
     }
     
-    public ReadNode(IBeltanixNode beltanixNode, IEnumerable<NodePropertyEnum> propertySelector) : this(beltanixNode)
+    public ReadNode(ICodabixNode beltanixNode, IEnumerable<NodePropertyEnum> propertySelector) : this(beltanixNode)
     {
         _propertySelector = propertySelector;
     }
@@ -102,7 +102,7 @@ public class ReadNode : BaseNode
 
                 foreach (var node in PropertySelector)
                 {
-                    filteredNondeProperties.Add(props.Where(p => p.Name.FirstCharToUpper() == node.ToString().FirstCharToUpper()).First());
+                    filteredNondeProperties.Add(props.Where(p => p.Name.FirstCharToUpper() == PropertyNameOf(node)).First());
                 }
 
                 filteredNondeProperties.Add(props.Where(p => p.Name.FirstCharToUpper() == nameof(Id).FirstCharToUpper()).First());

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 using System.Text.Json.Serialization;
 
-namespace Beltanix.Web;
+namespace Codabix.Web;
 
 public class ReadNodeRequest
 {

@@ -1,8 +1,8 @@
 using System;
 
-namespace Beltanix.Web;
+namespace Codabix.Web;
 
-public class ReadNodeValueHistoryResponse : WebResponse<ReadNodeValueHistoryResult>
+public partial class ReadNodeValueHistoryResponse : WebResponse<ReadNodeValueHistoryResult>
 {
     public DateTime? NextStart { get; set; }
     public DateTime? End { get; set; }

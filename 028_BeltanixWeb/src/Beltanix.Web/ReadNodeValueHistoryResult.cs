@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 
-namespace Beltanix.Web;
+namespace Codabix.Web;
 
 public class ReadNodeValueHistoryResult : WebResult
 {
@@ -44,7 +44,7 @@ public class ReadNodeValueHistoryResult : WebResult
         Values?.Add(value);
     }
 
-    public void Add(BeltanixNodeValue value)
+    public void Add(CodabixNodeValue value)
     {
         Values?.Add(new NodeValue(value, PropertySelector()));
     }

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 using JsonIgnore = System.Text.Json.Serialization.JsonIgnoreAttribute;
 
-namespace Beltanix.Web;
+namespace Codabix.Web;
 
 public class ReadNodeValueRequest
 {

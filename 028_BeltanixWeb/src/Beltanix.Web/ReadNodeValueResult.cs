@@ -1,6 +1,6 @@
-namespace Beltanix.Web;
+namespace Codabix.Web;
 
-public class ReadNodeValueResult : WebResult
+public partial class ReadNodeValueResult : WebResult
 {
     private NodeValue _value;
     private string _id;

@@ -4,7 +4,7 @@ using System.Text.Json.Serialization;
 
 namespace Codabix.Web;
 
-public class ReadNodesRequest
+public partial class ReadNodesRequest
 {
     /// <summary>
     /// The commands to read the nodes.

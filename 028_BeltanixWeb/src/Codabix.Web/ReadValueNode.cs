@@ -1,5 +1,4 @@
 using Codabix.Core;
-using Codabix.Core.Types.Descriptions;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 

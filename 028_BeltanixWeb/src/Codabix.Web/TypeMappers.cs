@@ -11,7 +11,7 @@ public static class TypeMappers
     {
         var typeMappers = new List<ITypeMapper>();
         var types = typeof(TypeMappers).Assembly.GetTypes()
-            .Where(t => t.BaseType == typeof(UniqueBaseTypeMapper));
+            .Where(t => t.BaseType is { IsGenericType: true } && t.BaseType.GetGenericTypeDefinition() == typeof(CustomTypeMapper<>));
         foreach (var type in types)
         {
             typeMappers.Add((ITypeMapper)Activator.CreateInstance(type));

@@ -1,4 +1,3 @@
-using Codabix.Core.Types.Descriptions;
 using Newtonsoft.Json;
 using System.Runtime.Serialization;
 

@@ -11,6 +11,8 @@ using Codabix.Web.Settings;
 
 namespace Codabix.Web.Middlewares
 {
+	using Environment = System.Environment; // not the namespace Codabix.Environment
+
 	public class HttpLoggingMiddleware
 	{
 		private readonly RequestDelegate next;

@@ -1,6 +1,6 @@
 namespace Codabix.Web;
 
-public class FindNodesResponse : WebResponse<FindNodesResult>
+public partial class FindNodesResponse : WebResponse<FindNodesResult>
 {
     public FindNodesResponse(FindNodesResult result)
     {
@@ -8,7 +8,7 @@ public class FindNodesResponse : WebResponse<FindNodesResult>
     }
 }
 
-public class FindNodesResult : PageableReadNodesResult
+public partial class FindNodesResult : PageableReadNodesResult
 {
     public FindNodesResult()
     {

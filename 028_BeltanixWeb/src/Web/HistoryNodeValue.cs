@@ -18,7 +18,7 @@ public class HistoryNodeValue : NodeValue
     [Required, JsonRequired, NotNull]
     public override DateTime? Timestamp
     {
-        get => timestamp;
-        set => timestamp = value;
+        get => timestamp.GetValue();
+        set => timestamp.SetValue(value);
     }
 }

@@ -11,7 +11,7 @@ public static class JsonConverters
         typeof(JsonConverters)
             .Assembly
             .GetTypes()
-            .Where(t => t != typeof(JsonConverters) && t.Namespace == typeof(JsonConverters).Namespace && t.IsSubclassOf(typeof(JsonConverter)))
+            .Where(t => t != typeof(JsonConverters) && t.IsSubclassOf(typeof(JsonConverter)))
             .Aggregate(new List<JsonConverter>(), (converters, type) =>
             {
                 if (Activator.CreateInstance(type) is JsonConverter converter)

@@ -1,6 +1,6 @@
 namespace Codabix.Web;
 
-public class LinkNodeResponse : WebResponse<LinkNodeResult>
+public partial class LinkNodeResponse : WebResponse<LinkNodeResult>
 {
     public LinkNodeResponse(LinkNodeResult result)
     {

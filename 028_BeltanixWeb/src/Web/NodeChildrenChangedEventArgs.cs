@@ -12,10 +12,10 @@ public class NodeChildrenChangedEventArgs : EventArgs
 
    public NodeChildrenChangedEventArgs(ICodabixNode sender, IEnumerable<ICodabixNode> added, IEnumerable<ICodabixNode> removed)
    {
-      Node = sender.Identifier?.ToString();
+      Node = ((CodabixNodeQueryIdentifier)sender.Identifier)?.ToString();
 
-      Added = new List<string>(added.Select(node => node.Identifier?.ToString()));
-      Removed = new List<string>(removed.Select(node => node.Identifier?.ToString()));
+      Added = new List<string>(added.Select(node => ((CodabixNodeQueryIdentifier)node.Identifier)?.ToString()));
+      Removed = new List<string>(removed.Select(node => ((CodabixNodeQueryIdentifier)node.Identifier)?.ToString()));
    }
 
    public string Node { get => node; set => node = value; }

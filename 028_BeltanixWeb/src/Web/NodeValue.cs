@@ -8,7 +8,7 @@ using Newtonsoft.Json;
 
 namespace Codabix.Web;
 
-public class NodeValue : IEquatable<NodeValue>
+public partial class NodeValue : IEquatable<NodeValue>
 {
    private protected OptionalValue<DateTime?> timestamp = new();
    private protected OptionalValue<CodabixNodeValueStatus?> status = new();
@@ -57,7 +57,7 @@ public class NodeValue : IEquatable<NodeValue>
 
    public CodabixNodeValue GetCodabixNodeValue()
    {
-      return new CodabixNodeValue(Value, ValueType, Status, Timestamp);
+      return new CodabixNodeValue(Value, ValueType, Status ?? default, Timestamp ?? DateTime.UtcNow);
    }
 
    public void Write(Utf8JsonWriter writer, NodeValue value, JsonSerializerOptions options)
@@ -72,7 +72,7 @@ public class NodeValue : IEquatable<NodeValue>
          var filteredProps = new List<PropertyInfo>();
          foreach (var selectedProperty in PropertySelector)
          {
-            filteredProps.Add(properties.Where(x => x.Name == selectedProperty.ToString()).First());
+            filteredProps.Add(properties.Where(x => x.Name == selectedProperty.ToString().FirstCharToUpper()).First());
          }
          propertiesToCheck = filteredProps.ToArray();
       }

@@ -3,7 +3,7 @@ using System.Security.Claims;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 
-namespace Beltanix.Web.Controllers;
+namespace Codabix.Web.Controllers;
 
 public class ServiceControllerBase : ControllerBase
 {
@@ -11,9 +11,9 @@ public class ServiceControllerBase : ControllerBase
 
     private readonly ClaimsPrincipal user;
 
-    private readonly IBeltanixUserService userService;
+    private readonly ICodabixUserService userService;
 
-    public ServiceControllerBase(IBeltanixUserService userService, ClaimsPrincipal user, HttpContext httpContext)
+    public ServiceControllerBase(ICodabixUserService userService, ClaimsPrincipal user, HttpContext httpContext)
     {
         this.userService = userService;
         this.user = user;
@@ -24,5 +24,5 @@ public class ServiceControllerBase : ControllerBase
 
     public new ClaimsPrincipal User => user;
 
-    public IBeltanixUserService UserService => userService;
+    public ICodabixUserService UserService => userService;
 }

@@ -6,11 +6,11 @@ using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.IdentityModel.Tokens;
 
-namespace Beltanix.Web.Controllers;
+namespace Codabix.Web.Controllers;
 
 public class UserServiceController : ServiceControllerBase
 {
-    public UserServiceController(IBeltanixUserService userService, ClaimsPrincipal user, HttpContext httpContext)
+    public UserServiceController(ICodabixUserService userService, ClaimsPrincipal user, HttpContext httpContext)
         : base(userService, user, httpContext)
     {
     }
@@ -37,7 +37,7 @@ public class UserServiceController : ServiceControllerBase
         }
         else
         {
-            IBeltanixUser beltanixUser = UserService.GetUsers(loginName: model.Username).Users.FirstOrDefault()!;
+            ICodabixUser beltanixUser = UserService.GetUsers(queryUsername: model.Username).Users.FirstOrDefault()!;
 
             if (beltanixUser != null)
             {
@@ -56,7 +56,7 @@ public class UserServiceController : ServiceControllerBase
 
         if (user == null)
         {
-            return HttpContext.CreateProblemResult("500", LocalizedResources.InvalidUserNamePasswordCombinationMessage, null);
+            return HttpContext.CreateProblemResult("401", LocalizedResources.InvalidUserNamePasswordCombinationMessage, null);
         }
 
         SecurityTokenDescriptor tokenDescriptor = new()
@@ -64,7 +64,7 @@ public class UserServiceController : ServiceControllerBase
             Subject = claims,
             Expires = DateTime.UtcNow.AddDays(7),
             SigningCredentials = new SigningCredentials(Authentication.IssuerSigningKeyWithPrivate(),
-                (SignedKeyExtensions.HsAlg512))
+                (SecurityAlgorithms.RsaSha512))
         };
 
         JwtSecurityTokenHandler tokenHandler = new JwtSecurityTokenHandler();
@@ -78,7 +78,7 @@ public class UserServiceController : ServiceControllerBase
 
     public ActionResult<User> Get(long id)
     {
-        IBeltanixUser beltanixUser = UserService.GetUsers(id: id).Users.FirstOrDefault()!;
+        ICodabixUser beltanixUser = UserService.GetUsers(queryUserId: id).Users.FirstOrDefault()!;
 
         if (User.IsInRole(AdministrationPrerequisites.True))
         {
@@ -111,9 +111,9 @@ public class UserServiceController : ServiceControllerBase
             id = long.Parse(User.Identity!.Name!, CultureInfo.InvariantCulture);
         }
 
-        IEnumerable<IBeltanixUser> oUsers = UserService.GetUsers(id: id).Users;
+        IEnumerable<ICodabixUser> oUsers = UserService.GetUsers(queryUserId: id).Users;
 
-        foreach (IBeltanixUser oUser in oUsers)
+        foreach (ICodabixUser oUser in oUsers)
         {
             users.Add(new User(oUser));
         }

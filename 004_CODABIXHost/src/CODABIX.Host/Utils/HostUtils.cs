@@ -241,11 +241,11 @@ namespace Codabix.Host.Utils
         public static string GetServiceCommandLineArguments(bool runWindowsService, string projectDirectory, bool determineIdentityFromSudoEnvironmentVariables = false)
         {
             string args = EncodeCommandLineArgument(runWindowsService ? "--run-as-windows-service" : "--run-as-systemd-service") +
-                    " " + EncodeCommandLineArgument(FormatPrefixedCommandLineArgument("ProjectDirectory", projectDirectory), forceQuotes: true);
+                    " " + EncodeCommandLineArgument(FormatPrefixedCommandLineArgument(CodabixApplicationSettings.ProjectDirectoryCommandLineArgumentPrefix, projectDirectory), forceQuotes: true);
 
             if (CodabixNamedInstance.InstanceName != null)
             {
-                args += " " + EncodeCommandLineArgument(FormatPrefixedCommandLineArgument("InstanceName", CodabixNamedInstance.InstanceName));
+                args += " " + EncodeCommandLineArgument(FormatPrefixedCommandLineArgument(CodabixNamedInstance.InstanceNameCommandLineArgumentPrefix, CodabixNamedInstance.InstanceName));
             }
 
             if (!OperatingSystem.IsWindows())

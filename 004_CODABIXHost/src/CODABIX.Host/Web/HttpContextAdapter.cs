@@ -45,6 +45,11 @@ internal sealed class HttpContextAdapter : ICodabixHttpContext, ICodabixHttpCont
 	public object Inner => _context;
 
 	/// <summary>
+	/// The native HTTP context
+	/// </summary>
+	public HttpContext HttpContext => _context;
+
+	/// <summary>
 	/// Is web socket request?
 	/// </summary>
 	public bool IsWebSocketRequest => _context.WebSockets.IsWebSocketRequest;

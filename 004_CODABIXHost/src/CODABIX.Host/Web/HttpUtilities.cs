@@ -9,7 +9,7 @@ using Lorvirix;
 
 internal static partial class StaticFileMiddleware
 {
-    private static readonly string[] DefaultDocuments = new string[] { "DEFAULT_DOCUMENT_1", "DEFAULT_DOCUMENT_2" };
+    private static readonly string[] DefaultDocuments = new string[] { "index.html", "index.htm" };
 
     private static async Task InvokeAsync(HttpContext context, string pathPrefix, IStaticFileResolver fileResolver, Func<string, bool>? shouldCompress, RequestDelegate next)
     {

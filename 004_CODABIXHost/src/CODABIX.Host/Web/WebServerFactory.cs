@@ -7,7 +7,7 @@ using Lorvirix;
 /// <summary>
 /// Web server factory
 /// </summary>
-internal sealed class WebServerFactory
+internal sealed partial class WebServerFactory
 {
 	// ################################################################
 	// # Fields

@@ -42,6 +42,8 @@ public class CodabixProjectSettings : CodabixSettings
     private int? _logFileRetentionDays;
     private CodabixUpdateDbMode _updateDbMode;
     private CodabixHistoryValueMode _historyValueMode;
+
+    private int _historyBufferCapacity = 100_000;
     private CodabixWebServerMode _webServerMode;
     private int? _httpPort;
     private CodabixHttpBindingSettings _httpBindingSettings;
@@ -280,6 +282,20 @@ public class CodabixProjectSettings : CodabixSettings
     /// <summary>
     /// The name of the SQL database that holds the history values; empty means the main database (<see cref="SqlDatabaseName"/>).
     /// </summary>
+    /// <summary>
+    /// The number of history values that may wait in memory to be written to the history database.
+    /// </summary>
+    public int HistoryBufferCapacity
+    {
+        get => _historyBufferCapacity;
+        set
+        {
+            ThrowIfReadOnly();
+
+            _historyBufferCapacity = value;
+        }
+    }
+
     public string SqlHistoryDatabaseName
     {
         get => _sqlHistoryDatabaseName;
@@ -384,6 +400,7 @@ public class CodabixProjectSettings : CodabixSettings
             _logFileRetentionDays = content._logFileRetentionDays;
             _updateDbMode = content._updateDbMode;
             _historyValueMode = content._historyValueMode;
+            _historyBufferCapacity = content._historyBufferCapacity;
 
             _webServerMode = content._webServerMode;
             _httpPort = content._httpPort;
@@ -416,6 +433,7 @@ public class CodabixProjectSettings : CodabixSettings
         content._logFileRetentionDays = _logFileRetentionDays;
         content._updateDbMode = _updateDbMode;
         content._historyValueMode = _historyValueMode;
+        content._historyBufferCapacity = _historyBufferCapacity;
 
         content._webServerMode = _webServerMode;
         content._httpPort = _httpPort;
@@ -480,6 +498,7 @@ public class CodabixProjectSettings : CodabixSettings
             _logLevel = (CodabixLogLevel)data.GetValue<int>("logLevel", (int)_logLevel);
 
         _logFileRetentionDays = data.GetValue<int?>("logFileRetentionDays", _logFileRetentionDays);
+        _historyBufferCapacity = data.GetValue<int>("historyBufferCapacity", _historyBufferCapacity);
 
         if (contentData.Raw["updateDbMode"]?.Type == Newtonsoft.Json.Linq.JTokenType.String)
         {
@@ -852,6 +871,7 @@ public class CodabixProjectSettings : CodabixSettings
         data.SetValue("logFileRetentionDays", _logFileRetentionDays);
         data.SetValue("updateDbMode", _updateDbMode.ToString());
         data.SetValue("historyValueMode", _historyValueMode.ToString());
+        data.SetValue("historyBufferCapacity", _historyBufferCapacity);
 
         // SQL
 

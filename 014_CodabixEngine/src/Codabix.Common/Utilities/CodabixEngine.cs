@@ -1037,11 +1037,11 @@ example: /codabix/bin/resources/en-gb.messages.json -> LicenseHandlingSettingsSt
 
         private static void ReleaseCommunicationThreads()
         {
-            RuntimeLogSemaphore.Release(int.MaxValue);
-            RuntimeLogs.Join();
+            RuntimeLogSemaphore?.Release(int.MaxValue);
+            RuntimeLogs?.Join();
             RuntimeLogs = null;
 
-            LicenseChecker.Join();
+            LicenseChecker?.Join();
             LicenseChecker = null;
 
             ThreadPoolMonitor?.Join();
@@ -1050,7 +1050,7 @@ example: /codabix/bin/resources/en-gb.messages.json -> LicenseHandlingSettingsSt
             GarbageCollectionThread?.Join();
             GarbageCollectionThread = null;
 
-            RuntimeLogSemaphore.Dispose();
+            RuntimeLogSemaphore?.Dispose();
             RuntimeLogSemaphore = null;
         }
 
@@ -1350,7 +1350,7 @@ example: /codabix/bin/resources/en-gb.messages.json -> LicenseHandlingSettingsSt
 
                 string makeup = new string(' ', Math.Max(0, (maxKeyLength + 2) - keyValues[i].Item1.Length));
 
-                b.Append("  " + keyValues[i].Item1 + makeup + Commons.SanitizeControlCharacters(keyValues[i].Item2));
+                b.Append("  " + keyValues[i].Item1 + makeup + Commons.SanitizeControlCharacters(keyValues[i].Item2 ?? string.Empty));
             }
 
             return b.ToString();

@@ -76,6 +76,17 @@ internal sealed partial class NodeService : ICodabixServiceHost
     internal Task<ICodabixNodeSession> OpenSessionAsync(CodabixNodeLockMode mode, CodabixNodeLockAccessLevel accessLevel)
         => this.nodeStore.OpenSessionAsync(mode, accessLevel);
 
+    /// <summary>Opens a node lock session (the configuration API).</summary>
+    internal Task<ICodabixNodeSession> AcquireLockAsync(CodabixNodeLockMode mode, CodabixNodeLockAccessLevel accessLevel)
+        => this.nodeStore.OpenSessionAsync(mode, accessLevel);
+
+    /// <summary>Opens a node lock session (the configuration handler).</summary>
+    internal Task<ICodabixNodeSession> cnd(CodabixNodeLockMode mode, CodabixNodeLockAccessLevel accessLevel)
+        => this.nodeStore.OpenSessionAsync(mode, accessLevel);
+
+    /// <summary>Prepares a node structure with no options (see <see cref="PrepareNodeCore"/>).</summary>
+    public void PrepareNode(CodabixNodeStructure node) => this.PrepareNodeCore(node, CodabixPrepareNodeOptions.None, null, false);
+
     internal Task<ICodabixNodeLock> LockNodeAsync(ICodabixNode node, CodabixNodeLockAccessLevel accessLevel)
     {
         Guard.DenyNull(node, nameof(node), false);

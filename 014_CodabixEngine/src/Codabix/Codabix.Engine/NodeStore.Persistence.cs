@@ -204,9 +204,11 @@ internal sealed partial class NodeStore
         node.SetProperty(CodabixNodeProperty.ScalingFactor, row.ScalingFactor);
         node.SetProperty(CodabixNodeProperty.ScalingOffset, row.ScalingOffset);
         node.SetProperty(CodabixNodeProperty.Format, row.Format);
-        node.SetProperty(CodabixNodeProperty.ReadPropertyAccess, (CodabixNodePropertyAccess)row.ReadPropertyAccess);
-        node.SetProperty(CodabixNodeProperty.WritePropertyAccess, (CodabixNodePropertyAccess)row.WritePropertyAccess);
-        node.SetProperty(CodabixNodeProperty.OperationAccess, (CodabixNodeOperationAccess)row.OperationAccess);
+        // a row whose accesses were never set (all 0, like the seeded root node) gets the full accesses
+        bool accessesUnset = row.ReadPropertyAccess == 0 && row.WritePropertyAccess == 0 && row.OperationAccess == 0;
+        node.SetProperty(CodabixNodeProperty.ReadPropertyAccess, accessesUnset ? CodabixNodePropertyAccess.Full : (CodabixNodePropertyAccess)row.ReadPropertyAccess);
+        node.SetProperty(CodabixNodeProperty.WritePropertyAccess, accessesUnset ? CodabixNodePropertyAccess.Full : (CodabixNodePropertyAccess)row.WritePropertyAccess);
+        node.SetProperty(CodabixNodeProperty.OperationAccess, accessesUnset ? CodabixNodeOperationAccess.Full : (CodabixNodeOperationAccess)row.OperationAccess);
         node.SetProperty(CodabixNodeProperty.Position, row.Position);
         node.SetSecurityCode(ParseToken(row.Token) ?? CreateSecurityCode());
         node.IsValuePersistent = true;
@@ -579,8 +581,8 @@ internal sealed partial class NodeStore
             cmd.AddParameterExt("@node", nodeId);
             cmd.AddParameterExt("@sequence", now.Ticks);
             cmd.AddParameterExt("@category", category);
-            cmd.AddParameterExt("@valueType", (object)valueTypeId ?? DBNull.Value);
-            cmd.AddParameterExt("@value", (object)value ?? DBNull.Value);
+            cmd.AddParameterExt("@valueType", valueTypeId ?? 0L);
+            cmd.AddParameterExt("@value", value ?? string.Empty);
             cmd.AddParameterExt("@statusCode", statusCode);
             cmd.AddParameterExt("@statusText", (object)statusText ?? DBNull.Value);
             cmd.AddParameterExt("@timestamp", timestamp);

@@ -409,14 +409,16 @@ internal sealed partial class NodeStore
         return type;
     }
 
-    /// <summary>Serializes a node value for the database (null for a null value).</summary>
+    /// <summary>Serializes a node value for the database (a null value is an empty text of the type Null).</summary>
     internal static string SerializeValue(TreeNode node, CodabixNodeValue value, out CodabixType type)
     {
-        type = GetStorageType(node, value);
         if (value?.Value == null)
         {
-            return null;
+            type = CodabixTypes.Null;
+            return string.Empty;
         }
+
+        type = GetStorageType(node, value);
 
         try
         {

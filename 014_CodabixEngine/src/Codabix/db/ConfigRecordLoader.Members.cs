@@ -372,6 +372,12 @@ internal sealed partial class ConfigRecordLoader
         }
     }
 
+    public void AppendValueToConfig(NodeService nodeService, IAttributedConfigObject obj, JObject json, string action, string initialAction)
+        => this.wk(nodeService, obj, json, action, initialAction);
+
+    public void AppendValueToConfig(DbConnection connection, List<BasicConfigObject> objects, string action)
+        => this.wk(connection, objects, action);
+
     /// <summary>Lists the columns of the datasource for the action (<see cref="ToJsonTest"/>).</summary>
     public Task<JArray> wk(DbConnection connection, string action, long? objectId, BasicConfigObject config)
     {

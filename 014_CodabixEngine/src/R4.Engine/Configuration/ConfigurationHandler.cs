@@ -137,7 +137,7 @@ namespace Codabix.Handlers.Configuration
             position = node.Position,
             valueType = DbConfig.Customer.Node.GetConfigNodeTypeFromNodeType(node.Type, node.ValueType),
             path = path,
-            currentValue = newValue ?? value,
+            currentValue = (object)newValue ?? value,
             currentValueStatus = valueStatus,
             virtualLinkDestinationNodeID = node.VirtualLinkDestination?.Identifier.Local,
             resolvedNodeId = node.Identifier.Local.ToInvariantString(),

@@ -33,7 +33,7 @@ internal static partial class HelpCatalog
         _lock = new object();
 
         bool noFormatting = Environment.GetEnvironmentVariable(StringLookup.de(1757913593)) != null;
-        _stdOutFormatter = new TerminalFormatter(!noFormatting);
+        _stdOutFormatter = new TerminalFormatter(noFormatting ? false : !System.Console.IsOutputRedirected);
         _stdErrFormatter = new TerminalFormatter(noFormatting ? false : !System.Console.IsErrorRedirected);
 
         _commandSet1 = new (string, bool, bool)[]

@@ -4,14 +4,14 @@ using Newtonsoft.Json;
 using System.ComponentModel.DataAnnotations;
 using Umbrella.DataAnnotations;
 
-namespace Beltanix.Web;
+namespace Codabix.Web;
 
 [JsonSchemaAbstract]
 public abstract class BaseNode
 {
     #region Private Fields
 
-    private readonly BeltanixNodeStructure _nodeStructure;
+    private readonly CodabixNodeStructure _nodeStructure;
 
     private OptionalValue<string> _linkDestination;
 
@@ -21,7 +21,7 @@ public abstract class BaseNode
 
     [Required]
     [NotNull]
-    public BeltanixNodeType? Type
+    public CodabixNodeType? Type
     {
         get => NodeStructure.TypeIsSet ? NodeStructure.Type : null;
         set
@@ -49,10 +49,10 @@ public abstract class BaseNode
         get => NodeStructure.ParentIdentifier?.ToString();
         set => NodeStructure.ParentIdentifier = value == null
             ? null
-            : BeltanixNodeQueryIdentifier.Parse(value);
+            : CodabixNodeQueryIdentifier.Parse(value);
     }
 
-    public BeltanixType PathType
+    public CodabixType PathType
     {
         get => NodeStructure.PathType;
         set => NodeStructure.PathType = value;
@@ -92,20 +92,20 @@ public abstract class BaseNode
     }
 
     [JsonIgnore]
-    [OperatorValidation(nameof(Type), BeltanixNodeType.Variable, typeof(BeltanixNodeType))]
-    [RequiredIfDependent(nameof(Type), BeltanixNodeType.Variable, typeof(BeltanixNodeType))]
-    public virtual BeltanixType ValueType
+    [OperatorValidation(nameof(Type), CodabixNodeType.Variable, typeof(CodabixNodeType))]
+    [RequiredIfDependent(nameof(Type), CodabixNodeType.Variable, typeof(CodabixNodeType))]
+    public virtual CodabixType ValueType
     {
         get => NodeStructure.ValueType;
         set => NodeStructure.ValueType = value;
     }
 
     [JsonIgnore]
-    [OperatorValidation(nameof(Type), BeltanixNodeType.Variable, typeof(BeltanixNodeType))]
+    [OperatorValidation(nameof(Type), CodabixNodeType.Variable, typeof(CodabixNodeType))]
     public virtual NodeValue? Value { get; set; }
 
     [JsonIgnore]
-    [OperatorValidation(nameof(Type), BeltanixNodeType.Variable, typeof(BeltanixNodeType))]
+    [OperatorValidation(nameof(Type), CodabixNodeType.Variable, typeof(CodabixNodeType))]
     [MaxLength(200)]
     public virtual string? Location
     {
@@ -114,7 +114,7 @@ public abstract class BaseNode
     }
 
     [JsonIgnore]
-    [OperatorValidation(nameof(Type), BeltanixNodeType.Variable, typeof(BeltanixNodeType))]
+    [OperatorValidation(nameof(Type), CodabixNodeType.Variable, typeof(CodabixNodeType))]
     public virtual double? MinValue
     {
         get => NodeStructure.MinValue;
@@ -122,7 +122,7 @@ public abstract class BaseNode
     }
 
     [JsonIgnore]
-    [OperatorValidation(nameof(Type), BeltanixNodeType.Variable, typeof(BeltanixNodeType))]
+    [OperatorValidation(nameof(Type), CodabixNodeType.Variable, typeof(CodabixNodeType))]
     public virtual double? MaxValue
     {
         get => NodeStructure.MaxValue;
@@ -130,7 +130,7 @@ public abstract class BaseNode
     }
 
     [JsonIgnore]
-    [OperatorValidation(nameof(Type), BeltanixNodeType.Variable, typeof(BeltanixNodeType))]
+    [OperatorValidation(nameof(Type), CodabixNodeType.Variable, typeof(CodabixNodeType))]
     public virtual double? Hysteresis
     {
         get => NodeStructure.Hysteresis;
@@ -138,7 +138,7 @@ public abstract class BaseNode
     }
 
     [JsonIgnore]
-    [OperatorValidation(nameof(Type), BeltanixNodeType.Variable, typeof(BeltanixNodeType))]
+    [OperatorValidation(nameof(Type), CodabixNodeType.Variable, typeof(CodabixNodeType))]
     public virtual double? ScalingFactor
     {
         get => NodeStructure.ScalingFactor;
@@ -146,7 +146,7 @@ public abstract class BaseNode
     }
 
     [JsonIgnore]
-    [OperatorValidation(nameof(Type), BeltanixNodeType.Variable, typeof(BeltanixNodeType))]
+    [OperatorValidation(nameof(Type), CodabixNodeType.Variable, typeof(CodabixNodeType))]
     public virtual double? ScalingOffset
     {
         get => NodeStructure.ScalingOffset;
@@ -154,7 +154,7 @@ public abstract class BaseNode
     }
 
     [JsonIgnore]
-    [OperatorValidation(nameof(Type), BeltanixNodeType.Variable, typeof(BeltanixNodeType))]
+    [OperatorValidation(nameof(Type), CodabixNodeType.Variable, typeof(CodabixNodeType))]
     public virtual string? Unit
     {
         get => NodeStructure.Unit;
@@ -162,7 +162,7 @@ public abstract class BaseNode
     }
 
     [JsonIgnore]
-    [OperatorValidation(nameof(Type), BeltanixNodeType.Variable, typeof(BeltanixNodeType))]
+    [OperatorValidation(nameof(Type), CodabixNodeType.Variable, typeof(CodabixNodeType))]
     public virtual string? Format
     {
         get => NodeStructure.Format;
@@ -170,8 +170,8 @@ public abstract class BaseNode
     }
 
     [Newtonsoft.Json.JsonIgnore]
-    [OperatorValidation(nameof(Type), BeltanixNodeType.Variable, typeof(BeltanixNodeType))]
-    public virtual BeltanixNodeHistoryOptions? HistoryOptions
+    [OperatorValidation(nameof(Type), CodabixNodeType.Variable, typeof(CodabixNodeType))]
+    public virtual CodabixNodeHistoryOptions? HistoryOptions
     {
         get => NodeStructure.HistoryOptionsIsSet ? NodeStructure.HistoryOptions : null;
         set
@@ -184,7 +184,7 @@ public abstract class BaseNode
     }
 
     [Newtonsoft.Json.JsonIgnore]
-    [OperatorValidation(nameof(Type), BeltanixNodeType.Variable, typeof(BeltanixNodeType))]
+    [OperatorValidation(nameof(Type), CodabixNodeType.Variable, typeof(CodabixNodeType))]
     public virtual int? HistoryInterval
     {
         get => NodeStructure.HistoryInterval;
@@ -198,10 +198,10 @@ public abstract class BaseNode
 
     public BaseNode()
     {
-        _nodeStructure = new BeltanixNodeStructure();
+        _nodeStructure = new CodabixNodeStructure();
     }
 
-    public BaseNode(BeltanixNodeType? type) : this()
+    public BaseNode(CodabixNodeType? type) : this()
     {
         Type = type;
     }
@@ -215,7 +215,7 @@ public abstract class BaseNode
         return _linkDestination.HasValue();
     }
 
-    public BeltanixNodeStructure GetBeltanixNodeStructure()
+    public CodabixNodeStructure GetCodabixNodeStructure()
     {
         return NodeStructure;
     }
@@ -224,7 +224,7 @@ public abstract class BaseNode
 
     #region Private And Protected Properties
 
-    protected BeltanixNodeStructure NodeStructure => _nodeStructure;
+    protected CodabixNodeStructure NodeStructure => _nodeStructure;
 
     #endregion
 }

@@ -2,9 +2,9 @@ using NJsonSchema;
 using NJsonSchema.Generation;
 using NJsonSchema.Generation.TypeMappers;
 
-namespace Beltanix.Web;
+namespace Codabix.Web;
 
-public class BeltanixNodeQueryIdentifierTypeMapper : CustomTypeMapper<BeltanixNodeQueryIdentifier>
+public class BeltanixNodeQueryIdentifierTypeMapper : CustomTypeMapper<CodabixNodeQueryIdentifier>
 {
     public override JsonSchema CreateSchema(JsonSchemaGeneratorSettings generatorSettings)
     {

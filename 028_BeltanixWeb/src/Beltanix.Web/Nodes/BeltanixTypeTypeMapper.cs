@@ -2,13 +2,13 @@ using NJsonSchema;
 using NJsonSchema.Generation;
 using NJsonSchema.Generation.TypeMappers;
 
-namespace Beltanix.Web;
+namespace Codabix.Web;
 
-public class BeltanixTypeTypeMapper : CustomTypeMapper<BeltanixType>
+public class BeltanixTypeTypeMapper : CustomTypeMapper<CodabixType>
 {
     public override void GenerateSchema(JsonSchema schema, TypeMapperContext context)
     {
-        CreateAndAddDefaultSchema<BeltanixTypeCode>(schema, context, null);
+        CreateAndAddDefaultSchema<CodabixTypeCode>(schema, context, null);
 
         if (!context.JsonSchemaResolver.HasSchema(MappedType, false))
         {
@@ -20,7 +20,7 @@ public class BeltanixTypeTypeMapper : CustomTypeMapper<BeltanixType>
                               "with an URL like https://umati.org/120/int mapping a namespace/scheme to the official namespace or scheme " +
                               "domain. The suffix is the native type as a string.",
                 Example = new TypeArrayPair<string, bool>(
-                    BeltanixTypeCode.Int.ToString().ToLowerInvariant(),
+                    CodabixTypeCode.Int32.ToString().ToLowerInvariant(),
                     true)
             };
                 
@@ -28,7 +28,7 @@ public class BeltanixTypeTypeMapper : CustomTypeMapper<BeltanixType>
             
             var baseTypeSchema = new JsonSchemaProperty
             {
-                Reference = context.JsonSchemaResolver.GetSchema(typeof(BeltanixTypeCode), false)
+                Reference = context.JsonSchemaResolver.GetSchema(typeof(CodabixTypeCode), false)
             };
             
             var arraySchema = new JsonSchemaProperty

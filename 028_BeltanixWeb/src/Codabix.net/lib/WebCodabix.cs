@@ -14,7 +14,7 @@ using Umbrella.DataAnnotations.BaseClasses;
 using Umbrella.DataAnnotations.Utilities;
 
 [AttributeUsage(AttributeTargets.Class | AttributeTargets.Struct, Inherited = true, AllowMultiple = true)]
-sealed class TypeMappingAttribute : Attribute
+sealed partial class TypeMappingAttribute : Attribute
 {
     private readonly string _targetField;
     private readonly System.Type _type;
@@ -53,7 +53,7 @@ sealed class ModuleVersionAttribute : Attribute
     }
 }
 
-sealed class OperatorValidationAttribute : ContingentValidationAttribute
+sealed partial class OperatorValidationAttribute : ContingentValidationAttribute
 {
 	private Operator _operator;
 	private object _value;
@@ -89,7 +89,7 @@ sealed class OperatorValidationAttribute : ContingentValidationAttribute
 
 	public override string ClientTypeName => "numberml";
 
-	public override string DefaultErrorMessage => "Необходимо присвоить значение '" + Specification.ErrorMessage + "'";
+	public override string DefaultErrorMessage => "{0} may only be set when {1} is " + Specification.ErrorMessage + " {2}.";
 
 	public override string FormatErrorMessage(string name)
 	{
@@ -178,7 +178,7 @@ sealed class ReadNodeConverter : JsonConverter<ReadNode>
 		var newWriter = new Utf8JsonWriter(memoryStream);
 
 		var jsonDocument = JsonDocument.ParseValue(ref reader);
-		if (jsonDocument.RootElement.TryGetProperty(nameof(CodabixNodeId.type), out var j))
+		if (jsonDocument.RootElement.TryGetProperty("type", out var j))
 		{
 			if (j.ValueKind == JsonValueKind.String)
 			{
@@ -248,16 +248,16 @@ sealed class UpdateNodeConverter : JsonConverter<UpdateNode>
 
 			bool flag;
 			var name = j.Name;
-			if (name == nameof(UpdateNode.value))
+			if (name == nameof(UpdateNode.LinkDestination))
 				flag = value.HasLinkDestination();
-			else if (name == nameof(UpdateNode.childs))
+			else if (name == nameof(UpdateNode.Value))
 				flag = false;
 			else
 			{
-				if (name == nameof(UpdateNode.type))
-					name = nameof(CodabixNode.structure);
+				if (name == nameof(UpdateNode.ParentId))
+					name = nameof(CodabixNodeStructure.ParentIdentifier);
 				
-				var booleanPropName = name + "HasChanges";
+				var booleanPropName = name + "IsSet";
 				flag = (bool?)s.GetProperty(booleanPropName)?.GetValue(structure) ?? false;
 			}
 
@@ -280,7 +280,7 @@ sealed class CreateNodeConverter : JsonConverter<CreateNode>
 		var newWriter = new Utf8JsonWriter(memoryStream);
 
 		var jsonDocument = JsonDocument.ParseValue(ref reader);
-		if (jsonDocument.RootElement.TryGetProperty(nameof(CodabixNodeId.type), out var j))
+		if (jsonDocument.RootElement.TryGetProperty("type", out var j))
 		{
 			if (j.ValueKind == JsonValueKind.String)
 			{

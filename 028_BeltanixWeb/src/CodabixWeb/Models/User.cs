@@ -1,6 +1,6 @@
 namespace Codabix.Web;
 
-public class User
+public partial class User
 {
     public User(ICodabixUser codabixUser)
     {

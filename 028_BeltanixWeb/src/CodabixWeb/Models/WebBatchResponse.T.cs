@@ -2,7 +2,7 @@ using System.Text.Json.Serialization;
 
 namespace Codabix.Web;
 
-public abstract class WebBatchResponse<T> : WebBatchResponse where T : WebResult
+public abstract partial class WebBatchResponse<T> : WebBatchResponse where T : WebResult
 {
     public WebBatchResponse(IEnumerable<T> result)
     {

@@ -2,7 +2,7 @@ using System.Text.Json.Serialization;
 
 namespace Codabix.Web;
 
-public abstract class WebBatchResponse : WebResponse
+public abstract partial class WebBatchResponse : WebResponse
 {
     private List<WebResult>? results;
 

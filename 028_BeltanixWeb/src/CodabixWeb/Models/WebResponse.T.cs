@@ -2,7 +2,7 @@ using System.Text.Json.Serialization;
 
 namespace Codabix.Web;
 
-public abstract class WebResponse<T> : WebResponse where T : WebResult
+public abstract partial class WebResponse<T> : WebResponse where T : WebResult
 {
     public WebResponse(T result) : base()
     {

@@ -2,7 +2,7 @@ using System.Text.Json.Serialization;
 
 namespace Codabix.Web;
 
-public abstract class WebResponse : IWebResponse
+public abstract partial class WebResponse : IWebResponse
 {
     /// <summary>
     /// Initializes a WebResponse object a status of <see cref="WebResponseStatus.Error"/>.

@@ -4,7 +4,7 @@ using System.Text.Json;
 
 using NJsonSchema.Annotations;
 
-namespace Beltanix.Web;
+namespace Codabix.Web;
 
 [Newtonsoft.Json.JsonConverter(typeof(DiscriminatorConverter), "type")]
 [KnownType(typeof(CreateValueNode))]

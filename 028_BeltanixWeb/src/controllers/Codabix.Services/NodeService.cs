@@ -1,6 +1,5 @@
 using Codabix;
 using Codabix.Web;
-using Codabix.Web.Authentication;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using System;
@@ -10,7 +9,7 @@ using System.Threading.Tasks;
 
 namespace Codabix.Web.Controllers
 {
-    public class NodeServiceController : ServiceControllerBase
+    public partial class NodeServiceController : ServiceControllerBase
     {
         public const int MaxCount = 1000;
         readonly ICodabixNodeService s_nodeService;
@@ -29,13 +28,13 @@ namespace Codabix.Web.Controllers
 
         public async Task<CreateNodeResponse> CreateNode(CreateNodeRequest request)
             => await RunWithNodeAccess(
-                (a, p) => new CreateNodeResponse(new CreateNodeResult(a.CreateNode(p, request.Command).Identifier.ToString() ?? string.Empty)),
-                request.Command.ParentId ?? string.Empty, request, CodabixUserGroupAccessType.Write, CodabixNodeLockMode.Write);
+                (a, p) => new CreateNodeResponse(new CreateNodeResult(request.Command.ClientRef, ((CodabixNodeQueryIdentifier)a.CreateNode(request.Command.Node).Identifier).ToString())),
+                request.Command.Node?.ParentId ?? string.Empty, request, CodabixUserGroupAccessType.Write, CodabixNodeLockMode.Write);
 
         public async Task<CreateNodesResponse> CreateNodes(CreateNodesRequest request)
             => await RunBatch<CreateNodesResponse>(
-                (a, p, c) => new CreateNodeResult(a.CreateNode(p, (CreateNodeCommand)c).Identifier.ToString() ?? string.Empty),
-                request.Commands.Select(x => (x.ParentId ?? string.Empty, (WebCommand)x)),
+                (a, p, c) => new CreateNodeResult(((CreateNodeCommand)c).ClientRef, ((CodabixNodeQueryIdentifier)a.CreateNode(((CreateNodeCommand)c).Node).Identifier).ToString()),
+                request.Commands.Select(x => (x.Node?.ParentId ?? string.Empty, (WebCommand)x)),
                 CodabixUserGroupAccessType.Write, CodabixNodeLockMode.Write, request.IsSingleTransaction, null);
 
         async Task<TResponse> RunWithNodeAccess<TResponse>(Func<NodeAccess, ICodabixNode, TResponse> selector, string path, object reference, CodabixUserGroupAccessType accessType, CodabixNodeLockMode lockMode)
@@ -218,16 +217,16 @@ namespace Codabix.Web.Controllers
         public async Task<DeleteNodeResponse> DeleteNode(DeleteNodeRequest request)
             => await RunWithNodeAccess((a, node) =>
             {
-                a.DeleteNode(node);
-                return new DeleteNodeResponse(new DeleteNodeResult(node.Identifier.ToString() ?? string.Empty));
+                a.DeleteNode(request.Command.Id);
+                return new DeleteNodeResponse(new DeleteNodeResult(request.Command.Id));
             }, request.Command.Id, request, CodabixUserGroupAccessType.Write, CodabixNodeLockMode.Write);
 
         public async Task<DeleteNodesResponse> DeleteNodes(DeleteNodesRequest request)
             => await RunBatch<DeleteNodesResponse>(
                 (a, node, c) =>
                 {
-                    a.DeleteNode(node);
-                    return new DeleteNodeResult(node.Identifier.ToString() ?? string.Empty);
+                    a.DeleteNode(((DeleteNodeCommand)c).Id);
+                    return new DeleteNodeResult(((DeleteNodeCommand)c).Id);
                 },
                 request.Commands.Select(x => (x.Id, (WebCommand)x)),
                 CodabixUserGroupAccessType.Write, CodabixNodeLockMode.Write, request.IsSingleTransaction, null);
@@ -240,7 +239,7 @@ namespace Codabix.Web.Controllers
             {
                 var deleteNodesRequests = new DeleteNodesRequest()
                 {
-                    Commands = node.Children.Select(x => new DeleteNodeCommand() { Id = x.Identifier.ToString() ?? string.Empty }),
+                    Commands = node.Children.Select(x => new DeleteNodeCommand() { Id = ((CodabixNodeQueryIdentifier)x.Identifier).ToString() }),
                     IsSingleTransaction = request.IsSingleTransaction
                 };
                 var response = await DeleteNodes(deleteNodesRequests);
@@ -269,15 +268,15 @@ namespace Codabix.Web.Controllers
                     var inputArguments = request.Command.InputArguments.Select(p =>
                     {
                         var argumentNode = inputNodes.FirstOrDefault(n => n.Name == p.Name);
-                        return new CodabixNodeArgument(p.Name, argumentNode != null ? argumentNode.ValueType : p.ValueType, p.Value, null);
+                        return new CodabixNodeArgument(p.Name, argumentNode?.ValueType, argumentNode?.Path, p.Value);
                     });
                     var outputArguments = new List<CodabixNodeArgument>(from child in outputNodes where child.Type == CodabixNodeType.Argument select new CodabixNodeArgument(child.Name, child.ValueType, child.Path, null));
 
                     await a.ExecuteNodeCommandsAsync(node, inputArguments, outputArguments);
 
-                    var outputArgs = outputArguments.Select(p => new NodeArgument(p.Name, p.ValueType, p.Value));
+                    var outputArgs = outputArguments.Select(p => new NodeArgument(p));
 
-                    return new ExecuteNodeCommandsResponse(node.Identifier.ToString() ?? string.Empty, outputArgs);
+                    return new ExecuteNodeCommandsResponse(((CodabixNodeQueryIdentifier)node.Identifier).ToString(), outputArgs);
                 }
                 else
                     throw new InvalidOperationException("");
@@ -285,16 +284,24 @@ namespace Codabix.Web.Controllers
 
         public async Task<LinkNodeResponse> LinkNode(LinkNodeRequest request)
             => await RunWithIntermediateResult<ICodabixNode, LinkNodeResponse>(
-                (a, p) => a.LinkNode(p, request.Command.Id),
-                node => new LinkNodeResponse(new LinkNodeResult(node.Identifier.ToString() ?? string.Empty)),
-                request.Command.ParentId ?? string.Empty, request, CodabixUserGroupAccessType.Write, CodabixNodeLockMode.Write);
+                (a, node) =>
+                {
+                    a.LinkNode(node, a.FindNode(request.Command.DestinationId) ?? throw new KeyNotFoundException("Could not find node with identifier: " + request.Command.DestinationId + "."));
+                    return node;
+                },
+                node => new LinkNodeResponse(new LinkNodeResult(((CodabixNodeQueryIdentifier)node.Identifier).ToString())),
+                request.Command.Id, request, CodabixUserGroupAccessType.Write, CodabixNodeLockMode.Write);
 
         public async Task<LinkNodesResponse> LinkNodes(LinkNodesRequest request)
             => await RunBatch<LinkNodesResponse>(
-                (a, p, c) => a.LinkNode(p, ((LinkNodeCommand)c).Id) is ICodabixNode node
-                    ? new LinkNodeResult(node.Identifier.ToString() ?? string.Empty)
-                    : (WebBaseResult)new NotFoundWebApiError(ErrorMessage.ResultNotFound, ("Command", c)),
-                request.Commands.Select(x => (x.ParentId ?? string.Empty, (WebCommand)x)),
+                (a, node, c) =>
+                {
+                    if (a.FindNode(((LinkNodeCommand)c).DestinationId) is not ICodabixNode destination)
+                        return new NotFoundWebApiError(ErrorMessage.ResultNotFound, ("Command", c));
+                    a.LinkNode(node, destination);
+                    return new LinkNodeResult(((CodabixNodeQueryIdentifier)node.Identifier).ToString());
+                },
+                request.Commands.Select(x => (x.Id, (WebCommand)x)),
                 CodabixUserGroupAccessType.Write, CodabixNodeLockMode.Write, request.IsSingleTransaction, null);
 
         public async Task<ReadNodeResponse> ReadNode(ReadNodeRequest request)
@@ -308,8 +315,7 @@ namespace Codabix.Web.Controllers
                 CodabixUserGroupAccessType.Read, CodabixNodeLockMode.Read, request.IsSingleTransaction, null);
 
         public async Task<ReadChildNodesResponse> ReadChildNodes(ReadChildNodesRequest request)
-            => await RunWithNodeAccess((a, node) => new ReadChildNodesResponse(new ReadChildNodesResult(node.Identifier.ToString() ?? string.Empty,
-                    node.Children.Select(p => new ReadNode(p, request.Properties)))),
+            => await RunWithNodeAccess((a, node) => new ReadChildNodesResponse(new ReadChildNodesResult(node.Children, request.Count, request.Offset, request.Properties)),
                 request.Command.Id, request, CodabixUserGroupAccessType.Read, CodabixNodeLockMode.Read);
 
         public async Task<FindNodesResponse> FindNodes(FindNodesRequest request)
@@ -322,8 +328,9 @@ namespace Codabix.Web.Controllers
             else if (!access.TryFindNode(request.BaseNode, out baseNode))
                 return new FindNodesResponse((WebError)new NotFoundWebApiError(ErrorMessage.BadRequest, ("BaseNode", request.BaseNode)));
 
-            var nodes = NodeTraversal.EnumerateNodes(baseNode)
-                .Where(n => request.Name == null || n.Name.Contains(request.Name))
+            var nameComparison = request.IgnoreCase ? StringComparison.OrdinalIgnoreCase : StringComparison.Ordinal;
+            var nodes = NodeTraversal.GetAllNodes(baseNode)
+                .Where(n => request.Name == null || (request.PartMatch ? n.Name?.Contains(request.Name, nameComparison) == true : string.Equals(n.Name, request.Name, nameComparison)))
                 .Where(n => access.CanAccess(n, CodabixUserGroupAccessType.Read))
                 .ToList();
             return new FindNodesResponse(new FindNodesResult(nodes, request.Count, request.Offset, request.Properties));
@@ -355,9 +362,11 @@ namespace Codabix.Web.Controllers
         }
 
         public async Task<UpdateNodeResponse> UpdateNode(UpdateNodeRequest request)
-            => await RunWithNodeAccess((a, node) => node.SetValue(request.Command.Value.GetCodabixNodeValue(), request.Command.NodeType, request.Command.ValueType, request.Command.Properties)
-                ? new UpdateNodeResponse(new UpdateNodeResult(node.Identifier.ToString() ?? string.Empty))
-                : new UpdateNodeResponse((WebError)new InternalWebApiError($"Node couldn't be updated by ID '{request.Command.Id}' .", ("Command", (object?)request.Command))),
+            => await RunWithNodeAccess((a, node) =>
+                {
+                    a.UpdateNode(request.Command.Id, request.Command.Node);
+                    return new UpdateNodeResponse(new UpdateNodeResult(request.Command.Id));
+                },
                 request.Command.Id, request, CodabixUserGroupAccessType.Write, CodabixNodeLockMode.Write);
 
         public async Task<UpdateNodesResponse> UpdateNodes(UpdateNodesRequest request)
@@ -365,9 +374,8 @@ namespace Codabix.Web.Controllers
                 (a, node, c) =>
                 {
                     var command = (UpdateNodeCommand)c;
-                    return node.SetValue(command.Value.GetCodabixNodeValue(), command.NodeType, command.ValueType, command.Properties)
-                        ? new UpdateNodeResult(node.Identifier.ToString() ?? string.Empty)
-                        : (WebBaseResult)new InternalWebApiError($"Node couldn't be updated by ID '{command.Id}' .", ("Command", (object?)command));
+                    a.UpdateNode(command.Id, command.Node);
+                    return new UpdateNodeResult(command.Id);
                 },
                 request.Commands.Select(x => (x.Id, (WebCommand)x)),
                 CodabixUserGroupAccessType.Write, CodabixNodeLockMode.Write, request.IsSingleTransaction, null);
@@ -417,8 +425,8 @@ namespace Codabix.Web.Controllers
                     value = node.Value;
 
                 if (value != null)
-                    return new ReadNodeValueResponse(node.Identifier.ToString() ?? string.Empty, new NodeValue(value, request.Properties));
-                return new ReadNodeValueResponse(new ReadNodeValueResult(node.Identifier.ToString() ?? string.Empty, (NodeValue?)null));
+                    return new ReadNodeValueResponse(((CodabixNodeQueryIdentifier)node.Identifier).ToString(), new NodeValue(value, request.Properties));
+                return new ReadNodeValueResponse(new ReadNodeValueResult(((CodabixNodeQueryIdentifier)node.Identifier).ToString(), (NodeValue?)null));
             }, request.Command.Id, request, CodabixUserGroupAccessType.Read, CodabixNodeLockMode.Write);
 
         public async Task<ReadNodeValuesResponse> ReadNodeValues(ReadNodeValuesRequest request)
@@ -501,7 +509,7 @@ namespace Codabix.Web.Controllers
             if (!tryGetTimeRange(request, out var timeRange, out var parameters))
                 return new ReadNodeValueHistoryResponse(new WebError(ErrorMessage.InvalidArgument, 400, "Couldn't read time range.", parameters.ToArray()));
 
-            return await RunWithNodeAccess((a, node) => new ReadNodeValueHistoryResponse(new NodeValueHistoryResult(node.Identifier.ToString() ?? string.Empty,
+            return await RunWithNodeAccess((a, node) => new ReadNodeValueHistoryResponse(new ReadNodeValueHistoryResult(((CodabixNodeQueryIdentifier)node.Identifier).ToString(),
                     ((IEnumerable<CodabixNodeValue>)s_nodeService.ReadNodeHistoryValues(node, timeRange.Start, timeRange.End, null)).Select(v => new NodeValue(v, request.Properties)))),
                 request.Command.Id, request, CodabixUserGroupAccessType.Read, CodabixNodeLockMode.Read);
         }
@@ -525,7 +533,7 @@ namespace Codabix.Web.Controllers
                     {
                         try
                         {
-                            values.Add((node.Identifier.ToString() ?? string.Empty, (IEnumerable<CodabixNodeValue>)s_nodeService.ReadNodeHistoryValues(node, timeRange.Start, timeRange.End, null)));
+                            values.Add((((CodabixNodeQueryIdentifier)node.Identifier).ToString(), (IEnumerable<CodabixNodeValue>)s_nodeService.ReadNodeHistoryValues(node, timeRange.Start, timeRange.End, null)));
                         }
                         catch (Exception exception)
                         {
@@ -555,7 +563,7 @@ namespace Codabix.Web.Controllers
                 if (!EnumExtensions.IsSet(node.OperationAccess, CodabixNodeOperationAccess.Write))
                     return new WriteNodeValueResponse() { Error = new UnauthorizedWebApiError(ErrorMessage.NotAuthorized, ("Id", request.Command.Id)), Status = WebResponseStatus.Error };
                 var tuple = new CodabixWriteNodeValueTuple(node, request.Command.Value.GetCodabixNodeValue(), null, CodabixWriteNodeValueOption.None, CodabixWriteNodeValueOption.None);
-                var id = node.Identifier.ToString() ?? string.Empty;
+                var id = ((CodabixNodeQueryIdentifier)node.Identifier).ToString();
                 var statuses = await a.WriteNodeValuesAsync(new[] { tuple });
                 return new WriteNodeValueResponse(id, statuses.FirstOrDefault(), null);
             }, request.Command.Id, request, CodabixUserGroupAccessType.Write, CodabixNodeLockMode.Write);
@@ -567,7 +575,7 @@ namespace Codabix.Web.Controllers
             var commandArray = commandList.ToArray();
             for (var i = 0; i < resultList.Count; i++)
             {
-                var v = resultList[i].Value;
+                var v = resultList[i];
                 var cmd = commandArray[i];
                 var result = new WriteNodeValueResult(cmd.Id, v, cmd.ClientRef);
                 results.Add(result);

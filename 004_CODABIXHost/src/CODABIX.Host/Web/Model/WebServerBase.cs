@@ -8,7 +8,7 @@ using Lorvirix;
 /// <summary>
 /// Abstract web server
 /// </summary>
-internal abstract class WebServerBase
+internal abstract partial class WebServerBase
 {
 	// ################################################################
 	// # Fields

@@ -81,7 +81,7 @@ public class CodabixHost
         {
             port = ":" + httpPort.ToInvariantString();
         }
-        return $"http://{IPAddress.Loopback}{port}/L";
+        return $"http://{IPAddress.Loopback}{port}/";
     }
 
     public static X509Certificate2 GenerateSelfSignedSslCertificate()
@@ -111,7 +111,7 @@ public class CodabixHost
             new OidCollection
             {
                 new("1.3.6.1.5.5.7.3.1"),   // TLS Server Authentication
-                new("<additional-enhanced-key-usage-oid>")
+                new("1.3.6.1.5.5.7.3.2")    // TLS Client Authentication
             },
             critical: true));
 
@@ -312,6 +312,7 @@ public class CodabixHost
 
         void Configure(IApplicationBuilder app)
         {
+            ConfigureErrorLogging(app);
             ConfigureRequestExecution(app);
             ConfigureApplicationForStaticFiles(app, projectDirectory, projectSettings);
         }

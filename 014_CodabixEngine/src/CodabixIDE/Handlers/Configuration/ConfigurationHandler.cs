@@ -222,9 +222,9 @@ namespace Codabix.Handlers.Configuration
                 info[StringTable.GetString2(-1202347919)] = peek.DataIndex.CreationEngineVersion;
                 info[StringTable.GetString2(-1202348019)] = ((DateTimeOffset)peek.DataIndex.CreationDate).ToUnixTimeMilliseconds();
                 info[StringTable.GetString2(-1202348002)] = peek.ProjectSettings.ProjectName;
-                info[StringTable.GetString2(-1202347984)] = scanOptions.HasValue && EnumExtensions.IsSet(scanOptions.GetValueOrDefault(), CodabixBackupScanOptions.SecurityKeys);
-                info[StringTable.GetString2(-1202347827)] = scanOptions.HasValue && EnumExtensions.IsSet(scanOptions.GetValueOrDefault(), CodabixBackupScanOptions.HistoryValues);
-                info[StringTable.GetString2(-1202347799)] = scanOptions.HasValue && EnumExtensions.IsSet(scanOptions.GetValueOrDefault(), CodabixBackupScanOptions.Logfiles);
+                info[StringTable.GetString2(-1202347984)] = scanOptions.HasValue && Codabix.Engine.Backup.EnumExtensions.IsSet(scanOptions.GetValueOrDefault(), CodabixBackupScanOptions.SecurityKeys);
+                info[StringTable.GetString2(-1202347827)] = scanOptions.HasValue && Codabix.Engine.Backup.EnumExtensions.IsSet(scanOptions.GetValueOrDefault(), CodabixBackupScanOptions.HistoryValues);
+                info[StringTable.GetString2(-1202347799)] = scanOptions.HasValue && Codabix.Engine.Backup.EnumExtensions.IsSet(scanOptions.GetValueOrDefault(), CodabixBackupScanOptions.Logfiles);
                 info[StringTable.GetString2(-1202347778)] = CodabixProjectSettings.Instance.IsDangerous;
                 result[StringTable.GetString2(-1202347937)] = info;
             }

@@ -18,4 +18,16 @@ internal struct BoundParameter
         this.dummy = true;
         this.ticks = ticks;
     }
+
+    /// <summary>Gets the value of the option.</summary>
+    public object GetValue() => this.nonNullValue;
+
+    /// <summary>Gets the display text of the option.</summary>
+    public string GetText() => this.filePath;
+
+    /// <summary>Returns whether the option carries a condition (made with the three-argument constructor).</summary>
+    public bool HasCondition() => this.dummy;
+
+    /// <summary>Gets the condition of the option.</summary>
+    public long? GetCondition() => this.ticks;
 }

@@ -9,7 +9,7 @@ internal sealed class ReadValueNodeJsonConverter : JsonConverter<ReadValueNode>
     public override ReadValueNode Read( ref Utf8JsonReader reader, Type typeToConvert, JsonSerializerOptions options ) {
         JsonSerializerOptions localOptions = new JsonSerializerOptions();
         JsonOptionConfigurator.Configure( localOptions );
-        var abstractNodeConverter = localOptions.Converters.Where( converter => converter is JsonConverter<AbstractCodabixNode> ).First();
+        var abstractNodeConverter = localOptions.Converters.Where( converter => converter is JsonConverter<ReadValueNode> ).First();
         if ( abstractNodeConverter != null ) {
             localOptions.Converters.Remove( abstractNodeConverter );
         }

@@ -4,7 +4,7 @@ using Codabix;
 
 internal sealed class NodeValueStatusJsonConverter : JsonConverter<CodabixNodeValueStatus>
 {
-    public override CodabixNodeValueStatus? Read( ref Utf8JsonReader reader, Type typeToConvert, JsonSerializerOptions options ) {
+    public override CodabixNodeValueStatus Read( ref Utf8JsonReader reader, Type typeToConvert, JsonSerializerOptions options ) {
         using JsonDocument document = JsonDocument.ParseValue( ref reader );
         CodabixNodeValueStatusCode statusCode = CodabixNodeValueStatusCode.ok;
         string statusText = null;

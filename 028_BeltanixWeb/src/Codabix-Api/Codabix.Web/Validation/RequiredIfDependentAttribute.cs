@@ -1,6 +1,6 @@
 using Umbrella.DataAnnotations;
 
-internal sealed class RequiredIfDependentAttribute : RequiredIfAttribute
+internal sealed partial class RequiredIfDependentAttribute : RequiredIfAttribute
 {
     public RequiredIfDependentAttribute( string dependentProperty, object dependentValue ) : base( dependentProperty, dependentValue ) {
     }

@@ -3,13 +3,12 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Security.Claims;
 using System.Threading.Tasks;
-using Json;
 
 namespace Codabix.Web;
 
 public class NodeAccess : IDisposable
 {
-    private readonly CodabixNodeLockAccessLevelContext accessLevelContext;
+    private readonly ICodabixNodeLockAccessLevelContext accessLevelContext;
     private readonly ICodabixNodeLock nodeLock;
     private readonly IReadOnlyDictionary<ICodabixUserGroup, IReadOnlyDictionary<long, (ICodabixNode nodeInfo, bool hasParent, CodabixUserGroupAccessType accessType)>> userGroupNodeAccessMap;
 

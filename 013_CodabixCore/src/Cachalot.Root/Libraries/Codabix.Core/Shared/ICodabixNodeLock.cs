@@ -36,6 +36,7 @@ namespace Codabix
         ICodabixNodeLockAccessLevelContext EnterAccessLevel(CodabixNodeLockAccessLevel accessLevel);
         void ExecuteNodeCommands(CodabixNodeQueryIdentifier nodeIdentifier, 
             IEnumerable<CodabixNodeArgument> inputArguments, IEnumerable<CodabixNodeArgument> outputArguments, Action<Exception> callback = null);
+        Task ExecuteNodeCommandsAsync(CodabixNodeQueryIdentifier nodeIdentifier, IEnumerable<CodabixNodeArgument> inputArguments, IEnumerable<CodabixNodeArgument> outputArguments);
         ICodabixNodeLockTransaction BeginTransaction();
         void ScheduleAction(Action action, bool outsideTransaction = false);
     }

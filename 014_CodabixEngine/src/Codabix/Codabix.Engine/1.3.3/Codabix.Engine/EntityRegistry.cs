@@ -1,3 +1,4 @@
+using Codabix;
 internal abstract class EntityRegistry<TEntity, TProvider> : EntityTypeRegistry<TEntity>, Codabix.EntityModel.ICodabixEntityService where TEntity : Codabix.EntityModel.ICodabixEntity where TProvider : Codabix.EntityModel.ICodabixEntityTypeProvider
 {
     private static readonly System.Type[] guidConstructorSignature = new System.Type[] { typeof(System.Guid) };

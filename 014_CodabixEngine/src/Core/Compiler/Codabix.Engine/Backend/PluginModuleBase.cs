@@ -25,7 +25,7 @@ internal abstract partial class PluginModuleBase<TModule, TProvider> : EntityReg
             finally
             {
                 stopwatch.Stop();
-                int sequence = control.Sequence;
+                int sequence = (int)control.Sequence;
             }
         }
     }
@@ -56,7 +56,7 @@ internal abstract partial class PluginModuleBase<TModule, TProvider> : EntityReg
         finally
         {
             stopwatch.Stop();
-            int sequence = module
+            int sequence = (int)module
                    .Control.Sequence;
         }
         base.DetachEntity(module);

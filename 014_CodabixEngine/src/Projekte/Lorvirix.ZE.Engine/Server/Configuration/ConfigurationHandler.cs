@@ -79,8 +79,8 @@ public partial class ConfigurationHandler
 		using (var dbcmd = connection.CreateCommand())
 		{
 			dbcmd.CommandText = sql;
-			if (limit != null) dbcmd.AddParameterExt("p0", limit.Value);
-			if (skip != null) dbcmd.AddParameterExt("p1", skip.Value);
+			if (limit != null) dbcmd.AddParameterExt("@p0", limit.Value);
+			if (skip != null) dbcmd.AddParameterExt("@p1", skip.Value);
 			using (var reader = dbcmd.ExecuteReader())
 			{
 				while (reader.Read())

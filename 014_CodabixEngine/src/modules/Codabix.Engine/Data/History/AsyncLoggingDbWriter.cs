@@ -93,7 +93,7 @@ internal sealed partial class DbCommandPipeline : IDisposable
         GC.SuppressFinalize(this);
     }
 
-    public sealed class HistoryEntry
+    public sealed partial class HistoryEntry
     {
         private long id;
         private CodabixNodeValueCategory category;

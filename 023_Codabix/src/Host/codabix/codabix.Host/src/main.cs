@@ -6,7 +6,7 @@ using Codabix.Host.Service;
 using Codabix.Host.Configuration;
 using Lorvirix.Platform.Console;
 
-internal sealed class
+internal sealed partial class
     HostConsole
 {
     public static readonly TerminalFormatter Terminal = HelpCatalog.CreateTerminalFormatter();
@@ -46,13 +46,13 @@ internal sealed class
         AccentFormat + "\u001b[0G" + ResetFormat;
 
     public static readonly string ProductName =
-        "    ";
+        "CODABIX";
 
     public static readonly string DisplayProductName =
         ConsoleUtils.FixDisplayCharacters(ProductName, true, true, true);
 
     public static readonly string DisplaySubtitle =
-        ConsoleUtils.FixDisplayCharacters("‚Üí", true, true, true);
+        ConsoleUtils.FixDisplayCharacters("→", true, true, true);
 
     public static readonly string VersionLine =
         "\u001b[0G" + ProductName;
@@ -61,10 +61,10 @@ internal sealed class
         ConsoleUtils.FixDisplayCharacters(VersionLine, true, true, true);
 
     public static readonly string DisplayFooter =
-        ConsoleUtils.FixDisplayCharacters("‚Üí", true, true, true);
+        ConsoleUtils.FixDisplayCharacters("→", true, true, true);
 
     public static readonly string DisplayPrompt =
-        ConsoleUtils.FixDisplayCharacters("‚Üí", true, true, true);
+        ConsoleUtils.FixDisplayCharacters("→", true, true, true);
 
     public HostConsole(bool loadSettings = true)
     {

@@ -2,7 +2,7 @@ using NJsonSchema.Converters;
 using System.Reflection;
 using Newtonsoft.Json.Linq;
 
-internal sealed partial class DiscriminatorConverter : NJsonSchema.Converters.JsonInheritanceConverter
+internal sealed partial class DiscriminatorConverter : NJsonSchema.NewtonsoftJson.Converters.JsonInheritanceConverter
 {
     #region Private Classes
 

@@ -145,11 +145,8 @@ internal sealed partial class MetadataAttribute
         set => views = value;
     }
 
-    public string?[] Filter
-    {
-        get => views;
-        set => views = value;
-    }
+    /// <summary>The value filters of a virtual property (kept for the callers; the views of a virtual property are not restricted).</summary>
+    public string[] Filter { get; set; }
 
     /// <summary>For an action column: triples of caption, action name and the way the client opens it.</summary>
     public string[] ActionDefinitions
