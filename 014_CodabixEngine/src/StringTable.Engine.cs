@@ -2,9 +2,10 @@ internal static partial class StringTable
 {
     private static readonly (int, string)[] EngineStrings =
     {
-        // CodabixEngine.StartEngine: the project sub-directories made besides "plugins" (the service log is logs/service)
+        // CodabixEngine.StartEngine: the project sub-directories made besides "plugins" (CodabixProjectSettings' folder names;
+        // the service log file is logs/service, and the logger does not make its directory)
         (-1202357400, "logs"),
-        (-1202357383, "logs/service"),
+        (-1202357383, "userdata"),
 
         // CodabixEngine.CreateRuntimeMessage: "<start> (<runtime messages: logging ...>):" + the diagnostics lines
         (-1202386006, "Codabix engine runtime starting"),

@@ -2,7 +2,7 @@ using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc.Filters;
 using Microsoft.AspNetCore.Mvc.ModelBinding;
 
-namespace Beltanix.RestInterfacePlugin;
+namespace Codabix.RestInterfacePlugin;
 
 [AttributeUsage(AttributeTargets.Class | AttributeTargets.Method, Inherited = true, AllowMultiple = false)]
 internal class SeparatedQueryStringAttribute : Attribute, IResourceFilter

@@ -1,49 +1,49 @@
-using Beltanix.EntityModel;
-using Beltanix.EntityModel.Modules;
-using Beltanix.EntityModel.Modules.Interface;
-using Beltanix.LicenseModel;
-using Beltanix.Plugin;
-using Beltanix.RestInterfacePlugin.Controllers;
+using Codabix.EntityModel;
+using Codabix.EntityModel.Modules;
+using Codabix.EntityModel.Modules.Interface;
+using Codabix.LicenseModel;
+using Codabix.Plugin;
+using Codabix.RestInterfacePlugin.Controllers;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace Beltanix.RestInterfacePlugin
+namespace Codabix.RestInterfacePlugin
 {
-    [BeltanixPlugin("{59714404-6616-4A14-869B-EDF56E16FD0A}")]
-    public class Plugin : BeltanixPlugin, IBeltanixInterfaceProvider, IBeltanixModuleProvider, IBeltanixEntityTypeProvider
+    [CodabixPlugin("{59714404-6616-4A14-869B-EDF56E16FD0A}")]
+    public class Plugin : CodabixPlugin, ICodabixInterfaceProvider, ICodabixModuleProvider, ICodabixEntityTypeProvider
     {
         private static Plugin instance;
 
-        private readonly IBeltanixNodeService nodeService;
-        private readonly IBeltanixUserService userService;
+        private readonly ICodabixNodeService nodeService;
+        private readonly ICodabixUserService userService;
         private bool handlerWasStarted;
 
-        public Plugin(IBeltanixPluginHost host)
+        public Plugin(ICodabixPluginHost host)
             : base(host, null)
         {
-            nodeService = host.GetServices<IBeltanixNodeService>().First();
-            userService = host.GetServices<IBeltanixUserService>().First();
+            nodeService = host.GetServices<ICodabixNodeService>().First();
+            userService = host.GetServices<ICodabixUserService>().First();
 
             instance = this;
         }
 
         public static Plugin Instance => instance;
 
-        internal IBeltanixNodeService NodeService => nodeService;
+        internal ICodabixNodeService NodeService => nodeService;
 
-        internal IBeltanixUserService UserService => userService;
+        internal ICodabixUserService UserService => userService;
 
         internal bool HandlerWasStarted { get => handlerWasStarted; set => handlerWasStarted = value; }
 
-        IEnumerable<Type> IBeltanixEntityTypeProvider.GetTypes()
+        IEnumerable<Type> ICodabixEntityTypeProvider.GetTypes()
         {
             yield return typeof(RestHandler);
         }
 
-        protected override BeltanixLicenseStates GetLicenseState()
+        protected override CodabixLicenseStates GetLicenseState()
         {
-            return BeltanixLicenseStates.None;
+            return CodabixLicenseStates.Valid;
         }
     }
 }

@@ -4,6 +4,7 @@ using Codabix.Plugin;
 
 namespace Codabix.Tests.Plugin;
 
+[Collection(EngineCollection.Name)]
 public class CodabixPluginManagerTests : IDisposable
 {
     private const string DemoData = "Codabix.DemoDataContinuous";

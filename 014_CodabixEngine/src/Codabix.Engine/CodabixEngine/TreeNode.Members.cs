@@ -659,17 +659,19 @@ internal sealed partial class TreeNode
         if (IsRoot)
         {
             nodePath = new CodabixNodePath(true, Array.Empty<string>());
-            return;
         }
-
-        var names = new List<string>();
-        for (var node = this; node != null && !node.IsRoot; node = node.parent)
+        else
         {
-            names.Add(node.name ?? string.Empty);
+            var names = new List<string>();
+            for (var node = this; node != null && !node.IsRoot; node = node.parent)
+            {
+                names.Add(node.name ?? string.Empty);
+            }
+
+            names.Reverse();
+            nodePath = new CodabixNodePath(true, names);
         }
 
-        names.Reverse();
-        nodePath = new CodabixNodePath(true, names);
         foreach (var child in children)
         {
             child.UpdatePath();

@@ -110,11 +110,7 @@ internal sealed partial class NodeStore
             entry.Node.BeginDeviceWrite();
         }
 
-        Task writersTask;
-        using (ExecutionContext.SuppressFlow())
-        {
-            writersTask = Task.Run(() => WriteThroughWritersAsync(viaWriters, results, mode));
-        }
+        var writersTask = RunDetached(() => WriteThroughWritersAsync(viaWriters, results, mode));
 
         writersTask.ContinueWith(task =>
         {
@@ -257,6 +253,20 @@ internal sealed partial class NodeStore
             {
                 entry.Node.EndDeviceWrite();
             }
+        }
+    }
+
+    /// <summary>Runs work on the thread pool without the execution flow of the caller (it does not share the caller's lock).</summary>
+    internal static Task RunDetached(Func<Task> work)
+    {
+        if (ExecutionContext.IsFlowSuppressed())
+        {
+            return Task.Run(work);
+        }
+
+        using (ExecutionContext.SuppressFlow())
+        {
+            return Task.Run(work);
         }
     }
 

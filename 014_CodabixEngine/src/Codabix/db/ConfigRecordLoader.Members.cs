@@ -50,7 +50,12 @@ internal sealed partial class ConfigRecordLoader
 
         public MetadataAttribute GetAttribute() => _Attribute;
 
-        public void SetIndex(IDynamicAccessor accessor) => _Accessor = accessor;
+        public void SetIndex(IDynamicAccessor accessor)
+        {
+            _Accessor = accessor;
+            if (_Attribute.DataType == null && accessor is IConfigFieldAccessor field)
+                _Attribute.DataType = GetDataTypeName(field.GetValueType());
+        }
 
         /// <summary>Gets the accessor of the field, or null for a class-level field (the action column).</summary>
         public IConfigFieldAccessor GetAccessor() => (IConfigFieldAccessor)_Accessor;

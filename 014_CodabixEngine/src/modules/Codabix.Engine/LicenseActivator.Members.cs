@@ -98,8 +98,7 @@ internal sealed partial class LicenseManager
     /// </summary>
     public void TestLicense()
     {
-        var error = this.license.Validate();
-        if (error == null)
+        if (LicenseValidator.EvaluateStatus(this.license) == LicenseValidationResult.Valid)
         {
             this.lastCheckTime = null;
             return;
@@ -110,7 +109,9 @@ internal sealed partial class LicenseManager
 
         if (now - this.lastCheckTime.Value >= (long)LicenseErrorGracePeriod.TotalMilliseconds)
         {
-            throw new CodabixEngineLicenseException(this.GetErrorMessage(error) +
+            var error = this.license.Validate();
+
+            throw new CodabixEngineLicenseException((error != null ? this.GetErrorMessage(error) : "The licence is not valid.") +
                 " The licence grace period of " + LicenseErrorGracePeriod.TotalHours + " hours has passed.", error);
         }
     }
@@ -221,7 +222,7 @@ internal sealed partial class LicenseManager
         return demoLicenseCodeData[this.random.Next(demoLicenseCodeData.Length)];
     }
 
-    private void OnLicenseChanged(object sender, EventArgs e)
+    private void OnLicenseChanged(object? sender, EventArgs e)
     {
         this.options.UpdateFromLicense(this.license);
     }

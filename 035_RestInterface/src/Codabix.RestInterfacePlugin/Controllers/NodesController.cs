@@ -112,7 +112,7 @@ public class NodesController : ControllerBase
         {
             Command = new DeleteNodeCommand
             {
-                Id = id
+                Id = id.ToString()
             }
         };
         var response = await this.NodeServiceController.DeleteNode(request);
@@ -132,7 +132,7 @@ public class NodesController : ControllerBase
     [ProducesResponseType(207, Type = typeof(ProblemDetails))]
     [ProducesResponseType(400, Type = typeof(ProblemDetails))]
     [ProducesResponseType(401, Type = typeof(ProblemDetails))]
-    [SeparatedQueryString()]
+    [SeparatedQueryString(CommaSeparatedAttribute.Token)]
     public async Task<ActionResult<DeleteNodesResponse>> DeleteNodes([FromBody] DeleteNodesRequest request)
     {
         var response = await this.NodeServiceController.DeleteNodes(request);
@@ -158,7 +158,7 @@ public class NodesController : ControllerBase
         {
             Command = new DeleteChildNodesCommand()
             {
-                Id = id
+                Id = id.ToString()
             },
             IsSingleTransaction = isSingleTransaction
         };
@@ -186,8 +186,8 @@ public class NodesController : ControllerBase
         {
             Command = new LinkNodeCommand()
             {
-                Id = id,
-                DestinationId = destinationId
+                Id = id.ToString(),
+                DestinationId = destinationId.ToString()
             }
         };
         var response = await this.NodeServiceController.LinkNode(request);
@@ -232,7 +232,7 @@ public class NodesController : ControllerBase
         {
             Command = new ReadNodeCommand
             {
-                Id = id
+                Id = id.ToString()
             },
             Properties = properties
         };
@@ -253,14 +253,14 @@ public class NodesController : ControllerBase
     [ProducesResponseType(200)]
     [ProducesResponseType(207, Type = typeof(ProblemDetails))]
     [ProducesResponseType(400, Type = typeof(ProblemDetails))]
-    [SeparatedQueryString]
+    [SeparatedQueryString(CommaSeparatedAttribute.Token)]
     public async Task<ActionResult<ReadNodesResponse>> ReadNodes([FromQuery, CommaSeparated] List<CodabixNodeQueryIdentifier> nodes, [FromQuery, CommaSeparated] List<NodePropertyEnum> properties)
     {
         var request = new ReadNodesRequest
         {
             Commands = nodes.Select(e => new ReadNodeCommand
             {
-                Id = e
+                Id = e.ToString()
             }),
             Properties = properties
         };
@@ -289,7 +289,7 @@ public class NodesController : ControllerBase
         {
             Command = new ReadChildNodesCommand
             {
-                Id = id
+                Id = id.ToString()
             },
             Properties = properties,
             Count = count,
@@ -331,7 +331,7 @@ public class NodesController : ControllerBase
             Count = count,
             PartMatch = partMatch,
             IgnoreCase = ignoreCase,
-            BaseNode = baseNode
+            BaseNode = baseNode?.ToString()
         };
         var response = await this.NodeServiceController.FindNodes(request);
         if (response.Status == WebResponseStatus.Success)
@@ -356,7 +356,7 @@ public class NodesController : ControllerBase
         {
             Path = path,
             Properties = properties,
-            BaseNode = baseNode
+            BaseNode = baseNode?.ToString()
         };
         var response = await this.NodeServiceController.FindNode(request);
         if (response.Status == WebResponseStatus.Success)
@@ -385,7 +385,7 @@ public class NodesController : ControllerBase
         {
             Command = new UpdateNodeCommand
             {
-                Id = id,
+                Id = id.ToString(),
                 Node = updateNode
             }
         };
@@ -438,7 +438,7 @@ public class NodesController : ControllerBase
         {
             Command = new ReadNodeCommand
             {
-                Id = id
+                Id = id.ToString()
             },
             Properties = properties,
             PerformRead = performRead,
@@ -464,12 +464,12 @@ public class NodesController : ControllerBase
     [ProducesResponseType(207, Type = typeof(ProblemDetails))]
     [ProducesResponseType(400, Type = typeof(ProblemDetails))]
     [ProducesResponseType(401, Type = typeof(ProblemDetails))]
-    [SeparatedQueryString()]
+    [SeparatedQueryString(CommaSeparatedAttribute.Token)]
     public async Task<ActionResult<ReadNodeValuesResponse>> ReadNodeValues([FromQuery, CommaSeparated] List<CodabixNodeQueryIdentifier> nodes, [FromQuery] List<ValuePropertyEnum> properties, [FromQuery] bool performRead = false, [FromQuery] int? timeToLive = null)
     {
         var request = new ReadNodeValuesRequest
         {
-            Commands = nodes.Select(e => new ReadNodeValueCommand { Id = e }),
+            Commands = nodes.Select(e => new ReadNodeValueCommand { Id = e.ToString() }),
             Properties = properties,
             PerformRead = performRead,
             TimeToLive = timeToLive,
@@ -505,7 +505,7 @@ public class NodesController : ControllerBase
         {
             Command = new ReadNodeValueHistoryCommand
             {
-                Id = id
+                Id = id.ToString()
             },
             Start = start,
             End = end,
@@ -543,7 +543,7 @@ public class NodesController : ControllerBase
     {
         var request = new ReadNodesValueHistoryRequest
         {
-            Commands = nodes.Select(e => new ReadNodeValueHistoryCommand { Id = e }),
+            Commands = nodes.Select(e => new ReadNodeValueHistoryCommand { Id = e.ToString() }),
             Start = start,
             End = end,
             TimeRange = timeRange,
@@ -579,7 +579,7 @@ public class NodesController : ControllerBase
         {
             Command = new WriteNodeValueCommand
             {
-                Id = id,
+                Id = id.ToString(),
                 Value = value
             }
         };

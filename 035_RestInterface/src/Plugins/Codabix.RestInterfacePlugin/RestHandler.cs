@@ -90,8 +90,8 @@ namespace Codabix.RestInterfacePlugin
             services
                 .AddAuthentication(x =>
                 {
-                    x.DefaultAuthenticateScheme = "badhjj.décûÄ.backslash0";
-                    x.DefaultChallengeScheme = "badhjj.décûÄ.backslash0";
+                    x.DefaultAuthenticateScheme = "Bearer";
+                    x.DefaultChallengeScheme = "Bearer";
                 })
                 .AddJwtBearer(x =>
                 {
@@ -117,12 +117,12 @@ namespace Codabix.RestInterfacePlugin
                                 HeaderNames.DNT,
                                 HeaderNames.UserAgent,
                                 HeaderNames.IfModifiedSince,
-                                "badhjj.décûÄ.backslash1",
+                                HeaderNames.Origin,
                                 HeaderNames.CacheControl,
                                 HeaderNames.Range,
                                 HeaderNames.Authorization
                             )
-                        .WithExposedHeaders(HeaderNames.ContentRange, "badhjj.décûÄ.backslash2")
+                        .WithExposedHeaders(HeaderNames.ContentRange, HeaderNames.ETag)
                         .SetPreflightMaxAge(TimeSpan.FromDays(20));
                 });
             });
@@ -141,7 +141,7 @@ namespace Codabix.RestInterfacePlugin
                 configure.Path = BaseRoute + "/openapi.json";
             });
 
-            application.UseSwaggerUi3(configure =>
+            application.UseSwaggerUi(configure =>
             {
                 configure.Path = BaseRoute + "/docs";
                 configure.DocumentPath = BaseRoute + "/openapi.json";
@@ -222,7 +222,7 @@ namespace Codabix.RestInterfacePlugin
         async Task ICodabixHttpMiddleware.Handle(ICodabixHttpContext codabixHttpContext, Func<Task> next)
         {
             var context = (HttpContext)codabixHttpContext.Inner;
-            if (context.Request.Path.StartsWithSegments(BaseRoute))
+            if (IsOwnRoute(context.Request.Path))
             {
                 RequestDelegate passRequestToControllers;
                 IServiceProvider serviceProvider;

@@ -1,7 +1,8 @@
+using Codabix.Web;
 using Microsoft.AspNetCore.Mvc.ApplicationModels;
 using System.Linq;
 
-namespace Beltanix.RestInterfacePlugin
+namespace Codabix.RestInterfacePlugin
 {
     class CommaSeparatedQueryStringConvention : IActionModelConvention
     {

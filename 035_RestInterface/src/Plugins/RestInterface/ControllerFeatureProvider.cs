@@ -1,10 +1,10 @@
 using System.Collections.Generic;
 using System.Reflection;
-using Beltanix.RestInterfacePlugin.Controllers;
+using Codabix.RestInterfacePlugin.Controllers;
 using Microsoft.AspNetCore.Mvc.ApplicationParts;
 using Microsoft.AspNetCore.Mvc.Controllers;
 
-namespace Beltanix.RestInterfacePlugin
+namespace Codabix.RestInterfacePlugin
 {
     class ControllerFeatureProvider : IApplicationFeatureProvider<ControllerFeature>
     {

@@ -1,7 +1,7 @@
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Mvc.ApplicationModels;
 
-namespace Beltanix.RestInterfacePlugin
+namespace Codabix.RestInterfacePlugin
 {
     class ControllerRouteConvention : IControllerModelConvention
     {
@@ -16,10 +16,10 @@ namespace Beltanix.RestInterfacePlugin
 
                 if (currentTemplate is not null)
                 {
-                    controller.Selectors.Add(new SelectorModel()
+                    foreach (var selector in controller.Selectors.Where(s => s.AttributeRouteModel is null))
                     {
-                        AttributeRouteModel = new AttributeRouteModel(new RouteAttribute(template))
-                    });
+                        selector.AttributeRouteModel = new AttributeRouteModel(new RouteAttribute(template));
+                    }
                 }
             }
         }

@@ -1,12 +1,12 @@
-using Beltanix.Web;
-using Beltanix.Web.Controllers;
+using Codabix.Web;
+using Codabix.Web.Controllers;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Mvc.Infrastructure;
 using NSwag.Annotations;
 using System.Text.Json;
 
-namespace Beltanix.RestInterfacePlugin.Controllers
+namespace Codabix.RestInterfacePlugin.Controllers
 {
     [Authorize]
     [ApiController]
@@ -14,7 +14,7 @@ namespace Beltanix.RestInterfacePlugin.Controllers
     {
         const int MaxCount = 10000;
 
-        private readonly IBeltanixUserService userService;
+        private readonly ICodabixUserService userService;
         private readonly UserServiceController userServiceController;
 
         readonly JsonSerializerOptions serializerOptions;
@@ -39,20 +39,20 @@ namespace Beltanix.RestInterfacePlugin.Controllers
         [HttpPost("authenticate")]
         public IActionResult Authenticate([FromBody] AuthenticateModel model)
         {
-            return userServiceController.Authenticate(model);
+            return userServiceController.Authenticate(model).Result;
         }
 
         [HttpGet("{id}")]
         public IActionResult Get(long id)
         {
-            return userServiceController.Get(id);
+            return userServiceController.Get(id).Result;
         }
 
         [Authorize(Roles = "admin")]
         [HttpGet("")]
         public IActionResult GetAll()
         {
-            return userServiceController.GetAll();
+            return userServiceController.GetAll().Result;
         }
     }
 }

@@ -1,15 +1,16 @@
-using Beltanix.Web;
+using Codabix.Web;
 using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using Newtonsoft.Json.Serialization;
 using NJsonSchema.Generation.TypeMappers;
+using NJsonSchema.NewtonsoftJson.Generation;
 using NSwag;
 using NSwag.Generation.AspNetCore;
 using NSwag.Generation.Processors.Security;
 using System.Linq;
 
-namespace Beltanix.RestInterfacePlugin
+namespace Codabix.RestInterfacePlugin
 {
     internal static class OpenApiDocumentConfigurator
     {
@@ -17,7 +18,7 @@ namespace Beltanix.RestInterfacePlugin
 
         public static void Configure(AspNetCoreOpenApiDocumentGeneratorSettings configure)
         {
-            configure.GenerateExamples = true;
+            configure.SchemaSettings = new NewtonsoftJsonSchemaGeneratorSettings { SchemaType = NJsonSchema.SchemaType.OpenApi3, GenerateExamples = true };
             configure.Title = "REST-Interface API";
             configure.Version = "v1";
 
@@ -32,7 +33,7 @@ namespace Beltanix.RestInterfacePlugin
 
             configure.OperationProcessors.Add(new AspNetCoreOperationSecurityScopeProcessor(JwtSecuritySchemeName));
 
-            configure.SerializerSettings = new JsonSerializerSettings()
+            ((NewtonsoftJsonSchemaGeneratorSettings)configure.SchemaSettings).SerializerSettings = new JsonSerializerSettings()
             {
                 ContractResolver = new CamelCasePropertyNamesContractResolver(),
                 Converters = new System.Collections.Generic.List<JsonConverter>()
@@ -43,7 +44,7 @@ namespace Beltanix.RestInterfacePlugin
 
             foreach (ITypeMapper typeMapper in TypeMappers.CreateAll())
             {
-                configure.TypeMappers.Add(typeMapper);
+                configure.SchemaSettings.TypeMappers.Add(typeMapper);
             }
         }
     }

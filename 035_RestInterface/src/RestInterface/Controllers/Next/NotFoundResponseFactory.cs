@@ -2,7 +2,7 @@ using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using System.Collections.Generic;
 
-namespace Beltanix.RestInterfacePlugin
+namespace Codabix.RestInterfacePlugin
 {
     internal static class NotFoundResponseFactory
     {

@@ -4,7 +4,7 @@ using System.IO;
 using System.Text.Json;
 using System.Threading.Tasks;
 
-namespace Beltanix.RestInterfacePlugin.Middlewares
+namespace Codabix.RestInterfacePlugin.Middlewares
 {
     /// <summary>
     /// This middleware maps authentication failures to problem details with some customization

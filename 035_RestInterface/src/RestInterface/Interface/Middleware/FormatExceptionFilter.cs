@@ -1,7 +1,7 @@
 using Hellang.Middleware.ProblemDetails;
 using Microsoft.AspNetCore.Http;
 
-namespace Beltanix.RestInterfacePlugin
+namespace Codabix.RestInterfacePlugin
 {
     internal class FormatProblemDetails : Microsoft.AspNetCore.Mvc.ProblemDetails
     {

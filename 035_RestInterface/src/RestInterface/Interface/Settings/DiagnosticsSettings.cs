@@ -1,12 +1,12 @@
-using Beltanix.EntityModel;
-using Beltanix.Web.Settings;
+using Codabix.EntityModel;
+using Codabix.Web.Settings;
 
-namespace Beltanix.RestInterfacePlugin
+namespace Codabix.RestInterfacePlugin
 {
-    [BeltanixEntity(Name = "Diagnostics", KeyType = BeltanixEntityKeyType.Automatic)]
-    internal class DiagnosticsSettings : BeltanixEntityObject, IDiagnosticsSettings
+    [CodabixEntity(Name = "Diagnostics", KeyType = CodabixEntityKeyType.Automatic)]
+    internal class DiagnosticsSettings : CodabixEntityObject, IDiagnosticsSettings
     {
-        [BeltanixEntity(
+        [CodabixEntity(
             DisplayName = "Logging Enabled",
             DefaultValue = false,
             Description = "Specifies if this channel logs diagnostic information into a \"< DeviceName >.< ChannelName >.Diagnostics.log\" file in the log directory (using \"Warning\" log category)..",

@@ -1,11 +1,11 @@
-using Beltanix.EntityModel;
-using Beltanix.EntityModel.Modules;
+using Codabix.EntityModel;
+using Codabix.EntityModel.Modules;
 
-namespace Beltanix.RestInterfacePlugin
+namespace Codabix.RestInterfacePlugin
 {
-    internal class PluginSettings : BeltanixModuleSettings
+    internal class PluginSettings : CodabixModuleSettings
     {
-        [BeltanixEntity(Order = 50)]
+        [CodabixEntity(Order = 50)]
         public DiagnosticsSettings Diagnostics => GetValue<DiagnosticsSettings>("Diagnostics", null);
     }
 }

@@ -95,7 +95,7 @@ internal class User : BasicConfigObject
     }
 
     [Metadata(
-        FieldName = "LoginPhoneNumber",
+        FieldName = "LoginPhone",
         DBKey = "loginphone",
         Name = "Phone Number",
         Type = FieldKind.String,

@@ -1182,10 +1182,7 @@ internal sealed partial class NodeLockSession
                 var runner = new CommandInvoker();
                 runner.execution = this;
                 runner.canExecuteAsync = NextStep();
-                using (ExecutionContext.SuppressFlow())
-                {
-                    Task.Run(runner.RunAsync);
-                }
+                NodeStore.RunDetached(runner.RunAsync);
 
                 return null;
             }

@@ -93,7 +93,7 @@ namespace Codabix.Handlers.Configuration
 
         internal static void ReleaseSession()
         {
-            changeRegistry.Stop();
+            changeRegistry?.Stop();
             changeRegistry = null;
         }
 

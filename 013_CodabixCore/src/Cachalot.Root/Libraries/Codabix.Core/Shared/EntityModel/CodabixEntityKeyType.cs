@@ -14,6 +14,7 @@ namespace Codabix.EntityModel
         Integer = Identifier,
         Index = Identifier,
         Generated = Identifier,
+        Automatic = Identifier,
         Key = Name,
         Constant = Name,
         XmlNodeName = Name,

@@ -32,7 +32,11 @@ namespace Codabix.Handlers.Configuration.DbConfig.Customer {
             if (configNodeType.StartsWith(typePrefix, StringComparison.Ordinal)
                 && long.TryParse(configNodeType.AsSpan(typePrefix.Length), NumberStyles.Integer, CultureInfo.InvariantCulture, out long typeId)) {
                 nodeType = CodabixNodeType.Variable;
-                valueType = FindValueType(session, typeId) ?? throw new ArgumentException("Unknown value type: " + configNodeType);
+                valueType = FindValueType(session, typeId);
+                if (valueType == null && session != null) {
+                    // (without a session, as for the node type shown, an unknown type only leaves the value type open)
+                    throw new ArgumentException("Unknown value type: " + configNodeType);
+                }
             } else if (configNodeType.StartsWith(nodeTypePrefix, StringComparison.Ordinal)
                 && int.TryParse(configNodeType.AsSpan(nodeTypePrefix.Length), NumberStyles.Integer, CultureInfo.InvariantCulture, out int nodeTypeValue)) {
                 nodeType = (CodabixNodeType)nodeTypeValue;

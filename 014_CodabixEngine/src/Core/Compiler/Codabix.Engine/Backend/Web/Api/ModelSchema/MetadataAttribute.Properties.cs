@@ -304,8 +304,8 @@ internal sealed partial class MetadataAttribute
         set => parentKeyFieldName = value;
     }
 
-    /// <summary>The table that holds the choices of the field.</summary>
-    public string RelationModuleTable => keyTable == null ? null : DatasourceAttribute.GetTableName(keyTable);
+    /// <summary>The table that holds the choices of the field (when the field says how to name them).</summary>
+    public string RelationModuleTable => keyTable == null || keyDisplayExpression == null ? null : DatasourceAttribute.GetTableName(keyTable);
 
     /// <summary>The SQL expression of the parent of a choice (read as the third column), or null.</summary>
     public string RelationModuleCondition =>
