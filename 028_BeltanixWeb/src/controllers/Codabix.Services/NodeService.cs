@@ -233,13 +233,19 @@ namespace Codabix.Web.Controllers
 
         public async Task<DeleteChildNodesResponse> DeleteChildNodes(DeleteChildNodesRequest request)
         {
-            using var access = await m_nodeAccessManager.EnterNodeAccess(User, CodabixNodeLockMode.Write);
-            var node = access.FindNode(request.Command.Id);
+            // the children are read under the lock, which is released before DeleteNodes takes it anew (a flow cannot take it twice)
+            ICodabixNode? node;
+            List<DeleteNodeCommand>? commands;
+            using (var access = await m_nodeAccessManager.EnterNodeAccess(User, CodabixNodeLockMode.Write))
+            {
+                node = access.FindNode(request.Command.Id);
+                commands = node?.Children.Select(x => new DeleteNodeCommand() { Id = ((CodabixNodeQueryIdentifier)x.Identifier).ToString() }).ToList();
+            }
             if (node != null)
             {
                 var deleteNodesRequests = new DeleteNodesRequest()
                 {
-                    Commands = node.Children.Select(x => new DeleteNodeCommand() { Id = ((CodabixNodeQueryIdentifier)x.Identifier).ToString() }),
+                    Commands = commands!,
                     IsSingleTransaction = request.IsSingleTransaction
                 };
                 var response = await DeleteNodes(deleteNodesRequests);

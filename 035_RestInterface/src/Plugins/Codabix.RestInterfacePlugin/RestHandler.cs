@@ -79,6 +79,8 @@ namespace Codabix.RestInterfacePlugin
                     options.Conventions.Add(new ControllerRouteConvention());
                     options.Conventions.Add(new CommaSeparatedQueryStringConvention());
                     options.EnableEndpointRouting = false;
+                    // the node classes' validation is their attributes ([Required], [RequiredIf...]): an unset PathType/ValueType is no error
+                    options.SuppressImplicitRequiredAttributeForNonNullableReferenceTypes = true;
                     options.ModelBinderProviders.Insert(0, new CodabixWebModelBinderProvider());
                 })
                 .AddJsonOptions(options => JsonOptionConfigurator.Configure(options))

@@ -48,7 +48,6 @@ namespace Codabix.RestInterfacePlugin.Controllers
             return userServiceController.Get(id).Result;
         }
 
-        [Authorize(Roles = "admin")]
         [HttpGet("")]
         public IActionResult GetAll()
         {

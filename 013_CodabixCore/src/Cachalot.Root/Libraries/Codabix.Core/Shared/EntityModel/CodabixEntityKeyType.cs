@@ -14,7 +14,7 @@ namespace Codabix.EntityModel
         Integer = Identifier,
         Index = Identifier,
         Generated = Identifier,
-        Automatic = Identifier,
+        Automatic = Name,
         Key = Name,
         Constant = Name,
         XmlNodeName = Name,
