@@ -9,24 +9,21 @@ namespace Codabix.DemoDataContinuous
     public partial class DemoDataContinuousPlugin
     {
         /// <summary>
-        /// Looks up the demo nodes (the int node of a device, or its client lock node when that one is written)
-        /// and starts the thread that writes the demo values to them.
+        /// Looks up the demo nodes (the int node of a device, or its client lock node when that one is written), creates
+        /// those that do not exist yet, and starts the thread that writes the demo values to them.
         /// </summary>
         protected override void StartCore()
         {
             _nodeService = GetService<ICodabixNodeService>() ?? throw new InvalidOperationException("The node service is not available.");
 
-            using (var lck = _nodeService.EnterLock(CodabixNodeLockMode.Read))
+            using (var lck = _nodeService.EnterLock(CodabixNodeLockMode.Write))
             {
                 foreach (var device in _devices)
                 {
                     device.NextMessage = 0;
-                    device.ClientLock = lck.FindNode(device.IsWriteClientLockNode ? device.ClientLockPath : device.IntNodePath);
-
-                    if (device.ClientLock == null)
-                    {
-                        CodabixRuntimeLog.LogWarning($"{Title}: the demo node of \"{device.DevicePath}\" does not exist; it gets no values.");
-                    }
+                    device.ClientLock = device.IsWriteClientLockNode
+                        ? lck.FindNode(device.ClientLockPath) ?? CreateDemoNode(lck, device.ClientLockPath, CodabixTypeCode.Blob)
+                        : lck.FindNode(device.IntNodePath) ?? CreateDemoNode(lck, device.IntNodePath, CodabixTypeCode.Int32);
                 }
             }
 
@@ -36,6 +33,40 @@ namespace Codabix.DemoDataContinuous
             _newValuesThread = CodabixTaskFactory.CreateThread(() => UpdateCyclically(_threadStopHelper, devices));
             _newValuesThread.IsBackground = true;
             _newValuesThread.Start();
+        }
+
+        /// <summary>
+        /// Creates the value node at the absolute path <paramref name="path"/>, with the folders above it that do not exist yet.
+        /// </summary>
+        private ICodabixNode CreateDemoNode(ICodabixNodeLock lck, string path, CodabixTypeCode valueType)
+        {
+            var elements = new CodabixNodePath(path).PathElements;
+            ICodabixNode node = null;
+            for (var i = 0; i < elements.Count; i++)
+            {
+                var existing = lck.FindNode("/" + string.Join("/", elements.Take(i + 1)));
+                if (existing == null)
+                {
+                    var isValueNode = i == elements.Count - 1;
+                    var structure = new CodabixNodeStructure { Name = elements[i], Type = isValueNode ? CodabixNodeType.Value : CodabixNodeType.Folder };
+                    if (node != null)
+                    {
+                        structure.ParentIdentifier = node.Identifier;
+                    }
+
+                    if (isValueNode)
+                    {
+                        structure.ValueType = CodabixType.GetType(valueType);
+                    }
+
+                    _nodeService.PrepareNode(structure, CodabixPrepareNodeOptions.None);
+                    existing = lck.CreateNode(structure);
+                }
+
+                node = existing;
+            }
+
+            return node;
         }
     }
 }
