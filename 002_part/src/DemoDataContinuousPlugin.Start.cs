@@ -22,8 +22,8 @@ namespace Codabix.DemoDataContinuous
                 {
                     device.NextMessage = 0;
                     device.ClientLock = device.IsWriteClientLockNode
-                        ? lck.FindNode(device.ClientLockPath) ?? CreateDemoNode(lck, device.ClientLockPath, CodabixTypeCode.Blob)
-                        : lck.FindNode(device.IntNodePath) ?? CreateDemoNode(lck, device.IntNodePath, CodabixTypeCode.Int32);
+                        ? GetOrCreateDemoNode(lck, device.ClientLockPath, CodabixTypeCode.Blob)
+                        : GetOrCreateDemoNode(lck, device.IntNodePath, CodabixTypeCode.Int32);
                 }
             }
 
@@ -36,9 +36,9 @@ namespace Codabix.DemoDataContinuous
         }
 
         /// <summary>
-        /// Creates the value node at the absolute path <paramref name="path"/>, with the folders above it that do not exist yet.
+        /// Finds the value node at the absolute path <paramref name="path"/>, or creates it with the folders above it that do not exist yet.
         /// </summary>
-        private ICodabixNode CreateDemoNode(ICodabixNodeLock lck, string path, CodabixTypeCode valueType)
+        private ICodabixNode GetOrCreateDemoNode(ICodabixNodeLock lck, string path, CodabixTypeCode valueType)
         {
             var elements = new CodabixNodePath(path).PathElements;
             ICodabixNode node = null;
