@@ -9,11 +9,14 @@ internal static partial class StaticFileMiddleware
     /// <summary>
     /// Adds a middleware that serves the files of <paramref name="fileResolver"/> under the URL path <paramref name="pathPrefix"/>
     /// (which ends with "/"): the default document for a folder, a redirect to "folder/" for a folder requested without the
-    /// slash, 404 for a path the resolver claims but has no file for, else the next middleware.
+    /// slash, 404 for a path the resolver claims but has no file for, else the next middleware. A request whose path
+    /// <paramref name="checkRequestPathCanBeHandled"/> refuses goes to the next middleware. The files get an Expires header.
     /// </summary>
-    public static void UseSpaStaticFiles(IApplicationBuilder app, IStaticFileResolver fileResolver, string pathPrefix, Func<string, bool>? shouldCompress)
+    public static void UseSpaStaticFiles(IApplicationBuilder app, IStaticFileResolver fileResolver, string pathPrefix, Func<string, bool>? checkRequestPathCanBeHandled)
     {
-        app.Use(next => context => InvokeAsync(context, pathPrefix, fileResolver, shouldCompress, next));
+        app.Use(next => context => checkRequestPathCanBeHandled?.Invoke(context.Request.Path) == false
+            ? next(context)
+            : InvokeAsync(context, pathPrefix, fileResolver, null, next));
     }
 
     /// <summary>
