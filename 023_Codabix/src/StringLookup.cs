@@ -93,7 +93,7 @@ internal static class StringLookup
         [1757914650] = "Without a valid licence the engine logs a LICENSE ERROR and runs in the licence grace period.",
         [1757914760] = "Options:",
         [1757914774] = "Runs as a systemd service (the service's command line has it).",
-        [1757914995] = "=<file>[,<file>...]: the plugin assembly files to load by name.",
+        [1757914995] = "--plugins=<file>[,<file>...]: the plugin assembly files to load by name.",
         [1757914919] = "Upgrades the project's databases if they were made by an older version (else such a project is refused).",
         [1757915102] = "Identity=<uid>,<gid>[,<gid>...],<home>",
         [1757915112] = "With --run-as-systemd-service, when started as root: the user, groups and home directory the server runs as.",

@@ -6,6 +6,7 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using System.Threading;
 using Codabix;
+using Codabix.Common;
 using Codabix.Configuration;
 using Codabix.Engine;
 using Codabix.Environment;
@@ -23,7 +24,12 @@ internal sealed partial class HostConsole
     /// The program: checks the command line (see <see cref="HelpCatalog"/>), then runs the server in the foreground (as the
     /// Windows service's startup action does), runs as the Windows service, or controls it.
     /// </summary>
-    public static int Main(string[] args)
+    public static int Main(string[] args) => Run(args, CancellationToken.None);
+
+    /// <summary>
+    /// The program with its arguments; <paramref name="stopRequested"/> stops the server as Ctrl+C and SIGTERM do.
+    /// </summary>
+    internal static int Run(string[] args, CancellationToken stopRequested)
     {
         var commandLine = Parse(args, out var parseError);
         if (commandLine == null)
@@ -62,7 +68,7 @@ internal sealed partial class HostConsole
                     if (commandLine.Has(RunAsSystemdServiceOption))
                         DropPrivileges(commandLine.Value(IdentityOption));
 
-                    return new HostConsole().RunServer(commandLine);
+                    return new HostConsole().RunServer(commandLine, stopRequested);
 
                 case ConsoleCommand.License:
                     CodabixEngine.InitializeLicense();
@@ -85,10 +91,12 @@ internal sealed partial class HostConsole
     /// Runs the host until Ctrl+C or SIGTERM: licence, project (a directory without a project file gets a new project and
     /// new databases), bindings, web server, engine; then stops the engine and the web server.
     /// </summary>
-    private int RunServer(CommandLine commandLine)
+    private int RunServer(CommandLine commandLine, CancellationToken stopToken)
     {
         CodabixEngine.InitializeLicense();
 
+        // the project directory of these arguments (CodabixApplicationSettings reads the process's command line once)
+        applicationSettings.SelectedProjectDirectory = commandLine.Value(ProjectDirectoryOption) ?? applicationSettings.SelectedProjectDirectory;
         applicationSettings.Validate();
         hostDirectory = Path.GetFullPath(applicationSettings.EffectiveProjectDirectory);
         Directory.CreateDirectory(hostDirectory);
@@ -102,6 +110,10 @@ internal sealed partial class HostConsole
 
         CodabixProjectSettings.InitializeSingletonProjectSettings(hostDirectory);
         var projectSettings = CodabixProjectSettings.Instance;
+
+        // a project without its SQLite database yet (e.g. its first start failed) gets new databases, as a new project does
+        var initializeDatabase = isNewProject || commandLine.Has(InitializeDatabaseOption)
+            || (projectSettings.DatabaseMode == CodabixDatabaseMode.LocalSqlite && !File.Exists(Database.GetSQLiteFilename(DatabaseKind.Main, hostDirectory)));
 
         var bindings = new List<(CodabixHttpBinding Binding, bool Required)>();
         bindings.AddRange(CodabixHost.GetDefaultHttpServerBindings(projectSettings.HttpPort, projectSettings.HttpBindingSettings.UseLocalPort));
@@ -119,7 +131,7 @@ internal sealed partial class HostConsole
                 var bindingErrors = host.StartWebServer(bindings);
                 try
                 {
-                    host.StartEngine(isNewProject || commandLine.Has(InitializeDatabaseOption), commandLine.Has(UpgradeDatabaseOption), bindingErrors,
+                    host.StartEngine(initializeDatabase, commandLine.Has(UpgradeDatabaseOption), bindingErrors,
                         action => hostRunner.ScheduleAction(action, false, true), WriteLog, null);
                 }
                 catch
@@ -149,6 +161,7 @@ internal sealed partial class HostConsole
 
             using (PosixSignalRegistration.Create(PosixSignal.SIGINT, OnSignal))
             using (PosixSignalRegistration.Create(PosixSignal.SIGTERM, OnSignal))
+            using (stopToken.Register(stopRequested.Set))
                 stopRequested.Wait();
         }
 

@@ -1,0 +1,4 @@
+using System.Runtime.CompilerServices;
+
+// the tests run the program through HostConsole.Run
+[assembly: InternalsVisibleTo("Codabix.Tests")]
