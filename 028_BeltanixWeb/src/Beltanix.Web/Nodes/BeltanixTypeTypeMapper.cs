@@ -37,9 +37,9 @@ public class BeltanixTypeTypeMapper : CustomTypeMapper<CodabixType>
                 Default = false
             };
             
-            mappedSchema.Properties.Add("baseType", baseTypeSchema);
-            mappedSchema.Properties.Add("isArray", arraySchema);
-            mappedSchema.RequiredProperties.Add("baseType");
+            mappedSchema.Properties.Add("type", baseTypeSchema);
+            mappedSchema.Properties.Add("array", arraySchema);
+            mappedSchema.RequiredProperties.Add("type");
             
             context.JsonSchemaResolver.AddSchema(MappedType, false, mappedSchema);
         }
