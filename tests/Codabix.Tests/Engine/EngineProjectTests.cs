@@ -42,7 +42,7 @@ public class EngineProjectTests
         project.Start();
 
         Assert.Contains(project.Log, l => l.Category == CodabixRuntimeLogCategory.Critical && l.Message.StartsWith("LICENSE ERROR: No valid licence code is installed."));
-        var plugin = Assert.Single(CodabixPluginManager.GetProviders<ICodabixPlugin>());
+        var plugin = Assert.Single(CodabixPluginManager.GetProviders<ICodabixPlugin>(), p => p.GetType().Name == "DemoDataContinuousPlugin");
         Assert.True(plugin.Host.EngineLicenseIsInGracePeriod);
         Assert.Equal(CodabixPluginState.Started, plugin.State);
 

@@ -32,15 +32,23 @@ public sealed class RunningRestProgram : IDisposable
             + ",\"https\":false,\"httpSysHttpsCertificateIsWebhostingStore\":false}]}}}");
         this.Client = new HttpClient { BaseAddress = new Uri($"http://127.0.0.1:{port}"), Timeout = TimeSpan.FromSeconds(30) };
 
-        this.Start();
-        this.Stop();
-        this.Start();
-        this.AdminToken = this.AuthenticateAsync("admin", "admin").GetAwaiter().GetResult();
+        try
+        {
+            this.Start();
+            this.Stop();
+            this.Start();
+            this.AdminToken = this.AuthenticateAsync("admin", "admin").GetAwaiter().GetResult();
+        }
+        catch
+        {
+            this.Dispose();
+            throw;
+        }
     }
 
     public HttpClient Client { get; }
 
-    public string AdminToken { get; }
+    public string AdminToken { get; } = null!;
 
     public ICodabixUserService UserService => CodabixPluginManager.ServiceProvider!.GetServices<ICodabixUserService>().First();
 
@@ -70,8 +78,12 @@ public sealed class RunningRestProgram : IDisposable
 
     private void Stop()
     {
+        if (this.run is not { } run)
+            return;
+
+        this.run = null;
         this.stop!.Cancel();
-        Assert.Equal(0, this.run!.WaitAsync(TimeSpan.FromSeconds(60)).GetAwaiter().GetResult());
+        Assert.Equal(0, run.WaitAsync(TimeSpan.FromSeconds(60)).GetAwaiter().GetResult());
     }
 
     /// <summary>Authenticates at /api/Users/authenticate: the token.</summary>
