@@ -945,7 +945,6 @@ namespace Codabix.Handlers.Configuration
                             {
                                 descendantNodes.Add(descendantNode.cnm()!.Value);
                             }
-                            nodeContext.DeleteNode(nodeToDelete.Identifier);
                             JArray idsOutput = new JArray();
                             DbConfig.Customer.Node? nodeConfig = null;
                             foreach (var nodeId in descendantNodes)
@@ -953,6 +952,8 @@ namespace Codabix.Handlers.Configuration
                                 JArray configFound = BuildConfigurationArray(initialNodeAction, null, nodeType, nodeContext, false, true, nodeId, default(long?), ref nodeConfig);
                                 idsOutput.Add(configFound[0]);
                             }
+                            // the records of the deleted nodes are read before they are gone
+                            nodeContext.DeleteNode(nodeToDelete.Identifier);
                             response.Add(StringTable.GetString2(-1202369738), idsOutput);
                         }
                         else

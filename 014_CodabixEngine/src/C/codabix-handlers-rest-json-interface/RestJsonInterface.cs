@@ -290,7 +290,7 @@ namespace Codabix.Handlers.RestJsonInterface
                     stopAfterUpdatingFirst = true;
                 }
 
-                if (list.TryGetValue(cur.GetId().Value, out var accData))
+                if (cur.GetId() is long curId && list.TryGetValue(curId, out var accData))
                 {
                     // Direct permissions are not being changed in the parent nodes but only on the queried node.
                     if (cur == noLaterStopping && accData.AccessType > accessType)
@@ -534,7 +534,7 @@ namespace Codabix.Handlers.RestJsonInterface
 
         private static JToken ConvertToJsonWithType(object val, CodabixType valType)
         {
-            if (valType.IsArray)
+            if (valType?.IsArray ?? val is ICodabixArray)
             {
                 var collection = (ICodabixArray)val;
                 var arr = new JArray();

@@ -45,7 +45,7 @@ public partial class ConfigurationHandler
 
                     wsHandler.nodeUpdater = new WebSocketChannel(newClient, true, true);
 
-                    await wsHandler.nodeUpdater.Run(wsHandler.RunAsync, default);
+                    await wsHandler.nodeUpdater.Run(wsHandler.RunAsync, CodabixEngine.GetShutdownToken());
                 }
 
                 return;

@@ -324,6 +324,8 @@ public class CodabixHost
 
     private void ConfigureRequestExecution(IApplicationBuilder app)
     {
+        // the engine's /api/service and /syncer are WebSocket endpoints: without this middleware no request is one
+        app.UseWebSockets();
         app.Use(CreateSetRequestResponseAndProcessMiddleware);
     }
 
@@ -360,6 +362,8 @@ public class CodabixHost
                 {
                     scheduleRestoreCallback(() =>
                     {
+                        // the running engine holds the project (its lock file): it stops for the restore and starts again
+                        StopEngine(serviceLogCallback, updateStatusCallback);
                         try
                         {
                             RestoreBackupAndSetAdminPassword(stream, options, (projectDirectory, projectSettings), adminPassword, null, null);
@@ -369,6 +373,8 @@ public class CodabixHost
                         {
                             scheduleExceptionCallback(exception);
                         }
+
+                        StartEngine(false, upgradeDatabase, httpBindingErrors, scheduleRestoreCallback, serviceLogCallback, updateStatusCallback);
                     });
                 }
             });
