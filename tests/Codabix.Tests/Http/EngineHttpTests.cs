@@ -184,9 +184,13 @@ public class EngineHttpTests
             using (var project = new RunningProject().Start())
             {
                 projectName = Codabix.Configuration.CodabixProjectSettings.Instance.ProjectName;
-                await project.PostJsonAsync(Request(AdminLogin, "create",
-                    new JObject { ["WithPath"] = "/Nodes", ["Path"] = "Pressure", ["nodeType"] = "VALUE", ["valueType"] = "INT" }));
-                await project.PostJsonAsync(Request(AdminLogin, "write", new JObject { ["Path"] = "/Nodes/Pressure", ["Value"] = 7 }));
+                await project.PostJsonAsync(Request(AdminLogin, "create", new JArray(
+                    new JObject { ["WithPath"] = "/Nodes", ["Path"] = "Pressure", ["nodeType"] = "VALUE", ["valueType"] = "INT" },
+                    new JObject { ["WithPath"] = "/Nodes", ["Path"] = "Names", ["nodeType"] = "VALUE", ["valueType"] = "STRING[]" })));
+                var (_, written) = await project.PostJsonAsync(Request(AdminLogin, "write", new JArray(
+                    new JObject { ["Path"] = "/Nodes/Pressure", ["Value"] = 7 },
+                    new JObject { ["Path"] = "/Nodes/Names", ["Value"] = new JArray("a", "b,c") })));
+                Assert.Equal(0, (int)written["write"]!["status"]!["code"]!);
 
                 await File.WriteAllBytesAsync(backupFile, await DownloadBackupAsync(project));
             }
@@ -203,9 +207,11 @@ public class EngineHttpTests
             RunningProject.SetFreeLoopbackPort(settings);
             CodabixHost.RestoreBackupAndSetAdminPassword(backupFile, CodabixBackupScanOptions.Default, (second.Directory, settings));
 
+            // the values come back from the restored database (an array's items with the separator in them too)
             second.Start();
-            var (_, answer) = await second.PostJsonAsync(Request(AdminLogin, "readvalues", new JObject { ["Path"] = "/Nodes/Pressure" }));
+            var (_, answer) = await second.PostJsonAsync(Request(AdminLogin, "readvalues", new JArray(new JObject { ["Path"] = "/Nodes/Pressure" }, new JObject { ["Path"] = "/Nodes/Names" })));
             Assert.Equal(7, (int)answer["readvalues"]!["nodes"]![0]!["values"]![0]!["Value"]!);
+            Assert.Equal(new[] { "a", "b,c" }, answer["readvalues"]!["nodes"]![1]!["values"]![0]!["Value"]!.Select(v => (string)v!));
         }
         finally
         {

@@ -283,7 +283,16 @@ internal sealed partial class NodeStore
         object raw = value.Value;
         if (raw != null && type != null && type.TypeCode != CodabixTypeCode.Null && !type.IsStruct)
         {
-            raw = CodabixConvert.ChangeType(raw, type);
+            if (type.IsArray)
+            {
+                // an array node's value is a CodabixArray<T> (as CodabixSerializer stores and reads it); its items are converted
+                var items = CodabixConvert.ToList((System.Collections.IEnumerable)raw, type.TypeCode);
+                var array = Array.CreateInstance(CodabixType.GetUnderlyingType(type.TypeCode, false), items.Count);
+                items.CopyTo(array, 0);
+                raw = Activator.CreateInstance(typeof(CodabixArray<>).MakeGenericType(array.GetType().GetElementType()!), array);
+            }
+            else
+                raw = CodabixConvert.ChangeType(raw, type);
             if (!fromDevice && raw is IConvertible && type.IsNumeric)
             {
                 var number = Convert.ToDouble(raw, CultureInfo.InvariantCulture);
