@@ -373,6 +373,11 @@ public class CodabixHost
                         {
                             scheduleExceptionCallback(exception);
                         }
+                        finally
+                        {
+                            // the uploaded backup's temporary file is deleted when it is closed
+                            stream.Dispose();
+                        }
 
                         StartEngine(false, upgradeDatabase, httpBindingErrors, scheduleRestoreCallback, serviceLogCallback, updateStatusCallback);
                     });
