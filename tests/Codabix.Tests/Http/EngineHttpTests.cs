@@ -26,7 +26,7 @@ public class EngineHttpTests
     }
 
     [Fact]
-    public async Task JsonInterface_CreatesAWritesAndReadsANode_ByPostAndOverItsWebSocket()
+    public async Task JsonInterface_CreatesWritesAndReadsANode_ByPostAndOverItsWebSocket()
     {
         using var project = new RunningProject().Start();
 
@@ -254,7 +254,7 @@ public class EngineHttpTests
             Assert.Equal(HttpStatusCode.NotFound, response.StatusCode);
         using (var response = await project.SendAsync(HttpMethod.Get, "mw"))
             Assert.Equal(HttpStatusCode.NotFound, response.StatusCode);
-        Assert.Equal(4, middleware.Paths.Count);
+        Assert.Equal(new[] { "/mw", "/raw/page", "/page.txt", "/api/listener/nothing" }, middleware.Paths);
     }
 
     private static async Task<string> GetTextAsync(RunningProject project, string path)
@@ -319,6 +319,7 @@ public class EngineHttpTests
         var (_, answer) = await project.PostJsonAsync(Request(AdminLogin, "delete", flow));
         Assert.Equal(0, (int)answer["delete"]!["status"]!["code"]!);
 
+        // this client reads no more after the restore starts (it does not answer the server's close): the engine must not wait for it
         using var socket = await project.ConnectAsync("syncer");
         await socket.ReceiveJsonAsync();
         await socket.SendJsonAsync(new JObject { ["ObjectId"] = 1, ["action"] = "restore", ["first"] = true, ["last"] = true });
