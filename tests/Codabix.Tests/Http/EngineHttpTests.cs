@@ -85,6 +85,32 @@ public class EngineHttpTests
     }
 
     [Fact]
+    public async Task NodeValue_IsServedBySecurityToken_AndATokenLimitsARequestToItsNode()
+    {
+        using var project = new RunningProject().Start();
+        await project.PostJsonAsync(Request(AdminLogin, "create", new JObject { ["WithPath"] = "/Nodes", ["Path"] = "Level", ["nodeType"] = "VALUE", ["valueType"] = "STRING[]" }));
+        await project.PostJsonAsync(Request(AdminLogin, "write", new JObject { ["Path"] = "/Nodes/Level", ["Value"] = new JArray("low", "high") }));
+        var (_, answer) = await project.PostJsonAsync(Request(AdminLogin, "browse", new JObject { ["Path"] = "/Nodes/Level" }));
+        var id = (long)answer["browse"]!["nodes"]![0]!["id"]!;
+
+        // the configurator shows the node's token
+        using var socket = await project.ConnectAsync("syncer");
+        await socket.ReceiveJsonAsync();
+        var access = await RequestAsync(socket, 1, new JObject { ["action"] = "get", ["datasource"] = new JObject { ["name"] = "Node", ["mode"] = "access", ["objectid"] = id } });
+        var token = (string)access["Data"]!["result"]!["data"]![0]!["tokenstr"]!;
+
+        using (var response = await project.SendAsync(HttpMethod.Get, "api?token=" + Uri.EscapeDataString(token)))
+            Assert.Equal("[ 'low';'high' ]", await response.Content.ReadAsStringAsync());
+
+        // with the token, paths are relative to the node; an absolute path is refused
+        (_, answer) = await project.PostJsonAsync(new JObject { ["SecurityToken"] = token, ["write"] = new JObject { ["Value"] = new JArray("high") },
+            ["readvalues"] = new JArray(new JObject(), new JObject { ["Path"] = "/Nodes" }) });
+        Assert.Equal(0, (int)answer["write"]!["status"]!["code"]!);
+        Assert.Equal("high", (string?)answer["readvalues"]!["nodes"]![0]!["values"]![0]!["Value"]![0]);
+        Assert.Equal("An absolute path is not allowed when using a security token", (string?)answer["readvalues"]!["nodes"]![1]!["status"]!["message"]);
+    }
+
+    [Fact]
     public async Task ConfigurationSession_ListsTheNodeTree_AndCreatesAndEditsAUser()
     {
         using var project = new RunningProject().Start();
