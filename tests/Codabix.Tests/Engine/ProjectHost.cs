@@ -42,9 +42,7 @@ internal sealed class ProjectHost : IDisposable
         if (isNewProject)
         {
             HostUtils.LoadOrCreateNewProjectSettings(this.Directory, out var newProjectSettings);
-            newProjectSettings.HttpPort = null;
-            newProjectSettings.HttpBindingSettings = new CodabixHttpBindingSettings(new[] { new CodabixHttpBinding(IPAddress.Loopback.ToString(), GetFreePort()) },
-                CodabixHttpHstsSetting.No, false);
+            SetFreeLoopbackPort(newProjectSettings);
             this.ConfigureNewProject?.Invoke(newProjectSettings);
             CodabixProjectSettings.SaveToDirectory(this.Directory, newProjectSettings);
         }
@@ -135,10 +133,13 @@ internal sealed class ProjectHost : IDisposable
         }
     }
 
-    private static int GetFreePort()
+    /// <summary>A project's web server listens only at 127.0.0.1 on a port that is free now.</summary>
+    public static void SetFreeLoopbackPort(CodabixProjectSettings settings)
     {
         using var listener = new TcpListener(IPAddress.Loopback, 0);
         listener.Start();
-        return ((IPEndPoint)listener.LocalEndpoint).Port;
+        settings.HttpPort = null;
+        settings.HttpBindingSettings = new CodabixHttpBindingSettings(new[] { new CodabixHttpBinding(IPAddress.Loopback.ToString(), ((IPEndPoint)listener.LocalEndpoint).Port) },
+            CodabixHttpHstsSetting.No, false);
     }
 }

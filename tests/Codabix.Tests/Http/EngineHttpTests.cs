@@ -4,6 +4,7 @@ using Codabix.BackupAndRestore;
 using Codabix.Engine.Backup;
 using Codabix.Host.Host;
 using Codabix.HttpHandler;
+using Codabix.Tests.Engine;
 using Newtonsoft.Json.Linq;
 
 namespace Codabix.Tests.Http;
@@ -230,7 +231,7 @@ public class EngineHttpTests
             // as the launcher restores: into another project directory, with the backup's settings
             using var second = new RunningProject();
             var settings = peek.ProjectSettings;
-            RunningProject.SetFreeLoopbackPort(settings);
+            ProjectHost.SetFreeLoopbackPort(settings);
             CodabixHost.RestoreBackupAndSetAdminPassword(backupFile, CodabixBackupScanOptions.Default, (second.Directory, settings));
 
             // the values come back from the restored database (an array's items with the separator in them too)

@@ -1,101 +1,33 @@
 using System.Net;
-using System.Net.Sockets;
 using System.Net.WebSockets;
 using System.Text;
 using Codabix.Configuration;
-using Codabix.Engine;
-using Codabix.Host.Host;
-using Codabix.Host.Utils;
+using Codabix.Tests.Engine;
 using Newtonsoft.Json.Linq;
 
 namespace Codabix.Tests.Http;
 
 /// <summary>
-/// The program running a project in a temp directory, started as the console program does (HostConsole.RunServer):
-/// licence, project settings (a new project gets new databases), web server and engine on the host runner's thread.
-/// The web server listens on 127.0.0.1 at a free port. Dispose stops it and deletes the directory.
+/// The program running a project in a temp directory (see <see cref="ProjectHost"/>), with the HTTP clients the tests use.
 /// </summary>
 internal sealed class RunningProject : IDisposable
 {
     private readonly HttpClient client = new();
-    private CodabixHostRunner? runner;
-    private CodabixHost? host;
+    private readonly ProjectHost host = new();
 
-    public string Directory { get; } = System.IO.Directory.CreateTempSubdirectory("codabix-http-").FullName;
+    public string Directory => this.host.Directory;
 
     public Uri BaseUri { get; private set; } = null!;
 
     public RunningProject Start()
     {
-        CodabixEngine.InitializeLicense();
-        var isNewProject = !File.Exists(CodabixProjectSettings.GetProjectSettingsFilePath(this.Directory));
-        if (isNewProject)
-        {
-            HostUtils.LoadOrCreateNewProjectSettings(this.Directory, out var settings);
-            SetFreeLoopbackPort(settings);
-            CodabixProjectSettings.SaveToDirectory(this.Directory, settings);
-        }
-
-        CodabixProjectSettings.InitializeSingletonProjectSettings(this.Directory);
+        this.host.Start();
         var binding = CodabixProjectSettings.Instance.HttpBindingSettings.HttpBindings.Single();
         this.BaseUri = new Uri($"http://{binding.Hostname}:{binding.Port}/");
-
-        var host = new CodabixHost();
-        var runner = new CodabixHostRunner();
-        runner.Start();
-        try
-        {
-            runner.ScheduleAction(() =>
-            {
-                var bindingErrors = host.StartWebServer(new[] { (binding, true) });
-                try
-                {
-                    host.StartEngine(isNewProject, false, bindingErrors, action => runner.ScheduleAction(action, false, true), null, null);
-                }
-                catch
-                {
-                    host.StopWebServer();
-                    throw;
-                }
-            }).GetAwaiter().GetResult();
-        }
-        catch
-        {
-            runner.ScheduleAction(null, true);
-            runner.Join();
-            throw;
-        }
-
-        (this.host, this.runner) = (host, runner);
         return this;
     }
 
-    public void Stop()
-    {
-        if (this.runner is not { } runner)
-            return;
-
-        var host = this.host!;
-        (this.host, this.runner) = (null, null);
-        runner.ScheduleAction(() =>
-        {
-            host.StopEngine(null, null);
-            host.StopWebServer();
-        }, true).GetAwaiter().GetResult();
-        runner.Join();
-    }
-
-    /// <summary>A project's web server listens only at 127.0.0.1 on a port that is free now.</summary>
-    public static void SetFreeLoopbackPort(CodabixProjectSettings settings)
-    {
-        using var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
-
-        settings.HttpPort = null;
-        settings.HttpBindingSettings = new CodabixHttpBindingSettings(new[] { new CodabixHttpBinding(IPAddress.Loopback.ToString(), port) }, CodabixHttpHstsSetting.No, false);
-    }
+    public void Stop() => this.host.Stop();
 
     public Task<HttpResponseMessage> SendAsync(HttpMethod method, string path, HttpContent? content = null)
     {
@@ -118,15 +50,8 @@ internal sealed class RunningProject : IDisposable
 
     public void Dispose()
     {
-        try
-        {
-            this.Stop();
-        }
-        finally
-        {
-            this.client.Dispose();
-            System.IO.Directory.Delete(this.Directory, true);
-        }
+        this.client.Dispose();
+        this.host.Dispose();
     }
 }
 
