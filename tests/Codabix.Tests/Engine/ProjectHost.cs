@@ -136,10 +136,28 @@ internal sealed class ProjectHost : IDisposable
     /// <summary>A project's web server listens only at 127.0.0.1 on a port that is free now.</summary>
     public static void SetFreeLoopbackPort(CodabixProjectSettings settings)
     {
+        settings.HttpPort = null;
+        settings.HttpBindingSettings = new CodabixHttpBindingSettings(new[] { new CodabixHttpBinding(IPAddress.Loopback.ToString(), GetFreePort()) },
+            CodabixHttpHstsSetting.No, false);
+    }
+
+    /// <summary>
+    /// Writes a project file alone (as a user writes one by hand): the web server listens only at 127.0.0.1 on a port that
+    /// is free now. Returns the port.
+    /// </summary>
+    public static int WriteLoopbackProjectFile(string directory)
+    {
+        int port = GetFreePort();
+        File.WriteAllText(CodabixProjectSettings.GetProjectSettingsFilePath(directory),
+            "{\"serverSettings\":{\"httpPort\":null,\"httpSettings\":{\"useLocalPort\":false,\"bindings\":[{\"hostname\":\"127.0.0.1\",\"port\":" + port
+            + ",\"https\":false,\"httpSysHttpsCertificateIsWebhostingStore\":false}]}}}");
+        return port;
+    }
+
+    private static int GetFreePort()
+    {
         using var listener = new TcpListener(IPAddress.Loopback, 0);
         listener.Start();
-        settings.HttpPort = null;
-        settings.HttpBindingSettings = new CodabixHttpBindingSettings(new[] { new CodabixHttpBinding(IPAddress.Loopback.ToString(), ((IPEndPoint)listener.LocalEndpoint).Port) },
-            CodabixHttpHstsSetting.No, false);
+        return ((IPEndPoint)listener.LocalEndpoint).Port;
     }
 }

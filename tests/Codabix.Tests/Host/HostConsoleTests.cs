@@ -1,8 +1,8 @@
 using System.IO.Compression;
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using System.Text.RegularExpressions;
+using Codabix.Tests.Engine;
 
 namespace Codabix.Tests.Host;
 
@@ -24,16 +24,7 @@ public class HostConsoleTests : IDisposable
     [Fact]
     public async Task Run_ServesTheEngineAndTheWebFiles_UntilStopped()
     {
-        int port;
-        using (var listener = new TcpListener(IPAddress.Loopback, 0))
-        {
-            listener.Start();
-            port = ((IPEndPoint)listener.LocalEndpoint).Port;
-        }
-
-        File.WriteAllText(Path.Combine(this.directory, "project.cbxproj"),
-            "{\"serverSettings\":{\"httpPort\":null,\"httpSettings\":{\"useLocalPort\":false,\"bindings\":[{\"hostname\":\"127.0.0.1\",\"port\":" + port
-            + ",\"https\":false,\"httpSysHttpsCertificateIsWebhostingStore\":false}]}}}");
+        int port = ProjectHost.WriteLoopbackProjectFile(this.directory);
         var webfiles = Path.Combine(this.directory, "webfiles");
         Directory.CreateDirectory(Path.Combine(webfiles, "app"));
         File.WriteAllText(Path.Combine(webfiles, "index.html"), "root");

@@ -1,9 +1,9 @@
 using System.Net;
 using System.Net.Http.Headers;
 using System.Net.Http.Json;
-using System.Net.Sockets;
 using System.Text.Json.Nodes;
 using Codabix.Plugin;
+using Codabix.Tests.Engine;
 
 namespace Codabix.Tests.Rest;
 
@@ -20,16 +20,7 @@ public sealed class RunningRestProgram : IDisposable
 
     public RunningRestProgram()
     {
-        int port;
-        using (var listener = new TcpListener(IPAddress.Loopback, 0))
-        {
-            listener.Start();
-            port = ((IPEndPoint)listener.LocalEndpoint).Port;
-        }
-
-        File.WriteAllText(Path.Combine(this.directory, "project.cbxproj"),
-            "{\"serverSettings\":{\"httpPort\":null,\"httpSettings\":{\"useLocalPort\":false,\"bindings\":[{\"hostname\":\"127.0.0.1\",\"port\":" + port
-            + ",\"https\":false,\"httpSysHttpsCertificateIsWebhostingStore\":false}]}}}");
+        int port = ProjectHost.WriteLoopbackProjectFile(this.directory);
         this.Client = new HttpClient { BaseAddress = new Uri($"http://127.0.0.1:{port}"), Timeout = TimeSpan.FromSeconds(30) };
 
         try
