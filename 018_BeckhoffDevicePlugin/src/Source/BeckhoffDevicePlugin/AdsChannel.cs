@@ -38,7 +38,7 @@ internal sealed class AdsChannelSettings : Codabix.EntityModel.Modules.Device.Co
 }
 
 sealed class AdsChannel :
-	CodabixBasicDeviceChannel<AdsChannelWorker, DeviceModuleVariable, (global::TwinCAT.Ads.AdsClient, ChannelDateTimeInterpretation)>
+	CodabixBasicDeviceChannel<CodabixBasicModuleVariableCollection<DeviceModuleVariable>, DeviceModuleVariable, (global::TwinCAT.Ads.AdsClient, ChannelDateTimeInterpretation)>
 {
 	private ICodabixPluginLicenseVolumeResourceManager? licenseVolumeResourceManager;
 	private bool pluginLicenseAcquired;
@@ -65,7 +65,7 @@ sealed class AdsChannel :
 		return worker.Browse();
 	}
 
-	protected override CodabixBasicChannelWorker<AdsChannelWorker, DeviceModuleVariable, (global::TwinCAT.Ads.AdsClient, ChannelDateTimeInterpretation)> CreateChannelWorker()
+	protected override CodabixBasicChannelWorker<CodabixBasicModuleVariableCollection<DeviceModuleVariable>, DeviceModuleVariable, (global::TwinCAT.Ads.AdsClient, ChannelDateTimeInterpretation)> CreateChannelWorker()
 	{
 		return new AdsChannelWorker(this, pluginLicenseAcquired ? (long?)null : pluginLicenseFreeUseLicenseDeviceCount);
 	}

@@ -22,7 +22,7 @@ using TwinCAT.TypeSystem;
 using Lorvirix;
 
 sealed partial class AdsChannelWorker :
-	CodabixBasicChannelWorker<AdsChannelWorker, DeviceModuleVariable, (global::TwinCAT.Ads.AdsClient, ChannelDateTimeInterpretation)>
+	CodabixBasicChannelWorker<CodabixBasicModuleVariableCollection<DeviceModuleVariable>, DeviceModuleVariable, (global::TwinCAT.Ads.AdsClient, ChannelDateTimeInterpretation)>
 {
 	private readonly AdsChannelSettings settings;
 	private readonly long? pluginLicenseFreeUseLicenseDeviceCount;
@@ -89,7 +89,7 @@ sealed partial class AdsChannelWorker :
 		UpdateChannelStatus(1, "Device is connected.");
 	}
 
-	protected override IReadOnlyList<CodabixWriteNodeValueTuple> ReadValuesFromDevice(ConnectionState connectionState, IReadOnlyList<(ICodabixNode Node, object? ItemHandle, object? BoundObject, CodabixType? TypeHint, CodabixNodeValue? OldValue)> itemsToRead, object? state)
+	protected override IReadOnlyList<CodabixWriteNodeValueTuple> ReadValuesFromDevice(ConnectionState connectionState, IReadOnlyList<(ICodabixNode node, object? variable, object? target, CodabixType type, CodabixNodeValue? value)> itemsToRead, object? state)
 	{
 		(AdsClient adsClient, ChannelDateTimeInterpretation channelDateTimeInterpretation) = connectionState.Connection;
 
@@ -139,7 +139,7 @@ sealed partial class AdsChannelWorker :
 		return writeNodeValuesToSet;
 	}
 
-	protected override IReadOnlyList<CodabixNodeValueStatus?> WriteValuesToDevice(ConnectionState connectionState, IReadOnlyList<(ICodabixNode Node, object? ItemHandle, object? BoundObject, CodabixNodeValue NodeValue, object? Options)> itemsToWrite, object? state)
+	protected override IReadOnlyList<CodabixNodeValueStatus?> WriteValuesToDevice(ConnectionState connectionState, IReadOnlyList<(ICodabixNode node, object? variable, object? target, CodabixNodeValue value, object? tag)> itemsToWrite, object? state)
 	{
 		(AdsClient adsClient, ChannelDateTimeInterpretation channelDateTimeInterpretation) = connectionState.Connection;
 
