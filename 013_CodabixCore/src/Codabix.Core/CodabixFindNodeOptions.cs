@@ -23,4 +23,5 @@ public enum CodabixFindNodeOptions
     Deep = Recursive,
     ThrowOnNotFound = ThrowIfNotFound,
     ResolveLinks = FollowVirtualLinks,
+    ReturnNullIfNotFound = NoException,
 }

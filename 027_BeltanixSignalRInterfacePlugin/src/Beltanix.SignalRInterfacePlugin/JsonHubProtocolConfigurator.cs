@@ -1,8 +1,8 @@
-using Beltanix.Web;
+using Codabix.Web;
 using Microsoft.AspNetCore.SignalR;
 using System.Text.Json;
 
-namespace Beltanix.SignalRInterfacePlugin;
+namespace Codabix.SignalRInterfacePlugin;
 
 internal class JsonHubProtocolConfigurator
 {

@@ -1,48 +1,48 @@
-using Beltanix.EntityModel;
-using Beltanix.EntityModel.Modules;
-using Beltanix.EntityModel.Modules.Interface;
-using Beltanix.LicenseModel;
-using Beltanix.Plugin;
-using Beltanix.SignalRInterfacePlugin.Hubs;
+using Codabix.EntityModel;
+using Codabix.EntityModel.Modules;
+using Codabix.EntityModel.Modules.Interface;
+using Codabix.LicenseModel;
+using Codabix.Plugin;
+using Codabix.SignalRInterfacePlugin.Hubs;
 
-namespace Beltanix.SignalRInterfacePlugin
+namespace Codabix.SignalRInterfacePlugin
 {
-    [BeltanixPlugin("{C89C7D38-4D78-4744-9163-334BD652D4A1}")]
-    public class Plugin : BeltanixPlugin, IBeltanixInterfaceProvider, IBeltanixModuleProvider, IBeltanixEntityTypeProvider
+    [CodabixPlugin("{C89C7D38-4D78-4744-9163-334BD652D4A1}")]
+    public class Plugin : CodabixPlugin, ICodabixInterfaceProvider, ICodabixModuleProvider, ICodabixEntityTypeProvider
     {
         private static Plugin? instance = null;
 
-        private readonly IBeltanixNodeService nodeService;
-        private readonly IBeltanixUserService userService;
+        private readonly ICodabixNodeService nodeService;
+        private readonly ICodabixUserService userService;
         private readonly HubConnectionManager connectionManager;
         private bool handlerWasStarted;
 
         internal static Plugin? Instance => instance;
 
-        internal IBeltanixNodeService NodeService => this.nodeService;
+        internal ICodabixNodeService NodeService => this.nodeService;
 
-        internal IBeltanixUserService UserService => this.userService;
+        internal ICodabixUserService UserService => this.userService;
 
         internal HubConnectionManager ConnectionManager => this.connectionManager;
 
         internal bool HandlerWasStarted { get => this.handlerWasStarted; set => this.handlerWasStarted = value; }
 
-        public Plugin(IBeltanixPluginHost host) : base(host, null)
+        public Plugin(ICodabixPluginHost host) : base(host, null)
         {
-            this.nodeService = host.GetServices<IBeltanixNodeService>().First();
-            this.userService = host.GetServices<IBeltanixUserService>().First();
+            this.nodeService = host.GetServices<ICodabixNodeService>().First();
+            this.userService = host.GetServices<ICodabixUserService>().First();
             this.connectionManager = new HubConnectionManager();
             Plugin.instance = this;
         }
 
-        IEnumerable<Type> IBeltanixEntityTypeProvider.GetTypes()
+        IEnumerable<Type> ICodabixEntityTypeProvider.GetTypes()
         {
             yield return typeof(SignalRHandler);
         }
 
-        protected override BeltanixLicenseStates GetLicenseState()
+        protected override CodabixLicenseStates GetLicenseState()
         {
-            return BeltanixLicenseStates.None;
+            return CodabixLicenseStates.Valid;
         }
     }
 }

@@ -1,14 +1,12 @@
-using Beltanix.Core.Exceptions;
-using Beltanix.EntityModel;
-using Beltanix.EntityModel.Modules;
-using Beltanix.Json;
+using Codabix.EntityModel;
+using Codabix.EntityModel.Modules;
 using System.Text.Json;
 
-namespace Beltanix.SignalRInterfacePlugin
+namespace Codabix.SignalRInterfacePlugin
 {
-    class PluginSettings : BeltanixModuleSettings
+    class PluginSettings : CodabixModuleSettings
     {
-        [BeltanixEntity(Order = 50)]
-        public DiagnosticsSettings? Diagnostics => this.GetValue<DiagnosticsSettings?>("diagnostics");
+        [CodabixEntity(Order = 50)]
+        public DiagnosticsSettings? Diagnostics => this.GetValue<DiagnosticsSettings?>("Diagnostics");
     }
 }

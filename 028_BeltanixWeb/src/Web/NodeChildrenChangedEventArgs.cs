@@ -18,6 +18,11 @@ public class NodeChildrenChangedEventArgs : EventArgs
       Removed = new List<string>(removed.Select(node => ((CodabixNodeQueryIdentifier)node.Identifier)?.ToString()));
    }
 
+   public NodeChildrenChangedEventArgs(ICodabixNode sender, CodabixNodeChildrenChangedEventArgs eventArgs)
+      : this(sender, eventArgs.Added, eventArgs.Removed)
+   {
+   }
+
    public string Node { get => node; set => node = value; }
    public IReadOnlyList<string> Added { get => added; set => added = value; }
    public IReadOnlyList<string> Removed { get => removed; set => removed = value; }

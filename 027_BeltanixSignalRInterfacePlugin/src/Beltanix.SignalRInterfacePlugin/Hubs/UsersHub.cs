@@ -1,17 +1,17 @@
-using Beltanix.Web;
-using Beltanix.Web.Controllers;
+using Codabix.Web;
+using Codabix.Web.Controllers;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.SignalR;
 
-namespace Beltanix.SignalRInterfacePlugin.Hubs
+namespace Codabix.SignalRInterfacePlugin.Hubs
 {
     [Authorize]
     internal class UsersHub : Hub
     {
-        private readonly IBeltanixUserService userService;
+        private readonly ICodabixUserService userService;
 
-        private readonly Beltanix.Web.Controllers.UserServiceController userServiceController;
+        private readonly Codabix.Web.Controllers.UserServiceController userServiceController;
 
         public UsersHub()
         {
@@ -20,19 +20,19 @@ namespace Beltanix.SignalRInterfacePlugin.Hubs
         }
 
         [AllowAnonymous]
-        public IActionResult Authenticate(AuthenticateModel model) => userServiceController.Authenticate(model);
+        public IActionResult Authenticate(AuthenticateModel model) => userServiceController.Authenticate(model).Result;
 
-        public IActionResult Get(long id) => userServiceController.Get(id);
+        public IActionResult Get(long id) => userServiceController.Get(id).Result;
 
-        public IActionResult GetAll() => userServiceController.GetAll();
+        public IActionResult GetAll() => userServiceController.GetAll().Result;
 
-        private bool TryFindNodes(IBeltanixNodeLock nodeLock, IEnumerable<BeltanixNodeQueryIdentifier> identifiers, out List<IBeltanixNode> result, out List<BeltanixNodeQueryIdentifier> notFoundIds)
+        private bool TryFindNodes(ICodabixNodeLock nodeLock, IEnumerable<CodabixNodeQueryIdentifier> identifiers, out List<ICodabixNode> result, out List<CodabixNodeQueryIdentifier> notFoundIds)
         {
-            result = new List<IBeltanixNode>();
-            notFoundIds = new List<BeltanixNodeQueryIdentifier>();
+            result = new List<ICodabixNode>();
+            notFoundIds = new List<CodabixNodeQueryIdentifier>();
             foreach (var identifier in identifiers)
             {
-                var node = nodeLock.FindNode(identifier, BeltanixFindNodeOptions.ReturnNullIfNotFound);
+                var node = nodeLock.FindNode(identifier, CodabixFindNodeOptions.ReturnNullIfNotFound);
                 if (node == null)
                 {
                     notFoundIds.Add(identifier);

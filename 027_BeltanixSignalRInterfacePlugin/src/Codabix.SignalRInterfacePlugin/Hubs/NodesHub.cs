@@ -48,7 +48,7 @@ internal class NodesHub : Hub {
                 Channel<NodeValueChangedEventArgs> channel = Channel.CreateUnbounded<NodeValueChangedEventArgs>();
                 bool forceUpdate = parameters.ForceUpdate;
                 ICodabixNodeSubscription? subscription = null;
-                List<(CodabixNodeQueryIdentifier Id, ICodabixNode Node)>? nodes;
+                List<(string Id, ICodabixNode Node)>? nodes;
                 if (parameters.CreateSubscription) {
                     if (parameters.Interval == null) {
                         parameters.Interval = 500;
@@ -87,7 +87,7 @@ internal class NodesHub : Hub {
 
                 NodeAccessManager nodeAccessManager = new NodeAccessManager(nodeService, userService);
                 using (NodeAccess nodeAccess = await nodeAccessManager.EnterNodeAccess(Context.User, CodabixNodeLockMode.Shared)) {
-                    if (nodeAccess.TryFindNodesAndCheckAccess(parameters.Nodes, CodabixUserGroupAccessType.Read, out nodes, out List<(CodabixNodeQueryIdentifier, Exception)> errors)) {
+                    if (nodeAccess.TryFindNodesAndCheckAccess(parameters.Nodes, CodabixUserGroupAccessType.Read, out nodes, out List<(string, Exception)> errors)) {
                         foreach ((_, ICodabixNode node) in nodes) {
                             node.ValueChanged += OnValueChanged;
                         }
@@ -116,7 +116,7 @@ internal class NodesHub : Hub {
             connection.OperationTracker.BeginOperation();
             try {
                 Channel<NodePropertyChangedEventArgs> channel = Channel.CreateUnbounded<NodePropertyChangedEventArgs>();
-                List<(CodabixNodeQueryIdentifier Id, ICodabixNode Node)>? nodes;
+                List<(string Id, ICodabixNode Node)>? nodes;
 
                 async Task CloseChannelAsync() {
                     ICodabixNodeLock l = await nodeService.EnterLockAsync(CodabixNodeLockMode.Shared);
@@ -144,7 +144,7 @@ internal class NodesHub : Hub {
 
                 NodeAccessManager nodeAccessManager = new NodeAccessManager(nodeService, userService);
                 using (NodeAccess nodeAccess = await nodeAccessManager.EnterNodeAccess(Context.User, CodabixNodeLockMode.Shared)) {
-                    if (nodeAccess.TryFindNodesAndCheckAccess(parameters.Nodes, CodabixUserGroupAccessType.Read, out nodes, out List<(CodabixNodeQueryIdentifier, Exception)> errors)) {
+                    if (nodeAccess.TryFindNodesAndCheckAccess(parameters.Nodes, CodabixUserGroupAccessType.Read, out nodes, out List<(string, Exception)> errors)) {
                         foreach ((_, ICodabixNode node) in nodes) {
                             node.PropertyChanged += OnPropertyChanged;
                         }
@@ -170,7 +170,7 @@ internal class NodesHub : Hub {
             connection.OperationTracker.BeginOperation();
             try {
                 Channel<NodeChildrenChangedEventArgs> channel = Channel.CreateUnbounded<NodeChildrenChangedEventArgs>();
-                List<(CodabixNodeQueryIdentifier Id, ICodabixNode Node)>? nodes;
+                List<(string Id, ICodabixNode Node)>? nodes;
 
                 async Task CloseChannelAsync() {
                     ICodabixNodeLock l = await nodeService.EnterLockAsync(CodabixNodeLockMode.Shared);
@@ -198,7 +198,7 @@ internal class NodesHub : Hub {
 
                 NodeAccessManager nodeAccessManager = new NodeAccessManager(nodeService, userService);
                 using (NodeAccess nodeAccess = await nodeAccessManager.EnterNodeAccess(Context.User, CodabixNodeLockMode.Shared)) {
-                    if (nodeAccess.TryFindNodesAndCheckAccess(parameters.Nodes, CodabixUserGroupAccessType.Read, out nodes, out List<(CodabixNodeQueryIdentifier, Exception)> errors)) {
+                    if (nodeAccess.TryFindNodesAndCheckAccess(parameters.Nodes, CodabixUserGroupAccessType.Read, out nodes, out List<(string, Exception)> errors)) {
                         foreach ((_, ICodabixNode node) in nodes) {
                             node.ChildrenChanged += OnChildrenChanged;
                         }
@@ -245,10 +245,10 @@ internal class NodesHub : Hub {
         });
     }
 
-    private string CreateCommaSeparatedList(IEnumerable<CodabixNodeQueryIdentifier> ids) {
-        CodabixNodeQueryIdentifier last;
+    private string CreateCommaSeparatedList(IEnumerable<string> ids) {
+        string last;
         StringBuilder builder = new StringBuilder();
-        foreach(CodabixNodeQueryIdentifier id in ids) {
+        foreach(string id in ids) {
             last = id;
             builder.AppendFormat("'{0}'", last);
             if(last != ids.Last()) {
@@ -258,9 +258,9 @@ internal class NodesHub : Hub {
         return builder.ToString();
     }
 
-    private string CreateErrorMessage(IEnumerable<(CodabixNodeQueryIdentifier, Exception)> errors) {
-        IEnumerable<(CodabixNodeQueryIdentifier, Exception)> keyNotFoundErrors = errors.Where(e => e.Item2 is KeyNotFoundException);
-        IEnumerable<(CodabixNodeQueryIdentifier, Exception)> accessDeniedErrors = errors.Where(e => e.Item2 is UnauthorizedAccessException);
+    private string CreateErrorMessage(IEnumerable<(string, Exception)> errors) {
+        IEnumerable<(string, Exception)> keyNotFoundErrors = errors.Where(e => e.Item2 is KeyNotFoundException);
+        IEnumerable<(string, Exception)> accessDeniedErrors = errors.Where(e => e.Item2 is UnauthorizedAccessException);
         StringBuilder message = new StringBuilder();
         if (keyNotFoundErrors.Any()) {
             string missingNodeIds = CreateCommaSeparatedList(keyNotFoundErrors.Select(e => e.Item1));
@@ -274,10 +274,10 @@ internal class NodesHub : Hub {
         return message.ToString();
     }
 
-    private bool TryFindNodes(NodeAccess nodeAccess, IEnumerable<CodabixNodeQueryIdentifier> identifiers, out List<ICodabixNode> result, out List<CodabixNodeQueryIdentifier> notFoundIds) {
+    private bool TryFindNodes(NodeAccess nodeAccess, IEnumerable<string> identifiers, out List<ICodabixNode> result, out List<string> notFoundIds) {
         result = new List<ICodabixNode>();
-        notFoundIds = new List<CodabixNodeQueryIdentifier>();
-        foreach (CodabixNodeQueryIdentifier id in identifiers) {
+        notFoundIds = new List<string>();
+        foreach (string id in identifiers) {
             ICodabixNode? node = nodeAccess.FindNode(id);
             if (node != null) {
                 result.Add(node);

@@ -1,13 +1,13 @@
-using Beltanix.Web.Settings;
+using Codabix.Web.Settings;
 
-namespace Beltanix.SignalRInterfacePlugin;
+namespace Codabix.SignalRInterfacePlugin;
 
-using Beltanix.EntityModel;
+using Codabix.EntityModel;
 
-[BeltanixEntity(Name = "Diagnostics", KeyType = BeltanixEntityKeyType.Instance)]
-internal class DiagnosticsSettings : BeltanixEntityObject, IDiagnosticsSettings
+[CodabixEntity(Name = "Diagnostics", KeyType = CodabixEntityKeyType.Instance)]
+internal class DiagnosticsSettings : CodabixEntityObject, IDiagnosticsSettings
 {
-    [BeltanixEntity(DisplayName = "Logging Enabled", DefaultValue = false, Description = "Specifies if this channel logs diagnostic information into a \"< DeviceName >.< ChannelName >.Diagnostics.log\" file in the log directory (using \"Warning\" log category)..", Order = 0)]
+    [CodabixEntity(DisplayName = "Logging Enabled", DefaultValue = false, Description = "Specifies if this channel logs diagnostic information into a \"< DeviceName >.< ChannelName >.Diagnostics.log\" file in the log directory (using \"Warning\" log category)..", Order = 0)]
     public bool LoggingEnabled
     {
         get => this.GetValue("LoggingEnabled", false);

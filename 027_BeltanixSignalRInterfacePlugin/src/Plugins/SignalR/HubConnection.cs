@@ -1,21 +1,21 @@
 using Microsoft.AspNetCore.SignalR;
 
-using Beltanix.Threading;
+using Codabix.Threading;
 
-namespace Beltanix.SignalRInterfacePlugin;
+namespace Codabix.SignalRInterfacePlugin;
 
 internal class HubConnection
 {
     private readonly HubCallerContext context;
 
-    private readonly BeltanixBackgroundOperationTracker operationTracker = new();
+    private readonly CodabixBackgroundOperationTracker operationTracker = new();
 
     public HubConnection(HubCallerContext context)
     {
         this.context = context;
     }
 
-    public BeltanixBackgroundOperationTracker OperationTracker => this.operationTracker;
+    public CodabixBackgroundOperationTracker OperationTracker => this.operationTracker;
 
     public void Close()
     {

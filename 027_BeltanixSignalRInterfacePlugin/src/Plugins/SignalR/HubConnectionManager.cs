@@ -3,9 +3,9 @@ using System.Threading.Tasks;
 
 using Microsoft.AspNetCore.SignalR;
 
-using Beltanix.Threading;
+using Codabix.Threading;
 
-namespace Beltanix.SignalRInterfacePlugin;
+namespace Codabix.SignalRInterfacePlugin;
 
 internal class HubConnectionManager
 {
@@ -15,7 +15,7 @@ internal class HubConnectionManager
 
     private readonly Dictionary<HubCallerContext, HubConnection> activeConnections = new Dictionary<HubCallerContext, HubConnection>();
 
-    private readonly BeltanixBackgroundOperationTracker connectionTracker = new BeltanixBackgroundOperationTracker();
+    private readonly CodabixBackgroundOperationTracker connectionTracker = new CodabixBackgroundOperationTracker();
 
     public HubConnectionManager()
     {

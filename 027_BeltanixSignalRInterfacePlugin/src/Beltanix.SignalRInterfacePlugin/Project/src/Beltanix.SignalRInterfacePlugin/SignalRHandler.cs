@@ -1,10 +1,10 @@
-using Beltanix.Configuration;
-using Beltanix.EntityModel;
-using Beltanix.EntityModel.Modules.Interface;
-using Beltanix.EntityModel.Modules;
-using Beltanix.HttpHandler;
-using Beltanix.IO;
-using Beltanix.Logging;
+using Codabix.Configuration;
+using Codabix.EntityModel;
+using Codabix.EntityModel.Modules.Interface;
+using Codabix.EntityModel.Modules;
+using Codabix.HttpHandler;
+using Codabix.IO;
+using Codabix.Logging;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Cors.Infrastructure;
 using Microsoft.AspNetCore.Hosting.Builder;
@@ -20,11 +20,11 @@ using System.Diagnostics;
 using System.IO;
 using System;
 using Microsoft.AspNetCore.Http.Connections;
-using Beltanix.SignalRInterfacePlugin.Hubs;
-using Beltanix.Web.Middlewares;
+using Codabix.SignalRInterfacePlugin.Hubs;
+using Codabix.Web.Middlewares;
 using Microsoft.AspNetCore.Authentication.JwtBearer;
 using Microsoft.AspNetCore.Authentication;
-using Beltanix.Web;
+using Codabix.Web;
 using Microsoft.Net.Http.Headers;
 using Microsoft.AspNetCore.Authorization.Policy;
 using System.Threading.Tasks;
@@ -32,34 +32,34 @@ using System.Linq;
 using HttpResponse = Microsoft.AspNetCore.Http.HttpResponse;
 using HttpRequest = Microsoft.AspNetCore.Http.HttpRequest;
 
-namespace Beltanix.SignalRInterfacePlugin
+namespace Codabix.SignalRInterfacePlugin
 {
-    [BeltanixInterface("SignalR Interface")]
-    [BeltanixEntity(Name = "SignalR Interface")]
-    [BeltanixEntityIdentifier("{0CBBC9FA-F4BF-496B-99B2-348EC955AD99}")]
-    internal partial class SignalRHandler : BeltanixInterface<SignalRHandler.Channel>, IBeltanixHttpMiddleware
+    [CodabixInterface("SignalR Interface")]
+    [CodabixEntity(Name = "SignalR Interface")]
+    [CodabixEntityIdentifier("{0CBBC9FA-F4BF-496B-99B2-348EC955AD99}")]
+    internal partial class SignalRHandler : CodabixInterface<SignalRHandler.Channel>, ICodabixHttpMiddleware
     {
         private const int MaxReceiveMessageSize = 1024 * 1024 * 4; // 4MB
 
         private static readonly PathString BaseRoute = new PathString("/api");
-        private readonly BeltanixLogger logger;
+        private readonly CodabixLogger logger;
         private readonly object passRequestToControllersSyncRoot = new object();
 
         private RequestDelegate? passRequestToControllers;
         private IApplicationBuilder? application;
         private IServiceProvider? serviceProvider;
 
-        private readonly BeltanixModuleChannelCollection<Channel> channels;
-        private readonly BeltanixModuleControl control;
-        private readonly BeltanixModuleStatus status;
+        private readonly CodabixModuleChannelCollection<Channel> channels;
+        private readonly CodabixModuleControl control;
+        private readonly CodabixModuleStatus status;
 
         public SignalRHandler() : base()
         {
-            this.channels = new BeltanixModuleChannelCollection<Channel>();
-            this.control = new BeltanixModuleControl();
-            this.status = new BeltanixModuleStatus();
+            this.channels = new CodabixModuleChannelCollection<Channel>();
+            this.control = new CodabixModuleControl();
+            this.status = new CodabixModuleStatus();
 
-            this.logger = new BeltanixLogger(this.LogFilePath, true, true, true, false, true);
+            this.logger = new CodabixLogger(this.LogFilePath, true, true, true, false, true);
         }
 
         private (IApplicationBuilder, IServiceCollection, IServiceProvider) ConfigureApplication(IServiceProvider externalServiceProvider)
@@ -147,40 +147,40 @@ namespace Beltanix.SignalRInterfacePlugin
         #region base
         public PluginSettings? PluginSettings => this.Settings as PluginSettings;
 
-        [BeltanixEntityTypeAttribute(typeof(PluginSettings))]
-        [BeltanixEntity(Name = "Settings", Description = "Provides the settings for this interface.", Order = 10)]
-        public override BeltanixModuleSettings Settings
+        [CodabixEntityTypeAttribute(typeof(PluginSettings))]
+        [CodabixEntity(Name = "Settings", Description = "Provides the settings for this interface.", Order = 10)]
+        public override CodabixModuleSettings Settings
         {
             get { return base.Settings; }
         }
 
-        [BeltanixEntity(
+        [CodabixEntity(
             Name = "Channels",
             DisplayName = "Channels",
             Description = "Contains the channels of this interface.",
             Exclude = true)]
-        public override BeltanixModuleChannelCollection<Channel> Channels => this.channels;
+        public override CodabixModuleChannelCollection<Channel> Channels => this.channels;
 
-        [BeltanixEntity(Description = "Provides plugin control mechanism.", Order = 20, Exclude = true)]
-        public override BeltanixModuleControl Control => this.control;
+        [CodabixEntity(Description = "Provides plugin control mechanism.", Order = 20, Exclude = true)]
+        public override CodabixModuleControl Control => this.control;
 
-        [BeltanixEntity(Description = "Provides information about the plugin status.", Order = 30, Exclude = true)]
-        public override BeltanixModuleStatus Status => this.status;
+        [CodabixEntity(Description = "Provides information about the plugin status.", Order = 30, Exclude = true)]
+        public override CodabixModuleStatus Status => this.status;
 
         private string LogFilePath
         {
             get
             {
                 string filename = "SignalRServerInterface.txt";
-                return Path.Combine(BeltanixProjectSettings.InstanceProjectDirectory, "Logs", BeltanixPath.ReplaceInvalidFileCharacters(filename, '_'));
+                return Path.Combine(CodabixProjectSettings.InstanceProjectDirectory, "Logs", CodabixPath.ReplaceInvalidFileCharacters(filename, '_'));
             }
         }
 
-        async Task IBeltanixHttpMiddleware.Handle(IBeltanixHttpContext beltanixHttpContext, Func<Task> next)
+        async Task ICodabixHttpMiddleware.Handle(ICodabixHttpContext beltanixHttpContext, Func<Task> next)
         {
             var httpContext = (HttpContext)beltanixHttpContext.Inner;
 
-            if (httpContext.Request.Path.StartsWithSegments(BaseRoute))
+            if (httpContext.Request.Path.StartsWithSegments(BaseRoute + "/signalr"))
             {
                 // Calling ConfigureApplication can be super expensive-ish, we need to avoid parallel invocations, for no good reason really,
                 // other than not wanting to eat the cost of multiple invocations. Note this will only happen once per worker restart.
@@ -235,13 +235,13 @@ namespace Beltanix.SignalRInterfacePlugin
             }
 
             Plugin.Instance.ConnectionManager.Start();
-            Plugin.Instance.Host.GetServices<IBeltanixRequestHandlerService>().First().RegisterHttpMiddlerware(this);
+            Plugin.Instance.Host.GetServices<ICodabixRequestHandlerService>().First().RegisterHttpMiddlerware(this);
             return true;
         }
 
         protected override bool StopCore()
         {
-            Plugin.Instance.Host.GetServices<IBeltanixRequestHandlerService>().First().UnregisterHttpMiddleware(this);
+            Plugin.Instance.Host.GetServices<ICodabixRequestHandlerService>().First().UnregisterHttpMiddleware(this);
             Plugin.Instance.ConnectionManager.Stop();            
             this.logger.Dispose();
             return true;

@@ -24,5 +24,6 @@ namespace Codabix.EntityModel
         Readonly = Name,
         Singleton = Name,
         Composite = Name,
+        Instance = Name,
     }
 }
