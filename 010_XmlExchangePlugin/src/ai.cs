@@ -30,7 +30,7 @@ internal sealed partial class XmlExchangeChannel : CodabixBasicExchangeChannel<X
     /// Variables exchange channel
     /// </summary>
     [CodabixEntityAttribute(Name = "DocumentElement", KeyType = CodabixEntityKeyType.XmlNodeName)]
-    public override XmlExchangeVariables? Variables => this.GetValue<XmlExchangeVariables>("variables");
+    public override XmlExchangeVariables? Variables => this.GetValue<XmlExchangeVariables>("DocumentElement");
     
     /// <summary>
     /// Browse xml model
@@ -120,4 +120,9 @@ internal sealed partial class XmlExchangeChannel : CodabixBasicExchangeChannel<X
         
         return result;
     }
+}
+
+internal sealed partial class XmlExchangeChannel
+{
+    private XmlExchangeChannelWorker GetWorker() => this.Worker as XmlExchangeChannelWorker;
 }

@@ -60,12 +60,12 @@ sealed class XmlExchangeChannelSettings : CodabixExchangeChannelSettings
     }
 }
 
-sealed class XmlExchangeVariable : CodabixBasicModuleVariable<XmlExchangeVariable>
+sealed partial class XmlExchangeVariable : CodabixBasicModuleVariable<XmlExchangeVariable>
 {
     protected override CodabixEntityType EntityType => GetEntityTypeDirectly();
 }
 
-sealed partial class XmlExchangeChannelWorker : CodabixBasicChannelWorker<XmlExchangeFolder, XmlExchangeVariable, object>
+sealed partial class XmlExchangeChannelWorker : CodabixBasicChannelWorker<XmlExchangeVariables, XmlExchangeVariable, object>
 {
 
     private readonly XmlExchangeChannelSettings _settings;
@@ -139,7 +139,7 @@ sealed partial class XmlExchangeChannelWorker : CodabixBasicChannelWorker<XmlExc
         return valueCache;
     }
 
-    protected override IReadOnlyList<CodabixWriteNodeValueTuple> ReadValuesFromDevice(ConnectionState connection, IReadOnlyList<(ICodabixNode node, object nodeSettings, object jobSettings, CodabixType expectedValueType, CodabixNodeValue subscriptionNodeValue)> jobs, object jobCategoryTag)
+    protected override IReadOnlyList<CodabixWriteNodeValueTuple> ReadValuesFromDevice(ConnectionState connection, IReadOnlyList<(ICodabixNode node, object? variable, object? target, CodabixType type, CodabixNodeValue? value)> jobs, object jobCategoryTag)
     {
         var valueCache = (WorkerContext)jobCategoryTag;
         var nodeValues = new CodabixNodeValue[jobs.Count];
@@ -194,7 +194,7 @@ sealed partial class XmlExchangeChannelWorker : CodabixBasicChannelWorker<XmlExc
         return result;
     }
 
-    protected override IReadOnlyList<CodabixNodeValueStatus?> WriteValuesToDevice(ConnectionState connection, IReadOnlyList<(ICodabixNode node, object nodeSettings, object jobSettings, CodabixNodeValue nodeValue, object confirmTag)> jobs, object jobCategoryTag)
+    protected override IReadOnlyList<CodabixNodeValueStatus?> WriteValuesToDevice(ConnectionState connection, IReadOnlyList<(ICodabixNode node, object? variable, object? target, CodabixNodeValue value, object? tag)> jobs, object jobCategoryTag)
     {
         var valueCache = (WorkerContext)jobCategoryTag;
         var errors = new CodabixNodeValueStatus?[jobs.Count];
@@ -356,7 +356,7 @@ sealed partial class XmlExchangeChannelWorker : CodabixBasicChannelWorker<XmlExc
         }
     }
 
-    private sealed class NodeDefinition
+    private sealed partial class NodeDefinition
     {
         private List<NodeDefinition> children;
         private string name;
@@ -365,7 +365,7 @@ sealed partial class XmlExchangeChannelWorker : CodabixBasicChannelWorker<XmlExc
         private string value;
     }
 
-    private sealed class XmlNodeRecord
+    private sealed partial class XmlNodeRecord
     {
         private ICodabixNode node;
         private string path;

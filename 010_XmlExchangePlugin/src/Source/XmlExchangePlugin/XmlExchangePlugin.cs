@@ -14,7 +14,7 @@ sealed class XmlExchangeModule : CodabixExchange<XmlExchangeChannel>
     {
         get
         {
-            return GetValue<CodabixModuleChannelCollection<XmlExchangeChannel>>(nameof(Channels), null);
+            return GetValue<CodabixModuleChannelCollection<XmlExchangeChannel>>("Documents", null);
         }
     }
 
