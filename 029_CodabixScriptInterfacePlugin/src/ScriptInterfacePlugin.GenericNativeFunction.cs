@@ -42,7 +42,7 @@ internal abstract class GenericNativeFunction<T> : NativeFunction
     {
         if (!IsInstance(value))
         {
-            throw new JavaScriptException(base.Engine, ErrorType.TypeError, StringLookup.Get(2120465812));
+            throw new JavaScriptException(ErrorType.TypeError, StringLookup.Get(2120465812));
         }
     }
 

@@ -21,7 +21,7 @@ internal sealed partial class PingObject : ObjectInstance
         public static readonly PingCallbacks Instance = new PingCallbacks();
     }
 
-    private sealed class PingRequest
+    private sealed partial class PingRequest
     {
         public string Host;
 

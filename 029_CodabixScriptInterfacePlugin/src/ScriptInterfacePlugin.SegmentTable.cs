@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-internal sealed class SegmentTable
+internal sealed partial class SegmentTable
 {
     private readonly List<List<SegmentTable.SegmentEntry>> segments;
 
@@ -14,7 +14,7 @@ internal sealed class SegmentTable
         public int Index;
     }
 
-    private struct SegmentEntry
+    private partial struct SegmentEntry
     {
         [global::System.Diagnostics.DebuggerBrowsable(global::System.Diagnostics.DebuggerBrowsableState.Never)]
         private int generatedColumn;

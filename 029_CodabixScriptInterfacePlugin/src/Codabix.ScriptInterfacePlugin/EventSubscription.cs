@@ -1,7 +1,7 @@
 using System;
 using Jurassic.Library;
 
-internal sealed class EventSubscription
+internal sealed partial class EventSubscription
 {
     private readonly ScriptRuntime r_runtime;
     private readonly FunctionInstance r_function;

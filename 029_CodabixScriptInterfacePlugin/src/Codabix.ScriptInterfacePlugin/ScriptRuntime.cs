@@ -173,19 +173,19 @@ internal sealed partial class ScriptRuntime : IDisposable
 		{
 			if (thisObject is IResultSource<T> source)
 			{
-				return getter(source.Value());
+				return getter(source.Value);
 			}
-			throw new JavaScriptException(engine.Engine, ErrorType.TypeError, StringLookup.GetString(2120462576));
+			throw new JavaScriptException(ErrorType.TypeError, StringLookup.GetString(2120462576));
 		}
 
 		internal void SetValue(object thisObject, object value)
 		{
 			if (thisObject is IResultSource<T> source)
 			{
-				setter(source.Value(), value);
+				setter(source.Value, value);
 				return;
 			}
-			throw new JavaScriptException(engine.Engine, ErrorType.TypeError, StringLookup.GetString(2120462576));
+			throw new JavaScriptException(ErrorType.TypeError, StringLookup.GetString(2120462576));
 		}
 	}
 
@@ -359,9 +359,9 @@ internal sealed partial class ScriptRuntime : IDisposable
 		{
 			if (thisObject is IResultSource<T> source)
 			{
-				return handler(source.Value(), arguments);
+				return handler(source.Value, arguments);
 			}
-			throw new JavaScriptException(target.Engine, ErrorType.TypeError, StringLookup.GetString(2120462576));
+			throw new JavaScriptException(ErrorType.TypeError, StringLookup.GetString(2120462576));
 		}
 	}
 

@@ -19,7 +19,7 @@ internal sealed partial class UnsupportedFunction : GenericNativeFunction<BlobPr
 
 	protected override object CallLateBoundCore(object thisObject, params object[] arguments)
 	{
-		throw new JavaScriptException(base.Engine, ErrorType.TypeError, StringLookup.GetString(2120454193));
+		throw new JavaScriptException(ErrorType.TypeError, StringLookup.GetString(2120454193));
 	}
 
 	private sealed class ModuleInfo

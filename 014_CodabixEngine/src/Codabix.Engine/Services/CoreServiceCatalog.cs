@@ -6,5 +6,6 @@ internal sealed partial class CoreServiceCatalog : CodabixServiceProviderBase
     protected override IEnumerable<ICodabixService> EnumerateExportedServices()
     {
         yield return new UserService();
+        yield return new ScriptRepository();
     }
 }

@@ -5,7 +5,7 @@ using Codabix;
 using Codabix.Plugin;
 using Codabix.Threading;
 
-internal sealed class PluginServiceHost {
+internal sealed partial class PluginServiceHost {
 
     private readonly object syncRoot = new object ();
     private readonly ICodabixNodeService nodeService;

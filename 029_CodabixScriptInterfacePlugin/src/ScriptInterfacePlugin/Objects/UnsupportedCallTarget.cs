@@ -6,6 +6,6 @@ internal sealed class UnsupportedCallTarget : GenericNativeFunction<TypeMemberMo
 {
     protected override object CallLateBoundCore(object thisObject, params object[] argumentValues)
     {
-        throw new JavaScriptException(Engine, ErrorType.TypeError, StringLookup.Get(2120454193));
+        throw new JavaScriptException(ErrorType.TypeError, StringLookup.Get(2120454193));
     }
 }

@@ -1,7 +1,7 @@
 using Codabix;
 
-internal sealed class NodeIdentifierObject : Jurassic.Library.ObjectInstance {
-    public readonly struct NodeIdentifierWrapper {
+internal sealed partial class NodeIdentifierObject : Jurassic.Library.ObjectInstance {
+    public readonly partial struct NodeIdentifierWrapper {
         private readonly CodabixNodeIdentifier identifier;
 
         public NodeIdentifierWrapper(CodabixNodeIdentifier identifier) {

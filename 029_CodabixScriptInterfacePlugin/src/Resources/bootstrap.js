@@ -1,0 +1,11 @@
+// Runs in every script session before the script: puts the runtime's objects (ScriptRuntime.Install) under the
+// names scripts use.
+var codabix = __natives.codabix;
+var logger = __natives.logger;
+var timer = __natives.timer;
+var runtime = __natives.runtime;
+runtime.handleAsync = __natives.helper.handleAsync;
+codabix.history = __natives.history;
+var io = { net: __natives.net, streams: __natives.streams };
+var setTimeout = timer.setTimeout, setInterval = timer.setInterval, clearTimeout = timer.clearTimeout, clearInterval = timer.clearInterval;
+delete this.__natives;
