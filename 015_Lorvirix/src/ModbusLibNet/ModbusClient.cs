@@ -151,7 +151,7 @@ public abstract class ModbusClient : IDisposable
 
     public object Read(string accessParams)
     {
-        object response = this.Read(accessParams: new AccessParameters(syntax: accessParams));
+        object response = this.Read(accessParams: new AccessParameters(parameters: accessParams, useOneBasedAddressing: null));
 
         return response;
     }
@@ -162,7 +162,7 @@ public abstract class ModbusClient : IDisposable
         var convert = accessParams.GetConverter(converter: this.converter);
         var unitId = this.ParseUnitId(accessParams.UnitId);
 
-        if (accessParams.Location is DataLocation.Coil)
+        if (accessParams.Location is DataLocation.Enum.Coil)
         {
             if (accessParams.Type == DataType.Enum.Bit)
             {
@@ -223,7 +223,7 @@ public abstract class ModbusClient : IDisposable
                 throw new NotImplementedException($"Support for {accessParams.Type} in {accessParams.Location} is not yet supported.");
             }
         }
-        else if (accessParams.Location is DataLocation.DiscreteInput)
+        else if (accessParams.Location is DataLocation.Enum.DiscreteInput)
         {
             if (accessParams.Type == DataType.Enum.Bit)
             {
@@ -284,7 +284,7 @@ public abstract class ModbusClient : IDisposable
                 throw new NotImplementedException($"Support for {accessParams.Type} in {accessParams.Location} is not yet supported.");
             }
         }
-        else if (accessParams.Location is DataLocation.InputRegister)
+        else if (accessParams.Location is DataLocation.Enum.InputRegister)
         {
             if (accessParams.Type == DataType.Enum.Bit)
             {
@@ -353,7 +353,7 @@ public abstract class ModbusClient : IDisposable
                 throw new NotImplementedException($"Support for {accessParams.Type} in {accessParams.Location} is not yet supported.");
             }
         }
-        else if (accessParams.Location is DataLocation.HoldingRegister)
+        else if (accessParams.Location is DataLocation.Enum.HoldingRegister)
         {
             if (accessParams.Type == DataType.Enum.Bit)
             {
@@ -437,26 +437,26 @@ public abstract class ModbusClient : IDisposable
 
     public void Write(string accessParams, object data)
     {
-        var parsed = new AccessParameters(syntax: accessParams);
+        var parsed = new AccessParameters(parameters: accessParams, useOneBasedAddressing: null);
 
         this.Write(accessParams: parsed, data);
     }
 
     public void Write(AccessParameters accessParams, object data)
     {
-        if (accessParams.Location is DataLocation.Coil)
+        if (accessParams.Location is DataLocation.Enum.Coil)
         {
             this.WriteCoils(accessParams: accessParams, data);
         }
-        else if (accessParams.Location is DataLocation.DiscreteInput)
+        else if (accessParams.Location is DataLocation.Enum.DiscreteInput)
         {
             throw new InvalidOperationException("Discrete inputs are read only by design in the Modbus specification; this operation is not allowed.");
         }
-        else if (accessParams.Location is DataLocation.HoldingRegister)
+        else if (accessParams.Location is DataLocation.Enum.HoldingRegister)
         {
             this.WriteRegister(accessParams: accessParams, data: data);
         }
-        else if (accessParams.Location is DataLocation.InputRegister)
+        else if (accessParams.Location is DataLocation.Enum.InputRegister)
         {
             throw new InvalidOperationException("Input registers are read only by design in the Modbus specification; this operation is not allowed.");
         }
@@ -911,7 +911,7 @@ public abstract class ModbusClient : IDisposable
         {
             if (length is 1)
             {
-                this.WriteSingleRegister(unitId, startAddress, value: (ushort)data, endiannessSetting: accessParams.EndiannessSetting);
+                this.WriteSingleRegister(unitId, startAddress, value: unchecked((ushort)Convert.ToInt64(data)), endiannessSetting: accessParams.EndiannessSetting);
             }
             else
             {
@@ -1028,6 +1028,7 @@ public abstract class ModbusClient : IDisposable
             if (length is 1)
             {
                 this.WriteSingleCoil(unitId: unitId, coilAddress: startAddress, (bool)data);
+                return;
             }
         }
 

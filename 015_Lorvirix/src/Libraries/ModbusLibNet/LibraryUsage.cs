@@ -13,7 +13,7 @@ namespace ModbusLibNet
     private EndiannessSettings mEndianness;
     private DataLocation.Enum mLocation = DataLocation.Coil;
     private ushort mLength = 1;
-    private static readonly string mPattern = "(?:^|,)(?:unit=(?'unit'\\d{1,4}))|(?:^|,)(?:start=(?'start'\\d{1,5}))|(?:^|,)(?:obj=(?'obj'(-?\\d{1,5}||hreg|ireg|coil|di))+(?::(?'offset'\\d{1,5}))?)|(?:(?:^|,)len=(?'len'\\d{1,5}))|(?:^|,)(?:bosn=(?'bosn'(big|small)))|(?:^|,)(?:wosn=(?'wosn'(big|small)))|(?:^|,)(?:dosn=(?'dosn'(big|small)))|(?:^|,)(?:fmt=(?'fmt'(bit|bool|byte|sbyte|word|short|ushort|Int16|uint16|dword|Int|Int32|int32|uint|uint32|long|ulong|longlong|Int64|LongLong|int64|float|Single|double|Double))+)";
+    private static readonly string mPattern = "(?:^|,)(?:unit=(?'unit'\\d{1,4}))|(?:^|,)(?:start=(?'start'\\d{1,5}))|(?:^|,)(?:obj=(?'obj'(-?\\d{1,5}|hreg|ireg|coil|di))+(?::(?'offset'\\d{1,5}))?)|(?:(?:^|,)len=(?'len'\\d{1,5}))|(?:^|,)(?:bosn=(?'bosn'(big|small)))|(?:^|,)(?:wosn=(?'wosn'(big|small)))|(?:^|,)(?:dosn=(?'dosn'(big|small)))|(?:^|,)(?:fmt=(?'fmt'(bit|bool|byte|sbyte|word|short|ushort|Int16|uint16|dword|Int|Int32|int32|uint|uint32|long|ulong|longlong|Int64|LongLong|int64|float|Single|double|Double))+)";
     private static readonly Regex mRegex = new Regex(mPattern, RegexOptions.IgnoreCase | RegexOptions.Compiled);
 
     public AccessParameters(ushort? unitId, DataLocation.Enum? location, ushort startAddress, ushort? offset, ushort? length, DataType.Enum? dataType, bool? useOneBasedAddressing = null, Endianness byteOrder = Endianness.Default, Endianness wordOrder = Endianness.Default, Endianness dwordOrder = Endianness.Default)
@@ -251,8 +251,9 @@ namespace ModbusLibNet
 
     private static string GetGroupString(Match match, string group)
     {
-      if (match.Groups[group].Success)
-        return match.Groups[group].Value;
+      for (; match.Success; match = match.NextMatch())
+        if (match.Groups[group].Success)
+          return match.Groups[group].Value;
       return null;
     }
 
@@ -310,7 +311,13 @@ namespace ModbusLibNet
         Float,
         Single = Float,
         Double,
-        Undefined //Invalid / Not Defined
+        Undefined, //Invalid / Not Defined
+        // the other names the address syntax accepts (fmt=)
+        Short = Int16,
+        UShort = Word,
+        Int = Int32,
+        UInt = DWord,
+        LongLong = Long
       }
 
       public const Enum Bool = Enum.Bit;

@@ -16,6 +16,10 @@ namespace ModbusLibNet
             if (settings.DwordOrder == Endianness.Default) settings.DwordOrder = Endianness.LittleEndian;
             endiannessSetting = settings;
         }
+        public Converter(Endianness byteOrder, Endianness wordOrder, Endianness dwordOrder)
+            : this(new EndiannessSettings(byteOrder, wordOrder, dwordOrder))
+        {
+        }
         public EndiannessSettings EndiannessSetting
         {
             get
@@ -313,7 +317,7 @@ namespace ModbusLibNet
         /// <param name="value">Value to convert.</param>
         public sbyte[] ToSByteArray(bool[] value)
         {
-            return (sbyte[])(object)ToByteArray(value);
+            return System.Runtime.InteropServices.MemoryMarshal.Cast<byte, sbyte>(ToByteArray(value)).ToArray();
         }
 
         /// <summary>
@@ -322,7 +326,7 @@ namespace ModbusLibNet
         /// <param name="value">Value to convert.</param>
         public sbyte[] ToSByteArray(ushort[] value)
         {
-            return (sbyte[])(object)ToByteArray(value);
+            return System.Runtime.InteropServices.MemoryMarshal.Cast<byte, sbyte>(ToByteArray(value)).ToArray();
         }
         #endregion
 
@@ -368,7 +372,7 @@ namespace ModbusLibNet
         /// <param name="value">Value to convert.</param>
         public short[] ToInt16Array(bool[] value)
         {
-            return (short[])(object)ToUInt16Array(value);
+            return System.Runtime.InteropServices.MemoryMarshal.Cast<ushort, short>(ToUInt16Array(value)).ToArray();
         }
 
         /// <summary>
@@ -377,7 +381,7 @@ namespace ModbusLibNet
         /// <param name="value">Value to convert.</param>
         public short[] ToInt16Array(ushort[] value)
         {
-            return (short[])(object)EndiannessWrapper(value);
+            return System.Runtime.InteropServices.MemoryMarshal.Cast<ushort, short>(EndiannessWrapper(value)).ToArray();
         }
 
         /// <summary>
@@ -483,7 +487,7 @@ namespace ModbusLibNet
         /// <param name="value">Value to convert.</param>
         public int[] ToInt32Array(bool[] value)
         {
-            return (int[])(object)ToUInt32Array(value);
+            return System.Runtime.InteropServices.MemoryMarshal.Cast<uint, int>(ToUInt32Array(value)).ToArray();
         }
 
         /// <summary>
@@ -492,7 +496,7 @@ namespace ModbusLibNet
         /// <param name="value">Value to convert.</param>
         public int[] ToInt32Array(ushort[] value)
         {
-            return (int[])(object)ToUInt32Array(value);
+            return System.Runtime.InteropServices.MemoryMarshal.Cast<uint, int>(ToUInt32Array(value)).ToArray();
         }
 
         /// <summary>
@@ -527,7 +531,7 @@ namespace ModbusLibNet
         /// <param name="value">Value to convert.</param>
         public long[] ToInt64Array(bool[] value)
         {
-            return (long[])(object)ToUInt64Array(value);
+            return System.Runtime.InteropServices.MemoryMarshal.Cast<ulong, long>(ToUInt64Array(value)).ToArray();
         }
 
         /// <summary>
@@ -536,7 +540,7 @@ namespace ModbusLibNet
         /// <param name="value">Value to convert.</param>
         public long[] ToInt64Array(ushort[] value)
         {
-            return (long[])(object)ToUInt64Array(value);
+            return System.Runtime.InteropServices.MemoryMarshal.Cast<ulong, long>(ToUInt64Array(value)).ToArray();
         }
 
         /// <summary>

@@ -8,6 +8,7 @@ using System.Diagnostics.CodeAnalysis;
 using System.Globalization;
 using System.Reflection;
 using System.Resources;
+using System.Runtime.CompilerServices;
 
 using Lorvirix.Resources;
 
@@ -61,7 +62,7 @@ internal static class Guard
     [DebuggerStepThrough]
     public static void DenyNull(
         object value,
-        string parameterName,
+        [CallerArgumentExpression(nameof(value))] string parameterName = "",
         bool denyNullElements = false)
     {
         if (value is null)
