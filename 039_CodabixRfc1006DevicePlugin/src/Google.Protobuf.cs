@@ -251,13 +251,13 @@ internal abstract partial class FramedStream : IAsyncDisposable, IDisposable
 					}
 					if (frame.Value.IsMessage)
 					{
-						if (frame.Value.Body.Length == 0 && !frame.Value.IsLastPart)
+						if (frame.Value.Body.Length == frame.Value.GetCotpLength() && !frame.Value.IsLastPart)
 						{
 							ArrayPool<byte>.Shared.Return(frameBuffer);
 							continue;
 						}
 						currentFrame = frame;
-						currentFrameOffset = 0;
+						currentFrameOffset = frame.Value.GetCotpLength();
 						currentFrameBuffer = frameBuffer;
 						continue;
 					}

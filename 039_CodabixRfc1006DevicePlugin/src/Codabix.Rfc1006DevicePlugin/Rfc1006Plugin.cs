@@ -13,6 +13,11 @@ namespace Codabix.Rfc1006DevicePlugin
 
         internal static Rfc1006Plugin Instance => _instance;
 
+        public Rfc1006Plugin(ICodabixPluginHost host)
+            : base(host)
+        {
+        }
+
         /// <summary>
         /// Retrieves all entity types contained in this plugin.
         /// </summary>

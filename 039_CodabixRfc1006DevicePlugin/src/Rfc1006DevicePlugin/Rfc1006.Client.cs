@@ -9,7 +9,7 @@ using System.Threading;
 using System.Threading.Channels;
 using System.Threading.Tasks;
 
-internal sealed class RecordStream : FramedStream
+internal sealed partial class RecordStream : FramedStream
 {
 	#region "members"
 

@@ -5,6 +5,7 @@ using System.Net.Sockets;
 using System.Threading;
 using System.Threading.Tasks;
 using Lorvirix;
+using Codabix.Rfc1006DevicePlugin;
 
 /// <summary>
 /// RFC1006 device.
@@ -37,6 +38,7 @@ internal sealed partial class TcpConnector : AsyncMessageWriter
 
     protected override async ValueTask<FramedStream?> ConnectAsync(CancellationToken cancellation)
     {
+        CloseClient();
         if (connectAttempted)
         {
             if (connected && !allowReconnect)
@@ -116,7 +118,7 @@ internal sealed partial class TcpConnector : AsyncMessageWriter
     }
 }
 
-internal readonly struct ChannelOptions
+internal readonly partial struct ChannelOptions
 {
     private readonly int bufferSize;
     private readonly int version;
@@ -132,7 +134,7 @@ internal readonly struct ChannelOptions
     }
 }
 
-internal readonly struct ProxyOptions
+internal readonly partial struct ProxyOptions
 {
     private readonly FrameKind kind;
     private readonly int size;
