@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Lorvirix;
 
-internal sealed class ConnectionStringBuilder
+internal sealed partial class ConnectionStringBuilder
 {
     private static readonly ControllerFamily[] availableDeviceTypes = Enum.GetValues<ControllerFamily>();
 
@@ -16,7 +16,7 @@ internal sealed class ConnectionStringBuilder
     private readonly int timeoutRA;
     private readonly string protocolString;
 
-    public ConnectionStringBuilder(string address, string cipPath, ControllerFamily deviceType, string path, int timeout, int timeoutRA, int readCacheMilliseconds = 0)
+    public ConnectionStringBuilder(string address, string cipPath, ControllerFamily deviceType, string path, int timeout, int timeoutRA, int readCacheMilliseconds = 0, int elementSize = 1, int elementCount = 1)
     {
         Guard.DenyNull(address, nameof(address), false);
         Guard.DenyNull(path, nameof(path), false);
@@ -60,13 +60,15 @@ internal sealed class ConnectionStringBuilder
             { "Protocol", "ab_eip" },
             { "Gateway", address },
             { "PLC", deviceType.ToString().ToLowerInvariant() },
-            { "Path", path },
+            { "Name", path },
+            { "Elem_Size", elementSize.ToInvariantString() },
+            { "Elem_Count", elementCount.ToInvariantString() },
             { "Timeout", timeout.ToInvariantString() },
             { "TimeoutRA", timeoutRA.ToInvariantString() }
         };
 
         if (!string.IsNullOrEmpty(cipPath))
-            items.Add("Elem_Size", cipPath);
+            items.Add("Path", cipPath);
 
         if (readCacheMilliseconds > 0)
             items.Add("read_cache_ms", readCacheMilliseconds.ToInvariantString());

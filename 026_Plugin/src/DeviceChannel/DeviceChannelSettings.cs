@@ -21,7 +21,7 @@ internal sealed partial class AllenBradleyChannelSettings : CodabixDeviceChannel
     [CodabixEntity(DisplayName = "Check Connection", DefaultValue = false, Description = "Specifies whether to check if the TCP connection to the PLC is successful.", Order = 50)]
     public bool CheckConnection => GetValue<bool>(nameof(CheckConnection));
 
-    public sealed class ChannelSettingsSnapshot
+    public sealed partial class ChannelSettingsSnapshot
     {
         private readonly string address;
         private readonly DeviceChannelDeviceType deviceType;

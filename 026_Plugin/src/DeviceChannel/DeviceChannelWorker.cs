@@ -63,7 +63,7 @@ internal sealed partial class AllenBradleyChannelWorker : CodabixBasicChannelWor
         connectionState.Connection.Dispose();
     }
 
-    protected override IReadOnlyList<CodabixWriteNodeValueTuple> ReadValuesFromDevice(ConnectionState connectionState, IReadOnlyList<(ICodabixNode Node, object _, object NodePath, CodabixType DataType, CodabixNodeValue LastValueOrNull)> nodes, object? cancellationToken)
+    protected override IReadOnlyList<CodabixWriteNodeValueTuple> ReadValuesFromDevice(ConnectionState connectionState, IReadOnlyList<(ICodabixNode node, object? variable, object? target, CodabixType type, CodabixNodeValue? value)> nodes, object? cancellationToken)
     {
         var connection = connectionState.Connection;
         var codabixNodeValueArray = new CodabixNodeValue[nodes.Count];
@@ -119,7 +119,7 @@ internal sealed partial class AllenBradleyChannelWorker : CodabixBasicChannelWor
                 {
                     var array = plcValueFunc();
                     object? obj4;
-                    if (!nodes[j].DataType.IsArray)
+                    if (!nodes[j].type.IsArray)
                     {
                         obj4 = array.GetValue(0);
                     }
@@ -166,7 +166,7 @@ internal sealed partial class AllenBradleyChannelWorker : CodabixBasicChannelWor
         return arrayList;
     }
 
-    protected override IReadOnlyList<CodabixNodeValueStatus?> WriteValuesToDevice(ConnectionState connectionState, IReadOnlyList<(ICodabixNode Node, object _, object NodePath, CodabixNodeValue CodbixNodeValue, object? CancellationToken)> tuples,
+    protected override IReadOnlyList<CodabixNodeValueStatus?> WriteValuesToDevice(ConnectionState connectionState, IReadOnlyList<(ICodabixNode node, object? variable, object? target, CodabixNodeValue value, object? tag)> tuples,
         object? cancellationToken)
     {
         var connection = connectionState.Connection;
@@ -205,7 +205,7 @@ internal sealed partial class AllenBradleyChannelWorker : CodabixBasicChannelWor
             for (var i = 0; i < list2.Count; i++)
             {
                 var (j, deviceChannelProtocolSettings, action) = list2[i];
-                var codabixNodeValue = tuples[j].CodbixNodeValue;
+                var codabixNodeValue = tuples[j].value;
                 try
                 {
                     Array array2;

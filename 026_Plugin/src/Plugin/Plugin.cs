@@ -14,6 +14,11 @@ namespace Codabix.AllenBradleyDevicePlugin
     {
         private static Plugin? instance;
 
+        public Plugin(ICodabixPluginHost host)
+            : base(host)
+        {
+        }
+
         internal static Plugin GetInstance()
         {
             return instance!;

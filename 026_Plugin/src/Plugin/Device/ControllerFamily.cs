@@ -5,5 +5,6 @@ internal enum ControllerFamily
     Slc500 = 2,
     LogixPccc = 3,
     Micro800 = 4,
-    MicroLogix = 5
+    MicroLogix = 5,
+    Logix = ControlLogix
 }
