@@ -3,7 +3,7 @@ using Lorvirix;
 /// <summary>
 /// Represents a single column of a CSV file.
 /// </summary>
-internal abstract class ColumnBase
+internal abstract partial class ColumnBase
 {
     private int columnIndex;
     private readonly string columnName;

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 /// <summary>
 /// Provides an active trigger that is bound to a value representing a command.
 /// </summary>
-internal sealed class ValueMatchTrigger : NodeSubscriber
+internal sealed partial class ValueMatchTrigger : NodeSubscriber
 {
     private readonly string Subject;
 

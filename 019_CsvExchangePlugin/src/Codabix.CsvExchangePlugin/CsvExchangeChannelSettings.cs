@@ -29,7 +29,7 @@ internal sealed class CsvChannelSettings : CodabixDeviceChannelSettings
     [CodabixEntity(Order = 40, DefaultValue = FileSyncMode.SystemToFile)]
     public FileSyncMode SyncMode
     {
-        get => this.GetValue(nameof(SyncMode), FileSyncMode.FileToSystem);
+        get => this.GetValue(nameof(SyncMode), FileSyncMode.SystemToFile);
         set => this.SetValue<FileSyncMode>(nameof(SyncMode), value);
     }
 

@@ -1,7 +1,7 @@
 /// <summary>
 /// Represents generic column contents from within a CSV file.
 /// </summary>
-internal sealed class TimestampColumn : ColumnBase
+internal sealed partial class TimestampColumn : ColumnBase
 {
     private readonly TimestampKind mode;
     private readonly string format;

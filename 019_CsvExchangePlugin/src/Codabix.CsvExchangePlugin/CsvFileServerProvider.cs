@@ -5,7 +5,7 @@ using Lorvirix;
 /// <summary>
 /// Provides access to reading and writing CSV data from within a file server.
 /// </summary>
-internal sealed class CsvFileWriter
+internal sealed partial class CsvFileWriter
 {
     static readonly System.Text.Encoding UTF8 = new System.Text.UTF8Encoding(false);
 

@@ -3,7 +3,7 @@ using Renci.SshNet;
 /// <summary>
 /// Implements scp file server client.
 /// </summary>
-internal sealed class ScpConnection : LazySshClient<ScpClient>
+internal sealed partial class ScpConnection : LazySshClient<ScpClient>
 {
     [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
     private readonly string Server;

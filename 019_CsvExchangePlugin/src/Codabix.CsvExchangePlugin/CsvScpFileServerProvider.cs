@@ -6,7 +6,7 @@ using Lorvirix;
 /// <summary>
 /// Provides a file storage that is based upon an scp connection.
 /// </summary>
-internal sealed class ScpStorage : ObservableItemBase
+internal sealed partial class ScpStorage : ObservableItemBase
 {
     private readonly ScpConnection connection;
 

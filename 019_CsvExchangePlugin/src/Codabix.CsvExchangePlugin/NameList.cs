@@ -3,7 +3,7 @@ using Lorvirix;
 /// <summary>
 /// Holds a list of names.
 /// </summary>
-internal sealed class NameList
+internal sealed partial class NameList
 {
     private readonly string[] names;
 

@@ -195,7 +195,7 @@ internal sealed partial class CsvExchangeChannel : CodabixExchangeChannel
 
                 foreach (CsvTriggerEntity trigger in Triggers)
                 {
-                    var triggerTargetNode = trigger.Binding.Node.FindNode("This", CodabixFindNodeOptions.ThrowIfNotFound);
+                    var triggerTargetNode = trigger.Binding.Node.FindNode("Node", CodabixFindNodeOptions.ThrowIfNotFound);
 
                     ActionBag bag;
                     bag.actions = new List<(CsvExchangeActionTime Time, ICodabixNode Node, object Value)>();

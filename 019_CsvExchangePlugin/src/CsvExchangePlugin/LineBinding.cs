@@ -89,6 +89,7 @@ namespace Codabix.CsvExchangePlugin
                         }
 
                         CsvExchangeChannel clChannel = clExchange.Channels.First(clC => clC.Binding.Node.Identifier == clLineNode.Identifier);
+                        clChannel.Save(); // creates the nodes of a new line (settings, triggers, columns)
 
                         CsvChannelSettings clChannelFileSettings = (CsvChannelSettings)clChannel.Settings;
                         clChannelFileSettings.FilePath = ParseServerPath(clCsvLine.File.StorageType, clCsvLine.File.Path);
@@ -142,7 +143,7 @@ namespace Codabix.CsvExchangePlugin
                                     throw new Exception(@"Node """ + clTriggerNodeIdentity + @""" not found.");
                                 }
 
-                                ICodabixNode clTriggerNodeProperty = clTrigger.Binding.Node.FindNode("Property")!;
+                                ICodabixNode clTriggerNodeProperty = clTrigger.Binding.Node.FindNode("Node")!;
                                 clLock.LinkNode(clTriggerNodeProperty.Identifier, clActionTargetNode.Identifier);
                             }
 
@@ -194,7 +195,7 @@ namespace Codabix.CsvExchangePlugin
                                     }
                                 }
 
-                                ICodabixNode clActionChildElementNode = clAction.Binding.Node.FindNode("Property")!;
+                                ICodabixNode clActionChildElementNode = clAction.Binding.Node.FindNode("Node")!;
                                 clLock.LinkNode(clActionChildElementNode.Identifier, clTargetNode.Identifier);
                             }
 
@@ -240,8 +241,8 @@ namespace Codabix.CsvExchangePlugin
                                 {
                                     if (clCsvColumn.ElementFormat != null) clCodabixNodeStructure.Format = clCsvColumn.ElementFormat;
 
-                                    if (clCsvColumn.ElementType == TimestampKind.CreationTimestamp) clCodabixNodeStructure.Name = "CreationTimestamp";
-                                    else if (clCsvColumn.ElementType == TimestampKind.TriggerTimestamp) clCodabixNodeStructure.Name = "TriggerTimestamp";
+                                    if (clCsvColumn.ElementType == TimestampKind.CreationTimestamp) clCodabixNodeStructure.Name = "Timestamp:Creation";
+                                    else if (clCsvColumn.ElementType == TimestampKind.TriggerTimestamp) clCodabixNodeStructure.Name = "Timestamp:Trigger";
                                 }
                             }
 

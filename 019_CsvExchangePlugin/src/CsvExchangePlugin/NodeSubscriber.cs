@@ -1,4 +1,4 @@
-internal class NodeSubscriber : NodeBoundOperation
+internal partial class NodeSubscriber : NodeBoundOperation
 {
     private Codabix.ICodabixNodeSubscription? subscription;
 }

@@ -1,4 +1,4 @@
-internal abstract class ObservableItemBase : IObservableItem
+internal abstract partial class ObservableItemBase : IObservableItem
 {
     private Codabix.EventHandler<IObservableItem, FileContentEventArgs>? valueChangedHandler;
     private string? name;

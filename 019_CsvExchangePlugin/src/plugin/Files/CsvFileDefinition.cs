@@ -2,7 +2,7 @@ using Codabix.CsvExchangePlugin;
 
 using Lorvirix;
 
-internal sealed class CsvFileDefinition
+internal sealed partial class CsvFileDefinition
 {
     private ColumnCollection _columns;
     private string _filePath;

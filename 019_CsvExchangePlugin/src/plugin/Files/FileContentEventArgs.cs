@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 
-internal sealed class FileContentEventArgs : EventArgs
+internal sealed partial class FileContentEventArgs : EventArgs
 {
     private readonly string? _fileName;
     private readonly byte[]? _content;

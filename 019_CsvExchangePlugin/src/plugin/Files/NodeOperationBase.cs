@@ -6,7 +6,7 @@ using Codabix;
 internal abstract partial class NodeOperationBase
 {
     private readonly List<(FileServerSyncAction syncAction, ICodabixNode actionNode, object? actionValue)> _triggers;
-    private EventHandler<NodeOperationBase, EventArgs>? _triggered;
+    private Codabix.EventHandler<NodeOperationBase, EventArgs>? _triggered;
 
     public abstract void Execute(ICodabixNodeLock nodeLock);
 

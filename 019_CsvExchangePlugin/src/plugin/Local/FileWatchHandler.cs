@@ -2,7 +2,7 @@ using Codabix.IO;
 
 using Lorvirix;
 
-internal sealed class FileWatchHandler : ObservableItemBase
+internal sealed partial class FileWatchHandler : ObservableItemBase
 {
     private readonly FileWatcherHost _watcherHost;
     private CodabixFileWatcherFile? _fileWatcher;

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 
 using Codabix;
 
-internal abstract class NodeBoundOperation : NodeOperationBase
+internal abstract partial class NodeBoundOperation : NodeOperationBase
 {
     private readonly ICodabixNode _node;
 

@@ -2,7 +2,7 @@ using Codabix;
 
 using Lorvirix;
 
-internal sealed class NodeServiceHolder
+internal sealed partial class NodeServiceHolder
 {
     private readonly ICodabixNodeService _nodeService;
 

@@ -1,6 +1,6 @@
 using Renci.SshNet;
 
-internal sealed class SftpConnectionSettings : LazySshClient<SftpClient>
+internal sealed partial class SftpConnectionSettings : LazySshClient<SftpClient>
 {
     private readonly string _host;
     private readonly string _userName;

@@ -1,6 +1,6 @@
 using System.Threading;
 
-internal sealed class SftpConnectionWorker : ObservableItemBase
+internal sealed partial class SftpConnectionWorker : ObservableItemBase
 {
     private readonly SftpConnectionSettings _connectionSettings;
     private readonly int _fileServerWaitTimeout;

@@ -10,7 +10,7 @@ using Codabix.NodeConfiguration;
 internal sealed class CsvExchange : CodabixExchange<CsvExchangeChannel>
 {
     [CodabixEntity(Name = "Files", Description = "Defines the different files associated with the CSV Exchange.", KeyType = CodabixEntityKeyType.Generated)]
-    public override CodabixModuleChannelCollection<CsvExchangeChannel> Channels { get => GetValue<CodabixModuleChannelCollection<CsvExchangeChannel>>()!; }
+    public override CodabixModuleChannelCollection<CsvExchangeChannel> Channels { get => GetValue<CodabixModuleChannelCollection<CsvExchangeChannel>>("Files")!; }
 
     protected override void SaveCore(CodabixEntitySaveSettings settings)
     {

@@ -4,7 +4,7 @@ using Codabix.CsvExchangePlugin;
 
 using Lorvirix;
 
-internal sealed class CsvSyncJob
+internal sealed partial class CsvSyncJob
 {
     private Codabix.CsvExchangePlugin.CsvFileServerSyncAction _firstCsvFileServerSyncAction;
     private string? _firstCsvFileServerSyncActionArguments;

@@ -10,16 +10,16 @@ using Codabix.NodeConfiguration;
 internal sealed class CsvTriggerEntity : CodabixEntityObject
 {
     [CodabixEntity(Order = 0, DefaultValue = TriggerType.Interval)]
-    public TriggerType Condition { get => GetValue(TriggerType.EdgeValue); set => SetValue(value); }
+    public TriggerType Condition { get => GetValue(defaultValue: TriggerType.Interval); set => SetValue(value: value); }
 
     [CodabixEntity(Order = 10, DefaultValue = 1000)]
-    public int Interval { get => GetValue(0); set => SetValue(value); }
+    public int Interval { get => GetValue(defaultValue: 1000); set => SetValue(value: value); }
 
     [CodabixEntity(Order = 20), CodabixEntityWriteAccess(Include = CodabixNodePropertyAccess.Create)]
     public string? Node => null;
 
     [CodabixEntity(Order = 30)]
-    public string? Value { get => GetValue<string?>(); set => SetValue(value); }
+    public string? Value { get => GetValue<string?>(); set => SetValue(value: value); }
 
     [CodabixEntity(Order = 40)]
     public FileTriggerActions? BeforeReadActions => GetValue<FileTriggerActions?>();

@@ -2,7 +2,7 @@ using Codabix;
 
 using Lorvirix;
 
-internal sealed class ExchangeRuleSettings
+internal sealed partial class ExchangeRuleSettings
 {
     private int? _index;
     private string? _name;

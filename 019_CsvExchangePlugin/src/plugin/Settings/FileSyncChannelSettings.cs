@@ -7,14 +7,14 @@ using Codabix.EntityModel.Modules.Device;
 internal sealed class FileSyncChannelSettings : CodabixDeviceChannelSettings
 {
     [CodabixEntity(Order = 10, DefaultValue = FileSyncAction.Keep)]
-    public FileSyncAction BeforeSync { get => GetValue(FileSyncAction.Keep); set => SetValue(value); }
+    public FileSyncAction BeforeSync { get => GetValue(defaultValue: FileSyncAction.Keep); set => SetValue(value: value); }
 
     [CodabixEntity(Order = 20, DefaultValue = "")]
-    public string? BeforeSyncMoveTo { get => GetValue<string?>(); set => SetValue(value); }
+    public string? BeforeSyncMoveTo { get => GetValue<string?>(); set => SetValue(value: value); }
 
     [CodabixEntity(Order = 30, DefaultValue = FileSyncAction.Keep)]
-    public FileSyncAction AfterSync { get => GetValue(FileSyncAction.Keep); set => SetValue(value); }
+    public FileSyncAction AfterSync { get => GetValue(defaultValue: FileSyncAction.Keep); set => SetValue(value: value); }
 
     [CodabixEntity(Order = 40, DefaultValue = "")]
-    public string? AfterSyncMoveTo { get => GetValue<string?>(); set => SetValue(value); }
+    public string? AfterSyncMoveTo { get => GetValue<string?>(); set => SetValue(value: value); }
 }

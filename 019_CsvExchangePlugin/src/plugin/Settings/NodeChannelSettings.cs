@@ -2,7 +2,7 @@ using Codabix;
 
 using Lorvirix;
 
-internal sealed class NodeChannelSettings : ColumnBase
+internal sealed partial class NodeChannelSettings : ColumnBase
 {
     private ICodabixNode _node;
     private TimeValueKind? _timeValueKind;

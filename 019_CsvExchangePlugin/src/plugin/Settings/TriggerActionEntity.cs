@@ -9,13 +9,13 @@ using Codabix.EntityModel;
 internal sealed class TriggerActionEntity : CodabixEntityObject
 {
     [CodabixEntity(Order = 0, DefaultValue = TriggerActionType.WriteNodeValue)]
-    public TriggerActionType Action => GetValue(TriggerActionType.WriteNodeValue);
+    public TriggerActionType Action => GetValue(defaultValue: TriggerActionType.WriteNodeValue);
 
     [CodabixEntity(Order = 10), CodabixEntityWriteAccess(Include = CodabixNodePropertyAccess.Create)]
     public string? Node => null;
 
     [CodabixEntity(Order = 20)]
-    public string? Value { get => GetValue<string?>(); set => SetValue(value); }
+    public string? Value { get => GetValue<string?>(); set => SetValue(value: value); }
 
     protected override CodabixEntityType EntityType => Binding.IsBound ? CodabixEntityType.GetType(Binding.Node.Type, Binding.Node.PathType, Binding.Node.ValueType) : base.EntityType;
 
