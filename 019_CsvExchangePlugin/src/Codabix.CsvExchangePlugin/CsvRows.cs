@@ -89,7 +89,10 @@ internal sealed partial class TimestampColumn
 
 internal sealed partial class NodeChannelSettings
 {
-    public ICodabixNode Node => _node;
+    /// <summary>
+    /// The node the column reads or writes (a column node is a link to it).
+    /// </summary>
+    public ICodabixNode Node => _node.VirtualLinkDestination ?? _node;
 
     public override string GetText(DateTime triggerTime)
     {

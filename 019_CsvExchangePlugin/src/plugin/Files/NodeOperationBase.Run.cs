@@ -26,7 +26,9 @@ internal abstract partial class NodeOperationBase
         {
             if (syncAction == time)
             {
-                values.Add(new CodabixWriteNodeValueTuple(actionNode, new CodabixNodeValue(CodabixConvert.ChangeType(actionValue, actionNode.ValueType, CultureInfo.InvariantCulture))));
+                // an action's node child is a link to the node it writes
+                var node = actionNode.VirtualLinkDestination ?? actionNode;
+                values.Add(new CodabixWriteNodeValueTuple(node, new CodabixNodeValue(CodabixConvert.ChangeType(actionValue, node.ValueType, CultureInfo.InvariantCulture))));
             }
         }
 
@@ -39,7 +41,10 @@ internal abstract partial class NodeOperationBase
 
 internal abstract partial class NodeBoundOperation
 {
-    protected ICodabixNode Node => _node;
+    /// <summary>
+    /// The node the trigger watches (its node child is a link to it).
+    /// </summary>
+    protected ICodabixNode Node => _node.VirtualLinkDestination ?? _node;
 }
 
 /// <summary>
