@@ -577,6 +577,7 @@ public partial class CodabixEntityCollection<T> : CodabixEntityObject, ICodabixE
 						if (item != null)
 						{
 							item.Binding.Bind(service, childNode);
+							item.Load();
 							items.Insert(position++, item);
 						}
 					}
@@ -728,6 +729,9 @@ public partial class CodabixEntityCollection<T> : CodabixEntityObject, ICodabixE
 							if (item != null)
 							{
 								item.Binding.Bind(service, childNode);
+								item.Load();
+								// a node added by hand gets the nodes of the item's members
+								Codabix.Threading.CodabixEntityTaskScheduler.Schedule(item.Save);
 								var position = (int)(childNode.Position - offset);
 								if (position > items.Count)
 								{

@@ -693,7 +693,7 @@ namespace Codabix.EntityModel.Modules
             {
                 var parentStarted = false;
 
-                using (this.Binding.Service.NodeService.EnterLock(CodabixNodeLockMode.Read))
+                using (this.Binding.Service?.NodeService.EnterLock(CodabixNodeLockMode.Read))
                 {
                     if (this.Binding.IsBound)
                     {

@@ -1033,6 +1033,10 @@ example: /codabix/bin/resources/en-gb.messages.json -> LicenseHandlingSettingsSt
 
             System.Environment.SetEnvironmentVariable("CODABIX_STARTUP_DIRECTORY",
                 projectDirectory);
+
+            // the names the plugins' default paths use (%CodabixProjectDir%/userdata/...)
+            System.Environment.SetEnvironmentVariable(Codabix.Environment.CodabixEnvironmentVariables.ProjectDirectory, projectDirectory);
+            System.Environment.SetEnvironmentVariable(Codabix.Environment.CodabixEnvironmentVariables.InstallDirectory, CodabixAccessSecurity.CodabixInstallDirectory);
         }
 
         private static void ReleaseCommunicationThreads()

@@ -146,6 +146,8 @@ internal abstract class EntityRegistry<TEntity, TProvider> : EntityTypeRegistry<
         }
         Codabix.EntityModel.CodabixEntityBinding binding = entity.Binding;
         binding.Bind(this);
+        // the values the nodes hold (e.g. Control/IsActive) before the entity saves its own
+        entity.Load();
         if (entity.State != Codabix.EntityModel.CodabixEntityState.Materializing)
         {
             Codabix.EntityModel.CodabixEntitySaveSettings saveSettings = new Codabix.EntityModel.CodabixEntitySaveSettings();

@@ -119,7 +119,7 @@ namespace Codabix.EntityModel
 
         private object GetValueFromSource()
         {
-            ICodabixNode node = Binding.Node;
+            ICodabixNode node = SourceNode;
                 
             if (IsNodeProperty)
             {
@@ -176,9 +176,12 @@ namespace Codabix.EntityModel
             _valueState = base.State;
         }
 
+        // a node property is a property of the owner's node
+        private ICodabixNode SourceNode => IsNodeProperty && Owner != null ? Owner.Binding.Node : Binding.Node;
+
         protected sealed override void LoadCore(CodabixEntityLoadSettings settings)
         {
-            if (Binding.Node.IsDetached == false)
+            if (SourceNode.IsDetached == false)
             {
                 Value = GetValueFromSource();
             }
