@@ -91,6 +91,10 @@ public class AutoSubscribePlugin : CodabixPlugin
     {
         if (node.Identifier != null && !node.Type.IsFolderNode() && node.HistoryOptions.IsSet(CodabixNodeHistoryOptions.Enabled | CodabixNodeHistoryOptions.AutoSubscribe))
         {
+            // a changed node that is subscribed already gets a new subscription (its interval may have changed)
+            if (subscriptionsByNode.Remove(node, out var previousSubscription))
+                nodeLock.UnsubscribeNodes(previousSubscription);
+
             var subscription = nodeLock.SubscribeNodes(new[] { node }, node.HistoryInterval, !node.HistoryOptions.HasFlag(CodabixNodeHistoryOptions.Enabled | CodabixNodeHistoryOptions.AllValues));
             subscriptionsByNode.Add(node, subscription);
         }
@@ -124,27 +128,30 @@ public class AutoSubscribePlugin : CodabixPlugin
                         .Where(x => x.Identifier != null && !x.Type.IsFolderNode() && x.HistoryOptions.IsSet(CodabixNodeHistoryOptions.Enabled | CodabixNodeHistoryOptions.AutoSubscribe))
                         .ToList();
 
+                    // the next change starts a new cycle
+                    firstNodeChangeCompletedNewNodes = firstNodeChangeCompletedRemovedNodes = firstNodeChangeCompletedChangedNodes = null;
+
                     foreach (var newNode in newNodes)
                         OnNodeChangeCompleted(args.NodeLock, newNode, true);
 
                     foreach (var node in subscriptionsByNode.ToList())
-                        if (!node.Key.IsValid || node.Key.IsRemoving)
+                        if (node.Key.IsDetached)
                         {
                             subscriptionsByNode.Remove(node.Key);
-                            node.Value.UnsubscribeNodes();
+                            args.NodeLock.UnsubscribeNodes(node.Value);
                         }
                 },
                 false);
         }
 
-        foreach (var newNode in args.Changes.Where(x => x.Type == CodabixNodeChangeType.New).Select(x => x.Node))
+        foreach (var newNode in args.Changes.Where(x => x.ChangeType == CodabixNodeChangeType.New).Select(x => x.Node))
             firstNodeChangeCompletedNewNodes.Add(newNode);
 
-        foreach (var removedNode in args.Changes.Where(x => x.Type == CodabixNodeChangeType.Removed).Select(x => x.Node))
+        foreach (var removedNode in args.Changes.Where(x => x.ChangeType == CodabixNodeChangeType.Removed).Select(x => x.Node))
             if (!firstNodeChangeCompletedNewNodes.Contains(removedNode) && !firstNodeChangeCompletedRemovedNodes.Contains(removedNode))
                 firstNodeChangeCompletedRemovedNodes.Add(removedNode);
 
-        foreach (var changedNode in args.Changes.Where(x => x.Type == CodabixNodeChangeType.Changed).Select(x => x.Node))
+        foreach (var changedNode in args.Changes.Where(x => x.ChangeType == CodabixNodeChangeType.Changed).Select(x => x.Node))
         {
             var newNodeIndex = firstNodeChangeCompletedNewNodes.IndexOf(changedNode);
             var removedNodeIndex = firstNodeChangeCompletedRemovedNodes.IndexOf(changedNode);
