@@ -13,12 +13,6 @@ namespace Codabix.Extension.XmlPlugin {
     internal sealed class XmlExtension : CodabixExtension<XmlExtensionChannel> {
         [CodabixEntity(Name = "Channels", Exclude = true)]
         public override CodabixModuleChannelCollection<XmlExtensionChannel> Channels { get; } = new CodabixModuleChannelCollection<XmlExtensionChannel>();
-
-        [CodabixEntity(Exclude = true)]
-        public override CodabixModuleControl Control { get; } = new CodabixModuleControl();
-
-        [CodabixEntity(Exclude = true)]
-        public override CodabixModuleStatus Status { get; } = new CodabixModuleStatus();
     }
 
     internal sealed class XmlExtensionChannel : CodabixExtensionChannel {
