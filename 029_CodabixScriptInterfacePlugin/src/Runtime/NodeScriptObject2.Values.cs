@@ -16,12 +16,16 @@ internal sealed partial class NodeScriptObject2
     /// <summary>The node a script names: a node object, a path or an identifier ("/Nodes/...", a number, a GUID).</summary>
     public ICodabixNode ResolveNode(object value, bool throwIfNotFound)
     {
+        if (value is IResultSource<NodeScriptObject.CallbackRegistry> nodeObject)
+        {
+            return nodeObject.Value.GetNode();
+        }
         if (value is Undefined or Null)
         {
             throw new JavaScriptException(ErrorType.TypeError, "A node, path or identifier is required.");
         }
         string text = TypeConverter.ToString(value);
-        ICodabixNode node = GetCurrentLock().FindNode(CodabixNodeQueryIdentifier.Parse(text));
+        ICodabixNode node = GetCurrentLock().FindNode(text.Contains('/') ? new CodabixNodeQueryIdentifier(new CodabixNodePath(text)) : CodabixNodeQueryIdentifier.Parse(text));
         if (node == null && throwIfNotFound)
         {
             throw new JavaScriptException(ErrorType.Error, "The node '" + text + "' does not exist.");

@@ -36,7 +36,7 @@ internal sealed partial class ScriptRuntime
 
     public bool IsActive() => isActive && !disposed;
 
-    public ICodabixNodeLock GetNodeLock() => session.GetServiceHost().GetNodeService().EnterLock(CodabixNodeLockMode.ReadWrite);
+    public ICodabixNodeLock GetNodeLock() => nodeObject.GetCurrentLock();
 
     /// <summary>Puts the runtime's objects into the engine's global object, where the bootstrap script takes them.</summary>
     public void Install()

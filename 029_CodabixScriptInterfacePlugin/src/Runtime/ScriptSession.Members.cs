@@ -109,6 +109,8 @@ internal sealed partial class ScriptSession
     /// <summary>Stops the script: its timers, subscriptions, handlers and pending operations end.</summary>
     public void Stop()
     {
+        using ICodabixNodeLock nodeLock = EnterNodeLock();
+        using IDisposable accessLevel = nodeLock?.EnterAccessLevel(CodabixNodeLockAccessLevel.Write);
         lock (syncRoot)
         {
             stopRequested = true;
@@ -124,6 +126,8 @@ internal sealed partial class ScriptSession
     /// <summary>Stops the script after an uncaught error and reports it.</summary>
     public void Fail(Exception exception)
     {
+        using (ICodabixNodeLock nodeLock = EnterNodeLock())
+        using (nodeLock?.EnterAccessLevel(CodabixNodeLockAccessLevel.Write))
         lock (syncRoot)
         {
             cancellation?.Cancel();

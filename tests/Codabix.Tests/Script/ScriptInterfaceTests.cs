@@ -65,4 +65,58 @@ public class ScriptInterfaceTests
         Assert.Contains("Broken", await failed);
         Assert.Contains("tick 2", await ticked);
     }
+
+    private static ICodabixNode CreateValueNode(ICodabixNodeLock lck, ICodabixNode parent, string name) =>
+        lck.CreateNode(new CodabixNodeStructure { ParentIdentifier = parent.Identifier, Name = name, Type = CodabixNodeType.Value, ValueType = CodabixType.GetType(CodabixTypeCode.Double) });
+
+    /// <summary>Completes with the first value written to the node that matches.</summary>
+    private static Task<CodabixNodeValue> NextValue(ICodabixNode node, Func<object?, bool> match)
+    {
+        var seen = new TaskCompletionSource<CodabixNodeValue>(TaskCreationOptions.RunContinuationsAsynchronously);
+        node.ValueChanged += (sender, e) =>
+        {
+            if (e.NewValue != null && match(e.NewValue.Value))
+                seen.TrySetResult(e.NewValue);
+        };
+        return seen.Task.WaitAsync(Timeout);
+    }
+
+    [Fact]
+    public async Task Script_ReadsANode_WritesAnotherOnATimer_AndCopiesADemoDataNodesValueChangesIntoAThird()
+    {
+        using var project = new ProjectHost();
+        project.Start();
+        Task<CodabixNodeValue> doubled, copied;
+        var demoValues = new List<(double, DateTime)>();
+        ICodabixNode demo;
+        using (var lck = project.GetService<ICodabixNodeService>().EnterLock(CodabixNodeLockMode.Write))
+        {
+            var plant = lck.CreateNode(new CodabixNodeStructure { ParentIdentifier = lck.FindNode("/Nodes")!.Identifier, Name = "Plant", Type = CodabixNodeType.Folder });
+            var source = CreateValueNode(lck, plant, "Source");
+            lck.WriteNodeValues(new CodabixWriteNodeValueTuple(source, new CodabixNodeValue(21.5, DateTime.UtcNow)));
+            doubled = NextValue(CreateValueNode(lck, plant, "Target"), v => Equals(v, 43.0));
+            demo = lck.FindNode("/device/demo/DemoDataContinuous/continuousDataInt")!;
+            demo.ValueChanged += (sender, e) =>
+            {
+                lock (demoValues)
+                    demoValues.Add((Convert.ToDouble(e.NewValue!.Value), e.NewValue.Timestamp));
+            };
+            copied = NextValue(CreateValueNode(lck, plant, "Copy"), v => v != null);
+        }
+
+        SaveScript(project, "Nodes", """
+            var source = codabix.findNode('/Nodes/Plant/Source', true);
+            var target = codabix.findNode('/Nodes/Plant/Target', true);
+            var copy = codabix.findNode('/Nodes/Plant/Copy', true);
+            timer.setInterval(function () { codabix.writeNodeValueAsync(target, source.value.value * 2); }, 50);
+            codabix.findNode('/device/demo/DemoDataContinuous/continuousDataInt', true).addValueChangedEventListener(function (e) {
+                codabix.writeNodeValueAsync(copy, e.newValue);
+            });
+            """);
+
+        Assert.Equal(43.0, (await doubled).Value);
+        var copy = await copied;
+        lock (demoValues)
+            Assert.Contains(demoValues, v => v.Item1 == Convert.ToDouble(copy.Value) && Math.Abs((v.Item2 - copy.Timestamp).TotalMilliseconds) < 1); // a script's dates have milliseconds
+    }
 }

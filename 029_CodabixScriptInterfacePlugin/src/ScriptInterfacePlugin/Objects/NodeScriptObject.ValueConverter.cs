@@ -7,7 +7,7 @@ using Jurassic.Compiler;
 
 internal sealed partial class NodeScriptObject
 {
-    private sealed class ScriptValueConverter : ICodabixNodeValueConverter
+    private sealed partial class ScriptValueConverter : ICodabixNodeValueConverter
     {
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
         private readonly NodeScriptObject2 _CodabixList;

@@ -64,7 +64,7 @@ internal sealed partial class NodeScriptObject : ObjectInstance
         runtime.DefineFunction<CallbackRegistry>(this, StringLookup.Get(2120464478), CallFunction15, 1, true);
     }
 
-    public sealed class CallbackRegistry
+    public sealed partial class CallbackRegistry
     {
         private readonly ICodabixNode _Node;
         private BoxedValue<NodeIdentifierObject.NodeIdentifierWrapper> _Identifier;

@@ -1,0 +1,64 @@
+using System.Runtime.CompilerServices;
+using Codabix;
+using Jurassic;
+using Jurassic.Library;
+
+// codabix.findNode(path[, throwIfNotFound]), codabix.writeNodeValueAsync(node, value), codabix.rootNode; node objects.
+internal sealed partial class NodeScriptObject2
+{
+    private readonly ConditionalWeakTable<ICodabixNode, BoxedValue<NodeScriptObject.CallbackRegistry>> nodeObjects = new();
+
+    private NodeScriptObject nodePrototype;
+
+    private NodeIdentifierObject identifierPrototype;
+
+    private ContextMenuPrototype contextMenuPrototype;
+
+    partial void InitializeMembers()
+    {
+        nodePrototype = new NodeScriptObject(this);
+        identifierPrototype = new NodeIdentifierObject(runtime);
+        contextMenuPrototype = new ContextMenuPrototype(runtime);
+        runtime.DefineMember(this, "findNode", FindNode, 2);
+        runtime.DefineMember(this, "writeNodeValueAsync", WriteNodeValue, 2);
+        runtime.xa(this, "rootNode", thisObject => GetNodeObject(GetCurrentLock().RootNode), null, true);
+    }
+
+    public NodeIdentifierObject GetIdentifierPrototype() => identifierPrototype;
+
+    public ContextMenuPrototype GetContextMenuPrototype() => contextMenuPrototype;
+
+    /// <summary>The script object of a node (one per node and script).</summary>
+    public BoxedValue<NodeScriptObject.CallbackRegistry> GetNodeObject(ICodabixNode node)
+    {
+        return nodeObjects.GetValue(node, n => new BoxedValue<NodeScriptObject.CallbackRegistry>(nodePrototype, new NodeScriptObject.CallbackRegistry(n)));
+    }
+
+    private object FindNode(object thisObject, object[] arguments)
+    {
+        bool throwIfNotFound = arguments.Length > 1 && TypeConverter.ToBoolean(arguments[1]);
+        ICodabixNode node = ResolveNode(arguments.Length > 0 ? arguments[0] : Undefined.Value, throwIfNotFound);
+        return node == null ? Null.Value : GetNodeObject(node);
+    }
+
+    /// <summary>Writes a value ({ value, timestamp } or a plain value) to a node (a node object or path).</summary>
+    private object WriteNodeValue(object thisObject, object[] arguments)
+    {
+        ICodabixNode node = ResolveNode(arguments.Length > 0 ? arguments[0] : Undefined.Value, true);
+        CodabixNodeValue value = ToNodeValue(arguments.Length > 1 ? arguments[1] : Undefined.Value);
+        ICodabixNodeLock nodeLock = GetCurrentLock();
+        if (nodeLock.ScheduleActionRequiredForWritingValues)
+        {
+            nodeLock.WriteNodeValuesScheduled(new CodabixWriteNodeValueTuple(node, value));
+        }
+        else
+        {
+            var status = nodeLock.WriteNodeValues(new CodabixWriteNodeValueTuple(node, value))[0];
+            if (status?.IsBad() == true)
+            {
+                throw new JavaScriptException(ErrorType.Error, "The value could not be written: " + status.Value.StatusText);
+            }
+        }
+        return Engine.Promise.Resolve(Undefined.Value);
+    }
+}
