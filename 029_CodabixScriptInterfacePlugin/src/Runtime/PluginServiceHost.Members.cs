@@ -24,11 +24,8 @@ internal sealed partial class PluginServiceHost
 
     public object GetSyncRoot() => syncRoot;
 
-    /// <summary>The node lock of the current thread, or a new write lock.</summary>
-    public async Task<ICodabixNodeLock> AcquireNodeLockAsync()
-    {
-        return await nodeService.EnterLockAsync(CodabixNodeLockMode.ReadWrite);
-    }
+    /// <summary>A write lock of the node tree for the caller's execution flow (so not an async method).</summary>
+    public Task<ICodabixNodeLock> AcquireNodeLockAsync() => nodeService.EnterLockAsync(CodabixNodeLockMode.ReadWrite);
 
     public Task<ICodabixNodeLock> AcquireAsync() => AcquireNodeLockAsync();
 

@@ -17,6 +17,9 @@ internal sealed partial class ScriptSession
 
     private readonly Queue<Action> postedActions = new();
 
+    /// <summary>Run after each call into the script: Jurassic runs the promise reactions a call queued when a script ends.</summary>
+    private static readonly CompiledScript emptyScript = CompiledScript.Compile(new StringScriptSource(string.Empty));
+
 
     private static ScriptEngine CreateEngine()
     {
@@ -177,6 +180,7 @@ internal sealed partial class ScriptSession
     {
         while (true)
         {
+            emptyScript.Execute(engine);
             if (postedActions.Count > 0)
             {
                 postedActions.Dequeue()();

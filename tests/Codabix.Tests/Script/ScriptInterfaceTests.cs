@@ -1,3 +1,5 @@
+using System.Net;
+using Codabix.Configuration;
 using Codabix.Tests.Engine;
 
 namespace Codabix.Tests.Script;
@@ -118,5 +120,38 @@ public class ScriptInterfaceTests
         var copy = await copied;
         lock (demoValues)
             Assert.Contains(demoValues, v => v.Item1 == Convert.ToDouble(copy.Value) && Math.Abs((v.Item2 - copy.Timestamp).TotalMilliseconds) < 1); // a script's dates have milliseconds
+    }
+
+    [Fact]
+    public async Task Script_RegistersHttpHandlers_AnsweredAtApiListenerAndApiManager()
+    {
+        using var log = new LogWaiter();
+        using var project = new ProjectHost();
+        project.Start();
+        var binding = CodabixProjectSettings.Instance.HttpBindingSettings.HttpBindings.Single();
+        using var client = new HttpClient { BaseAddress = new Uri($"http://{binding.Hostname}:{binding.Port}/") };
+
+        var ready = log.WaitFor("Script 'Web': handlers ready");
+        SaveScript(project, "Web", """
+            io.net.registerHandler('hello', function (request) {
+                request.statusCode = 201;
+                request.setHeader('X-Script', 'Web');
+                request.write('Hello ' + request.query.name + ' (' + request.method + ')');
+            });
+            io.net.registerHandler('upper', function (request) {
+                return request.readBodyAsync().then(function (body) { request.write(body.toUpperCase()); });
+            });
+            logger.log('handlers ready');
+            """);
+        await ready;
+
+        using var hello = await client.GetAsync("api/listener/hello?name=Ann");
+        Assert.Equal(HttpStatusCode.Created, hello.StatusCode);
+        Assert.Equal("Web", hello.Headers.GetValues("X-Script").Single());
+        Assert.Equal("Hello Ann (GET)", await hello.Content.ReadAsStringAsync());
+        using var upper = await client.PostAsync("api/manager/upper", new StringContent("shout"));
+        Assert.Equal("SHOUT", await upper.Content.ReadAsStringAsync());
+        using var unknown = await client.GetAsync("api/listener/nothing");
+        Assert.Equal(HttpStatusCode.NotFound, unknown.StatusCode);
     }
 }
