@@ -154,4 +154,46 @@ public class ScriptInterfaceTests
         using var unknown = await client.GetAsync("api/listener/nothing");
         Assert.Equal(HttpStatusCode.NotFound, unknown.StatusCode);
     }
+
+    [Fact]
+    public async Task Script_AddsANodeCommandAndAContextMenuAction_BothRunTheScriptsHandlers()
+    {
+        using var log = new LogWaiter();
+        using var project = new ProjectHost();
+        project.Start();
+        var nodeService = project.GetService<ICodabixNodeService>();
+        ICodabixNode plant, doubler;
+        using (var lck = nodeService.EnterLock(CodabixNodeLockMode.Write))
+        {
+            plant = lck.CreateNode(new CodabixNodeStructure { ParentIdentifier = lck.FindNode("/Nodes")!.Identifier, Name = "Plant", Type = CodabixNodeType.Folder });
+            doubler = lck.CreateNode(new CodabixNodeStructure { ParentIdentifier = plant.Identifier, Name = "Double", Type = CodabixNodeType.Method });
+            foreach (var (folder, argument) in new[] { ("InputArguments", "x"), ("OutputArguments", "result") })
+                CreateValueNode(lck, lck.CreateNode(new CodabixNodeStructure { ParentIdentifier = doubler.Identifier, Name = folder, Type = CodabixNodeType.Folder }), argument);
+        }
+
+        var ready = log.WaitFor("Script 'Commands': ready");
+        SaveScript(project, "Commands", """
+            codabix.findNode('/Nodes/Plant/Double', true).addCommandHandler(function (command) {
+                command.outputArguments.result = command.inputArguments.x * 2;
+            });
+            codabix.findNode('/Nodes/Plant', true).contextMenu.addAction('Say hello', function (node) {
+                logger.log('hello from the context menu of ' + node.name);
+            });
+            logger.log('ready');
+            """);
+        await ready;
+
+        var type = CodabixType.GetType(CodabixTypeCode.Double);
+        var output = new CodabixNodeArgument("result", type);
+        using (var lck = await nodeService.EnterLockAsync(CodabixNodeLockMode.Write))
+            await lck.ExecuteNodeCommandsAsync(doubler.Identifier, new[] { new CodabixNodeArgument("x", type, null, 21.0) }, new[] { output });
+        Assert.Equal(42.0, output.Value);
+
+        Codabix.NodeConfiguration.ContextMenu.CodabixContextMenuAction action;
+        using (var lck = nodeService.EnterLock(CodabixNodeLockMode.Write))
+            action = Assert.Single(Codabix.NodeConfiguration.CodabixNodeConfigurationExtensions.GetContextMenuActions(nodeService, new[] { (plant, (Func<Codabix.NodeConfiguration.ContextMenu.CodabixContextMenuAction, bool>)(a => true)) }), a => a.DisplayName == "Say hello");
+        var said = log.WaitFor("Script 'Commands': hello from the context menu of Plant");
+        await action.HandleActionAsync(plant);
+        await said;
+    }
 }
