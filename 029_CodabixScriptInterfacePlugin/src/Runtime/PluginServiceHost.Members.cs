@@ -132,7 +132,11 @@ internal sealed partial class PluginServiceHost
             sessions.Remove(id, out session);
             runningSources.Remove(id);
         }
-        session?.Stop();
+        if (session != null)
+        {
+            session.Stop();
+            CodabixRuntimeLog.LogInfo("Script '" + session.GetName() + "' stopped.");
+        }
     }
 
     /// <summary>Reports an error of a script (it does not stop the other scripts).</summary>

@@ -196,4 +196,28 @@ public class ScriptInterfaceTests
         await action.HandleActionAsync(plant);
         await said;
     }
+
+    [Fact]
+    public async Task ChangedScript_IsRestartedWithItsNewSource_DisabledScript_StopsAndItsHandlerIsGone()
+    {
+        using var log = new LogWaiter();
+        using var project = new ProjectHost();
+        project.Start();
+        var binding = CodabixProjectSettings.Instance.HttpBindingSettings.HttpBindings.Single();
+        using var client = new HttpClient { BaseAddress = new Uri($"http://{binding.Hostname}:{binding.Port}/") };
+        var scripts = project.GetService<ICodabixScriptService>();
+
+        var first = log.WaitFor("Script 'Versioned': version 1");
+        long id = SaveScript(project, "Versioned", "io.net.registerHandler('version', function (r) { r.write('1'); }); logger.log('version 1');");
+        await first;
+        var second = log.WaitFor("Script 'Versioned': version 2");
+        scripts.UpdateScript(id, new CodabixScriptStructure { SourceScript = "io.net.registerHandler('version', function (r) { r.write('2'); }); logger.log('version 2');", CompiledScript = "compiled" });
+        await second;
+        Assert.Equal("2", await client.GetStringAsync("api/listener/version"));
+
+        var stopped = log.WaitFor("Script 'Versioned' stopped.");
+        scripts.UpdateScript(id, new CodabixScriptStructure { Enabled = false });
+        await stopped;
+        Assert.Equal(HttpStatusCode.NotFound, (await client.GetAsync("api/listener/version")).StatusCode);
+    }
 }
