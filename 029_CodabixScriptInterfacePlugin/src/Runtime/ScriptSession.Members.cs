@@ -17,6 +17,9 @@ internal sealed partial class ScriptSession
 
     private readonly Queue<Action> postedActions = new();
 
+    /// <summary>Run after each call into the script: Jurassic runs the promise reactions a call queued when a script ends.</summary>
+    private static readonly CompiledScript emptyScript = CompiledScript.Compile(new StringScriptSource(string.Empty));
+
 
     private static ScriptEngine CreateEngine()
     {
@@ -109,6 +112,8 @@ internal sealed partial class ScriptSession
     /// <summary>Stops the script: its timers, subscriptions, handlers and pending operations end.</summary>
     public void Stop()
     {
+        using ICodabixNodeLock nodeLock = EnterNodeLock();
+        using IDisposable accessLevel = nodeLock?.EnterAccessLevel(CodabixNodeLockAccessLevel.Write);
         lock (syncRoot)
         {
             stopRequested = true;
@@ -124,6 +129,8 @@ internal sealed partial class ScriptSession
     /// <summary>Stops the script after an uncaught error and reports it.</summary>
     public void Fail(Exception exception)
     {
+        using (ICodabixNodeLock nodeLock = EnterNodeLock())
+        using (nodeLock?.EnterAccessLevel(CodabixNodeLockAccessLevel.Write))
         lock (syncRoot)
         {
             cancellation?.Cancel();
@@ -173,6 +180,7 @@ internal sealed partial class ScriptSession
     {
         while (true)
         {
+            emptyScript.Execute(engine);
             if (postedActions.Count > 0)
             {
                 postedActions.Dequeue()();

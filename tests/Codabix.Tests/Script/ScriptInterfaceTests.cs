@@ -1,3 +1,5 @@
+using System.Net;
+using Codabix.Configuration;
 using Codabix.Tests.Engine;
 
 namespace Codabix.Tests.Script;
@@ -64,5 +66,158 @@ public class ScriptInterfaceTests
         Assert.Contains("hello from 3", await logged);
         Assert.Contains("Broken", await failed);
         Assert.Contains("tick 2", await ticked);
+    }
+
+    private static ICodabixNode CreateValueNode(ICodabixNodeLock lck, ICodabixNode parent, string name) =>
+        lck.CreateNode(new CodabixNodeStructure { ParentIdentifier = parent.Identifier, Name = name, Type = CodabixNodeType.Value, ValueType = CodabixType.GetType(CodabixTypeCode.Double) });
+
+    /// <summary>Completes with the first value written to the node that matches.</summary>
+    private static Task<CodabixNodeValue> NextValue(ICodabixNode node, Func<object?, bool> match)
+    {
+        var seen = new TaskCompletionSource<CodabixNodeValue>(TaskCreationOptions.RunContinuationsAsynchronously);
+        node.ValueChanged += (sender, e) =>
+        {
+            if (e.NewValue != null && match(e.NewValue.Value))
+                seen.TrySetResult(e.NewValue);
+        };
+        return seen.Task.WaitAsync(Timeout);
+    }
+
+    [Fact]
+    public async Task Script_ReadsANode_WritesAnotherOnATimer_AndCopiesADemoDataNodesValueChangesIntoAThird()
+    {
+        using var project = new ProjectHost();
+        project.Start();
+        Task<CodabixNodeValue> doubled, copied;
+        var demoValues = new List<(double, DateTime)>();
+        ICodabixNode demo;
+        using (var lck = project.GetService<ICodabixNodeService>().EnterLock(CodabixNodeLockMode.Write))
+        {
+            var plant = lck.CreateNode(new CodabixNodeStructure { ParentIdentifier = lck.FindNode("/Nodes")!.Identifier, Name = "Plant", Type = CodabixNodeType.Folder });
+            var source = CreateValueNode(lck, plant, "Source");
+            lck.WriteNodeValues(new CodabixWriteNodeValueTuple(source, new CodabixNodeValue(21.5, DateTime.UtcNow)));
+            doubled = NextValue(CreateValueNode(lck, plant, "Target"), v => Equals(v, 43.0));
+            demo = lck.FindNode("/device/demo/DemoDataContinuous/continuousDataInt")!;
+            demo.ValueChanged += (sender, e) =>
+            {
+                lock (demoValues)
+                    demoValues.Add((Convert.ToDouble(e.NewValue!.Value), e.NewValue.Timestamp));
+            };
+            copied = NextValue(CreateValueNode(lck, plant, "Copy"), v => v != null);
+        }
+
+        SaveScript(project, "Nodes", """
+            var source = codabix.findNode('/Nodes/Plant/Source', true);
+            var target = codabix.findNode('/Nodes/Plant/Target', true);
+            var copy = codabix.findNode('/Nodes/Plant/Copy', true);
+            timer.setInterval(function () { codabix.writeNodeValueAsync(target, source.value.value * 2); }, 50);
+            codabix.findNode('/device/demo/DemoDataContinuous/continuousDataInt', true).addValueChangedEventListener(function (e) {
+                codabix.writeNodeValueAsync(copy, e.newValue);
+            });
+            """);
+
+        Assert.Equal(43.0, (await doubled).Value);
+        var copy = await copied;
+        lock (demoValues)
+            Assert.Contains(demoValues, v => v.Item1 == Convert.ToDouble(copy.Value) && Math.Abs((v.Item2 - copy.Timestamp).TotalMilliseconds) < 1); // a script's dates have milliseconds
+    }
+
+    [Fact]
+    public async Task Script_RegistersHttpHandlers_AnsweredAtApiListenerAndApiManager()
+    {
+        using var log = new LogWaiter();
+        using var project = new ProjectHost();
+        project.Start();
+        var binding = CodabixProjectSettings.Instance.HttpBindingSettings.HttpBindings.Single();
+        using var client = new HttpClient { BaseAddress = new Uri($"http://{binding.Hostname}:{binding.Port}/") };
+
+        var ready = log.WaitFor("Script 'Web': handlers ready");
+        SaveScript(project, "Web", """
+            io.net.registerHandler('hello', function (request) {
+                request.statusCode = 201;
+                request.setHeader('X-Script', 'Web');
+                request.write('Hello ' + request.query.name + ' (' + request.method + ')');
+            });
+            io.net.registerHandler('upper', function (request) {
+                return request.readBodyAsync().then(function (body) { request.write(body.toUpperCase()); });
+            });
+            logger.log('handlers ready');
+            """);
+        await ready;
+
+        using var hello = await client.GetAsync("api/listener/hello?name=Ann");
+        Assert.Equal(HttpStatusCode.Created, hello.StatusCode);
+        Assert.Equal("Web", hello.Headers.GetValues("X-Script").Single());
+        Assert.Equal("Hello Ann (GET)", await hello.Content.ReadAsStringAsync());
+        using var upper = await client.PostAsync("api/manager/upper", new StringContent("shout"));
+        Assert.Equal("SHOUT", await upper.Content.ReadAsStringAsync());
+        using var unknown = await client.GetAsync("api/listener/nothing");
+        Assert.Equal(HttpStatusCode.NotFound, unknown.StatusCode);
+    }
+
+    [Fact]
+    public async Task Script_AddsANodeCommandAndAContextMenuAction_BothRunTheScriptsHandlers()
+    {
+        using var log = new LogWaiter();
+        using var project = new ProjectHost();
+        project.Start();
+        var nodeService = project.GetService<ICodabixNodeService>();
+        ICodabixNode plant, doubler;
+        using (var lck = nodeService.EnterLock(CodabixNodeLockMode.Write))
+        {
+            plant = lck.CreateNode(new CodabixNodeStructure { ParentIdentifier = lck.FindNode("/Nodes")!.Identifier, Name = "Plant", Type = CodabixNodeType.Folder });
+            doubler = lck.CreateNode(new CodabixNodeStructure { ParentIdentifier = plant.Identifier, Name = "Double", Type = CodabixNodeType.Method });
+            foreach (var (folder, argument) in new[] { ("InputArguments", "x"), ("OutputArguments", "result") })
+                CreateValueNode(lck, lck.CreateNode(new CodabixNodeStructure { ParentIdentifier = doubler.Identifier, Name = folder, Type = CodabixNodeType.Folder }), argument);
+        }
+
+        var ready = log.WaitFor("Script 'Commands': ready");
+        SaveScript(project, "Commands", """
+            codabix.findNode('/Nodes/Plant/Double', true).addCommandHandler(function (command) {
+                command.outputArguments.result = command.inputArguments.x * 2;
+            });
+            codabix.findNode('/Nodes/Plant', true).contextMenu.addAction('Say hello', function (node) {
+                logger.log('hello from the context menu of ' + node.name);
+            });
+            logger.log('ready');
+            """);
+        await ready;
+
+        var type = CodabixType.GetType(CodabixTypeCode.Double);
+        var output = new CodabixNodeArgument("result", type);
+        using (var lck = await nodeService.EnterLockAsync(CodabixNodeLockMode.Write))
+            await lck.ExecuteNodeCommandsAsync(doubler.Identifier, new[] { new CodabixNodeArgument("x", type, null, 21.0) }, new[] { output });
+        Assert.Equal(42.0, output.Value);
+
+        Codabix.NodeConfiguration.ContextMenu.CodabixContextMenuAction action;
+        using (var lck = nodeService.EnterLock(CodabixNodeLockMode.Write))
+            action = Assert.Single(Codabix.NodeConfiguration.CodabixNodeConfigurationExtensions.GetContextMenuActions(nodeService, new[] { (plant, (Func<Codabix.NodeConfiguration.ContextMenu.CodabixContextMenuAction, bool>)(a => true)) }), a => a.DisplayName == "Say hello");
+        var said = log.WaitFor("Script 'Commands': hello from the context menu of Plant");
+        await action.HandleActionAsync(plant);
+        await said;
+    }
+
+    [Fact]
+    public async Task ChangedScript_IsRestartedWithItsNewSource_DisabledScript_StopsAndItsHandlerIsGone()
+    {
+        using var log = new LogWaiter();
+        using var project = new ProjectHost();
+        project.Start();
+        var binding = CodabixProjectSettings.Instance.HttpBindingSettings.HttpBindings.Single();
+        using var client = new HttpClient { BaseAddress = new Uri($"http://{binding.Hostname}:{binding.Port}/") };
+        var scripts = project.GetService<ICodabixScriptService>();
+
+        var first = log.WaitFor("Script 'Versioned': version 1");
+        long id = SaveScript(project, "Versioned", "io.net.registerHandler('version', function (r) { r.write('1'); }); logger.log('version 1');");
+        await first;
+        var second = log.WaitFor("Script 'Versioned': version 2");
+        scripts.UpdateScript(id, new CodabixScriptStructure { SourceScript = "io.net.registerHandler('version', function (r) { r.write('2'); }); logger.log('version 2');", CompiledScript = "compiled" });
+        await second;
+        Assert.Equal("2", await client.GetStringAsync("api/listener/version"));
+
+        var stopped = log.WaitFor("Script 'Versioned' stopped.");
+        scripts.UpdateScript(id, new CodabixScriptStructure { Enabled = false });
+        await stopped;
+        Assert.Equal(HttpStatusCode.NotFound, (await client.GetAsync("api/listener/version")).StatusCode);
     }
 }
