@@ -16,6 +16,11 @@ namespace Codabix
         /// </summary>
         public const char NodePathSeparator = '/';
 
+        /// <summary>
+        /// The relative path of no elements: the entity itself and its hierarchy of child entities (for attached node configurations).
+        /// </summary>
+        public static readonly CodabixNodePath EntityHierarchy = new(false, Array.Empty<string>());
+
         private readonly bool _isAbsolute;
         private readonly IReadOnlyList<string> _pathElements;
 

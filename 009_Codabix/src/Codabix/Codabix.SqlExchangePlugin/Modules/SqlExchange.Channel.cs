@@ -16,6 +16,7 @@ using Codabix.NodeConfiguration;
 using Codabix.Plugin;
 using Microsoft.Data.SqlClient;
 using System.ComponentModel.DataAnnotations;
+using Codabix;
 using Codabix.SqlExchangePlugin;
 
 /// <summary>

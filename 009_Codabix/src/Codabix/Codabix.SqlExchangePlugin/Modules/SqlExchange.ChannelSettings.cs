@@ -27,7 +27,7 @@ internal sealed class SqlChannelSettings : CodabixExchangeChannelSettings
     [CodabixEntity(DisplayName = "Server Type", DefaultValue = SqlChannelServerType.MySQL, Description = "Type of the server to connect to.", Order = 10)]
     public SqlChannelServerType ServerType
     {
-        get { return GetValue<SqlChannelServerType>(DefaultValue: SqlChannelServerType.MySQL); }
+        get { return GetValue<SqlChannelServerType>(defaultValue: SqlChannelServerType.MySQL); }
     }
 
     /// <summary>
@@ -36,7 +36,7 @@ internal sealed class SqlChannelSettings : CodabixExchangeChannelSettings
     [CodabixEntity(DisplayName = "Server", DefaultValue = "", Description = "Hostname, DNS-Name or IP address of the database server.", Order = 20)]
     public string Server
     {
-        get { return GetValue<string>(DefaultValue: ""); }
+        get { return GetValue<string>(defaultValue: ""); }
     }
 
     /// <summary>
@@ -45,7 +45,7 @@ internal sealed class SqlChannelSettings : CodabixExchangeChannelSettings
     [CodabixEntity(DisplayName = "Port", DefaultValue = 0, Description = "The TCP port of the database server, or 0 to use the default port or to not use a port.", Order = 30)]
     public int Port
     {
-        get { return GetValue<int>(DefaultValue: 0); }
+        get { return GetValue<int>(defaultValue: 0); }
     }
 
     /// <summary>
@@ -54,7 +54,7 @@ internal sealed class SqlChannelSettings : CodabixExchangeChannelSettings
     [CodabixEntity(DisplayName = "Use SSL/TLS", DefaultValue = false, Description = "Specifies whether to use a secure SSL/TLS connection.", Order = 35)]
     public bool UseSsl
     {
-        get { return GetValue<bool>(DefaultValue: false); }
+        get { return GetValue<bool>(defaultValue: false); }
     }
 
     /// <summary>
@@ -63,7 +63,7 @@ internal sealed class SqlChannelSettings : CodabixExchangeChannelSettings
     [CodabixEntity(DisplayName = "Database Name", DefaultValue = "", Description = "The database name, or or data source name (DSN) for ODBC.", Order = 40)]
     public string DatabaseName
     {
-        get { return GetValue<string>(DefaultValue: ""); }
+        get { return GetValue<string>(defaultValue: ""); }
     }
 
     /// <summary>
@@ -72,7 +72,7 @@ internal sealed class SqlChannelSettings : CodabixExchangeChannelSettings
     [CodabixEntity(DisplayName = "Use Windows Authentication", DefaultValue = false, Description = "Specifies whether to use Windows Authentication rather than Username/Password.", Order = 45)]
     public bool UseWindowsAuthentication
     {
-        get { return GetValue<bool>(DefaultValue: false); }
+        get { return GetValue<bool>(defaultValue: false); }
     }
 
     /// <summary>
@@ -81,7 +81,7 @@ internal sealed class SqlChannelSettings : CodabixExchangeChannelSettings
     [CodabixEntity(DisplayName = "Username", DefaultValue = "", Description = "The username which is used to establish the database connection.", Order = 50)]
     public string Username
     {
-        get { return GetValue<string>(DefaultValue: ""); }
+        get { return GetValue<string>(defaultValue: ""); }
     }
 
     /// <summary>
@@ -91,7 +91,7 @@ internal sealed class SqlChannelSettings : CodabixExchangeChannelSettings
     [CodabixEntityValueType(typeof(CodabixEntityPasswordValueTypeProvider))]
     public string Password
     {
-        get { return GetValue<string>(DefaultValue: ""); }
+        get { return GetValue<string>(defaultValue: ""); }
     }
 
     /// <summary>
@@ -100,7 +100,7 @@ internal sealed class SqlChannelSettings : CodabixExchangeChannelSettings
     [CodabixEntity(DisplayName = "Connect Timeout", DefaultValue = 30, Description = "Timeout in seconds to use when connecting to the DB.", Order = 70)]
     public int ConnectTimeout
     {
-        get { return GetValue<int>(DefaultValue: 0); }
+        get { return GetValue<int>(defaultValue: 30); }
     }
 
     /// <summary>
@@ -109,7 +109,7 @@ internal sealed class SqlChannelSettings : CodabixExchangeChannelSettings
     [CodabixEntity(DisplayName = "Command Timeout", DefaultValue = 60, Description = "The timeout in seconds to use when running a DB command.", Order = 80)]
     public int CommandTimeout
     {
-        get { return GetValue<int>(DefaultValue: 0); }
+        get { return GetValue<int>(defaultValue: 60); }
     }
 
     /// <summary>
@@ -118,7 +118,7 @@ internal sealed class SqlChannelSettings : CodabixExchangeChannelSettings
     [CodabixEntity(DisplayName = "Default Page Size", DefaultValue = 100, Description = "The maximum number of rows stored when reading a Result Set from a procedure.", Order = 90)]
     public int DefaultPageSize
     {
-        get { return GetValue<int>(DefaultValue: 0); }
+        get { return GetValue<int>(defaultValue: 100); }
     }
 
     /// <summary>
@@ -127,7 +127,7 @@ internal sealed class SqlChannelSettings : CodabixExchangeChannelSettings
     [CodabixEntity(DisplayName = "DateTime Interpretation", DefaultValue = SqlChannelDateTimeInterpretation.UTC, Description = "The time zone interpretation of DateTime values with an unspecified time zone.", Order = 100)]
     public SqlChannelDateTimeInterpretation DateTimeInterpretation
     {
-        get { return GetValue<SqlChannelDateTimeInterpretation>(DefaultValue: SqlChannelDateTimeInterpretation.UTC); }
+        get { return GetValue<SqlChannelDateTimeInterpretation>(defaultValue: SqlChannelDateTimeInterpretation.UTC); }
     }
 
     #endregion

@@ -1,9 +1,10 @@
-using Beltanix;
-using Beltanix.EntityModel;
-using Beltanix.SqlExchangePlugin;
+using Codabix;
+using Codabix.EntityModel;
+using Codabix.SqlExchangePlugin;
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Collections.Specialized;
 using System.Data;
 using System.Data.Common;
 using System.Linq;
@@ -17,14 +18,14 @@ internal sealed partial class NodeCommandHost
 	private readonly List<ExecutionRequest> pendingRequests;
 	private readonly SemaphoreSlim requestSignal;
 
-	private sealed class SqlNodeReader : BeltanixNodeReader
+	private sealed class SqlNodeReader : CodabixNodeReader
 	{
 		private readonly NodeCommandHost server;
-		private readonly IBeltanixNode node;
+		private readonly ICodabixNode node;
 		private readonly TableEntity settings;
 		private readonly bool isMultiRow;
 
-		public SqlNodeReader(NodeCommandHost server, IBeltanixNode node, TableEntity settings, bool isMultiRow)
+		public SqlNodeReader(NodeCommandHost server, ICodabixNode node, TableEntity settings, bool isMultiRow)
 		{
 			this.server = server;
 			this.node = node;
@@ -32,9 +33,9 @@ internal sealed partial class NodeCommandHost
 			this.isMultiRow = isMultiRow;
 		}
 
-		public override Task ReadValuesAsync(IReadOnlyList<IBeltanixNode> nodes)
+		public override Task ReadValuesAsync(IReadOnlyList<ICodabixNode> nodes)
 		{
-			((BeltanixEntity)settings.Settings).Load();
+			((CodabixEntity)settings.Settings).Load();
 			string tableName = settings.Settings.TableName;
 			string? schemaName = string.IsNullOrEmpty(settings.Settings.SchemaName) ? null : settings.Settings.SchemaName;
 			string sql = settings.Settings.ReadSqlExpression;
@@ -51,9 +52,9 @@ internal sealed partial class NodeCommandHost
 			return tcs.Task;
 		}
 
-		public override void SubscriptionCreated(IEnumerable<ValueTuple<IBeltanixNode, int?, bool>> subscriptionDatas)
+		public override void SubscriptionCreated(IEnumerable<ValueTuple<ICodabixNode, int?, bool>> subscriptionDatas)
 		{
-			((BeltanixEntity)settings.Settings).Load();
+			((CodabixEntity)settings.Settings).Load();
 			string tableName = settings.Settings.TableName;
 			string? schemaName = string.IsNullOrEmpty(settings.Settings.SchemaName) ? null : settings.Settings.SchemaName;
 			string sql = settings.Settings.ReadSqlExpression;
@@ -69,7 +70,7 @@ internal sealed partial class NodeCommandHost
 			});
 		}
 
-		public override void SubscriptionRemoved(IEnumerable<IBeltanixNode> nodes)
+		public override void SubscriptionRemoved(IEnumerable<ICodabixNode> nodes)
 		{
 			server.AddExchangeOperationContext(new ExecutionRequest(ExecutionMode.ReadSubscriptionsRemoved)
 			{
@@ -83,23 +84,23 @@ internal sealed partial class NodeCommandHost
 	private readonly struct ColumnDescriptor
 	{
 		private readonly string columnName;
-		private readonly BeltanixType columnType;
+		private readonly CodabixType columnType;
 
-		public ColumnDescriptor(string columnName, BeltanixType columnType)
+		public ColumnDescriptor(string columnName, CodabixType columnType)
 		{
 			this.columnName = columnName;
 			this.columnType = columnType;
 		}
 	}
 
-	private sealed class SqlNodeWriter : BeltanixNodeWriter
+	private sealed class SqlNodeWriter : CodabixNodeWriter
 	{
 		private readonly NodeCommandHost server;
-		private readonly IBeltanixNode node;
+		private readonly ICodabixNode node;
 		private readonly TableEntity settings;
 		private readonly bool isBatch;
 
-		public SqlNodeWriter(NodeCommandHost server, IBeltanixNode node, TableEntity settings, bool isBatch)
+		public SqlNodeWriter(NodeCommandHost server, ICodabixNode node, TableEntity settings, bool isBatch)
 		{
 			this.server = server;
 			this.node = node;
@@ -107,13 +108,13 @@ internal sealed partial class NodeCommandHost
 			this.isBatch = isBatch;
 		}
 
-		public override Task<IReadOnlyList<BeltanixNodeValueStatus?>> WriteValuesAsync(IReadOnlyList<BeltanixWriteNodeValueTuple> tuples)
+		public override Task<IReadOnlyList<CodabixNodeValueStatus?>> WriteValuesAsync(IReadOnlyList<CodabixWriteNodeValueTuple> tuples)
 		{
-			((BeltanixEntity)settings.Settings).Load();
+			((CodabixEntity)settings.Settings).Load();
 			string tableName = settings.Settings.TableName;
 			string? schemaName = string.IsNullOrEmpty(settings.Settings.SchemaName) ? null : settings.Settings.SchemaName;
 			string sql = settings.Settings.WriteSqlExpression;
-			TaskCompletionSource<IReadOnlyList<BeltanixNodeValueStatus?>> tcs = new();
+			TaskCompletionSource<IReadOnlyList<CodabixNodeValueStatus?>> tcs = new();
 			server.AddExchangeOperationContext(new ExecutionRequest(ExecutionMode.WriteNodeValues)
 			{
 				NodeSettPairs = tuples.Select(x => new NodeValueRow(x, (SqlChannelNodeSettings)x.Node.Settings.Parent!)).ToList(),
@@ -169,7 +170,7 @@ internal sealed partial class NodeCommandHost
 		private IReadOnlyList<ValueTuple<int?, bool>>? sortKeys;
 		private object? payload;
 		private int priority;
-		private IReadOnlyList<BeltanixNodeArgument>? arguments;
+		private IReadOnlyList<CodabixNodeArgument>? arguments;
 
 		public ExecutionRequest(ExecutionMode requestType)
 		{
@@ -190,9 +191,9 @@ internal sealed partial class NodeCommandHost
 		private readonly string name;
 		private readonly bool isKey;
 		private readonly bool isNullable;
-		private readonly BeltanixType type;
+		private readonly CodabixType type;
 
-		public ColumnMapping(string name, BeltanixType type, bool isKey, bool isNullable)
+		public ColumnMapping(string name, CodabixType type, bool isKey, bool isNullable)
 		{
 			this.name = name;
 			this.type = type;
@@ -203,14 +204,14 @@ internal sealed partial class NodeCommandHost
 
 	private sealed class NodeRecord
 	{
-		private readonly IBeltanixNode node;
+		private readonly ICodabixNode node;
 		private readonly string name;
 		private readonly int index;
 		private readonly bool isDefault;
 		private int retries;
 		private bool isDirty;
 
-		public NodeRecord(IBeltanixNode node, string name, int index, bool isDefault)
+		public NodeRecord(ICodabixNode node, string name, int index, bool isDefault)
 		{
 			this.node = node;
 			this.name = name;
@@ -222,16 +223,16 @@ internal sealed partial class NodeCommandHost
 	private sealed class CachedNodeValue
 	{
 		private bool isInitialized;
-		private BeltanixNodeValue current;
-		private BeltanixNodeValue previous;
+		private CodabixNodeValue current;
+		private CodabixNodeValue previous;
 	}
 
 	private sealed partial class NodeValueRow
 	{
-		private IBeltanixNode? node;
+		private ICodabixNode? node;
 		private object? key;
-		private BeltanixNodeValue value;
-		private BeltanixNodeValue previousValue;
+		private CodabixNodeValue value;
+		private CodabixNodeValue previousValue;
 		private object? metadata;
 	}
 }

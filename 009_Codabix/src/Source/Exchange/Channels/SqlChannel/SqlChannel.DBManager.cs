@@ -1,6 +1,6 @@
-using Beltanix;
-using Beltanix.EntityModel;
-using Beltanix.SqlExchangePlugin;
+using Codabix;
+using Codabix.EntityModel;
+using Codabix.SqlExchangePlugin;
 using Microsoft.Data.SqlClient;
 using MySqlConnector;
 using Npgsql;
@@ -28,5 +28,5 @@ internal sealed partial class NodeCommandHost
 	private int retryCount;
 	private int batchSize;
 	private SqlChannelDateTimeInterpretation dateTimeInterpretation;
-	private readonly ConditionalWeakTable<IBeltanixNode, CachedNodeValue> nodeValueCache = new();
+	private readonly ConditionalWeakTable<ICodabixNode, CachedNodeValue> nodeValueCache = new();
 }

@@ -1,6 +1,6 @@
-using Beltanix;
-using Beltanix.EntityModel;
-using Beltanix.SqlExchangePlugin;
+using Codabix;
+using Codabix.EntityModel;
+using Codabix.SqlExchangePlugin;
 using Microsoft.Data.SqlClient;
 using MySqlConnector;
 using Npgsql;
@@ -8,6 +8,7 @@ using Oracle.ManagedDataAccess.Client;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Collections.Specialized;
 using System.Data.Common;
 using System.Data.Odbc;
 using System.Runtime.CompilerServices;
@@ -16,14 +17,14 @@ using System.Text.RegularExpressions;
 internal sealed partial class NodeCommandHost
 {
 	private readonly SqlExchangeChannel entity;
-	private readonly IBeltanixEntityService entityService;
+	private readonly ICodabixEntityService entityService;
 	private readonly long? timeout;
 
 	public NodeCommandHost(SqlExchangeChannel data, long? timeout)
 	{
 		entity = data;
 		this.timeout = timeout;
-		entityService = ((BeltanixEntity)data).Binding.Service ?? throw new ArgumentException();
+		entityService = ((CodabixEntity)data).Binding.Service ?? throw new ArgumentException();
 		subscriptions = new Dictionary<TableEntity, (SqlNodeReader, SqlNodeWriter, SqlNodeReader, SqlNodeWriter, NotifyCollectionChangedRecursiveEventHandler, NotifyCollectionChangedRecursiveEventHandler)>();
 		pendingRequests = new();
 		requestSignal = new(0);
