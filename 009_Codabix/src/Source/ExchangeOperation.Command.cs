@@ -2,6 +2,11 @@ internal abstract partial class ExchangeOperation
 {
     private NodeCommandHost.NodeCommandAdapter _nodeCommand = null!;
 
+    /// <summary>
+    /// Gets a value indicating that the operation's node holds nodes (its In and Out parameters), though it is a method node.
+    /// </summary>
+    public override bool IsFolder => true;
+
   /// <summary>
   /// Gets or sets the name of the node of a new item (an item that has its node is named by it).
   /// </summary>

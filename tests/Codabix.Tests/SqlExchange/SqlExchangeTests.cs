@@ -130,9 +130,11 @@ public class SqlExchangeTests
             await BrowseReadAndWriteAsync(project);
 
             await RunMethodAsync(project, ChannelPath + "/BrowseProcedures");
-            await RunMethodAsync(project, ChannelPath + "/Procedures/older", new CodabixNodeArgument("years", CodabixType.GetType(CodabixTypeCode.Int64), null, 1));
             using (var lck = project.GetService<ICodabixNodeService>().EnterLock())
-                Assert.Equal(31L + 42 + 53 + 4, Convert.ToInt64(lck.FindNode(ChannelPath + "/Procedures/older/Out/total")!.Value!.Value));
+                lck.WriteNodeValues(new CodabixWriteNodeValueTuple(lck.FindNode(ChannelPath + "/Procedures/older/In/years")!, new CodabixNodeValue(1L)));
+            await RunMethodAsync(project, ChannelPath + "/Procedures/older");
+            using (var lck = project.GetService<ICodabixNodeService>().EnterLock())
+                Assert.Equal(31L + 42 + 53 + 4 /* 4 rows with dora */, Convert.ToInt64(lck.ReadNodeValues(new[] { lck.FindNode(ChannelPath + "/Procedures/older/Out/total")! }, null).Single().Value));
         }
         finally
         {

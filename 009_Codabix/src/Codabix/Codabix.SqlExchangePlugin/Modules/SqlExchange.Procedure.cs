@@ -16,6 +16,7 @@ using Codabix.SqlExchangePlugin;
 /// <summary>
 /// Defines an operation without a return value.
 /// </summary>
+[CodabixEntityNodeType(Codabix.CodabixNodeType.Method)] // it runs by node command on its node
 internal sealed class VoidOperation : ExchangeOperation
 {
     /// <summary>
