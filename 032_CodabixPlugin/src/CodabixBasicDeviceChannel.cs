@@ -15,6 +15,14 @@ namespace Codabix.Plugin
     {
         private CodabixBasicChannelWorker<TVariableCollection, TVariable, TConnection>? channelWorker;
 
+        protected CodabixBasicDeviceChannel()
+        {
+        }
+
+        protected CodabixBasicDeviceChannel(Guid identifier) : base(identifier)
+        {
+        }
+
         /// <summary>
         /// Gets the variable collection of the device channel.
         /// </summary>

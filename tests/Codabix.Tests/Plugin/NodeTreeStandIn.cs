@@ -16,12 +16,15 @@ internal sealed class NodeTreeStandIn : ICodabixServiceProvider
     {
         this.Lock = StandIn<ICodabixNodeLock>.Create(new()
         {
+            ["get_Mode"] = _ => CodabixNodeLockMode.ReadWrite,
             ["FindNode"] = a => this.Find(a[0]!.ToString()!),
             ["WriteNodeValuesScheduled"] = a => this.Write((IEnumerable<CodabixWriteNodeValueTuple>)a[0]!),
+            ["CreateNode"] = a => this.Create((CodabixNodeStructure)a[0]!),
         });
         this.NodeService = StandIn<ICodabixNodeService>.Create(new()
         {
             ["EnterLock"] = _ => this.Lock,
+            ["EnterLockAsync"] = _ => Task.FromResult(this.Lock),
             ["get_CurrentNodeLock"] = _ => this.Lock,
             ["WriteNodeValuesScheduled"] = a => this.Write((IEnumerable<CodabixWriteNodeValueTuple>)a[0]!),
         });
@@ -40,9 +43,18 @@ internal sealed class NodeTreeStandIn : ICodabixServiceProvider
 
     public ICodabixEntityService EntityService { get; }
 
+    /// <summary>The structures of the nodes created through the lock (each becomes a node named /created/NAME).</summary>
+    public List<CodabixNodeStructure> Created { get; } = new();
+
     public Node Add(string path, CodabixTypeCode type) => this.nodes[path] = new Node(path, CodabixType.GetType(type));
 
     public IEnumerable<T> GetServices<T>() where T : ICodabixService => new[] { this.NodeService }.OfType<T>();
+
+    private ICodabixNode Create(CodabixNodeStructure structure)
+    {
+        this.Created.Add(structure);
+        return (this.nodes["/created/" + structure.Name] = new Node("/created/" + structure.Name, structure.ValueType)).Proxy;
+    }
 
     private ICodabixNode? Find(string path) => this.nodes.TryGetValue(path, out var node) ? node.Proxy : null;
 

@@ -43,3 +43,16 @@ namespace Codabix.S7DevicePlugin
 
 
 }
+
+namespace Codabix.S7DevicePlugin
+{
+    public partial class S7PluginDeviceSettingsSettings
+    {
+        /// <summary>
+        /// Initializes a new instance of the <see cref="S7PluginDeviceSettingsSettings"/> class.
+        /// </summary>
+        public S7PluginDeviceSettingsSettings()
+        {
+        }
+    }
+}

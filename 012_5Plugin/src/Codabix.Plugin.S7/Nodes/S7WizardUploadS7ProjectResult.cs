@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using Codabix;
 using Codabix.Collections.Specialized;
 using Codabix.NodeConfiguration.ContextMenu;
+using Codabix.S7DevicePlugin;
 using IPS7Lnk.Advanced;
 using System.Text;
 using Lorvirix;

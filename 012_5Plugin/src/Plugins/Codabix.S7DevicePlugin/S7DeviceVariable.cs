@@ -8,7 +8,7 @@ using System.Collections.Generic;
 
 namespace Codabix.S7DevicePlugin
 {
-    internal sealed class S7Variable : CodabixBasicModuleVariable<S7Variable>
+    internal sealed partial class S7Variable : CodabixBasicModuleVariable<S7Variable>
     {
 
         #region Statics

@@ -4,6 +4,14 @@ namespace Codabix.EntityModel.Modules.Device
     public class CodabixDeviceChannel:
         CodabixModuleChannel
     {       
+        public CodabixDeviceChannel()
+        {
+        }
+
+        protected CodabixDeviceChannel(Guid identifier) : base(identifier)
+        {
+        }
+
         [CodabixEntityAttribute(Order = 10,
                                 Description = "Defines the different settings which apply to a device channel.")]
         [CodabixEntityTypeAttribute(typeof(CodabixDeviceChannelSettings))]

@@ -9,5 +9,7 @@ namespace Codabix.Configuration
         CreateIfMissing = 0x0001,
         CreateNew = 0x0002,
         ClearIfExist = 0x0004,
+        Create = CreateNew,
+        Replace = CreateIfMissing | ClearIfExist,
     }
 }

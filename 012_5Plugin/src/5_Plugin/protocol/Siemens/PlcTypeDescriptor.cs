@@ -1,0 +1,6 @@
+/// <summary>
+/// Describes a typed value of a device, as a <see cref="DeviceDescriptor"/> lists them.
+/// </summary>
+internal sealed class PlcTypeDescriptor
+{
+}

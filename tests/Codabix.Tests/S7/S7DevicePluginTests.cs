@@ -1,0 +1,166 @@
+extern alias S7;
+using System.Text;
+using Codabix.Configuration;
+using Codabix.Host.Utils;
+using Codabix.Tests.Engine;
+using Codabix.Tests.Plugin;
+using IPS7Lnk.Advanced;
+using S7::Codabix.S7DevicePlugin;
+
+namespace Codabix.Tests.S7;
+
+/// <summary>
+/// The S7 device plugin's channel (worker and Configure wizard) on the node tree stand-in against the IPS7Lnk.Advanced stand-in's in-memory PLC (the program does not yet start a channel a user adds).
+/// </summary>
+[Collection(EngineCollection.Name)]
+public class S7DevicePluginTests
+{
+    // the worker asks the project's access security whether it may connect out: a new project's settings (as the engine tests start one)
+    static S7DevicePluginTests()
+    {
+        var directory = Directory.CreateTempSubdirectory("codabix-s7-").FullName;
+        HostUtils.LoadOrCreateNewProjectSettings(directory, out var settings);
+        CodabixProjectSettings.SaveToDirectory(directory, settings);
+        CodabixProjectSettings.InitializeSingletonProjectSettings(directory);
+    }
+
+    // the worker completes the read/write tasks on its own thread: waiting (not awaiting) keeps the test off that thread
+    private static T Wait<T>(Task<T> task)
+    {
+        Assert.True(task.Wait(TimeSpan.FromSeconds(10)));
+        return task.Result;
+    }
+
+    private static (S7DeviceChannel Channel, NodeTreeStandIn Tree) BindChannel(Action<S7::S7DeviceChannelSettings> configure)
+    {
+        var tree = new NodeTreeStandIn();
+        var channel = new S7DeviceChannel(Guid.NewGuid());
+        configure(channel.S7Settings);
+        channel.Binding.Bind(tree.EntityService, tree.Add("/Nodes/Channel", CodabixTypeCode.String).Proxy);
+        channel.Variables.Binding.Bind(tree.EntityService, tree.Add("/Nodes/Channel/Variables", CodabixTypeCode.String).Proxy);
+        return (channel, tree);
+    }
+
+    private static NodeTreeStandIn.Node AddVariable(S7DeviceChannel channel, NodeTreeStandIn tree, string address, CodabixTypeCode type)
+    {
+        var variable = new S7Variable();
+        channel.Variables.Add(variable);
+        var node = tree.Add(address, type);
+        variable.Binding.Bind(tree.EntityService, node.Proxy);
+        return node;
+    }
+
+    private static PlcDeviceConnection OpenPlc(string address)
+    {
+        var connection = new SimaticDevice(new IPDeviceEndPoint(address, 0, 2), SimaticDeviceType.S7300).CreateConnection();
+        connection.Open();
+        return connection;
+    }
+
+    [Fact]
+    public void AChannel_ReadsADbWordAndAFlagBit_AndWritesNodeValuesIntoThePlc()
+    {
+        var (channel, tree) = BindChannel(s => s.Address = "127.0.0.1");
+        var word = AddVariable(channel, tree, "DB1.DBW 2", CodabixTypeCode.UInt16);
+        var bit = AddVariable(channel, tree, "M 0.1", CodabixTypeCode.Boolean);
+        using var plc = OpenPlc("127.0.0.1");
+        plc.WriteBytes("DB1.DBW 2", new byte[] { 0x12, 0x34 });
+        plc.WriteBoolean("M 0.1", true);
+
+        var worker = new S7ChannelWorker(channel, null);
+        worker.Start();
+        try
+        {
+            Wait(Assert.Single(word.Readers).ReadValuesAsync(new[] { word.Proxy, bit.Proxy }).ContinueWith(_ => 0));
+            Assert.Equal((ushort)0x1234, word.Value!.Value);
+            Assert.Equal(true, bit.Value!.Value);
+
+            var statuses = Wait(Assert.Single(word.Writers).WriteValuesAsync(new[]
+            {
+                new CodabixWriteNodeValueTuple(word.Proxy, new CodabixNodeValue((ushort)0xBEEF)),
+                new CodabixWriteNodeValueTuple(bit.Proxy, new CodabixNodeValue(false)),
+            }));
+            Assert.All(statuses, s => Assert.False(s!.Value.IsBad()));
+            Assert.Equal(new byte[] { 0xBE, 0xEF }, plc.ReadBytes("DB1.DBW 2", 2));
+            Assert.False(plc.ReadBoolean("M 0.1"));
+        }
+        finally
+        {
+            worker.PrepareStop();
+            worker.Stop();
+        }
+    }
+
+    [Fact]
+    public void AChannelInSimulationMode_KeepsTheValuesAwayFromThePlc()
+    {
+        var (channel, tree) = BindChannel(s => { s.Address = "127.0.0.1"; s.IsSimulation = true; });
+        var word = AddVariable(channel, tree, "DB7.DBW 0", CodabixTypeCode.UInt16);
+        using var plc = OpenPlc("127.0.0.1");
+
+        var worker = new S7ChannelWorker(channel, null);
+        worker.Start();
+        try
+        {
+            var statuses = Wait(Assert.Single(word.Writers).WriteValuesAsync(new[] { new CodabixWriteNodeValueTuple(word.Proxy, new CodabixNodeValue((ushort)7)) }));
+            Assert.False(Assert.Single(statuses)!.Value.IsBad());
+            Assert.Equal(new byte[2], plc.ReadBytes("DB7.DBW 0", 2));
+        }
+        finally
+        {
+            worker.PrepareStop();
+            worker.Stop();
+        }
+    }
+
+    [Fact]
+    public void TheConfigureWizard_TakesAnS7SettingsFile_AndCreatesItsVariables()
+    {
+        var (channel, tree) = BindChannel(_ => { });
+        var file = new S7PluginXSettings();
+        file.Channel.Settings.Address = "127.0.0.1";
+        file.Channel.Settings.Rack = 1;
+        file.Channel.Variables.Add(new S7PluginDeviceVariableSettings("Speed", S7DeviceVariableType.Word, "DB1.DBW 2"));
+        file.Channel.Variables.Add(new S7PluginDeviceVariableSettings("Running", S7DeviceVariableType.Bool, "M 0.1"));
+        using var stream = new MemoryStream();
+        file.Save(stream);
+
+        var wizard = new S7ImportWizard(tree.NodeService, channel);
+        var result = wizard.ContinueWizardAsync(new object[] { new object[] { "plc.s7l", Convert.ToBase64String(stream.ToArray()) }, false }).AsTask().GetAwaiter().GetResult();
+
+        Assert.IsType<Codabix.NodeConfiguration.ContextMenu.CodabixContextMenuVoidResult>(result);
+        Assert.Equal("127.0.0.1", channel.S7Settings.Address);
+        Assert.Equal(1, channel.S7Settings.Rack);
+        Assert.Collection(tree.Created,
+            s => Assert.Equal(("Speed", "DB1.DBW 2", CodabixTypeCode.UInt16), (s.Name, (string)s.Path, s.ValueType.TypeCode)),
+            s => Assert.Equal(("Running", "M 0.1", CodabixTypeCode.Boolean), (s.Name, (string)s.Path, s.ValueType.TypeCode)));
+    }
+
+    [Fact]
+    public void Mistakes_AnAddressThatDoesNotParse_ARackOutOfRange_AFileWithABadAddress()
+    {
+        var (channel, tree) = BindChannel(s => s.Address = "127.0.0.1");
+        var wrong = AddVariable(channel, tree, "DB1.DBW", CodabixTypeCode.UInt16);
+        var worker = new S7ChannelWorker(channel, null);
+        worker.Start();
+        try
+        {
+            Wait(Assert.Single(wrong.Readers).ReadValuesAsync(new[] { wrong.Proxy }).ContinueWith(_ => 0));
+            Assert.True(wrong.Value!.Status.IsBad());
+            Assert.Contains("no valid PLC address", wrong.Value.Status.ToString());
+        }
+        finally
+        {
+            worker.PrepareStop();
+            worker.Stop();
+        }
+
+        Assert.Throws<ArgumentOutOfRangeException>(() => channel.S7Settings.Rack = 65536);
+
+        var file = Encoding.UTF8.GetBytes("<Data><Channel Address=\"127.0.0.1\"><Variable Name=\"X\" Type=\"Word\" Address=\"XY 1\" /></Channel></Data>");
+        var wizard = new S7ImportWizard(tree.NodeService, channel);
+        var error = Assert.Throws<ArgumentException>(() => wizard.ContinueWizardAsync(new object[] { new object[] { "plc.s7l", Convert.ToBase64String(file) }, false }).AsTask().GetAwaiter().GetResult());
+        Assert.Contains("Address is invalid with value=\"XY 1\"", error.Message);
+        Assert.Empty(tree.Created);
+    }
+}
