@@ -28,6 +28,11 @@ namespace Codabix
         public string Name => this.name;
         public CodabixType Type => this.type;
         public object? Path => this.path;
+        /// <summary>
+        /// Whether the argument is an input or an output of the command.
+        /// </summary>
+        public CodabixNodeArgumentDirection Direction { get; set; }
+
         public object? Value
         {
             get

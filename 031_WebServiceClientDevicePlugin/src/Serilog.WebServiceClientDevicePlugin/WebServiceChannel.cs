@@ -67,7 +67,7 @@ namespace Codabix.WebServiceClientDevicePlugin
                 CodabixProjectSettings.Instance.AccessSecurity.DenyIfOutboundConnectionsNotAllowed();
 
                 //Get WSDL:
-                var wsdl = await WsdlClient.MakeHttpRequestAsync(ignoreSslErrors ? WebServiceChannel2.IgnoreSslClient : WebServiceChannel2.DefaultClient, wsdlAddress, authorization, default);
+                var wsdl = await WsdlClient.GetWsdlAsync(ignoreSslErrors ? WebServiceChannel2.IgnoreSslClient : WebServiceChannel2.DefaultClient, wsdlAddress, authorization, default);
 
                 //Interpret WSDL:
                 var methods = new List<(string MethodName, string SoapAction, List<(string ParameterName, CodabixType ParameterType, bool IsOutput)> Parameters)>();
@@ -163,7 +163,7 @@ namespace Codabix.WebServiceClientDevicePlugin
                             foreach (var method in methods)
                             {
                                 //Add method (node):
-                                var jsonObj = new JObject() { { "Name", method.MethodName } };
+                                var jsonObj = new JObject() { { "name", method.MethodName } };
                                 if (!String.IsNullOrEmpty(method.SoapAction)) { jsonObj["SoapAction"] = method.SoapAction; }
 
                                 var reusedRemovedMethodNodeIndex = removedMethodsNodes.FindIndex(x => x.Path == method.MethodName);
@@ -177,13 +177,13 @@ namespace Codabix.WebServiceClientDevicePlugin
                                 }
                                 else
                                 {
-                                    var methodNodeStructure = new CodabixNodeStructure() { Name = method.MethodName, ParentIdentifier = Methods.Binding.Node.Identifier, Type = CodabixNodeType.Structure, Path = jsonObj.ToString(Newtonsoft.Json.Formatting.None) };
+                                    var methodNodeStructure = new CodabixNodeStructure() { Name = method.MethodName, ParentIdentifier = Methods.Binding.Node.Identifier, Type = CodabixNodeType.Method, Path = jsonObj.ToString(Newtonsoft.Json.Formatting.None) };
                                     currentWorker.GetNode().NodeService.PrepareNode(methodNodeStructure, CodabixPrepareNodeOptions.PrepareNewNode | CodabixPrepareNodeOptions.UseParentIdentity);
                                     methodNode = lockTrans.CreateNode(methodNodeStructure);
                                 }
 
-                                var parametersNode = methodNode.FindNode(Constants.HI4, CodabixFindNodeOptions.IgnoreCase | CodabixFindNodeOptions.NotRecursive);
-                                var outputParametersNode = methodNode.FindNode(Constants.HI5, CodabixFindNodeOptions.IgnoreCase | CodabixFindNodeOptions.NotRecursive);
+                                var parametersNode = methodNode.FindNode(Constants.HI4, CodabixFindNodeOptions.IgnoreCase | CodabixFindNodeOptions.NotRecursive) ?? lockTrans.CreateNode(new CodabixNodeStructure() { Name = Constants.HI4, ParentIdentifier = methodNode.Identifier, Type = CodabixNodeType.Folder });
+                                var outputParametersNode = methodNode.FindNode(Constants.HI5, CodabixFindNodeOptions.IgnoreCase | CodabixFindNodeOptions.NotRecursive) ?? lockTrans.CreateNode(new CodabixNodeStructure() { Name = Constants.HI5, ParentIdentifier = methodNode.Identifier, Type = CodabixNodeType.Folder });
 
                                 var parameters = method.Parameters.Where(x => !x.IsOutput).ToArray();
                                 var outputParameters = method.Parameters.Where(x => x.IsOutput).ToArray();

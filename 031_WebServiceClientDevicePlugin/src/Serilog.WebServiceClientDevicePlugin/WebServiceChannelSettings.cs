@@ -13,7 +13,8 @@ namespace Codabix.WebServiceClientDevicePlugin
         [CodabixEntity(DisplayName = "Address", DefaultValue = "", Description = "The URL of the web service.", Order = 10)]
         public string Address => GetValue<string>(Constants.HI8, null);
         
-        public ChannelMode Mode => ChannelMode.Soap;
+        [CodabixEntity(DisplayName = "Mode", DefaultValue = ChannelMode.Soap, Description = "Whether the methods are SOAP operations or REST requests.", Order = 15)]
+        public ChannelMode Mode => GetValue(Constants.HI37, ChannelMode.Soap);
         
         [CodabixEntity(DisplayName = "Namespace", DefaultValue = "", Description = "The XML namespace used in the SOAP bodies.", Order = 20)]
         public string Namespace => GetValue<string>(Constants.HI9, null);

@@ -2,14 +2,12 @@ using Codabix;
 using Codabix.EntityModel;
 using Codabix.EntityModel.Modules.Device;
 using Codabix.NodeConfiguration;
-using Codabix.Runtime;
 using System.Collections.Concurrent;
 using System.Runtime.CompilerServices;
-using Codabix.EntityModel.Generic;
 using Codabix.EntityModel.Modules;
 using Codabix.NodeConfiguration.ContextMenu;
 using Codabix.Plugin;
-using Codabix.Runtime.Events;
+using Codabix.WebServiceClientDevicePlugin;
 
 [CodabixDeviceAttribute("WebService Client Device")]
 [CodabixEntity(Name = "WebService Client Device")]

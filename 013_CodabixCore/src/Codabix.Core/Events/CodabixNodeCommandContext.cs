@@ -73,6 +73,16 @@ namespace Codabix
         /// Gets or sets a context object used to execute the current command, specific to the command node type.
         /// </summary>
         public object Tag { get => _tag; set => _tag = value; }
+
+        /// <summary>
+        /// The value of the node that <paramref name="identifier"/> names (from the command node), as text: an
+        /// <see cref="CodabixNodeQueryExpression.Evaluator"/> for the expressions in a command's definition.
+        /// </summary>
+        public string ResolveQueryIdentifier(CodabixNodeQueryIdentifier identifier)
+        {
+            var node = _node.FindNode(identifier) ?? throw new KeyNotFoundException("The node '" + identifier + "' does not exist.");
+            return Convert.ToString(node.Value?.Value, System.Globalization.CultureInfo.InvariantCulture) ?? string.Empty;
+        }
     }
 
 }

@@ -44,7 +44,7 @@ namespace Codabix
             }
         }
 
-        private static CodabixNodeQueryExpression Parse(string expressionText)
+        public static CodabixNodeQueryExpression Parse(string expressionText)
         {
             var identifiers = new List<(int, int, CodabixNodeQueryIdentifier?)>();
 

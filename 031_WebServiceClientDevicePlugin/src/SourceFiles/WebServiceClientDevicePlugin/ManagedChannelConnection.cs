@@ -85,7 +85,7 @@ internal sealed partial class WebServiceChannel2
                     CodabixProjectSettings.Instance.AccessSecurity.DenyIfOutboundConnectionsNotAllowed();
 
                     var client = ignoreSslErrors ? IgnoreSslClient : DefaultClient;
-                    await WsdlClient.PingAsync(client, url, cancellationToken);
+                    await WsdlClient.PingAsync(client, url, null, cancellationToken);
                 }
                 catch (Exception ex) when (ex.CanCatch())
                 {

@@ -5,12 +5,9 @@ using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using Codabix;
 using Codabix.EntityModel;
-using Codabix.EntityModel.Generic;
 using Codabix.EntityModel.Modules.Device;
 using Codabix.NodeConfiguration;
 using Codabix.NodeConfiguration.ContextMenu;
-using Codabix.Runtime;
-using Codabix.Runtime.Events;
 using Codabix.WebServiceClientDevicePlugin;
 using Lorvirix.Web;
 using XName = System.Xml.Linq.XName;
@@ -116,6 +113,6 @@ internal sealed class CreateMethodNodesAction : CodabixContextMenuAction
             });
         }
         
-        return Task.FromResult<CodabixContextMenuResult>(new CodabixContextMenuVoidResult(result: true));
+        return Task.FromResult<CodabixContextMenuResult>(new CodabixContextMenuVoidResult(refreshTable: true));
     }
 }

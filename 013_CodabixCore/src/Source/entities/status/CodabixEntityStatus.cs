@@ -145,6 +145,8 @@ namespace Codabix.EntityModel
 		}
 
 		//............................................................
+		public void Update(CodabixEntityStatusType code, string text) => this.Update((int)code, text);
+
 		public void Update(int code, string text)
 		{
 			CodabixEntityStatusCategory category = code < 0 ? CodabixEntityStatusCategory.Error : CodabixEntityStatusCategory.Information;

@@ -1,5 +1,6 @@
 namespace Codabix.WebServiceClientDevicePlugin
 {
+    [CodabixType(Name = "WebServiceChannelMode", DisplayName = "WebService Channel Mode")]
     enum ChannelMode
     {
         [CodabixTypeValue(Name = "SOAP", DisplayName = "SOAP")]
