@@ -737,6 +737,8 @@ public partial class CodabixEntityCollection<T> : CodabixEntityObject, ICodabixE
 								{
 									items.Insert(position, item);
 								}
+								// a node added by a user becomes a whole item: its member nodes are created
+								item.Save();
 							}
 						}
 					}

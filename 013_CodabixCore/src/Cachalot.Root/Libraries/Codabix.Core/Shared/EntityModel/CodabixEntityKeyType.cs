@@ -11,7 +11,6 @@ namespace Codabix.EntityModel
         ByIdentifier = Identifier,
         Id = Identifier,
         Guid = Identifier,
-        Integer = Identifier,
         Index = Identifier,
         Generated = Identifier,
         Automatic = Name,
@@ -25,5 +24,6 @@ namespace Codabix.EntityModel
         Singleton = Name,
         Composite = Name,
         Instance = Name,
+        Integer = Name,
     }
 }
