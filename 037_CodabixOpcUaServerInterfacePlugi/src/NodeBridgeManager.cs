@@ -590,7 +590,7 @@ internal sealed partial class NodeBridgeManager : OpcNodeManager
         }
     }
 
-    public sealed class ReadOnlyFileInfo : OpcFileInfo
+    public sealed partial class ReadOnlyFileInfo : OpcFileInfo
     {
         private readonly bool IsUnlimitedReadWriteAccess;
 

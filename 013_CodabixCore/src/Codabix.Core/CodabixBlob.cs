@@ -8,6 +8,11 @@ namespace Codabix
 
     public sealed class CodabixBlob : CodabixArrayBase<byte>
     {
+        // An empty blob.
+        public CodabixBlob() : this(Array.Empty<byte>())
+        {
+        }
+
         public CodabixBlob(byte[] value) : this(value, null, null)
         {
         }

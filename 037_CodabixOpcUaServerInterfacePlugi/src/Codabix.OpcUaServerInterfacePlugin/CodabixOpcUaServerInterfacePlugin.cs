@@ -141,7 +141,7 @@ sealed class TransportSettings : Codabix.EntityModel.CodabixEntityObject
 
 [CodabixEntity(Name = "Diagnostics", KeyType = CodabixEntityKeyType.Id)]
 [CodabixEntityResources(typeof(ResourceStrings), Name = "Settings_Diagnostics")]
-sealed class DiagnosticsSettings : Codabix.EntityModel.CodabixEntityObject
+sealed partial class DiagnosticsSettings : Codabix.EntityModel.CodabixEntityObject
 {
     [CodabixEntity(Order = 0, DefaultValue = false)]
     public Boolean ServerDiagnosticsEnabled
@@ -248,7 +248,7 @@ sealed class DiagnosticsSettings : Codabix.EntityModel.CodabixEntityObject
     }
 
 
-    public struct DiagnosticsFlags
+    public partial struct DiagnosticsFlags
     {
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
         private bool loggingEnabled;

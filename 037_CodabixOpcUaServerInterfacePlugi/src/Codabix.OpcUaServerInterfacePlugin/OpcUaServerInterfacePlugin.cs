@@ -41,7 +41,7 @@ sealed class OpcUaServerInterface : CodabixInterface<OpcUaServerChannel>
 
     protected override bool StartCore()
     {
-        this.logger = new CodabixLogger(enableCache: true, enableConsoleMessage: true, enableConsoleError: true, enablePopupError: false, enableProcessError: false);
+        this.logger = new CodabixLogger(System.IO.Path.Combine(Codabix.Configuration.CodabixProjectSettings.InstanceProjectDirectory, "Logs", "OpcUaServerInterface.log"), true, true, true, false, true);
         logger.Start();
 
         try
@@ -59,7 +59,7 @@ sealed class OpcUaServerInterface : CodabixInterface<OpcUaServerChannel>
                     channels.Add(channel);
                     channels.Save();
 
-                    var control = channel.Control.Binding.Node.FindNode("Enable");
+                    var control = channel.Control.Binding.Node.FindNode(nameof(channel.Control.IsActive));
 
                     if(control != null)
                         lk.WriteNodeValuesScheduled(new CodabixWriteNodeValueTuple(control, new CodabixNodeValue(true), null));

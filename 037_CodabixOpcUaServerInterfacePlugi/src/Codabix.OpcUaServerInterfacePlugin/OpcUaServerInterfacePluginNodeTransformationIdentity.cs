@@ -6,7 +6,7 @@ using Opc.UaFx.Server;
 
 #pragma warning disable 8618
 
-sealed class UserPasswordIdentity : OpcServerIdentity
+sealed partial class UserPasswordIdentity : OpcServerIdentity
 {
     [DebuggerBrowsable(DebuggerBrowsableState.Never)]
     private readonly ICodabixUser user;

@@ -7,7 +7,7 @@ using Codabix.EntityModel;
 
 #pragma warning disable 8618
 
-sealed class ServerChannelRuntime
+sealed partial class ServerChannelRuntime
 {
     private readonly ICodabixNodeService nodeService;
     private readonly ICodabixUserService userService;

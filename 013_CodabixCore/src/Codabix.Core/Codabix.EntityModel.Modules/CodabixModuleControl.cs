@@ -112,7 +112,7 @@ namespace Codabix.EntityModel.Modules
 						for (var i = 0; i < sourceChildNodes.Length; i++)
 						{
 							var sourceChildNode = sourceChildNodes[i];
-							if (!members.Any(member => (CodabixNodeQueryIdentifier)member.Name == (CodabixNodeQueryIdentifier)sourceChildNode.Identifier))
+							if (!members.Any(member => (CodabixNodeQueryIdentifier)member.Name == (CodabixNodeQueryIdentifier)sourceChildNode.Name))
 							{
 								if (sourceChildNode.Name == "KeepAlive")
 								{

@@ -388,7 +388,8 @@ namespace Codabix.EntityModel
                 return (this.members[name]);
             }
 
-            return (null);
+            // A member renamed by its attribute (Name = "None Policy") is asked for by its property's name (CallerMemberName).
+            return this.members.FirstOrDefault(member => (member.Schema as ICodabixEntityReflectionSchema)?.Target is System.Reflection.MemberInfo target && target.Name == name);
         }
 
         public ICodabixEntityMember[] GetMembers()

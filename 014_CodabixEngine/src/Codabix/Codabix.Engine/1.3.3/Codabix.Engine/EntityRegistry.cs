@@ -397,7 +397,8 @@ internal abstract class EntityRegistry<TEntity, TProvider> : EntityTypeRegistry<
         {
             Codabix.CodabixNodeType nodeType = entityNode.Type;
             Codabix.CodabixType valueType = entityNode.ValueType;
-            if (nodeType != Codabix.CodabixNodeType.Undefined && nodeType != Codabix.CodabixNodeType.Parameter)
+            // Undefined and Parameter are names of Folder and Value in this checkout: the value-holding kinds are named instead.
+            if (nodeType == Codabix.CodabixNodeType.Value || nodeType == Codabix.CodabixNodeType.File)
             {
                 System.Type type = typeof(T);
                 if (!object.Equals(value, null)) { type = value.GetType(); }
