@@ -35,4 +35,5 @@ public enum CodabixNodeOperationAccess : long
     ReadHistoryValues = ReadNodeHistoryValues,
     ExecuteCommand = Execute,
     All = Full,
+    Apply = Execute,
 }

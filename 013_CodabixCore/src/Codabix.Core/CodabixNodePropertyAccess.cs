@@ -38,6 +38,7 @@ public enum CodabixNodePropertyAccess : long
     // Names under which callers use the same accesses.
     None = 0L,
     All = Full,
+    AllowAll = Full,
     FullControl = Full,
     EditableProperties = Full,
     Common = Name | DisplayName | Description,

@@ -6,10 +6,10 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Threading.Tasks;
-using Beltanix;
-using Beltanix.Collections.Specialized;
-using Beltanix.EntityModel;
-using Beltanix.OpcUa.ClientDevicePlugin;
+using Codabix;
+using Codabix.Collections.Specialized;
+using Codabix.EntityModel;
+using Codabix.OpcUa.ClientDevicePlugin;
 using Opc.UaFx;
 using Opc.UaFx.Client;
 
@@ -26,10 +26,10 @@ internal sealed partial class OpcUaNodeMonitor
         private IEnumerable? items;
 
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        private (IBeltanixNode, object, bool)? item;
+        private (ICodabixNode, object, bool)? item;
 
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        private (string, IBeltanixNode) creation;
+        private (string, ICodabixNode) creation;
 
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
         private Delegate? callback;
@@ -52,7 +52,7 @@ internal sealed partial class OpcUaNodeMonitor
 
     #region NodeCommand
 
-    private sealed partial class NodeCommand : IBeltanixNodeAsyncCommand, IBeltanixNodeCommand
+    private sealed partial class NodeCommand : ICodabixNodeAsyncCommand, ICodabixNodeCommand
     {
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
         private readonly OpcUaNodeMonitor opcClientDevice;
@@ -62,7 +62,7 @@ internal sealed partial class OpcUaNodeMonitor
             opcClientDevice = _opcClientDevice;
         }
 
-        public Task ExecuteAsync(BeltanixNodeCommandContext context)
+        public Task ExecuteAsync(CodabixNodeCommandContext context)
         {
             var state = new CommandState();
             state.command = this;
@@ -83,7 +83,7 @@ internal sealed partial class OpcUaNodeMonitor
 
             public NodeCommand command;
 
-            public BeltanixNodeCommandContext context;
+            public CodabixNodeCommandContext context;
         }
     }
 
@@ -121,27 +121,27 @@ internal sealed partial class OpcUaNodeMonitor
     [Serializable]
     private sealed partial class DelegateCache
     {
-        public static Func<BeltanixBlob, ByteString> BlobToByteString;
+        public static Func<CodabixBlob, ByteString> BlobToByteString;
 
         public static Func<string, OpcText> StringToOpcText;
 
-        public static ConditionalWeakTable<IBeltanixNode, ValueCacheEntry>.CreateValueCallback CreateNodeValueState;
+        public static ConditionalWeakTable<ICodabixNode, ValueCacheEntry>.CreateValueCallback CreateNodeValueState;
 
-        public static Func<(IBeltanixNode, object, OpcValue), (IBeltanixNode, object, OpcValue, BeltanixNodeValue, Exception)> ReadResultSelector;
+        public static Func<(ICodabixNode, object, OpcValue), (ICodabixNode, object, OpcValue, CodabixNodeValue, Exception)> ReadResultSelector;
 
-        public static Func<KeyValuePair<IBeltanixNode, NodeChangeState>, (IBeltanixNode, object, int, bool)> SelectPendingEntry;
+        public static Func<KeyValuePair<ICodabixNode, NodeChangeState>, (ICodabixNode, object, int, bool)> SelectPendingEntry;
 
         public static Func<OpcClientDeviceEventData, IEnumerable<OpcClientDeviceEventData>> ExpandDeviceEvents;
 
         public static Func<OpcClientDeviceEventData, bool> IsDeviceEventValid;
 
-        public static Func<OpcClientDeviceEventData, (IBeltanixNode, string)> SelectDeviceEventNode;
+        public static Func<OpcClientDeviceEventData, (ICodabixNode, string)> SelectDeviceEventNode;
 
-        public static Func<(IBeltanixNode, object, OpcValue), (IBeltanixNode, object, OpcValue, BeltanixNodeValue, Exception)> ToReadResult;
+        public static Func<(ICodabixNode, object, OpcValue), (ICodabixNode, object, OpcValue, CodabixNodeValue, Exception)> ToReadResult;
 
-        public static Func<KeyValuePair<IBeltanixNode, NodeChangeState>, int> SelectPendingCount;
+        public static Func<KeyValuePair<ICodabixNode, NodeChangeState>, int> SelectPendingCount;
 
-        public static Func<(IBeltanixNode, object, bool, BeltanixNodeValue), (IBeltanixNode, BeltanixNodeValue)> SelectNodeValue;
+        public static Func<(ICodabixNode, object, bool, CodabixNodeValue), (ICodabixNode, CodabixNodeValue)> SelectNodeValue;
 
         public static Func<PendingOperation, bool> IsReadOperation;
 
@@ -151,31 +151,31 @@ internal sealed partial class OpcUaNodeMonitor
 
         public static Func<Action, bool> IsCallbackNotNull;
 
-        public static Func<KeyValuePair<IBeltanixNode, (object, bool)>, (IBeltanixNode, object, bool, BeltanixNodeValue)> SelectSubscribedValue;
+        public static Func<KeyValuePair<ICodabixNode, (object, bool)>, (ICodabixNode, object, bool, CodabixNodeValue)> SelectSubscribedValue;
 
-        public static Func<(IBeltanixNode, object, bool), (IBeltanixNode, BeltanixNodeValue)> SelectNodeValueTuple;
+        public static Func<(ICodabixNode, object, bool), (ICodabixNode, CodabixNodeValue)> SelectNodeValueTuple;
 
-        public static Func<PendingOperation, IEnumerable<(IBeltanixNode, BeltanixNodeValue)>> SelectOperationValues;
+        public static Func<PendingOperation, IEnumerable<(ICodabixNode, CodabixNodeValue)>> SelectOperationValues;
 
         public static Func<PendingOperation, bool> HasReadValues;
 
         public static Func<PendingOperation, bool> HasSubscriptionItems;
 
-        public static Func<PendingOperation, (IBeltanixNode, object, bool)?> SelectPendingNode;
+        public static Func<PendingOperation, (ICodabixNode, object, bool)?> SelectPendingNode;
 
         public static Func<PendingOperation, bool> HasPendingNode;
 
         public static Func<(string, OpcNodeId, OpcNamePath, OpcNodeId), bool> IsEventFieldMatch;
 
-        public static Func<(string, OpcNodeId, OpcNamePath, OpcNodeId), (string, BeltanixNodeStructure, OpcNodeId)> SelectEventField;
+        public static Func<(string, OpcNodeId, OpcNamePath, OpcNodeId), (string, CodabixNodeStructure, OpcNodeId)> SelectEventField;
 
         public static Func<PendingOperation, bool> IsEventSubscription;
 
         public static Func<PendingOperation, bool> IsMonitoringReady;
 
-        public static ConditionalWeakTable<IBeltanixNode, ValueCacheEntry>.CreateValueCallback CreateSubscriptionState;
+        public static ConditionalWeakTable<ICodabixNode, ValueCacheEntry>.CreateValueCallback CreateSubscriptionState;
 
-        public static ConditionalWeakTable<IBeltanixNode, ValueCacheEntry>.CreateValueCallback CreateValueState;
+        public static ConditionalWeakTable<ICodabixNode, ValueCacheEntry>.CreateValueCallback CreateValueState;
 
         public static Func<Pair<OpcNodeTypeInfo, IOpcNodeInfo>, bool> HasNodeId;
 
@@ -183,7 +183,7 @@ internal sealed partial class OpcUaNodeMonitor
 
         public static Func<OpcName, string> NameToString;
 
-        public static Func<(IBeltanixNode, object, bool, BeltanixNodeValue), bool> HasChangedValue;
+        public static Func<(ICodabixNode, object, bool, CodabixNodeValue), bool> HasChangedValue;
 
         public static Func<(OpcNodeId, int), OpcNodeId> SelectNodeIdByIndex;
 
@@ -191,7 +191,7 @@ internal sealed partial class OpcUaNodeMonitor
 
         public static Func<OpcText, string> OpcTextToString;
 
-        public static Func<ByteString, BeltanixBlob> ByteStringToBlob;
+        public static Func<ByteString, CodabixBlob> ByteStringToBlob;
 
         public static Func<OpcNodeInfo, bool> IsNodeInfoReadable;
 
@@ -208,7 +208,7 @@ internal sealed partial class OpcUaNodeMonitor
 
     #region NodeValueReader
 
-    private sealed partial class NodeValueReader : BeltanixNodeReader
+    private sealed partial class NodeValueReader : CodabixNodeReader
     {
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
         private readonly OpcUaNodeMonitor opcClientDevice;
@@ -218,7 +218,7 @@ internal sealed partial class OpcUaNodeMonitor
             opcClientDevice = _opcClientDevice;
         }
 
-        public override Task ReadValuesAsync(IReadOnlyList<IBeltanixNode> nodes)
+        public override Task ReadValuesAsync(IReadOnlyList<ICodabixNode> nodes)
         {
             var valueTuples = nodes
                 .Select(ReaderDelegateCache.SelectReadNodeTuple ??= ReaderDelegateCache.Instance.CreateReadTuple)
@@ -233,7 +233,7 @@ internal sealed partial class OpcUaNodeMonitor
             return completion.Task;
         }
 
-        public override void SubscriptionCreated(IEnumerable<(IBeltanixNode node, int? id, bool ignoreWriteFilter)> added)
+        public override void SubscriptionCreated(IEnumerable<(ICodabixNode node, int? id, bool ignoreWriteFilter)> added)
         {
             var addInfo = added
                 .Select(ReaderDelegateCache.SelectSubscriptionTuple ??= ReaderDelegateCache.Instance.CreateSubscriptionTuple)
@@ -249,7 +249,7 @@ internal sealed partial class OpcUaNodeMonitor
             });
         }
 
-        public override void SubscriptionRemoved(IEnumerable<IBeltanixNode> nodes)
+        public override void SubscriptionRemoved(IEnumerable<ICodabixNode> nodes)
         {
             var removedInfo = nodes
                 .Select(ReaderDelegateCache.SelectRemovedNodeTuple ??= ReaderDelegateCache.Instance.CreateRemovedTuple)
@@ -263,13 +263,13 @@ internal sealed partial class OpcUaNodeMonitor
         [Serializable]
         internal sealed partial class ReaderDelegateCache
         {
-            public static Func<IBeltanixNode, (IBeltanixNode, object, bool)> SelectReadNodeTuple;
+            public static Func<ICodabixNode, (ICodabixNode, object, bool)> SelectReadNodeTuple;
 
-            public static Func<(IBeltanixNode, int?, bool), (IBeltanixNode, object, bool)> SelectSubscriptionTuple;
+            public static Func<(ICodabixNode, int?, bool), (ICodabixNode, object, bool)> SelectSubscriptionTuple;
 
-            public static Func<(IBeltanixNode, int?, bool), (int?, bool)> SelectSubscriptionStatus;
+            public static Func<(ICodabixNode, int?, bool), (int?, bool)> SelectSubscriptionStatus;
 
-            public static Func<IBeltanixNode, (IBeltanixNode, object, bool)> SelectRemovedNodeTuple;
+            public static Func<ICodabixNode, (ICodabixNode, object, bool)> SelectRemovedNodeTuple;
 
             public static readonly ReaderDelegateCache Instance = new ReaderDelegateCache();
         }
@@ -279,7 +279,7 @@ internal sealed partial class OpcUaNodeMonitor
 
     #region NodeValueWriter
 
-    private sealed partial class NodeValueWriter : BeltanixNodeWriter
+    private sealed partial class NodeValueWriter : CodabixNodeWriter
     {
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
         private readonly OpcUaNodeMonitor opcClientDevice;
@@ -289,24 +289,24 @@ internal sealed partial class OpcUaNodeMonitor
             opcClientDevice = _opcClientDevice;
         }
 
-        public override IReadOnlyList<bool> SelectNodesToHandle(IReadOnlyList<IBeltanixNode> nodes)
+        public override IReadOnlyList<bool> SelectNodesToHandle(IReadOnlyList<ICodabixNode> nodes)
         {
             return nodes
                 .SelectList(WriterDelegateCache.IsNodeHandled ??= WriterDelegateCache.Instance.CheckNodeHandled)
                 .ToList();
         }
 
-        public override Task<IReadOnlyList<BeltanixNodeValueStatus?>> WriteValuesAsync(IReadOnlyList<BeltanixWriteNodeValueTuple> items)
+        public override Task<IReadOnlyList<CodabixNodeValueStatus?>> WriteValuesAsync(IReadOnlyList<CodabixWriteNodeValueTuple> items)
         {
             var resultHolder = new WriteResultHolder();
             var valueTuples = items
                 .Select(WriterDelegateCache.SelectWriteTuple ??= WriterDelegateCache.Instance.CreateWriteTuple)
                 .ToList();
 
-            resultHolder.completion = new TaskCompletionSource<IReadOnlyList<BeltanixNodeValueStatus?>>();
+            resultHolder.completion = new TaskCompletionSource<IReadOnlyList<CodabixNodeValueStatus?>>();
             var operation = new PendingOperation(OperationKind.WriteValues);
             operation.WriteItems = valueTuples;
-            operation.SetCallback(new Action<IReadOnlyList<BeltanixNodeValueStatus?>>(resultHolder.Complete));
+            operation.SetCallback(new Action<IReadOnlyList<CodabixNodeValueStatus?>>(resultHolder.Complete));
             opcClientDevice.EnqueueOperation(operation);
 
             return resultHolder.completion.Task;
@@ -315,16 +315,16 @@ internal sealed partial class OpcUaNodeMonitor
         [Serializable]
         internal sealed partial class WriterDelegateCache
         {
-            public static Func<IBeltanixNode, bool> IsNodeHandled;
+            public static Func<ICodabixNode, bool> IsNodeHandled;
 
-            public static Func<BeltanixWriteNodeValueTuple, (IBeltanixNode, object, BeltanixNodeValue, object)> SelectWriteTuple;
+            public static Func<CodabixWriteNodeValueTuple, (ICodabixNode, object, CodabixNodeValue, object)> SelectWriteTuple;
 
             public static readonly WriterDelegateCache Instance = new WriterDelegateCache();
         }
 
         internal sealed partial class WriteResultHolder
         {
-            public TaskCompletionSource<IReadOnlyList<BeltanixNodeValueStatus?>> completion;
+            public TaskCompletionSource<IReadOnlyList<CodabixNodeValueStatus?>> completion;
         }
     }
 
@@ -391,9 +391,9 @@ internal sealed partial class OpcUaNodeMonitor
     {
         private bool hasValue;
 
-        private BeltanixNodeValue currentValue;
+        private CodabixNodeValue currentValue;
 
-        private BeltanixNodeValue previousValue;
+        private CodabixNodeValue previousValue;
     }
 
     #endregion
@@ -408,9 +408,9 @@ internal sealed partial class OpcUaNodeMonitor
 
         private string displayName;
 
-        private BeltanixNodeType type;
+        private CodabixNodeType type;
 
-        private BeltanixType beltanixType;
+        private CodabixType beltanixType;
 
         private string dataTypeName;
 
@@ -423,7 +423,7 @@ internal sealed partial class OpcUaNodeMonitor
 
     private readonly StatusTracker source;
     private readonly OpcClientChannel channel;
-    private readonly IBeltanixEntityService beltanixService;
+    private readonly ICodabixEntityService beltanixService;
     private readonly OpcClientChannelSettings? _devSettingsCache;
     private readonly long? reconnectInterval;
     private readonly NodeValueReader _BeltanixNodeReader;
@@ -432,14 +432,14 @@ internal sealed partial class OpcUaNodeMonitor
     private string? modelLastApplied;
     private int reconnectCount;
     private int reconnectMuteCount;
-    private IBeltanixNode? instanceNode;
+    private ICodabixNode? instanceNode;
     private Thread? thHandler;
     private bool workingFlag;
     private readonly List<PendingOperation> pendingOperations;
     private readonly SemaphoreSlim actionsPresent;
 
-    private readonly ConditionalWeakTable<IBeltanixNode, ValueCacheEntry> valueCache =
-        new ConditionalWeakTable<IBeltanixNode, ValueCacheEntry>();
+    private readonly ConditionalWeakTable<ICodabixNode, ValueCacheEntry> valueCache =
+        new ConditionalWeakTable<ICodabixNode, ValueCacheEntry>();
 
     private readonly object syncRoot = new object();
 

@@ -3,12 +3,12 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Threading.Tasks;
-using Beltanix;
-using Beltanix.EntityModel;
-using Beltanix.EntityModel.Modules;
-using Beltanix.EntityModel.Modules.Device;
-using Beltanix.NodeConfiguration.ContextMenu;
-using Beltanix.OpcUa.ClientDevicePlugin;
+using Codabix;
+using Codabix.EntityModel;
+using Codabix.EntityModel.Modules;
+using Codabix.EntityModel.Modules.Device;
+using Codabix.NodeConfiguration.ContextMenu;
+using Codabix.OpcUa.ClientDevicePlugin;
 using Codabix.Plugin;
 using Opc.UaFx;
 using Opc.UaFx.Client;
@@ -16,33 +16,33 @@ using Opc.UaFx.Client;
 #nullable enable
 
 internal sealed partial class OpcClientChannel
-    : BeltanixDeviceChannel,
-      IBeltanixBasicChannel<OpcClientDeviceChannelVariables, EntityTypeModuleVariable>
+    : CodabixDeviceChannel,
+      ICodabixBasicChannel<OpcClientDeviceChannelVariables, EntityTypeModuleVariable>
 {
     private readonly StatusTracker StatusLog;
 
-    private readonly BeltanixContextMenuAction LOAD_ACTION;
+    private readonly CodabixContextMenuAction LOAD_ACTION;
 
-    private readonly BeltanixContextMenuAction LOAD_LISTED_ACTION;
+    private readonly CodabixContextMenuAction LOAD_LISTED_ACTION;
 
     private readonly BrowseCommand LOAD_COMMAND;
 
-    private IBeltanixNodeService? ChannelService
+    private ICodabixNodeService? ChannelService
         = null;
 
-    private volatile IBeltanixNode ChannelLoadNode
+    private volatile ICodabixNode ChannelLoadNode
         = null!;
 
-    private IBeltanixNode Node
+    private ICodabixNode Node
         = null!;
 
     private volatile OpcUaNodeMonitor? ChannelWorker
         = null;
 
-    private volatile BeltanixSimulationChannelWorker<OpcClientDeviceChannelVariables, EntityTypeModuleVariable, object>? ChannelSimulationWorker
+    private volatile CodabixSimulationChannelWorker<OpcClientDeviceChannelVariables, EntityTypeModuleVariable, object>? ChannelSimulationWorker
         = null;
 
-    private IBeltanixPluginLicenseVolumeResourceManager LicenseManager
+    private ICodabixPluginLicenseVolumeResourceManager LicenseManager
         = null!;
 
     private bool IsLicenseAcquired
@@ -51,7 +51,7 @@ internal sealed partial class OpcClientChannel
     public OpcClientChannel(Guid guid)
         : base(guid)
     {
-        this.StatusLog = new StatusTracker((BeltanixEntityStatus)this.Status);
+        this.StatusLog = new StatusTracker((CodabixEntityStatus)this.Status);
 
         this.LOAD_ACTION = new DelegateContextMenuAction(
             false,
@@ -79,8 +79,8 @@ internal sealed partial class OpcClientChannel
         }
     }
 
-    [BeltanixEntityType(typeof(OpcClientChannelSettings))]
-    public override BeltanixModuleChannelSettings Settings
+    [CodabixEntityType(typeof(OpcClientChannelSettings))]
+    public override CodabixModuleChannelSettings Settings
     {
         get
         {
@@ -88,7 +88,7 @@ internal sealed partial class OpcClientChannel
         }
     }
 
-    [BeltanixEntity(Order = 40)]
+    [CodabixEntity(Order = 40)]
     public OpcClientDeviceChannelVariables Variables
     {
         get
@@ -97,7 +97,7 @@ internal sealed partial class OpcClientChannel
         }
     }
 
-    [BeltanixEntity(Name = "Alarms + Events", Order = 50)]
+    [CodabixEntity(Name = "Alarms + Events", Order = 50)]
     public OpcClientDeviceChannelEvents? Events
     {
         get
@@ -122,7 +122,7 @@ internal sealed partial class OpcClientChannel
             throw new InvalidOperationException();
         }
 
-        IBeltanixNodeLock? idk_lock = null;
+        ICodabixNodeLock? idk_lock = null;
 
         if (nodeId != null)
         {
@@ -133,7 +133,7 @@ internal sealed partial class OpcClientChannel
 
         try
         {
-            IBeltanixNode? node = null;
+            ICodabixNode? node = null;
 
             if (nodeId != null)
             {
@@ -142,20 +142,20 @@ internal sealed partial class OpcClientChannel
 
                 if (Guid.TryParse(nodeId, out guid))
                 {
-                    node = this.ChannelLoadNode.FindNode(guid, BeltanixFindNodeOptions.Recursive);
+                    node = this.ChannelLoadNode.FindNode(guid, CodabixFindNodeOptions.Recursive);
                 }
                 else if (long.TryParse(nodeId, NumberStyles.Integer, CultureInfo.InvariantCulture, out num))
                 {
                     node = this.ChannelLoadNode.FindNode(
                         num,
-                        BeltanixFindNodeOptions.Recursive
+                        CodabixFindNodeOptions.Recursive
                     );
                 }
                 else
                 {
                     node = this.ChannelLoadNode.FindNode(
                         nodeId,
-                        BeltanixFindNodeOptions.Recursive
+                        CodabixFindNodeOptions.Recursive
                     );
                 }
 
@@ -223,7 +223,7 @@ internal sealed partial class OpcClientChannel
 
         if (isSimulation)
         {
-            this.ChannelSimulationWorker = new BeltanixSimulationChannelWorker<OpcClientDeviceChannelVariables, EntityTypeModuleVariable, object>(
+            this.ChannelSimulationWorker = new CodabixSimulationChannelWorker<OpcClientDeviceChannelVariables, EntityTypeModuleVariable, object>(
                 this,
                 this.IsLicenseAcquired ? null : (long?)available
             );

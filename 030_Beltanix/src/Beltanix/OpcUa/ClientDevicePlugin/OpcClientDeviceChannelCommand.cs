@@ -1,14 +1,14 @@
 using System;
 using System.Linq;
 using System.Threading.Tasks;
-using Beltanix;
+using Codabix;
 using Opc.UaFx;
 
 #nullable enable
 
 internal sealed partial class OpcClientChannel
 {
-    private sealed class BrowseCommand : IBeltanixNodeAsyncCommand, IBeltanixNodeCommand
+    private sealed class BrowseCommand : ICodabixNodeAsyncCommand, ICodabixNodeCommand
     {
         [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
         private readonly OpcClientChannel Channel;
@@ -18,13 +18,13 @@ internal sealed partial class OpcClientChannel
             Channel = channel;
         }
 
-        public Task ExecuteAsync(BeltanixNodeCommandContext context)
+        public Task ExecuteAsync(CodabixNodeCommandContext context)
         {
             string? node_id = (
                 from o3 in context.InputArguments
                 where o3.IsName("nodeId")
                 select o3
-            ).FirstOrDefault<BeltanixNodeArgument>()?.Value switch
+            ).FirstOrDefault<CodabixNodeArgument>()?.Value switch
             {
                 null => null,
                 object value => Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture),
@@ -34,7 +34,7 @@ internal sealed partial class OpcClientChannel
                 from o in context.InputArguments
                 where o.IsName("browseChildren")
                 select o
-            ).FirstOrDefault<BeltanixNodeArgument>()?.Value;
+            ).FirstOrDefault<CodabixNodeArgument>()?.Value;
 
             return Channel.Browse(node_id, nullable);
         }

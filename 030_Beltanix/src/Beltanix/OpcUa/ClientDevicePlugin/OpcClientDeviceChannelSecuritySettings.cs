@@ -1,14 +1,14 @@
 #nullable enable
 
 using System.Xml.Serialization;
-using Beltanix.EntityModel;
-using Beltanix.OpcUa.ClientDevicePlugin;
+using Codabix.EntityModel;
+using Codabix.OpcUa.ClientDevicePlugin;
 
-[BeltanixEntity(Name = "Security", KeyType = BeltanixEntityKeyType.Resource)]
-[BeltanixEntityResources(typeof(OpcConnectSettings), Name = "Settings_Security")]
-internal sealed class SecuritySettings : BeltanixEntityObject
+[CodabixEntity(Name = "Security", KeyType = CodabixEntityKeyType.Resource)]
+[CodabixEntityResources(typeof(OpcConnectSettings), Name = "Settings_Security")]
+internal sealed class SecuritySettings : CodabixEntityObject
 {
-    [BeltanixEntity(Order = 10, DefaultValue = true)]
+    [CodabixEntity(Order = 10, DefaultValue = true)]
     public bool AutoAcceptUntrustedCertificates
     {
         get
@@ -21,7 +21,7 @@ internal sealed class SecuritySettings : BeltanixEntityObject
         }
     }
 
-    [BeltanixEntity(
+    [CodabixEntity(
         Order = 20,
         DefaultValue = OpcClientDeviceChannelPolicyAlgorithm.None
     )]
@@ -37,7 +37,7 @@ internal sealed class SecuritySettings : BeltanixEntityObject
         }
     }
 
-    [BeltanixEntity(Order = 30)]
+    [CodabixEntity(Order = 30)]
     public int PolicyLevel
     {
         get
@@ -50,7 +50,7 @@ internal sealed class SecuritySettings : BeltanixEntityObject
         }
     }
 
-    [BeltanixEntity(
+    [CodabixEntity(
         Order = 40,
         DefaultValue = OpcClientDeviceChannelPolicyMode.None
     )]
@@ -66,7 +66,7 @@ internal sealed class SecuritySettings : BeltanixEntityObject
         }
     }
 
-    [BeltanixEntity(Order = 50, DefaultValue = false)]
+    [CodabixEntity(Order = 50, DefaultValue = false)]
     public bool UseDomainChecks
     {
         get
@@ -79,7 +79,7 @@ internal sealed class SecuritySettings : BeltanixEntityObject
         }
     }
 
-    [BeltanixEntity(Order = 60, DefaultValue = true)]
+    [CodabixEntity(Order = 60, DefaultValue = true)]
     public bool UseSecureEndpoint
     {
         get

@@ -1,18 +1,18 @@
 #nullable enable
 
-using Beltanix.EntityModel;
+using Codabix.EntityModel;
 
 internal sealed partial class StatusTracker
 {
-    private readonly BeltanixEntityStatus Status;
+    private readonly CodabixEntityStatus Status;
 
     private readonly string StatusKey;
 
-    private (int, string, BeltanixEntityStatusCategory)? CachedRecord
+    private (int, string, CodabixEntityStatusCategory)? CachedRecord
         = null;
 
     public StatusTracker(
-        BeltanixEntityStatus status,
+        CodabixEntityStatus status,
         string statusKey
     )
     {

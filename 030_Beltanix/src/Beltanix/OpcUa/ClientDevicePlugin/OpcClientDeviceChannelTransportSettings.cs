@@ -1,14 +1,14 @@
 #nullable enable
 
 using System.Xml.Serialization;
-using Beltanix.EntityModel;
-using Beltanix.OpcUa.ClientDevicePlugin;
+using Codabix.EntityModel;
+using Codabix.OpcUa.ClientDevicePlugin;
 
-[BeltanixEntity(Name = "Transport", KeyType = BeltanixEntityKeyType.Resource)]
-[BeltanixEntityResources(typeof(OpcConnectSettings), Name = "Settings_Transport")]
-internal sealed class TransportSettings : BeltanixEntityObject
+[CodabixEntity(Name = "Transport", KeyType = CodabixEntityKeyType.Resource)]
+[CodabixEntityResources(typeof(OpcConnectSettings), Name = "Settings_Transport")]
+internal sealed class TransportSettings : CodabixEntityObject
 {
-    [BeltanixEntity(DefaultValue = 600000)]
+    [CodabixEntity(DefaultValue = 600000)]
     public int ChannelLifetime
     {
         get
@@ -21,7 +21,7 @@ internal sealed class TransportSettings : BeltanixEntityObject
         }
     }
     
-    [BeltanixEntity(DefaultValue = 65535)]
+    [CodabixEntity(DefaultValue = 65535)]
     public int MaxArrayLength
     {
         get
@@ -34,7 +34,7 @@ internal sealed class TransportSettings : BeltanixEntityObject
         }
     }
     
-    [BeltanixEntity(DefaultValue = 65535)]
+    [CodabixEntity(DefaultValue = 65535)]
     public int MaxBufferSize
     {
         get
@@ -47,7 +47,7 @@ internal sealed class TransportSettings : BeltanixEntityObject
         }
     }
     
-    [BeltanixEntity(DefaultValue = 65535)]
+    [CodabixEntity(DefaultValue = 65535)]
     public int MaxByteStringLength
     {
         get
@@ -60,7 +60,7 @@ internal sealed class TransportSettings : BeltanixEntityObject
         }
     }
     
-    [BeltanixEntity(DefaultValue = 4194304)]
+    [CodabixEntity(DefaultValue = 4194304)]
     public int MaxMessageSize
     {
         get
@@ -73,7 +73,7 @@ internal sealed class TransportSettings : BeltanixEntityObject
         }
     }
     
-    [BeltanixEntity(DefaultValue = 65535)]
+    [CodabixEntity(DefaultValue = 65535)]
     public int MaxStringLength
     {
         get
@@ -86,7 +86,7 @@ internal sealed class TransportSettings : BeltanixEntityObject
         }
     }
     
-    [BeltanixEntity(DefaultValue = 60000)]
+    [CodabixEntity(DefaultValue = 60000)]
     public int OperationTimeout
     {
         get
@@ -99,7 +99,7 @@ internal sealed class TransportSettings : BeltanixEntityObject
         }
     }
     
-    [BeltanixEntity(DefaultValue = 3600000)]
+    [CodabixEntity(DefaultValue = 3600000)]
     public int SecurityTokenLifetime
     {
         get

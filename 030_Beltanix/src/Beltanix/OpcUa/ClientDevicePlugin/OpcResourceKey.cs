@@ -1,17 +1,17 @@
 #nullable enable
 
 using System.Xml.Serialization;
-using Beltanix;
-using Beltanix.EntityModel;
+using Codabix;
+using Codabix.EntityModel;
 
-[BeltanixEntity(
+[CodabixEntity(
     Name = "Status",
-    KeyType = BeltanixEntityKeyType.Resource
+    KeyType = CodabixEntityKeyType.Resource
 )]
-internal sealed class StatusEntity : BeltanixEntityObject
+internal sealed class StatusEntity : CodabixEntityObject
 {
-    [BeltanixEntity(Order = 10)]
-    [BeltanixEntityOperationAccess(Exclude = BeltanixNodeOperationAccess.Write)]
+    [CodabixEntity(Order = 10)]
+    [CodabixEntityOperationAccess(Exclude = CodabixNodeOperationAccess.Write)]
     public uint Code
     {
         get
@@ -20,8 +20,8 @@ internal sealed class StatusEntity : BeltanixEntityObject
         }
     }
 
-    [BeltanixEntity(Order = 20)]
-    [BeltanixEntityOperationAccess(Exclude = BeltanixNodeOperationAccess.Write)]
+    [CodabixEntity(Order = 20)]
+    [CodabixEntityOperationAccess(Exclude = CodabixNodeOperationAccess.Write)]
     public string? Text
     {
         get

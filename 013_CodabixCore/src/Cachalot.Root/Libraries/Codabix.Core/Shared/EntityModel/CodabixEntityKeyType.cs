@@ -24,5 +24,7 @@ namespace Codabix.EntityModel
         Readonly = Name,
         Singleton = Name,
         Composite = Name,
+        Resource = Name,
+        Current = Name,
     }
 }
