@@ -194,7 +194,8 @@ internal sealed partial class NodeBridgeManager
                             {
                                 if (!this.NodeWrappers.TryGetValue(codabixNode, out var wrappers))
                                 {
-                                    if (codabixNode == this.CodabixRootNode)
+                                    // the root's children have no parent (the engine's root node is hidden)
+                                    if (codabixNode == this.CodabixRootNode || codabixNode.Parent == null && this.CodabixRootNode.Children.Contains(codabixNode))
                                         this.SyncChildren(this.RootNode);
                                     continue;
                                 }

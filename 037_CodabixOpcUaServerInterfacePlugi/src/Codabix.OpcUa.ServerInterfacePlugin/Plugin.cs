@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Codabix.EntityModel;
 using Codabix.EntityModel.Modules;
 using Codabix.EntityModel.Modules.Interface;
@@ -20,6 +21,21 @@ namespace Codabix.OpcUa.ServerInterfacePlugin
         }
 
         public static Plugin CurrentPlugin => currentPlugin!;
+
+        // The servers of the channels that run (the engine stops the plugin, not each channel, when it stops).
+        internal HashSet<ServerChannelRuntime> Runtimes { get; } = new HashSet<ServerChannelRuntime>();
+
+        protected override void StopCore()
+        {
+            ServerChannelRuntime[] runtimes;
+            lock (this.Runtimes)
+                runtimes = this.Runtimes.ToArray();
+
+            foreach (var runtime in runtimes)
+                runtime.hs();
+
+            base.StopCore();
+        }
 
         IEnumerable<Type> ICodabixEntityTypeProvider.GetTypes()
         {

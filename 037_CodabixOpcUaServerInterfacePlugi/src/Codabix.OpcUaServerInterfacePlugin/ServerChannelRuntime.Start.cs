@@ -1,6 +1,7 @@
 using System;
 using System.Globalization;
 using System.Linq;
+using System.Threading;
 using System.Security.Cryptography.X509Certificates;
 using Codabix;
 using Codabix.Logging;
@@ -82,6 +83,8 @@ sealed partial class ServerChannelRuntime
         }
 
         this.server = server;
+        lock (Plugin.CurrentPlugin.Runtimes)
+            Plugin.CurrentPlugin.Runtimes.Add(this);
         this.channel.Status.Update(100, $"Running at {server.Address}");
         this.Log(CodabixRuntimeLogCategory.Info, $"The server was started at {server.Address}.");
     }
@@ -89,11 +92,13 @@ sealed partial class ServerChannelRuntime
     // Stop.
     public void hs()
     {
-        var server = this.server;
-        this.server = null;
+        var server = Interlocked.Exchange(ref this.server, null);
 
         if (server == null)
             return;
+
+        lock (Plugin.CurrentPlugin.Runtimes)
+            Plugin.CurrentPlugin.Runtimes.Remove(this);
 
         this.bridgeManager.Stop();
         server.Dispose();
