@@ -315,3 +315,52 @@ namespace Opc.UaFx.Client
         }
     }
 }
+
+namespace Opc.UaFx
+{
+    // A byte string value.
+    public sealed class ByteString
+    {
+        public ByteString(byte[] value) => this.Value = value;
+
+        public byte[] Value { get; }
+    }
+
+    // A path of browse names below a node.
+    public sealed class OpcNamePath : List<OpcName>
+    {
+    }
+
+    // The type of a node with the type it derives from.
+    public sealed class OpcNodeTypeInfo : IOpcNodeInfo
+    {
+        public OpcNodeTypeInfo(OpcNodeId id, OpcName name, OpcNodeTypeInfo? baseType)
+        {
+            this.Id = id;
+            this.Name = name;
+            this.BaseType = baseType;
+        }
+
+        public OpcNodeId Id { get; }
+
+        public OpcName Name { get; }
+
+        public OpcNodeTypeInfo? BaseType { get; }
+
+        IOpcNodeInfo? IOpcNodeInfo.Parent => this.BaseType;
+    }
+
+    public sealed class OpcSimpleAttributeOperand
+    {
+        public OpcAttribute Attribute { get; set; } = OpcAttribute.Value;
+
+        public OpcNamePath NodePath { get; set; } = new OpcNamePath();
+
+        public OpcNodeId NodeId { get; set; } = OpcNodeId.Null;
+    }
+
+    public sealed class OpcEventFilter
+    {
+        public List<OpcSimpleAttributeOperand> SelectClause { get; } = new List<OpcSimpleAttributeOperand>();
+    }
+}

@@ -233,7 +233,7 @@ internal sealed partial class OpcUaNodeMonitor
             return completion.Task;
         }
 
-        public override void SubscriptionCreated(IEnumerable<(ICodabixNode node, int? id, bool ignoreWriteFilter)> added)
+        public override void SubscriptionCreated(IEnumerable<(ICodabixNode, int?, bool)> added)
         {
             var addInfo = added
                 .Select(ReaderDelegateCache.SelectSubscriptionTuple ??= ReaderDelegateCache.Instance.CreateSubscriptionTuple)
