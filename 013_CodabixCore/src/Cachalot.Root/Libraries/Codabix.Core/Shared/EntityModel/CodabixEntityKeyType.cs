@@ -25,5 +25,7 @@ namespace Codabix.EntityModel
         Composite = Name,
         Instance = Name,
         Integer = Name,
+        Resource = Name,
+        Current = Name,
     }
 }
