@@ -7,8 +7,8 @@ internal sealed partial class ModuleVariable : CodabixBasicModuleVariable<Module
     internal ModuleVariable(string name, params ModuleVariable[] values) : this()
     {
         Name = name;
-        SetValue(nameof(Type), values.Length == 0 ? CodabixNodeType.Variable : CodabixNodeType.Folder);
-        SetValue(nameof(ValueType), CodabixTypeCode.String);
+        SetValue(nameof(EntityType), values.Length == 0 ? CodabixNodeType.Variable : CodabixNodeType.Folder);
+        SetValue(nameof(EntityValueType), CodabixTypes.String);
 
         for (var i = 0; i < values.Length; i++)
             Add(values[i]);

@@ -100,7 +100,10 @@ namespace Codabix.Plugin
                 var node = binding.Node;
                 return CodabixEntityType.GetType(node.Type, node.PathType, node.ValueType);
             }
-            return EntityType;
+            // the entity object's own type (EntityType is overridden with this method: it must not be called virtually here);
+            // a variable without child variables is a value node
+            var type = base.EntityType;
+            return Count == 0 && type.NodeType.IsFolderNode() ? CodabixEntityType.GetType(CodabixNodeType.Variable, type.PathType, type.ValueType ?? CodabixTypes.String) : type;
         }
     }
 }

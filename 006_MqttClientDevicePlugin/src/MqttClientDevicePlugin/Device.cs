@@ -1,3 +1,4 @@
+using Codabix;
 using Codabix.Configuration.Networking;
 using Codabix.EntityModel;
 using Codabix.EntityModel.Modules.Device;

@@ -2,15 +2,15 @@ namespace Codabix.Mqtt.ClientDevicePlugin
 {
     internal class Constants
     {
-        public static string ConnectTimeoutKey = "kl";
-        public static string KeepAlivePeriodKey = "km";
-        public static string ProtocolVersionKey = "kn";
+        public static string ConnectTimeoutKey = "ConnectTimeout";
+        public static string KeepAlivePeriodKey = "KeepAlivePeriod";
+        public static string ProtocolVersionKey = "ProtocolVersion";
 
-        public static string ServerAddressKey = "kp";
-        public static string ClientIdKey = "kq";
-        public static string LoginTypeKey = "kr";
-        public static string LoginNameKey = "ks";
-        public static string LoginPasswordKey = "kt";
-        public static string SubscriptionQoSKey = "ku";
+        public static string ServerAddressKey = "ServerAddress";
+        public static string ClientIdKey = "ClientId";
+        public static string LoginTypeKey = "LoginType";
+        public static string LoginNameKey = "LoginName";
+        public static string LoginPasswordKey = "LoginPassword";
+        public static string SubscriptionQoSKey = "SubscriptionQoS";
     }
 }

@@ -240,7 +240,8 @@ internal sealed partial class NodeStore
     /// <summary>Gets a nested lock on the session the current flow already holds.</summary>
     private ICodabixNodeSession bjb(CodabixNodeLockMode mode, CodabixNodeLockAccessLevel accessLevel)
     {
-        var owner = cqs() ?? throw new InvalidOperationException("No node lock is held.");
+        // a node event handler runs under the session that raised the event (its flow may not carry that session)
+        var owner = cqs() ?? (bjc() ? activeSession : null) ?? throw new InvalidOperationException("No node lock is held.");
         return new NodeLockWrapper(owner, (int)accessLevel, null);
     }
 
@@ -273,7 +274,7 @@ internal sealed partial class NodeStore
     /// <summary>Enters the lock synchronously (the node service's EnterLock).</summary>
     internal ICodabixNodeSession cro(CodabixNodeLockMode mode, CodabixNodeLockAccessLevel accessLevel)
     {
-        if (cqs() != null)
+        if (cqs() != null || (bjc() && activeSession != null))
         {
             return bjb(mode, accessLevel);
         }

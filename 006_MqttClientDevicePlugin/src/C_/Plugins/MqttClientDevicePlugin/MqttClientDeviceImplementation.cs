@@ -4,9 +4,6 @@ using Codabix;
 using Codabix.EntityModel;
 using Codabix.Mqtt.ClientDevicePlugin;
 using MQTTnet;
-using MQTTnet.Client;
-using MQTTnet.Client.Options;
-using MQTTnet.Client.Publishing;
 using MQTTnet.Protocol;
 using Lorvirix;
 
@@ -69,22 +66,20 @@ internal sealed partial class MqttBridge
 
             MqttClientOptionsBuilder builder = new MqttClientOptionsBuilder()
               .WithTcpServer(settings.BrokerIpAddress, settings.GetBrokerPort())
-              .WithCommunicationTimeout(settingsTransport.GetCommunicationTimeout())
+              .WithTimeout(settingsTransport.GetCommunicationTimeout())
               .WithKeepAlivePeriod(settingsTransport.GetKeepAlivePeriod())
-              .WithProtocolVersion(settingsTransport.ProtocolVersion)
-              .WithTls(new MqttClientOptionsBuilderTlsParameters()
-              {
-                  UseTls = settingsSecurity.UseTls,
-                  AllowUntrustedCertificates = settingsSecurity.AutoAcceptUntrustedCertificates,
-                  IgnoreCertificateChainErrors = settingsSecurity.IgnoreCertificateChainErrors,
-                  IgnoreCertificateRevocationErrors = settingsSecurity.IgnoreCertificateRevocationErrors
-              });
+              .WithProtocolVersion((MQTTnet.Formatter.MqttProtocolVersion)settingsTransport.ProtocolVersion)
+              .WithTlsOptions(tls => tls
+                  .UseTls(settingsSecurity.UseTls)
+                  .WithAllowUntrustedCertificates(settingsSecurity.AutoAcceptUntrustedCertificates)
+                  .WithIgnoreCertificateChainErrors(settingsSecurity.IgnoreCertificateChainErrors)
+                  .WithIgnoreCertificateRevocationErrors(settingsSecurity.IgnoreCertificateRevocationErrors));
 
             if (settings.LoginType == LoginType.UserPassword)
             {
                 builder = builder.WithCredentials(settings.LoginName, settings.LoginPassword);
             }
-            return (builder, entity.Application.SubscriptionQoS);
+            return (builder, (MqttQualityOfServiceLevel)entity.Application.SubscriptionQoS);
         }
     }
 

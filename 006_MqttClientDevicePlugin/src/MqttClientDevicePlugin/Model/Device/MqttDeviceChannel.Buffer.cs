@@ -5,9 +5,6 @@ using System.Threading.Tasks;
 using Codabix.ComponentModel.Dataflow;
 using Codabix.EntityModel;
 using MQTTnet;
-using MQTTnet.Client;
-using MQTTnet.Client.Connecting;
-using MQTTnet.Client.Disconnecting;
 using MQTTnet.Protocol;
 using Lorvirix;
 
@@ -35,7 +32,7 @@ partial class MqttDeviceChannel
             this._context = context;
 
             var settings = this._context.GetSettings().Application;
-            this._qos = settings.SubscriptionQoS;
+            this._qos = (MqttQualityOfServiceLevel)settings.SubscriptionQoS;
 
             this._semaphore = new SemaphoreSlim(0);
             this._synchronizer = new SemaphoreSlim(0);
@@ -95,10 +92,10 @@ partial class MqttDeviceChannel
                 if (this._client == null || !this._client.IsConnected)
                 {
                     this._client?.Dispose();
-                    this._client = new MqttFactory().CreateMqttClient()
-                                                    .UseConnectedHandler(this.OnConnect)
-                                                    .UseDisconnectedHandler(this.OnDisconnect)
-                                                    .UseApplicationMessageReceivedHandler(this.OnMessage);
+                    this._client = new MqttClientFactory().CreateMqttClient();
+                    this._client.ConnectedAsync += this.OnConnect;
+                    this._client.DisconnectedAsync += this.OnDisconnect;
+                    this._client.ApplicationMessageReceivedAsync += this.OnMessage;
 
                     client_changed = true;
                 }

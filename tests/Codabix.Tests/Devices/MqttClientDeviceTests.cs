@@ -1,0 +1,116 @@
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using Codabix.EntityModel;
+using Codabix.EntityModel.Modules.Device;
+using Codabix.Tests.Engine;
+using MQTTnet;
+using MQTTnet.Server;
+
+namespace Codabix.Tests.Devices;
+
+/// <summary>
+/// The MQTT client device plugin in the running program against an MQTTnet broker on 127.0.0.1: a channel with a topic folder
+/// and variable is added to the plugin's device and saved (its entity records), its broker address written to its setting node.
+/// </summary>
+[Collection(EngineCollection.Name)]
+public class MqttClientDeviceTests
+{
+    [Fact]
+    public async Task Channel_SubscribesTheTopicsOfItsVariables_AndWritesReceivedPayloadsIntoTheirNodes()
+    {
+        await using var broker = await Broker.StartAsync();
+        using var host = new ProjectHost();
+        host.Start();
+        var (channel, node) = AddChannel(host, broker.Port);
+        channel.Start();
+
+        Assert.Equal("plant/temperature", await broker.Subscribed.Task.WaitAsync(TimeSpan.FromSeconds(10)));
+
+        using var peer = new MqttClientFactory().CreateMqttClient();
+        await peer.ConnectAsync(new MqttClientOptionsBuilder().WithTcpServer("127.0.0.1", broker.Port).Build());
+
+        // a payload published to the topic (folder/variable) becomes the node's value
+        await peer.PublishStringAsync("plant/temperature", "21.5");
+        await WaitForAsync(() => ReadValue(host, node) as string == "21.5");
+        channel.Stop();
+    }
+
+    /// <summary>Adds a channel (topic folder "plant" with the variable "temperature") to the plugin's device: the channel and the variable's node.</summary>
+    private static (CodabixDeviceChannel Channel, ICodabixNode Node) AddChannel(ProjectHost host, int port)
+    {
+        var device = (ICodabixDevice)((ICodabixEntityService)host.GetService<ICodabixDeviceService>()).GetEntities().Single(d => d.GetType().Name == "MqttClientDevice");
+        var assembly = device.GetType().Assembly;
+        var channel = (CodabixDeviceChannel)Activator.CreateInstance(assembly.GetType("MqttDeviceChannel")!, true)!;
+        channel.Name = "Broker";
+        Invoke(device.Channels, "Add", channel);
+
+        var variableType = assembly.GetType("ModuleVariable")!;
+        object NewVariable(string name, Array children) =>
+            Activator.CreateInstance(variableType, BindingFlags.NonPublic | BindingFlags.Instance, null, new object[] { name, children }, null)!;
+        var variable = NewVariable("temperature", Array.CreateInstance(variableType, 0));
+        var folder = Array.CreateInstance(variableType, 1);
+        folder.SetValue(variable, 0);
+        Invoke(Get(channel, "Topics"), "Add", NewVariable("plant", folder));
+        device.Save();
+
+        // the broker address is written as a user writes a setting: as the value of its setting node
+        var address = ((ICodabixEntity)Get(channel.Settings, "Application")).Binding.Node.Children.Single(n => n.Name == "ServerAddress");
+        using (var nodeLock = host.GetService<ICodabixNodeService>().EnterLock(CodabixNodeLockMode.Write))
+            nodeLock.WriteNodeValues(new CodabixWriteNodeValueTuple(address, new CodabixNodeValue($"mqtt.tcp://127.0.0.1:{port}")));
+
+        return (channel, (ICodabixNode)Get(variable, "Node"));
+    }
+
+    private static object? ReadValue(ProjectHost host, ICodabixNode node)
+    {
+        using var nodeLock = host.GetService<ICodabixNodeService>().EnterLock();
+        return nodeLock.ReadNodeValues(new[] { node }, null)[0]?.Value;
+    }
+
+    private static async Task WaitForAsync(Func<bool> condition)
+    {
+        for (var i = 0; i < 100 && !condition(); i++)
+            await Task.Delay(100);
+
+        Assert.True(condition());
+    }
+
+    private static object Get(object target, string name) => target.GetType().GetProperty(name)!.GetValue(target)!;
+
+    private static void Invoke(object target, string name, object argument) =>
+        target.GetType().GetMethod(name, new[] { argument.GetType() })!.Invoke(target, new[] { argument });
+
+    /// <summary>An MQTTnet broker on 127.0.0.1.</summary>
+    private sealed class Broker : IAsyncDisposable
+    {
+        private readonly MqttServer server;
+
+        private Broker(MqttServer server, int port) => (this.server, this.Port) = (server, port);
+
+        public int Port { get; }
+
+        public TaskCompletionSource<string> Subscribed { get; } = new();
+
+        public static async Task<Broker> StartAsync()
+        {
+            using var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+
+            var server = new MqttServerFactory().CreateMqttServer(new MqttServerOptionsBuilder().WithDefaultEndpoint()
+                .WithDefaultEndpointBoundIPAddress(IPAddress.Loopback).WithDefaultEndpointPort(port).Build());
+            var broker = new Broker(server, port);
+            server.ClientSubscribedTopicAsync += e => { broker.Subscribed.TrySetResult(e.TopicFilter.Topic); return Task.CompletedTask; };
+            await server.StartAsync();
+            return broker;
+        }
+
+        public async ValueTask DisposeAsync()
+        {
+            await this.server.StopAsync();
+            this.server.Dispose();
+        }
+    }
+}
