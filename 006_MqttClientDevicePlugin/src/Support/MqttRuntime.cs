@@ -185,7 +185,7 @@ partial class MqttDeviceChannel
                 var message = new MqttApplicationMessageBuilder()
                     .WithTopic(value.topic)
                     .WithPayload(value.payload)
-                    .WithPayloadFormatIndicator(MqttPayloadFormatIndicator.CharacterData)
+                    .WithPayloadFormatIndicator(this._client.Options.ProtocolVersion == MqttProtocolVersion.V500 ? MqttPayloadFormatIndicator.CharacterData : MqttPayloadFormatIndicator.Unspecified)
                     .WithQualityOfServiceLevel(this._qos)
                     .Build();
 

@@ -17,7 +17,7 @@ namespace Codabix.Tests.Devices;
 public class MqttClientDeviceTests
 {
     [Fact]
-    public async Task Channel_SubscribesTheTopicsOfItsVariables_AndWritesReceivedPayloadsIntoTheirNodes()
+    public async Task Channel_WritesReceivedPayloadsIntoItsNodes_AndPublishesValuesWrittenToThem()
     {
         await using var broker = await Broker.StartAsync();
         using var host = new ProjectHost();
@@ -29,10 +29,18 @@ public class MqttClientDeviceTests
 
         using var peer = new MqttClientFactory().CreateMqttClient();
         await peer.ConnectAsync(new MqttClientOptionsBuilder().WithTcpServer("127.0.0.1", broker.Port).Build());
+        var published = new TaskCompletionSource<string>();
+        peer.ApplicationMessageReceivedAsync += e => { published.TrySetResult(e.ApplicationMessage.ConvertPayloadToString()); return Task.CompletedTask; };
 
         // a payload published to the topic (folder/variable) becomes the node's value
         await peer.PublishStringAsync("plant/temperature", "21.5");
         await WaitForAsync(() => ReadValue(host, node) as string == "21.5");
+
+        // a value written to the node is published to its topic (MQTT 3.1.1, the default: without a payload format indicator)
+        await peer.SubscribeAsync("plant/temperature");
+        using (var nodeLock = await host.GetService<ICodabixNodeService>().EnterLockAsync(CodabixNodeLockMode.Write))
+            Assert.Equal("Good", (await nodeLock.WriteNodeValuesAsync(new CodabixWriteNodeValueTuple(node, new CodabixNodeValue("30"))))[0]?.ToString() ?? "Good");
+        Assert.Equal("30", await published.Task.WaitAsync(TimeSpan.FromSeconds(10)));
         channel.Stop();
     }
 

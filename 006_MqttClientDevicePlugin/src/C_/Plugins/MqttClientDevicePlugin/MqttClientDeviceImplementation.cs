@@ -158,7 +158,7 @@ internal sealed partial class MqttBridge
                 var applicationMessage = new MqttApplicationMessageBuilder()
                     .WithTopic(request.Item2.GetTopic())
                     .WithPayload(GetOrCreateNodeValuePublishBuffer(request.Item1))
-                    .WithPayloadFormatIndicator(MqttPayloadFormatIndicator.CharacterData)
+                    .WithPayloadFormatIndicator(mqttClient.Options.ProtocolVersion == MQTTnet.Formatter.MqttProtocolVersion.V500 ? MqttPayloadFormatIndicator.CharacterData : MqttPayloadFormatIndicator.Unspecified)
                     .WithQualityOfServiceLevel(qualityOfService)
                     .Build();
 
