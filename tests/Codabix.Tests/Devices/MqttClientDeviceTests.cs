@@ -3,8 +3,10 @@ using System.Net.Sockets;
 using System.Reflection;
 using Codabix.EntityModel;
 using Codabix.EntityModel.Modules.Device;
+using Codabix.Security;
 using Codabix.Tests.Engine;
 using MQTTnet;
+using MQTTnet.Protocol;
 using MQTTnet.Server;
 
 namespace Codabix.Tests.Devices;
@@ -44,8 +46,21 @@ public class MqttClientDeviceTests
         channel.Stop();
     }
 
+    [Fact]
+    public async Task Channel_RefusedByTheBroker_ShowsTheReasonInItsStatus()
+    {
+        await using var broker = await Broker.StartAsync();
+        using var host = new ProjectHost();
+        host.Start();
+        var (channel, _) = AddChannel(host, broker.Port, ("ann", "wrong"));
+        channel.Start();
+
+        await WaitForAsync(() => channel.Status.Text.Contains("BadUserNameOrPassword"));
+        channel.Stop();
+    }
+
     /// <summary>Adds a channel (topic folder "plant" with the variable "temperature") to the plugin's device: the channel and the variable's node.</summary>
-    private static (CodabixDeviceChannel Channel, ICodabixNode Node) AddChannel(ProjectHost host, int port)
+    private static (CodabixDeviceChannel Channel, ICodabixNode Node) AddChannel(ProjectHost host, int port, (string User, string Password)? login = null)
     {
         var device = (ICodabixDevice)((ICodabixEntityService)host.GetService<ICodabixDeviceService>()).GetEntities().Single(d => d.GetType().Name == "MqttClientDevice");
         var assembly = device.GetType().Assembly;
@@ -63,9 +78,18 @@ public class MqttClientDeviceTests
         device.Save();
 
         // the broker address is written as a user writes a setting: as the value of its setting node
-        var address = ((ICodabixEntity)Get(channel.Settings, "Application")).Binding.Node.Children.Single(n => n.Name == "ServerAddress");
+        // (a password encrypted, as the configurator does)
+        var settings = ((ICodabixEntity)Get(channel.Settings, "Application")).Binding.Node.Children.ToDictionary(n => n.Name!);
+        var values = new List<CodabixWriteNodeValueTuple> { new(settings["ServerAddress"], new CodabixNodeValue($"mqtt.tcp://127.0.0.1:{port}")) };
+        if (login is var (user, password))
+        {
+            values.Add(new(settings["LoginType"], new CodabixNodeValue(1))); // UserPassword
+            values.Add(new(settings["LoginName"], new CodabixNodeValue(user)));
+            values.Add(new(settings["LoginPassword"], new CodabixNodeValue(CodabixPasswordSecurity.Instance.EncryptPassword(password))));
+        }
+
         using (var nodeLock = host.GetService<ICodabixNodeService>().EnterLock(CodabixNodeLockMode.Write))
-            nodeLock.WriteNodeValues(new CodabixWriteNodeValueTuple(address, new CodabixNodeValue($"mqtt.tcp://127.0.0.1:{port}")));
+            Assert.All(nodeLock.WriteNodeValues(values), status => Assert.Equal("Good", status?.ToString() ?? "Good"));
 
         return (channel, (ICodabixNode)Get(variable, "Node"));
     }
@@ -89,7 +113,7 @@ public class MqttClientDeviceTests
     private static void Invoke(object target, string name, object argument) =>
         target.GetType().GetMethod(name, new[] { argument.GetType() })!.Invoke(target, new[] { argument });
 
-    /// <summary>An MQTTnet broker on 127.0.0.1.</summary>
+    /// <summary>An MQTTnet broker on 127.0.0.1 that accepts no login or ann/secret.</summary>
     private sealed class Broker : IAsyncDisposable
     {
         private readonly MqttServer server;
@@ -110,6 +134,12 @@ public class MqttClientDeviceTests
             var server = new MqttServerFactory().CreateMqttServer(new MqttServerOptionsBuilder().WithDefaultEndpoint()
                 .WithDefaultEndpointBoundIPAddress(IPAddress.Loopback).WithDefaultEndpointPort(port).Build());
             var broker = new Broker(server, port);
+            server.ValidatingConnectionAsync += e =>
+            {
+                if (!string.IsNullOrEmpty(e.UserName) && (e.UserName, e.Password) != ("ann", "secret"))
+                    e.ReasonCode = MqttConnectReasonCode.BadUserNameOrPassword;
+                return Task.CompletedTask;
+            };
             server.ClientSubscribedTopicAsync += e => { broker.Subscribed.TrySetResult(e.TopicFilter.Topic); return Task.CompletedTask; };
             await server.StartAsync();
             return broker;
