@@ -53,9 +53,13 @@ partial class MqttBridge
 
     private async Task RunAsync(CancellationToken token)
     {
-        // over the licence volume the channel connects once: it is closed (not reconnected) when its connection ends
+        // over the licence volume the channel does not connect (as the dataflow path refuses to start)
         if (this.closeApplicationWhenLastEndpointDisconnected is long limit)
-            this.codabixEntity.LogWarning(Resources.Channel_LicenseVolumeExceeded, limit);
+        {
+            this.codabixEntity.LogError(Resources.Channel_LicenseVolumeExceeded, limit);
+            await this.codabixEntity.Status.UpdateAsync(-1, string.Format(CultureInfo.InvariantCulture, Resources.Channel_LicenseVolumeExceeded, limit), CodabixEntityStatusCategory.Error);
+            return;
+        }
 
         while (!token.IsCancellationRequested)
         {

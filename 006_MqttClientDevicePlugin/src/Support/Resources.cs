@@ -23,7 +23,7 @@ internal static class Resources
     public const string Channel_StartedBuffer = "Connected to the MQTT broker.";
     public const string Channel_StoppingBuffer = "Disconnecting from the MQTT broker...";
     public const string Channel_BufferConnectionLost = "The connection to the MQTT broker was lost.";
-    public const string Channel_LicenseVolumeExceeded = "The licence volume ({0}) is exceeded: the channel is closed when its connection ends.";
+    public const string Channel_LicenseVolumeExceeded = "The licence volume ({0}) is exceeded: the channel does not connect.";
 }
 
 internal static class CodabixResources

@@ -25,7 +25,7 @@ public class MqttClientDeviceTests
         using var host = new ProjectHost();
         host.Start();
         var (channel, node) = AddChannel(host, broker.Port);
-        channel.Start();
+        var bridge = StartLicensed(channel);
 
         Assert.Equal("plant/temperature", await broker.Subscribed.Task.WaitAsync(TimeSpan.FromSeconds(10)));
 
@@ -43,7 +43,7 @@ public class MqttClientDeviceTests
         using (var nodeLock = await host.GetService<ICodabixNodeService>().EnterLockAsync(CodabixNodeLockMode.Write))
             Assert.Equal("Good", (await nodeLock.WriteNodeValuesAsync(new CodabixWriteNodeValueTuple(node, new CodabixNodeValue("30"))))[0]?.ToString() ?? "Good");
         Assert.Equal("30", await published.Task.WaitAsync(TimeSpan.FromSeconds(10)));
-        channel.Stop();
+        Invoke(bridge, "Stop");
     }
 
     [Fact]
@@ -53,11 +53,26 @@ public class MqttClientDeviceTests
         using var host = new ProjectHost();
         host.Start();
         var (channel, _) = AddChannel(host, broker.Port, ("ann", "wrong"));
-        channel.Start();
 
-        await WaitForAsync(() => channel.Status.Text.Contains("BadUserNameOrPassword"));
+        // without a licence the channel's volume is 0: it does not connect
+        channel.Start();
+        await WaitForAsync(() => channel.Status.Text.Contains("licence volume"));
         channel.Stop();
+
+        var bridge = StartLicensed(channel);
+        await WaitForAsync(() => channel.Status.Text.Contains("BadUserNameOrPassword"));
+        Invoke(bridge, "Stop");
     }
+
+    /// <summary>The channel's runtime as a channel with a licence volume starts it (behind the licence check).</summary>
+    private static object StartLicensed(CodabixDeviceChannel channel)
+    {
+        var bridge = Activator.CreateInstance(channel.GetType().Assembly.GetType("MqttBridge")!, channel, null)!;
+        Invoke(bridge, "Start");
+        return bridge;
+    }
+
+    private static void Invoke(object target, string name) => target.GetType().GetMethod(name, Type.EmptyTypes)!.Invoke(target, null);
 
     /// <summary>Adds a channel (topic folder "plant" with the variable "temperature") to the plugin's device: the channel and the variable's node.</summary>
     private static (CodabixDeviceChannel Channel, ICodabixNode Node) AddChannel(ProjectHost host, int port, (string User, string Password)? login = null)
