@@ -181,7 +181,8 @@ namespace Codabix.EntityModel
 
         protected sealed override void LoadCore(CodabixEntityLoadSettings settings)
         {
-            if (SourceNode.IsDetached == false)
+            // a member bound one way to its node (e.g. a channel's Control/Sequence) only writes the node
+            if (SourceNode.IsDetached == false && Binding.UsedMode != CodabixEntityBindingMode.OneWayToNode)
             {
                 Value = GetValueFromSource();
             }
