@@ -10,4 +10,9 @@ public static partial class CodabixConstants
     /// requires it with [Authorize(Roles = "admin")]).
     /// </summary>
     public const string Admin = "admin";
+
+    /// <summary>
+    /// The root of the node alias paths (the Excel channel's sheets attach to it).
+    /// </summary>
+    public const string ALIAS_ROOT_PATH = "/";
 }

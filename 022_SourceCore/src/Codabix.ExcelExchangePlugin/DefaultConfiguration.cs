@@ -128,9 +128,10 @@ internal sealed partial class ExcelRangeEntity : CodabixEntityObject {
                 end = areaParts[0];
             } else {
                 CodabixRuntimeLog.LogError($"[Error] Area not set|'{Area}'. (This error can safely be ignored if different letter are intended to be used etc.)");
+                return;
             }
-            var columnStartLetter = Regex.Match(start, @"[a-z]").Value.Trim();
-            var columnEndLetter = Regex.Match(end, @"[a-z]").Value.Trim();
+            var columnStartLetter = Regex.Match(start, @"[A-Za-z]+").Value.Trim();
+            var columnEndLetter = Regex.Match(end, @"[A-Za-z]+").Value.Trim();
             columnStart = column = ExcelConverter.GetColumnIndex(columnStartLetter);
             columnEnd = ExcelConverter.GetColumnIndex(columnEndLetter);
             var rowStartNr = start.Replace(columnStartLetter, string.Empty);
@@ -177,8 +178,8 @@ internal sealed partial class ExcelRangeEntity : CodabixEntityObject {
                     } else {
                         done = true;
                     }
-                    t.Commit();
                 } while (!done);
+                t.Commit();
                 Order(nodes, locked);
                 foreach (var cell in Cells) {
                     cell.GetState();

@@ -1,4 +1,4 @@
-internal sealed class ConfiguredRecord : ExcelFileBase
+internal sealed partial class ConfiguredRecord : ExcelFileBase
 {
     private readonly SftpSource Source;
 

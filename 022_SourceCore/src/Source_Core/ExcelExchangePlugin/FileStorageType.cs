@@ -26,5 +26,10 @@ namespace Codabix.ExcelExchangePlugin
         /// </summary>
         [CodabixTypeValue( Name = "SCP", DisplayName = "SCP" )]
         Scp,
+
+        /// <summary>
+        /// The channel's name for the local storage.
+        /// </summary>
+        Drive = Local,
     }
 }

@@ -110,7 +110,7 @@ internal sealed partial class NodeSyncChannel
             Range.GetMember(StringCache.Get(417939907)).Load();
             var member = Range.GetMember(StringCache.Get(417939962));
             member.Load();
-            Range.GetMember(StringCache.Get(417939945));
+            member = Range.GetMember(StringCache.Get(417939945));
             member.Load();
             Range.GetMember(StringCache.Get(417939929)).Load();
             Range.GetMember(StringCache.Get(417939924)).Load();
@@ -226,7 +226,7 @@ internal sealed partial class NodeSyncChannel
             Range.GetMember(StringCache.Get(417939850)).Load();
             var member = Range.GetMember(StringCache.Get(417939962));
             member.Load();
-            Range.GetMember(StringCache.Get(417939945));
+            member = Range.GetMember(StringCache.Get(417939945));
             member.Load();
             Range.GetMember(StringCache.Get(417939929)).Load();
             Range.GetMember(StringCache.Get(417939924)).Load();
@@ -409,7 +409,7 @@ internal sealed partial class NodeSyncChannel
         private CodabixNodeValue? DestinationValue;
     }
 
-    private sealed class NodeWriteItem
+    private sealed partial class NodeWriteItem
     {
         private ICodabixNode? Node;
 

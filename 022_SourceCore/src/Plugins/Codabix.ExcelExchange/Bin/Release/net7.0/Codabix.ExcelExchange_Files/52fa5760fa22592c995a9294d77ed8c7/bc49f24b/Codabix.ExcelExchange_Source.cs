@@ -13,7 +13,7 @@ using Renci.SshNet;
 #pragma warning disable CS9098
 
 #region Excel.Modules/ScpSource.cs
-internal sealed class ScpSource
+internal sealed partial class ScpSource
     : SshClientHolder<ScpClient>
 {
     [DebuggerBrowsable(DebuggerBrowsableState.Never)]
@@ -60,7 +60,7 @@ internal abstract partial class ExcelFileBase
 [CodabixEntity]
 [CodabixEntityOperationAccess(Include = (CodabixNodeOperationAccess)44)]
 [CodabixEntityWriteAccess(Include = (CodabixNodePropertyAccess)17179869183, Exclude = (CodabixNodePropertyAccess)805307392)]
-internal sealed class CellEntity
+internal sealed partial class CellEntity
     : CellCollection
 {
     /// <summary>
@@ -139,7 +139,7 @@ internal sealed class MergedRegion
 }
 #endregion
 #region Excel.Modules/SftpSource.cs
-internal sealed class SftpSource
+internal sealed partial class SftpSource
     : SshClientHolder<SftpClient>
 {
     [DebuggerBrowsable(DebuggerBrowsableState.Never)]
@@ -157,7 +157,7 @@ internal sealed class SftpSource
 }
 #endregion
 #region Excel.Modules/ExcelExporter.cs
-internal sealed class ExcelExporter
+internal sealed partial class ExcelExporter
 {
     private readonly IWorkbookStorage Storage;
     private readonly CodabixNodeQueryExpression TemplateFileSource;
