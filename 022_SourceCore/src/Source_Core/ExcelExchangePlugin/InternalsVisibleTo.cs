@@ -1,0 +1,2 @@
+// the tests drive the channel's worker (NodeSyncChannel with its storages) directly: a channel runs only with a licence volume
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("Codabix.Tests")]

@@ -1,0 +1,55 @@
+using NPOI.HSSF.UserModel;
+
+namespace Codabix.Tests.Exchange;
+
+/// <summary>
+/// The Excel Exchange plugin's workbook storage and export as the channel's worker (NodeSyncChannel) uses them: a channel
+/// runs only with a licence volume (none without a licence), so its pieces are driven directly.
+/// </summary>
+public class ExcelExchangeTests
+{
+    [Fact]
+    public void Exporter_StartsANewFileFromTheTemplate_SavesIt_AndLoadsTheSavedCellsBack()
+    {
+        var directory = Directory.CreateTempSubdirectory("codabix-excel-").FullName;
+        try
+        {
+            var template = new HSSFWorkbook();
+            template.CreateSheet("Plant").CreateRow(0).CreateCell(0).SetCellValue("Temperature");
+            using (var stream = File.Create(Path.Combine(directory, "template.xls")))
+                template.Write(stream);
+            var exporter = new ExcelExporter(new LocalExcelWriter("", directory, "book.xls"), CodabixNodeQueryExpression.Parse(Path.Combine(directory, "template.xls")));
+
+            var book = exporter.Load("book.xls");
+            book.GetSheet("Plant").GetRow(0).CreateCell(1).SetCellValue(21.5);
+            exporter.Save(book, "book.xls");
+            book.GetSheet("Plant").GetRow(0).GetCell(1).SetCellValue(0);
+
+            var saved = exporter.Load("book.xls").GetSheet("Plant").GetRow(0);
+            Assert.Equal(("Temperature", 21.5), (saved.GetCell(0).StringCellValue, saved.GetCell(1).NumericCellValue));
+        }
+        finally
+        {
+            Directory.Delete(directory, true);
+        }
+    }
+
+    [SshFact]
+    public void SftpStorage_SavesTheWorkbook_AndScpStorage_LoadsIt()
+    {
+        var (host, port, user, password) = CsvExchangeTests.SshServer!.Value;
+        var name = "excel-" + Guid.NewGuid().ToString("N")[..8] + ".xls";
+        using var sftp = new SftpSource(host + ":" + port, user, password);
+        using var scp = new ScpSource(host + ":" + port, user, password);
+        sftp.Initialize();
+        scp.Initialize();
+        var book = new HSSFWorkbook();
+        book.CreateSheet("Plant").CreateRow(0).CreateCell(0).SetCellValue(7);
+
+        new ExcelExporter(new ConfiguredRecord(sftp, "", "", name), CodabixNodeQueryExpression.Parse("template.xls")).Save(book, name);
+        var storage = new ScpExcelWriter(scp, "", "", name);
+
+        Assert.Equal((true, false), (storage.Exists(name), storage.Exists("missing-" + name)));
+        Assert.Equal(7, storage.LoadWorkbook(name).GetSheet("Plant").GetRow(0).GetCell(0).NumericCellValue);
+    }
+}
