@@ -1,3 +1,4 @@
+using Codabix.Tests.Plugin;
 using NPOI.HSSF.UserModel;
 
 namespace Codabix.Tests.Exchange;
@@ -51,5 +52,51 @@ public class ExcelExchangeTests
 
         Assert.Equal((true, false), (storage.Exists(name), storage.Exists("missing-" + name)));
         Assert.Equal(7, storage.LoadWorkbook(name).GetSheet("Plant").GetRow(0).GetCell(0).NumericCellValue);
+    }
+
+    [Fact]
+    public void Worker_WritesANodeValueIntoItsCell_AndReadsTheCellsIntoTheNodes()
+    {
+        var directory = Directory.CreateTempSubdirectory("codabix-excel-").FullName;
+        var tree = new NodeTreeStandIn();
+        var channel = new ExcelChannel();
+        channel.Binding.Bind(tree.EntityService, tree.Add("/Nodes/Book", CodabixTypeCode.String).Proxy);
+        var sheet = new ExcelSheetEntity(Guid.NewGuid());
+        channel.Sheets.Add(sheet);
+        sheet.Binding.Bind(tree.EntityService, tree.Add("/Nodes/Book/Plant", CodabixTypeCode.String).Proxy);
+        NodeTreeStandIn.Node AddCell(string name, CodabixTypeCode type)
+        {
+            var cell = new CellEntity(Guid.NewGuid());
+            sheet.Cells.Add(cell);
+            var node = tree.Add("/Nodes/Book/Plant/" + name, type);
+            cell.Binding.Bind(tree.EntityService, node.Proxy);
+            return node;
+        }
+        var (a1, b2) = (AddCell("A1", CodabixTypeCode.Double), AddCell("B2", CodabixTypeCode.String));
+        var worker = new NodeSyncChannel(tree.NodeService, new NodeServiceProvider(tree.NodeService),
+            new ExcelExporter(new LocalExcelWriter("", directory, "Sample.xls"), CodabixNodeQueryExpression.Parse("template.xls")), channel);
+        worker.InitFileTrigger();
+        try
+        {
+            var statuses = Assert.Single(a1.Writers).WriteValuesAsync(new[] { new CodabixWriteNodeValueTuple(a1.Proxy, new CodabixNodeValue(21.5)) });
+            Assert.True(statuses.Wait(TimeSpan.FromSeconds(10)));
+            Assert.Null(Assert.Single(statuses.Result));
+            HSSFWorkbook book;
+            using (var stream = File.OpenRead(Path.Combine(directory, "Sample.xls")))
+                book = new HSSFWorkbook(stream);
+            Assert.Equal(21.5, book.GetSheet("Plant").GetRow(0).GetCell(0).NumericCellValue);
+
+            book.GetSheet("Plant").CreateRow(1).CreateCell(1).SetCellValue("changed");
+            using (var stream = File.Create(Path.Combine(directory, "Sample.xls")))
+                book.Write(stream);
+            Assert.True(worker.TriggerDirectRead().Wait(TimeSpan.FromSeconds(10)));
+            Assert.Equal((21.5, "changed"), (a1.Value?.Value, b2.Value?.Value));
+        }
+        finally
+        {
+            worker.DisableFileTrigger();
+            worker.DisableRemoteMonitor();
+            Directory.Delete(directory, true);
+        }
     }
 }

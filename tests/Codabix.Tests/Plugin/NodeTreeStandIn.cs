@@ -18,6 +18,7 @@ internal sealed class NodeTreeStandIn : ICodabixServiceProvider
         {
             ["FindNode"] = a => this.Find(a[0]!.ToString()!),
             ["WriteNodeValuesScheduled"] = a => this.Write((IEnumerable<CodabixWriteNodeValueTuple>)a[0]!),
+            ["WriteNodeValues"] = a => this.Write((IEnumerable<CodabixWriteNodeValueTuple>)a[0]!),
         });
         this.NodeService = StandIn<ICodabixNodeService>.Create(new()
         {

@@ -27,10 +27,10 @@ internal sealed class ExcelSheetEntity
     }
     [CodabixEntity(Order = 20)]
     public CellCollection Cells
-        => this.GetValue<CellCollection>(default!);
+        => this.GetValue<CellCollection>(defaultValue: default!)!;
     [CodabixEntity(Order = 30)]
     public MergedRegionCollection Regions
-        => this.GetValue<MergedRegionCollection>(default!);
+        => this.GetValue<MergedRegionCollection>(defaultValue: default!)!;
     protected override CodabixEntityType EntityType
     {
         get
