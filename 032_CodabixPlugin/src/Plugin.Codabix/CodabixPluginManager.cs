@@ -620,7 +620,13 @@ public static class CodabixPluginManager {
         host.PluginDataProviderClient -= item.PluginDataProviderClient;
 
         if (item.Enabled) {
-            host.InvokePreUnloadCallback(updateStatusCallback);
+            // a plugin that fails to stop does not keep the others from stopping
+            try {
+                host.InvokePreUnloadCallback(updateStatusCallback);
+            }
+            catch (Exception x) when (x.CanCatch()) {
+                CodabixRuntimeLog.LogError($"Failed to stop plugin \"{host.ContainedAssembly}\": " + x.Message);
+            }
             item.Enabled = false;
         }
     }
