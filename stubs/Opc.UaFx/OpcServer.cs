@@ -255,8 +255,10 @@ namespace Opc.UaFx.Server
                 if (this.IsRunning)
                     return;
 
-                if (Running.ContainsKey(this.Address.Port))
-                    throw new OpcException(OpcStatusCode.BadResourceUnavailable, $"The port {this.Address.Port} is already in use.");
+                // no sockets here: a server left registered on the port (e.g. by an engine of this process that stopped
+                // without stopping it) gives the port up to the new one
+                if (Running.TryGetValue(this.Address.Port, out var previous))
+                    previous.Stop();
 
                 for (int index = 0; index < this.nodeManagers.Length; index++)
                     this.nodeManagers[index].Start(this, index + 2);
