@@ -18,22 +18,22 @@ internal sealed class AdsChannelSettings : Codabix.EntityModel.Modules.Device.Co
 {
 	[CodabixEntityAttribute(DisplayName = "AMS NetId", DefaultValue = "127.0.0.1.1.1",
 		Description = "The AMS NetId of the target ADS device.", Order = 10)]
-	public string AmsNetId => GetValue("\u200E\u200B‍‎​‍‏‏‏‍‌⁠‍⁣‌‏⁤‌‬⁢‬‬‏‬⁡‌‏‏⁡‍⁤‏⁣‍⁡‍⁠‍‍⁤⁠⁡‍⁠⁠⁤‍⁤‏‏‏‌⁠‌‬⁡⁣‎‌⁡‍‌⁠‌⁤‌​‬⁠‏‏‏‏‬‌‌⁡⁡⁠⁣‌‌⁢‍‌‌‎‎⁡‬⁤‬‎​‌‍‏⁡‎⁢‏⁡‌‍‍‏‌‬​‌⁠‍⁢‌⏀", (string)null!);
+	public string AmsNetId => GetValue(nameof(AmsNetId), (string)null!);
 
 	[CodabixEntityAttribute(DisplayName = "AMS Port", DefaultValue = 851, Description = "The AMS port of the target ADS device.", Order = 20)]
-	public int AmsPort => GetValue("\u200E\u200B‍‎​‍‏‏‏‍‌⁠‍⁣‌‏⁤‌‬⁢‬‬‏‬⁡‌‏‏⁡‍⁤‏⁣‍⁡‌‏‎‍⁠‬⁣‍‎⁤⁠⁣‍⁠‏⁤⁠‎‎⁤⁢‏‏‏‌⁠‌‬⁡⁣‍​⁢‌‏⁡⁠‬‌‎⁤‎‍‌‬‏⁡‏‬⁡‬‌‌‏‎‬‍‌‬⁡‍‎‏⁡⁤⁢⁤‎⁢‌⁢‍⏀", 0);
+	public int AmsPort => GetValue(nameof(AmsPort), 0);
 
 	[CodabixEntityAttribute(DisplayName = "Operation Timeout", DefaultValue = 5000,
 		Description = "Timeout for operations like reading or writing values.", Order = 30)]
-	public int OperationTimeout => GetValue("\u200E\u200B‍‎​‍‏‏‏‍‌⁠‍⁣‌‏⁤‌‬⁢‬‬‏‬⁡‌‏‏⁡‍⁤‏⁣‍⁡‌‏‬⁤‍‬⁢⁠⁡‍‍⁢⁣‬⁤‍⁤‏⁤‌‍⁠⁢‌‏‏⁢‐⁡‬⁢⁣‎​‬⁣‏⁡‍⁣⁠‬‎⁢‌‍​‎⁤‬‌‌‏‎⁡‌‍‍‏‬⁡‎⁢‏⁡⁠‎‌‏⁠‎‍‍⁢‎‬‎‍‏⁠‍⏀", 0);
+	public int OperationTimeout => GetValue(nameof(OperationTimeout), 0);
 
 	[CodabixEntityAttribute(DisplayName = "DateTime Interpretation", DefaultValue = ChannelDateTimeInterpretation.Utc,
 		Description = "The time zone interpretation of DateTime values.", Order = 40)]
 	public ChannelDateTimeInterpretation DateTimeInterpretation
 	{
-		get => GetValue("\u200E\u200B‍‎​‍‏‏‏‍‌⁠‍⁣‌‏⁤‌‬⁢‬‬‏‬⁡‌‏‏⁡‍⁤‏⁣‍⁡‍⁤‎⁠‏⁣⁠‎‍⁡‌⁠⁢⁠‍​⁠⁡⁠‍⁠⁠⁠⁢⁠‍‍​⁁‍‏‏‌⁠‌‬⁡⁣‎‌⁡‍‌⁠‌⁤‌​‬⁠‏‏‏‏‬‌‌⁡⁡⁠⁣‌‍‍‎⁡⁤‍‍​⁠‏‌‍‏‌‏⁡⁢‎‌‎‌‍‍‎‌‬‌‬‏‎‎⏀",
+		get => GetValue(nameof(DateTimeInterpretation),
 			ChannelDateTimeInterpretation.Utc);
-		set => SetValue("\u200E\u200B‍‎​‍‏‏‏‍‌⁠‍⁣‌‏⁤‌‬⁢‬‬‏‬⁡‌‏‏⁡‍⁤‏⁣‍⁡‍⁤‎⁠‏⁣⁠‎‍⁡‌⁠⁢⁠‍​⁠⁡⁠‍⁠⁠⁠⁢⁠‍‍​⁁‍‏‏‌⁠‌‬⁡⁣‎‌⁡‍‌⁠‌⁤‌​‬⁠‏‏‏‏‬‌‌⁡⁡⁠⁣‌‍‍‎⁡⁤‍‍​⁠‏‌‍‏‌‏⁡⁢‎‌‎‌‍‍‎‌‬‌‬‏‎‎⏀", value);
+		set => SetValue(nameof(DateTimeInterpretation), value);
 	}
 }
 
