@@ -146,7 +146,10 @@ public class SqlExchangeTests
         {
             project.Start();
             StartChannel(project, 0, host, port, database, user, password + "x");
-            var error = await Assert.ThrowsAnyAsync<Exception>(() => RunMethodAsync(project, ChannelPath + "/Browse"));
+            // the worker connects in the background: until its first attempt has failed, Browse answers "not connected"
+            Exception error = null!;
+            for (var i = 0; i < 50 && error?.ToString().Contains("Access denied") != true; i++, await Task.Delay(100))
+                error = await Assert.ThrowsAnyAsync<Exception>(() => RunMethodAsync(project, ChannelPath + "/Browse"));
             Assert.Contains("Access denied", error.ToString());
         }
     }
