@@ -89,7 +89,19 @@ public class SqlExchangeTests
     private static async Task BrowseReadAndWriteAsync(ProjectHost project)
     {
         await RunMethodAsync(project, ChannelPath + "/Browse");
-        await RunMethodAsync(project, ChannelPath + "/Tables/people/Browse");
+        // the table's entity is bound to its new node right after Browse Tables: until then its Browse is refused
+        for (var i = 0; ; i++)
+        {
+            try
+            {
+                await RunMethodAsync(project, ChannelPath + "/Tables/people/Browse");
+                break;
+            }
+            catch (InvalidOperationException) when (i < 50)
+            {
+                await Task.Delay(100);
+            }
+        }
         Assert.Equal(new[] { "anna", "ben", "carl" }, ReadColumn(project, "people", "name"));
         Assert.Equal(new[] { "31", "42", "53" }, ReadColumn(project, "people", "age"));
 

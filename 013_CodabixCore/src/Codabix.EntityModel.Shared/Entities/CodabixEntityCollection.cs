@@ -730,8 +730,6 @@ public partial class CodabixEntityCollection<T> : CodabixEntityObject, ICodabixE
 							{
 								item.Binding.Bind(service, childNode);
 								item.Load();
-								// a node added by hand gets the nodes of the item's members
-								Codabix.Threading.CodabixEntityTaskScheduler.Schedule(item.Save);
 								var position = (int)(childNode.Position - offset);
 								if (position > items.Count)
 								{
