@@ -89,19 +89,7 @@ public class SqlExchangeTests
     private static async Task BrowseReadAndWriteAsync(ProjectHost project)
     {
         await RunMethodAsync(project, ChannelPath + "/Browse");
-        // the table's entity is bound to its new node right after Browse Tables: until then its Browse is refused
-        for (var i = 0; ; i++)
-        {
-            try
-            {
-                await RunMethodAsync(project, ChannelPath + "/Tables/people/Browse");
-                break;
-            }
-            catch (InvalidOperationException) when (i < 50)
-            {
-                await Task.Delay(100);
-            }
-        }
+        await RunMethodAsync(project, ChannelPath + "/Tables/people/Browse");
         Assert.Equal(new[] { "anna", "ben", "carl" }, ReadColumn(project, "people", "name"));
         Assert.Equal(new[] { "31", "42", "53" }, ReadColumn(project, "people", "age"));
 
@@ -157,11 +145,11 @@ public class SqlExchangeTests
         using (var project = new ProjectHost())
         {
             project.Start();
-            StartChannel(project, 0, host, port, database, user, password + "x");
-            // the worker connects in the background: until its first attempt has failed, Browse answers "not connected"
-            Exception error = null!;
-            for (var i = 0; i < 50 && error?.ToString().Contains("Access denied") != true; i++, await Task.Delay(100))
-                error = await Assert.ThrowsAnyAsync<Exception>(() => RunMethodAsync(project, ChannelPath + "/Browse"));
+            var channel = StartChannel(project, 0, host, port, database, user, password + "x");
+            // the channel makes its worker in the background: until then Browse answers "Not Connected."
+            for (var i = 0; i < 100 && channel.GetType().GetProperty("Worker")!.GetValue(channel) == null; i++)
+                await Task.Delay(100);
+            var error = await Assert.ThrowsAnyAsync<Exception>(() => RunMethodAsync(project, ChannelPath + "/Browse"));
             Assert.Contains("Access denied", error.ToString());
         }
     }
