@@ -28,7 +28,9 @@ internal sealed partial class NodeBridgeManager
         if (this.WorkerThread.IsAlive)
         {
             this.QueueSignal.Set();
-            this.WorkerThread.Join();
+            // a stop under the engine's node lock (the module's detach holds it) must not wait for a worker that waits for
+            // that lock: the worker ends by itself once it has the lock (it sees isStopping)
+            this.WorkerThread.Join(TimeSpan.FromSeconds(5));
         }
 
         using (var nodeLock = this.CDBXService.GetNodeService().EnterLock(CodabixNodeLockMode.Exclusive))
