@@ -44,8 +44,8 @@ public class SqlExchangeTests
         command.ExecuteNonQuery();
     }
 
-    /// <summary>Adds a channel with these settings (server type: MySQL 0, PostgreSQL 5, SQLite 4) and starts it.</summary>
-    private static CodabixExchangeChannel StartChannel(ProjectHost project, int serverType, string server, int port, string database, string user, string password)
+    /// <summary>Adds a channel with these settings (server type: MySQL 0, PostgreSQL 5, SQLite 4) and activates it as a user does (its Control/IsActive node).</summary>
+    private static async Task StartChannelAsync(ProjectHost project, int serverType, string server, int port, string database, string user, string password)
     {
         var module = (CodabixEntity)((ICodabixEntityService)project.GetService<ICodabixExchangeService>()).GetEntities().Single(e => e.GetType().Name == "SqlExchange");
         CodabixExchangeChannel channel;
@@ -57,11 +57,13 @@ public class SqlExchangeTests
             var settings = lck.FindNode(ChannelPath + "/Settings")!;
             var values = new Dictionary<string, object> { ["ServerType"] = serverType, ["Server"] = server, ["Port"] = port, ["DatabaseName"] = database, ["Username"] = user,
                 ["Password"] = CodabixProjectSettings.Instance.PasswordSecurity.EncryptPassword(password)! };
-            Assert.All(lck.WriteNodeValues(values.Select(v => new CodabixWriteNodeValueTuple(settings.Children.Single(n => n.Name == v.Key), new CodabixNodeValue(v.Value))).ToArray()),
+            Assert.All(lck.WriteNodeValues(values.Select(v => new CodabixWriteNodeValueTuple(settings.Children.Single(n => n.Name == v.Key), new CodabixNodeValue(v.Value)))
+                .Append(new CodabixWriteNodeValueTuple(lck.FindNode(ChannelPath + "/Control/IsActive")!, new CodabixNodeValue(true))).ToArray()),
                 status => Assert.False(status!.Value.IsBad()));
         }
-        channel.Start();
-        return channel;
+        // the channel starts (and makes its worker) on the entity scheduler: until then Browse answers "Not Connected."
+        for (var i = 0; i < 100 && channel.GetType().GetProperty("Worker")!.GetValue(channel) == null; i++)
+            await Task.Delay(100);
     }
 
     private static async Task RunMethodAsync(ProjectHost project, string path, params CodabixNodeArgument[] arguments)
@@ -107,7 +109,7 @@ public class SqlExchangeTests
         using (var connection = new SQLiteConnection("Data Source=" + file))
             Execute(connection, "CREATE TABLE people (ID INTEGER PRIMARY KEY, name TEXT, age INTEGER); " + PeopleRows);
         project.Start();
-        StartChannel(project, 4, "", 0, file, "", "");
+        await StartChannelAsync(project, 4, "", 0, file, "", "");
 
         await BrowseReadAndWriteAsync(project);
     }
@@ -125,7 +127,7 @@ public class SqlExchangeTests
         {
             using var project = new ProjectHost();
             project.Start();
-            StartChannel(project, 0, host, port, database, user, password);
+            await StartChannelAsync(project, 0, host, port, database, user, password);
 
             await BrowseReadAndWriteAsync(project);
 
@@ -145,10 +147,7 @@ public class SqlExchangeTests
         using (var project = new ProjectHost())
         {
             project.Start();
-            var channel = StartChannel(project, 0, host, port, database, user, password + "x");
-            // the channel makes its worker in the background: until then Browse answers "Not Connected."
-            for (var i = 0; i < 100 && channel.GetType().GetProperty("Worker")!.GetValue(channel) == null; i++)
-                await Task.Delay(100);
+            await StartChannelAsync(project, 0, host, port, database, user, password + "x");
             var error = await Assert.ThrowsAnyAsync<Exception>(() => RunMethodAsync(project, ChannelPath + "/Browse"));
             Assert.Contains("Access denied", error.ToString());
         }
@@ -168,7 +167,7 @@ public class SqlExchangeTests
                 Execute(connection, "CREATE TABLE people (\"ID\" SERIAL PRIMARY KEY, name VARCHAR(40), age INT); " + PeopleRows);
             using var project = new ProjectHost();
             project.Start();
-            StartChannel(project, 5, host, port, database, user, password);
+            await StartChannelAsync(project, 5, host, port, database, user, password);
 
             await BrowseReadAndWriteAsync(project);
         }
