@@ -2,6 +2,7 @@ using Codabix.Configuration;
 using Codabix.EntityModel;
 using Codabix.EntityModel.Modules;
 using Codabix.EntityModel.Modules.Device;
+using Codabix.NodeConfiguration;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
@@ -31,6 +32,19 @@ namespace Codabix.WebServiceClientDevicePlugin
         private Codabix.Plugin.ICodabixPluginLicenseVolumeResourceManager LicenseVolumeResourceManager;
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
         private bool AcquiredLicenseVolume;
+
+        public WebServiceChannel()
+        {
+            //The context menu of the channel's methods creates a method node:
+            Methods.Binding.Bound += (sender, e) =>
+            {
+                NodeService = Methods.Binding.Service.NodeService;
+                Node = Methods.Binding.Node;
+                CreateMethodNodesAction = new CreateMethodNodesAction(NodeService, (WebServiceChannelSettings)Settings, Node);
+                Node.RegisterContextMenuAction(NodeService, CreateMethodNodesAction);
+            };
+            Methods.Binding.Unbound += (sender, e) => Node?.UnregisterContextMenuAction(NodeService, CreateMethodNodesAction);
+        }
 
         //Override members:
         [CodabixEntityType(typeof(WebServiceChannelSettings))]
