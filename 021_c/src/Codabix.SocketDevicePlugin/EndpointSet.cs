@@ -2,7 +2,7 @@ using Codabix.EntityModel;
 
 [CodabixEntity(Name = "Endpoints", KeyType = CodabixEntityKeyType.Default)]
 [CodabixEntityResources(typeof(LogMessages))]
-sealed class EndpointSet : CodabixEntityObject
+sealed partial class EndpointSet : CodabixEntityObject
 {
 
     [CodabixEntityAttribute(Order = 20, Name = "Transmit")]
@@ -23,7 +23,7 @@ sealed class EndpointSet : CodabixEntityObject
         }
     }
 
-    public sealed class EndpointSetBinding
+    public sealed partial class EndpointSetBinding
     {
         private readonly EndpointBase.LineEndingResolver receive;
         

@@ -219,7 +219,7 @@ sealed partial class LicensedDeviceChannel : CodabixDeviceChannel
         }
     }
     
-    public sealed class ChannelBinding
+    public sealed partial class ChannelBinding
     {
         private readonly ConnectionSettings.SettingsSnapshot settings;
         

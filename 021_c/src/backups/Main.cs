@@ -91,7 +91,7 @@ internal sealed partial class NodeConnectionProvider : CodabixDataProvider<Codab
 
 		try
 		{
-			using var responseWaiter = await SocketConnection.ConnectAsync(socketDevice.GetExclusive(), cancellationToken);
+			using var responseWaiter = await SocketConnection.OpenAsync(socketDevice.GetExclusive(), cancellationToken);
 
 			if (socketDevice.GetExclusive().RequiresAuthentication())
 				await responseWaiter.AuthenticateAsync(cancellationToken);

@@ -80,7 +80,7 @@ internal sealed partial class NodeRequestProcessor : CodabixDataProcessor<Codabi
 	{
 		try
 		{
-			await this.channelContext.os().nb(data, token);
+			await this.channelContext.os().SendAsync(data, token);
 			return new CodabixNodeValueStatus(CodabixNodeValueStatusCode.Good, null);
 		}
 		catch (Exception ex) when (ex.CanCatch())

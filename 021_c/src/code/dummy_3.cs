@@ -9,7 +9,7 @@ internal sealed partial class ConnectionSettings : CodabixDeviceChannelSettings
 	{
 		get
 		{
-			return base.GetValue<string>("h3J4232562bcGXq2T24", null);
+			return base.GetValue<string>(nameof(Address), null);
 		}
 	}
 
@@ -18,7 +18,7 @@ internal sealed partial class ConnectionSettings : CodabixDeviceChannelSettings
 	{
 		get
 		{
-			return base.GetValue<int>("H1K21", 0);
+			return base.GetValue<int>(nameof(Port), 0);
 		}
 	}
 
@@ -35,7 +35,7 @@ internal sealed partial class ConnectionSettings : CodabixDeviceChannelSettings
 	{
 		get
 		{
-			return base.GetValue<int>("fhD60DK", 0);
+			return base.GetValue<int>(nameof(ConnectTimeout), 0);
 		}
 	}
 
@@ -44,7 +44,7 @@ internal sealed partial class ConnectionSettings : CodabixDeviceChannelSettings
 	{
 		get
 		{
-			return base.GetValue<int>("Y23d22S70932{8G5VnWN27x[70k763", 0);
+			return base.GetValue<int>(nameof(ReceiveTimeout), 0);
 		}
 	}
 
@@ -53,7 +53,7 @@ internal sealed partial class ConnectionSettings : CodabixDeviceChannelSettings
 	{
 		get
 		{
-			return base.GetValue<int>("m1`65[p274y6w14Z18Y20566b33J", 0);
+			return base.GetValue<int>(nameof(TransmitTimeout), 0);
 		}
 	}
 

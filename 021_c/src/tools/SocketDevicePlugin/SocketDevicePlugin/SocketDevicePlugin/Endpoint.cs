@@ -29,7 +29,7 @@ internal partial class EndpointBase : CodabixEntityObject
     public string? CustomLineEnding => 
         GetValue<string?>(nameof(CustomLineEnding), null);
 
-    public sealed class LineEndingResolver
+    public sealed partial class LineEndingResolver
     {
         private readonly ICodabixNode _selfReference;
         private readonly System.Text.Encoding _encoding;

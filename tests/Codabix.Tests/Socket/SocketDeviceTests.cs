@@ -1,0 +1,133 @@
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using Codabix.EntityModel;
+using Codabix.EntityModel.Modules.Device;
+using Codabix.Tests.Engine;
+
+namespace Codabix.Tests.Socket;
+
+/// <summary>
+/// The Socket device plugin in the running program against a TcpListener on 127.0.0.1: a channel is added to the plugin's device
+/// and saved (its entity records), its address, port and line ending written to their setting nodes as a user writes them.
+/// </summary>
+[Collection(EngineCollection.Name)]
+public class SocketDeviceTests
+{
+    [Fact]
+    public async Task Channel_WritesReceivedLinesIntoTheReceiveBuffer_AndSendsTextWrittenToTheTransmitBuffer()
+    {
+        using var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        using var host = new ProjectHost();
+        host.Start();
+        var channel = AddChannel(host, ((IPEndPoint)listener.LocalEndpoint).Port);
+        var receive = BufferNode(channel, "Receive");
+        var transmit = BufferNode(channel, "Transmit");
+        var lines = new List<string?>();
+        var twoLines = new TaskCompletionSource();
+        var threeLines = new TaskCompletionSource();
+        receive.ValueChanged += (_, e) =>
+        {
+            lock (lines)
+            {
+                lines.Add(e.NewValue?.Value as string);
+                if (lines.Count == 2) twoLines.TrySetResult();
+                if (lines.Count == 3) threeLines.TrySetResult();
+            }
+        };
+        var controller = StartLicensed(channel);
+
+        using var peer = await listener.AcceptTcpClientAsync().WaitAsync(TimeSpan.FromSeconds(10));
+        var stream = peer.GetStream();
+
+        // the received bytes are split by the line ending (CR+LF); a line that is not complete waits for the rest
+        await stream.WriteAsync(Encoding.Latin1.GetBytes("one\r\ntwo\r\nthr"));
+        await twoLines.Task.WaitAsync(TimeSpan.FromSeconds(10));
+        await stream.WriteAsync(Encoding.Latin1.GetBytes("ee\r\n"));
+        await threeLines.Task.WaitAsync(TimeSpan.FromSeconds(10));
+        Assert.Equal(new[] { "one", "two", "three" }, lines);
+
+        // a text written to the Transmit buffer is sent with its line ending (LF, the default)
+        var written = new TaskCompletionSource<IReadOnlyList<CodabixNodeValueStatus?>>();
+        using (var nodeLock = host.GetService<ICodabixNodeService>().EnterLock(CodabixNodeLockMode.Write))
+            nodeLock.WriteNodeValuesWithCallback(new[] { new CodabixWriteNodeValueTuple(transmit, new CodabixNodeValue("Grüße")) }, statuses => written.TrySetResult(statuses));
+        Assert.Equal("Good", (await written.Task.WaitAsync(TimeSpan.FromSeconds(10)))[0]?.ToString() ?? "Good");
+        var sent = new byte[16];
+        var length = await stream.ReadAsync(sent).AsTask().WaitAsync(TimeSpan.FromSeconds(10));
+        Assert.Equal("Grüße\n", Encoding.Latin1.GetString(sent, 0, length));
+
+        Invoke(controller, "it");
+    }
+
+    [Fact]
+    public async Task Channel_WithoutAPeer_ShowsTheConnectErrorInItsStatus()
+    {
+        using var host = new ProjectHost();
+        host.Start();
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+        var channel = AddChannel(host, port);
+
+        // without a licence the channel's volume is 0: it does not connect
+        channel.Start();
+        await WaitForAsync(() => channel.Status.Text.Contains("licence volume"));
+        channel.Stop();
+
+        // nothing listens at the port
+        var controller = StartLicensed(channel);
+        await WaitForAsync(() => channel.Status.Text.Contains("refused"));
+        Invoke(controller, "it");
+    }
+
+    /// <summary>The channel's runtime as a channel with a licence volume starts it (behind the licence check).</summary>
+    private static object StartLicensed(CodabixDeviceChannel channel)
+    {
+        var controller = Activator.CreateInstance(channel.GetType().Assembly.GetType("StandbyController")!, channel, null)!;
+        Invoke(controller, "ir");
+        return controller;
+    }
+
+    /// <summary>Adds a channel to the plugin's device; its Receive endpoint splits lines at CR+LF.</summary>
+    private static CodabixDeviceChannel AddChannel(ProjectHost host, int port)
+    {
+        var device = (ICodabixDevice)((ICodabixEntityService)host.GetService<ICodabixDeviceService>()).GetEntities().Single(d => d.GetType().Name == "SocketDevice");
+        var channel = (CodabixDeviceChannel)Activator.CreateInstance(device.GetType().Assembly.GetType("LicensedDeviceChannel")!, true)!;
+        channel.Name = "Peer";
+        device.Channels.GetType().GetMethod("Add", new[] { channel.GetType() })!.Invoke(device.Channels, new object[] { channel });
+        device.Save();
+
+        var settings = Children(((ICodabixEntity)channel.Settings).Binding.Node!);
+        var receive = Children(Endpoint(channel, "Receive").Binding.Node!);
+        using (var nodeLock = host.GetService<ICodabixNodeService>().EnterLock(CodabixNodeLockMode.Write))
+            Assert.All(nodeLock.WriteNodeValues(
+                new(settings["Address"], new CodabixNodeValue("127.0.0.1")),
+                new(settings["Port"], new CodabixNodeValue(port)),
+                new(receive["LineEnding"], new CodabixNodeValue(2))), // CR+LF
+                status => Assert.Equal("Good", status?.ToString() ?? "Good"));
+
+        return channel;
+    }
+
+    private static ICodabixEntity Endpoint(CodabixDeviceChannel channel, string name)
+    {
+        var endpoints = channel.GetType().GetProperty("Endpoints")!.GetValue(channel)!;
+        return (ICodabixEntity)endpoints.GetType().GetProperty(name)!.GetValue(endpoints)!;
+    }
+
+    private static ICodabixNode BufferNode(CodabixDeviceChannel channel, string endpoint) => Children(Endpoint(channel, endpoint).Binding.Node!)["Buffer"];
+
+    private static Dictionary<string, ICodabixNode> Children(ICodabixNode node) => node.Children.ToDictionary(n => n.Name!);
+
+    private static void Invoke(object target, string name) => target.GetType().GetMethod(name, Type.EmptyTypes)!.Invoke(target, null);
+
+    private static async Task WaitForAsync(Func<bool> condition)
+    {
+        for (var i = 0; i < 100 && !condition(); i++)
+            await Task.Delay(100);
+
+        Assert.True(condition());
+    }
+}
