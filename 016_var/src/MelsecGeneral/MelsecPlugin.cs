@@ -4,6 +4,8 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using Codabix;
 using Codabix.EntityModel;
+using Codabix.EntityModel.Modules;
+using Codabix.EntityModel.Modules.Device;
 using Codabix.MelsecDevicePlugin;
 using Codabix.Plugin;
 

@@ -4,7 +4,7 @@ using Codabix;
 
 internal sealed partial class BlockReader : IDisposable
 {
-	private sealed class BlockEntry
+	private sealed partial class BlockEntry
 	{
 		private int offset;
 

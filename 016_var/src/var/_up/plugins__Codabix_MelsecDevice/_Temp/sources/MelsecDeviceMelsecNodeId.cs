@@ -27,13 +27,13 @@ internal sealed partial class DeviceAddress
         { DeviceCode.DataRegister, ("D", false, false) },
         { DeviceCode.FileRegister, ("R", false, false) },
         { DeviceCode.SpecialLinkRegister, ("SW", true, false) },
-        { DeviceCode.TsTimerContact, ("TS", false, false) },
+        { DeviceCode.TsTimerContact, ("TS", false, true) },
         { DeviceCode.TcTimerCoil, ("TC", false, true) },
         { DeviceCode.TnTimerCurrentValue, ("TN", false, false) },
-        { DeviceCode.SsRetenitiveTimerContact, ("SS", false, false) },
+        { DeviceCode.SsRetenitiveTimerContact, ("SS", false, true) },
         { DeviceCode.ScRetenitiveTimerCoil, ("SC", false, true) },
         { DeviceCode.SnRetenitiveTimerCurrentValue, ("SN", false, false) },
-        { DeviceCode.CsCounterContact, ("CS", false, false) },
+        { DeviceCode.CsCounterContact, ("CS", false, true) },
         { DeviceCode.CcCounterCoil, ("CC", false, true) },
         { DeviceCode.CnCounterCurrentValue, ("CN", false, false) },
         { DeviceCode.LatchRelay, ("L", false, true) },
@@ -95,7 +95,7 @@ internal sealed partial class DeviceAddress
             descriptor = new(code.ToString(), false, false);
         }
 
-        buffer.Append(descriptor.Name).Append("0");
+        buffer.Append(descriptor.Name);
         buffer.Append(address.ToString(descriptor.IsHexadecimal ? "X" : "D", System.Globalization.CultureInfo.InvariantCulture));
 
         if (bit is not null)

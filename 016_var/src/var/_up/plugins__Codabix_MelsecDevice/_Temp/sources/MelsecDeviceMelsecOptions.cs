@@ -1,4 +1,4 @@
-internal sealed class ConnectionSettings
+internal sealed partial class ConnectionSettings
 {
     public ConnectionSettings(string iPAddress, int port, PlcOptions commandType)
     {

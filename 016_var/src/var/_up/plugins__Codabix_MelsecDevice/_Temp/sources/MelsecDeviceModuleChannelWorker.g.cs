@@ -45,7 +45,7 @@ sealed partial class MelsecQjChannelWorker : CodabixBasicChannelWorker<DeviceReq
         state.Connection.Dispose();
     }
 
-    protected override IReadOnlyList<CodabixWriteNodeValueTuple> ReadValuesFromDevice(ConnectionState state, IReadOnlyList<(ICodabixNode Node, object? ChannelNodeSettings, object? VariableNodeSettings, CodabixType NodeValueType, CodabixNodeValue? Value)> items, object backgroundJobState)
+    protected override IReadOnlyList<CodabixWriteNodeValueTuple> ReadValuesFromDevice(ConnectionState state, IReadOnlyList<(ICodabixNode node, object? variable, object? target, CodabixType type, CodabixNodeValue? value)> items, object backgroundJobState)
     {
         var connection = state.Connection;
 

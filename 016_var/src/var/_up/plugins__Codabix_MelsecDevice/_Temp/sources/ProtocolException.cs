@@ -1,7 +1,7 @@
 using System;
 using System.Diagnostics;
 
-internal sealed class ProtocolException : Exception
+internal sealed partial class ProtocolException : Exception
 {
     [DebuggerBrowsable(DebuggerBrowsableState.Never)]
     private readonly ErrorCode errorCode;

@@ -1,0 +1,158 @@
+using System.Runtime.InteropServices;
+using Codabix.EntityModel;
+using Codabix.EntityModel.Modules.Device;
+using Codabix.Tests.Engine;
+
+namespace Codabix.Tests.Devices;
+
+/// <summary>
+/// The Melsec device plugin in the running program against the codabix-melsecqjdll stand-in's device memory (the station
+/// of the channel's default address 127.0.0.1:5002): a channel added to the plugin's device as the configuration does, with
+/// variable nodes under its Variables node whose paths are device addresses.
+/// </summary>
+[Collection(EngineCollection.Name)]
+public class MelsecDeviceTests
+{
+    [Fact]
+    public async Task AChannelWithoutLicenceVolume_DoesNotConnect()
+    {
+        using var host = new ProjectHost();
+        host.Start();
+        var channel = AddChannel(host);
+        channel.Start();
+        try
+        {
+            await WaitForAsync(() => channel.Status.Code == -1);
+            Assert.StartsWith("Free-use license exceeded", channel.Status.Text);
+        }
+        finally
+        {
+            channel.Stop();
+        }
+    }
+
+    /// <summary>
+    /// Behind the licence check (the worker as a licensed channel starts it): the variables read words, double words, reals,
+    /// bits and bits of words from the device memory (adjoining ones in one block), a node write lands there, and addresses
+    /// that do not exist, do not parse or do not fit the node's type read as bad without spoiling the others.
+    /// </summary>
+    [Fact]
+    public async Task Variables_ReadAndWriteTheDeviceMemory()
+    {
+        var device = new Station();
+        device.Write("MQJWrW", 'D', 100, new short[] { 7, -2 });
+        device.Write("MQJWrDW", 'D', 102, new[] { 70000 });
+        device.Write("MQJWrReal", 'R', 10, new[] { 1.5f, 2.5f });
+        device.Write("MQJWrBit", 'M', 5, new byte[] { 1 });
+        device.Write("MQJWrW", 'D', 200, new short[] { 8 });
+        device.Write("MQJWrW", 'X', 16, new short[] { 0x0004 });
+
+        using var host = new ProjectHost();
+        host.Start();
+        var channel = AddChannel(host);
+        var nodes = AddVariables(host, channel, ("D100", CodabixTypeCode.Int16), ("D101", CodabixTypeCode.UInt16), ("D102", CodabixTypeCode.Int32),
+            ("R10[2]", CodabixTypeCode.Single), ("M5", CodabixTypeCode.Boolean), ("D200.3", CodabixTypeCode.Boolean), ("X12", CodabixTypeCode.Boolean),
+            ("D12287", CodabixTypeCode.Int32), ("Q5", CodabixTypeCode.Int16), ("D300", CodabixTypeCode.Boolean));
+        var worker = Activator.CreateInstance(channel.GetType().Assembly.GetType("MelsecQjChannelWorker")!, channel, null)!;
+        Invoke(worker, "Start");
+        try
+        {
+            await WaitForAsync(() => channel.Status.Code == 1);
+            var values = await ReadValuesAsync(host, nodes);
+            Assert.Equal(new object?[] { (short)7, (ushort)65534, 70000, new[] { 1.5f, 2.5f }, true, true, true },
+                values.Take(7).Select(v => v.Value is ICodabixArray a ? a.ToArray() : v.Value));
+            Assert.Contains("out of range", values[7].Status.StatusText);
+            Assert.Contains("not a Melsec device address", values[8].Status.StatusText);
+            Assert.Contains("does not hold values of type Boolean", values[9].Status.StatusText);
+
+            using (var nodeLock = await host.GetService<ICodabixNodeService>().EnterLockAsync(CodabixNodeLockMode.Write))
+                Assert.All(await nodeLock.WriteNodeValuesAsync(
+                    new CodabixWriteNodeValueTuple(nodes[0], new CodabixNodeValue((short)-300)),
+                    new CodabixWriteNodeValueTuple(nodes[5], new CodabixNodeValue(false))).WaitAsync(TimeSpan.FromSeconds(20)),
+                    status => Assert.False(status?.IsBad()));
+            Assert.Equal(new short[] { -300, -2 }, device.Read('D', 100, 2));
+            Assert.Equal(new short[] { 0 }, device.Read('D', 200, 1));
+        }
+        finally
+        {
+            Invoke(worker, "PrepareStop");
+            Invoke(worker, "Stop");
+        }
+    }
+
+    /// <summary>Adds a channel with the default settings to the plugin's device.</summary>
+    private static CodabixDeviceChannel AddChannel(ProjectHost host)
+    {
+        var device = (ICodabixDevice)((ICodabixEntityService)host.GetService<ICodabixDeviceService>()).GetEntities().Single(d => d.GetType().Name == "MelsecQjDevice");
+        var channel = (CodabixDeviceChannel)Activator.CreateInstance(device.GetType().Assembly.GetType("MelsecDeviceChannel")!, true)!;
+        channel.Name = "PLC";
+        device.Channels.GetType().GetMethod("Add", new[] { channel.GetType() })!.Invoke(device.Channels, new object[] { channel });
+        device.Save();
+        return channel;
+    }
+
+    /// <summary>Creates value nodes under the channel's Variables node, the path of each being its device address.</summary>
+    private static ICodabixNode[] AddVariables(ProjectHost host, CodabixDeviceChannel channel, params (string Address, CodabixTypeCode Type)[] variables)
+    {
+        var parent = ((ICodabixEntity)channel.GetType().GetProperty("Variables")!.GetValue(channel)!).Binding.Node;
+        using var nodeLock = host.GetService<ICodabixNodeService>().EnterLock(CodabixNodeLockMode.Write);
+        return variables.Select(v => nodeLock.CreateNode(new CodabixNodeStructure
+        {
+            ParentIdentifier = parent.Identifier,
+            Name = v.Address,
+            Type = CodabixNodeType.Value,
+            ValueType = CodabixType.GetType(v.Type, v.Address.EndsWith(']')),
+            Path = v.Address,
+            PathType = CodabixType.GetType(CodabixTypeCode.String),
+        })).ToArray();
+    }
+
+    /// <summary>Reads the nodes from the device (the worker writes the values it read under a lock of its own).</summary>
+    private static async Task<IReadOnlyList<CodabixNodeValue>> ReadValuesAsync(ProjectHost host, ICodabixNode[] nodes)
+    {
+        var read = new TaskCompletionSource<IReadOnlyList<CodabixNodeValue>>(TaskCreationOptions.RunContinuationsAsynchronously);
+        using (var nodeLock = host.GetService<ICodabixNodeService>().EnterLock())
+            nodeLock.ReadNodeValuesWithCallback(nodes, 0, values => read.SetResult(values.ToArray()));
+        return await read.Task.WaitAsync(TimeSpan.FromSeconds(20));
+    }
+
+    private static object? Invoke(object target, string method) => target.GetType().GetMethod(method)!.Invoke(target, null);
+
+    private static async Task WaitForAsync(Func<bool> condition)
+    {
+        for (var i = 0; i < 100 && !condition(); i++)
+            await Task.Delay(100);
+
+        Assert.True(condition());
+    }
+
+    /// <summary>The device memory of the stand-in's station 127.0.0.1:5002, through the stand-in the plugin loads.</summary>
+    private sealed unsafe class Station
+    {
+        private readonly nint library = NativeLibrary.Load(Path.Combine(AppContext.BaseDirectory, "plugins", "Codabix.MelsecDevicePlugin", "libcodabix-melsecqjdll.so"));
+        private readonly int handle;
+
+        public Station()
+        {
+            var open = (delegate* unmanaged<byte*, int, int, int, int, int, int, int, int>)NativeLibrary.GetExport(library, "MQJOpen");
+            fixed (byte* ip = "127.0.0.1\0"u8)
+                handle = open(ip, 5002, 0, 0, 255, 5000, 5000, 5000);
+        }
+
+        public void Write<T>(string function, char device, int address, T[] values) where T : unmanaged
+        {
+            var call = (delegate* unmanaged<int, int, int, int, T*, int>)NativeLibrary.GetExport(library, function);
+            fixed (T* buffer = values)
+                Assert.Equal(0, call(handle, device, address, values.Length, buffer));
+        }
+
+        public short[] Read(char device, int address, int count)
+        {
+            var words = new short[count];
+            var call = (delegate* unmanaged<int, int, int, int, short*, int>)NativeLibrary.GetExport(library, "MQJRdW");
+            fixed (short* buffer = words)
+                Assert.Equal(0, call(handle, device, address, count, buffer));
+            return words;
+        }
+    }
+}
