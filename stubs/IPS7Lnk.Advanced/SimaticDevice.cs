@@ -58,6 +58,10 @@ namespace IPS7Lnk.Advanced
         string Name { get; }
 
         PlcDeviceEndPoint EndPoint { get; }
+
+        PlcObjectCollection Objects { get; }
+
+        PlcValueCollection Values { get; }
     }
 
     public class PlcDeviceCollection : Collection<IPlcDevice>
@@ -82,6 +86,10 @@ namespace IPS7Lnk.Advanced
         public SimaticChannelType ChannelType { get; set; }
 
         public SimaticDeviceOptions Options { get; set; }
+
+        public PlcObjectCollection Objects { get; } = new PlcObjectCollection();
+
+        public PlcValueCollection Values { get; } = new PlcValueCollection();
 
         public PlcDeviceConnection CreateConnection() => new PlcDeviceConnection(this);
     }

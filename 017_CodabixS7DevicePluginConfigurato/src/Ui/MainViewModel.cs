@@ -134,8 +134,8 @@ namespace Ui {
             var simaticDevice = device as SimaticDevice;
 
             if (simaticDevice is not null) {
-                channel.ChannelType = simaticDevice.ChannelType;
-                channel.DeviceType = simaticDevice.Type;
+                channel.ChannelType = (ChannelType)simaticDevice.ChannelType;
+                channel.DeviceType = simaticDevice.Type.ToDeviceType();
                 channel.SolveSiemensPduBug = (simaticDevice.Options & SimaticDeviceOptions.SolvePduIssue) == SimaticDeviceOptions.SolvePduIssue;
 
                 if (simaticDevice.Type == SimaticDeviceType.S7400) {
