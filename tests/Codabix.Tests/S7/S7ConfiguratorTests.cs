@@ -106,4 +106,29 @@ public class S7ConfiguratorTests
 
         Assert.Equal(new[] { ("Level", "DB1.DBD 4"), ("Level_Copy", "DB1.DBD 4") }, tree.Created.Select(s => (s.Name, (string)s.Path)));
     }
+
+    [Fact]
+    public void AnImportedProject_MakesAChannelOfEachDevice()
+    {
+        var file = Path.Combine(Directory.CreateTempSubdirectory("codabix-s7conf-").FullName, "plant.xml");
+        File.WriteAllText(file, """
+            <Project Name="Plant"><Devices>
+              <Device Name="Press" Kind="Simatic" Type="S71200" Communication="ProgrammerDevice"><EndPoint Type="IP" Address="localhost" Rack="0" Slot="1" /></Device>
+              <Device Name="Oven" Kind="Simatic" Type="S7400" Communication="OperationPanel"><EndPoint Type="IP" Address="127.0.0.1" Rack="0" Slot="3" /></Device>
+            </Devices></Project>
+            """);
+
+        // MainViewModel.ExecuteImportProject: parse the project, reread its channels; the chosen device's settings become the channel
+        var project = IPS7Lnk.Advanced.IPS7LnkComm.ParseProjectFileAsync(file).GetAwaiter().GetResult();
+        var channels = ((System.Collections.IEnumerable)Configurator.GetType("Ui.Global")!.GetMethod("RereadChannels")!.Invoke(null, new object[] { project })!)
+            .Cast<(IPS7Lnk.Advanced.IPlcDevice Device, S7PluginSettings Settings)>().ToList();
+        Assert.Equal(new[] { "Press", "Oven" }, channels.Select(c => c.Device.Name));
+
+        var (s7Channel, _) = SaveAndConfigure(NewChannel((S7PluginXSettings)channels[1].Settings));
+
+        // an S7-400 is reached as an S7-300 (as MainViewModel.CreateChannelFromDevice makes it)
+        var settings = s7Channel.S7Settings;
+        Assert.Equal(("127.0.0.1", 3, S7DeviceChannelDeviceType.S7300, S7DeviceChannelChannelType.OperationPanel),
+            (settings.Address, settings.Slot, settings.DeviceType, settings.ChannelType));
+    }
 }
