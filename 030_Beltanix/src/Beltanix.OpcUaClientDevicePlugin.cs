@@ -29,22 +29,22 @@ sealed class OpcClientChannelSettings : CodabixDeviceChannelSettings
     public ClassicChannelSettings Classic { get { return this.GetValue<ClassicChannelSettings>(); } }
 
     [CodabixEntity(Order = 50, DefaultValue = 25000)]
-    public int MaxBrowsedNodes { get { return this.GetValue<int>(); } set { SetValue(value); } }
+    public int MaxBrowsedNodes { get { return this.GetValue<int>(); } set { SetValue(nameof(MaxBrowsedNodes), value); } }
 
     [CodabixEntity(Order = 52, DefaultValue = false)]
-    public bool DeleteOldNodesAfterBrowse { get { return this.GetValue<bool>(); } set { SetValue(value); } }
+    public bool DeleteOldNodesAfterBrowse { get { return this.GetValue<bool>(); } set { SetValue(nameof(DeleteOldNodesAfterBrowse), value); } }
 
     [CodabixEntity(Order = 53, DefaultValue = false)]
-    public bool BrowseArrayElementChildNodes { get { return this.GetValue<bool>(); } set { SetValue(value); } }
+    public bool BrowseArrayElementChildNodes { get { return this.GetValue<bool>(); } set { SetValue(nameof(BrowseArrayElementChildNodes), value); } }
 
     [CodabixEntity(Order = 55, DefaultValue = 0)]
-    public int MaxMonitoredItemsPerSubscription { get { return this.GetValue<int>(); } set { SetValue(value); } }
+    public int MaxMonitoredItemsPerSubscription { get { return this.GetValue<int>(); } set { SetValue(nameof(MaxMonitoredItemsPerSubscription), value); } }
 
     [CodabixEntity(Order = 57, DefaultValue = 100)]
-    public int SubscriptionPublishingInterval { get { return this.GetValue<int>(); } set { SetValue(value); } }
+    public int SubscriptionPublishingInterval { get { return this.GetValue<int>(); } set { SetValue(nameof(SubscriptionPublishingInterval), value); } }
 
     [CodabixEntity(Order = 60, DefaultValue = false)]
-    public bool IsSimulation { get { return this.GetValue<bool>(); } set { SetValue(value); } }
+    public bool IsSimulation { get { return this.GetValue<bool>(); } set { SetValue(nameof(IsSimulation), value); } }
 }
 
 [CodabixEntity(Name = "Application", KeyType = CodabixEntityKeyType.Current)]
@@ -58,7 +58,7 @@ sealed class ApplicationSettings : CodabixEntityObject
     public string ApplicationName
     {
         get { return this.GetValue<string>(); }
-        set { this.SetValue(value); }
+        set { this.SetValue(nameof(ApplicationName), value); }
     }
 
     [CodabixEntity(Order = 20)]
@@ -87,7 +87,7 @@ sealed class ApplicationSettings : CodabixEntityObject
         {
             var encryptedData = Codabix.Security.CodabixPasswordSecurity.Instance.EncryptPassword(value.Memory.Span, false);
             var encryptedBlob = new CodabixBlob(encryptedData, value.MediaType, value.FileName);
-            SetValue(encryptedBlob);
+            SetValue(nameof(ApplicationCertificate), encryptedBlob);
         }
     }
 
@@ -95,21 +95,21 @@ sealed class ApplicationSettings : CodabixEntityObject
     public string ServerAddress
     {
         get { return this.GetValue<string>(); }
-        set { this.SetValue(value); }
+        set { this.SetValue(nameof(ServerAddress), value); }
     }
 
     [CodabixEntity(Order = 40, DefaultValue = OpcClientDeviceChannelLoginType.Anonymous)]
-    public OpcClientDeviceChannelLoginType LoginType { get { return this.GetValue(OpcClientDeviceChannelLoginType.Anonymous); } set { SetValue(value); } }
+    public OpcClientDeviceChannelLoginType LoginType { get { return this.GetValue(nameof(LoginType), OpcClientDeviceChannelLoginType.Anonymous); } set { SetValue(nameof(LoginType), value); } }
 
     [CodabixEntity(Order = 50)]
-    public string LoginName { get { return this.GetValue<string>(); } set { SetValue(value); } }
+    public string LoginName { get { return this.GetValue<string>(); } set { SetValue(nameof(LoginName), value); } }
 
     [CodabixEntity(Order = 60)]
     [CodabixEntityValueType(typeof(CodabixEntityPasswordValueTypeProvider))]
     public string LoginPassword
     {
         get { return this.GetValue<string>(); }
-        set { this.SetValue(value); }
+        set { this.SetValue(nameof(LoginPassword), value); }
     }
 
     [CodabixEntity(Order = 70)]
@@ -135,18 +135,18 @@ sealed class ApplicationSettings : CodabixEntityObject
     public string[] Locales
     {
         get => this.GetValue<string[]>();
-        set => SetValue(value);
+        set => SetValue(nameof(Locales), value);
     }
 
     [CodabixEntity(Order = 80, DefaultValue = OpcClientDeviceChannelSubscriptionType.OpcSubscription)]
     public OpcClientDeviceChannelSubscriptionType SubscriptionType
     {
-        get { return this.GetValue(OpcClientDeviceChannelSubscriptionType.OpcSubscription); }
-        set { SetValue(value); }
+        get { return this.GetValue(nameof(SubscriptionType), OpcClientDeviceChannelSubscriptionType.OpcSubscription); }
+        set { SetValue(nameof(SubscriptionType), value); }
     }
 
     [CodabixEntity(Order = 90, DefaultValue = false)]
-    public bool UseCustomDataTypes { get { return this.GetValue<bool>(); } set { SetValue(value); } }
+    public bool UseCustomDataTypes { get { return this.GetValue<bool>(); } set { SetValue(nameof(UseCustomDataTypes), value); } }
 
     protected override void LoadCore(CodabixEntityLoadSettings settings)
     {

@@ -76,9 +76,17 @@ namespace Opc.UaFx.Client
             this.Password = password;
         }
 
+        public OpcClientIdentity(System.Security.Cryptography.X509Certificates.X509Certificate2 certificate)
+        {
+            this.UserName = certificate.Subject;
+            this.Certificate = certificate;
+        }
+
         public string UserName { get; }
 
         public string? Password { get; }
+
+        public System.Security.Cryptography.X509Certificates.X509Certificate2? Certificate { get; }
     }
 
     public sealed class OpcSubscription
@@ -97,7 +105,7 @@ namespace Opc.UaFx.Client
             if (node == null || manager == null)
                 return OpcStatusCode.BadNodeIdUnknown;
 
-            var item = new OpcMonitoredItem(node, OpcAttribute.Value, samplingInterval, value => handler(nodeId, value));
+            var item = new OpcMonitoredItem(node, OpcAttribute.Value, samplingInterval, value => OpcTaskSchedule.Run(() => handler(nodeId, value)));
             this.Items.Add((item, manager));
             manager.OnMonitoredItemCreated(new OpcMonitoredItemEventArgs(item));
             return OpcStatusCode.Good;
@@ -139,6 +147,8 @@ namespace Opc.UaFx.Client
         {
             Opc.Ua.UserIdentityToken token = this.UserIdentity == null
                 ? new Opc.Ua.AnonymousIdentityToken()
+                : this.UserIdentity.Certificate != null
+                ? new Opc.Ua.X509IdentityToken()
                 : new Opc.Ua.UserNameIdentityToken { UserName = this.UserIdentity.UserName, Password = this.UserIdentity.Password };
 
             this.server = OpcServer.Find(this.ServerAddress);
@@ -250,13 +260,23 @@ namespace Opc.UaFx.Client
             return result;
         }
 
-        public OpcNodeInfo GetNodeType(OpcNodeId nodeId)
+        // The type of a node: the address space holds no type nodes, so a node stands for its own type (without a base type).
+        public OpcNodeTypeInfo GetNodeType(OpcNodeId nodeId)
         {
             var (node, _) = this.Find(nodeId);
             if (node == null)
                 throw new OpcException(OpcStatusCode.BadNodeIdUnknown, $"The node '{nodeId}' is unknown.");
 
-            return new OpcNodeInfo(node);
+            return new OpcNodeTypeInfo(node.Id, node.Name, null, node);
+        }
+
+        // Calls a method of an object: the stand-in's address space holds no method that runs.
+        public object?[] CallMethod(OpcNodeId objectId, OpcNodeId methodId, params object?[] inputArguments)
+        {
+            if (this.Find(objectId).Node == null || this.Find(methodId).Node is not OpcMethodNode)
+                throw new OpcException(OpcStatusCode.BadNodeIdUnknown, $"The method '{methodId}' of '{objectId}' is unknown.");
+
+            throw new OpcException(OpcStatusCode.BadNotSupported, $"The method '{methodId}' cannot be called.");
         }
 
         public OpcSubscription SubscribeNodes()
@@ -341,6 +361,21 @@ namespace Opc.UaFx
             this.BaseType = baseType;
         }
 
+        internal OpcNodeTypeInfo(OpcNodeId id, OpcName name, OpcNodeTypeInfo? baseType, OpcNode node)
+            : this(id, name, baseType) => this.node = node;
+
+        private readonly OpcNode? node;
+
+        // The node below the type at the path of browse names (null: the type has none).
+        public IOpcNodeInfo? Child(OpcNamePath path)
+        {
+            var current = this.node;
+            foreach (var name in path)
+                current = current?.Children.FirstOrDefault(c => c.Name.Value == name.Value);
+
+            return current;
+        }
+
         public OpcNodeId Id { get; }
 
         public OpcName Name { get; }
@@ -362,5 +397,53 @@ namespace Opc.UaFx
     public sealed class OpcEventFilter
     {
         public List<OpcSimpleAttributeOperand> SelectClause { get; } = new List<OpcSimpleAttributeOperand>();
+    }
+}
+
+namespace Opc.UaFx
+{
+    // The licence key of the SDK (the stand-in checks nothing).
+    public static class Licenser
+    {
+        public static string? LicenseKey { get; set; }
+    }
+
+    public static class OpcAutomatism
+    {
+        public static bool UseDynamicTypeRegistration { get; set; } = true;
+    }
+
+    // Where the SDK runs its callbacks (the notifications of monitored items): on the custom scheduler if one is set.
+    public static class OpcTaskSchedule
+    {
+        public delegate void Scheduler(Action callback);
+
+        public static Scheduler? CustomScheduler { get; set; }
+
+        internal static void Run(Action callback)
+        {
+            if (CustomScheduler is { } scheduler)
+                scheduler(callback);
+            else
+                callback();
+        }
+    }
+
+    public sealed class OpcTypeResolveEventArgs : EventArgs
+    {
+        public OpcTypeResolveEventArgs(OpcNodeId typeId) => this.TypeId = typeId;
+
+        public OpcNodeId TypeId { get; }
+
+        // The .NET type of the events of the type (null: the generic event).
+        public Type? Type { get; set; }
+    }
+
+    public delegate void OpcTypeResolveEventHandler(object? sender, OpcTypeResolveEventArgs e);
+
+    public class OpcEvent
+    {
+        // Asked for the .NET type of an event type's events (the stand-in's address space raises no events).
+        public static event OpcTypeResolveEventHandler? TypeResolve;
     }
 }

@@ -335,6 +335,11 @@ namespace Opc.Ua
     {
     }
 
+    // A certificate's token: the stand-in's server accepts none.
+    public sealed class X509IdentityToken : UserIdentityToken
+    {
+    }
+
     public sealed class UserNameIdentityToken : UserIdentityToken
     {
         public string? UserName { get; set; }

@@ -300,6 +300,10 @@ namespace Opc.UaFx.Server
                 if (identity == null || !identity.Verify(userName.Password))
                     throw new OpcException(OpcStatusCode.BadIdentityTokenRejected, "The user name or password is not valid.");
             }
+            else if (token is not Opc.Ua.AnonymousIdentityToken)
+            {
+                throw new OpcException(OpcStatusCode.BadIdentityTokenRejected, "The identity token is not supported.");
+            }
 
             return new OpcContext(this, new OpcIdentity(token));
         }

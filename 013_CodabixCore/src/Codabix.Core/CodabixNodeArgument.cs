@@ -26,6 +26,7 @@ namespace Codabix
         private object? value;
 
         public string Name => this.name;
+        public bool IsName(string name) => string.Equals(this.name, name, System.StringComparison.Ordinal);
         public CodabixType Type => this.type;
         public object? Path => this.path;
         /// <summary>

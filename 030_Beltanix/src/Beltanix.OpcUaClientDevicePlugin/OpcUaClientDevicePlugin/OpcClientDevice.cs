@@ -387,7 +387,7 @@ internal sealed partial class OpcUaNodeMonitor
 
     #region ValueCacheEntry
 
-    private sealed class ValueCacheEntry
+    private sealed partial class ValueCacheEntry
     {
         private bool hasValue;
 

@@ -53,3 +53,16 @@ internal sealed class OpcClientDeviceChannelEvents : CodabixEntityObjectCollecti
 
 // Two values of a sequence, taken together.
 internal readonly record struct Pair<TFirst, TSecond>(TFirst First, TSecond Second);
+
+namespace Codabix.OpcUa.ClientDevicePlugin
+{
+    // The texts the entities throw with.
+    internal sealed class CodabixEntityResources
+    {
+        public static readonly CodabixEntityResources Instance = new CodabixEntityResources();
+
+        public string ErrorCertificateMissing => "The login certificate is missing.";
+
+        public string NodeNoWorker => "The channel is not started.";
+    }
+}

@@ -1,0 +1,168 @@
+using System.Reflection;
+using Codabix.EntityModel;
+using Codabix.EntityModel.Modules.Device;
+using Codabix.Tests.Engine;
+using Opc.UaFx;
+using Opc.UaFx.Server;
+
+namespace Codabix.Tests.OpcUaClient;
+
+/// <summary>
+/// The OPC UA client device plugin in the running program against a server of the Opc.UaFx stand-in in this process
+/// (opc.tcp://localhost:4841, a folder Plant with the variables Setpoint and Name): a channel added to the plugin's device
+/// as the configuration does, whose Browse command creates the nodes of the server's nodes, which then read, write and
+/// follow the server's values.
+/// </summary>
+[Collection(EngineCollection.Name)]
+public class OpcUaClientDeviceTests
+{
+    private const string Address = "opc.tcp://localhost:4841";
+
+    [Fact]
+    public async Task AChannelWithoutLicenceVolume_DoesNotConnect_NorSimulate()
+    {
+        using var host = new ProjectHost();
+        host.Start();
+        var channel = AddChannel(host, false);
+        channel.Start();
+        await WaitForAsync(() => channel.Status.Code == -1);
+        Assert.StartsWith("Free-use license exceeded", channel.Status.Text);
+        channel.Stop();
+
+        var settings = channel.Settings;
+        using (await host.GetService<ICodabixNodeService>().EnterLockAsync(CodabixNodeLockMode.Write))
+        {
+            settings.GetType().GetProperty("IsSimulation")!.SetValue(settings, true);
+            settings.Save();
+        }
+
+        channel.Start();
+        try
+        {
+            await WaitForAsync(() => channel.Status.Code == -1 && channel.Status.Text.StartsWith("Channel count exceeded"));
+        }
+        finally
+        {
+            channel.Stop();
+        }
+    }
+
+    /// <summary>
+    /// Behind the licence check (the worker as a licensed channel starts it): the Browse command creates the nodes of the
+    /// server's nodes, which read the server's values, write to the server and follow its changes while subscribed; a node
+    /// whose path names no node of the server, or no node id at all, reads as bad.
+    /// </summary>
+    [Fact]
+    public async Task Browse_CreatesTheServersNodes_WhichReadWriteAndFollowTheServer()
+    {
+        var plant = new Plant();
+        using var server = new OpcServer(Address, plant);
+        server.Start();
+
+        using var host = new ProjectHost();
+        host.Start();
+        var channel = AddChannel(host, false);
+        var assembly = channel.GetType().Assembly;
+        var tracker = Activator.CreateInstance(assembly.GetType("StatusTracker")!, channel.Status)!;
+        var worker = Activator.CreateInstance(assembly.GetType("OpcUaNodeMonitor")!, tracker, channel, null)!;
+        channel.GetType().GetField("ChannelWorker", BindingFlags.NonPublic | BindingFlags.Instance)!.SetValue(channel, worker);
+        Invoke(worker, "Start");
+        try
+        {
+            await WaitForAsync(() => channel.Status.Code == 1);
+            var nodeService = host.GetService<ICodabixNodeService>();
+            using (var lck = nodeService.EnterLock())
+                await lck.ExecuteNodeCommandsAsync(channel.Binding.Node!.FindNode("Browse")!.Identifier, Array.Empty<CodabixNodeArgument>(), Array.Empty<CodabixNodeArgument>()).WaitAsync(TimeSpan.FromSeconds(20));
+
+            var setpoint = FindNode(host, channel, "Plant", "Setpoint");
+            Assert.Equal("ns=2;s=Plant/Setpoint", setpoint.Path);
+            Assert.Equal(21, (await ReadValueAsync(host, setpoint)).Value);
+            Assert.Equal("Line 1", (await ReadValueAsync(host, FindNode(host, channel, "Plant", "Name"))).Value);
+
+            using (var lck = await nodeService.EnterLockAsync(CodabixNodeLockMode.Write))
+                Assert.False((await lck.WriteNodeValuesAsync(new CodabixWriteNodeValueTuple(setpoint, new CodabixNodeValue(42))).WaitAsync(TimeSpan.FromSeconds(20)))[0]?.IsBad());
+            Assert.Equal(42, plant.Setpoint.Value);
+
+            using (var lck = nodeService.EnterLock())
+                lck.SubscribeNodes(new[] { setpoint }, 100);
+            plant.Setpoint.ApplyChanges(7, OpcStatusCode.Good, DateTime.UtcNow);
+            await WaitForAsync(() => { using var lck = nodeService.EnterLock(); return Equals(setpoint.Value?.Value, 7); });
+
+            foreach (var (path, error) in new[] { ("ns=2;s=Plant/Missing", "BadNodeIdUnknown"), ("Plant.Setpoint", "Invalid node id") })
+            {
+                using (var lck = nodeService.EnterLock(CodabixNodeLockMode.Write))
+                    lck.UpdateNode(setpoint.Identifier, new CodabixNodeStructure { Path = path });
+                var bad = await ReadValueAsync(host, setpoint);
+                Assert.True(bad.Status.IsBad());
+                Assert.Contains(error, bad.Status.StatusText);
+            }
+        }
+        finally
+        {
+            Invoke(worker, "PrepareStop");
+            Invoke(worker, "Stop");
+        }
+    }
+
+    /// <summary>The server's address space: Objects/Plant with Setpoint (Int32) and Name (String).</summary>
+    private sealed class Plant : OpcNodeManager
+    {
+        public Plant()
+            : base("http://codabix.tests/plant", Array.Empty<string>())
+        {
+        }
+
+        public OpcDataVariableNode Setpoint { get; private set; } = null!;
+
+        protected override IEnumerable<IOpcNode> CreateNodes(OpcNodeReferenceCollection references)
+        {
+            var folder = new OpcFolderNode(new OpcName("Plant"));
+            references.Add(folder, OpcObjectTypes.ObjectsFolder);
+            this.Setpoint = new OpcDataVariableNode(folder, new OpcName("Setpoint"), 21) { DataType = typeof(int) };
+            _ = new OpcDataVariableNode(folder, new OpcName("Name"), "Line 1") { DataType = typeof(string) };
+            return new[] { folder };
+        }
+    }
+
+    /// <summary>Adds a channel to the plugin's device (its server address the test server's, in simulation mode or not).</summary>
+    private static CodabixDeviceChannel AddChannel(ProjectHost host, bool isSimulation)
+    {
+        var device = (ICodabixDevice)((ICodabixEntityService)host.GetService<ICodabixDeviceService>()).GetEntities().Single(d => d.GetType().Name == "OpcUaClientDevice");
+        var channel = (CodabixDeviceChannel)Activator.CreateInstance(device.GetType().Assembly.GetType("OpcClientChannel")!, Guid.NewGuid())!;
+        channel.Name = "Plant";
+        var settings = channel.Settings;
+        settings.GetType().GetProperty("IsSimulation")!.SetValue(settings, isSimulation);
+        var application = settings.GetType().GetProperty("Application")!.GetValue(settings)!;
+        application.GetType().GetProperty("ServerAddress")!.SetValue(application, Address);
+        device.Channels.GetType().GetMethod("Add", new[] { channel.GetType() })!.Invoke(device.Channels, new object[] { channel });
+        device.Save();
+        return channel;
+    }
+
+    /// <summary>A node under the channel's variables.</summary>
+    private static ICodabixNode FindNode(ProjectHost host, CodabixDeviceChannel channel, params string[] path)
+    {
+        var variables = (ICodabixEntity)channel.GetType().GetProperty("Variables")!.GetValue(channel)!;
+        using var nodeLock = host.GetService<ICodabixNodeService>().EnterLock();
+        return variables.Binding.Node!.FindNode(path) ?? throw new KeyNotFoundException(string.Join("/", path));
+    }
+
+    /// <summary>Reads the node from the server (the worker writes the value it read under a lock of its own).</summary>
+    private static async Task<CodabixNodeValue> ReadValueAsync(ProjectHost host, ICodabixNode node)
+    {
+        var read = new TaskCompletionSource<CodabixNodeValue>(TaskCreationOptions.RunContinuationsAsynchronously);
+        using (var nodeLock = host.GetService<ICodabixNodeService>().EnterLock())
+            nodeLock.ReadNodeValuesWithCallback(new[] { node }, 0, values => read.SetResult(values[0]));
+        return await read.Task.WaitAsync(TimeSpan.FromSeconds(20));
+    }
+
+    private static object? Invoke(object target, string method) => target.GetType().GetMethod(method)!.Invoke(target, null);
+
+    private static async Task WaitForAsync(Func<bool> condition)
+    {
+        for (var i = 0; i < 100 && !condition(); i++)
+            await Task.Delay(100);
+
+        Assert.True(condition());
+    }
+}
