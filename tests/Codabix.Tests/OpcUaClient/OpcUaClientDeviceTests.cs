@@ -18,12 +18,18 @@ public class OpcUaClientDeviceTests
 {
     private const string Address = "opc.tcp://localhost:4841";
 
+    /// <summary>A saved channel loads again with the program (its members bound to their nodes), and without licence
+    /// volume it neither connects nor simulates.</summary>
     [Fact]
     public async Task AChannelWithoutLicenceVolume_DoesNotConnect_NorSimulate()
     {
         using var host = new ProjectHost();
         host.Start();
-        var channel = AddChannel(host, false);
+        AddChannel(host, false);
+        host.Restart();
+        Assert.DoesNotContain("Failed to post initialize plugin \"Codabix.OpcUaClientDevicePlugin", host.ReadServiceLog());
+        var device = (ICodabixDevice)((ICodabixEntityService)host.GetService<ICodabixDeviceService>()).GetEntities().Single(d => d.GetType().Name == "OpcUaClientDevice");
+        var channel = (CodabixDeviceChannel)((System.Collections.IEnumerable)device.Channels).Cast<object>().Single();
         channel.Start();
         await WaitForAsync(() => channel.Status.Code == -1);
         Assert.StartsWith("Free-use license exceeded", channel.Status.Text);

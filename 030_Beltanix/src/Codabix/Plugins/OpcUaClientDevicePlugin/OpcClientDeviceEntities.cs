@@ -46,7 +46,7 @@ internal sealed class OpcClientDeviceChannelVariables : CodabixBasicModuleVariab
 }
 
 // The channel's "Alarms + Events": the event subscriptions.
-[CodabixEntity(Name = "Alarms + Events")]
+[CodabixEntity(Name = "Alarms + Events", KeyType = CodabixEntityKeyType.Name)]
 internal sealed class OpcClientDeviceChannelEvents : CodabixEntityObjectCollection<EventSubscriptionNode>
 {
 }
