@@ -46,10 +46,23 @@ internal sealed class OpcClientDeviceChannelVariables : CodabixBasicModuleVariab
 }
 
 // The channel's "Alarms + Events": the event subscriptions.
-[CodabixEntity(Name = "Alarms + Events")]
+[CodabixEntity(Name = "Alarms + Events", KeyType = CodabixEntityKeyType.Name)]
 internal sealed class OpcClientDeviceChannelEvents : CodabixEntityObjectCollection<EventSubscriptionNode>
 {
 }
 
 // Two values of a sequence, taken together.
 internal readonly record struct Pair<TFirst, TSecond>(TFirst First, TSecond Second);
+
+namespace Codabix.OpcUa.ClientDevicePlugin
+{
+    // The texts the entities throw with.
+    internal sealed class CodabixEntityResources
+    {
+        public static readonly CodabixEntityResources Instance = new CodabixEntityResources();
+
+        public string ErrorCertificateMissing => "The login certificate is missing.";
+
+        public string NodeNoWorker => "The channel is not started.";
+    }
+}
