@@ -35,7 +35,7 @@ internal sealed class PortNameTypeProvider : ICodabixTypeProvider
  public CodabixType GetCodabixType()
  {
   var values = new List<CodabixTypeValue>();
-  values.Add(new CodabixTypeValue("[unreadable-1]", "[unreadable-1]", string.Empty, string.Empty));
+  values.Add(new CodabixTypeValue("None", "(None)", string.Empty, string.Empty));
 
   foreach (string portName in ChannelWriter.GetPortNames())
   {
@@ -43,8 +43,8 @@ internal sealed class PortNameTypeProvider : ICodabixTypeProvider
   }
 
   return new CodabixType(
-   "[unreadable-2]",
-   "[unreadable-3]",
+   "Serial_PortName",
+   "Serial Port Name",
    string.Empty,
    typeof(string).FullName,
    CodabixTypeCode.String,
@@ -70,8 +70,8 @@ internal sealed class SerialChannelSettings : CodabixDeviceChannelSettings
  [CodabixNodeConfiguration(typeof(PortNameTypeProvider))]
  [CodabixEntity(Order = 10, DefaultValue = "")]
  public string PortName {
-  get { return this.GetValue<string>(".PortName"); }
-  set { this.SetValue<string>(".PortName", value); }
+  get { return this.GetValue<string>("PortName"); }
+  set { this.SetValue<string>("PortName", value); }
  }
 
  /// <summary>
@@ -80,8 +80,8 @@ internal sealed class SerialChannelSettings : CodabixDeviceChannelSettings
  [CodabixEntity(Order = 20, DefaultValue = 9600)]
  public int BaudRate
  {
-  get { return this.GetValue<int>(".BaudRate"); }
-  set { this.SetValue<int>(".BaudRate", value); }
+  get { return this.GetValue<int>("BaudRate"); }
+  set { this.SetValue<int>("BaudRate", value); }
  }
 
  /// <summary>
@@ -90,8 +90,8 @@ internal sealed class SerialChannelSettings : CodabixDeviceChannelSettings
  [CodabixEntity(Order = 30, DefaultValue = ChannelParity.None)]
  public ChannelParity Parity
  {
-  get { return this.GetValue<ChannelParity>(".Parity", ChannelParity.None); }
-  set { this.SetValue<ChannelParity>(".Parity", value); }
+  get { return this.GetValue<ChannelParity>("Parity", ChannelParity.None); }
+  set { this.SetValue<ChannelParity>("Parity", value); }
  }
 
  /// <summary>
@@ -100,8 +100,8 @@ internal sealed class SerialChannelSettings : CodabixDeviceChannelSettings
  [CodabixEntity(Order = 40, DefaultValue = 8)]
  public int DataBits
  {
-  get { return this.GetValue<int>(".DataBits"); }
-  set { this.SetValue<int>(".DataBits", value); }
+  get { return this.GetValue<int>("DataBits"); }
+  set { this.SetValue<int>("DataBits", value); }
  }
 
  /// <summary>
@@ -110,8 +110,8 @@ internal sealed class SerialChannelSettings : CodabixDeviceChannelSettings
  [CodabixEntity(Order = 50, DefaultValue = ChannelStopBits.One)]
  public ChannelStopBits StopBits
  {
-  get { return this.GetValue<ChannelStopBits>(".StopBits"); }
-  set { this.SetValue<ChannelStopBits>(".StopBits", value); }
+  get { return this.GetValue<ChannelStopBits>("StopBits"); }
+  set { this.SetValue<ChannelStopBits>("StopBits", value); }
  }
 
  /// <summary>
@@ -120,8 +120,8 @@ internal sealed class SerialChannelSettings : CodabixDeviceChannelSettings
  [CodabixEntity(Order = 60, DefaultValue = false)]
  public bool EnableDtr
  {
-  get { return this.GetValue<bool>(".EnableDtr"); }
-  set { this.SetValue<bool>(".EnableDtr", value); }
+  get { return this.GetValue<bool>("EnableDtr"); }
+  set { this.SetValue<bool>("EnableDtr", value); }
  }
 
  /// <summary>
@@ -130,8 +130,8 @@ internal sealed class SerialChannelSettings : CodabixDeviceChannelSettings
  [CodabixEntity(Order = 70, DefaultValue = false)]
  public bool EnableRts
  {
-  get { return this.GetValue<bool>(".EnableRts"); }
-  set { this.SetValue<bool>(".EnableRts", value); }
+  get { return this.GetValue<bool>("EnableRts"); }
+  set { this.SetValue<bool>("EnableRts", value); }
  }
 
  /// <summary>
@@ -157,6 +157,14 @@ internal sealed class SerialChannelSettings : CodabixDeviceChannelSettings
    this.enableDtr = settings.EnableDtr;
    this.enableRts = settings.EnableRts;
   }
+
+  internal string PortName => this.portName;
+  internal int BaudRate => this.baudRate;
+  internal ChannelParity Parity => this.parity;
+  internal int DataBits => this.dataBits;
+  internal ChannelStopBits StopBits => this.stopBits;
+  internal bool EnableDtr => this.enableDtr;
+  internal bool EnableRts => this.enableRts;
  }
 }
 
@@ -198,6 +206,9 @@ internal sealed class ChannelEndpoints : CodabixEntityObject
    this.receiveSettings = endpoints.Receive.Save();
    this.transmitSettings = endpoints.Transmit.Save();
   }
+
+  internal ChannelEndpoint.EndpointTextSettings Receive => this.receiveSettings;
+  internal ChannelEndpoint.EndpointTextSettings Transmit => this.transmitSettings;
  }
 }
 
@@ -333,6 +344,16 @@ internal partial class ChannelEndpoint : CodabixEntityObject
   get { return this.GetValue<string>(nameof(CustomLineEnding)); }
  }
 
+ /// <summary>
+ /// Gets the node of the buffer, the node the runtime writes the received text to or sends the written text of.
+ /// </summary>
+ internal ICodabixNode Node => this.GetMember(nameof(this.Buffer)).Binding.Node;
+
+ /// <summary>
+ /// Takes a snapshot of the endpoint's settings.
+ /// </summary>
+ internal new EndpointTextSettings Save() => new(this);
+
  public sealed class EndpointTextSettings
  {
   private readonly ICodabixNode endpointsNode;
@@ -372,6 +393,11 @@ internal partial class ChannelEndpoint : CodabixEntityObject
 
    this.encoding = System.Text.Encoding.GetEncoding((int)self.Encoding);
   }
+
+  // The endpoint's buffer node, its encoding and its line ending.
+  internal ICodabixNode Node => this.endpointsNode;
+  internal System.Text.Encoding Encoding => this.encoding;
+  internal string LineEnding => this.lineEnding;
  }
 }
 
