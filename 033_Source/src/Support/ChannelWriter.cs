@@ -32,6 +32,9 @@ partial class ChannelWriter
   {
    using (this.service.LockRead())
    {
+    // the settings as their nodes hold them now
+    this.device.Settings.Load();
+    this.device.Endpoints.Load();
     this.settings = new SerialChannelSettings.SerialChannelSnapshot((SerialChannelSettings)this.device.Settings);
     this.endpoints = new ChannelEndpoints.EndpointLinks(this.device.Endpoints);
 
@@ -57,6 +60,10 @@ partial class ChannelWriter
  {
   lock (this.syncRoot)
   {
+   // a channel's stop may come twice at once (from its Control and from its caller): the second finds the runtime stopped
+   if (this.cancellationTokenSource.IsCancellationRequested)
+    return;
+
    using (this.service.LockRead())
     this.endpointNode.UnregisterWriter(this.reader);
 

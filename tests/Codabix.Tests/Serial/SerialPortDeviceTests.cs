@@ -1,0 +1,134 @@
+using System.Diagnostics;
+using Codabix.EntityModel;
+using Codabix.EntityModel.Modules.Device;
+using Codabix.Tests.Engine;
+using Codabix.Tests.Modbus;
+
+namespace Codabix.Tests.Serial;
+
+/// <summary>
+/// The Serial port device plugin in the running program over a socat pty pair: a channel is added to the plugin's device
+/// and saved, its port name written to its setting node; the test is the device at the pair's other end.
+/// </summary>
+[Collection(EngineCollection.Name)]
+public class SerialPortDeviceTests
+{
+    [SocatFact]
+    public async Task Channel_WritesReceivedLinesIntoReceive_AndSendsTextWrittenToTransmit()
+    {
+        var dir = Directory.CreateTempSubdirectory().FullName;
+        using var pair = Process.Start(SocatFactAttribute.Socat!, $"pty,raw,echo=0,link={dir}/port pty,raw,echo=0,link={dir}/peer");
+        try
+        {
+            for (var i = 0; i < 500 && !(File.Exists($"{dir}/port") && File.Exists($"{dir}/peer")); i++)
+                await Task.Delay(20);
+
+            using var peer = new FileStream($"{dir}/peer", FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite, 1, false);
+            using var host = new ProjectHost();
+            host.Start();
+            var channel = AddChannel(host, $"{dir}/port");
+            var runtime = StartLicensed(channel);
+            await WaitForAsync(() => channel.Status.Text?.StartsWith("Opened") == true);
+
+            // the text is split at the line ending (LF): each line is a value of the Receive buffer, a partial line waits
+            var receive = Find(host, channel, "Endpoints/Receive/Buffer");
+            peer.Write("first\nsecond\nthi"u8);
+            await WaitForAsync(() => ReadValue(host, receive) as string == "second");
+            peer.Write("rd\n"u8);
+            await WaitForAsync(() => ReadValue(host, receive) as string == "third");
+
+            // text written to the Transmit buffer is sent with the line ending, and the node keeps it
+            var transmit = Find(host, channel, "Endpoints/Transmit/Buffer");
+            using (var nodeLock = await host.GetService<ICodabixNodeService>().EnterLockAsync(CodabixNodeLockMode.Write))
+            {
+                var status = (await nodeLock.WriteNodeValuesAsync(new CodabixWriteNodeValueTuple(transmit, new CodabixNodeValue("hello"))))[0];
+                Assert.False(status?.IsBad() ?? false, status?.ToString());
+            }
+
+            var sent = new byte[6];
+            await Task.Run(() => peer.ReadExactly(sent)).WaitAsync(TimeSpan.FromSeconds(10));
+            Assert.Equal("hello\n"u8.ToArray(), sent);
+            Assert.Equal("hello", ReadValue(host, transmit));
+            runtime.GetType().GetMethod("Uninitialize")!.Invoke(runtime, null);
+        }
+        finally
+        {
+            pair.Kill();
+            Directory.Delete(dir, true);
+        }
+    }
+
+    [Fact]
+    public async Task Channel_WithoutLicenceVolume_OrOnAPortThatDoesNotExist_ShowsWhyInItsStatus()
+    {
+        using var host = new ProjectHost();
+        host.Start();
+        var channel = AddChannel(host, "/dev/codabix-no-such-port");
+
+        // without a licence the channel's volume is 0: it does not open the port
+        channel.Start();
+        await WaitForAsync(() => channel.Status.Text?.Contains("licence volume") == true);
+        channel.Stop();
+
+        var runtime = StartLicensed(channel);
+        await WaitForAsync(() => channel.Status.Code < 0 && channel.Status.Text?.Contains("/dev/codabix-no-such-port") == true);
+
+        // nothing can be sent while the port is not open
+        var transmit = Find(host, channel, "Endpoints/Transmit/Buffer");
+        using (var nodeLock = await host.GetService<ICodabixNodeService>().EnterLockAsync(CodabixNodeLockMode.Write))
+            Assert.True((await nodeLock.WriteNodeValuesAsync(new CodabixWriteNodeValueTuple(transmit, new CodabixNodeValue("hello"))))[0]!.Value.IsBad());
+        runtime.GetType().GetMethod("Uninitialize")!.Invoke(runtime, null);
+    }
+
+    /// <summary>The channel's runtime as a channel with a licence volume starts it (behind the licence check).</summary>
+    private static object StartLicensed(CodabixDeviceChannel channel)
+    {
+        var runtime = Activator.CreateInstance(channel.GetType().Assembly.GetType("ChannelWriter")!, channel, null)!;
+        runtime.GetType().GetMethod("Initialize")!.Invoke(runtime, null);
+        return runtime;
+    }
+
+    /// <summary>Adds a channel to the plugin's device and writes the port name into its setting node.</summary>
+    private static CodabixDeviceChannel AddChannel(ProjectHost host, string portName)
+    {
+        var device = (ICodabixDevice)((ICodabixEntityService)host.GetService<ICodabixDeviceService>()).GetEntities().Single(d => d.GetType().Name == "SerialPortDevice");
+        CodabixDeviceChannel channel;
+        using (((CodabixEntity)device).Binding.Service!.LockWrite())
+        {
+            var channels = device.GetType().GetProperty("Channels")!.GetValue(device)!;
+            channel = (CodabixDeviceChannel)channels.GetType().GetMethod("Add", Type.EmptyTypes)!.Invoke(channels, null)!;
+            device.Save();
+        }
+
+        using (var nodeLock = host.GetService<ICodabixNodeService>().EnterLock(CodabixNodeLockMode.Write))
+        {
+            var status = nodeLock.WriteNodeValues(new[] { new CodabixWriteNodeValueTuple(Find(channel, "Settings/PortName"), new CodabixNodeValue(portName)) })[0];
+            Assert.False(status?.IsBad() ?? false, status?.ToString());
+        }
+
+        return channel;
+    }
+
+    private static ICodabixNode Find(CodabixDeviceChannel channel, string path) =>
+        path.Split('/').Aggregate(channel.Binding.Node!, (node, name) => node.Children.Single(n => n.Name == name));
+
+    private static ICodabixNode Find(ProjectHost host, CodabixDeviceChannel channel, string path)
+    {
+        using var nodeLock = host.GetService<ICodabixNodeService>().EnterLock();
+        return Find(channel, path);
+    }
+
+    private static object? ReadValue(ProjectHost host, ICodabixNode node)
+    {
+        using var nodeLock = host.GetService<ICodabixNodeService>().EnterLock();
+        return nodeLock.ReadNodeValues(new[] { node }, null)[0]?.Value;
+    }
+
+    private static async Task WaitForAsync(Func<bool> condition)
+    {
+        for (var i = 0; i < 100 && !condition(); i++)
+            await Task.Delay(100);
+
+        Assert.True(condition());
+    }
+}
