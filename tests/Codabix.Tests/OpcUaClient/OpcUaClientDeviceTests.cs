@@ -9,7 +9,7 @@ namespace Codabix.Tests.OpcUaClient;
 
 /// <summary>
 /// The OPC UA client device plugin in the running program against a server of the Opc.UaFx stand-in in this process
-/// (opc.tcp://localhost:4841, a folder Plant with the variables Setpoint and Name): a channel added to the plugin's device
+/// (opc.tcp://localhost:4841, a folder Plant with the variables Setpoint and Name, an event type Alarm with its fields): a channel added to the plugin's device
 /// as the configuration does, whose Browse command creates the nodes of the server's nodes, which then read, write and
 /// follow the server's values.
 /// </summary>
@@ -18,14 +18,20 @@ public class OpcUaClientDeviceTests
 {
     private const string Address = "opc.tcp://localhost:4841";
 
-    /// <summary>A saved channel loads again with the program (its members bound to their nodes), and without licence
-    /// volume it neither connects nor simulates.</summary>
+    /// <summary>
+    /// A saved channel (with an event subscription) loads again with the program (its members bound to their nodes), and
+    /// without licence volume it neither connects nor simulates.
+    /// </summary>
     [Fact]
     public async Task AChannelWithoutLicenceVolume_DoesNotConnect_NorSimulate()
     {
         using var host = new ProjectHost();
         host.Start();
-        AddChannel(host, false);
+        var saved = AddChannel(host, false);
+        var events = (ICodabixEntity)saved.GetType().GetProperty("Events")!.GetValue(saved)!;
+        using (var lck = host.GetService<ICodabixNodeService>().EnterLock(CodabixNodeLockMode.Write))
+            lck.CreateNode(new CodabixNodeStructure { ParentIdentifier = events.Binding.Node!.Identifier, Name = "Alarms", Type = CodabixNodeType.Folder });
+        await WaitForAsync(() => ((System.Collections.IEnumerable)events).Cast<object>().Any());
         host.Restart();
         Assert.DoesNotContain("Failed to post initialize plugin \"Codabix.OpcUaClientDevicePlugin", host.ReadServiceLog());
         var device = (ICodabixDevice)((ICodabixEntityService)host.GetService<ICodabixDeviceService>()).GetEntities().Single(d => d.GetType().Name == "OpcUaClientDevice");
@@ -94,6 +100,20 @@ public class OpcUaClientDeviceTests
             plant.Setpoint.ApplyChanges(7, OpcStatusCode.Good, DateTime.UtcNow);
             await WaitForAsync(() => { using var lck = nodeService.EnterLock(); return Equals(setpoint.Value?.Value, 7); });
 
+            // an event subscription's Browse creates a node below its Data for each field of its event type
+            var events = (ICodabixEntity)channel.GetType().GetProperty("Events")!.GetValue(channel)!;
+            using (var lck = nodeService.EnterLock(CodabixNodeLockMode.Write))
+                lck.CreateNode(new CodabixNodeStructure { ParentIdentifier = events.Binding.Node!.Identifier, Name = "Alarms", Type = CodabixNodeType.Folder });
+            ICodabixEntity subscription = null!;
+            await WaitForAsync(() => (subscription = ((System.Collections.IEnumerable)events).Cast<ICodabixEntity>().FirstOrDefault()!) != null);
+            using (var lck = nodeService.EnterLock(CodabixNodeLockMode.Write))
+                lck.WriteNodeValues(new CodabixWriteNodeValueTuple(subscription.Binding.Node!.FindNode(new[] { "Settings", "TypeId" })!, new CodabixNodeValue("ns=2;s=Alarm")));
+
+            using (var lck = nodeService.EnterLock())
+                await lck.ExecuteNodeCommandsAsync(subscription.Binding.Node!.FindNode("Browse")!.Identifier, Array.Empty<CodabixNodeArgument>(), Array.Empty<CodabixNodeArgument>()).WaitAsync(TimeSpan.FromSeconds(20));
+            using (var lck = nodeService.EnterLock())
+                Assert.Equal(new[] { "Message", "Severity" }, subscription.Binding.Node!.FindNode("Data")!.Children.Select(n => n.Name).OrderBy(n => n));
+
             foreach (var (path, error) in new[] { ("ns=2;s=Plant/Missing", "BadNodeIdUnknown"), ("Plant.Setpoint", "Invalid node id") })
             {
                 using (var lck = nodeService.EnterLock(CodabixNodeLockMode.Write))
@@ -126,7 +146,11 @@ public class OpcUaClientDeviceTests
             references.Add(folder, OpcObjectTypes.ObjectsFolder);
             this.Setpoint = new OpcDataVariableNode(folder, new OpcName("Setpoint"), 21) { DataType = typeof(int) };
             _ = new OpcDataVariableNode(folder, new OpcName("Name"), "Line 1") { DataType = typeof(string) };
-            return new[] { folder };
+            var alarm = new OpcFolderNode(new OpcName("Alarm"));
+            references.Add(alarm, OpcObjectTypes.ObjectsFolder);
+            _ = new OpcDataVariableNode(alarm, new OpcName("Message")) { DataType = typeof(string) };
+            _ = new OpcDataVariableNode(alarm, new OpcName("Severity")) { DataType = typeof(ushort) };
+            return new[] { folder, alarm };
         }
     }
 

@@ -22,6 +22,7 @@ namespace Codabix.OpcUa.ClientDevicePlugin
     }
 
     // The nodes of an event's data (an event data holds further event data below it).
+    [CodabixEntity(KeyType = CodabixEntityKeyType.Name)]
     public class OpcClientDeviceEventDataCollection : CodabixEntityObjectCollection<OpcClientDeviceEventData>
     {
     }
