@@ -61,8 +61,9 @@ public class OpcUaClientDeviceTests
 
     /// <summary>
     /// Behind the licence check (the worker as a licensed channel starts it): the Browse command creates the nodes of the
-    /// server's nodes, which read the server's values, write to the server and follow its changes while subscribed; a node
-    /// whose path names no node of the server, or no node id at all, reads as bad.
+    /// server's nodes, which read the server's values, write to the server and follow its changes while subscribed; an event
+    /// subscription's "Create conditions" creates its event type's fields; a node whose path names no node of the server,
+    /// or no node id at all, reads as bad.
     /// </summary>
     [Fact]
     public async Task Browse_CreatesTheServersNodes_WhichReadWriteAndFollowTheServer()
@@ -100,7 +101,7 @@ public class OpcUaClientDeviceTests
             plant.Setpoint.ApplyChanges(7, OpcStatusCode.Good, DateTime.UtcNow);
             await WaitForAsync(() => { using var lck = nodeService.EnterLock(); return Equals(setpoint.Value?.Value, 7); });
 
-            // an event subscription's Browse creates a node below its Data for each field of its event type
+            // the context action "Create conditions" on an event subscription (its Browse) creates a node below its Data for each field of its event type
             var events = (ICodabixEntity)channel.GetType().GetProperty("Events")!.GetValue(channel)!;
             using (var lck = nodeService.EnterLock(CodabixNodeLockMode.Write))
                 lck.CreateNode(new CodabixNodeStructure { ParentIdentifier = events.Binding.Node!.Identifier, Name = "Alarms", Type = CodabixNodeType.Folder });
@@ -109,8 +110,10 @@ public class OpcUaClientDeviceTests
             using (var lck = nodeService.EnterLock(CodabixNodeLockMode.Write))
                 lck.WriteNodeValues(new CodabixWriteNodeValueTuple(subscription.Binding.Node!.FindNode(new[] { "Settings", "TypeId" })!, new CodabixNodeValue("ns=2;s=Alarm")));
 
-            using (var lck = nodeService.EnterLock())
-                await lck.ExecuteNodeCommandsAsync(subscription.Binding.Node!.FindNode("Browse")!.Identifier, Array.Empty<CodabixNodeArgument>(), Array.Empty<CodabixNodeArgument>()).WaitAsync(TimeSpan.FromSeconds(20));
+            Codabix.NodeConfiguration.ContextMenu.CodabixContextMenuAction create;
+            using (var lck = nodeService.EnterLock(CodabixNodeLockMode.Write))
+                create = Codabix.NodeConfiguration.CodabixNodeConfigurationExtensions.GetContextMenuActions(nodeService, new[] { (events.Binding.Node!, (Func<Codabix.NodeConfiguration.ContextMenu.CodabixContextMenuAction, bool>)(a => true)) }).Single(a => a.DisplayName == "Create conditions");
+            await create.HandleActionAsync(subscription.Binding.Node!).WaitAsync(TimeSpan.FromSeconds(20));
             using (var lck = nodeService.EnterLock())
                 Assert.Equal(new[] { "Message", "Severity" }, subscription.Binding.Node!.FindNode("Data")!.Children.Select(n => n.Name).OrderBy(n => n));
 
