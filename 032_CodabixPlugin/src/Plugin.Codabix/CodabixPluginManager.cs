@@ -635,7 +635,12 @@ public static class CodabixPluginManager {
         foreach (var plugin in plugins) {
             var host = plugin.Host;
 
-            host.HandlePendingEvents();
+            try {
+                host.HandlePendingEvents();
+            }
+            catch (Exception x) when (x.CanCatch()) {
+                CodabixRuntimeLog.LogError($"Failed to restart plugin \"{host.ContainedAssembly}\": " + x.Message);
+            }
         }
     }
 

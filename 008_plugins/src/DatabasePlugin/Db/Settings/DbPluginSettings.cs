@@ -200,7 +200,7 @@ namespace Codabix.DatabasePlugin.Db.Settings
                         else if (operatorText == Consts.DB_PLUGIN_EXTENSION_SETTINGS_OPTIONS_EVENT_OPTION_ENTRY_OPERATOR_GREATER_VALUE) compareOperator = CompareOperator.Greater;
                         else if (operatorText == Consts.DB_PLUGIN_EXTENSION_SETTINGS_OPTIONS_EVENT_OPTION_ENTRY_OPERATOR_GREATER_OR_EQUAL_VALUE) compareOperator = CompareOperator.GreaterOrEqual;
                         else if (operatorText == Consts.DB_PLUGIN_EXTENSION_SETTINGS_OPTIONS_EVENT_OPTION_ENTRY_OPERATOR_CONTAINS_VALUE) compareOperator = CompareOperator.Contains;
-                        else if (operatorText != Consts.DB_PLUGIN_EXTENSION_SETTINGS_OPTIONS_EVENT_ENTRY_VALUE) throw new ArgumentException(Consts.DB_PLUGIN_EXTENSION_SETTINGS_OPTIONS_EVENT_OPTION_ENTRY_OPERATOR_UNKNOWN + operatorText);
+                        else if (operatorText != Consts.DB_PLUGIN_EXTENSION_SETTINGS_OPTIONS_EVENT_OPTION_ENTRY_OPERATOR_EQUAL_VALUE) throw new ArgumentException(Consts.DB_PLUGIN_EXTENSION_SETTINGS_OPTIONS_EVENT_OPTION_ENTRY_OPERATOR_UNKNOWN + operatorText);
                     }
 
                     var option = new NodePathOperation(whenValue, optionsPath, whatValue, compareOperator);

@@ -1,6 +1,6 @@
 using Codabix;
 
-internal sealed class NodeValueWriter(ICodabixNode node, string dbConnectionName) : NodeLinkBase
+internal sealed partial class NodeValueWriter(ICodabixNode node, string dbConnectionName) : NodeLinkBase
 {
 	private readonly ICodabixNode _node = node;
 	private readonly string _dbConnectionName = dbConnectionName;

@@ -1,4 +1,4 @@
-internal sealed class SyncSession(TableSync client, string jobId, int? chunkSize, int? tablesPerSingleScan)
+internal sealed partial class SyncSession(TableSync client, string jobId, int? chunkSize, int? tablesPerSingleScan)
 {
 	private readonly TableSync _client = client;
 	private readonly string _jobId = jobId;

@@ -1,6 +1,6 @@
 using Codabix;
 
-internal sealed class SettingsNode : NodeBinding
+internal sealed partial class SettingsNode : NodeBinding
 {
 	readonly string _idColumnName;
 	readonly string _nameColumnName;

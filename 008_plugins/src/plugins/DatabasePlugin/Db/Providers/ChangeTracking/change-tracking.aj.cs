@@ -1,4 +1,4 @@
-internal sealed class TableKind
+internal sealed partial class TableKind
 {
 	readonly string _value;
 

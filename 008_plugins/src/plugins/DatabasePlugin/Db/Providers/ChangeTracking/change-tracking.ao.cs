@@ -1,6 +1,6 @@
 using Codabix;
 
-internal abstract class Operation
+internal abstract partial class Operation
 {
 	readonly string _jobId;
 

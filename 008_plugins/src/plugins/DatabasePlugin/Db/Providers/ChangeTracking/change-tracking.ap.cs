@@ -1,7 +1,7 @@
 using System;
 using Codabix;
 
-internal sealed class QueryContext
+internal sealed partial class QueryContext
 {
 	private readonly NodeBase _node;
 	private readonly Phase _phase;

@@ -1,6 +1,6 @@
 using Codabix;
 
-internal sealed class NodeEventArgs : EventArgs
+internal sealed partial class NodeEventArgs : EventArgs
 {
 	[global::System.Diagnostics.DebuggerBrowsable(global::System.Diagnostics.DebuggerBrowsableState.Never)]
 	private readonly Phase _value;

@@ -2,7 +2,7 @@ using Codabix;
 
 internal abstract partial class NodeBase
 {
-	private EventHandler<NodeBase, NodeEventArgs> _changed;
+	private Codabix.EventHandler<NodeBase, NodeEventArgs> _changed;
 	readonly string _tracePrefix;
 
 	protected NodeBase(string tracePrefix)

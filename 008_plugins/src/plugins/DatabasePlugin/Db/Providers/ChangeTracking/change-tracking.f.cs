@@ -1,6 +1,6 @@
 using Codabix;
 
-internal abstract class NodeRecord : NodeBase
+internal abstract partial class NodeRecord : NodeBase
 {
 	readonly ICodabixNode _node;
 

@@ -1,4 +1,4 @@
-internal sealed class ArgumentList
+internal sealed partial class ArgumentList
 {
 	readonly IReadOnlyList<(string field, object value)> _columnValuePairs;
 

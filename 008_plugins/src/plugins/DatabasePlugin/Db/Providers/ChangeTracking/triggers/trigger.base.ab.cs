@@ -1,4 +1,4 @@
-internal sealed class DataKind
+internal sealed partial class DataKind
 {
 	readonly string _value;
 

@@ -1,6 +1,6 @@
 using Codabix;
 
-internal sealed class ColumnDefinition
+internal sealed partial class ColumnDefinition
 {
 	readonly string _varName;
 	readonly DataKind _operationType;

@@ -1,0 +1,120 @@
+using System.Data.Common;
+using System.Data.SQLite;
+using Codabix.Configuration;
+using Codabix.Tests.Engine;
+using Codabix.Tests.SqlExchange;
+using MySqlConnector;
+using Npgsql;
+
+namespace Codabix.Tests.Database;
+
+/// <summary>
+/// The Database plugin in the running program: its settings file (plugins/Codabix.DatabasePlugin/Codabix.DatabasePlugin.Settings.xml),
+/// written while the program runs, restarts the plugin; its connections' events then run their commands on the database.
+/// </summary>
+[Collection(EngineCollection.Name)]
+public class DatabasePluginTests
+{
+    private static void Execute(DbConnection connection, string sql)
+    {
+        connection.Open();
+        using var command = connection.CreateCommand();
+        command.CommandText = sql;
+        command.ExecuteNonQuery();
+    }
+
+    private static Dictionary<string, ICodabixNode> CreateValueNodes(ProjectHost project, params (string Name, CodabixTypeCode Type)[] nodes)
+    {
+        using var lck = project.GetService<ICodabixNodeService>().EnterLock(CodabixNodeLockMode.Write);
+        return nodes.ToDictionary(n => n.Name, n => lck.CreateNode(new CodabixNodeStructure
+        {
+            ParentIdentifier = lck.FindNode("/Nodes")!.Identifier, Name = n.Name, Type = CodabixNodeType.Value, ValueType = CodabixType.GetType(n.Type),
+        }));
+    }
+
+    private static void Write(ProjectHost project, ICodabixNode node, object value)
+    {
+        using var lck = project.GetService<ICodabixNodeService>().EnterLock(CodabixNodeLockMode.Write);
+        var status = lck.WriteNodeValues(new CodabixWriteNodeValueTuple(node, new CodabixNodeValue(value))).Single();
+        Assert.False(status?.IsBad() ?? false, status?.ToString());
+    }
+
+    private static object? Read(ProjectHost project, ICodabixNode node)
+    {
+        using var lck = project.GetService<ICodabixNodeService>().EnterLock();
+        return lck.ReadNodeValues(new[] { node }, null).Single()?.Value;
+    }
+
+    private static bool Eventually(Func<bool> condition) => SpinWait.SpinUntil(condition, TimeSpan.FromSeconds(10));
+
+    /// <summary>Puts the settings file in place (one change) and waits until the restarted plugin has started the connection.</summary>
+    private static void WriteSettings(ProjectHost project, string connections)
+    {
+        var file = Path.Combine(project.Directory, "plugins", "Codabix.DatabasePlugin", "Codabix.DatabasePlugin.Settings.xml");
+        File.WriteAllText(file + ".new", "<DatabasePlugin><Connections>" + connections + "</Connections></DatabasePlugin>");
+        File.Move(file + ".new", file);
+        Assert.True(Eventually(() => project.ReadServiceLog().Contains("[DatabasePlugin] Connection plant started.")), project.ReadServiceLog());
+    }
+
+    /// <summary>
+    /// A connection whose event on /Nodes/Trigger inserts the trigger's value and copies the table's sum into /Nodes/Result
+    /// while /Nodes/Enable holds the option; a failing command writes the abort's value to /Nodes/Error. A second event
+    /// (on /Nodes/Probe) writes the row count to /Nodes/Count: the connection runs its events in order.
+    /// </summary>
+    private static void CopyQueryResultIntoNode(string target, string source, string password)
+    {
+        using var project = new ProjectHost();
+        project.Start();
+        var nodes = CreateValueNodes(project, ("Trigger", CodabixTypeCode.Int32), ("Enable", CodabixTypeCode.Int32), ("Result", CodabixTypeCode.Int32),
+            ("Error", CodabixTypeCode.String), ("Probe", CodabixTypeCode.Int32), ("Count", CodabixTypeCode.Int32));
+        Write(project, nodes["Enable"], 1);
+        var encrypted = Codabix.Security.CodabixPasswordSecurity.Instance!.EncryptPassword(password, true);
+        WriteSettings(project, $"""
+            <Connection id="plant"><Commands>
+              <Command id="insert" type="nonquery" target="{target}" source="{source}" password="{encrypted}" sql="INSERT INTO readings (value) VALUES (@value)"/>
+              <Command id="sum" type="reader" target="{target}" source="{source}" password="{encrypted}" sql="SELECT SUM(value) AS total FROM readings"/>
+              <Command id="broken" type="reader" target="{target}" source="{source}" password="{encrypted}" sql="SELECT value FROM missing_table"/>
+              <Command id="count" type="scalar" target="{target}" source="{source}" password="{encrypted}" sql="SELECT COUNT(*) FROM readings"/>
+            </Commands>
+            <Queries><Query id="total" type="node" path="/Nodes/Result"/><Query id="count" type="node" path="/Nodes/Count"/></Queries>
+            <Events><Event id="/Nodes/Trigger" timeout="10000"><Command id="insert"/><Command id="sum"/><Command id="broken"/><Query id="total"/>
+                <Options path="/Nodes"><Option what="Enable" operator="&gt;=" when="1"/></Options>
+                <Operations><Operation when="5" value="insert"/><Operation when="5" value="sum"/><Operation when="7" value="broken"/></Operations>
+                <Aborts><Abort type="node" path="/Nodes/Error" value="failed"/></Aborts></Event>
+              <Event id="/Nodes/Probe"><Command id="count"/><Query id="count"/></Event>
+            </Events></Connection>
+            """);
+
+        Write(project, nodes["Trigger"], 5);
+        Assert.True(Eventually(() => Equals(Read(project, nodes["Result"]), 15)), $"{Read(project, nodes["Result"])} {project.ReadServiceLog()}");
+
+        // the option does not hold: the failing command does not run
+        Write(project, nodes["Enable"], 0);
+        Write(project, nodes["Trigger"], 7);
+        Write(project, nodes["Probe"], 1);
+        Assert.True(Eventually(() => Equals(Read(project, nodes["Count"]), 2)), $"{Read(project, nodes["Count"])} {project.ReadServiceLog()}");
+        Assert.Null(Read(project, nodes["Error"]));
+
+        Write(project, nodes["Enable"], 1);
+        Write(project, nodes["Trigger"], 5);
+        Write(project, nodes["Trigger"], 7);
+        Assert.True(Eventually(() => Equals(Read(project, nodes["Error"]), "failed")), project.ReadServiceLog());
+        Assert.Equal(20, Read(project, nodes["Result"]));
+    }
+
+    [Fact]
+    public void SQLite_AnEventCopiesAQueryResultIntoANode_WhenItsOptionHolds_AndAFailedCommandWritesTheAbort()
+    {
+        var file = Path.Combine(Path.GetTempPath(), "codabix-db-" + Guid.NewGuid().ToString("N") + ".db");
+        try
+        {
+            using (var connection = new SQLiteConnection("Data Source=" + file))
+                Execute(connection, "CREATE TABLE readings (id INTEGER PRIMARY KEY, value INTEGER); INSERT INTO readings (value) VALUES (10)");
+            CopyQueryResultIntoNode("sqlite", "Data Source=" + file + ";Pooling=False", "");
+        }
+        finally
+        {
+            File.Delete(file);
+        }
+    }
+}
