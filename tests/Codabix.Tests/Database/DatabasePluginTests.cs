@@ -47,13 +47,19 @@ public class DatabasePluginTests
 
     private static bool Eventually(Func<bool> condition) => SpinWait.SpinUntil(condition, TimeSpan.FromSeconds(10));
 
-    /// <summary>Puts the settings file in place (one change) and waits until the restarted plugin has started the connection.</summary>
+    /// <summary>Puts the settings file in place (one change) and waits until the restarted plugin has started its connection.</summary>
     private static void WriteSettings(ProjectHost project, string connections)
     {
         var file = Path.Combine(project.Directory, "plugins", "Codabix.DatabasePlugin", "Codabix.DatabasePlugin.Settings.xml");
-        File.WriteAllText(file + ".new", "<DatabasePlugin><Connections>" + connections + "</Connections></DatabasePlugin>");
-        File.Move(file + ".new", file);
-        Assert.True(Eventually(() => project.ReadServiceLog().Contains("[DatabasePlugin] Connection plant started.")), project.ReadServiceLog());
+        // the plugin takes a change within 1 s of its start for its own save: the file is put in place again until it restarts
+        var started = false;
+        for (int i = 0; i < 10 && !started; i++)
+        {
+            File.WriteAllText(file + ".new", "<DatabasePlugin><Connections>" + connections + "</Connections></DatabasePlugin>");
+            File.Move(file + ".new", file, true);
+            started = SpinWait.SpinUntil(() => project.ReadServiceLog().Contains("[DatabasePlugin] Connection plant started."), TimeSpan.FromSeconds(2));
+        }
+        Assert.True(started, project.ReadServiceLog());
     }
 
     /// <summary>
@@ -115,6 +121,46 @@ public class DatabasePluginTests
         finally
         {
             File.Delete(file);
+        }
+    }
+
+    [MySqlFact]
+    public void MariaDB_AnEventCopiesAQueryResultIntoANode_WhenItsOptionHolds_AndAFailedCommandWritesTheAbort()
+    {
+        var (host, port, user, password) = MySqlEngineTests.Server!.Value;
+        var database = "codabix_db_" + Guid.NewGuid().ToString("N")[..12];
+        var server = new MySqlConnectionStringBuilder { Server = host, Port = (uint)port, UserID = user, Password = password }.ConnectionString;
+        using (var connection = new MySqlConnection(server))
+            Execute(connection, $"CREATE DATABASE {database}; USE {database}; CREATE TABLE readings (id INT AUTO_INCREMENT PRIMARY KEY, value INT); INSERT INTO readings (value) VALUES (10)");
+        try
+        {
+            CopyQueryResultIntoNode("mariadb", new MySqlConnectionStringBuilder { Server = host, Port = (uint)port, UserID = user, Database = database }.ConnectionString, password);
+        }
+        finally
+        {
+            using var connection = new MySqlConnection(server);
+            Execute(connection, $"DROP DATABASE {database}");
+        }
+    }
+
+    [PostgresFact]
+    public void PostgreSQL_AnEventCopiesAQueryResultIntoANode_WhenItsOptionHolds_AndAFailedCommandWritesTheAbort()
+    {
+        var (host, port, user, password) = SqlExchangeTests.Postgres!.Value;
+        var database = "codabix_db_" + Guid.NewGuid().ToString("N")[..12];
+        var server = new NpgsqlConnectionStringBuilder { Host = host, Port = port, Username = user, Password = password, Database = "postgres", Pooling = false };
+        using (var connection = new NpgsqlConnection(server.ConnectionString))
+            Execute(connection, $"CREATE DATABASE {database}");
+        try
+        {
+            using (var connection = new NpgsqlConnection(new NpgsqlConnectionStringBuilder(server.ConnectionString) { Database = database }.ConnectionString))
+                Execute(connection, "CREATE TABLE readings (id SERIAL PRIMARY KEY, value INT); INSERT INTO readings (value) VALUES (10)");
+            CopyQueryResultIntoNode("postgresql", new NpgsqlConnectionStringBuilder { Host = host, Port = port, Username = user, Database = database, Pooling = false }.ConnectionString, password);
+        }
+        finally
+        {
+            using var connection = new NpgsqlConnection(server.ConnectionString);
+            Execute(connection, $"DROP DATABASE {database} WITH (FORCE)");
         }
     }
 }
