@@ -124,6 +124,34 @@ public class DatabasePluginTests
         }
     }
 
+    /// <summary>An event without a node runs on its interval query; its setting query writes its node once (the first run's value).</summary>
+    [Fact]
+    public void AnIntervalQueryRunsItsEvent_AndASettingQueryWritesItsNodeOnce()
+    {
+        using var project = new ProjectHost();
+        var file = Path.Combine(project.Directory, "plant.db");
+        using (var connection = new SQLiteConnection("Data Source=" + file))
+            Execute(connection, "CREATE TABLE ticks (id INTEGER PRIMARY KEY)");
+        project.Start();
+        var nodes = CreateValueNodes(project, ("Ticks", CodabixTypeCode.Int32), ("Limit", CodabixTypeCode.Int32));
+        var source = "Data Source=" + file + ";Pooling=False";
+        WriteSettings(project, $"""
+            <Connection id="plant"><Commands>
+              <Command id="tick" type="nonquery" target="sqlite" source="{source}" sql="INSERT INTO ticks DEFAULT VALUES"/>
+              <Command id="read" target="sqlite" source="{source}" sql="SELECT COUNT(*) AS ticks, 42 AS lim FROM ticks"/>
+            </Commands>
+            <Queries><Query id="timer" type="interval" interval="100"/><Query id="ticks" type="node" path="/Nodes/Ticks"/>
+              <Query id="limit" type="setting" section="read" key="lim" default="7" path="/Nodes/Limit"/></Queries>
+            <Events><Event><Command id="tick"/><Command id="read"/><Query id="timer"/><Query id="ticks"/><Query id="limit"/></Event></Events></Connection>
+            """);
+
+        Assert.True(Eventually(() => Equals(Read(project, nodes["Limit"]), 42)), project.ReadServiceLog());
+        Write(project, nodes["Limit"], 0);
+        var ticks = (int)Read(project, nodes["Ticks"])!;
+        Assert.True(Eventually(() => (int)Read(project, nodes["Ticks"])! > ticks + 1), project.ReadServiceLog());
+        Assert.Equal(0, Read(project, nodes["Limit"]));
+    }
+
     [MySqlFact]
     public void MariaDB_AnEventCopiesAQueryResultIntoANode_WhenItsOptionHolds_AndAFailedCommandWritesTheAbort()
     {
