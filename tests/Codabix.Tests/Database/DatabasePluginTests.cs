@@ -1,6 +1,5 @@
 using System.Data.Common;
 using System.Data.SQLite;
-using Codabix.Configuration;
 using Codabix.Tests.Engine;
 using Codabix.Tests.SqlExchange;
 using MySqlConnector;
