@@ -47,6 +47,98 @@ namespace IPS7Lnk.Advanced
 
         /// <summary>The number of elements of an array or the characters of a string; -1 where the type has none.</summary>
         public int Length { get; }
+
+        public int Identity { get; set; }
+
+        public Type FrameworkType { get; set; } = typeof(object);
+
+        /// <summary>The type this type is an alias or array of; null for a type of its own.</summary>
+        public PlcType? RelativeType { get; set; }
+
+        public string? Description { get; set; }
+
+        public IPlcMemberInfo[] Members { get; set; } = Array.Empty<IPlcMemberInfo>();
+
+        public PlcTypeLayout Layout { get; set; } = PlcTypeLayout.Default;
+
+        public bool IsPrimitive => this.RelativeType == null && this.Members.Length == 0;
+    }
+
+    public enum PlcTypeLayoutKind
+    {
+        Sequential,
+        Explicit,
+    }
+
+    public sealed class PlcTypeLayout : IEquatable<PlcTypeLayout>
+    {
+        public static readonly PlcTypeLayout Default = new PlcTypeLayout(PlcTypeLayoutKind.Sequential, 2);
+
+        public PlcTypeLayout(PlcTypeLayoutKind kind, int pack)
+        {
+            this.Kind = kind;
+            this.Pack = pack;
+        }
+
+        public PlcTypeLayoutKind Kind { get; }
+
+        public int Pack { get; }
+
+        public bool Equals(PlcTypeLayout? other) => other is not null && other.Kind == this.Kind && other.Pack == this.Pack;
+
+        public override bool Equals(object? obj) => this.Equals(obj as PlcTypeLayout);
+
+        public override int GetHashCode() => HashCode.Combine(this.Kind, this.Pack);
+
+        public static bool operator ==(PlcTypeLayout? left, PlcTypeLayout? right) => left is null ? right is null : left.Equals(right);
+
+        public static bool operator !=(PlcTypeLayout? left, PlcTypeLayout? right) => !(left == right);
+    }
+
+    public interface IPlcMemberInfo
+    {
+        string Name { get; }
+
+        PlcType Type { get; }
+    }
+
+    public interface IPlcValueInfo : IPlcMemberInfo
+    {
+        object? InitialValue { get; }
+    }
+
+    public class PlcMemberInfo : IPlcValueInfo
+    {
+        public PlcMemberInfo(string name, PlcType type, object? initialValue = null)
+        {
+            this.Name = name;
+            this.Type = type;
+            this.InitialValue = initialValue;
+        }
+
+        public string Name { get; }
+
+        public PlcType Type { get; }
+
+        public object? InitialValue { get; }
+    }
+
+    public class PlcTypeCollection : Collection<PlcType>
+    {
+    }
+
+    public class PlcBlockInfo
+    {
+        public PlcBlockInfo(PlcOperand operand)
+        {
+            this.Operand = operand;
+        }
+
+        public PlcOperand Operand { get; }
+    }
+
+    public class PlcBlockInfoCollection : Collection<PlcBlockInfo>
+    {
     }
 
     public interface IPlcValue
@@ -54,6 +146,8 @@ namespace IPS7Lnk.Advanced
         string Name { get; }
 
         PlcType Type { get; }
+
+        string? Description { get; }
     }
 
     public class PlcObject : IPlcValue
@@ -67,6 +161,17 @@ namespace IPS7Lnk.Advanced
         public string Name { get; }
 
         public PlcType Type { get; }
+
+        public string? Description { get; set; }
+    }
+
+    // an object of a device's own (a data block), not one that belongs to another
+    public class PlcObjectRoot : PlcObject
+    {
+        public PlcObjectRoot(string name, PlcType type)
+            : base(name, type)
+        {
+        }
     }
 
     public class PlcObjectCollection : Collection<PlcObject>

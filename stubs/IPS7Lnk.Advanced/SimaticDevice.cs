@@ -62,6 +62,8 @@ namespace IPS7Lnk.Advanced
         PlcObjectCollection Objects { get; }
 
         PlcValueCollection Values { get; }
+
+        PlcTypeCollection Types { get; }
     }
 
     public class PlcDeviceCollection : Collection<IPlcDevice>
@@ -90,6 +92,10 @@ namespace IPS7Lnk.Advanced
         public PlcObjectCollection Objects { get; } = new PlcObjectCollection();
 
         public PlcValueCollection Values { get; } = new PlcValueCollection();
+
+        public PlcTypeCollection Types { get; } = new PlcTypeCollection();
+
+        public PlcBlockInfoCollection Blocks { get; } = new PlcBlockInfoCollection();
 
         public PlcDeviceConnection CreateConnection() => new PlcDeviceConnection(this);
     }

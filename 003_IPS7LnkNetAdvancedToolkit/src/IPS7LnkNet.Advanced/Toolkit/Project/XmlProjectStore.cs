@@ -14,7 +14,7 @@ internal sealed partial class XmlProjectStore : PlcProjectStoreFile, IPlcProject
 {
     #region Fields
     [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-    public static readonly string StoreIdentifier = nameof(StoreIdentifier);
+    public static readonly string StoreIdentifier = "xml";
     [DebuggerBrowsable(DebuggerBrowsableState.Never)]
     private PlcDeviceCollection devices;
     [DebuggerBrowsable(DebuggerBrowsableState.Never)]

@@ -2,7 +2,7 @@ using System.Diagnostics;
 using IPS7Lnk.Advanced;
 using IPS7Lnk.Advanced.ProjectModel;
 
-internal sealed class ProjectFactory : IPlcProjectFactory
+internal sealed partial class ProjectFactory : IPlcProjectFactory
 {
     [DebuggerBrowsable(DebuggerBrowsableState.Never)]
     private static ProjectFactory instance;

@@ -1,0 +1,58 @@
+using IPS7Lnk.Advanced.ProjectModel;
+
+namespace IPS7Lnk.Advanced.ProjectModel.Storage
+{
+	// A file storage that knows the format of its content.
+	public interface IPlcProjectFileStorage
+	{
+		PlcProjectFileFormat Format { get; }
+	}
+
+	public partial class PlcProjectFile
+	{
+		private sealed partial class FileAttributeScope
+		{
+			private void Dispose(bool disposing)
+			{
+				if (attributes.HasValue && File.Exists(path))
+				{
+					File.SetAttributes(path, attributes.Value);
+				}
+			}
+		}
+	}
+}
+
+// the licence context an ExceptionFactory is handed (the licence code that uses it is not built)
+internal sealed class LicenseContext
+{
+}
+
+internal sealed partial class ObservableGroup
+{
+}
+
+namespace IPS7Lnk.Advanced
+{
+	// The kinds of project data PlcProject.Load(byte[], PlcProjectType) reads. The enum stands in the file of
+	// CodePageFormat (Tordadex-IPS7LnkNet/.../__mef5bbec51e2012cf707bb8c7e5b63b3d.cs), which is not built yet.
+	public enum PlcProjectType
+	{
+		CsvToS7,
+		S7Watch,
+		Step7ProjectV5,
+		IPS7
+	}
+}
+
+// the format type of a project format that is no file format (the counterpart of FileFormatType)
+internal sealed class ProjectFormatType<T0> : PlcProjectFormatType where T0 : PlcProjectFormat, new()
+{
+	internal ProjectFormatType(string name) : base(name)
+	{
+	}
+
+	public override System.Type Type => typeof(T0);
+
+	public override PlcProjectFormat Create() => new T0();
+}

@@ -1,0 +1,35 @@
+using System.Collections.Generic;
+
+// The toolkit's string lookup (the obfuscator's ids): each id maps to the text its callers need (argument names for
+// Guard, messages, format names and format strings).
+internal static class ResourceStrings
+{
+	private static readonly Dictionary<int, string> strings = new Dictionary<int, string>
+	{
+		[-1055687419] = "store",
+		[-1055687399] = "path",
+		[-1055687316] = "The project file could not be found.",
+		[-1055687355] = "data",
+		[-1055687336] = "The project type is not supported.",
+		[-1055687247] = "archive",
+		[-1055687293] = "storage",
+		[-1055687275] = "The format of the project storage is not supported.",
+		[-1055687224] = "The format of the project is not supported.",
+		[-1055687645] = "factory",
+		[-1055687627] = "name",
+		[-1055688952] = "extension",
+		[-1055688936] = "{0} (*.{1})",
+		[-1055688856] = "type",
+		[-1055688833] = "create",
+		[-1055688664] = "IPS7 Project",
+	};
+
+	public static string caa(int id) => GetString(id);
+
+	public static string Get(int id) => GetString(id);
+
+	public static string GetString(int id)
+	{
+		return strings.TryGetValue(id, out string value) ? value : throw new KeyNotFoundException($"No string for id {id}.");
+	}
+}
