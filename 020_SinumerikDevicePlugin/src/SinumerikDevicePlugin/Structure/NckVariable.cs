@@ -7,7 +7,7 @@ using System.Collections.Generic;
 using System.Text.RegularExpressions;
 using Lorvirix;
 
-internal sealed class NckVariable : CodabixBasicModuleVariable<NckVariable>
+internal sealed partial class NckVariable : CodabixBasicModuleVariable<NckVariable>
 {
     private static readonly IReadOnlyDictionary<CodabixTypeCode, VariableType> CodabixTypeCodeToVariableTypeMap = new Dictionary<CodabixTypeCode, VariableType>()
     {

@@ -4,7 +4,7 @@ using Codabix.SinumerikDevicePlugin;
 using System;
 using Lorvirix;
 
-internal sealed class SinumerikChannelSettings : CodabixDeviceChannelSettings
+internal sealed partial class SinumerikChannelSettings : CodabixDeviceChannelSettings
 {
     [CodabixEntity(DefaultValue = "0.0.0.0", Description = "The IP address or DNS name of the SINUMERIK device.", Order = 10)]
     public string Address

@@ -23,6 +23,8 @@ namespace Codabix
         void WriteNodeValuesScheduled(IEnumerable<CodabixWriteNodeValueTuple> values);
         void WriteNodeValueScheduled(ICodabixNode node, CodabixNodeValue value);
         void PrepareNode(CodabixNodeStructure nodeStructure, CodabixPrepareNodeOptions options, ICodabixNode existingNode = null);
+
+        void PrepareNode(CodabixNodeStructure nodeStructure) => PrepareNode(nodeStructure, CodabixPrepareNodeOptions.None);
         Boolean IsNodeNameEqual(String a, String b);
     }
 }
