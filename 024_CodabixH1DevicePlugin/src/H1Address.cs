@@ -114,7 +114,7 @@ internal class ArrayWrapper<T> : ValueHolder<T[]>, IIndexedList<T>, IValueHolder
     }
     public override void ApplyDescriptor(T[] value)
     {
-        Guard.DenyNull(value, nameof(value), throwWhenContainsNull: false);
+        Guard.DenyNull(value, nameof(value), recursive: false);
         if(value.Length != this.GetLength())
         {
             throw new ArgumentException();

@@ -1,7 +1,7 @@
 using System;
 using System.Diagnostics;
 
-internal sealed class H1DeviceException : Exception
+internal sealed partial class H1DeviceException : Exception
 {
     [DebuggerBrowsable(DebuggerBrowsableState.Never)]
     private readonly DeviceErrorCode errorCode;

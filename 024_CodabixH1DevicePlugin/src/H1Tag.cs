@@ -12,7 +12,7 @@ internal sealed partial class H1Tag
 
     public H1Tag(H1Address address, H1DataLayout layout, Type type, int count = 1)
     {
-        Guard.DenyNull(address, nameof(address), throwWhenContainsNull: false);
+        Guard.DenyNull(address, nameof(address), recursive: false);
         this.address = address;
         this.layout = layout;
         this.type = type;

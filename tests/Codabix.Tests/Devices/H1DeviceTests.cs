@@ -1,0 +1,174 @@
+using Codabix.EntityModel;
+using Codabix.EntityModel.Modules.Device;
+using Codabix.Tests.Engine;
+using H1Driver;
+
+namespace Codabix.Tests.Devices;
+
+/// <summary>
+/// The H1 device plugin in the running program against the H1 driver stand-in's station (the channel's default station
+/// address 08-00-06-01-00-01): a channel added to the plugin's device as the configuration does, whose variable nodes read
+/// the station's data blocks through the primary connection and write them through the secondary one.
+/// </summary>
+[Collection(EngineCollection.Name)]
+public class H1DeviceTests
+{
+    private const string StationAddress = "08-00-06-01-00-01";
+
+    [Fact]
+    public async Task AChannelWithoutLicenceVolume_DoesNotConnect()
+    {
+        using var host = new ProjectHost();
+        host.Start();
+        var channel = AddChannel(host);
+        using (channel.Binding.Service.LockWrite())
+        {
+            channel.Control.IsActive = true;
+            channel.Save();
+        }
+        try
+        {
+            await WaitForAsync(() => channel.Status.Code == -1);
+            Assert.StartsWith("Free-use license exceeded", channel.Status.Text);
+        }
+        finally
+        {
+            channel.Stop();
+        }
+    }
+
+    /// <summary>
+    /// Behind the licence check: two variables read the station's data block, a node write lands there; an address the station
+    /// does not have and a path that is no address read as bad.
+    /// </summary>
+    [Fact]
+    public async Task Variables_ReadTheStation_AndANodeWriteLandsThere()
+    {
+        var station = H1Station.Get(StationAddress);
+        station.DefineDataBlock(1, 20);
+        station.Write(1, 20, 0x12, 0x34);
+        station.Write(1, 4, BitConverter.GetBytes(1.5f).Reverse().ToArray());
+
+        await RunChannelAsync(async (host, createNode) =>
+        {
+            var word = createNode("Word", "DB1.DW 10", CodabixTypeCode.Int16);
+            var real = createNode("Real", "DB1.DD 2", CodabixTypeCode.Double);
+            var missing = createNode("Missing", "DB9.DW 0", CodabixTypeCode.Int16);
+            var wrong = createNode("Wrong", "DB1.XY", CodabixTypeCode.Int16);
+            var values = await ReadValuesAsync(host, word, real, missing, wrong);
+            Assert.Equal((short)0x1234, values[0].Value);
+            Assert.Equal(1.5, values[1].Value);
+            Assert.True(values[2].Status.IsBad());
+            Assert.Contains("DataAreaNotValid", values[2].Status.StatusText);
+            Assert.True(values[3].Status.IsBad());
+
+            Assert.False((await WriteValueAsync(host, word, (short)-2))?.IsBad());
+            Assert.Equal(new byte[] { 0xFF, 0xFE }, station.Read(1, 20, 2));
+        });
+    }
+
+    /// <summary>The codings a path names: bits of a data word (a bit write keeps the others), left and right bytes, BCD arrays;
+    /// a value that does not fit the operand is not written.</summary>
+    [Fact]
+    public async Task Paths_NameBitsBytesAndBcdArrays()
+    {
+        var station = H1Station.Get(StationAddress);
+        station.DefineDataBlock(2, 10);
+        station.Write(2, 0, 0x81, 0x02, 0x12, 0x34, 0x09, 0x99, 0xFF, 0x80);
+
+        await RunChannelAsync(async (host, createNode) =>
+        {
+            var bit = createNode("Bit", "DB2.DX 0.15", CodabixTypeCode.Boolean);
+            var bits = createNode("Bits", "DB2.DX 0.0,3", CodabixTypeCode.Boolean, true);
+            var bcd = createNode("Bcd", "DB2.DW 1,2 BCD", CodabixTypeCode.Int16, true);
+            var left = createNode("Left", "DB2.DL 3", CodabixTypeCode.Byte);
+            var right = createNode("Right", "DB2.DR 3", CodabixTypeCode.Int16);
+            var values = await ReadValuesAsync(host, bit, bits, bcd, left, right);
+            Assert.Equal(true, values[0].Value);
+            Assert.Equal(new[] { false, true, false }, values[1].Value);
+            Assert.Equal(new short[] { 1234, 999 }, values[2].Value);
+            Assert.Equal((byte)0xFF, values[3].Value);
+            Assert.Equal((short)-128, values[4].Value);
+
+            Assert.False((await WriteValueAsync(host, bit, false))?.IsBad());
+            Assert.Equal(new byte[] { 0x01, 0x02 }, station.Read(2, 0, 2));
+            Assert.True((await WriteValueAsync(host, left, (short)300))?.IsBad());
+            Assert.Equal(new byte[] { 0xFF }, station.Read(2, 6, 1));
+        });
+    }
+
+    private delegate ICodabixNode CreateVariable(string name, string path, CodabixTypeCode type, bool array = false);
+
+    /// <summary>Adds a channel with the default settings to the plugin's device, starts its worker as a licensed channel does
+    /// and runs the action with a function that creates a variable node under the channel.</summary>
+    private static async Task RunChannelAsync(Func<ProjectHost, CreateVariable, Task> action)
+    {
+        using var host = new ProjectHost();
+        host.Start();
+        var channel = AddChannel(host);
+        var worker = Activator.CreateInstance(channel.GetType().Assembly.GetType("H1ChannelWorker")!, channel, null)!;
+        Invoke(worker, "Start");
+        try
+        {
+            await WaitForAsync(() => channel.Status.Code == 1);
+            var variables = (Codabix.EntityModel.ICodabixEntity)channel.GetType().GetProperty("Variables")!.GetValue(channel)!;
+            ICodabixNode CreateNode(string name, string path, CodabixTypeCode type, bool array = false)
+            {
+                using var nodeLock = host.GetService<ICodabixNodeService>().EnterLock(CodabixNodeLockMode.Write);
+                return nodeLock.CreateNode(new CodabixNodeStructure
+                {
+                    ParentIdentifier = variables.Binding.Node.Identifier,
+                    Name = name,
+                    Type = CodabixNodeType.Value,
+                    ValueType = CodabixType.GetType(type, array),
+                    Path = path,
+                    PathType = CodabixType.GetType(CodabixTypeCode.String),
+                });
+            }
+            await action(host, CreateNode);
+        }
+        finally
+        {
+            Invoke(worker, "PrepareStop");
+            Invoke(worker, "Stop");
+        }
+    }
+
+    private static CodabixDeviceChannel AddChannel(ProjectHost host)
+    {
+        var device = (ICodabixDevice)((ICodabixEntityService)host.GetService<ICodabixDeviceService>()).GetEntities().Single(d => d.GetType().Name == "H1Device");
+        var channel = (CodabixDeviceChannel)Activator.CreateInstance(device.GetType().Assembly.GetType("H1DeviceChannel")!, true)!;
+        channel.Name = "Station";
+        using (((CodabixEntity)device).Binding.Service.LockWrite())
+        {
+            device.Channels.GetType().GetMethod("Add", new[] { channel.GetType() })!.Invoke(device.Channels, new object[] { channel });
+            device.Save();
+        }
+        return channel;
+    }
+
+    /// <summary>Reads the nodes from the station (the worker writes the values it read under a lock of its own).</summary>
+    private static async Task<IReadOnlyList<CodabixNodeValue>> ReadValuesAsync(ProjectHost host, params ICodabixNode[] nodes)
+    {
+        var read = new TaskCompletionSource<IReadOnlyList<CodabixNodeValue>>(TaskCreationOptions.RunContinuationsAsynchronously);
+        using (var nodeLock = host.GetService<ICodabixNodeService>().EnterLock())
+            nodeLock.ReadNodeValuesWithCallback(nodes, 0, values => read.SetResult(values));
+        return await read.Task.WaitAsync(TimeSpan.FromSeconds(20));
+    }
+
+    private static async Task<CodabixNodeValueStatus?> WriteValueAsync(ProjectHost host, ICodabixNode node, object value)
+    {
+        using var nodeLock = await host.GetService<ICodabixNodeService>().EnterLockAsync(CodabixNodeLockMode.Write);
+        return (await nodeLock.WriteNodeValuesAsync(new CodabixWriteNodeValueTuple(node, new CodabixNodeValue(value))).WaitAsync(TimeSpan.FromSeconds(20)))[0];
+    }
+
+    private static object? Invoke(object target, string method) => target.GetType().GetMethod(method)!.Invoke(target, null);
+
+    private static async Task WaitForAsync(Func<bool> condition)
+    {
+        for (var i = 0; i < 200 && !condition(); i++)
+            await Task.Delay(100);
+
+        Assert.True(condition());
+    }
+}
