@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Codabix.EntityModel;
+using Codabix.EntityModel.Modules.Device;
 using Codabix.Plugin;
 using Lorvirix.Licensing;
 

@@ -1,6 +1,6 @@
 using System;
 
-internal abstract class ChannelInfoBase : EventArgs
+internal abstract partial class ChannelInfoBase : EventArgs
 {
     #region Members
 

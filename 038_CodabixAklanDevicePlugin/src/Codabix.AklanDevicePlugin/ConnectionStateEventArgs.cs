@@ -1,7 +1,7 @@
 using System;
 using Aklan;
 
-internal sealed class ConnectionStateEventArgs : EventArgs
+internal sealed partial class ConnectionStateEventArgs : EventArgs
 {
     #region Members
 
