@@ -1,4 +1,4 @@
-internal abstract class Record
+internal abstract partial class Record
 {
     public abstract string GetName();
 

@@ -1,4 +1,4 @@
-internal sealed class Handler : OutcomeSource<BindingDescriptor>
+internal sealed partial class Handler : OutcomeSource<BindingDescriptor>
 {
     string text; 
     sealed class Entry

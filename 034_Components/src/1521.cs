@@ -1,4 +1,4 @@
-internal sealed class ChildListing : OutcomeSource<ReadOnlyItemList>
+internal sealed partial class ChildListing : OutcomeSource<ReadOnlyItemList>
 {
     DeviceConfig config;
     sealed class Entry

@@ -1,4 +1,4 @@
-internal abstract class DeviceConfig {
+internal abstract partial class DeviceConfig {
     public abstract string GetKey();
     public abstract Uri GetUri();
     public abstract Credentials GetOwner();

@@ -143,7 +143,7 @@ internal sealed partial class EuromapDeviceWorker:CodabixBasicChannelWorker<Devi
     #endregion
 
     #region                     +ReadValuesFromDevice(ConnectionState,IReadOnlyList<ReadNodeValueTuple>,object)
-    protected override IReadOnlyList<CodabixWriteNodeValueTuple> ReadValuesFromDevice(CodabixBasicChannelWorker<DeviceRequest,DeviceVariable,ConnectionSettings>.ConnectionState connectionState,IReadOnlyList<(ICodabixNode Node,object Parameter1Value,object Parameter2Value,CodabixType ExpectedType,CodabixNodeValue CurrentValue)> nodes,object state) {
+    protected override IReadOnlyList<CodabixWriteNodeValueTuple> ReadValuesFromDevice(CodabixBasicChannelWorker<DeviceRequest,DeviceVariable,ConnectionSettings>.ConnectionState connectionState,IReadOnlyList<(ICodabixNode node,object variable,object target,CodabixType type,CodabixNodeValue value)> nodes,object state) {
         const int DefaultWaitTime=200;
 
         var connection=connectionState.Connection;
@@ -152,7 +152,7 @@ internal sealed partial class EuromapDeviceWorker:CodabixBasicChannelWorker<Devi
 
         var requestPaths=new List<string>();
         for(var nodeIdx=0;nodeIdx<nodes.Count;nodeIdx++) {
-            var path=(string)nodes[nodeIdx].Parameter1Value;
+            var path=(string)nodes[nodeIdx].variable;
 
             if(string.IsNullOrWhiteSpace(path)) {
                 nodeValues[nodeIdx]=new CodabixNodeValue(null,new CodabixNodeValueStatus(CodabixNodeValueStatusCode.Bad,Strings.NodeErrorStringPath));
@@ -215,7 +215,7 @@ internal sealed partial class EuromapDeviceWorker:CodabixBasicChannelWorker<Devi
             if(nodeValues[nodeIdx] is not null)
                 continue;
 
-            var path=(string)nodes[nodeIdx].Parameter1Value;
+            var path=(string)nodes[nodeIdx].variable;
 
             var idx=columns.Select((x,i)=>(name:x,index:(int?)i)).FirstOrDefault(item=>item.name==path).index;
             if(idx.HasValue) {
@@ -241,7 +241,7 @@ internal sealed partial class EuromapDeviceWorker:CodabixBasicChannelWorker<Devi
     #endregion
 
     #region                     +WriteValuesToDevice(ConnectionState,IReadOnlyList<WriteNodeValueTuple>,object) : IReadOnlyList<CodabixNodeValueStatus?>
-    protected override IReadOnlyList<CodabixNodeValueStatus?> WriteValuesToDevice(CodabixBasicChannelWorker<DeviceRequest,DeviceVariable,ConnectionSettings>.ConnectionState connectionState,IReadOnlyList<(ICodabixNode Node,object Parameter1Value,object Parameter2Value,CodabixNodeValue Value,object State)> nodes,object state) {
+    protected override IReadOnlyList<CodabixNodeValueStatus?> WriteValuesToDevice(CodabixBasicChannelWorker<DeviceRequest,DeviceVariable,ConnectionSettings>.ConnectionState connectionState,IReadOnlyList<(ICodabixNode node,object variable,object target,CodabixNodeValue value,object tag)> nodes,object state) {
         const int DefaultWaitTime=200;
 
         var connection=connectionState.Connection;

@@ -51,7 +51,7 @@ internal sealed partial class EuromapDeviceWorker
     #endregion
 
     #region                     -CallbackState
-    private sealed class CallbackState
+    private sealed partial class CallbackState
     {
         private BaseRequest request;
         private Action<Exception,byte[]> onCompleted;
@@ -61,7 +61,7 @@ internal sealed partial class EuromapDeviceWorker
     #endregion
 
     #region                     -NodeDescriptor
-    private sealed class NodeDescriptor
+    private sealed partial class NodeDescriptor
     {
         private List<NodeDescriptor> children;
         private string name;
@@ -75,7 +75,7 @@ internal sealed partial class EuromapDeviceWorker
     #endregion
 }
 
-internal sealed class NamedPayloadException:ActionBase
+internal sealed partial class NamedPayloadException:ActionBase
 {
     private readonly string messageText;
     private readonly object messageArg;

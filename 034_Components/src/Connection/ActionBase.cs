@@ -1,6 +1,6 @@
 using Lorvirix;
 
-internal abstract class ActionBase
+internal abstract partial class ActionBase
 {
     private readonly string m_name;
 

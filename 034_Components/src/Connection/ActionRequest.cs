@@ -1,4 +1,4 @@
-internal sealed class ActionRequest : OutcomeSource<ChannelBinding>
+internal sealed partial class ActionRequest : OutcomeSource<ChannelBinding>
 {
     private readonly string m_label;
     private readonly Source m_source;

@@ -1,4 +1,4 @@
-internal sealed class CommandBinding
+internal sealed partial class CommandBinding
 {
     private readonly CsvSource m_source;
     private readonly ScheduledTask m_task;

@@ -1,6 +1,6 @@
 using Lorvirix;
 
-internal sealed class CommandContext
+internal sealed partial class CommandContext
 {
     private readonly RangeProducer m_producer;
 

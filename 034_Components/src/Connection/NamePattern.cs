@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Collections.Immutable;
 using System.Text.RegularExpressions;
 
-internal sealed class NamePattern
+internal sealed partial class NamePattern
 {
     private readonly string m_name;
     private readonly IReadOnlyList<ActionBase> m_actions;

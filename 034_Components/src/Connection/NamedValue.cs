@@ -3,7 +3,7 @@ using System;
 /// <summary>
 /// Defines the typical base implementation for a named value.
 /// </summary>
-internal abstract class NamedValue
+internal abstract partial class NamedValue
 {
     private readonly string m_name;
     private readonly DateTime? m_time;

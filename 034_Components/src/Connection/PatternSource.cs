@@ -1,4 +1,4 @@
-internal sealed class PatternSource : Record
+internal sealed partial class PatternSource : Record
 {
     private readonly NamePattern m_pattern;
 

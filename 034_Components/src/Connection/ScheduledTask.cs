@@ -1,4 +1,4 @@
-internal sealed class ScheduledTask : OutcomeSource<CommandBinding>
+internal sealed partial class ScheduledTask : OutcomeSource<CommandBinding>
 {
     private readonly string m_label;
     private readonly DeviceSession m_session;

@@ -11,7 +11,7 @@ using Codabix.NodeConfiguration.ContextMenu;
 [CodabixEntityOperationAccess(Include = CodabixNodeOperationAccess.Execute)]
 [CodabixEntityWriteAccess(Include = CodabixNodePropertyAccess.All, Exclude = CodabixNodePropertyAccess.ReadOnlyName | CodabixNodePropertyAccess.ReadOnlyValue | CodabixNodePropertyAccess.ReadOnlyInnerText)]
 [CodabixEntity]
-internal sealed class ReportDefinition : CodabixEntityObject
+internal sealed partial class ReportDefinition : CodabixEntityObject
 {
     /// <summary>
     /// Gets the settings.

@@ -1,4 +1,4 @@
-internal sealed class BindingDescriptor
+internal sealed partial class BindingDescriptor
 {
     private readonly CsvSource source;
     private readonly Handler handler;

@@ -1,4 +1,4 @@
-internal class RangeBase
+internal partial class RangeBase
 {
     private readonly string label = null;
     private int? start = null;

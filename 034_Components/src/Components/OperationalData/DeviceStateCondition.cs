@@ -1,7 +1,7 @@
 using System;
 using Lorvirix;
 
-internal sealed class ConditionalValue : ActionBase
+internal sealed partial class ConditionalValue : ActionBase
 {
     private readonly Selector? selector = null;
     private readonly string pattern = null;

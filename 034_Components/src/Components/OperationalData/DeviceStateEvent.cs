@@ -1,6 +1,6 @@
 using System;
 
-internal sealed class TimestampedRecord : TimestampedFlag
+internal sealed partial class TimestampedRecord : TimestampedFlag
 {
     private readonly string name;
     private readonly int index;

@@ -1,6 +1,6 @@
 using System;
 
-internal abstract class BaseRequest
+internal abstract partial class BaseRequest
 {
     private Func<ReadOnlyItemList2> itemsFactory = null;
     private Action completed = null;

@@ -1,7 +1,7 @@
 using System;
 using Lorvirix;
 
-internal sealed class EndpointBinding : DeviceConfig
+internal sealed partial class EndpointBinding : DeviceConfig
 {
     private readonly FtpConnection connection;
     private readonly Uri address;

@@ -1,4 +1,4 @@
-internal sealed class ChannelBinding
+internal sealed partial class ChannelBinding
 {
     private readonly CsvSource source;
     private readonly ActionRequest request;

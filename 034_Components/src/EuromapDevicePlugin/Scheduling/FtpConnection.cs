@@ -5,7 +5,7 @@ using Lorvirix;
 /// <summary>
 /// A resource provider based on FTP.
 /// </summary>
-internal sealed class FtpConnection : ResourceProvider
+internal sealed partial class FtpConnection : ResourceProvider
 {
     [DebuggerBrowsable(DebuggerBrowsableState.Never)]
     private readonly string m_host;

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Collections.Immutable;
 
-internal sealed class ReadOnlyItemList2
+internal sealed partial class ReadOnlyItemList2
 {
     private readonly IReadOnlyList<TimestampedFlag> items;
 

@@ -1,4 +1,4 @@
-internal sealed class UploadRequest : BaseRequest
+internal sealed partial class UploadRequest : BaseRequest
 {
     private readonly StatusCondition condition;
 

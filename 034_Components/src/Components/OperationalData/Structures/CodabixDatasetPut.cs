@@ -1,4 +1,4 @@
-internal sealed class DownloadRequest : BaseRequest
+internal sealed partial class DownloadRequest : BaseRequest
 {
     private readonly DefaultStatusRule rule;
 

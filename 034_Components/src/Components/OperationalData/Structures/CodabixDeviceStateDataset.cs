@@ -1,7 +1,7 @@
 using System;
 using Lorvirix;
 
-internal sealed class ParameterDefinition : ActionBase
+internal sealed partial class ParameterDefinition : ActionBase
 {
     private readonly string name;
     private readonly Source source;

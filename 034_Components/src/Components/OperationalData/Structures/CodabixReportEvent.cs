@@ -1,4 +1,4 @@
-internal sealed class ConditionRequest : BaseRequest
+internal sealed partial class ConditionRequest : BaseRequest
 {
     private readonly ConditionalValue condition;
 

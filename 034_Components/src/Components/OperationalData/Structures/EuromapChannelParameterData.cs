@@ -1,6 +1,6 @@
 using System;
 
-internal class OperationResult
+internal partial class OperationResult
 {
     private readonly Exception exception;
 

@@ -1,6 +1,6 @@
 using System.Diagnostics;
 
-internal sealed class SharedDefault : EmptyBase
+internal sealed partial class SharedDefault : EmptyBase
 {
     [DebuggerBrowsable(DebuggerBrowsableState.Never)]
     public static readonly SharedDefault Instance = new SharedDefault();

@@ -1,6 +1,6 @@
 using Lorvirix;
 
-internal sealed class NonNegativeLimit : RangeBase
+internal sealed partial class NonNegativeLimit : RangeBase
 {
     private readonly int limit;
 

@@ -1,4 +1,4 @@
-internal sealed class NamedFault : ActionBase
+internal sealed partial class NamedFault : ActionBase
 {
     private readonly string name;
 

@@ -1,6 +1,6 @@
 using System;
 
-internal sealed class RangeProducer
+internal sealed partial class RangeProducer
 {
     private readonly CsvSource source;
 

@@ -1,7 +1,7 @@
 using System;
 using Lorvirix;
 
-internal sealed class TimedEntry : NamedValue
+internal sealed partial class TimedEntry : NamedValue
 {
     private readonly bool isDefault;
 

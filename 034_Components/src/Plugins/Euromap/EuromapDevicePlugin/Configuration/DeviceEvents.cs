@@ -12,14 +12,14 @@ internal sealed class ModuleEvents : CodabixEntityObject
     [CodabixEntity(
         Order = 10
     )]
-    public AlarmEventDefinition? Alarms
-        => GetValue<AlarmEventDefinition?>(nameof(Alarms), null);
+    public ChannelEntity? Alarms
+        => GetValue<ChannelEntity?>(nameof(Alarms), null);
 
     [CodabixEntity(
         Order = 20
     )]
-    public ChangeEventDefinition? Changes
-        => GetValue<ChangeEventDefinition?>(nameof(Changes), null);
+    public ChangeCapture? Changes
+        => GetValue<ChangeCapture?>(nameof(Changes), null);
 
     protected override CodabixEntityType? EntityType
     {

@@ -3,7 +3,7 @@ using System;
 using System.IO;
 using Lorvirix;
 
-internal sealed class FileSystemEntry : DeviceConfig
+internal sealed partial class FileSystemEntry : DeviceConfig
 {
     private readonly EmptyBase _owner;
     private readonly Uri _uri;
@@ -11,9 +11,9 @@ internal sealed class FileSystemEntry : DeviceConfig
 
     public FileSystemEntry(EmptyBase owner, Uri uri, FileSystemInfo info)
     {
-        Guard.DenyNull(owner, nameof(owner), allowEmpty: false);
-        Guard.DenyNull(uri, nameof(uri), allowEmpty: false);
-        Guard.DenyNull(info, nameof(info), allowEmpty: false);
+        Guard.DenyNull(owner, nameof(owner));
+        Guard.DenyNull(uri, nameof(uri));
+        Guard.DenyNull(info, nameof(info));
 
         _owner = owner;
         _uri = uri;

@@ -2,7 +2,7 @@
 using System;
 using System.Diagnostics.CodeAnalysis;
 
-internal sealed class Outcome<T> : OperationResult
+internal sealed partial class Outcome<T> : OperationResult
 {
     [MaybeNull, AllowNull]
     private readonly T _result;

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Collections.Immutable;
 using System.Linq;
 
-internal sealed class ReadOnlyItemList
+internal sealed partial class ReadOnlyItemList
 {
     private readonly IReadOnlyList<TextBuffer> _items;
 
@@ -14,7 +14,7 @@ internal sealed class ReadOnlyItemList
     }
 }
 
-internal sealed class StringTable
+internal sealed partial class StringTable
 {
     private readonly IReadOnlyList<String> _identification;
     private readonly IReadOnlyList<IReadOnlyList<String>> _features;
@@ -26,7 +26,7 @@ internal sealed class StringTable
     }
 }
 
-internal abstract class OutcomeSource<T> : BaseRequest
+internal abstract partial class OutcomeSource<T> : BaseRequest
 {
     public OutcomeSource(String command) : base(command)
     { }
@@ -43,7 +43,7 @@ internal abstract class OutcomeSource<T> : BaseRequest
     }
 }
 
-internal sealed class KeyValueCollection : OutcomeSource<IReadOnlyList<OperationResult>>
+internal sealed partial class KeyValueCollection : OutcomeSource<IReadOnlyList<OperationResult>>
 {
     private readonly List<NamedPayloadException> _lines;
 
