@@ -1,0 +1,236 @@
+using System.Reflection;
+using Codabix.EntityModel;
+using Codabix.EntityModel.Modules.Device;
+using Codabix.Tests.Engine;
+
+namespace Codabix.Tests.Euromap;
+
+/// <summary>
+/// The EUROMAP 63 device plugin in the running program against a machine simulator on the channel's session directory
+/// (the default %CodabixProjectDir%/userdata/EUROMAP-Session): a channel added to the plugin's device as the configuration
+/// does, its worker started behind the licence check as a licensed channel starts it.
+/// </summary>
+[Collection(EngineCollection.Name)]
+public class EuromapDeviceTests
+{
+    [Fact]
+    public async Task AChannelWithoutLicenceVolume_DoesNotRun()
+    {
+        using var host = new ProjectHost();
+        host.Start();
+        var channel = AddChannel(host);
+        channel.Start();
+        try
+        {
+            await WaitForAsync(() => channel.Status.Code == -1);
+            Assert.StartsWith("Free-use license exceeded", channel.Status.Text);
+        }
+        finally
+        {
+            channel.Stop();
+        }
+    }
+
+    /// <summary>Browse (GETINFO) makes a node for each of the machine's parameters; reading them is a REPORT of the machine's values.</summary>
+    [Fact]
+    public async Task Browse_MakesTheParameterNodes_WhichReadTheMachinesValues()
+    {
+        using var host = new ProjectHost();
+        host.Start();
+        using var machine = new MachineSimulator(SessionDirectory(host));
+        var channel = AddChannel(host);
+        var worker = StartWorker(channel);
+        try
+        {
+            await BrowseAsync(worker);
+
+            var counter = FindNode(host, channel, "ActCntCyc");
+            Assert.Equal("ActCntCyc", counter.Path);
+            Assert.Equal("1234", Convert.ToString((await ReadValueAsync(host, counter)).Value));
+            Assert.Equal("Cap 38mm", (await ReadValueAsync(host, FindNode(host, channel, "SetDescJob"))).Value);
+            Assert.Contains(machine.Jobs, job => job.Contains("REPORT ") && job.Contains("PARAMETERS ActCntCyc"));
+        }
+        finally
+        {
+            StopWorker(worker);
+        }
+    }
+
+    /// <summary>A node write is a SET the machine applies; a parameter the machine does not know reads and writes as bad.</summary>
+    [Fact]
+    public async Task ANodeWrite_IsASetTheMachineApplies()
+    {
+        using var host = new ProjectHost();
+        host.Start();
+        using var machine = new MachineSimulator(SessionDirectory(host));
+        var channel = AddChannel(host);
+        var setpoint = CreateParameterNode(host, channel, "SetCntMld");
+        var unknown = CreateParameterNode(host, channel, "SetNoSuch");
+        var worker = StartWorker(channel);
+        try
+        {
+            Assert.Null(await WriteValueAsync(host, setpoint, "750"));
+            Assert.Equal("750", machine.Parameters["SetCntMld"]);
+            Assert.Contains("SET SetCntMld \"750\"", machine.Jobs.Last());
+
+            Assert.Contains("Unknown parameter SetNoSuch", await WriteValueAsync(host, unknown, "1"));
+            var read = await ReadValueAsync(host, unknown);
+            Assert.True(read.Status.IsBad());
+            Assert.Contains("Unknown parameter SetNoSuch", read.Status.StatusText);
+        }
+        finally
+        {
+            StopWorker(worker);
+        }
+    }
+
+    /// <summary>Download puts a data set into the machine (DOWNLOAD), Upload reads it back (UPLOAD); an unknown data set fails.</summary>
+    [Fact]
+    public async Task DownloadAndUpload_MoveADataSet()
+    {
+        using var host = new ProjectHost();
+        host.Start();
+        using var machine = new MachineSimulator(SessionDirectory(host));
+        var channel = AddChannel(host);
+        var worker = StartWorker(channel);
+        try
+        {
+            var content = new byte[] { 1, 2, 3, 250 };
+            await RunAsync(worker, "ga", "MOLD1", new ReadOnlyMemory<byte>(content));
+            Assert.Equal(content, machine.DataSets["MOLD1"]);
+
+            machine.DataSets["MOLD1"] = new byte[] { 9, 8, 7 };
+            var upload = (Task<byte[]>)Invoke(worker, "ga", "MOLD1")!;
+            Assert.Equal(new byte[] { 9, 8, 7 }, await upload.WaitAsync(TimeSpan.FromSeconds(20)));
+
+            var error = await Assert.ThrowsAnyAsync<Exception>(() => ((Task<byte[]>)Invoke(worker, "ga", "NOSUCH")!).WaitAsync(TimeSpan.FromSeconds(20)));
+            Assert.Contains("Unknown data set NOSUCH", error.Message);
+            Assert.Empty(Directory.GetFiles(SessionDirectory(host), "*.DAT"));
+        }
+        finally
+        {
+            StopWorker(worker);
+        }
+    }
+
+    /// <summary>A session directory that does not exist is the channel's error; a machine that does not answer in time reads as bad.</summary>
+    [Fact]
+    public async Task AMissingSessionDirectory_AndAMachineThatDoesNotAnswer_AreErrors()
+    {
+        using var host = new ProjectHost();
+        host.Start();
+        var channel = AddChannel(host, ("OperationTimeout", 1000));
+        var counter = CreateParameterNode(host, channel, "ActCntCyc");
+        var worker = StartWorker(channel);
+        try
+        {
+            await WaitForAsync(() => channel.Status.Code == -1);
+            Assert.Contains("does not exist", channel.Status.Text);
+
+            using var machine = new MachineSimulator(SessionDirectory(host)) { Answering = false };
+            await WaitForAsync(() => channel.Status.Code == 1, 150);
+            var read = await ReadValueAsync(host, counter);
+            Assert.True(read.Status.IsBad());
+            Assert.Empty(Directory.GetFiles(SessionDirectory(host), "*.REQ"));
+        }
+        finally
+        {
+            StopWorker(worker);
+        }
+    }
+
+    internal static string SessionDirectory(ProjectHost host) => Directory.CreateDirectory(Path.Combine(host.Directory, "userdata", "EUROMAP-Session")).FullName;
+
+    /// <summary>Adds a channel to the plugin's device, with the given settings (the rest their defaults).</summary>
+    internal static CodabixDeviceChannel AddChannel(ProjectHost host, params (string Name, object Value)[] settings)
+    {
+        var device = (ICodabixDevice)((ICodabixEntityService)host.GetService<ICodabixDeviceService>()).GetEntities().Single(d => d.GetType().Name == "EuromapDevice");
+        var channel = (CodabixDeviceChannel)Activator.CreateInstance(device.GetType().Assembly.GetType("FileDeviceChannel")!, true)!;
+        channel.Name = "Machine";
+        using (var nodeLock = host.GetService<ICodabixNodeService>().EnterLock(CodabixNodeLockMode.Write))
+        {
+            device.Channels.GetType().GetMethod("Add", new[] { channel.GetType() })!.Invoke(device.Channels, new object[] { channel });
+            device.Save();
+            var settingsNode = channel.Binding.Node.FindNode("Settings")!;
+            foreach (var (name, value) in settings)
+                Assert.False(nodeLock.WriteNodeValues(new CodabixWriteNodeValueTuple(settingsNode.FindNode(name)!, new CodabixNodeValue(value))).Single()?.IsBad());
+        }
+        return channel;
+    }
+
+    /// <summary>A value node under the channel's Parameters whose path is the machine's parameter name.</summary>
+    internal static ICodabixNode CreateParameterNode(ProjectHost host, CodabixDeviceChannel channel, string name, string parent = "Parameters")
+    {
+        using var nodeLock = host.GetService<ICodabixNodeService>().EnterLock(CodabixNodeLockMode.Write);
+        return nodeLock.CreateNode(new CodabixNodeStructure
+        {
+            ParentIdentifier = channel.Binding.Node.FindNode(parent.Split('/'))!.Identifier,
+            Name = name,
+            Type = CodabixNodeType.Value,
+            ValueType = CodabixType.GetType(CodabixTypeCode.String),
+            Path = name,
+            PathType = CodabixType.GetType(CodabixTypeCode.String),
+        });
+    }
+
+    /// <summary>The channel's worker, started as a licensed channel starts it.</summary>
+    internal static object StartWorker(CodabixDeviceChannel channel)
+    {
+        var worker = Activator.CreateInstance(channel.GetType().Assembly.GetType("EuromapDeviceWorker")!, channel, null)!;
+        Invoke(worker, "Start");
+        return worker;
+    }
+
+    internal static void StopWorker(object worker)
+    {
+        Invoke(worker, "PrepareStop");
+        Invoke(worker, "Stop");
+    }
+
+    internal static ICodabixNode FindNode(ProjectHost host, CodabixDeviceChannel channel, string name)
+    {
+        using var nodeLock = host.GetService<ICodabixNodeService>().EnterLock();
+        return channel.Binding.Node.FindNode(new[] { "Parameters", name }) ?? throw new KeyNotFoundException(name);
+    }
+
+    /// <summary>Reads the node from the machine (the worker writes the value it read under a lock of its own).</summary>
+    internal static async Task<CodabixNodeValue> ReadValueAsync(ProjectHost host, ICodabixNode node)
+    {
+        var read = new TaskCompletionSource<CodabixNodeValue>(TaskCreationOptions.RunContinuationsAsynchronously);
+        using (var nodeLock = host.GetService<ICodabixNodeService>().EnterLock())
+            nodeLock.ReadNodeValuesWithCallback(new[] { node }, 0, values => read.SetResult(values[0]));
+        return await read.Task.WaitAsync(TimeSpan.FromSeconds(20));
+    }
+
+    /// <summary>Writes the node to the machine; the status text of a failed write, or null.</summary>
+    private static async Task<string?> WriteValueAsync(ProjectHost host, ICodabixNode node, object value)
+    {
+        Task<IReadOnlyList<CodabixNodeValueStatus?>> write;
+        using (var nodeLock = await host.GetService<ICodabixNodeService>().EnterLockAsync(CodabixNodeLockMode.Write))
+            write = nodeLock.WriteNodeValuesAsync(new CodabixWriteNodeValueTuple(node, new CodabixNodeValue(value)));
+        var status = (await write.WaitAsync(TimeSpan.FromSeconds(20)))[0];
+        return status?.IsBad() == true ? status.Value.StatusText : null;
+    }
+
+    /// <summary>The channel's Browse (the worker's job of no request).</summary>
+    internal static Task BrowseAsync(object worker) => ((Task)worker.GetType().GetMethods(BindingFlags.NonPublic | BindingFlags.Instance)
+        .Single(m => m.Name == "ga" && m.GetParameters().Length == 1 && m.GetParameters()[0].ParameterType.Name == "BaseRequest").Invoke(worker, new object?[] { null })!).WaitAsync(TimeSpan.FromSeconds(20));
+
+    internal static Task RunAsync(object worker, string method, params object?[] arguments) => ((Task)Invoke(worker, method, arguments)!).WaitAsync(TimeSpan.FromSeconds(20));
+
+    internal static object? Invoke(object target, string method, params object?[] arguments)
+    {
+        var candidates = target.GetType().GetMethods(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance)
+            .Where(m => m.Name == method && m.GetParameters().Length == arguments.Length
+                && m.GetParameters().Zip(arguments).All(p => p.Second == null ? !p.First.ParameterType.IsValueType : p.First.ParameterType.IsInstanceOfType(p.Second)));
+        return candidates.First().Invoke(target, arguments);
+    }
+
+    internal static async Task WaitForAsync(Func<bool> condition, int tries = 100)
+    {
+        for (var i = 0; i < tries && !condition(); i++)
+            await Task.Delay(100);
+
+        Assert.True(condition());
+    }
+}
