@@ -253,7 +253,7 @@ internal sealed partial class EuromapDeviceWorker:CodabixBasicChannelWorker<Devi
         for(var nodeIdx=0;nodeIdx<nodes.Count;nodeIdx++) {
             var (_,parameter1Value,_,value,_)=nodes[nodeIdx];
 
-            var valueType=value.ValueType;
+            var valueType=value.ValueType??CodabixType.GetType((value.Value??string.Empty).GetType());
 
             var path=(string)parameter1Value;
             switch(path) {

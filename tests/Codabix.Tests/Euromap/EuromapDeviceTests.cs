@@ -205,10 +205,9 @@ public class EuromapDeviceTests
     /// <summary>Writes the node to the machine; the status text of a failed write, or null.</summary>
     private static async Task<string?> WriteValueAsync(ProjectHost host, ICodabixNode node, object value)
     {
-        Task<IReadOnlyList<CodabixNodeValueStatus?>> write;
-        using (var nodeLock = await host.GetService<ICodabixNodeService>().EnterLockAsync(CodabixNodeLockMode.Write))
-            write = nodeLock.WriteNodeValuesAsync(new CodabixWriteNodeValueTuple(node, new CodabixNodeValue(value)));
-        var status = (await write.WaitAsync(TimeSpan.FromSeconds(20)))[0];
+        CodabixNodeValueStatus? status;
+        using (var nodeLock = await host.GetService<ICodabixNodeService>().EnterLockAsync(CodabixNodeLockMode.Write).WaitAsync(TimeSpan.FromSeconds(20)))
+            status = (await nodeLock.WriteNodeValuesAsync(new CodabixWriteNodeValueTuple(node, new CodabixNodeValue(value))).WaitAsync(TimeSpan.FromSeconds(20)))[0];
         return status?.IsBad() == true ? status.Value.StatusText : null;
     }
 
