@@ -84,6 +84,34 @@ public class EuromapDeviceTests
         }
     }
 
+    /// <summary>A report of the channel (REPORT ... PARAMETERS) fills its parameter nodes with the machine's values, and is aborted when the channel stops.</summary>
+    [Fact]
+    public async Task AReport_FillsItsParameterNodes()
+    {
+        using var host = new ProjectHost();
+        host.Start();
+        using var machine = new MachineSimulator(SessionDirectory(host));
+        var channel = AddChannel(host, withReport: true);
+        var counter = CreateParameterNode(host, channel, "ActCntCyc", "Reports/Cycle/Parameters");
+        var worker = StartWorker(channel);
+        try
+        {
+            await WaitForAsync(() => Convert.ToString(ReadCurrentValue(host, counter)) == "1234");
+            Assert.Contains(machine.Jobs, job => job.Contains("REPORT CYC1 ") && job.Contains("PARAMETERS ActCntCyc"));
+        }
+        finally
+        {
+            StopWorker(worker);
+        }
+        Assert.Contains(machine.Jobs, job => job.Contains("ABORT REPORT CYC1"));
+    }
+
+    private static object? ReadCurrentValue(ProjectHost host, ICodabixNode node)
+    {
+        using var nodeLock = host.GetService<ICodabixNodeService>().EnterLock();
+        return nodeLock.ReadNodeValues(new[] { node }, null).Single()?.Value;
+    }
+
     /// <summary>Download puts a data set into the machine (DOWNLOAD), Upload reads it back (UPLOAD); an unknown data set fails.</summary>
     [Fact]
     public async Task DownloadAndUpload_MoveADataSet()
@@ -142,7 +170,10 @@ public class EuromapDeviceTests
     internal static string SessionDirectory(ProjectHost host) => Directory.CreateDirectory(Path.Combine(host.Directory, "userdata", "EUROMAP-Session")).FullName;
 
     /// <summary>Adds a channel to the plugin's device, with the given settings (the rest their defaults).</summary>
-    internal static CodabixDeviceChannel AddChannel(ProjectHost host, params (string Name, object Value)[] settings)
+    internal static CodabixDeviceChannel AddChannel(ProjectHost host, params (string Name, object Value)[] settings) => AddChannel(host, false, settings);
+
+    /// <summary>Adds a channel (with a report of the default settings) to the plugin's device.</summary>
+    internal static CodabixDeviceChannel AddChannel(ProjectHost host, bool withReport, params (string Name, object Value)[] settings)
     {
         var device = (ICodabixDevice)((ICodabixEntityService)host.GetService<ICodabixDeviceService>()).GetEntities().Single(d => d.GetType().Name == "EuromapDevice");
         var channel = (CodabixDeviceChannel)Activator.CreateInstance(device.GetType().Assembly.GetType("FileDeviceChannel")!, true)!;
@@ -150,6 +181,13 @@ public class EuromapDeviceTests
         using (var nodeLock = host.GetService<ICodabixNodeService>().EnterLock(CodabixNodeLockMode.Write))
         {
             device.Channels.GetType().GetMethod("Add", new[] { channel.GetType() })!.Invoke(device.Channels, new object[] { channel });
+            if (withReport)
+            {
+                var reports = channel.GetType().GetProperty("Reports")!.GetValue(channel)!;
+                var report = (CodabixEntityObject)reports.GetType().GetMethod("Add", Type.EmptyTypes)!.Invoke(reports, null)!;
+                report.SetValue("Name", "Cycle");
+                ((CodabixEntityObject)report.GetType().GetProperty("Settings")!.GetValue(report)!).SetValue("ReportName", "CYC1");
+            }
             device.Save();
             var settingsNode = channel.Binding.Node.FindNode("Settings")!;
             foreach (var (name, value) in settings)

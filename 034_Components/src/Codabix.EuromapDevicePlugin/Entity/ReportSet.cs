@@ -32,6 +32,11 @@ internal sealed class ReportParameters : CodabixBasicModuleVariableCollection<De
 
 internal sealed partial class ReportDefinition
 {
+    // the report's node is named by its Name (the key of the Reports collection), as a channel's node by the channel's Name
+    protected override string EntityName => string.IsNullOrEmpty(Name) ? base.EntityName : Name;
+
+    protected override bool HasEntityName => !string.IsNullOrEmpty(Name) || base.HasEntityName;
+
     /// <summary>
     /// The report's REPORT job (made anew for each start) and the nodes that get its values.
     /// </summary>
