@@ -20,16 +20,11 @@ public class BeckhoffDeviceTests
         using var host = new ProjectHost();
         host.Start();
         var channel = AddChannel(host);
-        channel.Start();
-        try
-        {
-            await WaitForAsync(() => channel.Status.Code == -1);
-            Assert.StartsWith("Free-use license exceeded", channel.Status.Text);
-        }
-        finally
-        {
-            channel.Stop();
-        }
+        // the channel runs while its Control/IsActive is true (as a user switches it on)
+        using (var nodeLock = await host.GetService<ICodabixNodeService>().EnterLockAsync(CodabixNodeLockMode.Write))
+            await nodeLock.WriteNodeValuesAsync(new CodabixWriteNodeValueTuple(channel.Binding.Node!.FindNode(new[] { "Control", "IsActive" })!, new CodabixNodeValue(true)));
+        await WaitForAsync(() => channel.Status.Code == -1);
+        Assert.StartsWith("Free-use license exceeded", channel.Status.Text);
     }
 
     /// <summary>

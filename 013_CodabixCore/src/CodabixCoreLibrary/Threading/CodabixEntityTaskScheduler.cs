@@ -1,3 +1,6 @@
+using System;
+using System.Threading.Tasks;
+
 namespace Codabix.Threading
 {
     public static class CodabixEntityTaskScheduler
@@ -13,7 +16,8 @@ namespace Codabix.Threading
         public static void Schedule(Action action)
         {
             var t = _sch ?? throw new InvalidOperationException();
-            t.Schedule(action);
+            // each action runs in a flow of its own: the node lock of the flow (and of tasks it starts) is not the scheduler thread's
+            t.Schedule(() => CodabixTaskFactory.WrapTaskExecution(() => { action(); return Task.CompletedTask; }).GetAwaiter().GetResult());
         }
     }
 }
