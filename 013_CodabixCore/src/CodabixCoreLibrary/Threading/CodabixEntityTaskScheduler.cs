@@ -1,6 +1,3 @@
-using System;
-using System.Threading.Tasks;
-
 namespace Codabix.Threading
 {
     public static class CodabixEntityTaskScheduler
@@ -16,8 +13,7 @@ namespace Codabix.Threading
         public static void Schedule(Action action)
         {
             var t = _sch ?? throw new InvalidOperationException();
-            // each action runs in a flow of its own: the node lock of the flow (and of tasks it starts) is not the scheduler thread's
-            t.Schedule(() => CodabixTaskFactory.WrapTaskExecution(() => { action(); return Task.CompletedTask; }).GetAwaiter().GetResult());
+            t.Schedule(action);
         }
     }
 }

@@ -144,11 +144,20 @@ internal sealed partial class NodeLockSession
         {
             if (disposing && !isSuspended)
             {
-                if (transaction != null && !transaction.IsCompleted)
+                var open = transaction;
+                if (open != null && !open.IsCompleted)
                 {
-                    // a transaction that was not committed is undone
-                    transaction.Rollback();
-                    transaction.Dispose();
+                    // a transaction that was not committed is undone (unless a continuation of the session's flow, on another
+                    // thread, completed it meanwhile)
+                    try
+                    {
+                        open.Rollback();
+                    }
+                    catch (InvalidOperationException) when (open.IsCompleted)
+                    {
+                    }
+
+                    open.Dispose();
                 }
 
                 RunScheduledActions();
