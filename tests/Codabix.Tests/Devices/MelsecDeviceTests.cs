@@ -19,9 +19,7 @@ public class MelsecDeviceTests
         using var host = new ProjectHost();
         host.Start();
         var channel = AddChannel(host);
-        // the channel runs while its Control/IsActive is true (as a user switches it on)
-        using (var nodeLock = await host.GetService<ICodabixNodeService>().EnterLockAsync(CodabixNodeLockMode.Write))
-            await nodeLock.WriteNodeValuesAsync(new CodabixWriteNodeValueTuple(channel.Binding.Node!.FindNode(new[] { "Control", "IsActive" })!, new CodabixNodeValue(true)));
+        await host.SwitchOnAsync(channel);
         await WaitForAsync(() => channel.Status.Code == -1);
         Assert.StartsWith("Free-use license exceeded", channel.Status.Text);
     }

@@ -107,6 +107,13 @@ internal sealed class ProjectHost : IDisposable
     }
 
     /// <summary>The engine's service log (logs/service in the project directory), which has the plugins' messages too.</summary>
+    /// <summary>Switches a channel on as a user does (its Control/IsActive node): a direct Start races the scheduled stop of a new channel.</summary>
+    public async Task SwitchOnAsync(Codabix.EntityModel.ICodabixEntity channel)
+    {
+        using var nodeLock = await this.GetService<ICodabixNodeService>().EnterLockAsync(CodabixNodeLockMode.Write);
+        await nodeLock.WriteNodeValuesAsync(new CodabixWriteNodeValueTuple(channel.Binding.Node!.FindNode(new[] { "Control", "IsActive" })!, new CodabixNodeValue(true)));
+    }
+
     public string ReadServiceLog()
     {
         using var stream = new FileStream(Path.Combine(this.Directory, "logs", "service"), FileMode.Open, FileAccess.Read, FileShare.ReadWrite | FileShare.Delete);

@@ -36,9 +36,7 @@ public class OpcUaClientDeviceTests
         Assert.DoesNotContain("Failed to post initialize plugin \"Codabix.OpcUaClientDevicePlugin", host.ReadServiceLog());
         var device = (ICodabixDevice)((ICodabixEntityService)host.GetService<ICodabixDeviceService>()).GetEntities().Single(d => d.GetType().Name == "OpcUaClientDevice");
         var channel = (CodabixDeviceChannel)((System.Collections.IEnumerable)device.Channels).Cast<object>().Single();
-        // switched on as a user does (its Control/IsActive): a direct Start races the scheduled stop of the new channel
-        using (var activeLock = await host.GetService<ICodabixNodeService>().EnterLockAsync(CodabixNodeLockMode.Write))
-            await activeLock.WriteNodeValuesAsync(new CodabixWriteNodeValueTuple(channel.Binding.Node!.FindNode(new[] { "Control", "IsActive" })!, new CodabixNodeValue(true)));
+        await host.SwitchOnAsync(channel);
         await WaitForAsync(() => channel.Status.Code == -1);
         Assert.StartsWith("Free-use license exceeded", channel.Status.Text);
         channel.Stop();

@@ -66,9 +66,7 @@ public class SerialPortDeviceTests
         var channel = AddChannel(host, "/dev/codabix-no-such-port");
 
         // without a licence the channel's volume is 0: it does not open the port
-        // switched on as a user does (its Control/IsActive): a direct Start races the scheduled stop of the new channel
-        using (var activeLock = await host.GetService<ICodabixNodeService>().EnterLockAsync(CodabixNodeLockMode.Write))
-            await activeLock.WriteNodeValuesAsync(new CodabixWriteNodeValueTuple(channel.Binding.Node!.FindNode(new[] { "Control", "IsActive" })!, new CodabixNodeValue(true)));
+        await host.SwitchOnAsync(channel);
         await WaitForAsync(() => channel.Status.Text?.Contains("licence volume") == true);
         channel.Stop();
 
