@@ -65,6 +65,7 @@ public class OpcUaServerInterfaceTests
         using var project = new ProjectHost();
         project.Start();
         project.Restart();
+        Assert.DoesNotContain("Failed to post initialize plugin \"Codabix.OpcUaServerInterfacePlugin", project.ReadServiceLog());
         var setpoint = CreatePlant(project, CodabixUserGroupAccessType.ReadWrite, AnonymousUserId(project));
 
         using var client = new OpcClient(Address);

@@ -9,7 +9,6 @@ namespace Codabix.EntityModel
         Default = Identifier,
         None = Identifier,
         ByIdentifier = Identifier,
-        Id = Identifier,
         Guid = Identifier,
         Index = Identifier,
         Automatic = Name,
@@ -27,5 +26,7 @@ namespace Codabix.EntityModel
         Integer = Name,
         Resource = Name,
         Current = Name,
+        // the OPC UA server's fixed settings (Transport, Diagnostics, Security, the policies) carry no identifier of their own
+        Id = Name,
     }
 }
