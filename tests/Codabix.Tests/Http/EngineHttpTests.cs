@@ -356,7 +356,14 @@ public class EngineHttpTests
         Assert.Equal(Codabix.Configuration.CodabixProjectSettings.Instance.ProjectName, (string?)peek["Data"]!["backup"]!["projectname"]);
 
         await socket.SendJsonAsync(new JObject { ["ObjectId"] = 2, ["action"] = "restore", ["start"] = true });
-        await ReceiveAnswerAsync(socket, 2);
+        try
+        {
+            await ReceiveAnswerAsync(socket, 2);
+        }
+        catch (WebSocketException)
+        {
+            // the stopping engine may close the session before its answer is read
+        }
 
         // the engine stops, restores the project and starts again (meanwhile the web server answers 503)
         int? value = null;
