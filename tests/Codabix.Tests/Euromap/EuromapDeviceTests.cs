@@ -19,16 +19,9 @@ public class EuromapDeviceTests
         using var host = new ProjectHost();
         host.Start();
         var channel = AddChannel(host);
-        channel.Start();
-        try
-        {
-            await WaitForAsync(() => channel.Status.Code == -1);
-            Assert.StartsWith("Free-use license exceeded", channel.Status.Text);
-        }
-        finally
-        {
-            channel.Stop();
-        }
+        await host.SwitchOnAsync(channel);
+        await WaitForAsync(() => channel.Status.Code == -1);
+        Assert.StartsWith("Free-use license exceeded", channel.Status.Text);
     }
 
     /// <summary>Browse (GETINFO) makes a node for each of the machine's parameters; reading them is a REPORT of the machine's values.</summary>
