@@ -2,6 +2,7 @@ using AkLanSzComV2Lib;
 using Codabix.EntityModel;
 using Codabix.EntityModel.Modules.Device;
 using Codabix.Tests.Engine;
+using static Codabix.Tests.Engine.ProjectHost;
 
 namespace Codabix.Tests.Devices;
 
@@ -19,15 +20,9 @@ public class AklanDeviceTests
         using var host = new ProjectHost();
         host.Start();
         var channel = AddChannel(host, Path.Combine(host.Directory, "aklan.ini"));
-        using (channel.Binding.Service.LockWrite())
-        {
-            channel.Control.IsActive = true;
-            channel.Save();
-        }
         try
         {
-            await WaitForAsync(() => channel.Status.Code == -1);
-            Assert.StartsWith("Free-use license exceeded", channel.Status.Text);
+            await host.SwitchOnWithoutLicenceAsync(channel);
         }
         finally
         {
@@ -54,7 +49,7 @@ public class AklanDeviceTests
             Assert.Equal("BBBB", ReadValue(host, channel, "Endpoints", "Receive", "Channel"));
             Assert.Equal("XY", ReadValue(host, channel, "Endpoints", "Receive", "VCode"));
 
-            Assert.False((await WriteValueAsync(host, FindNode(host, channel, "Endpoints", "Transmit", "Buffer"), "order 42"))?.IsBad());
+            Assert.False((await host.WriteValueAsync(host.FindNode(channel, "Endpoints", "Transmit", "Buffer"), "order 42"))?.IsBad());
             Assert.Equal(("SendMessage", "AAAA", "VC", "order 42"), Assert.Single(server.Sent));
         });
     }
@@ -70,7 +65,7 @@ public class AklanDeviceTests
         {
             await WaitForAsync(() => channel.Status.Code == -1);
             Assert.Contains("missing.ini", channel.Status.Text);
-            var status = await WriteValueAsync(host, FindNode(host, channel, "Endpoints", "Transmit", "Buffer"), "order 42");
+            var status = await host.WriteValueAsync(host.FindNode(channel, "Endpoints", "Transmit", "Buffer"), "order 42");
             Assert.True(status?.IsBad());
         });
     }
@@ -79,14 +74,14 @@ public class AklanDeviceTests
     private static async Task RunWriterAsync(ProjectHost host, CodabixDeviceChannel channel, Func<Task> action)
     {
         var writer = Activator.CreateInstance(channel.GetType().Assembly.GetType("AklanNodeWriter")!, host.GetService<ICodabixNodeService>(), channel, null)!;
-        writer.GetType().GetMethod("Start")!.Invoke(writer, null);
+        Invoke(writer, "Start");
         try
         {
             await action();
         }
         finally
         {
-            writer.GetType().GetMethod("Stop")!.Invoke(writer, null);
+            Invoke(writer, "Stop");
         }
     }
 
@@ -94,43 +89,14 @@ public class AklanDeviceTests
     /// a write of the setting's node does not reach the entity's value).</summary>
     private static CodabixDeviceChannel AddChannel(ProjectHost host, string iniFile)
     {
-        var device = (ICodabixDevice)((ICodabixEntityService)host.GetService<ICodabixDeviceService>()).GetEntities().Single(d => d.GetType().Name == "AklanDevice");
-        var channel = (CodabixDeviceChannel)Activator.CreateInstance(device.GetType().Assembly.GetType("AklanDeviceChannel")!, true)!;
-        channel.Name = "Line";
-        using (var nodeLock = ((CodabixEntity)device).Binding.Service.LockWrite())
+        var channel = host.AddChannel("AklanDevice", "AklanDeviceChannel", "Line");
+        using (channel.Binding.Service.LockWrite())
         {
-            device.Channels.GetType().GetMethod("Add", new[] { channel.GetType() })!.Invoke(device.Channels, new object[] { channel });
-            device.Save();
             ((ICodabixEntityValueMember)channel.Settings.GetMember("IniFile")).Value = iniFile;
             channel.Save();
         }
         return channel;
     }
 
-    private static ICodabixNode FindNode(ProjectHost host, CodabixDeviceChannel channel, params string[] path)
-    {
-        using var nodeLock = host.GetService<ICodabixNodeService>().EnterLock();
-        return channel.Binding.Node.FindNode(path) ?? throw new KeyNotFoundException(string.Join("/", path));
-    }
-
-    private static object? ReadValue(ProjectHost host, CodabixDeviceChannel channel, params string[] path)
-    {
-        var node = FindNode(host, channel, path);
-        using var nodeLock = host.GetService<ICodabixNodeService>().EnterLock();
-        return nodeLock.ReadNodeValues(new[] { node }, null).Single()?.Value;
-    }
-
-    private static async Task<CodabixNodeValueStatus?> WriteValueAsync(ProjectHost host, ICodabixNode node, object value)
-    {
-        using var nodeLock = await host.GetService<ICodabixNodeService>().EnterLockAsync(CodabixNodeLockMode.Write);
-        return (await nodeLock.WriteNodeValuesAsync(new CodabixWriteNodeValueTuple(node, new CodabixNodeValue(value))).WaitAsync(TimeSpan.FromSeconds(20)))[0];
-    }
-
-    private static async Task WaitForAsync(Func<bool> condition)
-    {
-        for (var i = 0; i < 200 && !condition(); i++)
-            await Task.Delay(100);
-
-        Assert.True(condition());
-    }
+    private static object? ReadValue(ProjectHost host, CodabixDeviceChannel channel, params string[] path) => host.ReadValue(host.FindNode(channel, path));
 }

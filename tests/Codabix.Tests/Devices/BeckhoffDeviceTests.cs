@@ -1,6 +1,7 @@
 using Codabix.EntityModel;
 using Codabix.EntityModel.Modules.Device;
 using Codabix.Tests.Engine;
+using static Codabix.Tests.Engine.ProjectHost;
 using TwinCAT.Ads;
 
 namespace Codabix.Tests.Devices;
@@ -19,10 +20,7 @@ public class BeckhoffDeviceTests
         AdsTarget.Get("127.0.0.1.1.1", 851);
         using var host = new ProjectHost();
         host.Start();
-        var channel = AddChannel(host);
-        await host.SwitchOnAsync(channel);
-        await WaitForAsync(() => channel.Status.Code == -1);
-        Assert.StartsWith("Free-use license exceeded", channel.Status.Text);
+        await host.SwitchOnWithoutLicenceAsync(AddChannel(host));
     }
 
     /// <summary>
@@ -48,16 +46,15 @@ public class BeckhoffDeviceTests
 
             var counter = FindNode(host, channel, "MAIN", "counter");
             Assert.Equal("MAIN.counter", counter.Path);
-            Assert.Equal((short)7, (await ReadValueAsync(host, counter)).Value);
+            Assert.Equal((short)7, (await host.ReadValuesAsync(counter))[0].Value);
 
             var setpoint = FindNode(host, channel, "MAIN", "setpoint");
-            using (var nodeLock = await host.GetService<ICodabixNodeService>().EnterLockAsync(CodabixNodeLockMode.Write))
-                Assert.False((await nodeLock.WriteNodeValuesAsync(new CodabixWriteNodeValueTuple(setpoint, new CodabixNodeValue(2.25))).WaitAsync(TimeSpan.FromSeconds(20)))[0]?.IsBad());
+            Assert.False((await host.WriteValueAsync(setpoint, 2.25))?.IsBad());
             await WaitForAsync(() => (double)plc.GetValue("MAIN.setpoint") == 2.25);
 
             using (var nodeLock = await host.GetService<ICodabixNodeService>().EnterLockAsync(CodabixNodeLockMode.Write))
                 nodeLock.UpdateNode(counter.Identifier, new CodabixNodeStructure { Path = "MAIN.missing" });
-            var missing = await ReadValueAsync(host, counter);
+            var missing = (await host.ReadValuesAsync(counter))[0];
             Assert.True(missing.Status.IsBad());
             Assert.Contains("not found", missing.Status.StatusText);
         }
@@ -69,41 +66,9 @@ public class BeckhoffDeviceTests
     }
 
     /// <summary>Adds a channel with the default settings to the plugin's device.</summary>
-    private static CodabixDeviceChannel AddChannel(ProjectHost host)
-    {
-        var device = (ICodabixDevice)((ICodabixEntityService)host.GetService<ICodabixDeviceService>()).GetEntities().Single(d => d.GetType().Name == "AdsDevice");
-        var channel = (CodabixDeviceChannel)Activator.CreateInstance(device.GetType().Assembly.GetType("AdsChannel")!, true)!;
-        channel.Name = "PLC";
-        device.Channels.GetType().GetMethod("Add", new[] { channel.GetType() })!.Invoke(device.Channels, new object[] { channel });
-        device.Save();
-        return channel;
-    }
+    private static CodabixDeviceChannel AddChannel(ProjectHost host) => host.AddChannel("AdsDevice", "AdsChannel", "PLC");
 
     /// <summary>A node under the channel's variables.</summary>
-    private static ICodabixNode FindNode(ProjectHost host, CodabixDeviceChannel channel, params string[] path)
-    {
-        var variables = (Codabix.EntityModel.ICodabixEntity)channel.GetType().GetProperty("Variables")!.GetValue(channel)!;
-        using var nodeLock = host.GetService<ICodabixNodeService>().EnterLock();
-        return variables.Binding.Node.FindNode(path) ?? throw new KeyNotFoundException(string.Join("/", path));
-    }
-
-    /// <summary>Reads the node from the device (the worker writes the value it read under a lock of its own).</summary>
-    private static async Task<CodabixNodeValue> ReadValueAsync(ProjectHost host, ICodabixNode node)
-    {
-        var read = new TaskCompletionSource<CodabixNodeValue>(TaskCreationOptions.RunContinuationsAsynchronously);
-        using (var nodeLock = host.GetService<ICodabixNodeService>().EnterLock())
-            nodeLock.ReadNodeValuesWithCallback(new[] { node }, 0, values => read.SetResult(values[0]));
-        return await read.Task.WaitAsync(TimeSpan.FromSeconds(20));
-    }
-
-    private static object? Invoke(object target, string method) => target.GetType().GetMethod(method)!.Invoke(target, null);
-
-    private static async Task WaitForAsync(Func<bool> condition)
-    {
-        for (var i = 0; i < 100 && !condition(); i++)
-            await Task.Delay(100);
-
-        Assert.True(condition());
-    }
-
+    private static ICodabixNode FindNode(ProjectHost host, CodabixDeviceChannel channel, params string[] path) =>
+        host.FindNode((ICodabixEntity)Get(channel, "Variables"), path);
 }

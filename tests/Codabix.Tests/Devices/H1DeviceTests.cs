@@ -1,6 +1,7 @@
 using Codabix.EntityModel;
 using Codabix.EntityModel.Modules.Device;
 using Codabix.Tests.Engine;
+using static Codabix.Tests.Engine.ProjectHost;
 using H1Driver;
 
 namespace Codabix.Tests.Devices;
@@ -21,15 +22,9 @@ public class H1DeviceTests
         using var host = new ProjectHost();
         host.Start();
         var channel = AddChannel(host);
-        using (channel.Binding.Service.LockWrite())
-        {
-            channel.Control.IsActive = true;
-            channel.Save();
-        }
         try
         {
-            await WaitForAsync(() => channel.Status.Code == -1);
-            Assert.StartsWith("Free-use license exceeded", channel.Status.Text);
+            await host.SwitchOnWithoutLicenceAsync(channel);
         }
         finally
         {
@@ -55,14 +50,14 @@ public class H1DeviceTests
             var real = createNode("Real", "DB1.DD 2", CodabixTypeCode.Double);
             var missing = createNode("Missing", "DB9.DW 0", CodabixTypeCode.Int16);
             var wrong = createNode("Wrong", "DB1.XY", CodabixTypeCode.Int16);
-            var values = await ReadValuesAsync(host, word, real, missing, wrong);
+            var values = await host.ReadValuesAsync(word, real, missing, wrong);
             Assert.Equal((short)0x1234, values[0].Value);
             Assert.Equal(1.5, values[1].Value);
             Assert.True(values[2].Status.IsBad());
             Assert.Contains("DataAreaNotValid", values[2].Status.StatusText);
             Assert.True(values[3].Status.IsBad());
 
-            Assert.False((await WriteValueAsync(host, word, (short)-2))?.IsBad());
+            Assert.False((await host.WriteValueAsync(word, (short)-2))?.IsBad());
             Assert.Equal(new byte[] { 0xFF, 0xFE }, station.Read(1, 20, 2));
         });
     }
@@ -83,16 +78,16 @@ public class H1DeviceTests
             var bcd = createNode("Bcd", "DB2.DW 1,2 BCD", CodabixTypeCode.Int16, true);
             var left = createNode("Left", "DB2.DL 3", CodabixTypeCode.Byte);
             var right = createNode("Right", "DB2.DR 3", CodabixTypeCode.Int16);
-            var values = await ReadValuesAsync(host, bit, bits, bcd, left, right);
+            var values = await host.ReadValuesAsync(bit, bits, bcd, left, right);
             Assert.Equal(true, values[0].Value);
             Assert.Equal(new[] { false, true, false }, values[1].Value);
             Assert.Equal(new short[] { 1234, 999 }, values[2].Value);
             Assert.Equal((byte)0xFF, values[3].Value);
             Assert.Equal((short)-128, values[4].Value);
 
-            Assert.False((await WriteValueAsync(host, bit, false))?.IsBad());
+            Assert.False((await host.WriteValueAsync(bit, false))?.IsBad());
             Assert.Equal(new byte[] { 0x01, 0x02 }, station.Read(2, 0, 2));
-            Assert.True((await WriteValueAsync(host, left, (short)300))?.IsBad());
+            Assert.True((await host.WriteValueAsync(left, (short)300))?.IsBad());
             Assert.Equal(new byte[] { 0xFF }, station.Read(2, 6, 1));
         });
     }
@@ -111,20 +106,8 @@ public class H1DeviceTests
         try
         {
             await WaitForAsync(() => channel.Status.Code == 1);
-            var variables = (Codabix.EntityModel.ICodabixEntity)channel.GetType().GetProperty("Variables")!.GetValue(channel)!;
-            ICodabixNode CreateNode(string name, string path, CodabixTypeCode type, bool array = false)
-            {
-                using var nodeLock = host.GetService<ICodabixNodeService>().EnterLock(CodabixNodeLockMode.Write);
-                return nodeLock.CreateNode(new CodabixNodeStructure
-                {
-                    ParentIdentifier = variables.Binding.Node.Identifier,
-                    Name = name,
-                    Type = CodabixNodeType.Value,
-                    ValueType = CodabixType.GetType(type, array),
-                    Path = path,
-                    PathType = CodabixType.GetType(CodabixTypeCode.String),
-                });
-            }
+            var variables = (ICodabixEntity)Get(channel, "Variables");
+            ICodabixNode CreateNode(string name, string path, CodabixTypeCode type, bool array = false) => host.CreateVariable(variables, name, path, type, array);
             await action(host, CreateNode);
         }
         finally
@@ -134,41 +117,5 @@ public class H1DeviceTests
         }
     }
 
-    private static CodabixDeviceChannel AddChannel(ProjectHost host)
-    {
-        var device = (ICodabixDevice)((ICodabixEntityService)host.GetService<ICodabixDeviceService>()).GetEntities().Single(d => d.GetType().Name == "H1Device");
-        var channel = (CodabixDeviceChannel)Activator.CreateInstance(device.GetType().Assembly.GetType("H1DeviceChannel")!, true)!;
-        channel.Name = "Station";
-        using (((CodabixEntity)device).Binding.Service.LockWrite())
-        {
-            device.Channels.GetType().GetMethod("Add", new[] { channel.GetType() })!.Invoke(device.Channels, new object[] { channel });
-            device.Save();
-        }
-        return channel;
-    }
-
-    /// <summary>Reads the nodes from the station (the worker writes the values it read under a lock of its own).</summary>
-    private static async Task<IReadOnlyList<CodabixNodeValue>> ReadValuesAsync(ProjectHost host, params ICodabixNode[] nodes)
-    {
-        var read = new TaskCompletionSource<IReadOnlyList<CodabixNodeValue>>(TaskCreationOptions.RunContinuationsAsynchronously);
-        using (var nodeLock = host.GetService<ICodabixNodeService>().EnterLock())
-            nodeLock.ReadNodeValuesWithCallback(nodes, 0, values => read.SetResult(values));
-        return await read.Task.WaitAsync(TimeSpan.FromSeconds(20));
-    }
-
-    private static async Task<CodabixNodeValueStatus?> WriteValueAsync(ProjectHost host, ICodabixNode node, object value)
-    {
-        using var nodeLock = await host.GetService<ICodabixNodeService>().EnterLockAsync(CodabixNodeLockMode.Write);
-        return (await nodeLock.WriteNodeValuesAsync(new CodabixWriteNodeValueTuple(node, new CodabixNodeValue(value))).WaitAsync(TimeSpan.FromSeconds(20)))[0];
-    }
-
-    private static object? Invoke(object target, string method) => target.GetType().GetMethod(method)!.Invoke(target, null);
-
-    private static async Task WaitForAsync(Func<bool> condition)
-    {
-        for (var i = 0; i < 200 && !condition(); i++)
-            await Task.Delay(100);
-
-        Assert.True(condition());
-    }
+    private static CodabixDeviceChannel AddChannel(ProjectHost host) => host.AddChannel("H1Device", "H1DeviceChannel", "Station");
 }

@@ -2,6 +2,7 @@ using System.Runtime.InteropServices;
 using Codabix.EntityModel;
 using Codabix.EntityModel.Modules.Device;
 using Codabix.Tests.Engine;
+using static Codabix.Tests.Engine.ProjectHost;
 
 namespace Codabix.Tests.Devices;
 
@@ -18,10 +19,7 @@ public class MelsecDeviceTests
     {
         using var host = new ProjectHost();
         host.Start();
-        var channel = AddChannel(host);
-        await host.SwitchOnAsync(channel);
-        await WaitForAsync(() => channel.Status.Code == -1);
-        Assert.StartsWith("Free-use license exceeded", channel.Status.Text);
+        await host.SwitchOnWithoutLicenceAsync(AddChannel(host));
     }
 
     /// <summary>
@@ -51,7 +49,7 @@ public class MelsecDeviceTests
         try
         {
             await WaitForAsync(() => channel.Status.Code == 1);
-            var values = await ReadValuesAsync(host, nodes);
+            var values = await host.ReadValuesAsync(nodes);
             Assert.Equal(new object?[] { (short)7, (ushort)65534, 70000, new[] { 1.5f, 2.5f }, true, true, true },
                 values.Take(7).Select(v => v.Value is ICodabixArray a ? a.ToArray() : v.Value));
             Assert.Contains("out of range", values[7].Status.StatusText);
@@ -74,50 +72,11 @@ public class MelsecDeviceTests
     }
 
     /// <summary>Adds a channel with the default settings to the plugin's device.</summary>
-    private static CodabixDeviceChannel AddChannel(ProjectHost host)
-    {
-        var device = (ICodabixDevice)((ICodabixEntityService)host.GetService<ICodabixDeviceService>()).GetEntities().Single(d => d.GetType().Name == "MelsecQjDevice");
-        var channel = (CodabixDeviceChannel)Activator.CreateInstance(device.GetType().Assembly.GetType("MelsecDeviceChannel")!, true)!;
-        channel.Name = "PLC";
-        device.Channels.GetType().GetMethod("Add", new[] { channel.GetType() })!.Invoke(device.Channels, new object[] { channel });
-        device.Save();
-        return channel;
-    }
+    private static CodabixDeviceChannel AddChannel(ProjectHost host) => host.AddChannel("MelsecQjDevice", "MelsecDeviceChannel", "PLC");
 
     /// <summary>Creates value nodes under the channel's Variables node, the path of each being its device address.</summary>
-    private static ICodabixNode[] AddVariables(ProjectHost host, CodabixDeviceChannel channel, params (string Address, CodabixTypeCode Type)[] variables)
-    {
-        var parent = ((ICodabixEntity)channel.GetType().GetProperty("Variables")!.GetValue(channel)!).Binding.Node;
-        using var nodeLock = host.GetService<ICodabixNodeService>().EnterLock(CodabixNodeLockMode.Write);
-        return variables.Select(v => nodeLock.CreateNode(new CodabixNodeStructure
-        {
-            ParentIdentifier = parent.Identifier,
-            Name = v.Address,
-            Type = CodabixNodeType.Value,
-            ValueType = CodabixType.GetType(v.Type, v.Address.EndsWith(']')),
-            Path = v.Address,
-            PathType = CodabixType.GetType(CodabixTypeCode.String),
-        })).ToArray();
-    }
-
-    /// <summary>Reads the nodes from the device (the worker writes the values it read under a lock of its own).</summary>
-    private static async Task<IReadOnlyList<CodabixNodeValue>> ReadValuesAsync(ProjectHost host, ICodabixNode[] nodes)
-    {
-        var read = new TaskCompletionSource<IReadOnlyList<CodabixNodeValue>>(TaskCreationOptions.RunContinuationsAsynchronously);
-        using (var nodeLock = host.GetService<ICodabixNodeService>().EnterLock())
-            nodeLock.ReadNodeValuesWithCallback(nodes, 0, values => read.SetResult(values.ToArray()));
-        return await read.Task.WaitAsync(TimeSpan.FromSeconds(20));
-    }
-
-    private static object? Invoke(object target, string method) => target.GetType().GetMethod(method)!.Invoke(target, null);
-
-    private static async Task WaitForAsync(Func<bool> condition)
-    {
-        for (var i = 0; i < 100 && !condition(); i++)
-            await Task.Delay(100);
-
-        Assert.True(condition());
-    }
+    private static ICodabixNode[] AddVariables(ProjectHost host, CodabixDeviceChannel channel, params (string Address, CodabixTypeCode Type)[] variables) =>
+        variables.Select(v => host.CreateVariable((ICodabixEntity)Get(channel, "Variables"), v.Address, v.Address, v.Type, v.Address.EndsWith(']'))).ToArray();
 
     /// <summary>The device memory of the stand-in's station 127.0.0.1:5002, through the stand-in the plugin loads.</summary>
     private sealed unsafe class Station

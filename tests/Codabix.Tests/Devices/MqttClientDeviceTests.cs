@@ -5,6 +5,7 @@ using Codabix.EntityModel;
 using Codabix.EntityModel.Modules.Device;
 using Codabix.Security;
 using Codabix.Tests.Engine;
+using static Codabix.Tests.Engine.ProjectHost;
 using MQTTnet;
 using MQTTnet.Protocol;
 using MQTTnet.Server;
@@ -36,12 +37,11 @@ public class MqttClientDeviceTests
 
         // a payload published to the topic (folder/variable) becomes the node's value
         await peer.PublishStringAsync("plant/temperature", "21.5");
-        await WaitForAsync(() => ReadValue(host, node) as string == "21.5");
+        await WaitForAsync(() => host.ReadValue(node) as string == "21.5");
 
         // a value written to the node is published to its topic (MQTT 3.1.1, the default: without a payload format indicator)
         await peer.SubscribeAsync("plant/temperature");
-        using (var nodeLock = await host.GetService<ICodabixNodeService>().EnterLockAsync(CodabixNodeLockMode.Write))
-            Assert.Equal("Good", (await nodeLock.WriteNodeValuesAsync(new CodabixWriteNodeValueTuple(node, new CodabixNodeValue("30"))))[0]?.ToString() ?? "Good");
+        Assert.Equal("Good", (await host.WriteValueAsync(node, "30"))?.ToString() ?? "Good");
         Assert.Equal("30", await published.Task.WaitAsync(TimeSpan.FromSeconds(10)));
         Invoke(bridge, "Stop");
     }
@@ -72,25 +72,16 @@ public class MqttClientDeviceTests
         return bridge;
     }
 
-    private static void Invoke(object target, string name) => target.GetType().GetMethod(name, Type.EmptyTypes)!.Invoke(target, null);
-
     /// <summary>Adds a channel (topic folder "plant" with the variable "temperature") to the plugin's device: the channel and the variable's node.</summary>
     private static (CodabixDeviceChannel Channel, ICodabixNode Node) AddChannel(ProjectHost host, int port, (string User, string Password)? login = null)
     {
-        var device = (ICodabixDevice)((ICodabixEntityService)host.GetService<ICodabixDeviceService>()).GetEntities().Single(d => d.GetType().Name == "MqttClientDevice");
-        var assembly = device.GetType().Assembly;
-        var channel = (CodabixDeviceChannel)Activator.CreateInstance(assembly.GetType("MqttDeviceChannel")!, true)!;
-        channel.Name = "Broker";
-        Invoke(device.Channels, "Add", channel);
-
-        var variableType = assembly.GetType("ModuleVariable")!;
+        var variableType = host.GetDevice("MqttClientDevice").GetType().Assembly.GetType("ModuleVariable")!;
         object NewVariable(string name, Array children) =>
             Activator.CreateInstance(variableType, BindingFlags.NonPublic | BindingFlags.Instance, null, new object[] { name, children }, null)!;
         var variable = NewVariable("temperature", Array.CreateInstance(variableType, 0));
         var folder = Array.CreateInstance(variableType, 1);
         folder.SetValue(variable, 0);
-        Invoke(Get(channel, "Topics"), "Add", NewVariable("plant", folder));
-        device.Save();
+        var channel = host.AddChannel("MqttClientDevice", "MqttDeviceChannel", "Broker", configure: added => Invoke(Get(added, "Topics"), "Add", NewVariable("plant", folder)));
 
         // the broker address is written as a user writes a setting: as the value of its setting node
         // (a password encrypted, as the configurator does)
@@ -108,25 +99,6 @@ public class MqttClientDeviceTests
 
         return (channel, (ICodabixNode)Get(variable, "Node"));
     }
-
-    private static object? ReadValue(ProjectHost host, ICodabixNode node)
-    {
-        using var nodeLock = host.GetService<ICodabixNodeService>().EnterLock();
-        return nodeLock.ReadNodeValues(new[] { node }, null)[0]?.Value;
-    }
-
-    private static async Task WaitForAsync(Func<bool> condition)
-    {
-        for (var i = 0; i < 100 && !condition(); i++)
-            await Task.Delay(100);
-
-        Assert.True(condition());
-    }
-
-    private static object Get(object target, string name) => target.GetType().GetProperty(name)!.GetValue(target)!;
-
-    private static void Invoke(object target, string name, object argument) =>
-        target.GetType().GetMethod(name, new[] { argument.GetType() })!.Invoke(target, new[] { argument });
 
     /// <summary>An MQTTnet broker on 127.0.0.1 that accepts no login or ann/secret.</summary>
     private sealed class Broker : IAsyncDisposable

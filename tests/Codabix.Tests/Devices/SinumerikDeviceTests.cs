@@ -3,6 +3,7 @@ using Codabix.EntityModel;
 using Codabix.EntityModel.Modules.Device;
 using Codabix.NodeConfiguration.ContextMenu;
 using Codabix.Tests.Engine;
+using static Codabix.Tests.Engine.ProjectHost;
 using Sinumerik.Advanced;
 
 namespace Codabix.Tests.Devices;
@@ -22,10 +23,7 @@ public class SinumerikDeviceTests
     {
         using var host = new ProjectHost();
         host.Start();
-        var channel = AddChannel(host);
-        await host.SwitchOnAsync(channel);
-        await WaitForAsync(() => channel.Status.Code == -1);
-        Assert.StartsWith("Free-use license exceeded", channel.Status.Text);
+        await host.SwitchOnWithoutLicenceAsync(AddChannel(host));
     }
 
     [Fact]
@@ -38,7 +36,7 @@ public class SinumerikDeviceTests
         using var host = new ProjectHost();
         host.Start();
         var channel = AddChannel(host);
-        var variables = ((ICodabixEntity)channel.GetType().GetProperty("Variables")!.GetValue(channel)!).Binding.Node;
+        var variables = ((ICodabixEntity)Get(channel, "Variables")).Binding.Node;
         var ldf = "; machine\n[Parameters]\nR1=/Channel/Parameter/R[1];Double\nProgram=/Nck/State/name;String\n[]\nMissing=/Nck/missing;Int16\n";
         await ImportAsync(host, channel, "machine.ldf", ldf);
 
@@ -56,12 +54,11 @@ public class SinumerikDeviceTests
                 missing = variables.FindNode(new[] { "Missing" })!;
             }
 
-            var values = await ReadValuesAsync(host, r1, name, missing);
+            var values = await host.ReadValuesAsync(r1, name, missing);
             Assert.Equal(new object?[] { 2.5, "MACHINE1", null }, values.Select(v => v.Value));
             Assert.Contains("does not exist", values[2].Status.StatusText);
 
-            using (var nodeLock = await host.GetService<ICodabixNodeService>().EnterLockAsync(CodabixNodeLockMode.Write))
-                Assert.False((await nodeLock.WriteNodeValuesAsync(new CodabixWriteNodeValueTuple(r1, new CodabixNodeValue(7.25))).WaitAsync(TimeSpan.FromSeconds(20)))[0]?.IsBad());
+            Assert.False((await host.WriteValueAsync(r1, 7.25))?.IsBad());
             Assert.Equal(7.25, nck.GetValue(new NckIdentity("/Channel/Parameter/R", 1)));
 
             var (result, id, error) = await ReadCommandAsync(host, channel, "/Channel/Parameter/R[1]");
@@ -122,35 +119,13 @@ public class SinumerikDeviceTests
     /// <summary>Adds a channel for the NCK at 127.0.0.1 to the plugin's device.</summary>
     private static CodabixDeviceChannel AddChannel(ProjectHost host)
     {
-        var device = (ICodabixDevice)((ICodabixEntityService)host.GetService<ICodabixDeviceService>()).GetEntities().Single(d => d.GetType().Name == "SinumerikDevice");
-        var channel = (CodabixDeviceChannel)Activator.CreateInstance(device.GetType().Assembly.GetType("SinumerikChannel")!, Guid.NewGuid())!;
-        channel.Name = "NCK";
-        device.Channels.GetType().GetMethod("Add", new[] { channel.GetType() })!.Invoke(device.Channels, new object[] { channel });
-        device.Save();
+        var channel = host.AddChannel("SinumerikDevice", "SinumerikChannel", "NCK", Guid.NewGuid());
         using (((ICodabixEntityService)host.GetService<ICodabixDeviceService>()).LockWrite())
         {
-            var settings = channel.GetType().GetProperty("SinumerikSettings")!.GetValue(channel)!;
+            var settings = Get(channel, "SinumerikSettings");
             settings.GetType().GetProperty("Address")!.SetValue(settings, Address);
         }
 
         return channel;
-    }
-
-    private static async Task<IReadOnlyList<CodabixNodeValue>> ReadValuesAsync(ProjectHost host, params ICodabixNode[] nodes)
-    {
-        var read = new TaskCompletionSource<IReadOnlyList<CodabixNodeValue>>(TaskCreationOptions.RunContinuationsAsynchronously);
-        using (var nodeLock = host.GetService<ICodabixNodeService>().EnterLock())
-            nodeLock.ReadNodeValuesWithCallback(nodes, 0, values => read.SetResult(values.ToArray()));
-        return await read.Task.WaitAsync(TimeSpan.FromSeconds(20));
-    }
-
-    private static object? Invoke(object target, string method) => target.GetType().GetMethod(method)!.Invoke(target, null);
-
-    private static async Task WaitForAsync(Func<bool> condition)
-    {
-        for (var i = 0; i < 100 && !condition(); i++)
-            await Task.Delay(100);
-
-        Assert.True(condition());
     }
 }

@@ -2,6 +2,8 @@ using System.Net;
 using System.Net.Sockets;
 using Codabix.Configuration;
 using Codabix.Engine;
+using Codabix.EntityModel;
+using Codabix.EntityModel.Modules.Device;
 using Codabix.Host.Host;
 using Codabix.Host.Utils;
 
@@ -106,14 +108,111 @@ internal sealed class ProjectHost : IDisposable
         this.Start();
     }
 
-    /// <summary>The engine's service log (logs/service in the project directory), which has the plugins' messages too.</summary>
     /// <summary>Switches a channel on as a user does (its Control/IsActive node): a direct Start races the scheduled stop of a new channel.</summary>
-    public async Task SwitchOnAsync(Codabix.EntityModel.ICodabixEntity channel)
+    public async Task SwitchOnAsync(ICodabixEntity channel)
     {
         using var nodeLock = await this.GetService<ICodabixNodeService>().EnterLockAsync(CodabixNodeLockMode.Write);
         await nodeLock.WriteNodeValuesAsync(new CodabixWriteNodeValueTuple(channel.Binding.Node!.FindNode(new[] { "Control", "IsActive" })!, new CodabixNodeValue(true)));
     }
 
+    /// <summary>Switches a channel on and sees the licence check refuse it: without a licence its volume is 0.</summary>
+    public async Task SwitchOnWithoutLicenceAsync(CodabixDeviceChannel channel)
+    {
+        await this.SwitchOnAsync(channel);
+        await WaitForAsync(() => channel.Status.Code == -1);
+        Assert.StartsWith("Free-use license exceeded", channel.Status.Text);
+    }
+
+    /// <summary>The plugin's device whose type is named <paramref name="typeName"/>.</summary>
+    public ICodabixDevice GetDevice(string typeName) =>
+        (ICodabixDevice)((ICodabixEntityService)this.GetService<ICodabixDeviceService>()).GetEntities().Single(d => d.GetType().Name == typeName);
+
+    /// <summary>
+    /// Adds a channel to the plugin's device as the configuration does (under the entity service's write lock): a new
+    /// <paramref name="channelType"/> of the device's assembly (with the identifier <paramref name="id"/> if given), named
+    /// <paramref name="name"/> if given, which <paramref name="configure"/> sees before it is added.
+    /// </summary>
+    public CodabixDeviceChannel AddChannel(string deviceType, string channelType, string? name = null, Guid? id = null, Action<CodabixDeviceChannel>? configure = null)
+    {
+        var device = this.GetDevice(deviceType);
+        var type = device.GetType().Assembly.GetType(channelType)!;
+        var channel = (CodabixDeviceChannel)(id == null ? Activator.CreateInstance(type, true) : Activator.CreateInstance(type, id.Value))!;
+        if (name != null)
+            channel.Name = name;
+        using (((CodabixEntity)device).Binding.Service.LockWrite())
+        {
+            configure?.Invoke(channel);
+            Invoke(device.Channels, "Add", channel);
+            device.Save();
+        }
+        return channel;
+    }
+
+    /// <summary>A node below the entity's node.</summary>
+    public ICodabixNode FindNode(ICodabixEntity entity, params string[] path)
+    {
+        using var nodeLock = this.GetService<ICodabixNodeService>().EnterLock();
+        return entity.Binding.Node!.FindNode(path) ?? throw new KeyNotFoundException(string.Join("/", path));
+    }
+
+    /// <summary>Creates a value node below the entity's node whose path (its address in the device) is <paramref name="path"/>.</summary>
+    public ICodabixNode CreateVariable(ICodabixEntity parent, string name, string path, CodabixTypeCode type, bool array = false)
+    {
+        using var nodeLock = this.GetService<ICodabixNodeService>().EnterLock(CodabixNodeLockMode.Write);
+        return nodeLock.CreateNode(new CodabixNodeStructure
+        {
+            ParentIdentifier = parent.Binding.Node!.Identifier,
+            Name = name,
+            Type = CodabixNodeType.Value,
+            ValueType = CodabixType.GetType(type, array),
+            Path = path,
+            PathType = CodabixType.GetType(CodabixTypeCode.String),
+        });
+    }
+
+    /// <summary>The node's current value (not read from its device).</summary>
+    public object? ReadValue(ICodabixNode node)
+    {
+        using var nodeLock = this.GetService<ICodabixNodeService>().EnterLock();
+        return nodeLock.ReadNodeValues(new[] { node }, null)[0]?.Value;
+    }
+
+    /// <summary>
+    /// Reads the nodes from their device: the worker writes the values it read under a lock of its own (a read with
+    /// maxAge 0 under a held lock would wait for it), so the lock is released before the values are awaited.
+    /// </summary>
+    public async Task<IReadOnlyList<CodabixNodeValue>> ReadValuesAsync(params ICodabixNode[] nodes)
+    {
+        var read = new TaskCompletionSource<IReadOnlyList<CodabixNodeValue>>(TaskCreationOptions.RunContinuationsAsynchronously);
+        using (var nodeLock = this.GetService<ICodabixNodeService>().EnterLock())
+            nodeLock.ReadNodeValuesWithCallback(nodes, 0, values => read.SetResult(values.ToArray()));
+        return await read.Task.WaitAsync(TimeSpan.FromSeconds(20));
+    }
+
+    /// <summary>Writes a value to the node (to its device): the node's status.</summary>
+    public async Task<CodabixNodeValueStatus?> WriteValueAsync(ICodabixNode node, object value)
+    {
+        using var nodeLock = await this.GetService<ICodabixNodeService>().EnterLockAsync(CodabixNodeLockMode.Write);
+        return (await nodeLock.WriteNodeValuesAsync(new CodabixWriteNodeValueTuple(node, new CodabixNodeValue(value))).WaitAsync(TimeSpan.FromSeconds(20)))[0];
+    }
+
+    /// <summary>Waits up to 20 seconds for the condition.</summary>
+    public static async Task WaitForAsync(Func<bool> condition)
+    {
+        for (var i = 0; i < 200 && !condition(); i++)
+            await Task.Delay(100);
+
+        Assert.True(condition());
+    }
+
+    /// <summary>Calls a public method of a plugin's object (its assembly is not referenced) with these arguments.</summary>
+    public static object? Invoke(object target, string method, params object[] arguments) =>
+        target.GetType().GetMethod(method, arguments.Select(a => a.GetType()).ToArray())!.Invoke(target, arguments);
+
+    /// <summary>A public property of a plugin's object (its assembly is not referenced).</summary>
+    public static object Get(object target, string property) => target.GetType().GetProperty(property)!.GetValue(target)!;
+
+    /// <summary>The engine's service log (logs/service in the project directory), which has the plugins' messages too.</summary>
     public string ReadServiceLog()
     {
         using var stream = new FileStream(Path.Combine(this.Directory, "logs", "service"), FileMode.Open, FileAccess.Read, FileShare.ReadWrite | FileShare.Delete);
