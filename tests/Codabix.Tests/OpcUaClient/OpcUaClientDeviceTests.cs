@@ -2,6 +2,7 @@ using System.Reflection;
 using Codabix.EntityModel;
 using Codabix.EntityModel.Modules.Device;
 using Codabix.Tests.Engine;
+using static Codabix.Tests.Engine.ProjectHost;
 using Opc.UaFx;
 using Opc.UaFx.Server;
 
@@ -28,17 +29,15 @@ public class OpcUaClientDeviceTests
         using var host = new ProjectHost();
         host.Start();
         var saved = AddChannel(host, false);
-        var events = (ICodabixEntity)saved.GetType().GetProperty("Events")!.GetValue(saved)!;
+        var events = (ICodabixEntity)Get(saved, "Events");
         using (var lck = host.GetService<ICodabixNodeService>().EnterLock(CodabixNodeLockMode.Write))
             lck.CreateNode(new CodabixNodeStructure { ParentIdentifier = events.Binding.Node!.Identifier, Name = "Alarms", Type = CodabixNodeType.Folder });
         await WaitForAsync(() => ((System.Collections.IEnumerable)events).Cast<object>().Any());
         host.Restart();
         Assert.DoesNotContain("Failed to post initialize plugin \"Codabix.OpcUaClientDevicePlugin", host.ReadServiceLog());
-        var device = (ICodabixDevice)((ICodabixEntityService)host.GetService<ICodabixDeviceService>()).GetEntities().Single(d => d.GetType().Name == "OpcUaClientDevice");
+        var device = host.GetDevice("OpcUaClientDevice");
         var channel = (CodabixDeviceChannel)((System.Collections.IEnumerable)device.Channels).Cast<object>().Single();
-        await host.SwitchOnAsync(channel);
-        await WaitForAsync(() => channel.Status.Code == -1);
-        Assert.StartsWith("Free-use license exceeded", channel.Status.Text);
+        await host.SwitchOnWithoutLicenceAsync(channel);
         channel.Stop();
 
         var settings = channel.Settings;
@@ -89,11 +88,10 @@ public class OpcUaClientDeviceTests
 
             var setpoint = FindNode(host, channel, "Plant", "Setpoint");
             Assert.Equal("ns=2;s=Plant/Setpoint", setpoint.Path);
-            Assert.Equal(21, (await ReadValueAsync(host, setpoint)).Value);
-            Assert.Equal("Line 1", (await ReadValueAsync(host, FindNode(host, channel, "Plant", "Name"))).Value);
+            Assert.Equal(21, (await host.ReadValuesAsync(setpoint))[0].Value);
+            Assert.Equal("Line 1", (await host.ReadValuesAsync(FindNode(host, channel, "Plant", "Name")))[0].Value);
 
-            using (var lck = await nodeService.EnterLockAsync(CodabixNodeLockMode.Write))
-                Assert.False((await lck.WriteNodeValuesAsync(new CodabixWriteNodeValueTuple(setpoint, new CodabixNodeValue(42))).WaitAsync(TimeSpan.FromSeconds(20)))[0]?.IsBad());
+            Assert.False((await host.WriteValueAsync(setpoint, 42))?.IsBad());
             Assert.Equal(42, plant.Setpoint.Value);
 
             using (var lck = nodeService.EnterLock())
@@ -102,7 +100,7 @@ public class OpcUaClientDeviceTests
             await WaitForAsync(() => { using var lck = nodeService.EnterLock(); return Equals(setpoint.Value?.Value, 7); });
 
             // the context action "Create conditions" on an event subscription (its Browse) creates a node below its Data for each field of its event type
-            var events = (ICodabixEntity)channel.GetType().GetProperty("Events")!.GetValue(channel)!;
+            var events = (ICodabixEntity)Get(channel, "Events");
             using (var lck = nodeService.EnterLock(CodabixNodeLockMode.Write))
                 lck.CreateNode(new CodabixNodeStructure { ParentIdentifier = events.Binding.Node!.Identifier, Name = "Alarms", Type = CodabixNodeType.Folder });
             ICodabixEntity subscription = null!;
@@ -121,7 +119,7 @@ public class OpcUaClientDeviceTests
             {
                 using (var lck = nodeService.EnterLock(CodabixNodeLockMode.Write))
                     lck.UpdateNode(setpoint.Identifier, new CodabixNodeStructure { Path = path });
-                var bad = await ReadValueAsync(host, setpoint);
+                var bad = (await host.ReadValuesAsync(setpoint))[0];
                 Assert.True(bad.Status.IsBad());
                 Assert.Contains(error, bad.Status.StatusText);
             }
@@ -158,44 +156,16 @@ public class OpcUaClientDeviceTests
     }
 
     /// <summary>Adds a channel to the plugin's device (its server address the test server's, in simulation mode or not).</summary>
-    private static CodabixDeviceChannel AddChannel(ProjectHost host, bool isSimulation)
-    {
-        var device = (ICodabixDevice)((ICodabixEntityService)host.GetService<ICodabixDeviceService>()).GetEntities().Single(d => d.GetType().Name == "OpcUaClientDevice");
-        var channel = (CodabixDeviceChannel)Activator.CreateInstance(device.GetType().Assembly.GetType("OpcClientChannel")!, Guid.NewGuid())!;
-        channel.Name = "Plant";
-        var settings = channel.Settings;
-        settings.GetType().GetProperty("IsSimulation")!.SetValue(settings, isSimulation);
-        var application = settings.GetType().GetProperty("Application")!.GetValue(settings)!;
-        application.GetType().GetProperty("ServerAddress")!.SetValue(application, Address);
-        device.Channels.GetType().GetMethod("Add", new[] { channel.GetType() })!.Invoke(device.Channels, new object[] { channel });
-        device.Save();
-        return channel;
-    }
+    private static CodabixDeviceChannel AddChannel(ProjectHost host, bool isSimulation) =>
+        host.AddChannel("OpcUaClientDevice", "OpcClientChannel", "Plant", Guid.NewGuid(), channel =>
+        {
+            var settings = channel.Settings;
+            settings.GetType().GetProperty("IsSimulation")!.SetValue(settings, isSimulation);
+            var application = Get(settings, "Application");
+            application.GetType().GetProperty("ServerAddress")!.SetValue(application, Address);
+        });
 
     /// <summary>A node under the channel's variables.</summary>
-    private static ICodabixNode FindNode(ProjectHost host, CodabixDeviceChannel channel, params string[] path)
-    {
-        var variables = (ICodabixEntity)channel.GetType().GetProperty("Variables")!.GetValue(channel)!;
-        using var nodeLock = host.GetService<ICodabixNodeService>().EnterLock();
-        return variables.Binding.Node!.FindNode(path) ?? throw new KeyNotFoundException(string.Join("/", path));
-    }
-
-    /// <summary>Reads the node from the server (the worker writes the value it read under a lock of its own).</summary>
-    private static async Task<CodabixNodeValue> ReadValueAsync(ProjectHost host, ICodabixNode node)
-    {
-        var read = new TaskCompletionSource<CodabixNodeValue>(TaskCreationOptions.RunContinuationsAsynchronously);
-        using (var nodeLock = host.GetService<ICodabixNodeService>().EnterLock())
-            nodeLock.ReadNodeValuesWithCallback(new[] { node }, 0, values => read.SetResult(values[0]));
-        return await read.Task.WaitAsync(TimeSpan.FromSeconds(20));
-    }
-
-    private static object? Invoke(object target, string method) => target.GetType().GetMethod(method)!.Invoke(target, null);
-
-    private static async Task WaitForAsync(Func<bool> condition)
-    {
-        for (var i = 0; i < 100 && !condition(); i++)
-            await Task.Delay(100);
-
-        Assert.True(condition());
-    }
+    private static ICodabixNode FindNode(ProjectHost host, CodabixDeviceChannel channel, params string[] path) =>
+        host.FindNode((ICodabixEntity)Get(channel, "Variables"), path);
 }

@@ -2,6 +2,7 @@ using System.Diagnostics;
 using Codabix.EntityModel;
 using Codabix.EntityModel.Modules.Device;
 using Codabix.Tests.Engine;
+using static Codabix.Tests.Engine.ProjectHost;
 using Codabix.Tests.Modbus;
 
 namespace Codabix.Tests.Serial;
@@ -31,25 +32,22 @@ public class SerialPortDeviceTests
             await WaitForAsync(() => channel.Status.Text?.StartsWith("Opened") == true);
 
             // the text is split at the line ending (LF): each line is a value of the Receive buffer, a partial line waits
-            var receive = Find(host, channel, "Endpoints/Receive/Buffer");
+            var receive = host.FindNode(channel, "Endpoints", "Receive", "Buffer");
             peer.Write("first\nsecond\nthi"u8);
-            await WaitForAsync(() => ReadValue(host, receive) as string == "second");
+            await WaitForAsync(() => host.ReadValue(receive) as string == "second");
             peer.Write("rd\n"u8);
-            await WaitForAsync(() => ReadValue(host, receive) as string == "third");
+            await WaitForAsync(() => host.ReadValue(receive) as string == "third");
 
             // text written to the Transmit buffer is sent with the line ending, and the node keeps it
-            var transmit = Find(host, channel, "Endpoints/Transmit/Buffer");
-            using (var nodeLock = await host.GetService<ICodabixNodeService>().EnterLockAsync(CodabixNodeLockMode.Write))
-            {
-                var status = (await nodeLock.WriteNodeValuesAsync(new CodabixWriteNodeValueTuple(transmit, new CodabixNodeValue("hello"))))[0];
-                Assert.False(status?.IsBad() ?? false, status?.ToString());
-            }
+            var transmit = host.FindNode(channel, "Endpoints", "Transmit", "Buffer");
+            var status = await host.WriteValueAsync(transmit, "hello");
+            Assert.False(status?.IsBad() ?? false, status?.ToString());
 
             var sent = new byte[6];
             await Task.Run(() => peer.ReadExactly(sent)).WaitAsync(TimeSpan.FromSeconds(10));
             Assert.Equal("hello\n"u8.ToArray(), sent);
-            Assert.Equal("hello", ReadValue(host, transmit));
-            runtime.GetType().GetMethod("Uninitialize")!.Invoke(runtime, null);
+            Assert.Equal("hello", host.ReadValue(transmit));
+            Invoke(runtime, "Uninitialize");
         }
         finally
         {
@@ -74,61 +72,36 @@ public class SerialPortDeviceTests
         await WaitForAsync(() => channel.Status.Code < 0 && channel.Status.Text?.Contains("/dev/codabix-no-such-port") == true);
 
         // nothing can be sent while the port is not open
-        var transmit = Find(host, channel, "Endpoints/Transmit/Buffer");
-        using (var nodeLock = await host.GetService<ICodabixNodeService>().EnterLockAsync(CodabixNodeLockMode.Write))
-            Assert.True((await nodeLock.WriteNodeValuesAsync(new CodabixWriteNodeValueTuple(transmit, new CodabixNodeValue("hello"))))[0]!.Value.IsBad());
-        runtime.GetType().GetMethod("Uninitialize")!.Invoke(runtime, null);
+        var transmit = host.FindNode(channel, "Endpoints", "Transmit", "Buffer");
+        Assert.True((await host.WriteValueAsync(transmit, "hello"))!.Value.IsBad());
+        Invoke(runtime, "Uninitialize");
     }
 
     /// <summary>The channel's runtime as a channel with a licence volume starts it (behind the licence check).</summary>
     private static object StartLicensed(CodabixDeviceChannel channel)
     {
         var runtime = Activator.CreateInstance(channel.GetType().Assembly.GetType("ChannelWriter")!, channel, null)!;
-        runtime.GetType().GetMethod("Initialize")!.Invoke(runtime, null);
+        Invoke(runtime, "Initialize");
         return runtime;
     }
 
     /// <summary>Adds a channel to the plugin's device and writes the port name into its setting node.</summary>
     private static CodabixDeviceChannel AddChannel(ProjectHost host, string portName)
     {
-        var device = (ICodabixDevice)((ICodabixEntityService)host.GetService<ICodabixDeviceService>()).GetEntities().Single(d => d.GetType().Name == "SerialPortDevice");
+        var device = host.GetDevice("SerialPortDevice");
         CodabixDeviceChannel channel;
         using (((CodabixEntity)device).Binding.Service!.LockWrite())
         {
-            var channels = device.GetType().GetProperty("Channels")!.GetValue(device)!;
-            channel = (CodabixDeviceChannel)channels.GetType().GetMethod("Add", Type.EmptyTypes)!.Invoke(channels, null)!;
+            channel = (CodabixDeviceChannel)Invoke(Get(device, "Channels"), "Add")!;
             device.Save();
         }
 
         using (var nodeLock = host.GetService<ICodabixNodeService>().EnterLock(CodabixNodeLockMode.Write))
         {
-            var status = nodeLock.WriteNodeValues(new[] { new CodabixWriteNodeValueTuple(Find(channel, "Settings/PortName"), new CodabixNodeValue(portName)) })[0];
+            var status = nodeLock.WriteNodeValues(new[] { new CodabixWriteNodeValueTuple(channel.Binding.Node!.FindNode(new[] { "Settings", "PortName" })!, new CodabixNodeValue(portName)) })[0];
             Assert.False(status?.IsBad() ?? false, status?.ToString());
         }
 
         return channel;
-    }
-
-    private static ICodabixNode Find(CodabixDeviceChannel channel, string path) =>
-        path.Split('/').Aggregate(channel.Binding.Node!, (node, name) => node.Children.Single(n => n.Name == name));
-
-    private static ICodabixNode Find(ProjectHost host, CodabixDeviceChannel channel, string path)
-    {
-        using var nodeLock = host.GetService<ICodabixNodeService>().EnterLock();
-        return Find(channel, path);
-    }
-
-    private static object? ReadValue(ProjectHost host, ICodabixNode node)
-    {
-        using var nodeLock = host.GetService<ICodabixNodeService>().EnterLock();
-        return nodeLock.ReadNodeValues(new[] { node }, null)[0]?.Value;
-    }
-
-    private static async Task WaitForAsync(Func<bool> condition)
-    {
-        for (var i = 0; i < 100 && !condition(); i++)
-            await Task.Delay(100);
-
-        Assert.True(condition());
     }
 }

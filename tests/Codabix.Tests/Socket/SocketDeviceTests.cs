@@ -4,6 +4,7 @@ using System.Text;
 using Codabix.EntityModel;
 using Codabix.EntityModel.Modules.Device;
 using Codabix.Tests.Engine;
+using static Codabix.Tests.Engine.ProjectHost;
 
 namespace Codabix.Tests.Socket;
 
@@ -93,11 +94,7 @@ public class SocketDeviceTests
     /// <summary>Adds a channel to the plugin's device; its Receive endpoint splits lines at CR+LF.</summary>
     private static CodabixDeviceChannel AddChannel(ProjectHost host, int port)
     {
-        var device = (ICodabixDevice)((ICodabixEntityService)host.GetService<ICodabixDeviceService>()).GetEntities().Single(d => d.GetType().Name == "SocketDevice");
-        var channel = (CodabixDeviceChannel)Activator.CreateInstance(device.GetType().Assembly.GetType("LicensedDeviceChannel")!, true)!;
-        channel.Name = "Peer";
-        device.Channels.GetType().GetMethod("Add", new[] { channel.GetType() })!.Invoke(device.Channels, new object[] { channel });
-        device.Save();
+        var channel = host.AddChannel("SocketDevice", "LicensedDeviceChannel", "Peer");
 
         var settings = Children(((ICodabixEntity)channel.Settings).Binding.Node!);
         var receive = Children(Endpoint(channel, "Receive").Binding.Node!);
@@ -111,23 +108,9 @@ public class SocketDeviceTests
         return channel;
     }
 
-    private static ICodabixEntity Endpoint(CodabixDeviceChannel channel, string name)
-    {
-        var endpoints = channel.GetType().GetProperty("Endpoints")!.GetValue(channel)!;
-        return (ICodabixEntity)endpoints.GetType().GetProperty(name)!.GetValue(endpoints)!;
-    }
+    private static ICodabixEntity Endpoint(CodabixDeviceChannel channel, string name) => (ICodabixEntity)Get(Get(channel, "Endpoints"), name);
 
     private static ICodabixNode BufferNode(CodabixDeviceChannel channel, string endpoint) => Children(Endpoint(channel, endpoint).Binding.Node!)["Buffer"];
 
     private static Dictionary<string, ICodabixNode> Children(ICodabixNode node) => node.Children.ToDictionary(n => n.Name!);
-
-    private static void Invoke(object target, string name) => target.GetType().GetMethod(name, Type.EmptyTypes)!.Invoke(target, null);
-
-    private static async Task WaitForAsync(Func<bool> condition)
-    {
-        for (var i = 0; i < 100 && !condition(); i++)
-            await Task.Delay(100);
-
-        Assert.True(condition());
-    }
 }

@@ -4,6 +4,7 @@ using System.Xml.Linq;
 using Codabix.EntityModel;
 using Codabix.EntityModel.Modules.Device;
 using Codabix.Tests.Engine;
+using static Codabix.Tests.Engine.ProjectHost;
 using Codabix.Tests.Http;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
@@ -126,26 +127,20 @@ public class WebServiceClientTests
         var error = await Assert.ThrowsAnyAsync<Exception>(() => RunAsync(project, Channels + "/Channel/Browse"));
         Assert.Contains("404", error.ToString());
         Assert.NotNull(Find(path));
-        Invoke(channel.GetType().GetProperty("Worker")!.GetValue(channel)!, "Stop");
+        Invoke(Get(channel, "Worker"), "Stop");
     }
 
     /// <summary>Adds a channel with this address and the namespace "urn:calc" and starts its worker as a licensed channel does.</summary>
     private static CodabixDeviceChannel StartLicensedChannel(ProjectHost project, string address)
     {
-        var device = (ICodabixDevice)((ICodabixEntityService)project.GetService<ICodabixDeviceService>()).GetEntities().Single(d => d.GetType().Name == "WebServiceClientDevice");
-        var assembly = device.GetType().Assembly;
-        var channel = (CodabixDeviceChannel)Activator.CreateInstance(assembly.GetType("Codabix.WebServiceClientDevicePlugin.WebServiceChannel")!, true)!;
-        device.Channels.GetType().GetMethod("Add", new[] { channel.GetType() })!.Invoke(device.Channels, new object[] { channel });
-        device.Save();
+        var channel = project.AddChannel("WebServiceClientDevice", "Codabix.WebServiceClientDevicePlugin.WebServiceChannel");
         WriteSettings(project, channel, ("Address", address), ("Namespace", "urn:calc"));
 
-        var worker = Activator.CreateInstance(assembly.GetType("WebServiceChannel2")!, channel, null)!;
+        var worker = Activator.CreateInstance(channel.GetType().Assembly.GetType("WebServiceChannel2")!, channel, null)!;
         channel.GetType().GetField("worker", BindingFlags.NonPublic | BindingFlags.Instance)!.SetValue(channel, worker);
         Invoke(worker, "Start");
         return channel;
     }
-
-    private static void Invoke(object target, string name) => target.GetType().GetMethod(name, Type.EmptyTypes)!.Invoke(target, null);
 
     private static void WriteSettings(ProjectHost project, CodabixDeviceChannel channel, params (string Name, object Value)[] values)
     {
