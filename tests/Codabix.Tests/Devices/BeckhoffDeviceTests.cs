@@ -37,8 +37,7 @@ public class BeckhoffDeviceTests
         using var host = new ProjectHost();
         host.Start();
         var channel = AddChannel(host);
-        var worker = Activator.CreateInstance(channel.GetType().Assembly.GetType("AdsChannelWorker")!, channel, null)!;
-        Invoke(worker, "Start");
+        var worker = StartLicensed(channel, "AdsChannelWorker");
         try
         {
             await WaitForAsync(() => channel.Status.Code == 1);
@@ -60,8 +59,7 @@ public class BeckhoffDeviceTests
         }
         finally
         {
-            Invoke(worker, "PrepareStop");
-            Invoke(worker, "Stop");
+            StopWorker(worker);
         }
     }
 

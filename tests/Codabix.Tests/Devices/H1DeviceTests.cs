@@ -101,8 +101,7 @@ public class H1DeviceTests
         using var host = new ProjectHost();
         host.Start();
         var channel = AddChannel(host);
-        var worker = Activator.CreateInstance(channel.GetType().Assembly.GetType("H1ChannelWorker")!, channel, null)!;
-        Invoke(worker, "Start");
+        var worker = StartLicensed(channel, "H1ChannelWorker");
         try
         {
             await WaitForAsync(() => channel.Status.Code == 1);
@@ -112,8 +111,7 @@ public class H1DeviceTests
         }
         finally
         {
-            Invoke(worker, "PrepareStop");
-            Invoke(worker, "Stop");
+            StopWorker(worker);
         }
     }
 

@@ -44,8 +44,7 @@ public class MelsecDeviceTests
         var nodes = AddVariables(host, channel, ("D100", CodabixTypeCode.Int16), ("D101", CodabixTypeCode.UInt16), ("D102", CodabixTypeCode.Int32),
             ("R10[2]", CodabixTypeCode.Single), ("M5", CodabixTypeCode.Boolean), ("D200.3", CodabixTypeCode.Boolean), ("X12", CodabixTypeCode.Boolean),
             ("D12287", CodabixTypeCode.Int32), ("Q5", CodabixTypeCode.Int16), ("D300", CodabixTypeCode.Boolean));
-        var worker = Activator.CreateInstance(channel.GetType().Assembly.GetType("MelsecQjChannelWorker")!, channel, null)!;
-        Invoke(worker, "Start");
+        var worker = StartLicensed(channel, "MelsecQjChannelWorker");
         try
         {
             await WaitForAsync(() => channel.Status.Code == 1);
@@ -66,8 +65,7 @@ public class MelsecDeviceTests
         }
         finally
         {
-            Invoke(worker, "PrepareStop");
-            Invoke(worker, "Stop");
+            StopWorker(worker);
         }
     }
 

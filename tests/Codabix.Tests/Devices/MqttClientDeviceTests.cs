@@ -26,7 +26,7 @@ public class MqttClientDeviceTests
         using var host = new ProjectHost();
         host.Start();
         var (channel, node) = AddChannel(host, broker.Port);
-        var bridge = StartLicensed(channel);
+        var bridge = StartLicensed(channel, "MqttBridge");
 
         Assert.Equal("plant/temperature", await broker.Subscribed.Task.WaitAsync(TimeSpan.FromSeconds(10)));
 
@@ -55,21 +55,12 @@ public class MqttClientDeviceTests
         var (channel, _) = AddChannel(host, broker.Port, ("ann", "wrong"));
 
         // without a licence the channel's volume is 0: it does not connect
-        await host.SwitchOnAsync(channel);
-        await WaitForAsync(() => channel.Status.Text.Contains("licence volume"));
+        await host.SwitchOnWithoutLicenceAsync(channel, "The licence volume");
         channel.Stop();
 
-        var bridge = StartLicensed(channel);
+        var bridge = StartLicensed(channel, "MqttBridge");
         await WaitForAsync(() => channel.Status.Text.Contains("BadUserNameOrPassword"));
         Invoke(bridge, "Stop");
-    }
-
-    /// <summary>The channel's runtime as a channel with a licence volume starts it (behind the licence check).</summary>
-    private static object StartLicensed(CodabixDeviceChannel channel)
-    {
-        var bridge = Activator.CreateInstance(channel.GetType().Assembly.GetType("MqttBridge")!, channel, null)!;
-        Invoke(bridge, "Start");
-        return bridge;
     }
 
     /// <summary>Adds a channel (topic folder "plant" with the variable "temperature") to the plugin's device: the channel and the variable's node.</summary>

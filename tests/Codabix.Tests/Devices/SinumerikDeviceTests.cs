@@ -72,8 +72,7 @@ public class SinumerikDeviceTests
         }
         finally
         {
-            Invoke(worker, "PrepareStop");
-            Invoke(worker, "Stop");
+            StopWorker(worker);
         }
     }
 

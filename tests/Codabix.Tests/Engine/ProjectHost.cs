@@ -115,12 +115,33 @@ internal sealed class ProjectHost : IDisposable
         await nodeLock.WriteNodeValuesAsync(new CodabixWriteNodeValueTuple(channel.Binding.Node!.FindNode(new[] { "Control", "IsActive" })!, new CodabixNodeValue(true)));
     }
 
-    /// <summary>Switches a channel on and sees the licence check refuse it: without a licence its volume is 0.</summary>
-    public async Task SwitchOnWithoutLicenceAsync(CodabixDeviceChannel channel)
+    /// <summary>
+    /// Switches a channel on and sees the licence check refuse it (without a licence its volume is 0): its status is -1
+    /// with a text that starts with <paramref name="message"/>.
+    /// </summary>
+    public async Task SwitchOnWithoutLicenceAsync(CodabixDeviceChannel channel, string message = "Free-use license exceeded")
     {
         await this.SwitchOnAsync(channel);
         await WaitForAsync(() => channel.Status.Code == -1);
-        Assert.StartsWith("Free-use license exceeded", channel.Status.Text);
+        Assert.StartsWith(message, channel.Status.Text);
+    }
+
+    /// <summary>
+    /// Starts the channel's runtime (the type <paramref name="typeName"/> of the plugin) as a channel with a licence volume
+    /// starts it, behind the licence check: constructed with the channel and no licence option, then its <paramref name="start"/> called.
+    /// </summary>
+    public static object StartLicensed(CodabixDeviceChannel channel, string typeName, string start = "Start")
+    {
+        var runtime = Activator.CreateInstance(channel.GetType().Assembly.GetType(typeName)!, channel, null)!;
+        Invoke(runtime, start);
+        return runtime;
+    }
+
+    /// <summary>Stops a channel's worker: a worker must be prepared for its stop before it stops.</summary>
+    public static void StopWorker(object worker)
+    {
+        Invoke(worker, "PrepareStop");
+        Invoke(worker, "Stop");
     }
 
     /// <summary>The plugin's device whose type is named <paramref name="typeName"/>.</summary>

@@ -126,8 +126,7 @@ public class OpcUaClientDeviceTests
         }
         finally
         {
-            Invoke(worker, "PrepareStop");
-            Invoke(worker, "Stop");
+            StopWorker(worker);
         }
     }
 

@@ -28,7 +28,7 @@ public class SerialPortDeviceTests
             using var host = new ProjectHost();
             host.Start();
             var channel = AddChannel(host, $"{dir}/port");
-            var runtime = StartLicensed(channel);
+            var runtime = StartLicensed(channel, "ChannelWriter", "Initialize");
             await WaitForAsync(() => channel.Status.Text?.StartsWith("Opened") == true);
 
             // the text is split at the line ending (LF): each line is a value of the Receive buffer, a partial line waits
@@ -64,25 +64,16 @@ public class SerialPortDeviceTests
         var channel = AddChannel(host, "/dev/codabix-no-such-port");
 
         // without a licence the channel's volume is 0: it does not open the port
-        await host.SwitchOnAsync(channel);
-        await WaitForAsync(() => channel.Status.Text?.Contains("licence volume") == true);
+        await host.SwitchOnWithoutLicenceAsync(channel, "The licence volume");
         channel.Stop();
 
-        var runtime = StartLicensed(channel);
+        var runtime = StartLicensed(channel, "ChannelWriter", "Initialize");
         await WaitForAsync(() => channel.Status.Code < 0 && channel.Status.Text?.Contains("/dev/codabix-no-such-port") == true);
 
         // nothing can be sent while the port is not open
         var transmit = host.FindNode(channel, "Endpoints", "Transmit", "Buffer");
         Assert.True((await host.WriteValueAsync(transmit, "hello"))!.Value.IsBad());
         Invoke(runtime, "Uninitialize");
-    }
-
-    /// <summary>The channel's runtime as a channel with a licence volume starts it (behind the licence check).</summary>
-    private static object StartLicensed(CodabixDeviceChannel channel)
-    {
-        var runtime = Activator.CreateInstance(channel.GetType().Assembly.GetType("ChannelWriter")!, channel, null)!;
-        Invoke(runtime, "Initialize");
-        return runtime;
     }
 
     /// <summary>Adds a channel to the plugin's device and writes the port name into its setting node.</summary>

@@ -37,7 +37,7 @@ public class SocketDeviceTests
                 if (lines.Count == 3) threeLines.TrySetResult();
             }
         };
-        var controller = StartLicensed(channel);
+        var controller = StartLicensed(channel, "StandbyController", "ir");
 
         using var peer = await listener.AcceptTcpClientAsync().WaitAsync(TimeSpan.FromSeconds(10));
         var stream = peer.GetStream();
@@ -73,22 +73,13 @@ public class SocketDeviceTests
         var channel = AddChannel(host, port);
 
         // without a licence the channel's volume is 0: it does not connect
-        await host.SwitchOnAsync(channel);
-        await WaitForAsync(() => channel.Status.Text.Contains("licence volume"));
+        await host.SwitchOnWithoutLicenceAsync(channel, "The licence volume");
         channel.Stop();
 
         // nothing listens at the port
-        var controller = StartLicensed(channel);
+        var controller = StartLicensed(channel, "StandbyController", "ir");
         await WaitForAsync(() => channel.Status.Text.Contains("refused"));
         Invoke(controller, "it");
-    }
-
-    /// <summary>The channel's runtime as a channel with a licence volume starts it (behind the licence check).</summary>
-    private static object StartLicensed(CodabixDeviceChannel channel)
-    {
-        var controller = Activator.CreateInstance(channel.GetType().Assembly.GetType("StandbyController")!, channel, null)!;
-        Invoke(controller, "ir");
-        return controller;
     }
 
     /// <summary>Adds a channel to the plugin's device; its Receive endpoint splits lines at CR+LF.</summary>
