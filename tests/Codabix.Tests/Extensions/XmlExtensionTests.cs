@@ -13,18 +13,6 @@ namespace Codabix.Tests.Extensions;
 [Collection(EngineCollection.Name)]
 public class XmlExtensionTests
 {
-    private static async Task<JObject> RequestAsync(WebSocket socket, long id, JObject request)
-    {
-        request["ObjectId"] = id;
-        await socket.SendJsonAsync(request);
-        while (true)
-        {
-            var message = await socket.ReceiveJsonAsync();
-            if ((string?)message["Type"] == "AppendToMessageTable" && (long)message["ObjectId"]! == id)
-                return message;
-        }
-    }
-
     private static Guid ActionGuid(string displayName)
     {
         var nodeService = CodabixPluginManager.ServiceProvider!.GetServices<ICodabixNodeService>().First();
@@ -35,12 +23,12 @@ public class XmlExtensionTests
 
     private static async Task<JObject> RunWizardAsync(WebSocket socket, long id, string action, long nodeId, JArray values)
     {
-        var wizard = await RequestAsync(socket, id, new JObject
+        var wizard = await EngineHttpTests.RequestAsync(socket, id, new JObject
         {
             ["action"] = "get", ["datasource"] = new JObject { ["name"] = "Node", ["mode"] = "contextmenu:" + ActionGuid(action), ["objectid"] = nodeId },
         });
         var wizardId = (string?)wizard["Data"]?["result"]?["WizardId"] ?? throw new InvalidOperationException(wizard.ToString());
-        return await RequestAsync(socket, id + 1, new JObject { ["action"] = "wizard", ["wizardid"] = wizardId, ["cancel"] = false, ["values"] = values });
+        return await EngineHttpTests.RequestAsync(socket, id + 1, new JObject { ["action"] = "wizard", ["wizardid"] = wizardId, ["cancel"] = false, ["values"] = values });
     }
 
     /// <summary>

@@ -23,18 +23,7 @@ public class WebServiceClientTests
     private const string Channels = "/Nodes/Devices/WebService Client Device/Channels";
     private long requestId;
 
-    private async Task<JObject> RequestAsync(WebSocket socket, JObject request)
-    {
-        var id = ++this.requestId;
-        request["ObjectId"] = id;
-        await socket.SendJsonAsync(request);
-        while (true)
-        {
-            var message = await socket.ReceiveJsonAsync();
-            if ((string?)message["Type"] == "AppendToMessageTable" && (long)message["ObjectId"]! == id)
-                return message;
-        }
-    }
+    private Task<JObject> RequestAsync(WebSocket socket, JObject request) => EngineHttpTests.RequestAsync(socket, ++this.requestId, request);
 
     private static void Ok(JObject answer) => Assert.True(answer["Error"] == null, (string?)answer["Error"]);
 
