@@ -1,7 +1,7 @@
-using System.Data.Common;
 using System.Data.SQLite;
 using Codabix.Tests.Engine;
 using Codabix.Tests.SqlExchange;
+using static Codabix.Tests.SqlExchange.SqlExchangeTests;
 using MySqlConnector;
 using Npgsql;
 
@@ -14,14 +14,6 @@ namespace Codabix.Tests.Database;
 [Collection(EngineCollection.Name)]
 public class DatabasePluginTests
 {
-    private static void Execute(DbConnection connection, string sql)
-    {
-        connection.Open();
-        using var command = connection.CreateCommand();
-        command.CommandText = sql;
-        command.ExecuteNonQuery();
-    }
-
     private static Dictionary<string, ICodabixNode> CreateValueNodes(ProjectHost project, params (string Name, CodabixTypeCode Type)[] nodes)
     {
         using var lck = project.GetService<ICodabixNodeService>().EnterLock(CodabixNodeLockMode.Write);
@@ -36,12 +28,6 @@ public class DatabasePluginTests
         using var lck = project.GetService<ICodabixNodeService>().EnterLock(CodabixNodeLockMode.Write);
         var status = lck.WriteNodeValues(new CodabixWriteNodeValueTuple(node, new CodabixNodeValue(value))).Single();
         Assert.False(status?.IsBad() ?? false, status?.ToString());
-    }
-
-    private static object? Read(ProjectHost project, ICodabixNode node)
-    {
-        using var lck = project.GetService<ICodabixNodeService>().EnterLock();
-        return lck.ReadNodeValues(new[] { node }, null).Single()?.Value;
     }
 
     private static bool Eventually(Func<bool> condition) => SpinWait.SpinUntil(condition, TimeSpan.FromSeconds(10));
@@ -91,20 +77,20 @@ public class DatabasePluginTests
             """);
 
         Write(project, nodes["Trigger"], 5);
-        Assert.True(Eventually(() => Equals(Read(project, nodes["Result"]), 15)), $"{Read(project, nodes["Result"])} {project.ReadServiceLog()}");
+        Assert.True(Eventually(() => Equals(project.ReadValue(nodes["Result"]), 15)), $"{project.ReadValue(nodes["Result"])} {project.ReadServiceLog()}");
 
         // the option does not hold: the failing command does not run
         Write(project, nodes["Enable"], 0);
         Write(project, nodes["Trigger"], 7);
         Write(project, nodes["Probe"], 1);
-        Assert.True(Eventually(() => Equals(Read(project, nodes["Count"]), 2)), $"{Read(project, nodes["Count"])} {project.ReadServiceLog()}");
-        Assert.Null(Read(project, nodes["Error"]));
+        Assert.True(Eventually(() => Equals(project.ReadValue(nodes["Count"]), 2)), $"{project.ReadValue(nodes["Count"])} {project.ReadServiceLog()}");
+        Assert.Null(project.ReadValue(nodes["Error"]));
 
         Write(project, nodes["Enable"], 1);
         Write(project, nodes["Trigger"], 5);
         Write(project, nodes["Trigger"], 7);
-        Assert.True(Eventually(() => Equals(Read(project, nodes["Error"]), "failed")), project.ReadServiceLog());
-        Assert.Equal(20, Read(project, nodes["Result"]));
+        Assert.True(Eventually(() => Equals(project.ReadValue(nodes["Error"]), "failed")), project.ReadServiceLog());
+        Assert.Equal(20, project.ReadValue(nodes["Result"]));
     }
 
     [Fact]
@@ -144,11 +130,11 @@ public class DatabasePluginTests
             <Events><Event><Command id="tick"/><Command id="read"/><Query id="timer"/><Query id="ticks"/><Query id="limit"/></Event></Events></Connection>
             """);
 
-        Assert.True(Eventually(() => Equals(Read(project, nodes["Limit"]), 42)), project.ReadServiceLog());
+        Assert.True(Eventually(() => Equals(project.ReadValue(nodes["Limit"]), 42)), project.ReadServiceLog());
         Write(project, nodes["Limit"], 0);
-        var ticks = (int)Read(project, nodes["Ticks"])!;
-        Assert.True(Eventually(() => (int)Read(project, nodes["Ticks"])! > ticks + 1), project.ReadServiceLog());
-        Assert.Equal(0, Read(project, nodes["Limit"]));
+        var ticks = (int)project.ReadValue(nodes["Ticks"])!;
+        Assert.True(Eventually(() => (int)project.ReadValue(nodes["Ticks"])! > ticks + 1), project.ReadServiceLog());
+        Assert.Equal(0, project.ReadValue(nodes["Limit"]));
     }
 
     [MySqlFact]

@@ -21,11 +21,12 @@ public sealed class MySqlFactAttribute : FactAttribute
 [Collection(EngineCollection.Name)]
 public class MySqlEngineTests
 {
-    internal static readonly (string Host, int Port, string User, string Password)? Server = GetServer();
+    internal static readonly (string Host, int Port, string User, string Password)? Server = GetServer("MYSQL");
 
-    private static (string, int, string, string)? GetServer()
+    /// <summary>The server named by CODABIX_TEST_&lt;name&gt;_HOST, _PORT, _USER and _PASSWORD, or null when they are not set.</summary>
+    internal static (string, int, string, string)? GetServer(string name)
     {
-        var values = new[] { "HOST", "PORT", "USER", "PASSWORD" }.Select(name => System.Environment.GetEnvironmentVariable("CODABIX_TEST_MYSQL_" + name)).ToArray();
+        var values = new[] { "HOST", "PORT", "USER", "PASSWORD" }.Select(part => System.Environment.GetEnvironmentVariable($"CODABIX_TEST_{name}_{part}")).ToArray();
         return values.Any(string.IsNullOrEmpty) ? null : (values[0]!, int.Parse(values[1]!), values[2]!, values[3]!);
     }
 

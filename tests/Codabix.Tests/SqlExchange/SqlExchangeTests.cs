@@ -28,15 +28,9 @@ public class SqlExchangeTests
 {
     private const string ChannelPath = "/Nodes/Exchange/SQL Exchange/Channels/Channel";
 
-    internal static readonly (string Host, int Port, string User, string Password)? Postgres = GetPostgres();
+    internal static readonly (string Host, int Port, string User, string Password)? Postgres = MySqlEngineTests.GetServer("POSTGRES");
 
-    private static (string, int, string, string)? GetPostgres()
-    {
-        var values = new[] { "HOST", "PORT", "USER", "PASSWORD" }.Select(name => System.Environment.GetEnvironmentVariable("CODABIX_TEST_POSTGRES_" + name)).ToArray();
-        return values.Any(string.IsNullOrEmpty) ? null : (values[0]!, int.Parse(values[1]!), values[2]!, values[3]!);
-    }
-
-    private static void Execute(DbConnection connection, string sql)
+    internal static void Execute(DbConnection connection, string sql)
     {
         connection.Open();
         using var command = connection.CreateCommand();
