@@ -68,11 +68,17 @@ namespace IPS7Lnk.Advanced
     {
         Sequential,
         Explicit,
+        QualifiedName,
     }
 
     public sealed class PlcTypeLayout : IEquatable<PlcTypeLayout>
     {
         public static readonly PlcTypeLayout Default = new PlcTypeLayout(PlcTypeLayoutKind.Sequential, 2);
+
+        public PlcTypeLayout(PlcTypeLayoutKind kind)
+            : this(kind, 2)
+        {
+        }
 
         public PlcTypeLayout(PlcTypeLayoutKind kind, int pack)
         {
@@ -125,6 +131,7 @@ namespace IPS7Lnk.Advanced
 
     public class PlcTypeCollection : Collection<PlcType>
     {
+        public bool Contains(string name) => this.Any(type => type.Name == name);
     }
 
     public class PlcBlockInfo
@@ -139,6 +146,7 @@ namespace IPS7Lnk.Advanced
 
     public class PlcBlockInfoCollection : Collection<PlcBlockInfo>
     {
+        public bool Contains(PlcOperand operand) => this.Any(block => block.Operand == operand);
     }
 
     public interface IPlcValue
@@ -147,7 +155,7 @@ namespace IPS7Lnk.Advanced
 
         PlcType Type { get; }
 
-        string? Description { get; }
+        string? Description { get; set; }
     }
 
     public class PlcObject : IPlcValue
@@ -180,6 +188,7 @@ namespace IPS7Lnk.Advanced
 
     public class PlcValueCollection : Collection<IPlcValue>
     {
+        public bool Contains(string name) => this.Any(value => value.Name == name);
     }
 
     public static class IPS7LnkComm

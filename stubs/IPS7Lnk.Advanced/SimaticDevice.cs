@@ -14,6 +14,8 @@ namespace IPS7Lnk.Advanced
         S7400 = 3,
         S71200 = 4,
         S71500 = 5,
+        S7_300 = S7300,
+        S7_400 = S7400,
     }
 
     public enum SimaticChannelType
@@ -37,6 +39,11 @@ namespace IPS7Lnk.Advanced
 
     public sealed class IPDeviceEndPoint : PlcDeviceEndPoint
     {
+        public IPDeviceEndPoint(System.Net.IPAddress address)
+            : this(address.ToString(), 0, 2)
+        {
+        }
+
         public IPDeviceEndPoint(string address, int rack, int slot)
         {
             this.Address = address;
@@ -46,18 +53,32 @@ namespace IPS7Lnk.Advanced
 
         public string Address { get; }
 
-        public int Rack { get; }
+        public int Rack { get; set; }
 
-        public int Slot { get; }
+        public int Slot { get; set; }
 
         public override string ToString() => $"{this.Address},{this.Rack},{this.Slot}";
+    }
+
+    /// <summary>What a device tells about itself (its name and end point).</summary>
+    public interface IPlcDeviceInfo
+    {
+        string Name { get; }
+
+        PlcDeviceEndPoint EndPoint { get; }
     }
 
     public interface IPlcDevice
     {
         string Name { get; }
 
-        PlcDeviceEndPoint EndPoint { get; }
+        PlcDeviceEndPoint EndPoint { get; set; }
+
+        PlcDeviceConnection CreateConnection(bool asShared);
+
+        PlcBlockInfo GetBlock(PlcOperand operand);
+
+        IPlcDeviceInfo GetInfo();
 
         PlcObjectCollection Objects { get; }
 
@@ -70,8 +91,14 @@ namespace IPS7Lnk.Advanced
     {
     }
 
-    public class SimaticDevice : IPlcDevice
+    public class SimaticDevice : IPlcDevice, IPlcDeviceInfo
     {
+        public SimaticDevice()
+        {
+            this.Name = string.Empty;
+            this.EndPoint = new IPDeviceEndPoint(string.Empty, 0, 2);
+        }
+
         public SimaticDevice(PlcDeviceEndPoint endPoint, SimaticDeviceType type)
         {
             this.EndPoint = endPoint ?? throw new ArgumentNullException(nameof(endPoint));
@@ -81,7 +108,7 @@ namespace IPS7Lnk.Advanced
 
         public string Name { get; set; }
 
-        public PlcDeviceEndPoint EndPoint { get; }
+        public PlcDeviceEndPoint EndPoint { get; set; }
 
         public SimaticDeviceType Type { get; set; }
 
@@ -98,6 +125,12 @@ namespace IPS7Lnk.Advanced
         public PlcBlockInfoCollection Blocks { get; } = new PlcBlockInfoCollection();
 
         public PlcDeviceConnection CreateConnection() => new PlcDeviceConnection(this);
+
+        public PlcDeviceConnection CreateConnection(bool asShared) => this.CreateConnection();
+
+        public PlcBlockInfo GetBlock(PlcOperand operand) => this.Blocks.FirstOrDefault(block => block.Operand == operand)!;
+
+        public IPlcDeviceInfo GetInfo() => this;
     }
 
     public class PlcDeviceConnection : IDisposable

@@ -1,5 +1,4 @@
 using IPS7Lnk.Advanced.ProjectModel;
-using IPS7Lnk.Advanced.S7.Models;
 
 internal sealed class ProjectStoreFile : ProjectStoreBase
 {

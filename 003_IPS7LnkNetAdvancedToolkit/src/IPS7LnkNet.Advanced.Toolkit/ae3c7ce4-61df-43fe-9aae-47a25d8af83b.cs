@@ -1,6 +1,4 @@
 using System.Net;
-using IPS7Lnk.Advanced.Net.Sockets;
-using IPS7Lnk.Advanced.Net.Sockets.Sniffing;
 
 internal sealed class NetworkEndpoint
 {

@@ -4,7 +4,7 @@ using IPS7Lnk.Advanced;
 using IPS7Lnk.Advanced.ProjectModel;
 using IPS7Lnk.Advanced.ProjectModel.Storage;
 
-internal sealed class ProjectDataStore2 : LoadableProjectFile, IProjectLibrary, IPlcProjectDataStore, IPlcProjectStore
+internal sealed partial class ProjectDataStore2 : LoadableProjectFile, IProjectLibrary, IPlcProjectDataStore, IPlcProjectStore
 {
 	public ProjectDataStore2(PlcProjectStorage storage) : base(storage, new DefaultFileFormat())
 	{

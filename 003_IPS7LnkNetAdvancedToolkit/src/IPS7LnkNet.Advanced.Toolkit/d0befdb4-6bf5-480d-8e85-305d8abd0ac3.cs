@@ -1,9 +1,5 @@
 using IPS7Lnk.Advanced;
 using IPS7Lnk.Advanced.ProjectModel;
-using IPS7Lnk.Advanced.S7;
-using IPS7Lnk.Advanced.S7.Models;
-using IPS7Lnk.Advanced.S7.Requests;
-using IPS7Lnk.Advanced.S7.Responses;
 
 internal abstract partial class AbstractBlock
 {

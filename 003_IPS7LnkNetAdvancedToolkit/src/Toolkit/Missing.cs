@@ -28,22 +28,6 @@ internal sealed class LicenseContext
 {
 }
 
-internal sealed partial class ObservableGroup
-{
-}
-
-namespace IPS7Lnk.Advanced
-{
-	// The kinds of project data PlcProject.Load(byte[], PlcProjectType) reads. The enum stands in the file of
-	// CodePageFormat (Tordadex-IPS7LnkNet/.../__mef5bbec51e2012cf707bb8c7e5b63b3d.cs), which is not built yet.
-	public enum PlcProjectType
-	{
-		CsvToS7,
-		S7Watch,
-		Step7ProjectV5,
-		IPS7
-	}
-}
 
 // the format type of a project format that is no file format (the counterpart of FileFormatType)
 internal sealed class ProjectFormatType<T0> : PlcProjectFormatType where T0 : PlcProjectFormat, new()

@@ -5,7 +5,7 @@ using System.Text;
 /// <summary>
 /// Represents an encoded document together with its header and storage entries.
 /// </summary>
-internal sealed class EncodedDocument
+internal sealed partial class EncodedDocument
 {
     #region 私有字段
 

@@ -5,7 +5,7 @@ using System.Collections.Generic;
 /// A base class for entries of a project store.
 /// </summary>
 [System.Reflection.Preserve]
-internal abstract class ProjectEntryBase
+internal abstract partial class ProjectEntryBase
 {
     #region 私有字段
 

@@ -1,4 +1,4 @@
-internal sealed class ConnectionSlot
+internal sealed partial class ConnectionSlot
 {
 	private int index;
 

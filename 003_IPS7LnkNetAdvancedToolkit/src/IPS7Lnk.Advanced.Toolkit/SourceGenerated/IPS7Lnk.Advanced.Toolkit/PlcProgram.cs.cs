@@ -1,4 +1,4 @@
-internal sealed class PlcProgramNode : AbstractBlock, IProjectComponents
+internal sealed partial class PlcProgramNode : AbstractBlock, IProjectComponents
 {
 	private ProgramDataBlock[] blocks;
 

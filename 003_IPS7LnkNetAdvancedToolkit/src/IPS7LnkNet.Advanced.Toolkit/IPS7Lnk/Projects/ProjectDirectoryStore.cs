@@ -124,8 +124,8 @@ internal sealed partial class ProjectDirectoryStore : ProjectStoreDirectoryBase
         public static readonly Func<CompositeProjectStore, FormattedRecord, FormattedRecord> directoryFileResult = Instance.SelectDirectoryFile;
         public static readonly Func<FormattedRecord, int> fileOrderKey = Instance.GetFileOrder;
         public static readonly Func<FormattedRecord, bool> fileFilter = Instance.IsFileIncluded;
-        public static readonly Func<SymbolicBlock, Pair4<int, PlcDeviceType>> itemGroupKey = Instance.GetItemGroupKey;
-        public static readonly Func<IGrouping<Pair4<int, PlcDeviceType>, SymbolicBlock>, Triplet<int, PlcDeviceType, SymbolicBlock[]>> groupResult = Instance.CreateGroup;
+        public static readonly Func<SymbolicBlock, Pair3<int, PlcDeviceType>> itemGroupKey = Instance.GetItemGroupKey;
+        public static readonly Func<IGrouping<Pair3<int, PlcDeviceType>, SymbolicBlock>, Triplet<int, PlcDeviceType, SymbolicBlock[]>> groupResult = Instance.CreateGroup;
         public static readonly Func<Triplet<int, PlcDeviceType, SymbolicBlock[]>, bool> groupFilter = Instance.IsRootGroup;
     }
 

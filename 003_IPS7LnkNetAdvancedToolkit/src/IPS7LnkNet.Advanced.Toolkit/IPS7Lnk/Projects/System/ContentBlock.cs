@@ -1,6 +1,6 @@
 using System.Text;
 
-internal sealed class ContentBlock
+internal sealed partial class ContentBlock
 {
     private readonly byte[] data;
     private readonly Encoding encoding;

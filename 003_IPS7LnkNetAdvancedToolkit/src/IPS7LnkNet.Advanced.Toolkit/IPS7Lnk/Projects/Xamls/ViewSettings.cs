@@ -1,4 +1,4 @@
-internal sealed class ViewSettings
+internal sealed partial class ViewSettings
 {
     private string version;
     private int annotation;
