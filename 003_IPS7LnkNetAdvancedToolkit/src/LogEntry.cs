@@ -1,6 +1,6 @@
 using IPS7LnkR = IPS7Lnk;
 
-internal sealed class LogEntry
+internal sealed partial class LogEntry
 {
     private string message;
     private bw dbId;

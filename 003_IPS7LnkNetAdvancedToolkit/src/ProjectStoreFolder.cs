@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 using IPS7LnkR = IPS7Lnk;
 
-internal sealed class ProjectStoreFolder
+internal sealed partial class ProjectStoreFolder
     : ProjectStoreDirectoryBase
 {
     [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]

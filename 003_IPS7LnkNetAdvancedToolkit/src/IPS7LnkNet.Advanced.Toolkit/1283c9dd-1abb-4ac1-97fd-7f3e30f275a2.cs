@@ -1,7 +1,7 @@
 using System.Net;
 using System.Net.NetworkInformation;
 
-internal sealed class DiscoveryPacket : NamedRecordBase
+internal sealed partial class DiscoveryPacket : NamedRecordBase
 {
 	public DiscoveryPacket(int id, string name, IPAddress address, IPAddress subnetMask, IPAddress gateway, PhysicalAddress macAddress, StationInfo station) : base(id, name, 0)
 	{

@@ -1,4 +1,4 @@
-internal sealed class IndexPair
+internal sealed partial class IndexPair
 {
 	public IndexPair(int first, int second)
 	{

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using IPS7Lnk.Advanced;
 using IPS7Lnk.Advanced.ProjectModel;
 
-internal sealed class ProjectDirectory : ProjectStoreDirectoryBase
+internal sealed partial class ProjectDirectory : ProjectStoreDirectoryBase
 {
 	public ProjectDirectory(PlcProjectStore2 store, PlcProjectFormat format) : base(store, "Descriptions", format)
 	{

@@ -1,4 +1,4 @@
-internal sealed class NullEntry : AbstractBlock
+internal sealed partial class NullEntry : AbstractBlock
 {
 	public NullEntry(int number, string name, string text) : base(number)
 	{

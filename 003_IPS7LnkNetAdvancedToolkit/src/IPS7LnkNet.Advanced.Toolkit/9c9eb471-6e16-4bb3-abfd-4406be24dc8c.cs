@@ -3,7 +3,7 @@ using System.Text;
 using IPS7Lnk.Advanced;
 using IPS7Lnk.Advanced.ProjectModel;
 
-internal sealed class Utf8ProjectFormat : PlcProjectFileFormat
+internal sealed partial class Utf8ProjectFormat : PlcProjectFileFormat
 {
 	public Utf8ProjectFormat() : base(Utf8ProjectFormat.formatType)
 	{
@@ -11,5 +11,5 @@ internal sealed class Utf8ProjectFormat : PlcProjectFileFormat
 	}
 
 	[DebuggerBrowsable(DebuggerBrowsableState.Never)]
-	private static readonly IPlcProjectFileFormatType formatType = PlcProjectFileFormatType.Of<Utf8ProjectFormat>("S7 Diagnostic Monitor", ProjectDataStore.DefaultStoreName);
+	private static readonly IPlcProjectFileFormatType formatType = PlcProjectFileFormatType.Of<Utf8ProjectFormat>("S7 Diagnostic Monitor", ProjectDataStore2.DefaultStoreName);
 }

@@ -1,6 +1,6 @@
 using IPS7Lnk.Advanced;
 
-internal sealed class FormattedRecord
+internal sealed partial class FormattedRecord
 {
 	public FormattedRecord(int id, int sourceNumber, PlcDeviceType sourceType, int targetNumber, PlcDeviceType targetType, int partnerNumber, PlcDeviceType partnerType)
 	{

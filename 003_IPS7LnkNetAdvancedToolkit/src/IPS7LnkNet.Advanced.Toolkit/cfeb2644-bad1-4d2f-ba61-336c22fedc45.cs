@@ -4,7 +4,7 @@ using System.Diagnostics;
 using IPS7Lnk.Advanced;
 using IPS7Lnk.Advanced.ProjectModel;
 
-internal sealed class ProjectFiles : ProjectStoreDirectoryBase
+internal sealed partial class ProjectFiles : ProjectStoreDirectoryBase
 {
 	public ProjectFiles(PlcProjectStore2 store, PlcProjectFormat format) : base(store, "Lnk7CommSettings.xml", format)
 	{

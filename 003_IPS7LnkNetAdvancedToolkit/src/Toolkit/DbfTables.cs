@@ -112,7 +112,7 @@ internal sealed partial class TableDataReader
     }
 }
 
-internal abstract class SiemensStoreFileBase : SiemensProjectStoreFile
+internal abstract partial class SiemensStoreFileBase : SiemensProjectStoreFile
 {
     protected SiemensStoreFileBase(ProjectStoreDirectoryBase directory, string name, PlcProjectFormat format)
         : base(directory, name, format)

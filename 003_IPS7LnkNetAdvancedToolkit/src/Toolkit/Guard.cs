@@ -11,6 +11,8 @@ internal static class Guard
 
 	public static void NotNull(object value, string name) => ArgumentNotNull(value, name, false);
 
+	public static void NotNull(object value, string name, bool allowNull) => ArgumentNotNull(value, name, allowNull);
+
 	public static void NotNullOrEmpty(string value, string name)
 	{
 		NotNull(value, name);

@@ -103,6 +103,19 @@ internal static class gk
         FieldInfo field = value.GetType().GetField(value.ToString());
         return field?.GetCustomAttribute<FieldLabelAttribute>()?.Label ?? value.ToString();
     }
+
+    // the enum member written as awy writes it (its label or its name); the default where none is
+    public static T Parse<T>(string text) where T : struct, Enum
+    {
+        foreach (T value in Enum.GetValues<T>())
+        {
+            if (awy(value) == text || value.ToString() == text)
+            {
+                return value;
+            }
+        }
+        return default;
+    }
 }
 
 internal static class EnumTextHelper

@@ -32,7 +32,7 @@ internal abstract class NamedValueBase
 }
 
 // a record of a table with a number, a name and a kind (a station's device)
-internal abstract class NamedRecordBase
+internal abstract partial class NamedRecordBase
 {
     private readonly int id;
     private readonly string name;
@@ -73,11 +73,11 @@ internal sealed class StationInfo
 internal sealed class ItemRecord
 {
     private readonly string name;
-    private readonly PlcAddress address;
+    private readonly SymbolOperand address;
     private readonly string typeName;
     private readonly string description;
 
-    public ItemRecord(string name, PlcAddress address, string typeName, string description)
+    public ItemRecord(string name, SymbolOperand address, string typeName, string description)
     {
         this.name = name;
         this.address = address;
@@ -87,7 +87,7 @@ internal sealed class ItemRecord
 
     public string GetName() => name;
 
-    public PlcAddress GetAddress() => address;
+    public SymbolOperand GetAddress() => address;
 
     public string GetTypeName() => typeName;
 
@@ -151,15 +151,15 @@ internal sealed class EntryCollection2 : Collection<NamedValueBase>
 {
 }
 
-internal sealed class TableEntryCollection : Collection<NamedRecordBase>
+internal sealed class TableEntryCollection : Collection<FormattedRecord>
 {
 }
 
-internal sealed class TagCollection : Collection<DiscoveryPacket>
+internal sealed class TagCollection : Collection<NamedRecordBase>
 {
 }
 
-internal sealed class PlcItemCollection : Collection<ProgramBlockInfo>
+internal sealed class PlcItemCollection : Collection<CallableBlock>
 {
 }
 
@@ -171,27 +171,36 @@ internal enum bw
     Text
 }
 
-// A station's directory of a STEP 7 project (one of the numbered directories of the station store): its stations and
-// their devices (SymbolicBlock) and its connections (FormattedRecord).
+// A station's directory of a STEP 7 project (one of the numbered directories of the station store): its objects
+// (stations, racks, modules: SymbolicBlock), their relations (FormattedRecord) and attributes (LogEntry).
 internal sealed partial class CompositeProjectStore : ProjectStoreDirectoryBase
 {
-    private readonly StationTableFile stationTable;
+    private readonly StationTableFile objectTable;
+    private readonly StationTableFile relationTable;
+    private readonly DataTableStore attributeTable;
 
     public CompositeProjectStore(ProjectDirectoryStore store, string name, PlcProjectFormat format)
         : base(store, name, format)
     {
-        stationTable = new StationTableFile(this, format);
+        objectTable = new StationTableFile(this, ResourceStrings.GetString(-1055693966), format);
+        relationTable = new StationTableFile(this, ResourceStrings.GetString(-1055693967), format);
+        attributeTable = new DataTableStore(this, format);
     }
 
-    public IEnumerable<SymbolicBlock> GetItems() => stationTable.GetItems();
+    public IEnumerable<SymbolicBlock> GetItems() => objectTable.GetItems();
 
-    public IEnumerable<FormattedRecord> GetFiles() => stationTable.GetConnections();
+    public IEnumerable<FormattedRecord> GetFiles() => relationTable.GetConnections();
+
+    public IEnumerable<LogEntry> GetAttributes() => attributeTable.GetEntries();
 
     protected override PlcProjectStoreFile GetStoreFile(string name)
     {
-        if (name.Equals(stationTable.Name, StringComparison.OrdinalIgnoreCase))
+        foreach (SiemensStoreFileBase file in new SiemensStoreFileBase[] { objectTable, relationTable, attributeTable })
         {
-            return stationTable;
+            if (name.Equals(file.Name, StringComparison.OrdinalIgnoreCase))
+            {
+                return file;
+            }
         }
         return base.GetStoreFile(name);
     }

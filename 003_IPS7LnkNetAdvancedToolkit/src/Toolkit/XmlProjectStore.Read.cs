@@ -27,7 +27,7 @@ internal sealed partial class XmlProjectStore
 
     private PlcBlockInfo DeserializeBlock(IPlcDevice device, XElement element)
     {
-        return Enum.TryParse((string)element.Attribute("Type"), out PlcOperand operand) ? new PlcBlockInfo(operand) : null;
+        return PlcOperand.TryParse((string)element.Attribute("Type"), out PlcOperand operand) ? new PlcBlockInfo(operand) : null;
     }
 
     private IPlcDevice DeserializeDevice(XElement element)

@@ -8,7 +8,7 @@ using IPS7Lnk.Advanced.ProjectModel.Storage;
 /// <summary>
 /// An implementation of a factory for SIMATIC PLC project store directory objects.
 /// </summary>
-internal sealed class SiemensStoreDirectoryFactory : PlcProjectStoreDirectoryFactory
+internal sealed partial class SiemensStoreDirectoryFactory : PlcProjectStoreDirectoryFactory
 {
     #region 私有字段
 
@@ -20,7 +20,7 @@ internal sealed class SiemensStoreDirectoryFactory : PlcProjectStoreDirectoryFac
     /// <summary>
     /// Initializes a new instance of the <see cref="SiemensStoreDirectoryFactory"/> class.
     /// </summary>
-    private SiemensStoreDirectoryFactory()
+    internal SiemensStoreDirectoryFactory()
         : base((IPlcProjectFormatType)DefaultProjectFileFormat.GetFormatType())
     { }
 

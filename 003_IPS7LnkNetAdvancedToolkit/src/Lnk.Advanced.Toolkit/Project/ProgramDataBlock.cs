@@ -1,7 +1,7 @@
 /// <summary>
 /// Represents a data block of a program.
 /// </summary>
-internal sealed class ProgramDataBlock : AbstractBlock
+internal sealed partial class ProgramDataBlock : AbstractBlock
 {
     #region 私有字段
 

@@ -5,7 +5,7 @@ using IPS7Lnk.Advanced.ProjectModel;
 /// <summary>
 /// Provides a factory for SIMATIC PLC projects.
 /// </summary>
-internal sealed class ProjectFactory2 : IPlcProjectFactory
+internal sealed partial class ProjectFactory2 : IPlcProjectFactory
 {
     private ProjectFactory2()
     { }

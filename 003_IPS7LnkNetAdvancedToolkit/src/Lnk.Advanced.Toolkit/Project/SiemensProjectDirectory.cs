@@ -5,7 +5,7 @@ using IPS7Lnk.Advanced.ProjectModel;
 /// <summary>
 /// Represents the directory of a SIMATIC PLC project that holds the project file.
 /// </summary>
-internal sealed class SiemensProjectDirectory : ProjectStoreDirectoryBase
+internal sealed partial class SiemensProjectDirectory : ProjectStoreDirectoryBase
 {
     #region 私有字段
 

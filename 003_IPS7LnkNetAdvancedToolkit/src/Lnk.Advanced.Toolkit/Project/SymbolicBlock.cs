@@ -1,7 +1,7 @@
 /// <summary>
 /// Represents a block with a symbolic name.
 /// </summary>
-internal sealed class SymbolicBlock : AbstractBlock
+internal sealed partial class SymbolicBlock : AbstractBlock
 {
     #region 私有字段
 

@@ -1,7 +1,7 @@
 /// <summary>
 /// Represents a version made of three numbers.
 /// </summary>
-internal sealed class VersionNumbers
+internal sealed partial class VersionNumbers
 {
     #region 私有字段
 

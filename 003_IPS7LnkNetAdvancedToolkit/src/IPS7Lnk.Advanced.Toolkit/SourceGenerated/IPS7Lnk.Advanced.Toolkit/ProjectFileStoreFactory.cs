@@ -2,12 +2,12 @@ using System.Diagnostics;
 using IPS7Lnk.Advanced.ProjectModel;
 using IPS7Lnk.Advanced.ProjectModel.Storage;
 
-internal sealed class ProjectFileStoreFactory : PlcProjectStoreFileFactory
+internal sealed partial class ProjectFileStoreFactory : PlcProjectStoreFileFactory
 {
 	[DebuggerBrowsable(DebuggerBrowsableState.Never)]
 	private static ProjectFileStoreFactory instance;
 
-	private ProjectFileStoreFactory()
+	internal ProjectFileStoreFactory()
 		: base(Utf8ProjectFormat.GetInstance())
 	{
 	}
@@ -16,7 +16,7 @@ internal sealed class ProjectFileStoreFactory : PlcProjectStoreFileFactory
 	{
 		if (format is Utf8ProjectFormat)
 		{
-			return new ProjectDataStore(storage);
+			return new ProjectDataStore2(storage);
 		}
 		return null;
 	}

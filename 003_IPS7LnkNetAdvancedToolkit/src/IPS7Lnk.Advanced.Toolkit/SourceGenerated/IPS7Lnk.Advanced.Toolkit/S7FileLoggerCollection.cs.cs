@@ -3,7 +3,7 @@ using System.Diagnostics;
 using System.Text;
 using IPS7Lnk.Advanced.ProjectModel;
 
-internal sealed class StubProjectStore : SiemensStoreFileBase
+internal sealed partial class StubProjectStore : SiemensStoreFileBase
 {
 	[DebuggerBrowsable(DebuggerBrowsableState.Never)]
 	private List<VersionNumbers> versions;

@@ -13,4 +13,6 @@ internal interface ProjectStoreImpl : IPS7Lnk.Advanced.ProjectModel.IPlcProjectD
 	ProjectFiles GetSymbolStore();
 
 	ProjectArchiveStore GetArchiveStore();
+
+	void LoadDirectories();
 }

@@ -33,7 +33,8 @@ internal enum PlcDeviceType
 	CPU_315_2_PN_DP___2 = 2364794,
 	Simatic_HMI = 19798113,
 	BusNetwork = 1331714,
-	IPNetwork = 1331715
+	IPNetwork = 1331715,
+	Cpu = -1
 }
 namespace IPS7Lnk.Advanced.ProjectModel
 {

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Text;
 using IPS7Lnk.Advanced.ProjectModel;
 
-internal sealed class CodePageFormat : SiemensStoreFileBase
+internal sealed partial class CodePageFormat : SiemensStoreFileBase
 {
 	[System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
 	private List<Encoding> encodings;

@@ -2,7 +2,7 @@ using System.Diagnostics;
 using IPS7Lnk.Advanced;
 using IPS7Lnk.Advanced.ProjectModel;
 
-internal sealed class DefaultProjectFactory : IPlcProjectFactory
+internal sealed partial class DefaultProjectFactory : IPlcProjectFactory
 {
 	[DebuggerBrowsable(DebuggerBrowsableState.Never)]
 	private static DefaultProjectFactory instance;

@@ -6,7 +6,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 
-sealed class PlcProjectStore2 : ProjectStoreDirectoryBase, ProjectStoreImpl, IPlcProjectDataStore, IPlcProjectStore
+sealed partial class PlcProjectStore2 : ProjectStoreDirectoryBase, ProjectStoreImpl, IPlcProjectDataStore, IPlcProjectStore
 {
     private ProjectDirectory _BlockStore;
     private PlcDeviceCollection _Devices;

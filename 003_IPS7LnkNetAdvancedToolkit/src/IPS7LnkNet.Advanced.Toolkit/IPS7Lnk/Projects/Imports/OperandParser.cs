@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Text.RegularExpressions;
 using IPS7Lnk.Advanced;
 
-internal sealed class OperandParser
+internal sealed partial class OperandParser
 {
     private List<TypedAddress> addresses;
     private ReadOnlyItemList addressesReadOnly;

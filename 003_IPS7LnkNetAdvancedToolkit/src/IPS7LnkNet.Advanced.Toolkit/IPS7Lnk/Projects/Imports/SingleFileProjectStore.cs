@@ -2,7 +2,7 @@ using System;
 using System.Diagnostics;
 using IPS7Lnk.Advanced.ProjectModel;
 
-internal sealed class SingleFileProjectStore : ProjectStoreDirectoryBase
+internal sealed partial class SingleFileProjectStore : ProjectStoreDirectoryBase
 {
     [DebuggerBrowsable(DebuggerBrowsableState.Never)]
     private NullEntry entry;

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using IPS7Lnk.Advanced.ProjectModel;
 
-internal abstract class ListedRecordFile : SiemensStoreFileBase
+internal abstract partial class ListedRecordFile : SiemensStoreFileBase
 {
     [DebuggerBrowsable(DebuggerBrowsableState.Never)]
     public static readonly string TypeName = ResourceStrings.GetString(-1055691905);
