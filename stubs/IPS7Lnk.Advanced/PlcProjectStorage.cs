@@ -39,9 +39,11 @@ namespace IPS7Lnk.Advanced.ProjectModel.Storage
 
         public virtual IDisposable? NormalizeAccess() => null;
 
+        // the item of that name; one that does not exist (Exists is false) where the storage holds none
         public virtual PlcProjectStorage? Item(string name, PlcProjectStorageType type)
         {
-            return this.Items(type).FirstOrDefault(item => string.Equals(item.Name, name, StringComparison.OrdinalIgnoreCase));
+            return this.Items(type).FirstOrDefault(item => string.Equals(item.Name, name, StringComparison.OrdinalIgnoreCase))
+                ?? new MissingStorage(name, type, this);
         }
 
         public virtual IEnumerable<PlcProjectStorage> Items() => Array.Empty<PlcProjectStorage>();
@@ -89,6 +91,24 @@ namespace IPS7Lnk.Advanced.ProjectModel.Storage
         }
 
         public override string ToString() => this.Name;
+
+        private sealed class MissingStorage : PlcProjectStorage
+        {
+            private readonly PlcProjectStorage parent;
+
+            public MissingStorage(string name, PlcProjectStorageType type, PlcProjectStorage parent)
+                : base(type)
+            {
+                this.Name = name;
+                this.parent = parent;
+            }
+
+            public override bool Exists => false;
+
+            public override string Name { get; }
+
+            public override PlcProjectStorage? Parent => this.parent;
+        }
     }
 }
 

@@ -6,10 +6,15 @@ using IPS7Lnk.Advanced.ProjectModel.Storage;
 
 namespace IPS7Lnk.Advanced.Toolkit
 {
-	// A project archive (.s7zip, a zip file): a directory whose items are the files of the archive (read into memory).
+	// A project archive (.s7zip, a zip file): a directory whose items are the files and folders of the archive (read into
+	// memory; a STEP 7 project keeps its tables in folders).
 	internal sealed class PlcProjectZipFile : PlcProjectStorage
 	{
 		private readonly List<PlcProjectStorage> items;
+
+		private readonly string name;
+
+		private readonly PlcProjectStorage parent;
 
 		public PlcProjectZipFile(Stream stream)
 			: this(new ZipArchive(stream, ZipArchiveMode.Read, leaveOpen: true))
@@ -17,17 +22,35 @@ namespace IPS7Lnk.Advanced.Toolkit
 		}
 
 		public PlcProjectZipFile(ZipArchive archive)
+			: this(archive.Entries.Where(entry => entry.Name.Length != 0).Select(entry => (entry.FullName.Replace('\\', '/').Split('/'), entry)), string.Empty, null)
+		{
+		}
+
+		// a folder of the archive: its entries by the parts of their paths below it
+		private PlcProjectZipFile(IEnumerable<(string[] Path, ZipArchiveEntry Entry)> entries, string name, PlcProjectStorage parent)
 			: base(PlcProjectStorageType.Directory)
 		{
-			items = archive.Entries
-				.Where(entry => entry.Name.Length != 0)
-				.Select(entry => (PlcProjectStorage)new ZipEntryFile(entry, this))
-				.ToList();
+			this.name = name;
+			this.parent = parent;
+			items = new List<PlcProjectStorage>();
+			foreach (var folder in entries.GroupBy(item => item.Path.Length == 1 ? null : item.Path[0]))
+			{
+				if (folder.Key == null)
+				{
+					items.AddRange(folder.Select(item => (PlcProjectStorage)new ZipEntryFile(item.Entry, this)));
+				}
+				else
+				{
+					items.Add(new PlcProjectZipFile(folder.Select(item => (item.Path.Skip(1).ToArray(), item.Entry)), folder.Key, this));
+				}
+			}
 		}
 
 		public override bool Exists => true;
 
-		public override string Name => string.Empty;
+		public override string Name => name;
+
+		public override PlcProjectStorage Parent => parent;
 
 		public override IEnumerable<PlcProjectStorage> Items() => items;
 
