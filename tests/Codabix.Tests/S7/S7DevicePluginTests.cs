@@ -1,10 +1,15 @@
 extern alias S7;
+using System.IO.Compression;
 using System.Text;
 using Codabix.Configuration;
+using Codabix.NodeConfiguration;
+using Codabix.NodeConfiguration.ContextMenu;
 using Codabix.Host.Utils;
 using Codabix.Tests.Engine;
 using Codabix.Tests.Plugin;
 using IPS7Lnk.Advanced;
+using IPS7Lnk.Advanced.ProjectModel;
+using IPS7Lnk.Advanced.ProjectModel.Storage;
 using S7::Codabix.S7DevicePlugin;
 
 namespace Codabix.Tests.S7;
@@ -162,5 +167,45 @@ public class S7DevicePluginTests
         var error = Assert.Throws<ArgumentException>(() => wizard.ContinueWizardAsync(new object[] { new object[] { "plc.s7l", Convert.ToBase64String(file) }, false }).AsTask().GetAwaiter().GetResult());
         Assert.Contains("Address is invalid with value=\"XY 1\"", error.Message);
         Assert.Empty(tree.Created);
+    }
+
+    // a project archive (.s7zip) of a project the IPS7Lnk toolkit saves: a press and an oven
+    private static byte[] ProjectArchive()
+    {
+        string path = Path.Combine(Directory.CreateTempSubdirectory("codabix-s7zip-").FullName, "plant.xml");
+        PlcProject project = PlcProject.Create(PlcProjectStore.Create(new PlcProjectStorage[] { new PlcProjectFile(path) }))!;
+        project.Name = "Plant";
+        project.Devices.Add(new SimaticDevice(new IPDeviceEndPoint("127.0.0.1", 0, 1), SimaticDeviceType.S71500) { Name = "Press" });
+        project.Devices.Add(new SimaticDevice(new IPDeviceEndPoint("127.0.0.2", 1, 3), SimaticDeviceType.S7400) { Name = "Oven" });
+        project.Save(path);
+        using var archive = new MemoryStream();
+        using (var zip = new ZipArchive(archive, ZipArchiveMode.Create, leaveOpen: true))
+            zip.CreateEntryFromFile(path, "plant.xml");
+        return archive.ToArray();
+    }
+
+    [Fact]
+    public void TheImportS7ProjectAction_TakesAnS7zipProject_AndConfiguresTheChannelAsTheChosenDevice()
+    {
+        var (channel, tree) = BindChannel(_ => { });
+        var node = channel.Binding.Node!;
+        var action = CodabixNodeConfigurationExtensions.GetContextMenuActions(tree.NodeService, new[] { (node, (Func<CodabixContextMenuAction, bool>)(_ => true)) })
+            .Single(a => a.DisplayName == "Import S7 Project");
+        var import = (CodabixContextMenuWizardResult)action.HandleActionAsync(node).GetAwaiter().GetResult();
+
+        var upload = (CodabixContextMenuWizardResult)import.ContinueWizardAsync(new object?[] { null, new object[] { "plant.s7zip", Convert.ToBase64String(ProjectArchive()) } }).AsTask().GetAwaiter().GetResult();
+        var devices = (CodabixContextMenuWizardUIComboboxControl)upload.UIEntries.ElementAt(1).Control;
+        Assert.Equal(new[] { "Press", "Oven" }, devices.Entries);
+        var result = upload.ContinueWizardAsync(new object?[] { null, 1, false }).AsTask().GetAwaiter().GetResult();
+
+        Assert.IsType<CodabixContextMenuVoidResult>(result);
+        Assert.Equal(("127.0.0.2", 1, 3, S7DeviceChannelDeviceType.S7400), (channel.S7Settings.Address, channel.S7Settings.Rack, channel.S7Settings.Slot, channel.S7Settings.DeviceType));
+
+        // an archive that holds no project
+        using var empty = new MemoryStream();
+        using (var zip = new ZipArchive(empty, ZipArchiveMode.Create, leaveOpen: true))
+            zip.CreateEntry("readme.txt");
+        var error = Assert.Throws<ArgumentException>(() => import.ContinueWizardAsync(new object?[] { null, new object[] { "empty.s7zip", Convert.ToBase64String(empty.ToArray()) } }).AsTask().GetAwaiter().GetResult());
+        Assert.StartsWith("Invalid activation file", error.Message);
     }
 }

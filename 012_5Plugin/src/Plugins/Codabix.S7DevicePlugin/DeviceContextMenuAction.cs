@@ -22,8 +22,7 @@ namespace Codabix.S7DevicePlugin
 
         public override Task<CodabixContextMenuResult> HandleActionAsync(ICodabixNode node)
         {
-            // the import wizard (PlcProjectImportWizard) loads the project through the IPS7Lnk toolkit (003), which does not build yet
-            throw new NotSupportedException("The S7 project import needs the IPS7Lnk toolkit, which this build does not hold yet.");
+            return Task.FromResult<CodabixContextMenuResult>(new PlcProjectImportWizard(this.editService, this.channel));
         }
 
         /// <summary>

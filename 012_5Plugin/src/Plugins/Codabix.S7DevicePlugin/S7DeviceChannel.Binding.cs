@@ -8,8 +8,8 @@ namespace Codabix.S7DevicePlugin
     internal sealed partial class S7DeviceChannel
     {
         /// <summary>
-        /// The channel's node is bound: its context menu gets the "Configure" wizard (.s7l import) and the settings download
-        /// (the S7 project import, DeviceContextMenuAction, waits for the IPS7Lnk toolkit).
+        /// The channel's node is bound: its context menu gets the "Configure" wizard (.s7l import), the settings download and
+        /// the S7 project import (.s7ctl activation file or .s7zip project archive).
         /// </summary>
         private void OnBound(object? sender, EventArgs e)
         {
@@ -17,8 +17,10 @@ namespace Codabix.S7DevicePlugin
             this.node = this.Binding.Node!;
             this.openWizardMenuAction = new OpenWizardMenuAction(this.nodeService, this);
             this.settingsDownloadAction = new SettingsDownloadAction(this.nodeService, this);
+            this.deviceContextMenuAction = new DeviceContextMenuAction(this.nodeService, this);
             this.node.RegisterContextMenuAction(this.nodeService, this.openWizardMenuAction);
             this.node.RegisterContextMenuAction(this.nodeService, this.settingsDownloadAction);
+            this.node.RegisterContextMenuAction(this.nodeService, this.deviceContextMenuAction);
             this.isFirstBinding = false;
         }
 
@@ -28,6 +30,7 @@ namespace Codabix.S7DevicePlugin
             {
                 this.node.UnregisterContextMenuAction(this.nodeService, this.openWizardMenuAction);
                 this.node.UnregisterContextMenuAction(this.nodeService, this.settingsDownloadAction);
+                this.node.UnregisterContextMenuAction(this.nodeService, this.deviceContextMenuAction);
                 this.node = null;
             }
         }
