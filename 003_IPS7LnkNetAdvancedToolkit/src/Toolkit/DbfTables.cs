@@ -28,7 +28,7 @@ internal sealed partial class EncodedDocument
         }
         List<StorageEntry> entries = new List<StorageEntry>();
         // the field descriptors follow the header up to the terminator (0x0D) before the records
-        while (reader.BaseStream.Position + 32 <= header.GetRecordType() && reader.PeekChar() != 0x0D)
+        while (reader.BaseStream.Position + 32 <= header.GetRecordType() && data[reader.BaseStream.Position] != 0x0D)
         {
             entries.Add(StorageEntry.Read(reader));
         }

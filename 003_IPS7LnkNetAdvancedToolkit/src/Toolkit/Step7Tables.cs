@@ -12,7 +12,7 @@ using IPS7Lnk.Advanced.ProjectModel;
 // the column names are those of the tables' STEP 7 V5 layout (ResourceStrings).
 internal abstract partial class SiemensStoreFileBase
 {
-    // the file as text in the project's encoding
+    // the file as text in the project format's encoding
     protected new bool TryRead(out StreamReader reader)
     {
         reader = null;
@@ -20,7 +20,7 @@ internal abstract partial class SiemensStoreFileBase
         {
             return false;
         }
-        reader = new StreamReader(stream, Encoding);
+        reader = new StreamReader(stream, Format.Encoding);
         return true;
     }
 

@@ -108,6 +108,9 @@ public class S7ProjectToolkitTests
     {
         string directory = NewDirectory();
         File.WriteAllLines(Path.Combine(directory, "Line1.s7p"), new[] { "STEP 7", "Line1" });
+        // the project's language: its code page
+        Directory.CreateDirectory(Path.Combine(directory, "Global"));
+        File.WriteAllText(Path.Combine(directory, "Global", "Language"), "65001");
         string stations = Path.Combine(directory, "hOmSave7", "S7HSTATX");
         Directory.CreateDirectory(stations);
         // the project's stations: an S7-300 and an S7-400, both belonging to the project
@@ -119,6 +122,7 @@ public class S7ProjectToolkitTests
         PlcProject project = PlcProject.Load(Path.Combine(directory, "Line1.s7p"));
 
         Assert.Equal("Line1", project.Name);
+        Assert.Equal(Encoding.UTF8.CodePage, project.Encoding.CodePage);
         Assert.Equal(new[] { ("Mixer", SimaticDeviceType.S7300), ("Oven", SimaticDeviceType.S7400) },
             project.Devices.Cast<SimaticDevice>().Select(device => (device.Name, device.Type)));
     }
