@@ -160,7 +160,7 @@ internal static partial class StringTable
         (-1202379716, " for the administrator of "),
         (-1202379542, "."),
         (-1202368094, "The script manager is disabled."),
-        (-1202365894, "JsCode"),
+        (-1202365894, "source"),
         (-1202367916, "// Example script: it runs when the script starts.\nvar startTime = new Date();\nvar message = \"Script started at \" + startTime.toISOString();\n"),
         (-1202367531, "// Example script: a function that other parts of the script call.\nfunction add(a, b) {\n    return a + b;\n}\n\nvar sum = add(1, 2);\n"),
         (-1202366029, "// New script\n"),

@@ -39,7 +39,7 @@
 //         uValue TEXT (an enum value), uFieldType BIGINT (the type of a struct field), audit)
 //  tScript (uIndex auto, uName NN, uDescription, uEditorStrictness INT NN (CodabixScriptStrictnessLevel), uScriptState INT NN
 //         (enabled 0/1), uCurrentScriptState INT NN (CodabixScriptState), uSourceScript TEXT NN (the draft), uCompiledSourceScript,
-//         uCompiledScript, uCompiledScriptDeclaration, uCompiledScriptSourceMap (TEXT), uRevision BIGINT NN
+//         uCompiledScript, uCompiledScriptDeclaration, uCompiledScriptSourceMap, uScriptLog (TEXT; the configurator's Script.scriptLog), uRevision BIGINT NN
 //         (sequence 'ScriptRevision'), uIsDeleted NN, audit)   [ScriptRepository: Engine/Scripts/StringLookup.ScriptRepository.cs;
 //         the engine's StringLookup must be declared `internal static partial class`]
 //  tNotification (uIndex auto, uNode BIGINT NN, uCondition BIGINT, uCreationTimestamp DATETIME NN, uHeader TEXT, uBody TEXT,

@@ -169,6 +169,7 @@ CREATE TABLE "tScript" (
     uCompiledScript TEXT NULL,
     uCompiledScriptDeclaration TEXT NULL,
     uCompiledScriptSourceMap TEXT NULL,
+    uScriptLog TEXT NULL,
     uRevision BIGINT NOT NULL DEFAULT 0,
     uIsDeleted INT NOT NULL DEFAULT 0,
     uModifiedBy BIGINT NOT NULL DEFAULT 1,

@@ -165,6 +165,7 @@ CREATE TABLE "tScript" (
     uCompiledScript NVARCHAR(MAX) NULL,
     uCompiledScriptDeclaration NVARCHAR(MAX) NULL,
     uCompiledScriptSourceMap NVARCHAR(MAX) NULL,
+    uScriptLog NVARCHAR(MAX) NULL,
     uRevision BIGINT NOT NULL DEFAULT (0),
     uIsDeleted INT NOT NULL DEFAULT (0),
     uModifiedBy BIGINT NOT NULL DEFAULT (1),

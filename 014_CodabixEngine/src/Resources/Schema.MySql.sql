@@ -169,6 +169,7 @@ CREATE TABLE "tScript" (
     uCompiledScript LONGTEXT NULL,
     uCompiledScriptDeclaration LONGTEXT NULL,
     uCompiledScriptSourceMap LONGTEXT NULL,
+    uScriptLog LONGTEXT NULL,
     uRevision BIGINT NOT NULL DEFAULT 0,
     uIsDeleted INT NOT NULL DEFAULT 0,
     uModifiedBy BIGINT NOT NULL DEFAULT 1,

@@ -17,6 +17,8 @@ namespace Codabix.ScriptInterfacePlugin
         public Plugin(ICodabixPluginHost host)
             : base(host, null)
         {
+            // the engine constructs its plugins while it starts: the configurator's Script datasource is on from then
+            Codabix.Engine.CodabixEngine.EnableScriptManager();
         }
 
         protected override void StartCore()

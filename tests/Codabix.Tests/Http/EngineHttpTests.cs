@@ -156,7 +156,7 @@ public class EngineHttpTests
     }
 
     /// <summary>Sends a request of the configuration protocol and receives its answer (the runtime log is pushed in between).</summary>
-    private static async Task<JObject> RequestAsync(WebSocket socket, long id, JObject request)
+    internal static async Task<JObject> RequestAsync(WebSocket socket, long id, JObject request)
     {
         request["ObjectId"] = id;
         await socket.SendJsonAsync(request);

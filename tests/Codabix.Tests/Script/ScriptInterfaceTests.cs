@@ -1,6 +1,8 @@
 using System.Net;
 using Codabix.Configuration;
 using Codabix.Tests.Engine;
+using Codabix.Tests.Http;
+using Newtonsoft.Json.Linq;
 
 namespace Codabix.Tests.Script;
 
@@ -66,6 +68,24 @@ public class ScriptInterfaceTests
         Assert.Contains("hello from 3", await logged);
         Assert.Contains("Broken", await failed);
         Assert.Contains("tick 2", await ticked);
+    }
+
+    [Fact]
+    public async Task ScriptSavedThroughTheConfigurator_Runs()
+    {
+        using var log = new LogWaiter();
+        using var project = new RunningProject().Start();
+        using var socket = await project.ConnectAsync("syncer");
+        await socket.ReceiveJsonAsync();
+
+        // as the configurator does: the new script's record, then its source from the script editor
+        var ran = log.WaitFor("Script 'Saved': saved and run");
+        var created = await EngineHttpTests.RequestAsync(socket, 1, new JObject { ["action"] = "save", ["datasource"] = new JObject { ["name"] = "Script", ["mode"] = "edit" },
+            ["data"] = new JObject { ["name"] = "Saved", ["scriptstate"] = 1, ["scripttemplate"] = 0 } });
+        var id = (long?)created["Data"]?["result"]?["id"] ?? throw new Exception(created.ToString());
+        await EngineHttpTests.RequestAsync(socket, 2, new JObject { ["action"] = "save", ["datasource"] = new JObject { ["name"] = "Script", ["mode"] = "script", ["objectid"] = id },
+            ["data"] = new JObject { ["id"] = id, ["scriptobject"] = new JObject { ["source"] = "logger.log('saved and run');" } } });
+        await ran;
     }
 
     private static ICodabixNode CreateValueNode(ICodabixNodeLock lck, ICodabixNode parent, string name) =>

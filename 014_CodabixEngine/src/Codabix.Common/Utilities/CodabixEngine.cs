@@ -205,7 +205,7 @@ namespace Codabix.Engine
             if (GetState() != CodabixEngineStatus.Starting)
                 return;
 
-            if (Assembly.GetCallingAssembly().GetName().Name == "Codabix.NativeInterop")
+            if (Assembly.GetCallingAssembly().GetName().Name == "Codabix.ScriptInterfacePlugin")
             {
                 UseCodabixScriptManager = true;
                 Thread.MemoryBarrier();

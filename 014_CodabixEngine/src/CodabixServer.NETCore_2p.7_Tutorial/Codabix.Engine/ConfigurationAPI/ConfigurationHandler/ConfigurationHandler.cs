@@ -561,37 +561,37 @@ namespace Codabix.Handlers.Configuration
 
             if (basicConfigMessageTemplate is Script script)
             {
-                if (isInsert || script.scriptObject?.TryGetValue("columns_json", out _) == true)
+                if (isInsert || script.scriptObject?.TryGetValue(Script.scriptObjectCompiledScriptKey, out _) == true)
                 {
-                    var seqVal = command.GetNextSequenceValue("msg", 1);
-                    keyValuePairs.Add(new KeyValuePair<string, object>("msg", seqVal));
+                    var seqVal = command.GetNextSequenceValue("ScriptRevision", 1);
+                    keyValuePairs.Add(new KeyValuePair<string, object>("uRevision", seqVal));
                 }
 
                 if (script.scriptObject != null)
                 {
-                    var jsCode = (string)script.scriptObject["JsCode"];
+                    var jsCode = (string)script.scriptObject[Script.scriptObjectSourceKey];
 
                     if (jsCode.Length > 1000000)
                     {
                         throw new ArgumentException($"Js Code is limited to 1000000");
                     }
 
-                    keyValuePairs.Add(new KeyValuePair<string, object>("jscode_short", jsCode));
+                    keyValuePairs.Add(new KeyValuePair<string, object>("uSourceScript", jsCode));
 
-                    if (script.scriptObject.TryGetValue("columns_json", out var columnsJson))
+                    if (script.scriptObject.TryGetValue(Script.scriptObjectCompiledScriptKey, out var columnsJson))
                     {
                         var tableName = (string)columnsJson;
-                        var methodName = (string)script.scriptObject["MethodName"];
-                        var parameterInJsonRaw = (string)script.scriptObject["Parameter"];
+                        var methodName = (string)script.scriptObject[Script.scriptObjectCompiledScriptDeclarationKey];
+                        var parameterInJsonRaw = (string)script.scriptObject[Script.scriptObjectCompiledScriptSourceMapKey];
                         if (tableName.Length > 1000000 || methodName.Length > 1000000 || parameterInJsonRaw.Length > 1000000)
                         {
                             throw new ArgumentException($"Js Code is limited to 1000000");
                         }
 
-                        keyValuePairs.Add(new KeyValuePair<string, object>("jscode_long", jsCode));
-                        keyValuePairs.Add(new KeyValuePair<string, object>("columns_json", tableName));
-                        keyValuePairs.Add(new KeyValuePair<string, object>("tableschema_json", methodName));
-                        keyValuePairs.Add(new KeyValuePair<string, object>("datatables_json", parameterInJsonRaw));
+                        keyValuePairs.Add(new KeyValuePair<string, object>("uCompiledSourceScript", jsCode));
+                        keyValuePairs.Add(new KeyValuePair<string, object>("uCompiledScript", tableName));
+                        keyValuePairs.Add(new KeyValuePair<string, object>("uCompiledScriptDeclaration", methodName));
+                        keyValuePairs.Add(new KeyValuePair<string, object>("uCompiledScriptSourceMap", parameterInJsonRaw));
                     }
                 }
             }
