@@ -73,4 +73,11 @@ internal abstract partial class DeferredActionBase
     public void Abandon() => RequestClose(null);
 
     public Task<Jurassic.Undefined> CloseByScriptAsync() => RunHandlerAsync();
+
+    /// <summary>The script closes the resource: a promise that resolves when it is closed.</summary>
+    public object CloseByScript() => runtime.CreatePromise(async () =>
+    {
+        await CompleteAsync(null);
+        return Jurassic.Undefined.Value;
+    });
 }

@@ -52,6 +52,7 @@ internal sealed partial class ScriptRuntime
         natives["history"] = nodeHistoryObject;
         natives["events"] = nodeEventSubscriber;
         natives["helper"] = helperObject;
+        natives["file"] = new FileSystemModule2(this);
         engine.SetGlobalValue("__natives", natives);
     }
 

@@ -88,6 +88,39 @@ public class ScriptInterfaceTests
         await ran;
     }
 
+    [Fact]
+    public async Task Script_WritesReadsAndListsFilesThroughTheFileModule()
+    {
+        using var log = new LogWaiter();
+        using var project = new ProjectHost();
+        project.Start();
+
+        var done = log.WaitFor("Script 'Files': done ");
+        SaveScript(project, "Files", $$"""
+            var dir = '{{Path.Combine(project.Directory, "files")}}', file = dir + '/a.txt', lines = [];
+            function readAll(reader) {
+                return reader.readLineAsync().then(function (line) {
+                    if (line === null) return reader.closeAsync();
+                    lines.push(line);
+                    return readAll(reader);
+                });
+            }
+            io.file.createDirectoryAsync(dir)
+                .then(function () { return io.file.writeAllTextAsync(file, 'first\nsecond'); })
+                .then(function () { return io.file.openWriterAsync(file, true); })
+                .then(function (writer) { return writer.writeLineAsync('', 'third').then(function () { return writer.closeAsync(); }); })
+                .then(function () { return io.file.openReaderAsync(file); })
+                .then(readAll)
+                .then(function () { return io.file.writeAllBytesAsync(dir + '/b.bin', [0, 200, 255]); })
+                .then(function () { return io.file.readAllBytesAsync(dir + '/b.bin'); })
+                .then(function (bytes) { lines.push(bytes.join(',')); return io.file.listFilesAsync(dir); })
+                .then(function (files) { logger.log('done ' + lines.join('|') + ' in ' + files.length + ' files'); },
+                      function (e) { logger.log('done with an error: ' + e.message); });
+            """);
+        Assert.EndsWith("done first|second|third|0,200,255 in 2 files", await done);
+        Assert.Equal(new byte[] { 0, 200, 255 }, File.ReadAllBytes(Path.Combine(project.Directory, "files", "b.bin")));
+    }
+
     private static ICodabixNode CreateValueNode(ICodabixNodeLock lck, ICodabixNode parent, string name) =>
         lck.CreateNode(new CodabixNodeStructure { ParentIdentifier = parent.Identifier, Name = name, Type = CodabixNodeType.Value, ValueType = CodabixType.GetType(CodabixTypeCode.Double) });
 
