@@ -16,7 +16,7 @@ internal sealed partial class SubscriptionModule : ObjectInstance
         runtime.DefineProperty<SubscriptionHandle>(this, StringLookup.Get(2120465004), GetThirdProperty, null, true);
     }
 
-    public sealed class SubscriptionHandle
+    public sealed partial class SubscriptionHandle
     {
         private readonly ICodabixNodeSubscription subscription;
 

@@ -3,7 +3,8 @@ using Codabix;
 using Jurassic;
 using Jurassic.Library;
 
-// codabix.findNode(path[, throwIfNotFound]), codabix.writeNodeValueAsync(node, value), codabix.rootNode; node objects.
+// codabix.findNode(path[, throwIfNotFound]), codabix.writeNodeValueAsync(node, value), codabix.rootNode,
+// codabix.subscribeNodes/unsubscribeNodes (SubscriptionModule); node objects.
 internal sealed partial class NodeScriptObject2
 {
     private readonly ConditionalWeakTable<ICodabixNode, BoxedValue<NodeScriptObject.CallbackRegistry>> nodeObjects = new();
@@ -14,6 +15,8 @@ internal sealed partial class NodeScriptObject2
 
     private ContextMenuPrototype contextMenuPrototype;
 
+    private SubscriptionModule subscriptionPrototype;
+
     partial void InitializeMembers()
     {
         nodePrototype = new NodeScriptObject(this);
@@ -21,6 +24,9 @@ internal sealed partial class NodeScriptObject2
         contextMenuPrototype = new ContextMenuPrototype(runtime);
         runtime.DefineMember(this, "findNode", FindNode, 2);
         runtime.DefineMember(this, "writeNodeValueAsync", WriteNodeValue, 2);
+        subscriptionPrototype = new SubscriptionModule(this);
+        runtime.DefineMember(this, "subscribeNodes", subscriptionPrototype.Subscribe, 3);
+        runtime.DefineMember(this, "unsubscribeNodes", subscriptionPrototype.Unsubscribe, 1);
         runtime.xa(this, "rootNode", thisObject => GetNodeObject(GetCurrentLock().RootNode), null, true);
     }
 

@@ -121,6 +121,37 @@ public class ScriptInterfaceTests
         Assert.Equal(new byte[] { 0, 200, 255 }, File.ReadAllBytes(Path.Combine(project.Directory, "files", "b.bin")));
     }
 
+    [Fact]
+    public async Task Script_SubscribesANode_ItsReaderIsToldOfTheSubscription_UntilTheScriptUnsubscribes()
+    {
+        using var log = new LogWaiter();
+        using var project = new ProjectHost();
+        project.Start();
+        using (var lck = project.GetService<ICodabixNodeService>().EnterLock(CodabixNodeLockMode.Write))
+            CreateValueNode(lck, lck.CreateNode(new CodabixNodeStructure { ParentIdentifier = lck.FindNode("/Nodes")!.Identifier, Name = "Plant", Type = CodabixNodeType.Folder }), "Level");
+
+        var subscribed = log.WaitFor("Script 'Subscriber': subscribed");
+        var created = log.WaitFor("Script 'Subscriber': created Level");
+        var removed = log.WaitFor("Script 'Subscriber': removed Level");
+        SaveScript(project, "Subscriber", """
+            var level = codabix.findNode('/Nodes/Plant/Level', true), subscription;
+            level.addReader({
+                readValues: function (nodes) { return [0]; },
+                subscriptionCreated: function (nodes) {
+                    logger.log('created ' + nodes[0].name);
+                    timer.setTimeout(function () { codabix.unsubscribeNodes(subscription); }, 0);
+                },
+                subscriptionRemoved: function (nodes) { logger.log('removed ' + nodes[0].name); }
+            });
+            subscription = codabix.subscribeNodes([level], 50);
+            logger.log('subscribed ' + subscription.nodes[0].name + ' every ' + subscription.interval + ' ms');
+            """);
+
+        Assert.EndsWith("subscribed Level every 50 ms", await subscribed);
+        await created;
+        await removed;
+    }
+
     private static ICodabixNode CreateValueNode(ICodabixNodeLock lck, ICodabixNode parent, string name) =>
         lck.CreateNode(new CodabixNodeStructure { ParentIdentifier = parent.Identifier, Name = name, Type = CodabixNodeType.Value, ValueType = CodabixType.GetType(CodabixTypeCode.Double) });
 
