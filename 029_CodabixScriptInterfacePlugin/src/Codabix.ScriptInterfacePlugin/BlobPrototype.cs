@@ -17,7 +17,7 @@ internal sealed partial class BlobPrototype : ObjectInstance
         r_runtime.xc<BlobHandle>(this, StringLookup.beb(2120454423), new Func<BlobHandle, object[], object>(GetThird), 0, false);
     }
 
-    public readonly struct BlobHandle
+    public readonly partial struct BlobHandle
     {
         private readonly CodabixBlob r_blob;
 

@@ -89,12 +89,19 @@ internal sealed partial class FileSystemModule2
 		{
 			throw new JavaScriptException(ErrorType.TypeError, "writeAllBytesAsync(path, bytes) needs an array of bytes.");
 		}
+		byte[] bytes = ToBytes(source);
+		return engine.CreatePromise(() => writeBytesAsync(Open(path, FileMode.Create, FileAccess.Write), bytes));
+	}
+
+	/// <summary>The bytes of an array (or a typed array, a blob's getBytes()).</summary>
+	public static byte[] ToBytes(ObjectInstance source)
+	{
 		var bytes = new byte[TypeConverter.ToInt32(source["length"])];
 		for (int i = 0; i < bytes.Length; i++)
 		{
 			bytes[i] = (byte)TypeConverter.ToInt32(source[(uint)i]);
 		}
-		return engine.CreatePromise(() => writeBytesAsync(Open(path, FileMode.Create, FileAccess.Write), bytes));
+		return bytes;
 	}
 
 	private object ScriptFunction9(object thisObject, object[] arguments)

@@ -17,6 +17,8 @@ internal sealed partial class NodeScriptObject2
 
     private SubscriptionModule subscriptionPrototype;
 
+    private UnsupportedFunction blobConstructor;
+
     partial void InitializeMembers()
     {
         nodePrototype = new NodeScriptObject(this);
@@ -25,10 +27,14 @@ internal sealed partial class NodeScriptObject2
         runtime.DefineMember(this, "findNode", FindNode, 2);
         runtime.DefineMember(this, "writeNodeValueAsync", WriteNodeValue, 2);
         subscriptionPrototype = new SubscriptionModule(this);
+        blobConstructor = new UnsupportedFunction(this, new BlobPrototype(this));
         runtime.DefineMember(this, "subscribeNodes", subscriptionPrototype.Subscribe, 3);
         runtime.DefineMember(this, "unsubscribeNodes", subscriptionPrototype.Unsubscribe, 1);
         runtime.xa(this, "rootNode", thisObject => GetNodeObject(GetCurrentLock().RootNode), null, true);
     }
+
+    /// <summary>The Blob constructor (the global Blob).</summary>
+    public UnsupportedFunction GetBlobConstructor() => blobConstructor;
 
     public NodeIdentifierObject GetIdentifierPrototype() => identifierPrototype;
 

@@ -61,6 +61,8 @@ internal sealed partial class NodeScriptObject2
                 return Engine.Date.Construct(new DateTimeOffset(DateTime.SpecifyKind(dateTime, DateTimeKind.Utc)).ToUnixTimeMilliseconds());
             case IConvertible convertible when value is sbyte or byte or short or ushort or int or uint or long or ulong or float or decimal:
                 return convertible.ToDouble(System.Globalization.CultureInfo.InvariantCulture);
+            case CodabixBlob blob:
+                return blobConstructor.Wrap(blob);
             case Array array:
                 ArrayInstance items = Engine.Array.New();
                 foreach (object item in array)
@@ -93,6 +95,7 @@ internal sealed partial class NodeScriptObject2
             int number => (double)number,
             ConcatenatedString text => text.ToString(),
             DateInstance date => date.Value.ToUniversalTime(),
+            IResultSource<BlobPrototype.BlobHandle> blob => blob.Value.GetBlob(),
             _ => value,
         };
     }

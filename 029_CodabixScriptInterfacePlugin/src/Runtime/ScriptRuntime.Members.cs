@@ -53,6 +53,7 @@ internal sealed partial class ScriptRuntime
         natives["events"] = nodeEventSubscriber;
         natives["helper"] = helperObject;
         natives["file"] = new FileSystemModule2(this);
+        natives["Blob"] = nodeObject.GetBlobConstructor();
         engine.SetGlobalValue("__natives", natives);
     }
 

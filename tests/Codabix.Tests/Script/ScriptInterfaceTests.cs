@@ -152,6 +152,32 @@ public class ScriptInterfaceTests
         await removed;
     }
 
+    [Fact]
+    public async Task Script_ReadsABlobNode_AndWritesABlobItMakes()
+    {
+        using var project = new ProjectHost();
+        project.Start();
+        Task<CodabixNodeValue> written;
+        using (var lck = project.GetService<ICodabixNodeService>().EnterLock(CodabixNodeLockMode.Write))
+        {
+            var plant = lck.CreateNode(new CodabixNodeStructure { ParentIdentifier = lck.FindNode("/Nodes")!.Identifier, Name = "Plant", Type = CodabixNodeType.Folder });
+            var blobType = CodabixType.GetType(CodabixTypeCode.Blob);
+            var input = lck.CreateNode(new CodabixNodeStructure { ParentIdentifier = plant.Identifier, Name = "In", Type = CodabixNodeType.Value, ValueType = blobType });
+            lck.WriteNodeValues(new CodabixWriteNodeValueTuple(input, new CodabixNodeValue(new CodabixBlob("abc"u8.ToArray(), "text/plain", "in.txt"), DateTime.UtcNow)));
+            written = NextValue(lck.CreateNode(new CodabixNodeStructure { ParentIdentifier = plant.Identifier, Name = "Out", Type = CodabixNodeType.Value, ValueType = blobType }), v => v != null);
+        }
+
+        SaveScript(project, "Blobs", """
+            var input = codabix.findNode('/Nodes/Plant/In', true).value.value;
+            var text = input.getText().toUpperCase() + ' ' + input.length + ' ' + input.getBytes()[0];
+            codabix.writeNodeValueAsync('/Nodes/Plant/Out', Blob.create(text, 'out-' + input.fileName, input.mimeType));
+            """);
+
+        var blob = Assert.IsType<CodabixBlob>((await written).Value);
+        Assert.Equal("ABC 3 97", System.Text.Encoding.UTF8.GetString(blob.ToArray()));
+        Assert.Equal(("out-in.txt", "text/plain"), (blob.FileName, blob.MediaType));
+    }
+
     private static ICodabixNode CreateValueNode(ICodabixNodeLock lck, ICodabixNode parent, string name) =>
         lck.CreateNode(new CodabixNodeStructure { ParentIdentifier = parent.Identifier, Name = name, Type = CodabixNodeType.Value, ValueType = CodabixType.GetType(CodabixTypeCode.Double) });
 
