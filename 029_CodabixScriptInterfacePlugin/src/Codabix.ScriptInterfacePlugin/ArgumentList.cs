@@ -1,6 +1,6 @@
 using System;
 
-internal struct ArgumentList
+internal partial struct ArgumentList
 {
     private readonly object[] r_arguments;
 

@@ -6,7 +6,7 @@ var timer = __natives.timer;
 var runtime = __natives.runtime;
 runtime.handleAsync = __natives.helper.handleAsync;
 codabix.history = __natives.history;
-var Blob = __natives.Blob;
+var Blob = __natives.Blob, NodeValue = __natives.NodeValue;
 var io = { net: __natives.net, streams: __natives.streams, file: __natives.file };
 var setTimeout = timer.setTimeout, setInterval = timer.setInterval, clearTimeout = timer.clearTimeout, clearInterval = timer.clearInterval;
 delete this.__natives;

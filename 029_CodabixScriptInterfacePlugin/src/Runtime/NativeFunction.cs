@@ -6,9 +6,12 @@ using Jurassic.Library;
 /// </summary>
 internal abstract class NativeFunction : FunctionInstance
 {
+    private readonly ObjectInstance constructedPrototype;
+
     protected NativeFunction(ObjectInstance prototype, ObjectInstance instancePrototype, string name, int length, bool isConstructor)
         : base(prototype)
     {
+        constructedPrototype = isConstructor ? instancePrototype : null;
         DefineProperty("name", new PropertyDescriptor(name, PropertyAttributes.Configurable), true);
         DefineProperty("length", new PropertyDescriptor(length, PropertyAttributes.Configurable), true);
         if (instancePrototype != null)
@@ -23,6 +26,25 @@ internal abstract class NativeFunction : FunctionInstance
     public override object CallLateBound(object thisObject, params object[] argumentValues)
     {
         return CallLateBoundCore(thisObject, argumentValues);
+    }
+
+    /// <summary><c>new F(...)</c> of a constructor: F is called with a new object of its prototype as <c>this</c>.</summary>
+    public override ObjectInstance ConstructLateBound(FunctionInstance newTarget, params object[] argumentValues)
+    {
+        if (constructedPrototype == null)
+        {
+            return base.ConstructLateBound(newTarget, argumentValues);
+        }
+        var thisObject = new ConstructedObject(constructedPrototype);
+        return CallLateBoundCore(thisObject, argumentValues) as ObjectInstance ?? thisObject;
+    }
+
+    private sealed class ConstructedObject : ObjectInstance
+    {
+        public ConstructedObject(ObjectInstance prototype)
+            : base(prototype)
+        {
+        }
     }
 }
 

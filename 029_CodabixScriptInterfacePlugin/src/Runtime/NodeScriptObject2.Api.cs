@@ -19,6 +19,8 @@ internal sealed partial class NodeScriptObject2
 
     private UnsupportedFunction blobConstructor;
 
+    private ValueConverterFunction nodeValueConstructor;
+
     partial void InitializeMembers()
     {
         nodePrototype = new NodeScriptObject(this);
@@ -28,6 +30,7 @@ internal sealed partial class NodeScriptObject2
         runtime.DefineMember(this, "writeNodeValueAsync", WriteNodeValue, 2);
         subscriptionPrototype = new SubscriptionModule(this);
         blobConstructor = new UnsupportedFunction(this, new BlobPrototype(this));
+        nodeValueConstructor = new ValueConverterFunction(this, new NodeTypeFactory(this));
         runtime.DefineMember(this, "subscribeNodes", subscriptionPrototype.Subscribe, 3);
         runtime.DefineMember(this, "unsubscribeNodes", subscriptionPrototype.Unsubscribe, 1);
         runtime.xa(this, "rootNode", thisObject => GetNodeObject(GetCurrentLock().RootNode), null, true);
@@ -35,6 +38,9 @@ internal sealed partial class NodeScriptObject2
 
     /// <summary>The Blob constructor (the global Blob).</summary>
     public UnsupportedFunction GetBlobConstructor() => blobConstructor;
+
+    /// <summary>The NodeValue constructor (the global NodeValue).</summary>
+    public ValueConverterFunction GetNodeValueConstructor() => nodeValueConstructor;
 
     public NodeIdentifierObject GetIdentifierPrototype() => identifierPrototype;
 

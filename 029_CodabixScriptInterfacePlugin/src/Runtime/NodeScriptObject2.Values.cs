@@ -75,9 +75,13 @@ internal sealed partial class NodeScriptObject2
         }
     }
 
-    /// <summary>A script value as a node value (a { value, timestamp } object or a plain value).</summary>
+    /// <summary>A script value as a node value (a NodeValue, a { value, timestamp } object or a plain value).</summary>
     public CodabixNodeValue ToNodeValue(object value)
     {
+        if (value is IResultSource<NodeTypeFactory.ValueContext> nodeValue)
+        {
+            return nodeValue.Value.GetNodeValue();
+        }
         if (value is ObjectInstance instance && instance is not ArrayInstance && instance is not DateInstance && instance.HasProperty("value"))
         {
             object timestamp = instance["timestamp"];

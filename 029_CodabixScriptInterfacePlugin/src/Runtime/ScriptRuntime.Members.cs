@@ -54,6 +54,7 @@ internal sealed partial class ScriptRuntime
         natives["helper"] = helperObject;
         natives["file"] = new FileSystemModule2(this);
         natives["Blob"] = nodeObject.GetBlobConstructor();
+        natives["NodeValue"] = nodeObject.GetNodeValueConstructor();
         engine.SetGlobalValue("__natives", natives);
     }
 

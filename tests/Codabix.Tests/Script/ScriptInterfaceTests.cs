@@ -178,6 +178,29 @@ public class ScriptInterfaceTests
         Assert.Equal(("out-in.txt", "text/plain"), (blob.FileName, blob.MediaType));
     }
 
+    [Fact]
+    public async Task Script_WritesANodeValueItConstructs_WithItsStatusAndTimestamp()
+    {
+        using var log = new LogWaiter();
+        using var project = new ProjectHost();
+        project.Start();
+        Task<CodabixNodeValue> written;
+        using (var lck = project.GetService<ICodabixNodeService>().EnterLock(CodabixNodeLockMode.Write))
+            written = NextValue(CreateValueNode(lck, lck.CreateNode(new CodabixNodeStructure { ParentIdentifier = lck.FindNode("/Nodes")!.Identifier, Name = "Plant", Type = CodabixNodeType.Folder }), "Level"), v => true);
+
+        var shown = log.WaitFor("Script 'Values': ");
+        SaveScript(project, "Values", """
+            var value = new NodeValue(5, { statusCode: 'Bad', statusText: 'sensor lost' }, new Date(Date.UTC(2026, 0, 2)));
+            logger.log(value.value + ' ' + value.status + ' ' + value.statusText + ' ' + value.hasValue + ' ' + (value instanceof NodeValue));
+            codabix.writeNodeValueAsync('/Nodes/Plant/Level', value);
+            """);
+
+        Assert.EndsWith("5 Bad sensor lost true true", await shown);
+        var node = await written;
+        Assert.Equal((5.0, CodabixNodeValueStatusCode.Bad, "sensor lost"), (node.Value, node.Status.StatusCode, node.Status.StatusText));
+        Assert.Equal(new DateTime(2026, 1, 2), node.Timestamp);
+    }
+
     private static ICodabixNode CreateValueNode(ICodabixNodeLock lck, ICodabixNode parent, string name) =>
         lck.CreateNode(new CodabixNodeStructure { ParentIdentifier = parent.Identifier, Name = name, Type = CodabixNodeType.Value, ValueType = CodabixType.GetType(CodabixTypeCode.Double) });
 

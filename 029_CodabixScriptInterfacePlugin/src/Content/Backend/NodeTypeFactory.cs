@@ -20,7 +20,7 @@ internal sealed partial class NodeTypeFactory : ObjectInstance {
         this.runtime.xc<ValueContext>(this, StringLookup.beb(2120454423), new Func<ValueContext, object [], object> (Execute), 0, true);
     }
 
-    public readonly struct ValueContext {
+    public readonly partial struct ValueContext {
 
         private readonly Codabix.CodabixNodeValue nodeValue;
         private readonly Jurassic.Library.ObjectInstance target;
