@@ -52,6 +52,9 @@ internal sealed partial class ScriptRuntime
         natives["history"] = nodeHistoryObject;
         natives["events"] = nodeEventSubscriber;
         natives["helper"] = helperObject;
+        natives["file"] = new FileSystemModule2(this);
+        natives["Blob"] = nodeObject.GetBlobConstructor();
+        natives["NodeValue"] = nodeObject.GetNodeValueConstructor();
         engine.SetGlobalValue("__natives", natives);
     }
 

@@ -1,6 +1,8 @@
 using System.Net;
 using Codabix.Configuration;
 using Codabix.Tests.Engine;
+using Codabix.Tests.Http;
+using Newtonsoft.Json.Linq;
 
 namespace Codabix.Tests.Script;
 
@@ -66,6 +68,137 @@ public class ScriptInterfaceTests
         Assert.Contains("hello from 3", await logged);
         Assert.Contains("Broken", await failed);
         Assert.Contains("tick 2", await ticked);
+    }
+
+    [Fact]
+    public async Task ScriptSavedThroughTheConfigurator_Runs()
+    {
+        using var log = new LogWaiter();
+        using var project = new RunningProject().Start();
+        using var socket = await project.ConnectAsync("syncer");
+        await socket.ReceiveJsonAsync();
+
+        // as the configurator does: the new script's record, then its source from the script editor
+        var ran = log.WaitFor("Script 'Saved': saved and run");
+        var created = await EngineHttpTests.RequestAsync(socket, 1, new JObject { ["action"] = "save", ["datasource"] = new JObject { ["name"] = "Script", ["mode"] = "edit" },
+            ["data"] = new JObject { ["name"] = "Saved", ["scriptstate"] = 1, ["scripttemplate"] = 0 } });
+        var id = (long?)created["Data"]?["result"]?["id"] ?? throw new Exception(created.ToString());
+        await EngineHttpTests.RequestAsync(socket, 2, new JObject { ["action"] = "save", ["datasource"] = new JObject { ["name"] = "Script", ["mode"] = "script", ["objectid"] = id },
+            ["data"] = new JObject { ["id"] = id, ["scriptobject"] = new JObject { ["source"] = "logger.log('saved and run');" } } });
+        await ran;
+    }
+
+    [Fact]
+    public async Task Script_WritesReadsAndListsFilesThroughTheFileModule()
+    {
+        using var log = new LogWaiter();
+        using var project = new ProjectHost();
+        project.Start();
+
+        var done = log.WaitFor("Script 'Files': done ");
+        SaveScript(project, "Files", $$"""
+            var dir = '{{Path.Combine(project.Directory, "files")}}', file = dir + '/a.txt', lines = [];
+            function readAll(reader) {
+                return reader.readLineAsync().then(function (line) {
+                    if (line === null) return reader.closeAsync();
+                    lines.push(line);
+                    return readAll(reader);
+                });
+            }
+            io.file.createDirectoryAsync(dir)
+                .then(function () { return io.file.writeAllTextAsync(file, 'first\nsecond'); })
+                .then(function () { return io.file.openWriterAsync(file, true); })
+                .then(function (writer) { return writer.writeLineAsync('', 'third').then(function () { return writer.closeAsync(); }); })
+                .then(function () { return io.file.openReaderAsync(file); })
+                .then(readAll)
+                .then(function () { return io.file.writeAllBytesAsync(dir + '/b.bin', [0, 200, 255]); })
+                .then(function () { return io.file.readAllBytesAsync(dir + '/b.bin'); })
+                .then(function (bytes) { lines.push(bytes.join(',')); return io.file.listFilesAsync(dir); })
+                .then(function (files) { logger.log('done ' + lines.join('|') + ' in ' + files.length + ' files'); },
+                      function (e) { logger.log('done with an error: ' + e.message); });
+            """);
+        Assert.EndsWith("done first|second|third|0,200,255 in 2 files", await done);
+        Assert.Equal(new byte[] { 0, 200, 255 }, File.ReadAllBytes(Path.Combine(project.Directory, "files", "b.bin")));
+    }
+
+    [Fact]
+    public async Task Script_SubscribesANode_ItsReaderIsToldOfTheSubscription_UntilTheScriptUnsubscribes()
+    {
+        using var log = new LogWaiter();
+        using var project = new ProjectHost();
+        project.Start();
+        using (var lck = project.GetService<ICodabixNodeService>().EnterLock(CodabixNodeLockMode.Write))
+            CreateValueNode(lck, lck.CreateNode(new CodabixNodeStructure { ParentIdentifier = lck.FindNode("/Nodes")!.Identifier, Name = "Plant", Type = CodabixNodeType.Folder }), "Level");
+
+        var subscribed = log.WaitFor("Script 'Subscriber': subscribed");
+        var created = log.WaitFor("Script 'Subscriber': created Level");
+        var removed = log.WaitFor("Script 'Subscriber': removed Level");
+        SaveScript(project, "Subscriber", """
+            var level = codabix.findNode('/Nodes/Plant/Level', true), subscription;
+            level.addReader({
+                readValues: function (nodes) { return [0]; },
+                subscriptionCreated: function (nodes) {
+                    logger.log('created ' + nodes[0].name);
+                    timer.setTimeout(function () { codabix.unsubscribeNodes(subscription); }, 0);
+                },
+                subscriptionRemoved: function (nodes) { logger.log('removed ' + nodes[0].name); }
+            });
+            subscription = codabix.subscribeNodes([level], 50);
+            logger.log('subscribed ' + subscription.nodes[0].name + ' every ' + subscription.interval + ' ms');
+            """);
+
+        Assert.EndsWith("subscribed Level every 50 ms", await subscribed);
+        await created;
+        await removed;
+    }
+
+    [Fact]
+    public async Task Script_ReadsABlobNode_AndWritesABlobItMakes()
+    {
+        using var project = new ProjectHost();
+        project.Start();
+        Task<CodabixNodeValue> written;
+        using (var lck = project.GetService<ICodabixNodeService>().EnterLock(CodabixNodeLockMode.Write))
+        {
+            var plant = lck.CreateNode(new CodabixNodeStructure { ParentIdentifier = lck.FindNode("/Nodes")!.Identifier, Name = "Plant", Type = CodabixNodeType.Folder });
+            var blobType = CodabixType.GetType(CodabixTypeCode.Blob);
+            var input = lck.CreateNode(new CodabixNodeStructure { ParentIdentifier = plant.Identifier, Name = "In", Type = CodabixNodeType.Value, ValueType = blobType });
+            lck.WriteNodeValues(new CodabixWriteNodeValueTuple(input, new CodabixNodeValue(new CodabixBlob("abc"u8.ToArray(), "text/plain", "in.txt"), DateTime.UtcNow)));
+            written = NextValue(lck.CreateNode(new CodabixNodeStructure { ParentIdentifier = plant.Identifier, Name = "Out", Type = CodabixNodeType.Value, ValueType = blobType }), v => v != null);
+        }
+
+        SaveScript(project, "Blobs", """
+            var input = codabix.findNode('/Nodes/Plant/In', true).value.value;
+            var text = input.getText().toUpperCase() + ' ' + input.length + ' ' + input.getBytes()[0];
+            codabix.writeNodeValueAsync('/Nodes/Plant/Out', Blob.create(text, 'out-' + input.fileName, input.mimeType));
+            """);
+
+        var blob = Assert.IsType<CodabixBlob>((await written).Value);
+        Assert.Equal("ABC 3 97", System.Text.Encoding.UTF8.GetString(blob.ToArray()));
+        Assert.Equal(("out-in.txt", "text/plain"), (blob.FileName, blob.MediaType));
+    }
+
+    [Fact]
+    public async Task Script_WritesANodeValueItConstructs_WithItsStatusAndTimestamp()
+    {
+        using var log = new LogWaiter();
+        using var project = new ProjectHost();
+        project.Start();
+        Task<CodabixNodeValue> written;
+        using (var lck = project.GetService<ICodabixNodeService>().EnterLock(CodabixNodeLockMode.Write))
+            written = NextValue(CreateValueNode(lck, lck.CreateNode(new CodabixNodeStructure { ParentIdentifier = lck.FindNode("/Nodes")!.Identifier, Name = "Plant", Type = CodabixNodeType.Folder }), "Level"), v => true);
+
+        var shown = log.WaitFor("Script 'Values': ");
+        SaveScript(project, "Values", """
+            var value = new NodeValue(5, { statusCode: 'Bad', statusText: 'sensor lost' }, new Date(Date.UTC(2026, 0, 2)));
+            logger.log(value.value + ' ' + value.status + ' ' + value.statusText + ' ' + value.hasValue + ' ' + (value instanceof NodeValue));
+            codabix.writeNodeValueAsync('/Nodes/Plant/Level', value);
+            """);
+
+        Assert.EndsWith("5 Bad sensor lost true true", await shown);
+        var node = await written;
+        Assert.Equal((5.0, CodabixNodeValueStatusCode.Bad, "sensor lost"), (node.Value, node.Status.StatusCode, node.Status.StatusText));
+        Assert.Equal(new DateTime(2026, 1, 2), node.Timestamp);
     }
 
     private static ICodabixNode CreateValueNode(ICodabixNodeLock lck, ICodabixNode parent, string name) =>
