@@ -99,6 +99,39 @@ public class EuromapDeviceTests
         Assert.Contains(machine.Jobs, job => job.Contains("ABORT REPORT CYC1"));
     }
 
+    /// <summary>A cyclic report (Schedule/Cyclic: a row each Time) fills its parameter nodes again with each row the machine writes.</summary>
+    [Fact]
+    public async Task ACyclicReport_FillsItsParameterNodesWithEachRow()
+    {
+        using var host = new ProjectHost();
+        host.Start();
+        using var machine = new MachineSimulator(SessionDirectory(host));
+        var channel = AddChannel(host, withReport: true);
+        var counter = CreateParameterNode(host, channel, "ActCntCyc", "Reports/Cycle/Parameters");
+        WriteSettings(host, channel, "Reports/Cycle/Settings/Schedule/Cyclic", ("Enabled", true), ("Time", TimeSpan.FromSeconds(1)));
+        var worker = StartWorker(channel);
+        try
+        {
+            await WaitForAsync(() => Convert.ToString(ReadCurrentValue(host, counter)) == "1234");
+            Assert.Contains(machine.Jobs, job => job.Contains("REPORT CYC1 ") && job.Contains("CYCLIC TIME 00:00:01"));
+            machine.Parameters["ActCntCyc"] = "1235";
+            await WaitForAsync(() => Convert.ToString(ReadCurrentValue(host, counter)) == "1235");
+        }
+        finally
+        {
+            StopWorker(worker);
+        }
+    }
+
+    /// <summary>Writes setting nodes under the channel's node as a user writes them.</summary>
+    internal static void WriteSettings(ProjectHost host, CodabixDeviceChannel channel, string parent, params (string Name, object Value)[] settings)
+    {
+        using var nodeLock = host.GetService<ICodabixNodeService>().EnterLock(CodabixNodeLockMode.Write);
+        var settingsNode = channel.Binding.Node.FindNode(parent.Split('/'))!;
+        foreach (var (name, value) in settings)
+            Assert.False(nodeLock.WriteNodeValues(new CodabixWriteNodeValueTuple(settingsNode.FindNode(name)!, new CodabixNodeValue(value))).Single()?.IsBad());
+    }
+
     private static object? ReadCurrentValue(ProjectHost host, ICodabixNode node)
     {
         using var nodeLock = host.GetService<ICodabixNodeService>().EnterLock();

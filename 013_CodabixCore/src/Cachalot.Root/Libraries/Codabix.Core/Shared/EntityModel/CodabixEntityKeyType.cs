@@ -7,7 +7,6 @@ namespace Codabix.EntityModel
 
         // Names under which callers use the same key types.
         Default = Identifier,
-        None = Identifier,
         ByIdentifier = Identifier,
         Guid = Identifier,
         Index = Identifier,
@@ -28,5 +27,7 @@ namespace Codabix.EntityModel
         Current = Name,
         // the OPC UA server's fixed settings (Transport, Diagnostics, Security, the policies) carry no identifier of their own
         Id = Name,
+        // the EUROMAP report's fixed settings (Schedule, Condition) likewise
+        None = Name,
     }
 }
