@@ -63,8 +63,10 @@ internal sealed partial class EuromapDeviceWorker
         Credentials credentials=null;
         if(settings.SessionStorageType==Codabix.EuromapDevicePlugin.DeviceStorageType.Ftp) {
             CodabixProjectSettings.Instance.AccessSecurity.DenyIfOutboundConnectionsNotAllowed();
-            provider=new FtpConnection(settings.FtpHostname,settings.FtpPort,settings.FtpUsername,settings.FtpPassword);
-            credentials=new Credentials(settings.FtpUsername,settings.FtpPassword);
+            // the password node holds the password encrypted (as the configurator writes a password value)
+            var password=Codabix.Security.CodabixPasswordSecurity.Instance.TryDecryptPassword(settings.FtpPassword,out var decrypted)?decrypted:settings.FtpPassword;
+            provider=new FtpConnection(settings.FtpHostname,settings.FtpPort,settings.FtpUsername,password);
+            credentials=new Credentials(settings.FtpUsername,password);
             uri=new UriBuilder("ftp",settings.FtpHostname,settings.FtpPort,"/"+path.Replace('\\','/').TrimStart('/')).Uri;
         }
         else {

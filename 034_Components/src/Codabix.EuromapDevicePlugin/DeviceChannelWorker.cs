@@ -65,6 +65,8 @@ internal sealed partial class EuromapDeviceWorker:CodabixBasicChannelWorker<Devi
     #region                     +InitializeWorker(ConnectionState)
     protected override void InitializeWorker(CodabixBasicChannelWorker<DeviceRequest,DeviceVariable,ConnectionSettings>.ConnectionState connectionState) {
         using(EntityService.LockWrite()) {
+            // the settings as their nodes hold them now (a user writes them as node values; the entity took them once)
+            ((CodabixEntity)settings).Load();
             GetDeviceChannel().Reports.Load();
 
             foreach(var report in GetDeviceChannel().Reports) {

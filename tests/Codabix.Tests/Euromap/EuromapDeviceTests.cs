@@ -1,7 +1,11 @@
 using System.Reflection;
 using Codabix.EntityModel;
 using Codabix.EntityModel.Modules.Device;
+using Codabix.Security;
 using Codabix.Tests.Engine;
+using FubarDev.FtpServer;
+using FubarDev.FtpServer.FileSystem.DotNet;
+using Microsoft.Extensions.DependencyInjection;
 
 namespace Codabix.Tests.Euromap;
 
@@ -47,6 +51,47 @@ public class EuromapDeviceTests
         {
             StopWorker(worker);
         }
+    }
+
+    /// <summary>Over FTP (SessionStorageType Ftp; an FTP server on 127.0.0.1 serving the machine's directory) Browse and a read run as on a local directory.</summary>
+    [Fact]
+    public async Task OverFtp_BrowseAndAReadRun()
+    {
+        using var host = new ProjectHost();
+        host.Start();
+        using var machine = new MachineSimulator(SessionDirectory(host));
+        var port = FreePort();
+        var services = new ServiceCollection();
+        services.Configure<DotNetFileSystemOptions>(options => options.RootPath = Path.Combine(host.Directory, "userdata"));
+        services.Configure<FtpServerOptions>(options => (options.ServerAddress, options.Port) = ("127.0.0.1", port));
+        services.AddFtpServer(builder => builder.UseDotNetFileSystem().EnableAnonymousAuthentication());
+        using var provider = services.BuildServiceProvider();
+        var ftpServer = provider.GetRequiredService<IFtpServerHost>();
+        await ftpServer.StartAsync(CancellationToken.None);
+        var channel = AddChannel(host, ("SessionStorageType", 1), ("SessionPath", "EUROMAP-Session"), ("FtpHostname", "127.0.0.1"), ("FtpPort", port), ("FtpUsername", "anonymous"),
+            ("FtpPassword", CodabixPasswordSecurity.Instance.EncryptPassword("codabix@example.com")));
+        var worker = StartWorker(channel);
+        try
+        {
+            await BrowseAsync(worker);
+            Assert.Equal("1234", Convert.ToString((await ReadValueAsync(host, FindNode(host, channel, "ActCntCyc"))).Value));
+            Assert.Contains(machine.Jobs, job => job.Contains("GETINFO "));
+            Assert.Empty(Directory.GetFiles(SessionDirectory(host), "SESS*"));
+        }
+        finally
+        {
+            StopWorker(worker);
+            await ftpServer.StopAsync(CancellationToken.None);
+        }
+    }
+
+    private static int FreePort()
+    {
+        var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+        listener.Start();
+        var port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+        return port;
     }
 
     /// <summary>A node write is a SET the machine applies; a parameter the machine does not know reads and writes as bad.</summary>
