@@ -39,12 +39,14 @@ internal sealed partial class EuromapDeviceWorker
             if(connectionState.Connection==null) {
                 connectionState.Connection=OpenConnection();
                 StartReports(connectionState.Connection);
+                StartEvents(connectionState.Connection);
             }
             else if(force&&!connectionState.Connection.GetDeviceConfig().IsDirectory()) {
                 throw new System.IO.DirectoryNotFoundException("The session directory is gone.");
             }
 
             UpdateReports(connectionState.Connection);
+            UpdateEvents();
         }
         catch(Exception ex) when(ex.CanCatch()) {
             connectionState.ConnectionErrorState=ex;
@@ -168,6 +170,92 @@ internal sealed partial class EuromapDeviceWorker
         }
         pendingReports.Clear();
     }
+    #endregion
+
+    #region                     Events
+    [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
+    private readonly List<ActionRequest> pendingEvents=new List<ActionRequest>();
+
+    /// <summary>Queues the channel's EVENT jobs: the machine's alarms (into Events/Alarms/Data) and its parameter changes (into Events/Changes/Data).</summary>
+    private void StartEvents(ConnectionSettings connection) {
+        var session=(DeviceSession)connection.GetEventSession();
+        pendingEvents.Clear();
+        pendingEvents.Add(new ActionRequest(GetChannel(),"CBXALARMS",Source.Alarms,new ValueParameter(),new TimedEntry(),session));
+        pendingEvents.Add(new ActionRequest(GetChannel(),"CBXCHANGES",Source.Changes,new ValueParameter(),new TimedEntry(),session));
+        connection.GetCommandContext().QueueJobs(pendingEvents,null,CancellationToken.None);
+        subscriptionLocksExpirationTicks=Environment.TickCount+connection.GetRequestTimeout();
+    }
+
+    /// <summary>Takes the answered EVENT jobs as the channel's subscriptions; one the machine did not answer in time (or at the close) is taken back.</summary>
+    private void ResolveEvents(bool closing) {
+        foreach(var job in pendingEvents.ToList()) {
+            job.Update();
+            if(job.GetOutcome()==null) {
+                if(closing||Environment.TickCount-subscriptionLocksExpirationTicks>0) {
+                    job.Cancel();
+                    pendingEvents.Remove(job);
+                    Log("The machine did not answer the EVENT request in time.",CodabixRuntimeLogCategory.Warning);
+                }
+                continue;
+            }
+
+            pendingEvents.Remove(job);
+            try {
+                if(job.GetSource()==Source.Changes)
+                    subscriptionWriteJob=job.GetOutcome().GetResult();
+                else
+                    subscriptionReadJob=job.GetOutcome().GetResult();
+            }
+            catch(Exception ex) when(ex.CanCatch()) {
+                Log(ex.Message,CodabixRuntimeLogCategory.Error);
+            }
+        }
+    }
+
+    /// <summary>Takes the started events' data files (the subscriptions the connection's close aborts), and writes the last row of each into the Data nodes its header names.</summary>
+    private void UpdateEvents() {
+        ResolveEvents(false);
+
+        foreach(var (binding,member,filter) in new[]{(subscriptionReadJob,"Alarms","EventType"),(subscriptionWriteJob,"Changes","Parameter")}) {
+            if(binding==null)
+                continue;
+            StringTable table;
+            try {
+                table=binding.ReadTable();
+            }
+            catch(System.IO.FileNotFoundException) {
+                continue;
+            }
+
+            // the Data members are read-only nodes of the channel's entity: written through the entity service
+            using(var nodeLock=EntityService.LockWrite()) {
+                var events=Channel.Binding.Node.FindNode(new[]{"Events",member});
+                var data=member=="Alarms"?(CodabixEntityObject)GetDeviceChannel().Events?.Alarms?.Data:GetDeviceChannel().Events?.Changes?.Data;
+                if(events==null||data==null)
+                    continue;
+                // Settings/EventType (Alarms) or Settings/Parameter (Changes): only the rows of that value, if not empty (or -1)
+                var filterNode=events.FindNode(new[]{"Settings",filter});
+                var only=filterNode==null?null:Convert.ToString(nodeLock.ReadNodeValues(new[]{filterNode},null)[0]?.Value,CultureInfo.InvariantCulture);
+                var columns=table.GetColumns().ToList();
+                var column=columns.IndexOf(filter);
+                var row=table.GetRows().LastOrDefault(r=>string.IsNullOrEmpty(only)||only=="-1"||column<0||column<r.Count&&r[column]==only);
+                if(row==null)
+                    continue;
+
+                for(var index=0;index<columns.Count&&index<row.Count;index++) {
+                    if(data.GetMember(columns[index]) is ICodabixEntity value&&value.Binding.IsBound)
+                        EntityService.UpdateNodeValue(value,ToNodeValue(row[index],value.Binding.Node.ValueType));
+                }
+            }
+        }
+    }
+
+    private static object ToNodeValue(string text,CodabixType type)=>type?.TypeCode switch {
+        CodabixTypeCode.Int32=>int.Parse(text,CultureInfo.InvariantCulture),
+        CodabixTypeCode.Boolean=>text=="1"||string.Equals(text,"true",StringComparison.OrdinalIgnoreCase),
+        CodabixTypeCode.DateTime=>DateTime.Parse(text,CultureInfo.InvariantCulture,DateTimeStyles.AssumeLocal),
+        _=>text,
+    };
     #endregion
 
     private FileDeviceChannel GetDeviceChannel()=>(FileDeviceChannel)Channel;

@@ -87,6 +87,7 @@ internal sealed partial class EuromapDeviceWorker:CodabixBasicChannelWorker<Devi
     #region                     +CloseConnectionCore(ConnectionState)
     protected override void CloseConnectionCore(CodabixBasicChannelWorker<DeviceRequest,DeviceVariable,ConnectionSettings>.ConnectionState connectionState) {
         var connection=connectionState.Connection;
+        ResolveEvents(true);
 
         if(connectionState.ConnectionErrorState==null&&(subscriptionReadJob!=null||subscriptionWriteJob!=null||subscriptionCommandJob!=null)) {
             var jobList=new List<BaseRequest>();

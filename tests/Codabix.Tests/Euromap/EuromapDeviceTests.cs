@@ -53,6 +53,32 @@ public class EuromapDeviceTests
         }
     }
 
+    /// <summary>The channel's events (EVENT ... ALARMS) bring an alarm of the machine into the channel's Events/Alarms/Data nodes; they are aborted when the channel stops.</summary>
+    [Fact]
+    public async Task AnAlarm_ReachesTheAlarmNodes()
+    {
+        using var host = new ProjectHost();
+        host.Start();
+        using var machine = new MachineSimulator(SessionDirectory(host));
+        var channel = AddChannel(host);
+        ICodabixNode message, id;
+        using (host.GetService<ICodabixNodeService>().EnterLock())
+            (message, id) = (channel.Binding.Node.FindNode(new[] { "Events", "Alarms", "Data", "Message" })!, channel.Binding.Node.FindNode(new[] { "Events", "Alarms", "Data", "EventId" })!);
+        var worker = StartWorker(channel);
+        try
+        {
+            await WaitForAsync(() => machine.Jobs.Any(job => job.Contains("EVENT CBXALARMS ") && job.Contains(" ALARMS ")));
+            machine.RaiseAlarm(17, "Heater zone 3 too cold");
+            await WaitForAsync(() => Convert.ToString(ReadCurrentValue(host, message)) == "Heater zone 3 too cold", 200);
+            Assert.Equal(17, ReadCurrentValue(host, id));
+        }
+        finally
+        {
+            StopWorker(worker);
+        }
+        Assert.Contains(machine.Jobs, job => job.Contains("ABORT EVENT CBXALARMS"));
+    }
+
     /// <summary>Over FTP (SessionStorageType Ftp; an FTP server on 127.0.0.1 serving the machine's directory) Browse and a read run as on a local directory.</summary>
     [Fact]
     public async Task OverFtp_BrowseAndAReadRun()
@@ -204,12 +230,12 @@ public class EuromapDeviceTests
 
             var error = await Assert.ThrowsAnyAsync<Exception>(() => ((Task<byte[]>)Invoke(worker, "ga", "NOSUCH")!).WaitAsync(TimeSpan.FromSeconds(20)));
             Assert.Contains("Unknown data set NOSUCH", error.Message);
-            Assert.Empty(Directory.GetFiles(SessionDirectory(host), "*.DAT"));
         }
         finally
         {
             StopWorker(worker);
         }
+        Assert.Empty(Directory.GetFiles(SessionDirectory(host), "*.DAT"));
     }
 
     /// <summary>A session directory that does not exist is the channel's error; a machine that does not answer in time reads as bad.</summary>
@@ -230,7 +256,7 @@ public class EuromapDeviceTests
             await WaitForAsync(() => channel.Status.Code == 1, 150);
             var read = await ReadValueAsync(host, counter);
             Assert.True(read.Status.IsBad());
-            Assert.Empty(Directory.GetFiles(SessionDirectory(host), "*.REQ"));
+            await WaitForAsync(() => Directory.GetFiles(SessionDirectory(host), "*.REQ").Length == 0);
         }
         finally
         {

@@ -9,7 +9,8 @@ namespace Codabix.Tests.Euromap;
 /// An injection moulding machine as EUROMAP 63 describes it, on a session directory: it answers each SESSnnnn.REQ by
 /// running the job file's commands (GETINFO, REPORT, SET, UPLOAD, DOWNLOAD, ABORT, EVENT) on its parameters and data
 /// sets in memory, writes the data files, the job's log and the session's response (PROCESSED). Cyclic reports
-/// append a row each interval until they are aborted.
+/// append a row each interval until they are aborted; events append a row for each alarm raised (ALARMS) or
+/// parameter set (CHANGES).
 /// </summary>
 internal sealed class MachineSimulator : IDisposable
 {
@@ -17,6 +18,8 @@ internal sealed class MachineSimulator : IDisposable
     private readonly CancellationTokenSource stop = new();
     private readonly Task loop;
     private readonly ConcurrentDictionary<string, (string File, string[] Parameters, TimeSpan Interval, DateTime Next)> cyclicReports = new();
+
+    private readonly ConcurrentDictionary<string, (string File, bool Changes)> events = new();
 
     public MachineSimulator(string directory)
     {
@@ -146,6 +149,8 @@ internal sealed class MachineSimulator : IDisposable
             case "SET":
                 if (!this.Parameters.ContainsKey(words[1]))
                     return "Unknown parameter " + words[1];
+                foreach (var (file, _) in this.events.Values.Where(e => e.Changes))
+                    File.AppendAllText(Path.Combine(this.directory, file), $"{words[1]},{this.Parameters[words[1]]},{words[2]},SET,{DateTime.Now:yyyy-MM-dd HH:mm:ss}\r\n");
                 this.Parameters[words[1]] = words[2];
                 return null;
             case "UPLOAD":
@@ -158,12 +163,26 @@ internal sealed class MachineSimulator : IDisposable
                 return null;
             case "ABORT":
                 this.cyclicReports.TryRemove(words[2], out _);
+                this.events.TryRemove(words[2], out _);
                 return null;
             case "EVENT":
+            {
+                var file = words.First(word => word.Contains('.'));
+                var changes = words.Contains("CHANGES");
+                File.WriteAllText(Path.Combine(this.directory, file), changes ? "Parameter,OldValue,NewValue,Reason,Time\r\n" : "EventId,EventType,IsActive,Message,Time\r\n");
+                this.events[words[1]] = (file, changes);
                 return null;
+            }
             default:
                 return "Unknown command " + words[0];
         }
+    }
+
+    /// <summary>Raises an alarm: a row in the file of each ALARMS event.</summary>
+    public void RaiseAlarm(int id, string message)
+    {
+        foreach (var (file, _) in this.events.Values.Where(e => !e.Changes))
+            File.AppendAllText(Path.Combine(this.directory, file), $"{id},1,1,\"{message}\",{DateTime.Now:yyyy-MM-dd HH:mm:ss}\r\n");
     }
 
     private string Row(IEnumerable<string> names) => string.Join(",", names.Select(name => this.Parameters[name])) + "\r\n";
