@@ -1,7 +1,7 @@
 using Codabix;
 using Codabix.EntityModel;
 
-[CodabixEntity]
+[CodabixEntity(KeyType = CodabixEntityKeyType.Name)]
 [CodabixEntityOperationAccess(Include = (CodabixNodeOperationAccess)32)]
 [CodabixEntityWriteAccess(Include = (CodabixNodePropertyAccess)17179869183, Exclude = (CodabixNodePropertyAccess)805309440)]
 internal sealed class ChannelEntity : CodabixEntityObject

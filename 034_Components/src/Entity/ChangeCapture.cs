@@ -1,7 +1,7 @@
 using Codabix;
 using Codabix.EntityModel;
 
-[CodabixEntity]
+[CodabixEntity(KeyType = CodabixEntityKeyType.Name)]
 [CodabixEntityOperationAccess(Include = CodabixNodeOperationAccess.Execute)]
 [CodabixEntityWriteAccess(Include = CodabixNodePropertyAccess.All, Exclude = CodabixNodePropertyAccess.ReadOnlyName | CodabixNodePropertyAccess.ReadOnlyValue | CodabixNodePropertyAccess.ReadOnlyInnerText)]
 internal sealed class ChangeCapture : CodabixEntityObject

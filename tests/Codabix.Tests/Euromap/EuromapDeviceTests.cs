@@ -28,6 +28,17 @@ public class EuromapDeviceTests
         Assert.StartsWith("Free-use license exceeded", channel.Status.Text);
     }
 
+    /// <summary>A channel (its reports, its events) is found again after a restart: the plugin loads it.</summary>
+    [Fact]
+    public void AChannel_IsLoadedAgainAfterARestart()
+    {
+        using var host = new ProjectHost();
+        host.Start();
+        AddChannel(host, withReport: true);
+        host.Restart();
+        Assert.DoesNotContain("Failed to post initialize plugin \"Codabix.EuromapDevicePlugin", host.ReadServiceLog());
+    }
+
     /// <summary>Browse (GETINFO) makes a node for each of the machine's parameters; reading them is a REPORT of the machine's values.</summary>
     [Fact]
     public async Task Browse_MakesTheParameterNodes_WhichReadTheMachinesValues()
