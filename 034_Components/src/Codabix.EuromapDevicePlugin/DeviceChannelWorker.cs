@@ -65,6 +65,8 @@ internal sealed partial class EuromapDeviceWorker:CodabixBasicChannelWorker<Devi
     #region                     +InitializeWorker(ConnectionState)
     protected override void InitializeWorker(CodabixBasicChannelWorker<DeviceRequest,DeviceVariable,ConnectionSettings>.ConnectionState connectionState) {
         using(EntityService.LockWrite()) {
+            // the settings as their nodes hold them now (a user writes them as node values; the entity took them once)
+            ((CodabixEntity)settings).Load();
             GetDeviceChannel().Reports.Load();
 
             foreach(var report in GetDeviceChannel().Reports) {
@@ -85,6 +87,7 @@ internal sealed partial class EuromapDeviceWorker:CodabixBasicChannelWorker<Devi
     #region                     +CloseConnectionCore(ConnectionState)
     protected override void CloseConnectionCore(CodabixBasicChannelWorker<DeviceRequest,DeviceVariable,ConnectionSettings>.ConnectionState connectionState) {
         var connection=connectionState.Connection;
+        ResolveEvents(true);
 
         if(connectionState.ConnectionErrorState==null&&(subscriptionReadJob!=null||subscriptionWriteJob!=null||subscriptionCommandJob!=null)) {
             var jobList=new List<BaseRequest>();

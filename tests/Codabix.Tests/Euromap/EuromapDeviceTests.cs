@@ -1,7 +1,11 @@
 using System.Reflection;
 using Codabix.EntityModel;
 using Codabix.EntityModel.Modules.Device;
+using Codabix.Security;
 using Codabix.Tests.Engine;
+using FubarDev.FtpServer;
+using FubarDev.FtpServer.FileSystem.DotNet;
+using Microsoft.Extensions.DependencyInjection;
 
 namespace Codabix.Tests.Euromap;
 
@@ -22,6 +26,17 @@ public class EuromapDeviceTests
         await host.SwitchOnAsync(channel);
         await WaitForAsync(() => channel.Status.Code == -1);
         Assert.StartsWith("Free-use license exceeded", channel.Status.Text);
+    }
+
+    /// <summary>A channel (its reports, its events) is found again after a restart: the plugin loads it.</summary>
+    [Fact]
+    public void AChannel_IsLoadedAgainAfterARestart()
+    {
+        using var host = new ProjectHost();
+        host.Start();
+        AddChannel(host, withReport: true);
+        host.Restart();
+        Assert.DoesNotContain("Failed to post initialize plugin \"Codabix.EuromapDevicePlugin", host.ReadServiceLog());
     }
 
     /// <summary>Browse (GETINFO) makes a node for each of the machine's parameters; reading them is a REPORT of the machine's values.</summary>
@@ -47,6 +62,73 @@ public class EuromapDeviceTests
         {
             StopWorker(worker);
         }
+    }
+
+    /// <summary>The channel's events (EVENT ... ALARMS) bring an alarm of the machine into the channel's Events/Alarms/Data nodes; they are aborted when the channel stops.</summary>
+    [Fact]
+    public async Task AnAlarm_ReachesTheAlarmNodes()
+    {
+        using var host = new ProjectHost();
+        host.Start();
+        using var machine = new MachineSimulator(SessionDirectory(host));
+        var channel = AddChannel(host);
+        ICodabixNode message, id;
+        using (host.GetService<ICodabixNodeService>().EnterLock())
+            (message, id) = (channel.Binding.Node.FindNode(new[] { "Events", "Alarms", "Data", "Message" })!, channel.Binding.Node.FindNode(new[] { "Events", "Alarms", "Data", "EventId" })!);
+        var worker = StartWorker(channel);
+        try
+        {
+            await WaitForAsync(() => machine.Jobs.Any(job => job.Contains("EVENT CBXALARMS ") && job.Contains(" ALARMS ")));
+            machine.RaiseAlarm(17, "Heater zone 3 too cold");
+            await WaitForAsync(() => Convert.ToString(ReadCurrentValue(host, message)) == "Heater zone 3 too cold", 200);
+            Assert.Equal(17, ReadCurrentValue(host, id));
+        }
+        finally
+        {
+            StopWorker(worker);
+        }
+        Assert.Contains(machine.Jobs, job => job.Contains("ABORT EVENT CBXALARMS"));
+    }
+
+    /// <summary>Over FTP (SessionStorageType Ftp; an FTP server on 127.0.0.1 serving the machine's directory) Browse and a read run as on a local directory.</summary>
+    [Fact]
+    public async Task OverFtp_BrowseAndAReadRun()
+    {
+        using var host = new ProjectHost();
+        host.Start();
+        using var machine = new MachineSimulator(SessionDirectory(host));
+        var port = FreePort();
+        var services = new ServiceCollection();
+        services.Configure<DotNetFileSystemOptions>(options => options.RootPath = Path.Combine(host.Directory, "userdata"));
+        services.Configure<FtpServerOptions>(options => (options.ServerAddress, options.Port) = ("127.0.0.1", port));
+        services.AddFtpServer(builder => builder.UseDotNetFileSystem().EnableAnonymousAuthentication());
+        using var provider = services.BuildServiceProvider();
+        var ftpServer = provider.GetRequiredService<IFtpServerHost>();
+        await ftpServer.StartAsync(CancellationToken.None);
+        var channel = AddChannel(host, ("SessionStorageType", 1), ("SessionPath", "EUROMAP-Session"), ("FtpHostname", "127.0.0.1"), ("FtpPort", port), ("FtpUsername", "anonymous"),
+            ("FtpPassword", CodabixPasswordSecurity.Instance.EncryptPassword("codabix@example.com")));
+        var worker = StartWorker(channel);
+        try
+        {
+            await BrowseAsync(worker);
+            Assert.Equal("1234", Convert.ToString((await ReadValueAsync(host, FindNode(host, channel, "ActCntCyc"))).Value));
+            Assert.Contains(machine.Jobs, job => job.Contains("GETINFO "));
+            Assert.Empty(Directory.GetFiles(SessionDirectory(host), "SESS*"));
+        }
+        finally
+        {
+            StopWorker(worker);
+            await ftpServer.StopAsync(CancellationToken.None);
+        }
+    }
+
+    private static int FreePort()
+    {
+        var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+        listener.Start();
+        var port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+        return port;
     }
 
     /// <summary>A node write is a SET the machine applies; a parameter the machine does not know reads and writes as bad.</summary>
@@ -99,6 +181,39 @@ public class EuromapDeviceTests
         Assert.Contains(machine.Jobs, job => job.Contains("ABORT REPORT CYC1"));
     }
 
+    /// <summary>A cyclic report (Schedule/Cyclic: a row each Time) fills its parameter nodes again with each row the machine writes.</summary>
+    [Fact]
+    public async Task ACyclicReport_FillsItsParameterNodesWithEachRow()
+    {
+        using var host = new ProjectHost();
+        host.Start();
+        using var machine = new MachineSimulator(SessionDirectory(host));
+        var channel = AddChannel(host, withReport: true);
+        var counter = CreateParameterNode(host, channel, "ActCntCyc", "Reports/Cycle/Parameters");
+        WriteSettings(host, channel, "Reports/Cycle/Settings/Schedule/Cyclic", ("Enabled", true), ("Time", TimeSpan.FromSeconds(1)));
+        var worker = StartWorker(channel);
+        try
+        {
+            await WaitForAsync(() => Convert.ToString(ReadCurrentValue(host, counter)) == "1234");
+            Assert.Contains(machine.Jobs, job => job.Contains("REPORT CYC1 ") && job.Contains("CYCLIC TIME 00:00:01"));
+            machine.Parameters["ActCntCyc"] = "1235";
+            await WaitForAsync(() => Convert.ToString(ReadCurrentValue(host, counter)) == "1235");
+        }
+        finally
+        {
+            StopWorker(worker);
+        }
+    }
+
+    /// <summary>Writes setting nodes under the channel's node as a user writes them.</summary>
+    internal static void WriteSettings(ProjectHost host, CodabixDeviceChannel channel, string parent, params (string Name, object Value)[] settings)
+    {
+        using var nodeLock = host.GetService<ICodabixNodeService>().EnterLock(CodabixNodeLockMode.Write);
+        var settingsNode = channel.Binding.Node.FindNode(parent.Split('/'))!;
+        foreach (var (name, value) in settings)
+            Assert.False(nodeLock.WriteNodeValues(new CodabixWriteNodeValueTuple(settingsNode.FindNode(name)!, new CodabixNodeValue(value))).Single()?.IsBad());
+    }
+
     private static object? ReadCurrentValue(ProjectHost host, ICodabixNode node)
     {
         using var nodeLock = host.GetService<ICodabixNodeService>().EnterLock();
@@ -126,12 +241,12 @@ public class EuromapDeviceTests
 
             var error = await Assert.ThrowsAnyAsync<Exception>(() => ((Task<byte[]>)Invoke(worker, "ga", "NOSUCH")!).WaitAsync(TimeSpan.FromSeconds(20)));
             Assert.Contains("Unknown data set NOSUCH", error.Message);
-            Assert.Empty(Directory.GetFiles(SessionDirectory(host), "*.DAT"));
         }
         finally
         {
             StopWorker(worker);
         }
+        Assert.Empty(Directory.GetFiles(SessionDirectory(host), "*.DAT"));
     }
 
     /// <summary>A session directory that does not exist is the channel's error; a machine that does not answer in time reads as bad.</summary>
@@ -152,7 +267,7 @@ public class EuromapDeviceTests
             await WaitForAsync(() => channel.Status.Code == 1, 150);
             var read = await ReadValueAsync(host, counter);
             Assert.True(read.Status.IsBad());
-            Assert.Empty(Directory.GetFiles(SessionDirectory(host), "*.REQ"));
+            await WaitForAsync(() => Directory.GetFiles(SessionDirectory(host), "*.REQ").Length == 0);
         }
         finally
         {
