@@ -53,7 +53,7 @@ public class CsvExchangeTests
 
     /// <summary>The channel's file sync as CsvExchangeChannel.StartCore joins it.</summary>
     /// <summary>A project whose file access (the project settings' "files" section) allows its userdata directory.</summary>
-    private static ProjectHost StartProject()
+    internal static ProjectHost StartProject()
     {
         ProjectHost? project = null;
         project = new ProjectHost(settings => settings.AccessSecurity = new Codabix.Security.CodabixAccessSecurity(Codabix.Security.CodabixFileAccessLevel.Normal,

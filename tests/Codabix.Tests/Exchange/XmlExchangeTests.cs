@@ -1,3 +1,7 @@
+using System.Reflection;
+using Codabix.EntityModel;
+using Codabix.EntityModel.Modules.Exchange;
+using Codabix.Tests.Engine;
 using Codabix.Tests.Http;
 using Newtonsoft.Json.Linq;
 
@@ -6,7 +10,8 @@ namespace Codabix.Tests.Exchange;
 /// <summary>
 /// The XML Exchange plugin in the running program, configured through the engine's JSON API as a user configures it in the
 /// node tree: the module and a channel ("Documents/Doc1") activated through their Control/IsActive nodes, a variable with
-/// the path of an element of the channel's XML file.
+/// the path of an element of the channel's XML file. Without a licence the channel's worker answers with the licence error;
+/// the file I/O is run by the worker a licensed channel starts, with the channel's methods run as node commands.
 /// </summary>
 [Collection(EngineCollection.Name)]
 public class XmlExchangeTests
@@ -77,5 +82,138 @@ public class XmlExchangeTests
 
         Assert.Equal("simulated error:0", (string?)value?["Status"]);
         Assert.Equal("<Plant><Temperature>21.5</Temperature></Plant>", File.ReadAllText(Path.Combine(project.Directory, "userdata", "file.xml")));
+    }
+
+    /// <summary>
+    /// Behind the licence check (the worker as a licensed channel starts it): Browse creates the variables of the file's
+    /// elements; a read reads the file as it is now, a write writes the value into the file and creates a missing element.
+    /// </summary>
+    [Fact]
+    public async Task Implicit_Browse_CreatesTheVariables_WhichReadAndWriteTheFile()
+    {
+        using var host = CsvExchangeTests.StartProject();
+        var file = WriteFile(host, "<Plant><Temperature>21.5</Temperature><Pump><Speed>3</Speed></Pump></Plant>");
+        var (channel, worker) = StartChannel(host, explicitMode: false);
+        try
+        {
+            await RunMethodAsync(host, channel, "Browse");
+            var (temperature, speed) = (FindVariable(host, channel, "Temperature"), FindVariable(host, channel, "Pump", "Speed"));
+            Assert.Equal(("Temperature", "Speed"), ((string)temperature.Path!, (string)speed.Path!));
+
+            File.WriteAllText(file, "<Plant><Temperature>22.5</Temperature><Pump><Speed>4</Speed></Pump></Plant>");
+            Assert.Equal(new object[] { 22.5, 4L }, (await ReadAsync(host, temperature, speed)).Select(v => v.Value));
+
+            ICodabixNode level;
+            using (var nodeLock = await host.GetService<ICodabixNodeService>().EnterLockAsync(CodabixNodeLockMode.Write))
+                level = nodeLock.CreateNode(new CodabixNodeStructure { Name = "Level", ParentIdentifier = speed.Parent!.Identifier, Type = CodabixNodeType.Value,
+                    ValueType = CodabixType.GetType(CodabixTypeCode.Double), Path = "Tank/Level" });
+            await WriteAsync(host, (temperature, 23.25), (level, 0.5));
+            Assert.Equal("<Plant><Temperature>23.25</Temperature><Pump><Speed>4</Speed><Tank><Level>0.5</Level></Tank></Pump></Plant>",
+                System.Xml.Linq.XDocument.Load(file).ToString(System.Xml.Linq.SaveOptions.DisableFormatting));
+        }
+        finally
+        {
+            StopWorker(worker);
+        }
+    }
+
+    /// <summary>
+    /// Explicit mode, behind the licence check: Load reads the file into the variables; Save writes their values into the
+    /// subscription copy, which then replaces the file.
+    /// </summary>
+    [Fact]
+    public async Task Explicit_Load_ReadsTheFile_AndSave_ReplacesItWithTheValues()
+    {
+        using var host = CsvExchangeTests.StartProject();
+        var file = WriteFile(host, "<Plant><Temperature>21.5</Temperature></Plant>");
+        var (channel, worker) = StartChannel(host, explicitMode: true);
+        try
+        {
+            await RunMethodAsync(host, channel, "Browse");
+            var temperature = FindVariable(host, channel, "Temperature");
+            await RunMethodAsync(host, channel, "Load");
+            Assert.Equal(21.5, (await ReadAsync(host, temperature))[0].Value);
+
+            await WriteAsync(host, (temperature, 30.25));
+            Assert.Equal("<Plant><Temperature>21.5</Temperature></Plant>", File.ReadAllText(file));
+            await RunMethodAsync(host, channel, "Save");
+            Assert.Equal("<Plant><Temperature>30.25</Temperature></Plant>", System.Xml.Linq.XDocument.Load(file).ToString(System.Xml.Linq.SaveOptions.DisableFormatting));
+            Assert.False(File.Exists(Path.Combine(Path.GetDirectoryName(file)!, "file.subscription.xml")));
+        }
+        finally
+        {
+            StopWorker(worker);
+        }
+    }
+
+    private static string WriteFile(ProjectHost host, string content)
+    {
+        var file = Path.Combine(host.Directory, "userdata", "file.xml");
+        Directory.CreateDirectory(Path.GetDirectoryName(file)!);
+        File.WriteAllText(file, content);
+        return file;
+    }
+
+    /// <summary>
+    /// Adds a channel with the default FilePath and the document element "Plant" to the module (as the configuration adds it)
+    /// and starts the worker a licensed channel's StartCore makes (the channel itself is not switched on: without licence
+    /// volume it would start the worker that answers with the licence error).
+    /// </summary>
+    private static (CodabixExchangeChannel Channel, object Worker) StartChannel(ProjectHost host, bool explicitMode)
+    {
+        var module = (CodabixEntity)((ICodabixEntityService)host.GetService<ICodabixExchangeService>()).GetEntities().Single(e => e.GetType().Name == "XmlExchangeModule");
+        CodabixExchangeChannel channel;
+        using (var nodeLock = module.Binding.Service.LockWrite())
+        {
+            var channels = module.GetType().GetProperty("Channels")!.GetValue(module)!;
+            channel = (CodabixExchangeChannel)channels.GetType().GetMethod("Add", Type.EmptyTypes)!.Invoke(channels, null)!;
+            channel.Name = "Doc1";
+            module.Save();
+            nodeLock.UpdateNode(channel.Binding.Node!.FindNode(new[] { "DocumentElement" })!.Identifier, new CodabixNodeStructure { Path = "Plant" });
+            if (explicitMode)
+                nodeLock.WriteNodeValues(new CodabixWriteNodeValueTuple(channel.Binding.Node.FindNode(new[] { "Settings", "ExchangeMode" })!, new CodabixNodeValue(1)));
+        }
+
+        var worker = Activator.CreateInstance(channel.GetType().Assembly.GetType("XmlExchangeChannelWorker")!, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic,
+            null, new object?[] { channel, null }, null)!;
+        channel.GetType().BaseType!.GetField("channelWorker", BindingFlags.Instance | BindingFlags.NonPublic)!.SetValue(channel, worker);
+        worker.GetType().GetMethod("Start")!.Invoke(worker, null);
+        return (channel, worker);
+    }
+
+    private static void StopWorker(object worker)
+    {
+        worker.GetType().GetMethod("PrepareStop")!.Invoke(worker, null);
+        worker.GetType().GetMethod("Stop")!.Invoke(worker, null);
+    }
+
+    private static ICodabixNode FindVariable(ProjectHost host, CodabixExchangeChannel channel, params string[] path)
+    {
+        using var nodeLock = host.GetService<ICodabixNodeService>().EnterLock();
+        return channel.Binding.Node!.FindNode(path.Prepend("DocumentElement").ToArray()) ?? throw new KeyNotFoundException(string.Join("/", path));
+    }
+
+    /// <summary>Runs the channel's entity method as a node command.</summary>
+    private static async Task RunMethodAsync(ProjectHost host, CodabixExchangeChannel channel, string method)
+    {
+        using var nodeLock = await host.GetService<ICodabixNodeService>().EnterLockAsync(CodabixNodeLockMode.Write);
+        await nodeLock.ExecuteNodeCommandsAsync(channel.Binding.Node!.FindNode(new[] { method })!.Identifier, Array.Empty<CodabixNodeArgument>(), Array.Empty<CodabixNodeArgument>())
+            .WaitAsync(TimeSpan.FromSeconds(20));
+    }
+
+    /// <summary>Reads the nodes through their reader (the worker writes the values it read under a lock of its own).</summary>
+    private static async Task<IReadOnlyList<CodabixNodeValue>> ReadAsync(ProjectHost host, params ICodabixNode[] nodes)
+    {
+        var read = new TaskCompletionSource<IReadOnlyList<CodabixNodeValue>>(TaskCreationOptions.RunContinuationsAsynchronously);
+        using (var nodeLock = host.GetService<ICodabixNodeService>().EnterLock())
+            nodeLock.ReadNodeValuesWithCallback(nodes, 0, values => read.SetResult(values));
+        return await read.Task.WaitAsync(TimeSpan.FromSeconds(20));
+    }
+
+    private static async Task WriteAsync(ProjectHost host, params (ICodabixNode Node, object Value)[] values)
+    {
+        using var nodeLock = await host.GetService<ICodabixNodeService>().EnterLockAsync(CodabixNodeLockMode.Write);
+        var statuses = await nodeLock.WriteNodeValuesAsync(values.Select(v => new CodabixWriteNodeValueTuple(v.Node, new CodabixNodeValue(v.Value))).ToArray()).WaitAsync(TimeSpan.FromSeconds(20));
+        Assert.All(statuses, status => Assert.False(status?.IsBad(), status?.StatusText));
     }
 }

@@ -74,7 +74,8 @@ sealed partial class XmlExchangeChannelWorker
 
     /// <summary>
     /// Collects the variables of the channel (under the entity lock): their records by node, relative to the document element,
-    /// and, with <paramref name="withValues"/>, the nodes with their current values.
+    /// and as entries the XPath nodes ("/...") and, with <paramref name="allNodes"/>, all value nodes (with
+    /// <paramref name="withValues"/> their current values).
     /// </summary>
     private void GetReadWriteNodeActionTag(out WorkerContext context, bool withValues, bool allNodes)
     {
@@ -106,7 +107,7 @@ sealed partial class XmlExchangeChannelWorker
                 // a path from the document ("/...") is an XPath that is evaluated for its own
                 if (path.StartsWith("/", StringComparison.Ordinal))
                 {
-                    if (allNodes && !node.Type.IsFolderNode())
+                    if (!node.Type.IsFolderNode())
                         entries.Add((node, path, withValues ? node.Value : null));
                     continue;
                 }
@@ -401,13 +402,9 @@ sealed partial class XmlExchangeChannelWorker
             (doc, namespaceManager) = Load(stream, context.Namespaces);
         FillXElementCache(context.RootRecord, doc.Root, context.Namespaces);
 
-        var values = new List<CodabixWriteNodeValueTuple>();
+        var values = context.RecordsByNode.Select(pair => new CodabixWriteNodeValueTuple(pair.Key, CreateNodeValueAndLog(pair.Value))).ToList();
         foreach (var (node, path, _) in context.Entries)
-        {
-            values.Add(new CodabixWriteNodeValueTuple(node, context.RecordsByNode.TryGetValue(node, out var record)
-                ? CreateNodeValueAndLog(record)
-                : GetValueFromXmlAndLog(doc, namespaceManager, path)));
-        }
+            values.Add(new CodabixWriteNodeValueTuple(node, GetValueFromXmlAndLog(doc, namespaceManager, path)));
 
         WriteReadValuesToCodabix(values);
     }
@@ -474,11 +471,32 @@ sealed partial class XmlExchangeChannelWorker
             (doc, _) = Load(stream, context.Namespaces);
 
         var root = CreateNodeDefinition(doc.Root, null);
-        using (EntityService.LockWrite())
+        using (var nodeLock = EntityService.LockWrite())
         {
-            var variables = Channel.Variables;
-            AddVariables(variables, root.Children);
-            ((CodabixEntity)variables).Save();
+            AddNodes(nodeLock, Channel.Variables.Binding.Node, root.Children);
+        }
+    }
+
+    /// <summary>
+    /// Creates the nodes of the definitions below the parent node (the channel's variables are bound to them) where the parent
+    /// has no node with the definition's path yet.
+    /// </summary>
+    private static void AddNodes(ICodabixNodeLock nodeLock, ICodabixNode parent, List<NodeDefinition> definitions)
+    {
+        foreach (var definition in definitions)
+        {
+            var node = parent.Children.FirstOrDefault(n => n.Path as string == definition.Path) ?? nodeLock.CreateNode(new CodabixNodeStructure
+            {
+                ParentIdentifier = parent.Identifier,
+                Name = definition.Name.Replace("[", "_").Replace("]", string.Empty).TrimStart('@'),
+                Type = definition.NodeType,
+                ValueType = definition.ValueType,
+                Path = definition.Path,
+                PathType = CodabixType.GetType(CodabixTypeCode.String),
+            });
+
+            if (definition.Children != null)
+                AddNodes(nodeLock, node, definition.Children);
         }
     }
 
@@ -502,24 +520,10 @@ sealed partial class XmlExchangeChannelWorker
             }
         }
 
-        var value = children.Count == 0 ? element.Value : null;
-        return new NodeDefinition(element.Name.LocalName, path ?? element.Name.LocalName, value, children);
-    }
-
-    private static void AddVariables(CodabixBasicModuleVariableCollection<XmlExchangeVariable> collection, List<NodeDefinition> definitions)
-    {
-        foreach (var definition in definitions)
-        {
-            var variable = collection.FirstOrDefault(v => v.Path == definition.Path);
-            if (variable == null)
-            {
-                variable = collection.Add();
-                variable.Initialize(definition.Name.Replace("[", "_").Replace("]", string.Empty).TrimStart('@'), definition.Path, definition.NodeType, definition.ValueType);
-            }
-
-            if (definition.Children != null)
-                AddVariables(variable, definition.Children);
-        }
+        // an element without attributes and child elements is a value node
+        return children.Count == 0
+            ? new NodeDefinition(element.Name.LocalName, path ?? element.Name.LocalName, element.Value, null)
+            : new NodeDefinition(element.Name.LocalName, path ?? element.Name.LocalName, null, children);
     }
 
     private sealed partial class NodeDefinition
@@ -575,20 +579,5 @@ sealed partial class XmlExchangeChannelWorker
             get => error;
             set => error = value;
         }
-    }
-}
-
-sealed partial class XmlExchangeVariable
-{
-    /// <summary>
-    /// Sets up a variable that Browse creates: its node name, path, node type and value type.
-    /// </summary>
-    internal void Initialize(string name, string path, CodabixNodeType nodeType, CodabixType valueType)
-    {
-        SetValue(nameof(EntityName), name);
-        SetValue(nameof(EntityType), nodeType);
-        if (valueType != null)
-            SetValue(nameof(EntityValueType), valueType);
-        Path = path;
     }
 }
