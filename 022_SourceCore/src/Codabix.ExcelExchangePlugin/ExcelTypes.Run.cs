@@ -21,7 +21,7 @@ internal class CellCollection : CodabixEntityObjectCollection<CellEntity>
     {
     }
 
-    protected CellCollection(Guid id)
+    protected CellCollection(Guid id) : base(id)
     {
     }
 }

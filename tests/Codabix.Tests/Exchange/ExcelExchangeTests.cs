@@ -1,3 +1,4 @@
+using Codabix.Tests.Engine;
 using Codabix.Tests.Plugin;
 using NPOI.HSSF.UserModel;
 
@@ -5,10 +6,45 @@ namespace Codabix.Tests.Exchange;
 
 /// <summary>
 /// The Excel Exchange plugin's workbook storage and export as the channel's worker (NodeSyncChannel) uses them: a channel
-/// runs only with a licence volume (none without a licence), so its pieces are driven directly.
+/// runs only with a licence volume (none without a licence), so its pieces are driven directly. A range's "Browse Cells"
+/// needs no worker: it runs in the running program.
 /// </summary>
+[Collection(EngineCollection.Name)]
 public class ExcelExchangeTests
 {
+    /// <summary>
+    /// The range method "Browse Cells" run as a node command on a region made as a user makes it (folders under Files,
+    /// Sheets and Regions): an Area that is not a range is logged and creates nothing; a range gets a cell node per cell.
+    /// </summary>
+    [Fact]
+    public async Task BrowseCells_CreatesACellNodePerCellOfTheArea()
+    {
+        using var host = new ProjectHost();
+        host.Start();
+        ICodabixNode region;
+        using (var nodeLock = await host.GetService<ICodabixNodeService>().EnterLockAsync(CodabixNodeLockMode.Write))
+        {
+            ICodabixNode CreateFolder(ICodabixNode parent, string name) =>
+                nodeLock.CreateNode(new CodabixNodeStructure { Name = name, ParentIdentifier = parent.Identifier, Type = CodabixNodeType.Folder });
+            var channel = CreateFolder(nodeLock.FindNode("/Nodes/Exchange/Excel Exchange/Files")!, "Book");
+            var sheet = CreateFolder(channel.FindNode(new[] { "Sheets" })!, "Plant");
+            region = CreateFolder(sheet.FindNode(new[] { "Regions" })!, "Region");
+        }
+
+        async Task<string[]> BrowseCellsAsync(string area)
+        {
+            using var nodeLock = await host.GetService<ICodabixNodeService>().EnterLockAsync(CodabixNodeLockMode.Write);
+            Assert.All(nodeLock.WriteNodeValues(new CodabixWriteNodeValueTuple(region.FindNode(new[] { "Area" })!, new CodabixNodeValue(area))), status => Assert.False(status?.IsBad()));
+            await nodeLock.ExecuteNodeCommandsAsync(region.FindNode(new[] { "BrowseCells" })!.Identifier, Array.Empty<CodabixNodeArgument>(), Array.Empty<CodabixNodeArgument>())
+                .WaitAsync(TimeSpan.FromSeconds(20));
+            return region.FindNode(new[] { "Cells" })!.Children.Select(cell => cell.Name + "=" + cell.Path).ToArray();
+        }
+
+        Assert.Empty(await BrowseCellsAsync("A1:B2:C3"));
+        Assert.Contains("Area not set|'A1:B2:C3'", host.ReadServiceLog());
+        Assert.Equal(new[] { "A1=A1", "B1=B1", "A2=A2", "B2=B2" }, await BrowseCellsAsync("A1:B2"));
+    }
+
     [Fact]
     public void Exporter_StartsANewFileFromTheTemplate_SavesIt_AndLoadsTheSavedCellsBack()
     {

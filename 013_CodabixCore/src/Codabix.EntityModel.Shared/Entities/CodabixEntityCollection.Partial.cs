@@ -13,6 +13,15 @@ public partial class CodabixEntityCollection<T>
 		Initialize(itemSchema);
 	}
 
+	/// <summary>
+	/// Creates a collection whose own schema is taken from its type, with the identifier of an item made from its node.
+	/// </summary>
+	protected CodabixEntityCollection(ICodabixEntitySchema itemSchema, Guid identifier)
+		: base(identifier)
+	{
+		Initialize(itemSchema);
+	}
+
 	protected partial class ItemsBinding
 	{
 		public ItemsBinding(CodabixEntityCollection<T> entity)

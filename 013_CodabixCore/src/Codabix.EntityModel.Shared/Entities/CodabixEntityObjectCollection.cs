@@ -15,6 +15,12 @@ public class CodabixEntityObjectCollection<T> : CodabixEntityCollection<T>
 	{
 	}
 
+	/// <summary>An item that is itself a collection (made from its node, with the node's identifier).</summary>
+	protected CodabixEntityObjectCollection(Guid identifier)
+		: base(CodabixEntityObjectTypeSchema.Of(typeof(T)), identifier)
+	{
+	}
+
 	/// <inheritdoc />
 	protected override void OnCollectionChanged(NotifyCollectionChangedEventArgs e)
 	{
