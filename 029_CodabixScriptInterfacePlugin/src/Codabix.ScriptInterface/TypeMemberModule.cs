@@ -15,7 +15,7 @@ internal sealed partial class TypeMemberModule : ObjectInstance
         runtime.DefineProperty<TypeMemberHandle>(this, StringLookup.Get(2120452141), GetThirdProperty, null, true);
     }
 
-    public abstract class TypeMemberHandle
+    public abstract partial class TypeMemberHandle
     {
         private readonly CodabixTypeMember member;
 

@@ -21,7 +21,7 @@ internal sealed partial class ScriptHostObject : ObjectInstance
 		runtime.DefineFunction<ObjectWrapper>(this, StringLookup.GetString(2120453844), new Func<ObjectWrapper, object[], object>(Apply), 2, false);
 	}
 
-	public readonly struct ObjectWrapper
+	public readonly partial struct ObjectWrapper
 	{
 		[DebuggerBrowsable(DebuggerBrowsableState.Never)]
 		private readonly CodabixObject codabixObject;

@@ -7,6 +7,7 @@ var runtime = __natives.runtime;
 runtime.handleAsync = __natives.helper.handleAsync;
 codabix.history = __natives.history;
 var Blob = __natives.Blob, NodeValue = __natives.NodeValue;
+var Type = __natives.Type, TypeValue = __natives.TypeValue, NodeStructure = __natives.NodeStructure, CodabixObject = __natives.CodabixObject;
 var io = { net: __natives.net, streams: __natives.streams, file: __natives.file };
 var setTimeout = timer.setTimeout, setInterval = timer.setInterval, clearTimeout = timer.clearTimeout, clearInterval = timer.clearInterval;
 delete this.__natives;

@@ -31,6 +31,7 @@ internal sealed partial class NodeScriptObject2
         subscriptionPrototype = new SubscriptionModule(this);
         blobConstructor = new UnsupportedFunction(this, new BlobPrototype(this));
         nodeValueConstructor = new ValueConverterFunction(this, new NodeTypeFactory(this));
+        InitializeTypes();
         runtime.DefineMember(this, "subscribeNodes", subscriptionPrototype.Subscribe, 3);
         runtime.DefineMember(this, "unsubscribeNodes", subscriptionPrototype.Unsubscribe, 1);
         runtime.xa(this, "rootNode", thisObject => GetNodeObject(GetCurrentLock().RootNode), null, true);

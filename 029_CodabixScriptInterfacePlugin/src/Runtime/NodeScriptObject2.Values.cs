@@ -63,6 +63,8 @@ internal sealed partial class NodeScriptObject2
                 return convertible.ToDouble(System.Globalization.CultureInfo.InvariantCulture);
             case CodabixBlob blob:
                 return blobConstructor.Wrap(blob);
+            case CodabixObject structValue:
+                return WrapObject(structValue);
             case Array array:
                 ArrayInstance items = Engine.Array.New();
                 foreach (object item in array)
@@ -100,6 +102,7 @@ internal sealed partial class NodeScriptObject2
             ConcatenatedString text => text.ToString(),
             DateInstance date => date.Value.ToUniversalTime(),
             IResultSource<BlobPrototype.BlobHandle> blob => blob.Value.GetBlob(),
+            IResultSource<ScriptHostObject.ObjectWrapper> structValue => structValue.Value.GetObject(),
             _ => value,
         };
     }

@@ -55,6 +55,10 @@ internal sealed partial class ScriptRuntime
         natives["file"] = new FileSystemModule2(this);
         natives["Blob"] = nodeObject.GetBlobConstructor();
         natives["NodeValue"] = nodeObject.GetNodeValueConstructor();
+        foreach (NativeFunction constructor in nodeObject.GetTypeConstructors())
+        {
+            natives[(string)constructor["name"]] = constructor;
+        }
         engine.SetGlobalValue("__natives", natives);
     }
 

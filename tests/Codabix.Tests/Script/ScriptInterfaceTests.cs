@@ -201,6 +201,28 @@ public class ScriptInterfaceTests
         Assert.Equal(new DateTime(2026, 1, 2), node.Timestamp);
     }
 
+    [Fact]
+    public async Task Script_DefinesAnEnumAndAStructType_AndMakesAValueOfTheStruct()
+    {
+        using var log = new LogWaiter();
+        using var project = new ProjectHost();
+        project.Start();
+
+        var shown = log.WaitFor("Script 'Types': ");
+        SaveScript(project, "Types", """
+            var mode = new Type('Mode', null, null, 'Plant.Mode', 'Int32', null, null, null, [new TypeValue('Off', null, null, '0'), new TypeValue('On', null, null, '1')], null, 'Off');
+            var setpoint = Type.defineType({ name: 'Setpoint', fields: [new NodeStructure('mode', 'Mode', '', mode), new NodeStructure('level', 'Level', '', 'Double')] });
+            var value = new CodabixObject(setpoint);
+            value.set('mode', 1);
+            value.set('level', 2.5);
+            logger.log(mode.values.map(function (v) { return v.name + '=' + v.value; }).join() + ' ' + mode.defaultValue.name + ' ' + mode.isValueRestricted + ' '
+                + setpoint.typeCode + ' ' + setpoint.fields[0].item.fullName + ' ' + JSON.stringify(value.properties) + ' ' + (value instanceof CodabixObject) + ' '
+                + Type.describeType('Int32').isSystemType);
+            """);
+
+        Assert.EndsWith("Off=0,On=1 Off true Object Plant.Mode {\"mode\":1,\"level\":2.5} true true", await shown);
+    }
+
     private static ICodabixNode CreateValueNode(ICodabixNodeLock lck, ICodabixNode parent, string name) =>
         lck.CreateNode(new CodabixNodeStructure { ParentIdentifier = parent.Identifier, Name = name, Type = CodabixNodeType.Value, ValueType = CodabixType.GetType(CodabixTypeCode.Double) });
 

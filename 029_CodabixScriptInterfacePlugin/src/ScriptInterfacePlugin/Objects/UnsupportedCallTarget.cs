@@ -2,7 +2,7 @@ using Jurassic;
 using Jurassic.Library;
 using System.Runtime.CompilerServices;
 
-internal sealed class UnsupportedCallTarget : GenericNativeFunction<TypeMemberModule.TypeMemberHandle>
+internal sealed partial class UnsupportedCallTarget : GenericNativeFunction<TypeMemberModule.TypeMemberHandle>
 {
     protected override object CallLateBoundCore(object thisObject, params object[] argumentValues)
     {

@@ -27,7 +27,7 @@ internal sealed partial class TypePrototype : Jurassic.Library.ObjectInstance {
         this.realm.DefineFunction<TypeWrapper>(this, StringLookup.Get(2120454423), CallFunction3, 0, true);
     }
 
-    public readonly struct TypeWrapper {
+    public readonly partial struct TypeWrapper {
         private readonly CodabixType type;
 
         public TypeWrapper(CodabixType type) {
