@@ -16,6 +16,12 @@ namespace Codabix.EntityModel.Modules
             this.WireUpEvents();
         }
 
+        /// <summary>
+        /// Gets the name of the channel's node: its <see cref="Name"/> (the one it was given, or its node's name, which it
+        /// loads), else the schema's name.
+        /// </summary>
+        protected override string EntityName => string.IsNullOrEmpty(this.Name) ? base.EntityName : this.Name;
+
         private void ApplyStatus(int code, CodabixEntityStatusCategory category, string message, string details)
         {
             this.PrepareStatus(ref code, ref category, out var severity);
