@@ -24,6 +24,8 @@ internal sealed partial class ModuleChannelNodes
 		var settings = (DeviceSettings)this.channel.Settings;
 		using (var nodeLock = this.nodeService.EnterLock(CodabixNodeLockMode.Write))
 		{
+			// the settings as their nodes hold them now (as the user wrote them)
+			settings.Load();
 			var parent = this.channel.Binding.Service.GetNode((ICodabixEntity?)this.channel.Nodes ?? this.channel, CodabixNodeRetrievalOptions.CreateIfMissing);
 			this.primaryNode = this.GetOrCreateNode(nodeLock, parent, TransmitNodeName);
 			this.secondaryNode = this.GetOrCreateNode(nodeLock, parent, ReceiveNodeName);
@@ -46,14 +48,18 @@ internal sealed partial class ModuleChannelNodes
 		var session = this.session;
 		this.messageWriter.Start(_ => session.OnConnectedAsync(), (data, _) => session.OnDataReceivedAsync(data), (exception, _) => session.OnClosedAsync(exception));
 		this.nodeWriter = new DelegateNodeWriter(this.Transmit);
-		this.primaryNode.RegisterWriter(this.nodeWriter, 100);
+		using (this.nodeService.EnterLock(CodabixNodeLockMode.Write))
+			this.primaryNode.RegisterWriter(this.nodeWriter, 100);
 	}
 
 	/// <summary>Stops the channel.</summary>
 	public void ik()
 	{
 		if (this.nodeWriter != null)
-			this.primaryNode?.UnregisterWriter(this.nodeWriter, 100);
+		{
+			using (this.nodeService.EnterLock(CodabixNodeLockMode.Write))
+				this.primaryNode?.UnregisterWriter(this.nodeWriter, 100);
+		}
 
 		this.messageWriter?.StopAsync().AsTask().GetAwaiter().GetResult();
 		this.messageWriter?.Dispose();
