@@ -196,7 +196,9 @@ internal sealed partial class NodeStore
                     IReadOnlyList<CodabixNodeValueStatus?> statuses;
                     try
                     {
-                        statuses = await writer.WriteValuesAsync(handled.Select(i => new CodabixWriteNodeValueTuple(entries[i].Node, entries[i].Value,
+                        // a writer gets the value with its type (the node's, when the value has none of its own)
+                        statuses = await writer.WriteValuesAsync(handled.Select(i => new CodabixWriteNodeValueTuple(entries[i].Node,
+                            entries[i].Value.ValueType != null ? entries[i].Value : new CodabixNodeValue(entries[i].Value.Value, entries[i].Node.ValueType, entries[i].Value.Status, entries[i].Value.Timestamp),
                             entries[i].Tuple.Source, entries[i].Tuple.ActualValueWriteOption, entries[i].Tuple.HistoryValueWriteOption)).ToArray());
                     }
                     catch (Exception ex) when (ex.CanCatch())
