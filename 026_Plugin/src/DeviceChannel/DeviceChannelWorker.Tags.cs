@@ -97,6 +97,15 @@ internal sealed partial class AllenBradleyChannelWorker
             return;
         }
 
+        // without a licence volume the channel gets the free-use count instead and does not connect
+        if (maximumDataTransferrableBytes.HasValue)
+        {
+            var message = $"Free-use license exceeded, device is limited by one. (count = {maximumDataTransferrableBytes.Value})";
+            connectionState.ConnectionErrorState = new Exception(message);
+            UpdateChannelStatus(-1, message);
+            return;
+        }
+
         if (channelSettings.CheckConnection)
         {
             var client = new Socket(SocketType.Stream, ProtocolType.Tcp);
