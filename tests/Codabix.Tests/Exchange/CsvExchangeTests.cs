@@ -87,7 +87,8 @@ public class CsvExchangeTests
         File.WriteAllText(settingsFile, """
             <Settings Version="V4"><CsvLines><CsvLine Id="In" SyncMode="FileToSystem" AfterSyncAction="TruncateFile">
             <File Path="%CodabixProjectDir%/userdata/in.csv" HasHeader="true" SyncInterval="200"><Column Node="/Nodes/A"/><Column Name="Text" Node="/Nodes/B"/></File>
-            <Trigger Type="Interval" Interval="500"/></CsvLine></CsvLines></Settings>
+            <Trigger Type="Interval" Interval="500"/></CsvLine>
+            <CsvLine Id="Out" SyncMode="SystemToFile"><File Path="%CodabixProjectDir%/userdata/out.csv"/></CsvLine></CsvLines></Settings>
             """);
 
         project.Restart();
@@ -95,7 +96,10 @@ public class CsvExchangeTests
         Assert.True(applied);
         using (var lck = project.GetService<ICodabixNodeService>().EnterLock())
         {
-            var channel = Assert.Single(lck.FindNode("/Nodes/Exchange/CSV Exchange/Files")!.Children);
+            // each channel is named by its line's Id
+            var channels = lck.FindNode("/Nodes/Exchange/CSV Exchange/Files")!.Children;
+            Assert.Equal(new[] { "In", "Out" }, channels.Select(c => c.Name));
+            var channel = channels[0];
             Assert.Equal(nodes.Select(n => n.Identifier), channel.FindNode("Columns")!.Children.Select(c => c.VirtualLinkDestination!.Identifier));
             Assert.Equal("Text", channel.FindNode("Columns")!.Children[1].DisplayName);
             Assert.NotNull(Assert.Single(channel.FindNode("Triggers")!.Children).FindNode("Node"));
