@@ -281,7 +281,8 @@ internal sealed class ProjectHost : IDisposable
         return port;
     }
 
-    private static int GetFreePort()
+    /// <summary>A TCP port of 127.0.0.1 that is free now.</summary>
+    public static int GetFreePort()
     {
         using var listener = new TcpListener(IPAddress.Loopback, 0);
         listener.Start();

@@ -3,6 +3,7 @@ using Codabix.EntityModel;
 using Codabix.EntityModel.Modules.Device;
 using Codabix.Security;
 using Codabix.Tests.Engine;
+using static Codabix.Tests.Engine.ProjectHost;
 using FubarDev.FtpServer;
 using FubarDev.FtpServer.FileSystem.DotNet;
 using Microsoft.Extensions.DependencyInjection;
@@ -23,9 +24,7 @@ public class EuromapDeviceTests
         using var host = new ProjectHost();
         host.Start();
         var channel = AddChannel(host);
-        await host.SwitchOnAsync(channel);
-        await WaitForAsync(() => channel.Status.Code == -1);
-        Assert.StartsWith("Free-use license exceeded", channel.Status.Text);
+        await host.SwitchOnWithoutLicenceAsync(channel);
     }
 
     /// <summary>A channel (its reports, its events) is found again after a restart: the plugin loads it.</summary>
@@ -47,15 +46,15 @@ public class EuromapDeviceTests
         host.Start();
         using var machine = new MachineSimulator(SessionDirectory(host));
         var channel = AddChannel(host);
-        var worker = StartWorker(channel);
+        var worker = StartLicensed(channel, "EuromapDeviceWorker");
         try
         {
             await BrowseAsync(worker);
 
-            var counter = FindNode(host, channel, "ActCntCyc");
+            var counter = host.FindNode(channel, "Parameters", "ActCntCyc");
             Assert.Equal("ActCntCyc", counter.Path);
-            Assert.Equal("1234", Convert.ToString((await ReadValueAsync(host, counter)).Value));
-            Assert.Equal("Cap 38mm", (await ReadValueAsync(host, FindNode(host, channel, "SetDescJob"))).Value);
+            Assert.Equal("1234", Convert.ToString((await host.ReadValuesAsync(counter))[0].Value));
+            Assert.Equal("Cap 38mm", (await host.ReadValuesAsync(host.FindNode(channel, "Parameters", "SetDescJob")))[0].Value);
             Assert.Contains(machine.Jobs, job => job.Contains("REPORT ") && job.Contains("PARAMETERS ActCntCyc"));
         }
         finally
@@ -75,13 +74,13 @@ public class EuromapDeviceTests
         ICodabixNode message, id;
         using (host.GetService<ICodabixNodeService>().EnterLock())
             (message, id) = (channel.Binding.Node.FindNode(new[] { "Events", "Alarms", "Data", "Message" })!, channel.Binding.Node.FindNode(new[] { "Events", "Alarms", "Data", "EventId" })!);
-        var worker = StartWorker(channel);
+        var worker = StartLicensed(channel, "EuromapDeviceWorker");
         try
         {
             await WaitForAsync(() => machine.Jobs.Any(job => job.Contains("EVENT CBXALARMS ") && job.Contains(" ALARMS ")));
             machine.RaiseAlarm(17, "Heater zone 3 too cold");
-            await WaitForAsync(() => Convert.ToString(ReadCurrentValue(host, message)) == "Heater zone 3 too cold", 200);
-            Assert.Equal(17, ReadCurrentValue(host, id));
+            await WaitForAsync(() => Convert.ToString(host.ReadValue(message)) == "Heater zone 3 too cold");
+            Assert.Equal(17, host.ReadValue(id));
         }
         finally
         {
@@ -97,7 +96,7 @@ public class EuromapDeviceTests
         using var host = new ProjectHost();
         host.Start();
         using var machine = new MachineSimulator(SessionDirectory(host));
-        var port = FreePort();
+        var port = GetFreePort();
         var services = new ServiceCollection();
         services.Configure<DotNetFileSystemOptions>(options => options.RootPath = Path.Combine(host.Directory, "userdata"));
         services.Configure<FtpServerOptions>(options => (options.ServerAddress, options.Port) = ("127.0.0.1", port));
@@ -107,11 +106,11 @@ public class EuromapDeviceTests
         await ftpServer.StartAsync(CancellationToken.None);
         var channel = AddChannel(host, ("SessionStorageType", 1), ("SessionPath", "EUROMAP-Session"), ("FtpHostname", "127.0.0.1"), ("FtpPort", port), ("FtpUsername", "anonymous"),
             ("FtpPassword", CodabixPasswordSecurity.Instance.EncryptPassword("codabix@example.com")));
-        var worker = StartWorker(channel);
+        var worker = StartLicensed(channel, "EuromapDeviceWorker");
         try
         {
             await BrowseAsync(worker);
-            Assert.Equal("1234", Convert.ToString((await ReadValueAsync(host, FindNode(host, channel, "ActCntCyc"))).Value));
+            Assert.Equal("1234", Convert.ToString((await host.ReadValuesAsync(host.FindNode(channel, "Parameters", "ActCntCyc")))[0].Value));
             Assert.Contains(machine.Jobs, job => job.Contains("GETINFO "));
             Assert.Empty(Directory.GetFiles(SessionDirectory(host), "SESS*"));
         }
@@ -120,15 +119,6 @@ public class EuromapDeviceTests
             StopWorker(worker);
             await ftpServer.StopAsync(CancellationToken.None);
         }
-    }
-
-    private static int FreePort()
-    {
-        var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
-        listener.Start();
-        var port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
-        return port;
     }
 
     /// <summary>A node write is a SET the machine applies; a parameter the machine does not know reads and writes as bad.</summary>
@@ -141,7 +131,7 @@ public class EuromapDeviceTests
         var channel = AddChannel(host);
         var setpoint = CreateParameterNode(host, channel, "SetCntMld");
         var unknown = CreateParameterNode(host, channel, "SetNoSuch");
-        var worker = StartWorker(channel);
+        var worker = StartLicensed(channel, "EuromapDeviceWorker");
         try
         {
             Assert.Null(await WriteValueAsync(host, setpoint, "750"));
@@ -149,7 +139,7 @@ public class EuromapDeviceTests
             Assert.Contains("SET SetCntMld \"750\"", machine.Jobs.Last());
 
             Assert.Contains("Unknown parameter SetNoSuch", await WriteValueAsync(host, unknown, "1"));
-            var read = await ReadValueAsync(host, unknown);
+            var read = (await host.ReadValuesAsync(unknown))[0];
             Assert.True(read.Status.IsBad());
             Assert.Contains("Unknown parameter SetNoSuch", read.Status.StatusText);
         }
@@ -168,10 +158,10 @@ public class EuromapDeviceTests
         using var machine = new MachineSimulator(SessionDirectory(host));
         var channel = AddChannel(host, withReport: true);
         var counter = CreateParameterNode(host, channel, "ActCntCyc", "Reports/Cycle/Parameters");
-        var worker = StartWorker(channel);
+        var worker = StartLicensed(channel, "EuromapDeviceWorker");
         try
         {
-            await WaitForAsync(() => Convert.ToString(ReadCurrentValue(host, counter)) == "1234");
+            await WaitForAsync(() => Convert.ToString(host.ReadValue(counter)) == "1234");
             Assert.Contains(machine.Jobs, job => job.Contains("REPORT CYC1 ") && job.Contains("PARAMETERS ActCntCyc"));
         }
         finally
@@ -191,13 +181,13 @@ public class EuromapDeviceTests
         var channel = AddChannel(host, withReport: true);
         var counter = CreateParameterNode(host, channel, "ActCntCyc", "Reports/Cycle/Parameters");
         WriteSettings(host, channel, "Reports/Cycle/Settings/Schedule/Cyclic", ("Enabled", true), ("Time", TimeSpan.FromSeconds(1)));
-        var worker = StartWorker(channel);
+        var worker = StartLicensed(channel, "EuromapDeviceWorker");
         try
         {
-            await WaitForAsync(() => Convert.ToString(ReadCurrentValue(host, counter)) == "1234");
+            await WaitForAsync(() => Convert.ToString(host.ReadValue(counter)) == "1234");
             Assert.Contains(machine.Jobs, job => job.Contains("REPORT CYC1 ") && job.Contains("CYCLIC TIME 00:00:01"));
             machine.Parameters["ActCntCyc"] = "1235";
-            await WaitForAsync(() => Convert.ToString(ReadCurrentValue(host, counter)) == "1235");
+            await WaitForAsync(() => Convert.ToString(host.ReadValue(counter)) == "1235");
         }
         finally
         {
@@ -214,12 +204,6 @@ public class EuromapDeviceTests
             Assert.False(nodeLock.WriteNodeValues(new CodabixWriteNodeValueTuple(settingsNode.FindNode(name)!, new CodabixNodeValue(value))).Single()?.IsBad());
     }
 
-    private static object? ReadCurrentValue(ProjectHost host, ICodabixNode node)
-    {
-        using var nodeLock = host.GetService<ICodabixNodeService>().EnterLock();
-        return nodeLock.ReadNodeValues(new[] { node }, null).Single()?.Value;
-    }
-
     /// <summary>Download puts a data set into the machine (DOWNLOAD), Upload reads it back (UPLOAD); an unknown data set fails.</summary>
     [Fact]
     public async Task DownloadAndUpload_MoveADataSet()
@@ -228,7 +212,7 @@ public class EuromapDeviceTests
         host.Start();
         using var machine = new MachineSimulator(SessionDirectory(host));
         var channel = AddChannel(host);
-        var worker = StartWorker(channel);
+        var worker = StartLicensed(channel, "EuromapDeviceWorker");
         try
         {
             var content = new byte[] { 1, 2, 3, 250 };
@@ -257,15 +241,15 @@ public class EuromapDeviceTests
         host.Start();
         var channel = AddChannel(host, ("OperationTimeout", 1000));
         var counter = CreateParameterNode(host, channel, "ActCntCyc");
-        var worker = StartWorker(channel);
+        var worker = StartLicensed(channel, "EuromapDeviceWorker");
         try
         {
             await WaitForAsync(() => channel.Status.Code == -1);
             Assert.Contains("does not exist", channel.Status.Text);
 
             using var machine = new MachineSimulator(SessionDirectory(host)) { Answering = false };
-            await WaitForAsync(() => channel.Status.Code == 1, 150);
-            var read = await ReadValueAsync(host, counter);
+            await WaitForAsync(() => channel.Status.Code == 1);
+            var read = (await host.ReadValuesAsync(counter))[0];
             Assert.True(read.Status.IsBad());
             await WaitForAsync(() => Directory.GetFiles(SessionDirectory(host), "*.REQ").Length == 0);
         }
@@ -319,41 +303,10 @@ public class EuromapDeviceTests
         });
     }
 
-    /// <summary>The channel's worker, started as a licensed channel starts it.</summary>
-    internal static object StartWorker(CodabixDeviceChannel channel)
-    {
-        var worker = Activator.CreateInstance(channel.GetType().Assembly.GetType("EuromapDeviceWorker")!, channel, null)!;
-        Invoke(worker, "Start");
-        return worker;
-    }
-
-    internal static void StopWorker(object worker)
-    {
-        Invoke(worker, "PrepareStop");
-        Invoke(worker, "Stop");
-    }
-
-    internal static ICodabixNode FindNode(ProjectHost host, CodabixDeviceChannel channel, string name)
-    {
-        using var nodeLock = host.GetService<ICodabixNodeService>().EnterLock();
-        return channel.Binding.Node.FindNode(new[] { "Parameters", name }) ?? throw new KeyNotFoundException(name);
-    }
-
-    /// <summary>Reads the node from the machine (the worker writes the value it read under a lock of its own).</summary>
-    internal static async Task<CodabixNodeValue> ReadValueAsync(ProjectHost host, ICodabixNode node)
-    {
-        var read = new TaskCompletionSource<CodabixNodeValue>(TaskCreationOptions.RunContinuationsAsynchronously);
-        using (var nodeLock = host.GetService<ICodabixNodeService>().EnterLock())
-            nodeLock.ReadNodeValuesWithCallback(new[] { node }, 0, values => read.SetResult(values[0]));
-        return await read.Task.WaitAsync(TimeSpan.FromSeconds(20));
-    }
-
     /// <summary>Writes the node to the machine; the status text of a failed write, or null.</summary>
     private static async Task<string?> WriteValueAsync(ProjectHost host, ICodabixNode node, object value)
     {
-        CodabixNodeValueStatus? status;
-        using (var nodeLock = await host.GetService<ICodabixNodeService>().EnterLockAsync(CodabixNodeLockMode.Write).WaitAsync(TimeSpan.FromSeconds(20)))
-            status = (await nodeLock.WriteNodeValuesAsync(new CodabixWriteNodeValueTuple(node, new CodabixNodeValue(value))).WaitAsync(TimeSpan.FromSeconds(20)))[0];
+        var status = await host.WriteValueAsync(node, value);
         return status?.IsBad() == true ? status.Value.StatusText : null;
     }
 
@@ -369,13 +322,5 @@ public class EuromapDeviceTests
             .Where(m => m.Name == method && m.GetParameters().Length == arguments.Length
                 && m.GetParameters().Zip(arguments).All(p => p.Second == null ? !p.First.ParameterType.IsValueType : p.First.ParameterType.IsInstanceOfType(p.Second)));
         return candidates.First().Invoke(target, arguments);
-    }
-
-    internal static async Task WaitForAsync(Func<bool> condition, int tries = 100)
-    {
-        for (var i = 0; i < tries && !condition(); i++)
-            await Task.Delay(100);
-
-        Assert.True(condition());
     }
 }

@@ -101,7 +101,7 @@ public class XmlExchangeTests
             Assert.Equal(("Temperature", "Speed"), ((string)temperature.Path!, (string)speed.Path!));
 
             File.WriteAllText(file, "<Plant><Temperature>22.5</Temperature><Pump><Speed>4</Speed></Pump></Plant>");
-            Assert.Equal(new object[] { 22.5, 4L }, (await ReadAsync(host, temperature, speed)).Select(v => v.Value));
+            Assert.Equal(new object[] { 22.5, 4L }, (await host.ReadValuesAsync(temperature, speed)).Select(v => v.Value));
 
             ICodabixNode level;
             using (var nodeLock = await host.GetService<ICodabixNodeService>().EnterLockAsync(CodabixNodeLockMode.Write))
@@ -113,7 +113,7 @@ public class XmlExchangeTests
         }
         finally
         {
-            StopWorker(worker);
+            ProjectHost.StopWorker(worker);
         }
     }
 
@@ -132,7 +132,7 @@ public class XmlExchangeTests
             await RunMethodAsync(host, channel, "Browse");
             var temperature = FindVariable(host, channel, "Temperature");
             await RunMethodAsync(host, channel, "Load");
-            Assert.Equal(21.5, (await ReadAsync(host, temperature))[0].Value);
+            Assert.Equal(21.5, (await host.ReadValuesAsync(temperature))[0].Value);
 
             await WriteAsync(host, (temperature, 30.25));
             Assert.Equal("<Plant><Temperature>21.5</Temperature></Plant>", File.ReadAllText(file));
@@ -142,7 +142,7 @@ public class XmlExchangeTests
         }
         finally
         {
-            StopWorker(worker);
+            ProjectHost.StopWorker(worker);
         }
     }
 
@@ -181,17 +181,8 @@ public class XmlExchangeTests
         return (channel, worker);
     }
 
-    private static void StopWorker(object worker)
-    {
-        worker.GetType().GetMethod("PrepareStop")!.Invoke(worker, null);
-        worker.GetType().GetMethod("Stop")!.Invoke(worker, null);
-    }
-
     private static ICodabixNode FindVariable(ProjectHost host, CodabixExchangeChannel channel, params string[] path)
-    {
-        using var nodeLock = host.GetService<ICodabixNodeService>().EnterLock();
-        return channel.Binding.Node!.FindNode(path.Prepend("DocumentElement").ToArray()) ?? throw new KeyNotFoundException(string.Join("/", path));
-    }
+        => host.FindNode(channel, path.Prepend("DocumentElement").ToArray());
 
     /// <summary>Runs the channel's entity method as a node command.</summary>
     private static async Task RunMethodAsync(ProjectHost host, CodabixExchangeChannel channel, string method)
@@ -199,15 +190,6 @@ public class XmlExchangeTests
         using var nodeLock = await host.GetService<ICodabixNodeService>().EnterLockAsync(CodabixNodeLockMode.Write);
         await nodeLock.ExecuteNodeCommandsAsync(channel.Binding.Node!.FindNode(new[] { method })!.Identifier, Array.Empty<CodabixNodeArgument>(), Array.Empty<CodabixNodeArgument>())
             .WaitAsync(TimeSpan.FromSeconds(20));
-    }
-
-    /// <summary>Reads the nodes through their reader (the worker writes the values it read under a lock of its own).</summary>
-    private static async Task<IReadOnlyList<CodabixNodeValue>> ReadAsync(ProjectHost host, params ICodabixNode[] nodes)
-    {
-        var read = new TaskCompletionSource<IReadOnlyList<CodabixNodeValue>>(TaskCreationOptions.RunContinuationsAsynchronously);
-        using (var nodeLock = host.GetService<ICodabixNodeService>().EnterLock())
-            nodeLock.ReadNodeValuesWithCallback(nodes, 0, values => read.SetResult(values));
-        return await read.Task.WaitAsync(TimeSpan.FromSeconds(20));
     }
 
     private static async Task WriteAsync(ProjectHost host, params (ICodabixNode Node, object Value)[] values)

@@ -3,6 +3,7 @@ using System.Net.Sockets;
 using Codabix.EntityModel;
 using Codabix.EntityModel.Modules.Device;
 using Codabix.Tests.Engine;
+using static Codabix.Tests.Engine.ProjectHost;
 
 namespace Codabix.Tests.Rfc1006;
 
@@ -19,7 +20,7 @@ public class Rfc1006DeviceTests
     {
         using var host = new ProjectHost();
         host.Start();
-        var port = FreePort();
+        var port = GetFreePort();
         var (server, client) = (AddChannel(host, "Server"), AddChannel(host, "Client"));
         WriteSettings(host, server, 1, port, "0102", "0100");
         WriteSettings(host, client, 0, port, "0100", "0102");
@@ -56,7 +57,7 @@ public class Rfc1006DeviceTests
     {
         using var host = new ProjectHost();
         host.Start();
-        var unlicensedPort = FreePort();
+        var unlicensedPort = GetFreePort();
         var (unlicensed, server, client) = (AddChannel(host, "Unlicensed"), AddChannel(host, "Server"), AddChannel(host, "Client"));
         WriteSettings(host, unlicensed, 1, unlicensedPort, "", "");
         await host.SwitchOnAsync(unlicensed);
@@ -64,7 +65,7 @@ public class Rfc1006DeviceTests
         using (var probe = new TcpClient())
             await Assert.ThrowsAsync<SocketException>(() => probe.ConnectAsync(IPAddress.Loopback, unlicensedPort));
 
-        var port = FreePort();
+        var port = GetFreePort();
         WriteSettings(host, server, 1, port, "0102", "0100");
         WriteSettings(host, client, 0, port, "0100", "0999");
         var serverNodes = Start(host, server);
@@ -85,12 +86,7 @@ public class Rfc1006DeviceTests
     /// <summary>Adds a channel named so to the plugin's device (the device's Save writes all its channels' settings as they hold them).</summary>
     private static CodabixDeviceChannel AddChannel(ProjectHost host, string name)
     {
-        var device = (ICodabixDevice)((ICodabixEntityService)host.GetService<ICodabixDeviceService>()).GetEntities().Single(d => d.GetType().Name == "Rfc1006Device");
-        var channels = device.Channels;
-        var channel = (CodabixDeviceChannel)channels.GetType().GetMethod("CreateItem", Type.EmptyTypes)!.Invoke(channels, null)!;
-        channel.Name = name;
-        channels.GetType().GetMethod("Add", new[] { channel.GetType() })!.Invoke(channels, new object[] { channel });
-        device.Save();
+        var channel = host.AddChannel("Rfc1006Device", "Codabix.Rfc1006DevicePlugin.Rfc1006Channel", name);
         Assert.Equal(name, channel.Binding.Node!.Name);
         return channel;
     }
@@ -115,32 +111,11 @@ public class Rfc1006DeviceTests
 
     private static ICodabixNode Node(CodabixDeviceChannel channel, string name)
     {
-        var nodes = (ICodabixEntity)channel.GetType().GetProperty("Nodes")!.GetValue(channel)!;
-        return nodes.Binding.Node!.FindNode(name)!;
+        return ((ICodabixEntity)Get(channel, "Nodes")).Binding.Node!.FindNode(name)!;
     }
 
     private static string? Received(CodabixDeviceChannel channel) => Node(channel, "Receive").Value?.Value as string;
 
-    private static async Task<CodabixNodeValueStatus> WriteAsync(ProjectHost host, CodabixDeviceChannel channel, string text)
-    {
-        using var nodeLock = await host.GetService<ICodabixNodeService>().EnterLockAsync(CodabixNodeLockMode.Write);
-        return (await nodeLock.WriteNodeValuesAsync(new CodabixWriteNodeValueTuple(Node(channel, "Transmit"), new CodabixNodeValue(text))).WaitAsync(TimeSpan.FromSeconds(20)))[0] ?? default;
-    }
-
-    private static object? Invoke(object target, string method) => target.GetType().GetMethod(method)!.Invoke(target, null);
-
-    private static int FreePort()
-    {
-        using var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        return ((IPEndPoint)listener.LocalEndpoint).Port;
-    }
-
-    private static async Task WaitForAsync(Func<bool> condition)
-    {
-        for (var i = 0; i < 500 && !condition(); i++)
-            await Task.Delay(20);
-
-        Assert.True(condition());
-    }
+    private static async Task<CodabixNodeValueStatus> WriteAsync(ProjectHost host, CodabixDeviceChannel channel, string text) =>
+        await host.WriteValueAsync(Node(channel, "Transmit"), text) ?? default;
 }
