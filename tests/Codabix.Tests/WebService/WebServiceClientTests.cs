@@ -63,7 +63,8 @@ public class WebServiceClientTests
     /// <summary>
     /// A channel pointed at the calculator service of <see cref="StartServiceAsync"/>: Browse Methods makes a method node per
     /// WSDL operation with its argument nodes, and the method node posts its input arguments (SOAP 1.1, then SOAP 1.2 as the
-    /// setting chooses) and writes the answer into its output argument; in REST mode a method node sends its HTTP request.
+    /// setting chooses, each with the WSDL's SOAP action) and writes the answer into its output argument; in REST mode a method
+    /// node sends its HTTP request.
     /// The channel runs behind the licence check: its worker is the one a channel with a licence volume makes.
     /// </summary>
     [Fact]
@@ -191,7 +192,8 @@ public class WebServiceClientTests
 
     /// <summary>
     /// The calculator service on 127.0.0.1: its WSDL at /calc?wsdl, the SOAP operation Add at /calc (answered in the envelope
-    /// version it was posted in; the content types posted are kept in the service's List&lt;string&gt;) and the REST resource /calc/sum.
+    /// version it was posted in, refused without the SOAP action urn:calc/Add; the content types posted are kept in the
+    /// service's List&lt;string&gt;) and the REST resource /calc/sum.
     /// </summary>
     private static async Task<WebApplication> StartServiceAsync()
     {
@@ -203,6 +205,8 @@ public class WebServiceClientTests
         app.MapPost("/calc", async (HttpContext context, List<string> contentTypes) =>
         {
             var soap12 = context.Request.ContentType!.StartsWith("application/soap+xml");
+            if (!(soap12 ? context.Request.ContentType : context.Request.Headers["SOAPAction"].ToString()).Contains("urn:calc/Add"))
+                return Results.BadRequest("no SOAP action urn:calc/Add");
             contentTypes.Add(soap12 ? "application/soap+xml" : "text/xml");
             XNamespace envelope = soap12 ? "http://www.w3.org/2003/05/soap-envelope" : "http://schemas.xmlsoap.org/soap/envelope/", calc = "urn:calc";
             var add = (await XDocument.LoadAsync(context.Request.Body, LoadOptions.None, default)).Descendants(calc + "Add").Single();

@@ -18,7 +18,7 @@ namespace Lorvirix.Web
         internal WsdlSoapOperation(XElement element)
         {
             this.operationNamespace = element.Name.Namespace.ToString();
-            this.soapAction = element.Attribute("SOAPAction")?.Value;
+            this.soapAction = element.Attribute("soapAction")?.Value;
 
             var style = element.Attribute("style");
             this.style = style == null ? null : style.Value;
