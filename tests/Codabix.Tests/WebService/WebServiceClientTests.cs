@@ -64,7 +64,7 @@ public class WebServiceClientTests
     /// A channel pointed at the calculator service of <see cref="StartServiceAsync"/>: Browse Methods makes a method node per
     /// WSDL operation with its argument nodes, and the method node posts its input arguments (SOAP 1.1, then SOAP 1.2 as the
     /// setting chooses, each with the WSDL's SOAP action) and writes the answer into its output argument; in REST mode a method
-    /// node sends its HTTP request.
+    /// node sends its HTTP request. "Create Method Node" makes a SOAP or, in REST mode, a REST method node.
     /// The channel runs behind the licence check: its worker is the one a channel with a licence volume makes.
     /// </summary>
     [Fact]
@@ -101,6 +101,11 @@ public class WebServiceClientTests
         WriteSettings(project, channel, ("Mode", 1));
         using (var lck = project.GetService<ICodabixNodeService>().EnterLock(CodabixNodeLockMode.Write))
         {
+            var methods = lck.FindNode(Channels + "/Channel/Methods")!;
+            await Assert.Single(Codabix.NodeConfiguration.CodabixNodeConfigurationExtensions.GetContextMenuActions(project.GetService<ICodabixNodeService>(),
+                new[] { (methods, (Func<Codabix.NodeConfiguration.ContextMenu.CodabixContextMenuAction, bool>)(a => true)) })).HandleActionAsync(methods);
+            Assert.Equal("{\"Method\":\"\",\"HttpMethod\":\"GET\"}", methods.Children[^1].Path?.ToString());
+            Assert.Equal(new[] { "Identifier", "ResultPattern", "Value" }, methods.Children[^1].FindNode("AvailableIdentifierSettings")!.Children.Select(n => n.Name).Order());
             var node = lck.CreateNode(new CodabixNodeStructure { Name = "Sum", ParentIdentifier = Find(Channels + "/Channel/Methods").Identifier, Type = CodabixNodeType.Method,
                 Path = "{\"Method\":\"/sum\",\"HttpMethod\":\"GET\"}" });
             var input = lck.CreateNode(new CodabixNodeStructure { Name = "InputArguments", ParentIdentifier = node.Identifier, Type = CodabixNodeType.Folder });

@@ -49,18 +49,18 @@ internal sealed class CreateMethodNodesAction : CodabixContextMenuAction
         else
             structure.Path = StringTable.Get(1529661464);
 
-        service.PrepareNode(structure, CodabixPrepareNodeOptions.Recursive);
+        service.PrepareNode(structure, CodabixPrepareNodeOptions.Recursive | CodabixPrepareNodeOptions.RenameDuplicates);
 
         ICodabixNode createdNode = nodeLock.CreateNode(structure);
         
         /* Create default nodes depending on channel mode */
         if (mode == ChannelMode.Rest)
         {
-            ICodabixNode availableIdentifierSettingsNode = createdNode.FindNode("AvailableIdentifierSettings", CodabixFindNodeOptions.Default); //#NOI18N
+            ICodabixNode availableIdentifierSettingsNode = createdNode.FindNode("AvailableIdentifierSettings", CodabixFindNodeOptions.Default) ?? nodeLock.CreateNode(new CodabixNodeStructure { Name = "AvailableIdentifierSettings", Type = CodabixNodeType.Folder, ParentIdentifier = createdNode.Identifier }); //#NOI18N
             if (availableIdentifierSettingsNode == null)
                 throw new InvalidOperationException();
 
-            ICodabixNode availableProtocolSettingsNode = createdNode.FindNode("AvailableProtocolSettings", CodabixFindNodeOptions.Default); //#NOI18N
+            ICodabixNode availableProtocolSettingsNode = createdNode.FindNode("AvailableProtocolSettings", CodabixFindNodeOptions.Default) ?? nodeLock.CreateNode(new CodabixNodeStructure { Name = "AvailableProtocolSettings", Type = CodabixNodeType.Folder, ParentIdentifier = createdNode.Identifier }); //#NOI18N
             if (availableProtocolSettingsNode == null)
                 throw new InvalidOperationException();
 
