@@ -255,10 +255,9 @@ namespace Opc.UaFx.Server
                 if (this.IsRunning)
                     return;
 
-                // no sockets here: a server left registered on the port (e.g. by an engine of this process that stopped
-                // without stopping it) gives the port up to the new one
-                if (Running.TryGetValue(this.Address.Port, out var previous))
-                    previous.Stop();
+                // a port holds one server, as a bound port does
+                if (Running.ContainsKey(this.Address.Port))
+                    throw new OpcException(OpcStatusCode.BadResourceUnavailable, $"The port {this.Address.Port} is already in use.");
 
                 for (int index = 0; index < this.nodeManagers.Length; index++)
                     this.nodeManagers[index].Start(this, index + 2);

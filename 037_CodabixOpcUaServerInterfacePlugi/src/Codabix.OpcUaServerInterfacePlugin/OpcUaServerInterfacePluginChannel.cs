@@ -65,6 +65,7 @@ sealed partial class OpcUaServerChannel : CodabixInterfaceChannel
         using (var lk = service.LockWrite())
         {
             this.gx();
+            this.Settings.Load();
             rootNode = this.Nodes.Binding.Node;
 
             if(rootNode.Children.Count == 0)

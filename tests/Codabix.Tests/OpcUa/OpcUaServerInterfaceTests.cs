@@ -139,4 +139,37 @@ public class OpcUaServerInterfaceTests
         using var wrong = new OpcClient(Address) { UserIdentity = new OpcClientIdentity("reader", "wrong") };
         Assert.Equal(OpcStatusCode.BadIdentityTokenRejected, Assert.Throws<OpcException>(wrong.Connect).Code);
     }
+
+    [Fact]
+    public async Task Channel_SwitchedOffAndOn_ServesAtItsEditedPort()
+    {
+        using var project = new ProjectHost();
+        project.Start();
+        ICodabixNode Node(string path)
+        {
+            using var lck = project.GetService<ICodabixNodeService>().EnterLock();
+            return lck.FindNode("/Nodes/Interfaces/OPC UA Server Interface/Channels/" + path)!;
+        }
+
+        using var client = new OpcClient(Address);
+        WaitFor(() => { client.Connect(); return client.BrowseNode(OpcObjectTypes.ObjectsFolder).Count == 1; }, "the server");
+
+        // a second channel on the port in use is refused, as a bound port refuses it
+        using (var lck = project.GetService<ICodabixNodeService>().EnterLock(CodabixNodeLockMode.Write))
+            lck.CreateNode(new CodabixNodeStructure { ParentIdentifier = Node("").Identifier, Name = "OPC UA Server 2", Type = CodabixNodeType.Folder });
+        await project.WriteValueAsync(Node("OPC UA Server 2/Control/IsActive"), true);
+        await ProjectHost.WaitForAsync(() => project.ReadValue(Node("OPC UA Server 2/Status/Code")) is -1);
+        Assert.Equal("The port 4840 is already in use.", project.ReadValue(Node("OPC UA Server 2/Status/Text")));
+
+        // the port written to the settings node is the one the channel serves at when switched off and on
+        var port = ProjectHost.GetFreePort();
+        await project.WriteValueAsync(Node("OPC UA Server 1/Settings/Application/Port"), port);
+        await project.WriteValueAsync(Node("OPC UA Server 1/Control/IsActive"), false);
+        await ProjectHost.WaitForAsync(() => project.ReadValue(Node("OPC UA Server 1/Status/Text")) is "");
+        await project.WriteValueAsync(Node("OPC UA Server 1/Control/IsActive"), true);
+        await ProjectHost.WaitForAsync(() => project.ReadValue(Node("OPC UA Server 1/Status/Text")) is string text && text.EndsWith($":{port}/"));
+        using var edited = new OpcClient($"opc.tcp://localhost:{port}");
+        edited.Connect();
+        Assert.Single(edited.BrowseNode(OpcObjectTypes.ObjectsFolder));
+    }
 }
