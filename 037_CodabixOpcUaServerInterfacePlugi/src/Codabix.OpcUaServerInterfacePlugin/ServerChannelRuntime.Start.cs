@@ -40,10 +40,6 @@ sealed partial class ServerChannelRuntime
         var server = new OpcServer($"{scheme}://{hostName}:{application.Port}/", this.bridgeManager);
         server.ApplicationName = application.ApplicationName ?? "Codabix";
 
-        var certificate = application.ApplicationCertificate;
-        if (certificate != null && certificate.Count > 0)
-            server.Certificate = X509CertificateLoader.LoadPkcs12(certificate.ToArray(), null, X509KeyStorageFlags.Exportable);
-
         server.Security.AutoAcceptUntrustedCertificates = security.AutoAcceptUntrustedCertificates;
         if (security.NonePolicy.IsActive)
             server.Security.EndpointPolicies.Add(new OpcSecurityPolicy("None", security.NonePolicy.PolicyLevel));
@@ -70,6 +66,11 @@ sealed partial class ServerChannelRuntime
 
         try
         {
+            // a certificate that is no PKCS#12 is a start error of the channel, not of the program
+            var certificate = application.ApplicationCertificate;
+            if (certificate != null && certificate.Count > 0)
+                server.Certificate = X509CertificateLoader.LoadPkcs12(certificate.ToArray(), null, X509KeyStorageFlags.Exportable);
+
             server.Start();
             this.bridgeManager.Start();
         }
