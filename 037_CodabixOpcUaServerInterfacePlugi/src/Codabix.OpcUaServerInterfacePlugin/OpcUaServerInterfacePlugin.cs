@@ -41,7 +41,7 @@ sealed class OpcUaServerInterface : CodabixInterface<OpcUaServerChannel>
 
     protected override bool StartCore()
     {
-        this.logger = new CodabixLogger(System.IO.Path.Combine(Codabix.Configuration.CodabixProjectSettings.InstanceProjectDirectory, "Logs", "OpcUaServerInterface.log"), true, true, true, false, true);
+        this.logger = new CodabixLogger(enableCache: true, enableConsoleMessage: true, enableConsoleError: true, enablePopupError: false, enableProcessError: false);
         logger.Start();
 
         try

@@ -53,6 +53,18 @@ public partial class CodabixLogger : ICodabixRuntimeLogListener, IDisposable
 		this.handleRuntimeLog = handleRuntimeLog;
 	}
 
+	/// <summary>
+	/// A logger of the console, without a log file: messages go to the standard output when <paramref name="enableConsoleMessage"/>,
+	/// errors (Error, Critical) to the standard error when <paramref name="enableConsoleError"/>. With <paramref name="enableCache"/> they
+	/// are queued and written by the logger's thread (see <see cref="Start"/>), else at once. A console program shows no popup
+	/// and reports no error to the process: <paramref name="enablePopupError"/> and <paramref name="enableProcessError"/> do nothing.
+	/// </summary>
+	public CodabixLogger(bool enableCache, bool enableConsoleMessage, bool enableConsoleError, bool enablePopupError, bool enableProcessError)
+		: this(null!, false, rotateLogFile: false)
+	{
+		this.console = (enableCache, enableConsoleMessage, enableConsoleError);
+	}
+
 	public static string FormatDateTimeForLogging(DateTime dateTime)
 	{
 		var dateTimeOffset = new DateTimeOffset(dateTime).ToLocalTime();
@@ -145,7 +157,14 @@ public partial class CodabixLogger : ICodabixRuntimeLogListener, IDisposable
 			return;
 		}
 
-		var isDynamicFile = this.fileName == null;
+		if (this.console is { Cache: false })
+		{
+			this.WriteToConsole(category, message, logDate);
+			logCompletedCallback?.Invoke();
+			return;
+		}
+
+		var isDynamicFile = this.fileName == null && this.console == null;
 		if (isDynamicFile == (fileNameGetter == null))
 		{
 			throw new ArgumentException(
@@ -243,6 +262,13 @@ public partial class CodabixLogger : ICodabixRuntimeLogListener, IDisposable
 					if (message.Abort)
 					{
 						abort = true;
+						continue;
+					}
+
+					if (this.console != null)
+					{
+						this.WriteToConsole(message.Category, message.Message, message.Time);
+						message.LogCompletedCallback?.Invoke();
 						continue;
 					}
 
@@ -564,6 +590,13 @@ were logged, probably indicating a bug or incompatibility of RJMP protocol layer
 		thread.Start();
 	}
 
+	private void WriteToConsole(CodabixRuntimeLogCategory category, string message, DateTime time)
+	{
+		var isError = category >= CodabixRuntimeLogCategory.Error;
+		if (isError ? this.console!.Value.Errors : this.console!.Value.Messages)
+			(isError ? Console.Error : Console.Out).WriteLine(FormatDateTimeForLogging(time) + " " + (this.includeLogCategory ? $"[{category}]" : "") + message);
+	}
+
 	private const long logFileRotationTriggerSize = 10 * 1024 * 1024;
 
 	[DebuggerBrowsable(DebuggerBrowsableState.Never)]
@@ -582,6 +615,8 @@ were logged, probably indicating a bug or incompatibility of RJMP protocol layer
 	private readonly bool rotateLogFile;
 	[DebuggerBrowsable(DebuggerBrowsableState.Never)]
 	private readonly bool includeLogCategory;
+	[DebuggerBrowsable(DebuggerBrowsableState.Never)]
+	private readonly (bool Cache, bool Messages, bool Errors)? console;
 
 	[DebuggerBrowsable(DebuggerBrowsableState.Never)]
 	private readonly bool handleRuntimeLog;
