@@ -13,27 +13,26 @@ namespace Codabix.Tests.Extensions;
 [Collection(EngineCollection.Name)]
 public class XmlExtensionTests
 {
-    private static Guid ActionGuid(string displayName)
+    // the node's record in the tree lists its context menu actions (own and inherited from /Nodes) with their guids
+    private static async Task<string> ActionGuidAsync(WebSocket socket, long id, string displayName, long nodeId)
     {
-        var nodeService = CodabixPluginManager.ServiceProvider!.GetServices<ICodabixNodeService>().First();
-        using var lck = nodeService.EnterLock(CodabixNodeLockMode.ReadWrite);
-        var actions = CodabixNodeConfigurationExtensions.GetContextMenuActions(nodeService, new (ICodabixNode, Func<Codabix.NodeConfiguration.ContextMenu.CodabixContextMenuAction, bool>)[] { (lck.FindNode("/Nodes")!, _ => true) });
-        return actions.Single(a => a.DisplayName == displayName).Guid;
+        var record = await EngineHttpTests.RequestAsync(socket, id, new JObject { ["action"] = "get", ["datasource"] = new JObject { ["name"] = "Node", ["mode"] = "tree", ["objectid"] = nodeId } });
+        return (string)((JArray)record["Data"]!["result"]!["data"]![0]!["actions"]!).Single(a => (string?)a["displayname"] == displayName)["guid"]!;
     }
 
     private static async Task<JObject> RunWizardAsync(WebSocket socket, long id, string action, long nodeId, JArray values)
     {
-        var wizard = await EngineHttpTests.RequestAsync(socket, id, new JObject
+        var wizard = await EngineHttpTests.RequestAsync(socket, id + 1, new JObject
         {
-            ["action"] = "get", ["datasource"] = new JObject { ["name"] = "Node", ["mode"] = "contextmenu:" + ActionGuid(action), ["objectid"] = nodeId },
+            ["action"] = "get", ["datasource"] = new JObject { ["name"] = "Node", ["mode"] = "contextmenu:" + await ActionGuidAsync(socket, id, action, nodeId), ["objectid"] = nodeId },
         });
         var wizardId = (string?)wizard["Data"]?["result"]?["WizardId"] ?? throw new InvalidOperationException(wizard.ToString());
-        return await EngineHttpTests.RequestAsync(socket, id + 1, new JObject { ["action"] = "wizard", ["wizardid"] = wizardId, ["cancel"] = false, ["values"] = values });
+        return await EngineHttpTests.RequestAsync(socket, id + 2, new JObject { ["action"] = "wizard", ["wizardid"] = wizardId, ["cancel"] = false, ["values"] = values });
     }
 
     /// <summary>
-    /// A subtree downloaded as XML (a node list with its values) and imported under another folder gives the same nodes;
-    /// a document that is no node list is refused and creates nothing.
+    /// A subtree downloaded as XML (a node list with its values and attributes) and imported under another folder gives the
+    /// same nodes; a document that is no node list is refused and creates nothing.
     /// </summary>
     [Fact]
     public async Task Subtree_DownloadedAsXml_IsImportedUnderAnotherFolder()
@@ -48,8 +47,10 @@ public class XmlExtensionTests
             var temperature = lck.CreateNode(new CodabixNodeStructure
             {
                 ParentIdentifier = plant.Identifier, Name = "Temperature", Type = CodabixNodeType.Value, ValueType = CodabixType.GetType(CodabixTypeCode.Double), Unit = "°C",
+                MinValue = -20, Format = "0.0", ScalingFactor = 0.1,
             });
-            lck.WriteNodeValues(new CodabixWriteNodeValueTuple(temperature, new CodabixNodeValue(21.5)));
+            var levels = lck.CreateNode(new CodabixNodeStructure { ParentIdentifier = plant.Identifier, Name = "Levels", Type = CodabixNodeType.Value, ValueType = CodabixType.GetType(CodabixTypeCode.Int32, true) });
+            lck.WriteNodeValues(new CodabixWriteNodeValueTuple(temperature, new CodabixNodeValue(21.5)), new CodabixWriteNodeValueTuple(levels, new CodabixNodeValue(new CodabixArray<int>(3, 4))));
             plantId = plant.Identifier.Local;
             copyId = lck.CreateNode(new CodabixNodeStructure { ParentIdentifier = nodes.Identifier, Name = "Copy", Type = CodabixNodeType.Folder }).Identifier.Local;
         }
@@ -63,17 +64,18 @@ public class XmlExtensionTests
         Assert.StartsWith("<?xml version=\"1.0\" encoding=\"utf-8\"?>", document);
         Assert.Contains("<Nodes xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" xmlns:xsd=\"http://www.w3.org/2001/XMLSchema\" xmlns=\"https://schemas.lorvirix.de/codabix/2018/nodes\">", document);
 
-        var imported = await RunWizardAsync(socket, 3, "Import from XML", copyId, new JArray(document, false));
+        var imported = await RunWizardAsync(socket, 4, "Import from XML", copyId, new JArray(document, false));
         Assert.Equal("VoidResult", (string?)imported["Data"]!["result"]!["Type"]);
 
-        var refused = await RunWizardAsync(socket, 5, "Import from XML", copyId, new JArray("<Plant/>", false));
+        var refused = await RunWizardAsync(socket, 7, "Import from XML", copyId, new JArray("<Plant/>", false));
         Assert.Contains("no node list", (string?)refused["Error"]);
 
         using (var lck = nodeService.EnterLock())
         {
             var copy = lck.FindNode("/Nodes/Copy/Plant/Temperature")!;
-            Assert.Equal("°C", copy.Unit);
+            Assert.Equal<(string?, double?, string?, double?)>(("°C", -20.0, "0.0", 0.1), (copy.Unit, copy.MinValue, copy.Format, copy.ScalingFactor));
             Assert.Equal(21.5, copy.Value!.Value);
+            Assert.Equal(new[] { 3, 4 }, ((ICodabixArray)lck.FindNode("/Nodes/Copy/Plant/Levels")!.Value!.Value!).Cast<int>());
             Assert.Single(lck.FindNode("/Nodes/Copy")!.RealChildren);
         }
     }

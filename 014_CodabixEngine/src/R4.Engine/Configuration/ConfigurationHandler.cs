@@ -149,6 +149,11 @@ namespace Codabix.Handlers.Configuration
          if (retVal.displayName == null && function != Web.SelectedItemKey && function != Web.ForAccessKey && function != Web.ForTreeKey)
             retVal.displayName = retVal.name;
 
+         // The context menu actions of the node (own and inherited): run with the mode "contextmenu:" + guid.
+         var actions = new NamedValueKey("actions", typeof(JArray), new MetadataAttribute { Kind = FieldKind.Actions, Views = new string[] { "tree", "treeexpand", "tree-value-update", null, "value-update" } });
+         actions.Invoke(null, new JArray(NodeQueryHelpers.vc(nodeManager, (TreeNode)node).Select(a => new JObject { ["guid"] = a.Guid.ToString("D"), ["displayname"] = a.DisplayName })));
+         retVal.VirtualProperties = new List<NamedValueKey> { actions };
+
       
          if (node.ValueType?.IsArray == false && node.ValueType?.TypeCode == CodabixTypeCode.Class)
             retVal.valueNew = new JObject();

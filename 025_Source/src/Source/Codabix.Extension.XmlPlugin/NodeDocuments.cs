@@ -95,14 +95,27 @@ internal static class EnumTupleHelpers
             Path = ToText(node.Path)!,
             NodeType = node.Type.ToString(),
             ValueType = ToText(node.ValueType)!,
+            HistoryResolution = ToText(node.HistoryResolution)!,
+            IsReadOnly = node.IsReadOnly ? XmlConvert.ToString(true) : null!,
+            MaxHistoryValues = ToText(node.MaxHistoryValues)!,
+            MaxHistoryAge = ToText(node.MaxHistoryAge)!,
+            MinValue = ToText(node.MinValue)!,
+            MaxValue = ToText(node.MaxValue)!,
+            Hysteresis = ToText(node.Hysteresis)!,
+            ScalingFactor = ToText(node.ScalingFactor)!,
+            ScalingOffset = ToText(node.ScalingOffset)!,
+            Format = node.Format!,
+            PathType = ToText(node.PathType)!,
+            VirtualLinkPath = node.VirtualLinkDestination?.GetNodePath().ToString()!,
             Children = node.RealChildren.Select(child => ToXmlNode(child, ignoreArray)).ToList(),
         };
 
-        if (node.Value is CodabixNodeValue value && value.Value != null && !(ignoreArray && node.ValueType?.IsArray == true) && node.ValueType?.IsArray != true)
+        if (node.Value is CodabixNodeValue value && value.Value != null && !(ignoreArray && node.ValueType?.IsArray == true))
         {
             result.Value = new NodeValue
             {
-                Value = ToText(value.Value)!,
+                Value = (value.Value is ICodabixArray ? CodabixSerializer.Serialize(value.Value, node.ValueType!) : ToText(value.Value))!,
+                ValueType = ToText(value.ValueType)!,
                 StatusCode = value.Status.StatusCode.ToString(),
                 StatusText = value.Status.StatusText!,
                 Timestamp = ToText(value.Timestamp)!,
@@ -127,12 +140,16 @@ internal static class NodeLockHelpers
     {
         var container = EnumTupleHelpers.ReadXmlDocument(content ?? File.ReadAllText(fileName));
         using var transaction = nodeLock.BeginTransaction();
+        var links = new List<(ICodabixNode Node, string Destination)>();
         foreach (var node in container.Nodes ?? new List<Node>())
-            Import(nodeLock, parent, node, overwrite, createDirectories);
+            Import(nodeLock, parent, node, overwrite, createDirectories, links);
+        // the destination of a link may be a node of the document that follows it
+        foreach (var (node, destination) in links)
+            nodeLock.LinkNode(node.Identifier, nodeLock.FindNode(destination)?.Identifier ?? throw new ArgumentException($"The link destination '{destination}' is not found."));
         transaction.Commit();
     }
 
-    private static void Import(ICodabixNodeLock nodeLock, ICodabixNode parent, Node xmlNode, bool overwrite, bool createDirectories)
+    private static void Import(ICodabixNodeLock nodeLock, ICodabixNode parent, Node xmlNode, bool overwrite, bool createDirectories, List<(ICodabixNode Node, string Destination)> links)
     {
         var type = Enum.Parse<CodabixNodeType>(xmlNode.NodeType ?? nameof(CodabixNodeType.Folder));
         var structure = new CodabixNodeStructure { ParentIdentifier = parent.Identifier, Name = xmlNode.Name, Type = type };
@@ -143,8 +160,23 @@ internal static class NodeLockHelpers
         if (xmlNode.Path != null) structure.Path = xmlNode.Path;
         if (xmlNode.HistoryInterval != null) structure.HistoryInterval = int.Parse(xmlNode.HistoryInterval, CultureInfo.InvariantCulture);
         if (xmlNode.HistoryOptions != null) structure.HistoryOptions = Enum.Parse<CodabixNodeHistoryOptions>(xmlNode.HistoryOptions);
-        var valueType = xmlNode.ValueType == null ? null
-            : CodabixType.GetType(Enum.Parse<CodabixTypeCode>(xmlNode.ValueType.Replace("[]", string.Empty)), xmlNode.ValueType.EndsWith("[]", StringComparison.Ordinal));
+        if (xmlNode.HistoryResolution != null) structure.HistoryResolution = double.Parse(xmlNode.HistoryResolution, CultureInfo.InvariantCulture);
+        if (xmlNode.IsReadOnly != null) structure.IsReadOnly = XmlConvert.ToBoolean(xmlNode.IsReadOnly);
+        if (xmlNode.MaxHistoryValues != null) structure.MaxHistoryValues = long.Parse(xmlNode.MaxHistoryValues, CultureInfo.InvariantCulture);
+        if (xmlNode.MaxHistoryAge != null) structure.MaxHistoryAge = long.Parse(xmlNode.MaxHistoryAge, CultureInfo.InvariantCulture);
+        if (xmlNode.MinValue != null) structure.MinValue = double.Parse(xmlNode.MinValue, CultureInfo.InvariantCulture);
+        if (xmlNode.MaxValue != null) structure.MaxValue = double.Parse(xmlNode.MaxValue, CultureInfo.InvariantCulture);
+        if (xmlNode.Hysteresis != null) structure.Hysteresis = double.Parse(xmlNode.Hysteresis, CultureInfo.InvariantCulture);
+        if (xmlNode.ScalingFactor != null) structure.ScalingFactor = double.Parse(xmlNode.ScalingFactor, CultureInfo.InvariantCulture);
+        if (xmlNode.ScalingOffset != null) structure.ScalingOffset = double.Parse(xmlNode.ScalingOffset, CultureInfo.InvariantCulture);
+        // Precision is the older name of the format (as in the web API's node structure)
+        if ((xmlNode.Format ?? xmlNode.Precision) != null) structure.Format = xmlNode.Format ?? xmlNode.Precision;
+        if (xmlNode.PathType != null)
+        {
+            structure.PathType = ParseType(xmlNode.PathType);
+            if (xmlNode.Path != null) structure.Path = CodabixSerializer.Deserialize(xmlNode.Path, structure.PathType)!;
+        }
+        var valueType = xmlNode.ValueType == null ? null : ParseType(xmlNode.ValueType);
         if (valueType != null) structure.ValueType = valueType;
 
         var node = parent.RealChildren.FirstOrDefault(child => child.Name == xmlNode.Name);
@@ -155,18 +187,25 @@ internal static class NodeLockHelpers
         else if (!(createDirectories && node.Type.IsFolderNode() && type.IsFolderNode()))
             throw new ArgumentException($"The node '{parent.Name}/{xmlNode.Name}' exists already.");
 
-        if (xmlNode.Value?.Value != null && valueType != null && !valueType.IsArray)
+        if (xmlNode.VirtualLinkPath != null)
+            links.Add((node, xmlNode.VirtualLinkPath));
+
+        if (xmlNode.Value?.Value != null && valueType != null)
         {
             var text = xmlNode.Value.Value;
-            object value = valueType.UnderlyingType == typeof(DateTime) ? XmlConvert.ToDateTime(text, XmlDateTimeSerializationMode.RoundtripKind)
+            object value = valueType.IsArray ? CodabixSerializer.Deserialize(text, valueType)!
+                : valueType.UnderlyingType == typeof(DateTime) ? XmlConvert.ToDateTime(text, XmlDateTimeSerializationMode.RoundtripKind)
                 : valueType.UnderlyingType == typeof(TimeSpan) ? XmlConvert.ToTimeSpan(text)
                 : Convert.ChangeType(text, valueType.UnderlyingType, CultureInfo.InvariantCulture);
             nodeLock.WriteNodeValues(new CodabixWriteNodeValueTuple(node, new CodabixNodeValue(value)));
         }
 
         foreach (var child in xmlNode.Children ?? new List<Node>())
-            Import(nodeLock, node, child, overwrite, createDirectories);
+            Import(nodeLock, node, child, overwrite, createDirectories, links);
     }
+
+    private static CodabixType ParseType(string text) =>
+        CodabixType.GetType(Enum.Parse<CodabixTypeCode>(text.Replace("[]", string.Empty)), text.EndsWith("[]", StringComparison.Ordinal));
 }
 
 /// <summary>
