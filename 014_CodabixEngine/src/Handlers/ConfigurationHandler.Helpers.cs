@@ -24,10 +24,10 @@ namespace Codabix.Handlers.Configuration
             /// <summary>The callback that runs before a backup is restored (the engine stops).</summary>
             public static Action FlushAction;
 
-            /// <summary>A value of a wizard step (JSON) as the wizard gets it.</summary>
+            /// <summary>A value of a wizard step (JSON) as the wizard gets it (an array, such as an uploaded file's name and base64 content, as object[]).</summary>
             public object ConvertToken(JToken token)
             {
-                return token is JValue value ? value.Value : token.ToObject<object>();
+                return token is JValue value ? value.Value : token is JArray array ? array.Select(item => ConvertToken(item)).ToArray() : token.ToObject<object>();
             }
 
             /// <summary>Whether the licence data of an extension could be made.</summary>

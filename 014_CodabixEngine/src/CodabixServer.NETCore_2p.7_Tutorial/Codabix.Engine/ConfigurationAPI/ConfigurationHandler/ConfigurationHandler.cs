@@ -362,7 +362,7 @@ namespace Codabix.Handlers.Configuration
                             {
                                 type = "Combobox";
                                 element["Placeholder"] = combobox.Placeholder;
-                                element["Entries"] = new JArray((object[])combobox.Entries);
+                                element["Entries"] = new JArray(combobox.Entries.ToArray<object>());
                             }
                             break;
                         case CodabixContextMenuWizardUIFileUploadControl file:
