@@ -51,6 +51,7 @@ public class XmlExtensionTests
             });
             var levels = lck.CreateNode(new CodabixNodeStructure { ParentIdentifier = plant.Identifier, Name = "Levels", Type = CodabixNodeType.Value, ValueType = CodabixType.GetType(CodabixTypeCode.Int32, true) });
             lck.WriteNodeValues(new CodabixWriteNodeValueTuple(temperature, new CodabixNodeValue(21.5)), new CodabixWriteNodeValueTuple(levels, new CodabixNodeValue(new CodabixArray<int>(3, 4))));
+            lck.UpdateNode(levels.Identifier, new CodabixNodeStructure { IsReadOnly = true });
             plantId = plant.Identifier.Local;
             copyId = lck.CreateNode(new CodabixNodeStructure { ParentIdentifier = nodes.Identifier, Name = "Copy", Type = CodabixNodeType.Folder }).Identifier.Local;
         }
@@ -75,7 +76,9 @@ public class XmlExtensionTests
             var copy = lck.FindNode("/Nodes/Copy/Plant/Temperature")!;
             Assert.Equal<(string?, double?, string?, double?)>(("°C", -20.0, "0.0", 0.1), (copy.Unit, copy.MinValue, copy.Format, copy.ScalingFactor));
             Assert.Equal(21.5, copy.Value!.Value);
-            Assert.Equal(new[] { 3, 4 }, ((ICodabixArray)lck.FindNode("/Nodes/Copy/Plant/Levels")!.Value!.Value!).Cast<int>());
+            var levels = lck.FindNode("/Nodes/Copy/Plant/Levels")!;
+            Assert.Equal(new[] { 3, 4 }, ((ICodabixArray)levels.Value!.Value!).Cast<int>());
+            Assert.True(levels.IsReadOnly);
             Assert.Single(lck.FindNode("/Nodes/Copy")!.RealChildren);
         }
     }

@@ -161,7 +161,6 @@ internal static class NodeLockHelpers
         if (xmlNode.HistoryInterval != null) structure.HistoryInterval = int.Parse(xmlNode.HistoryInterval, CultureInfo.InvariantCulture);
         if (xmlNode.HistoryOptions != null) structure.HistoryOptions = Enum.Parse<CodabixNodeHistoryOptions>(xmlNode.HistoryOptions);
         if (xmlNode.HistoryResolution != null) structure.HistoryResolution = double.Parse(xmlNode.HistoryResolution, CultureInfo.InvariantCulture);
-        if (xmlNode.IsReadOnly != null) structure.IsReadOnly = XmlConvert.ToBoolean(xmlNode.IsReadOnly);
         if (xmlNode.MaxHistoryValues != null) structure.MaxHistoryValues = long.Parse(xmlNode.MaxHistoryValues, CultureInfo.InvariantCulture);
         if (xmlNode.MaxHistoryAge != null) structure.MaxHistoryAge = long.Parse(xmlNode.MaxHistoryAge, CultureInfo.InvariantCulture);
         if (xmlNode.MinValue != null) structure.MinValue = double.Parse(xmlNode.MinValue, CultureInfo.InvariantCulture);
@@ -199,6 +198,10 @@ internal static class NodeLockHelpers
                 : Convert.ChangeType(text, valueType.UnderlyingType, CultureInfo.InvariantCulture);
             nodeLock.WriteNodeValues(new CodabixWriteNodeValueTuple(node, new CodabixNodeValue(value)));
         }
+
+        // read-only once its value is written (a read-only node takes no value)
+        if (xmlNode.IsReadOnly != null)
+            nodeLock.UpdateNode(node.Identifier, new CodabixNodeStructure { IsReadOnly = XmlConvert.ToBoolean(xmlNode.IsReadOnly) });
 
         foreach (var child in xmlNode.Children ?? new List<Node>())
             Import(nodeLock, node, child, overwrite, createDirectories, links);
