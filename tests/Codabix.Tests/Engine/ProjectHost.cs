@@ -119,7 +119,7 @@ internal sealed class ProjectHost : IDisposable
     /// Switches a channel on and sees the licence check refuse it (without a licence its volume is 0): its status is -1
     /// with a text that starts with <paramref name="message"/>.
     /// </summary>
-    public async Task SwitchOnWithoutLicenceAsync(CodabixDeviceChannel channel, string message = "Free-use license exceeded")
+    public async Task SwitchOnWithoutLicenceAsync(Codabix.EntityModel.Modules.CodabixModuleChannel channel, string message = "Free-use license exceeded")
     {
         await this.SwitchOnAsync(channel);
         await WaitForAsync(() => channel.Status.Code == -1);
@@ -130,7 +130,7 @@ internal sealed class ProjectHost : IDisposable
     /// Starts the channel's runtime (the type <paramref name="typeName"/> of the plugin) as a channel with a licence volume
     /// starts it, behind the licence check: constructed with the channel and no licence option, then its <paramref name="start"/> called.
     /// </summary>
-    public static object StartLicensed(CodabixDeviceChannel channel, string typeName, string start = "Start")
+    public static object StartLicensed(Codabix.EntityModel.Modules.CodabixModuleChannel channel, string typeName, string start = "Start")
     {
         var runtime = Activator.CreateInstance(channel.GetType().Assembly.GetType(typeName)!, channel, null)!;
         Invoke(runtime, start);

@@ -1,9 +1,10 @@
 using System.Data.Common;
 using System.Data.SQLite;
-using Codabix.Configuration;
+using System.Reflection;
 using Codabix.EntityModel;
 using Codabix.EntityModel.Modules.Exchange;
 using Codabix.Tests.Engine;
+using static Codabix.Tests.Engine.ProjectHost;
 using MySqlConnector;
 using Npgsql;
 
@@ -38,8 +39,11 @@ public class SqlExchangeTests
         command.ExecuteNonQuery();
     }
 
-    /// <summary>Adds a channel with these settings (server type: MySQL 0, PostgreSQL 5, SQLite 4) and activates it as a user does (its Control/IsActive node).</summary>
-    private static async Task StartChannelAsync(ProjectHost project, int serverType, string server, int port, string database, string user, string password)
+    /// <summary>
+    /// Adds a channel with these settings (server type: MySQL 0, PostgreSQL 5, SQLite 4), the password encrypted as the configurator
+    /// does, and starts its worker as a channel with a licence volume does, unless <paramref name="licensed"/> is false.
+    /// </summary>
+    private static CodabixExchangeChannel StartChannel(ProjectHost project, int serverType, string server, int port, string database, string user, string password, bool licensed = true)
     {
         var module = (CodabixEntity)((ICodabixEntityService)project.GetService<ICodabixExchangeService>()).GetEntities().Single(e => e.GetType().Name == "SqlExchange");
         CodabixExchangeChannel channel;
@@ -50,15 +54,18 @@ public class SqlExchangeTests
             module.Save();
             var settings = lck.FindNode(ChannelPath + "/Settings")!;
             var values = new Dictionary<string, object> { ["ServerType"] = serverType, ["Server"] = server, ["Port"] = port, ["DatabaseName"] = database, ["Username"] = user,
-                ["Password"] = CodabixProjectSettings.Instance.PasswordSecurity.EncryptPassword(password)! };
-            Assert.All(lck.WriteNodeValues(values.Select(v => new CodabixWriteNodeValueTuple(settings.Children.Single(n => n.Name == v.Key), new CodabixNodeValue(v.Value)))
-                .Append(new CodabixWriteNodeValueTuple(lck.FindNode(ChannelPath + "/Control/IsActive")!, new CodabixNodeValue(true))).ToArray()),
+                ["Password"] = Codabix.Security.CodabixPasswordSecurity.Instance!.EncryptPassword(password, false)! };
+            Assert.All(lck.WriteNodeValues(values.Select(v => new CodabixWriteNodeValueTuple(settings.Children.Single(n => n.Name == v.Key), new CodabixNodeValue(v.Value))).ToArray()),
                 status => Assert.False(status!.Value.IsBad()));
         }
-        // the channel starts (and makes its worker) on the entity scheduler: until then Browse answers "Not Connected."
-        for (var i = 0; i < 100 && channel.GetType().GetProperty("Worker")!.GetValue(channel) == null; i++)
-            await Task.Delay(100);
+        if (licensed)
+            StartLicensedWorker(channel);
+        return channel;
     }
+
+    /// <summary>Starts the channel's worker as a channel with a licence volume does; the channel's methods run on it.</summary>
+    private static void StartLicensedWorker(CodabixExchangeChannel channel) =>
+        channel.GetType().GetField("_channel", BindingFlags.NonPublic | BindingFlags.Instance)!.SetValue(channel, StartLicensed(channel, "NodeCommandHost"));
 
     private static async Task RunMethodAsync(ProjectHost project, string path, params CodabixNodeArgument[] arguments)
     {
@@ -95,16 +102,22 @@ public class SqlExchangeTests
 
     private const string PeopleRows = "INSERT INTO people (name, age) VALUES ('anna', 31), ('ben', 42), ('carl', 53)";
 
+    /// <summary>Switched on without a licence volume the channel does not connect: its status and its methods say why.</summary>
     [Fact]
-    public async Task SQLiteFile_TableRowsAreNodeValues_AndAWrittenValueIsANewRow()
+    public async Task SQLiteFile_TableRowsAreNodeValues_AndAWrittenValueIsANewRow_NotWithoutLicenceVolume()
     {
         using var project = new ProjectHost();
         var file = Path.Combine(project.Directory, "plant.db");
         using (var connection = new SQLiteConnection("Data Source=" + file))
             Execute(connection, "CREATE TABLE people (ID INTEGER PRIMARY KEY, name TEXT, age INTEGER); " + PeopleRows);
         project.Start();
-        await StartChannelAsync(project, 4, "", 0, file, "", "");
+        var channel = StartChannel(project, 4, "", 0, file, "", "", licensed: false);
+        await project.SwitchOnWithoutLicenceAsync(channel);
+        var refusal = await Assert.ThrowsAnyAsync<Exception>(() => RunMethodAsync(project, ChannelPath + "/Browse"));
+        Assert.Contains("Free-use license exceeded", refusal.ToString());
+        channel.Stop();
 
+        StartLicensedWorker(channel);
         await BrowseReadAndWriteAsync(project);
     }
 
@@ -121,7 +134,7 @@ public class SqlExchangeTests
         {
             using var project = new ProjectHost();
             project.Start();
-            await StartChannelAsync(project, 0, host, port, database, user, password);
+            StartChannel(project, 0, host, port, database, user, password);
 
             await BrowseReadAndWriteAsync(project);
 
@@ -141,7 +154,7 @@ public class SqlExchangeTests
         using (var project = new ProjectHost())
         {
             project.Start();
-            await StartChannelAsync(project, 0, host, port, database, user, password + "x");
+            StartChannel(project, 0, host, port, database, user, password + "x");
             var error = await Assert.ThrowsAnyAsync<Exception>(() => RunMethodAsync(project, ChannelPath + "/Browse"));
             Assert.Contains("Access denied", error.ToString());
         }
@@ -161,7 +174,7 @@ public class SqlExchangeTests
                 Execute(connection, "CREATE TABLE people (\"ID\" SERIAL PRIMARY KEY, name VARCHAR(40), age INT); " + PeopleRows);
             using var project = new ProjectHost();
             project.Start();
-            await StartChannelAsync(project, 5, host, port, database, user, password);
+            StartChannel(project, 5, host, port, database, user, password);
 
             await BrowseReadAndWriteAsync(project);
         }

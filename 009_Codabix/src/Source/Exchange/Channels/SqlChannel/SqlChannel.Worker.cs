@@ -164,6 +164,8 @@ internal sealed partial class NodeCommandHost : IDisposable
 			dateTimeInterpretation = settings.DateTimeInterpretation;
 			connectionText = CreateConnectionString(settings);
 		}
+		if (timeout.HasValue)
+			entity.Status.Update(-1, LicenceRefusal);
 
 		running = true;
 		workerThread = new Thread(Run) { IsBackground = true, Name = "SQL Exchange " + entity.Name };
@@ -401,6 +403,9 @@ internal sealed partial class NodeCommandHost : IDisposable
 		{
 			error = ExceptionDispatchInfo.Capture(ex);
 			entity.LogError(ex, "SQL Exchange: {0}", ex.Message);
+			// a read without licence volume answers the refusal (another failed read keeps the nodes' values)
+			if (timeout.HasValue && request.RequestType == ExecutionMode.ReadNodeValues)
+				WriteReadValues(request.NodeSettPairs!.Select(row => new CodabixWriteNodeValueTuple(row.Node, new CodabixNodeValue(null, new CodabixNodeValueStatus(CodabixNodeValueStatusCode.Bad, ex.Message)))).ToList());
 			if (connection is { State: not ConnectionState.Open })
 			{
 				connection.Dispose();
@@ -434,6 +439,8 @@ internal sealed partial class NodeCommandHost : IDisposable
 			return connection;
 
 		connection?.Dispose();
+		if (timeout.HasValue)
+			throw new InvalidOperationException(LicenceRefusal);
 		connection = serverType switch
 		{
 			SqlChannelServerType.MySQL => new MySqlConnection(connectionText),
@@ -461,7 +468,7 @@ internal sealed partial class NodeCommandHost : IDisposable
 	private string CreateConnectionString(SqlChannelSettings settings)
 	{
 		string? plainPassword = password;
-		if (!string.IsNullOrEmpty(password) && CodabixProjectSettings.Instance?.PasswordSecurity is { } security && security.TryDecryptPassword(password, out var decrypted))
+		if (!string.IsNullOrEmpty(password) && Codabix.Security.CodabixPasswordSecurity.Instance is { } security && security.TryDecryptPassword(password, out var decrypted))
 			plainPassword = decrypted;
 
 		int connectTimeout = settings.ConnectTimeout;

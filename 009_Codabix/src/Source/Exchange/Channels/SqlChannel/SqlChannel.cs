@@ -30,5 +30,8 @@ internal sealed partial class NodeCommandHost
 		requestSignal = new(0);
 	}
 
+	/// <summary>Without a licence volume the channel hands its worker the free-use count instead: the worker does not connect.</summary>
+	private string LicenceRefusal => $"Free-use license exceeded, channel is limited by one. (count = {timeout})";
+
 	private static readonly Regex validationPattern = new(@"(?=(?:^|(?:[^a-zA-Z_]))DECLARE[ \t\r\n]+(?!\z))", RegexOptions.Compiled);
 }
