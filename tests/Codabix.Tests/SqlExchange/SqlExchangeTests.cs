@@ -160,8 +160,9 @@ public class SqlExchangeTests
         }
     }
 
+    /// <summary>A function with an INT parameter is browsed with its In node (an Int32) and its Out node; called, its result lands in the Out node.</summary>
     [PostgresFact]
-    public async Task PostgreSQL_TableRowsAreNodeValues_AndAWrittenValueIsANewRow()
+    public async Task PostgreSQL_TableRowsAreNodeValues_AWrittenValueIsANewRow_AndAFunctionsResultLandsInItsOutNode()
     {
         var (host, port, user, password) = Postgres!.Value;
         var database = "codabix_sqlx_" + Guid.NewGuid().ToString("N")[..12];
@@ -171,12 +172,20 @@ public class SqlExchangeTests
         try
         {
             using (var connection = new NpgsqlConnection(new NpgsqlConnectionStringBuilder(server.ConnectionString) { Database = database }.ConnectionString))
-                Execute(connection, "CREATE TABLE people (\"ID\" SERIAL PRIMARY KEY, name VARCHAR(40), age INT); " + PeopleRows);
+                Execute(connection, "CREATE TABLE people (\"ID\" SERIAL PRIMARY KEY, name VARCHAR(40), age INT); " + PeopleRows
+                    + "; CREATE FUNCTION double_it(x INT) RETURNS INT AS 'SELECT x * 2' LANGUAGE SQL");
             using var project = new ProjectHost();
             project.Start();
             StartChannel(project, 5, host, port, database, user, password);
 
             await BrowseReadAndWriteAsync(project);
+
+            await RunMethodAsync(project, ChannelPath + "/BrowseProcedures");
+            using (var lck = project.GetService<ICodabixNodeService>().EnterLock())
+                Assert.False(lck.WriteNodeValues(new CodabixWriteNodeValueTuple(lck.FindNode(ChannelPath + "/Functions/double_it/In/x")!, new CodabixNodeValue(21))).Single()!.Value.IsBad());
+            await RunMethodAsync(project, ChannelPath + "/Functions/double_it");
+            using (var lck = project.GetService<ICodabixNodeService>().EnterLock())
+                Assert.Equal(42, lck.ReadNodeValues(new[] { lck.FindNode(ChannelPath + "/Functions/double_it/Out/ReturnValue")! }, null).Single().Value);
         }
         finally
         {

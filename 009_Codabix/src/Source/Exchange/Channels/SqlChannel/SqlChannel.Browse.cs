@@ -56,7 +56,7 @@ internal sealed partial class NodeCommandHost
 		var values = new Dictionary<string, object?>();
 		if (operation.HasReturnValue)
 		{
-			command.CommandText = "SELECT " + QuoteName(node.Name) + "(" + string.Join(", ", inputs.Select(p => AddParameter(command, p.Value))) + ")" + (serverType == SqlChannelServerType.Oracle ? " FROM DUAL" : "");
+			command.CommandText = "SELECT " + FunctionSchema(connection, node.Name) + QuoteName(node.Name) + "(" + string.Join(", ", inputs.Select(p => AddParameter(command, p.Value))) + ")" + (serverType == SqlChannelServerType.Oracle ? " FROM DUAL" : "");
 			var result = command.ExecuteScalar();
 			values[outputs.FirstOrDefault()?.Name ?? "ReturnValue"] = result is DBNull ? null : result;
 		}
@@ -99,6 +99,16 @@ internal sealed partial class NodeCommandHost
 		}
 	}
 
+	/// <summary>The schema (with its dot) a function is called with: SQL Server calls a scalar function only by its two-part name.</summary>
+	private string FunctionSchema(DbConnection connection, string name)
+	{
+		if (serverType != SqlChannelServerType.MSSQL)
+			return "";
+		using var command = CreateCommand(connection, "SELECT ROUTINE_SCHEMA FROM INFORMATION_SCHEMA.ROUTINES WHERE ROUTINE_TYPE = 'FUNCTION' AND ROUTINE_NAME = ");
+		command.CommandText += AddParameter(command, name);
+		return QuoteName((string)command.ExecuteScalar()!) + ".";
+	}
+
 	private string ParameterName(string name) => serverType is SqlChannelServerType.MSSQL or SqlChannelServerType.MySQL ? "@" + name : name;
 
 	private static DbType ToDbType(CodabixType? type) => type?.TypeCode switch
@@ -116,7 +126,7 @@ internal sealed partial class NodeCommandHost
 	{
 		dataType = dataType?.ToLowerInvariant() ?? "";
 		if (dataType.Contains("int"))
-			return CodabixType.GetType(CodabixTypeCode.Int64);
+			return CodabixType.GetType(dataType.Contains("big") ? CodabixTypeCode.Int64 : dataType.Contains("small") || dataType.Contains("tiny") ? CodabixTypeCode.Int16 : CodabixTypeCode.Int32);
 		if (dataType.Contains("bool") || dataType == "bit")
 			return CodabixType.GetType(CodabixTypeCode.Boolean);
 		if (dataType.Contains("dec") || dataType.Contains("num") || dataType.Contains("float") || dataType.Contains("double") || dataType.Contains("real"))
@@ -136,8 +146,8 @@ internal sealed partial class NodeCommandHost
 				var tables = new List<(string Name, string? Schema)>();
 				foreach (DataRow row in connection.GetSchema("Tables").Rows)
 				{
-					string type = Convert.ToString(row["TABLE_TYPE"]) ?? "";
-					string? schema = row.Table.Columns.Contains("TABLE_SCHEMA") ? row["TABLE_SCHEMA"] as string : null;
+					string type = Convert.ToString(row[row.Table.Columns.Contains("TYPE") ? "TYPE" : "TABLE_TYPE"]) ?? "";
+					string? schema = row.Table.Columns.Contains("TABLE_SCHEMA") ? row["TABLE_SCHEMA"] as string : row.Table.Columns.Contains("OWNER") ? row["OWNER"] as string : null;
 					if (type.Contains("SYSTEM", StringComparison.OrdinalIgnoreCase) || type.Contains("VIEW", StringComparison.OrdinalIgnoreCase)
 						|| schema is "information_schema" or "pg_catalog" or "sys" or "mysql" or "performance_schema"
 						|| (serverType == SqlChannelServerType.MySQL && schema != connection.Database))
@@ -208,8 +218,10 @@ internal sealed partial class NodeCommandHost
 			{
 				string? query = serverType switch
 				{
-					SqlChannelServerType.MySQL => "SELECT r.ROUTINE_NAME, r.ROUTINE_TYPE, p.PARAMETER_NAME, p.PARAMETER_MODE, p.DATA_TYPE FROM information_schema.ROUTINES r LEFT JOIN information_schema.PARAMETERS p ON p.SPECIFIC_SCHEMA = r.ROUTINE_SCHEMA AND p.SPECIFIC_NAME = r.SPECIFIC_NAME AND p.ORDINAL_POSITION > 0 WHERE r.ROUTINE_SCHEMA = DATABASE() ORDER BY r.ROUTINE_NAME, p.ORDINAL_POSITION",
-					SqlChannelServerType.PostgreSQL or SqlChannelServerType.MSSQL => "SELECT r.routine_name, r.routine_type, p.parameter_name, p.parameter_mode, p.data_type FROM information_schema.routines r LEFT JOIN information_schema.parameters p ON p.specific_schema = r.specific_schema AND p.specific_name = r.specific_name WHERE r.routine_schema NOT IN ('pg_catalog', 'information_schema', 'sys') ORDER BY r.routine_name, p.ordinal_position",
+					SqlChannelServerType.MySQL => "SELECT r.ROUTINE_NAME, r.ROUTINE_TYPE, p.PARAMETER_NAME, p.PARAMETER_MODE, p.DATA_TYPE FROM information_schema.ROUTINES r LEFT JOIN information_schema.PARAMETERS p ON p.SPECIFIC_SCHEMA = r.ROUTINE_SCHEMA AND p.SPECIFIC_NAME = r.SPECIFIC_NAME WHERE r.ROUTINE_SCHEMA = DATABASE() ORDER BY r.ROUTINE_NAME, p.ORDINAL_POSITION",
+					// a PostgreSQL function's return value is no parameter: it is added as the first OUT parameter without a name
+					SqlChannelServerType.PostgreSQL => "SELECT r.routine_name, r.routine_type, p.parameter_name, p.parameter_mode, p.data_type FROM information_schema.routines r LEFT JOIN (SELECT specific_schema, specific_name, parameter_name, parameter_mode, data_type, ordinal_position FROM information_schema.parameters UNION ALL SELECT specific_schema, specific_name, NULL, 'OUT', data_type, 0 FROM information_schema.routines WHERE routine_type = 'FUNCTION') p ON p.specific_schema = r.specific_schema AND p.specific_name = r.specific_name WHERE r.routine_schema NOT IN ('pg_catalog', 'information_schema') ORDER BY r.routine_name, p.ordinal_position",
+					SqlChannelServerType.MSSQL => "SELECT r.routine_name, r.routine_type, p.parameter_name, p.parameter_mode, p.data_type FROM information_schema.routines r LEFT JOIN information_schema.parameters p ON p.specific_schema = r.specific_schema AND p.specific_name = r.specific_name WHERE r.routine_schema NOT IN ('pg_catalog', 'information_schema', 'sys') ORDER BY r.routine_name, p.ordinal_position",
 					SqlChannelServerType.Oracle => "SELECT o.OBJECT_NAME, o.OBJECT_TYPE, a.ARGUMENT_NAME, a.IN_OUT, a.DATA_TYPE FROM USER_OBJECTS o LEFT JOIN USER_ARGUMENTS a ON a.OBJECT_NAME = o.OBJECT_NAME AND a.PACKAGE_NAME IS NULL WHERE o.OBJECT_TYPE IN ('PROCEDURE', 'FUNCTION') ORDER BY o.OBJECT_NAME, a.POSITION",
 					_ => null,
 				};
