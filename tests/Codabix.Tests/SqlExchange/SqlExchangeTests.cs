@@ -102,7 +102,10 @@ public class SqlExchangeTests
 
     private const string PeopleRows = "INSERT INTO people (name, age) VALUES ('anna', 31), ('ben', 42), ('carl', 53)";
 
-    /// <summary>Switched on without a licence volume the channel does not connect: its status and its methods say why.</summary>
+    /// <summary>
+    /// Switched on without a licence volume the channel does not connect: its status and its methods say why. A browsed table
+    /// loads again after a restart.
+    /// </summary>
     [Fact]
     public async Task SQLiteFile_TableRowsAreNodeValues_AndAWrittenValueIsANewRow_NotWithoutLicenceVolume()
     {
@@ -119,6 +122,10 @@ public class SqlExchangeTests
 
         StartLicensedWorker(channel);
         await BrowseReadAndWriteAsync(project);
+
+        // the browsed table (its fixed members Settings, Columns, ColumnsSet) loads again with the program
+        project.Restart();
+        Assert.DoesNotContain("Failed to post initialize plugin \"Codabix.SqlExchangePlugin", project.ReadServiceLog());
     }
 
     [MySqlFact]

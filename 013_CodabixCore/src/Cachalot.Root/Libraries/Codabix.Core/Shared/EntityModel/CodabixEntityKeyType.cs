@@ -9,10 +9,11 @@ namespace Codabix.EntityModel
         Default = Identifier,
         ByIdentifier = Identifier,
         Guid = Identifier,
-        Index = Identifier,
         Automatic = Name,
         Generated = Name,
         Key = Name,
+        // the SQL Exchange table's ColumnsSet: a fixed member, found again by its name
+        Index = Name,
         Constant = Name,
         XmlNodeName = Name,
         NonEmptyString = Name,
