@@ -141,7 +141,7 @@ internal sealed partial class EuromapDeviceWorker:CodabixBasicChannelWorker<Devi
 
             nodeMappings.Clear();
         }
-        connection.GetConnectionStatus().Dispose();
+        connection?.GetConnectionStatus().Dispose();
     }
     #endregion
 

@@ -24,6 +24,7 @@ sealed partial class MelsecQjChannelWorker : CodabixBasicChannelWorker<DeviceReq
         : base("Melsec QJ Channel Worker", channel)
     {
         this.settings = channel.Settings as MelsecChannelSettings;
+        this.settings?.Load();
         this.id = id;
     }
 
@@ -42,7 +43,7 @@ sealed partial class MelsecQjChannelWorker : CodabixBasicChannelWorker<DeviceReq
 
     protected override void CloseConnectionCore(ConnectionState state)
     {
-        state.Connection.Dispose();
+        state.Connection?.Dispose();
     }
 
     protected override IReadOnlyList<CodabixWriteNodeValueTuple> ReadValuesFromDevice(ConnectionState state, IReadOnlyList<(ICodabixNode node, object? variable, object? target, CodabixType type, CodabixNodeValue? value)> items, object backgroundJobState)
