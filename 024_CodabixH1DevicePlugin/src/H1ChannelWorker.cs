@@ -13,6 +13,7 @@ internal sealed partial class H1ChannelWorker : CodabixBasicChannelWorker<H1Requ
     public H1ChannelWorker(H1DeviceChannel channel, long? volumeRestriction = null) : base(nameof(H1ChannelWorker), channel)
     {
         settings = channel.Settings as AdapterChannelSettings;
+        settings.Load();
         this.volumeRestriction = volumeRestriction;
     }
     [DebuggerBrowsable(DebuggerBrowsableState.Never)]

@@ -18,6 +18,7 @@ internal sealed partial class AklanNodeWriter
     {
         using (_NodeService.EnterLock(CodabixNodeLockMode.Write))
         {
+            _DeviceChannel.Settings.Load();
             _Settings = new AklanChannelSettings.AklanChannelSettingsSnapshot((AklanChannelSettings)_DeviceChannel.Settings);
             var endpoints = _DeviceChannel.Endpoints!;
             _MessageWritableEndpoint = new EndpointMessage.EndpointPayload(endpoints.Receive!);

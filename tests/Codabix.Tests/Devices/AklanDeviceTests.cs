@@ -85,16 +85,12 @@ public class AklanDeviceTests
         }
     }
 
-    /// <summary>Adds a channel to the plugin's device whose INI file setting is <paramref name="iniFile"/> (set on the settings entity:
-    /// a write of the setting's node does not reach the entity's value).</summary>
+    /// <summary>Adds a channel to the plugin's device and writes <paramref name="iniFile"/> to its INI file setting's node, as a user does.</summary>
     private static CodabixDeviceChannel AddChannel(ProjectHost host, string iniFile)
     {
         var channel = host.AddChannel("AklanDevice", "AklanDeviceChannel", "Line");
-        using (channel.Binding.Service.LockWrite())
-        {
-            ((ICodabixEntityValueMember)channel.Settings.GetMember("IniFile")).Value = iniFile;
-            channel.Save();
-        }
+        using var nodeLock = host.GetService<ICodabixNodeService>().EnterLock(CodabixNodeLockMode.Write);
+        Assert.False(nodeLock.WriteNodeValues(new[] { new CodabixWriteNodeValueTuple(channel.Settings.Binding.Node!.FindNode("IniFile")!, new CodabixNodeValue(iniFile)) })[0]?.IsBad());
         return channel;
     }
 

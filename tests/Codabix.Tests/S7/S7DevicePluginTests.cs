@@ -2,6 +2,8 @@ extern alias S7;
 using System.IO.Compression;
 using System.Text;
 using Codabix.Configuration;
+using Codabix.EntityModel;
+using Codabix.EntityModel.Modules.Device;
 using Codabix.NodeConfiguration;
 using Codabix.NodeConfiguration.ContextMenu;
 using Codabix.Host.Utils;
@@ -11,11 +13,13 @@ using IPS7Lnk.Advanced;
 using IPS7Lnk.Advanced.ProjectModel;
 using IPS7Lnk.Advanced.ProjectModel.Storage;
 using S7::Codabix.S7DevicePlugin;
+using static Codabix.Tests.Engine.ProjectHost;
 
 namespace Codabix.Tests.S7;
 
 /// <summary>
-/// The S7 device plugin's channel (worker and Configure wizard) on the node tree stand-in against the IPS7Lnk.Advanced stand-in's in-memory PLC (the program does not yet start a channel a user adds).
+/// The S7 device plugin's channel against the IPS7Lnk.Advanced stand-in's in-memory PLC: its worker in the running program
+/// (a channel added to the plugin's device, its settings written to their nodes), its Configure wizard on the node tree stand-in.
 /// </summary>
 [Collection(EngineCollection.Name)]
 public class S7DevicePluginTests
@@ -62,59 +66,69 @@ public class S7DevicePluginTests
         return connection;
     }
 
-    [Fact]
-    public void AChannel_ReadsADbWordAndAFlagBit_AndWritesNodeValuesIntoThePlc()
+    /// <summary>Adds a channel to the plugin's device in the running program and writes its settings to their nodes, as a user does.</summary>
+    private static CodabixDeviceChannel AddChannel(ProjectHost host, params (string Name, object Value)[] settings)
     {
-        var (channel, tree) = BindChannel(s => s.Address = "127.0.0.1");
-        var word = AddVariable(channel, tree, "DB1.DBW 2", CodabixTypeCode.UInt16);
-        var bit = AddVariable(channel, tree, "M 0.1", CodabixTypeCode.Boolean);
+        var channel = host.AddChannel("S7Device", "Codabix.S7DevicePlugin.S7DeviceChannel", "PLC", Guid.NewGuid());
+        using var nodeLock = host.GetService<ICodabixNodeService>().EnterLock(CodabixNodeLockMode.Write);
+        Assert.All(nodeLock.WriteNodeValues(settings.Select(s => new CodabixWriteNodeValueTuple(channel.Settings.Binding.Node!.FindNode(s.Name)!, new CodabixNodeValue(s.Value))).ToArray()),
+            status => Assert.False(status!.Value.IsBad()));
+        return channel;
+    }
+
+    private static ICodabixNode AddVariable(ProjectHost host, CodabixDeviceChannel channel, string name, string address, CodabixTypeCode type) =>
+        host.CreateVariable((ICodabixEntity)Get(channel, "Variables"), name, address, type);
+
+    /// <summary>In the running program, the worker started behind the licence check takes the address written to its node.</summary>
+    [Fact]
+    public async Task AChannel_ReadsADbWordAndAFlagBit_AndWritesNodeValuesIntoThePlc()
+    {
+        using var host = new ProjectHost();
+        host.Start();
+        var channel = AddChannel(host, ("Address", "127.0.0.1"));
+        var word = AddVariable(host, channel, "Word", "DB1.DBW 2", CodabixTypeCode.UInt16);
+        var bit = AddVariable(host, channel, "Bit", "M 0.1", CodabixTypeCode.Boolean);
         using var plc = OpenPlc("127.0.0.1");
         plc.WriteBytes("DB1.DBW 2", new byte[] { 0x12, 0x34 });
         plc.WriteBoolean("M 0.1", true);
 
-        var worker = new S7ChannelWorker(channel, null);
-        worker.Start();
+        var worker = StartLicensed(channel, "Codabix.S7DevicePlugin.S7ChannelWorker");
         try
         {
-            Wait(Assert.Single(word.Readers).ReadValuesAsync(new[] { word.Proxy, bit.Proxy }).ContinueWith(_ => 0));
-            Assert.Equal((ushort)0x1234, word.Value!.Value);
-            Assert.Equal(true, bit.Value!.Value);
+            Assert.Equal(new object[] { (ushort)0x1234, true }, (await host.ReadValuesAsync(word, bit)).Select(v => v.Value));
 
-            var statuses = Wait(Assert.Single(word.Writers).WriteValuesAsync(new[]
-            {
-                new CodabixWriteNodeValueTuple(word.Proxy, new CodabixNodeValue((ushort)0xBEEF)),
-                new CodabixWriteNodeValueTuple(bit.Proxy, new CodabixNodeValue(false)),
-            }));
-            Assert.All(statuses, s => Assert.False(s!.Value.IsBad()));
+            Assert.False((await host.WriteValueAsync(word, (ushort)0xBEEF))!.Value.IsBad());
+            Assert.False((await host.WriteValueAsync(bit, false))!.Value.IsBad());
             Assert.Equal(new byte[] { 0xBE, 0xEF }, plc.ReadBytes("DB1.DBW 2", 2));
             Assert.False(plc.ReadBoolean("M 0.1"));
         }
         finally
         {
-            worker.PrepareStop();
-            worker.Stop();
+            StopWorker(worker);
         }
     }
 
+    /// <summary>IsSimulation written to its node: switched on without a licence the channel is refused as a simulation; behind the check its writes stay away from the PLC.</summary>
     [Fact]
-    public void AChannelInSimulationMode_KeepsTheValuesAwayFromThePlc()
+    public async Task AChannelInSimulationMode_KeepsTheValuesAwayFromThePlc()
     {
-        var (channel, tree) = BindChannel(s => { s.Address = "127.0.0.1"; s.IsSimulation = true; });
-        var word = AddVariable(channel, tree, "DB7.DBW 0", CodabixTypeCode.UInt16);
+        using var host = new ProjectHost();
+        host.Start();
+        var channel = AddChannel(host, ("Address", "127.0.0.1"), ("IsSimulation", true));
+        await host.SwitchOnWithoutLicenceAsync(channel, "Channel count exceeded");
+        channel.Stop();
+        var word = AddVariable(host, channel, "Word", "DB7.DBW 0", CodabixTypeCode.UInt16);
         using var plc = OpenPlc("127.0.0.1");
 
-        var worker = new S7ChannelWorker(channel, null);
-        worker.Start();
+        var worker = StartLicensed(channel, "Codabix.S7DevicePlugin.S7ChannelWorker");
         try
         {
-            var statuses = Wait(Assert.Single(word.Writers).WriteValuesAsync(new[] { new CodabixWriteNodeValueTuple(word.Proxy, new CodabixNodeValue((ushort)7)) }));
-            Assert.False(Assert.Single(statuses)!.Value.IsBad());
+            Assert.False((await host.WriteValueAsync(word, (ushort)7))!.Value.IsBad());
             Assert.Equal(new byte[2], plc.ReadBytes("DB7.DBW 0", 2));
         }
         finally
         {
-            worker.PrepareStop();
-            worker.Stop();
+            StopWorker(worker);
         }
     }
 

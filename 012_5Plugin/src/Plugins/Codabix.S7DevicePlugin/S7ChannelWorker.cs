@@ -23,6 +23,7 @@ namespace Codabix.S7DevicePlugin
             : base(channel, pluginLicenseFreeUseLicenseDeviceCount)
         {
             this.settings = channel.S7Settings;
+            this.settings.Load();
             this.isSimulation = this.settings.IsSimulation;
             this.pluginLicenseFreeUseLicenseDeviceCount = pluginLicenseFreeUseLicenseDeviceCount;
         }

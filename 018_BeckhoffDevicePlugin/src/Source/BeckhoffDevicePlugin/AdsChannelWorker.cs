@@ -31,6 +31,7 @@ sealed partial class AdsChannelWorker :
 		: base("TwinCATDeviceProviderDeviceChannelWorker", adsChannel)
 	{
 		this.settings = (AdsChannelSettings)adsChannel.Settings;
+		this.settings.Load();
 		this.pluginLicenseFreeUseLicenseDeviceCount = pluginLicenseFreeUseLicenseDeviceCount;
 	}
 
