@@ -129,6 +129,13 @@ partial class MqttBridge
             if (!this.nodes.TryGetValue(values[i].Node, out var summary))
                 continue;
 
+            // the channel the licence check refused does not connect: the value is refused at once
+            if (this.closeApplicationWhenLastEndpointDisconnected is long limit)
+            {
+                statuses[i] = new CodabixNodeValueStatus(CodabixNodeValueStatusCode.Bad, string.Format(CultureInfo.InvariantCulture, Resources.Channel_LicenseVolumeExceeded, limit));
+                continue;
+            }
+
             var index = i;
             Interlocked.Increment(ref pending);
             this.publishingQueue.Enqueue((values[i].Value, summary, ex =>

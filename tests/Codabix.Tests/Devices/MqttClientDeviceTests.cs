@@ -62,6 +62,22 @@ public class MqttClientDeviceTests
         Invoke(bridge, "Stop");
     }
 
+    [Fact]
+    public async Task RefusedMqttAndSocketChannels_AnswerAValueWrittenToTheirNodesBad_AndTheProgramStops()
+    {
+        using var host = new ProjectHost();
+        host.Start();
+        var (mqtt, node) = AddChannel(host, GetFreePort());
+        var socket = Socket.SocketDeviceTests.AddChannel(host, GetFreePort());
+
+        // without a licence neither channel connects: a value written to its node is refused at once
+        await host.SwitchOnWithoutLicenceAsync(mqtt, "The licence volume");
+        await host.SwitchOnWithoutLicenceAsync(socket, "The licence volume");
+        Assert.True((await host.WriteValueAsync(node, "30"))!.Value.IsBad());
+        Assert.True((await host.WriteValueAsync(host.FindNode(socket, "Endpoints", "Transmit", "Buffer"), "hello"))!.Value.IsBad());
+        await Task.Run(host.Stop).WaitAsync(TimeSpan.FromSeconds(30));
+    }
+
     /// <summary>Adds a channel (topic folder "plant" with the variable "temperature") to the plugin's device: the channel and the variable's node.</summary>
     private static (CodabixDeviceChannel Channel, ICodabixNode Node) AddChannel(ProjectHost host, int port, (string User, string Password)? login = null)
     {

@@ -83,7 +83,7 @@ public class SocketDeviceTests
     }
 
     /// <summary>Adds a channel to the plugin's device; its Receive endpoint splits lines at CR+LF.</summary>
-    private static CodabixDeviceChannel AddChannel(ProjectHost host, int port)
+    internal static CodabixDeviceChannel AddChannel(ProjectHost host, int port)
     {
         var channel = host.AddChannel("SocketDevice", "LicensedDeviceChannel", "Peer");
 

@@ -140,6 +140,14 @@ partial class StandbyController
             return;
         }
 
+        // the channel the licence check refused does not connect: the values are refused at once
+        if (_updatesPerSecond is long limit)
+        {
+            Array.Fill(batch.statuses, new CodabixNodeValueStatus(CodabixNodeValueStatusCode.Bad, $"{StringCache.cl(-1569213138)}{StringCache.cl(-1569213066)}{limit}{StringCache.cl(-1569213074)}"));
+            batch.InvokeCallback();
+            return;
+        }
+
         var transmit = _endpoints!.pu();
         for (var i = 0; i < values.Count; i++)
         {
