@@ -87,7 +87,7 @@ public class CsvExchangeTests
         File.WriteAllText(settingsFile, """
             <Settings Version="V4"><CsvLines><CsvLine Id="In" SyncMode="FileToSystem" AfterSyncAction="TruncateFile">
             <File Path="%CodabixProjectDir%/userdata/in.csv" HasHeader="true" SyncInterval="200"><Column Node="/Nodes/A"/><Column Name="Text" Node="/Nodes/B"/></File>
-            <Trigger Type="Interval" Interval="500"/></CsvLine>
+            <Trigger Type="Command" Node="/Nodes/A" Value="1" ActionValue="0"/></CsvLine>
             <CsvLine Id="Out" SyncMode="SystemToFile"><File Path="%CodabixProjectDir%/userdata/out.csv"/></CsvLine></CsvLines></Settings>
             """);
 
@@ -102,7 +102,11 @@ public class CsvExchangeTests
             var channel = channels[0];
             Assert.Equal(nodes.Select(n => n.Identifier), channel.FindNode("Columns")!.Children.Select(c => c.VirtualLinkDestination!.Identifier));
             Assert.Equal("Text", channel.FindNode("Columns")!.Children[1].DisplayName);
-            Assert.NotNull(Assert.Single(channel.FindNode("Triggers")!.Children).FindNode("Node"));
+            // the Command trigger watches its node and, after the sync, writes its action's value to it
+            var trigger = Assert.Single(channel.FindNode("Triggers")!.Children);
+            var action = Assert.Single(trigger.FindNode("AfterWriteActions")!.Children);
+            Assert.Equal(nodes[0].Identifier, trigger.FindNode("Node")!.VirtualLinkDestination!.Identifier);
+            Assert.Equal((nodes[0].Identifier, (object)"0"), (action.FindNode("Node")!.VirtualLinkDestination!.Identifier, action.FindNode("Value")!.Value?.Value));
         }
     }
 

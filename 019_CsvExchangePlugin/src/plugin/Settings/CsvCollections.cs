@@ -16,8 +16,9 @@ internal enum TriggerType
     [CodabixTypeValue(Name = "Command", DisplayName = "Command")]
     Command,
     EdgeValue,
-    WriteNodeValue,
-    WriteNodeValueOrAlways
+    // the import's names of the runtime's node triggers: a node and a value (Command), a node alone (ValueChange)
+    WriteNodeValue = Command,
+    WriteNodeValueOrAlways = ValueChange
 }
 
 internal enum CsvExchangeActionTime
