@@ -146,6 +146,28 @@ public class XmlExchangeTests
         }
     }
 
+    /// <summary>
+    /// Without a licence (the worker an unlicensed channel starts: its fixed error 0) Browse is refused by the worker, as
+    /// Load and Save are: the file is not read and no variable is made.
+    /// </summary>
+    [Fact]
+    public async Task Browse_WithoutALicence_IsRefusedByTheWorker()
+    {
+        using var host = CsvExchangeTests.StartProject();
+        WriteFile(host, "<Plant><Temperature>21.5</Temperature></Plant>");
+        var (channel, worker) = StartChannel(host, explicitMode: false, fixedErrorCode: 0L);
+        try
+        {
+            var error = await Assert.ThrowsAnyAsync<Exception>(() => RunMethodAsync(host, channel, "Browse"));
+            Assert.Contains("simulated error:0", error.ToString());
+            Assert.Empty(FindVariable(host, channel).Children);
+        }
+        finally
+        {
+            ProjectHost.StopWorker(worker);
+        }
+    }
+
     private static string WriteFile(ProjectHost host, string content)
     {
         var file = Path.Combine(host.Directory, "userdata", "file.xml");
@@ -157,9 +179,9 @@ public class XmlExchangeTests
     /// <summary>
     /// Adds a channel with the default FilePath and the document element "Plant" to the module (as the configuration adds it)
     /// and starts the worker a licensed channel's StartCore makes (the channel itself is not switched on: without licence
-    /// volume it would start the worker that answers with the licence error).
+    /// volume it would start the worker that answers with the licence error, made with <paramref name="fixedErrorCode"/>).
     /// </summary>
-    private static (CodabixExchangeChannel Channel, object Worker) StartChannel(ProjectHost host, bool explicitMode)
+    private static (CodabixExchangeChannel Channel, object Worker) StartChannel(ProjectHost host, bool explicitMode, long? fixedErrorCode = null)
     {
         var module = (CodabixEntity)((ICodabixEntityService)host.GetService<ICodabixExchangeService>()).GetEntities().Single(e => e.GetType().Name == "XmlExchangeModule");
         CodabixExchangeChannel channel;
@@ -175,7 +197,7 @@ public class XmlExchangeTests
         }
 
         var worker = Activator.CreateInstance(channel.GetType().Assembly.GetType("XmlExchangeChannelWorker")!, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic,
-            null, new object?[] { channel, null }, null)!;
+            null, new object?[] { channel, fixedErrorCode }, null)!;
         channel.GetType().BaseType!.GetField("channelWorker", BindingFlags.Instance | BindingFlags.NonPublic)!.SetValue(channel, worker);
         worker.GetType().GetMethod("Start")!.Invoke(worker, null);
         return (channel, worker);

@@ -320,6 +320,10 @@ sealed partial class XmlExchangeChannelWorker : CodabixBasicChannelWorker<XmlExc
                 {
                     CreateSubscriptionXmlFilePath(worker);
                 }
+                else if (worker.Kind == CustomWorkItemKind.Browse)
+                {
+                    BrowseInternal(worker);
+                }
             }
             catch (Exception ex) when (ex.CanCatch())
             {

@@ -14,13 +14,14 @@ using Codabix.XmlExchangePlugin;
 
 /// <summary>
 /// The kinds of work the worker does in explicit mode: read the file into the nodes, write the node values into the file
-/// (through the subscription copy), create the subscription copy of the file.
+/// (through the subscription copy), create the subscription copy of the file; and in either mode read the file for Browse.
 /// </summary>
 internal enum CustomWorkItemKind
 {
     Read,
     Write,
-    CreateCopy
+    CreateCopy,
+    Browse
 }
 
 /// <summary>
@@ -466,15 +467,27 @@ sealed partial class XmlExchangeChannelWorker
             GetReadWriteNodeActionTag(out context, false, false);
         }
 
-        XDocument doc;
-        using (var stream = GetFileStream(context.FilePath, writeAccess: false))
-            (doc, _) = Load(stream, context.Namespaces);
+        // the worker reads the file, as it does for Load and Save (without a licence it answers with its error)
+        var read = new TaskCompletionSource(TaskCreationOptions.RunContinuationsAsynchronously);
+        var item = new CustomWorkItem(CustomWorkItemKind.Browse) { Context = context, Completed = error => _ = error == null ? read.TrySetResult() : read.TrySetException(error) };
+        if (!QueueCustomWorkerItem(item))
+            throw new InvalidOperationException("Queueing custom worker item failed, channel might not be running.");
+        await read.Task;
 
-        var root = CreateNodeDefinition(doc.Root, null);
+        var root = CreateNodeDefinition(context.RootRecord.XmlObject, null);
         using (var nodeLock = EntityService.LockWrite())
         {
             AddNodes(nodeLock, Channel.Variables.Binding.Node, root.Children);
         }
+    }
+
+    /// <summary>
+    /// Browse on the worker: the file's document element goes into the root record.
+    /// </summary>
+    private void BrowseInternal(CustomWorkItem item)
+    {
+        using var stream = GetFileStream(item.Context.FilePath, writeAccess: false);
+        item.Context.RootRecord.XmlObject = Load(stream, item.Context.Namespaces).doc.Root;
     }
 
     /// <summary>
