@@ -1,5 +1,5 @@
+using Codabix.EntityModel;
 using Codabix.Tests.Engine;
-using Codabix.Tests.Plugin;
 using NPOI.HSSF.UserModel;
 
 namespace Codabix.Tests.Exchange;
@@ -90,33 +90,45 @@ public class ExcelExchangeTests
         Assert.Equal(7, storage.LoadWorkbook(name).GetSheet("Plant").GetRow(0).GetCell(0).NumericCellValue);
     }
 
+    /// <summary>
+    /// The channel's worker (NodeSyncChannel, as a licensed channel's StartCore makes it) in the running program, on a channel
+    /// made as a user makes it (folders under Files and Sheets, cell nodes under the sheet's Cells): a value written to a
+    /// cell node goes into its cell of the .xls file, and a read from the device brings the file's cells into the nodes.
+    /// </summary>
     [Fact]
-    public void Worker_WritesANodeValueIntoItsCell_AndReadsTheCellsIntoTheNodes()
+    public async Task Worker_WritesANodeValueIntoItsCell_AndReadsTheCellsIntoTheNodes()
     {
-        var directory = Directory.CreateTempSubdirectory("codabix-excel-").FullName;
-        var tree = new NodeTreeStandIn();
-        var channel = new ExcelChannel();
-        channel.Binding.Bind(tree.EntityService, tree.Add("/Nodes/Book", CodabixTypeCode.String).Proxy);
-        var sheet = new ExcelSheetEntity(Guid.NewGuid());
-        channel.Sheets.Add(sheet);
-        sheet.Binding.Bind(tree.EntityService, tree.Add("/Nodes/Book/Plant", CodabixTypeCode.String).Proxy);
-        NodeTreeStandIn.Node AddCell(string name, CodabixTypeCode type)
+        using var host = CsvExchangeTests.StartProject();
+        var directory = Directory.CreateDirectory(Path.Combine(host.Directory, "userdata")).FullName;
+        ICodabixNode a1, b2;
+        using (var nodeLock = await host.GetService<ICodabixNodeService>().EnterLockAsync(CodabixNodeLockMode.Write))
         {
-            var cell = new CellEntity(Guid.NewGuid());
-            sheet.Cells.Add(cell);
-            var node = tree.Add("/Nodes/Book/Plant/" + name, type);
-            cell.Binding.Bind(tree.EntityService, node.Proxy);
-            return node;
+            ICodabixNode Create(ICodabixNode parent, string name, CodabixNodeType type, CodabixTypeCode? valueType = null) => nodeLock.CreateNode(new CodabixNodeStructure
+            {
+                Name = name, ParentIdentifier = parent.Identifier, Type = type, Path = valueType == null ? null : name,
+                ValueType = valueType == null ? null : CodabixType.GetType(valueType.Value),
+            });
+            var sheet = Create(Create(nodeLock.FindNode("/Nodes/Exchange/Excel Exchange/Files")!, "Book", CodabixNodeType.Folder).FindNode(new[] { "Sheets" })!, "Plant", CodabixNodeType.Folder);
+            (a1, b2) = (Create(sheet.FindNode(new[] { "Cells" })!, "A1", CodabixNodeType.Cell, CodabixTypeCode.Double), Create(sheet.FindNode(new[] { "Cells" })!, "B2", CodabixNodeType.Cell, CodabixTypeCode.String));
         }
-        var (a1, b2) = (AddCell("A1", CodabixTypeCode.Double), AddCell("B2", CodabixTypeCode.String));
-        var worker = new NodeSyncChannel(tree.NodeService, new NodeServiceProvider(tree.NodeService),
-            new ExcelExporter(new LocalExcelWriter("", directory, "Sample.xls"), CodabixNodeQueryExpression.Parse("template.xls")), channel);
-        worker.InitFileTrigger();
+
+        var exchange = ((ICodabixEntityService)host.GetService<ICodabixExchangeService>()).GetEntities().Single(e => e.GetType().Name == "ExcelExchange");
+        var channel = ((IEnumerable<object>)ProjectHost.Get(exchange, "Channels")).Single();
+        var assembly = channel.GetType().Assembly;
+        object New(string type, params object?[] arguments) => Activator.CreateInstance(assembly.GetType(type)!, arguments)!;
+        var nodeService = host.GetService<ICodabixNodeService>();
+        object worker;
+        using (((ICodabixEntity)channel).Binding.Service!.LockWrite())
+        {
+            ProjectHost.Invoke(ProjectHost.Get(channel, "Sheets"), "Load");
+            worker = New("NodeSyncChannel", nodeService, New("NodeServiceProvider", nodeService),
+                New("ExcelExporter", New("LocalExcelWriter", "", directory, "Sample.xls"), CodabixNodeQueryExpression.Parse("template.xls")), channel, null);
+            ProjectHost.Invoke(worker, "InitFileTrigger");
+        }
+
         try
         {
-            var statuses = Assert.Single(a1.Writers).WriteValuesAsync(new[] { new CodabixWriteNodeValueTuple(a1.Proxy, new CodabixNodeValue(21.5)) });
-            Assert.True(statuses.Wait(TimeSpan.FromSeconds(10)));
-            Assert.Null(Assert.Single(statuses.Result));
+            Assert.Equal("Good", (await host.WriteValueAsync(a1, 21.5))?.ToString() ?? "Good");
             HSSFWorkbook book;
             using (var stream = File.OpenRead(Path.Combine(directory, "Sample.xls")))
                 book = new HSSFWorkbook(stream);
@@ -125,14 +137,14 @@ public class ExcelExchangeTests
             book.GetSheet("Plant").CreateRow(1).CreateCell(1).SetCellValue("changed");
             using (var stream = File.Create(Path.Combine(directory, "Sample.xls")))
                 book.Write(stream);
-            Assert.True(worker.TriggerDirectRead().Wait(TimeSpan.FromSeconds(10)));
-            Assert.Equal((21.5, "changed"), (a1.Value?.Value, b2.Value?.Value));
+            Assert.Equal(new object[] { 21.5, "changed" }, (await host.ReadValuesAsync(a1, b2)).Select(v => v.Value));
         }
         finally
         {
-            worker.DisableFileTrigger();
-            worker.DisableRemoteMonitor();
-            Directory.Delete(directory, true);
+            // as the channel's PrepareStopCore (under the engine's lock) and StopCore stop it
+            using (((ICodabixEntity)channel).Binding.Service!.LockWrite())
+                ProjectHost.Invoke(worker, "DisableFileTrigger");
+            ProjectHost.Invoke(worker, "DisableRemoteMonitor");
         }
     }
 }

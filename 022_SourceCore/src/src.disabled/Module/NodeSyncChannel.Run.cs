@@ -193,9 +193,10 @@ internal sealed partial class NodeSyncChannel
                 }
                 values.Add(new CodabixWriteNodeValueTuple(item.NodeOf, new CodabixNodeValue(value)));
             }
+            // values from the file: stored in the nodes, not handed to their writers (this worker), which would wait for itself
             using (var nodeLock = NodeService.EnterLock(CodabixNodeLockMode.Write))
             {
-                nodeLock.WriteNodeValues(values);
+                nodeLock.WriteNodeValuesScheduled(values);
             }
             request.Complete(null);
         }
