@@ -60,6 +60,10 @@ internal sealed partial class NodeLockTransaction : ICodabixNodeLockTransaction,
         }
 
         this.session.GetStore().GetNodeCache().Save(this.GetChangedNodes());
+        foreach (var node in this.GetChangedNodes())
+        {
+            node.CommitRemoval();
+        }
         this.committed = true;
         this.undoActions.Clear();
         this.ClearState();

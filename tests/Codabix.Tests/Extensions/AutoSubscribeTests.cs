@@ -1,5 +1,6 @@
 using System.Collections.Concurrent;
 using Codabix.Tests.Engine;
+using Codabix.Tests.Script;
 
 namespace Codabix.Tests.Extensions;
 
@@ -15,12 +16,20 @@ public class AutoSubscribeTests
     {
         public ConcurrentQueue<int?> Intervals { get; } = new();
 
+        public ConcurrentQueue<ICodabixNode> Removed { get; } = new();
+
         public override Task ReadValuesAsync(IReadOnlyList<ICodabixNode> nodes) => Task.CompletedTask;
 
         public override void SubscriptionCreated(IEnumerable<(ICodabixNode, int?, bool)> nodeTuples)
         {
             foreach (var (_, interval, _) in nodeTuples)
                 this.Intervals.Enqueue(interval);
+        }
+
+        public override void SubscriptionRemoved(IEnumerable<ICodabixNode> nodes)
+        {
+            foreach (var node in nodes)
+                this.Removed.Enqueue(node);
         }
     }
 
@@ -32,7 +41,8 @@ public class AutoSubscribeTests
 
     /// <summary>
     /// Setting the history option "Subscription" subscribes the node at its interval; a new interval subscribes it anew
-    /// (the subscribed node is not added twice); a node with history but without the option stays unsubscribed.
+    /// (the subscribed node is not added twice); a node with history but without the option stays unsubscribed; a deleted
+    /// node is unsubscribed (the scheduled action does not try to subscribe it again: a removed node has no identifier).
     /// </summary>
     [Fact]
     public void HistoryNode_IsSubscribedAtItsHistoryInterval_AndFollowsItsChanges()
@@ -59,5 +69,12 @@ public class AutoSubscribeTests
         Assert.True(SpinWait.SpinUntil(() => reader.Intervals.Contains(500), TimeSpan.FromSeconds(10)));
         Assert.DoesNotContain(300, reader.Intervals);
         Assert.DoesNotContain(project.ReadServiceLog().Split('\n'), l => l.Contains("same key"));
+
+        using var log = new ScriptInterfaceTests.LogWaiter();
+        var failed = log.WaitFor("A scheduled node action failed");
+        using (var lck = project.GetService<ICodabixNodeService>().EnterLock(CodabixNodeLockMode.Write))
+            lck.DeleteNode(sensor.Identifier);
+        Assert.Contains(sensor, reader.Removed);
+        Assert.False(failed.IsCompleted);
     }
 }

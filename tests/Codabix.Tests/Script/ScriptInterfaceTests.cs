@@ -16,7 +16,7 @@ public class ScriptInterfaceTests
     private static readonly TimeSpan Timeout = TimeSpan.FromSeconds(20);
 
     /// <summary>Waits for a runtime log message that contains a text.</summary>
-    private sealed class LogWaiter : ICodabixRuntimeLogListener, IDisposable
+    internal sealed class LogWaiter : ICodabixRuntimeLogListener, IDisposable
     {
         private readonly List<(string Text, TaskCompletionSource<string> Seen)> waits = new();
 

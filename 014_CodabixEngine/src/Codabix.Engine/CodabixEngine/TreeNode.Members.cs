@@ -644,6 +644,11 @@ internal sealed partial class TreeNode
         isRemoved = false;
     }
 
+    /// <summary>Set when the transaction that removed the node commits: a node removed from the tree has no identifier any more.</summary>
+    private bool isRemovalCommitted;
+
+    internal void CommitRemoval() => isRemovalCommitted = isRemoved;
+
     internal List<TreeNode> ChildList => children;
 
     internal List<TreeNode> LinkSourceList => linkedNodes;

@@ -74,7 +74,7 @@ internal sealed partial class TreeNode : ICodabixNode
 
     public CodabixNodeIdentifier Identifier
     {
-        get => identifier;
+        get => isRemovalCommitted ? null : identifier;
     }
 
     public void RegisterCommand(ICodabixNodeCommand command)
