@@ -1,5 +1,8 @@
 using System.Collections.Concurrent;
+using System.Net;
+using Codabix.Plugin;
 using Codabix.Tests.Engine;
+using Codabix.Tests.Rest;
 using Codabix.Tests.Script;
 
 namespace Codabix.Tests.Extensions;
@@ -76,5 +79,41 @@ public class AutoSubscribeTests
             lck.DeleteNode(sensor.Identifier);
         Assert.Contains(sensor, reader.Removed);
         Assert.False(failed.IsCompleted);
+    }
+
+    /// <summary>
+    /// A node whose reader a script registered gets the option through the REST API: the PATCH answers (the scheduled
+    /// subscription reaches the script's reader, which calls into the script in the PATCH's lock instead of waiting for it)
+    /// and the values the script writes while the node is subscribed land in the history.
+    /// </summary>
+    [Fact]
+    public async Task NodeWithAScriptReader_GivenTheOptionThroughRest_Answers_AndGetsHistoryValues()
+    {
+        using var log = new ScriptInterfaceTests.LogWaiter();
+        using var program = new RunningRestProgram();
+        var services = CodabixPluginManager.ServiceProvider!;
+        var nodeService = services.GetServices<ICodabixNodeService>().First();
+        var (_, created) = await program.SendAsync(HttpMethod.Post, "/api/Nodes", new { type = "value", name = "Sensor", parentId = "1", valueType = new { type = "double" } });
+        var ready = log.WaitFor("Script 'Feeder': ready");
+        const string source = """
+            var n = 0, t, node = codabix.findNode('/Nodes/Sensor', true);
+            node.addReader({
+                readValues: function (nodes) { return [n]; },
+                subscriptionCreated: function (nodes) { t = timer.setInterval(function () { codabix.writeNodeValueAsync(node, ++n); }, 50); },
+                subscriptionRemoved: function (nodes) { timer.clearInterval(t); }
+            });
+            logger.log('ready');
+            """;
+        services.GetServices<ICodabixScriptService>().First().CreateScript(new CodabixScriptStructure { Name = "Feeder", Enabled = true, SourceScript = source, CompiledScript = source });
+        await ready;
+
+        var (status, _) = await program.SendAsync(HttpMethod.Patch, "/api/Nodes/" + created!["id"],
+            new { type = "value", valueType = new { type = "double" }, historyOptions = "subscription", historyInterval = 100 }).WaitAsync(TimeSpan.FromSeconds(20));
+        Assert.Equal(HttpStatusCode.NoContent, status);
+        await ProjectHost.WaitForAsync(() =>
+        {
+            using var lck = nodeService.EnterLock();
+            return nodeService.ReadNodeHistoryValues(lck.FindNode("/Nodes/Sensor")!, null, DateTime.UtcNow).Select(v => v.Value).OfType<double>().Distinct().Count() >= 3;
+        });
     }
 }

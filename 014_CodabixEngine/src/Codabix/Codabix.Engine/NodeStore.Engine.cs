@@ -179,6 +179,17 @@ internal sealed partial class NodeStore
         }
     }
 
+    /// <summary>
+    /// Lets the current flow carry the session in <paramref name="box"/> (an action scheduled for a session runs under it, and
+    /// the flow that runs it may not carry it: a lock awaited inside an async method); returns the flow's box before.
+    /// </summary>
+    internal static StrongBox<NodeLockSession> SetFlowSession(StrongBox<NodeLockSession> box)
+    {
+        var previous = flowSession.Value;
+        flowSession.Value = box;
+        return previous;
+    }
+
     /// <summary>Throws if the current thread runs a node event handler (it must not wait for the lock there).</summary>
     internal static void cre()
     {

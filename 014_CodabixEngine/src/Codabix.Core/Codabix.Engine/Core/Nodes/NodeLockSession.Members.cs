@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Threading.Tasks;
 using Codabix;
@@ -236,6 +237,8 @@ internal sealed partial class NodeLockSession
 
     private void RunAction(Action action, CodabixNodeLockAccessLevel level)
     {
+        // what the action calls sees the lock held by this session (CurrentNodeLock, a nested EnterLock), not a lock to wait for
+        var flow = NodeStore.SetFlowSession(new StrongBox<NodeLockSession>(this));
         try
         {
             using (EnterAccessLevel(level))
@@ -246,6 +249,10 @@ internal sealed partial class NodeLockSession
         catch (Exception ex) when (ex.CanCatch())
         {
             CodabixRuntimeLog.LogError("A scheduled node action failed: " + ex);
+        }
+        finally
+        {
+            NodeStore.SetFlowSession(flow);
         }
     }
 
