@@ -83,8 +83,9 @@ public class AutoSubscribeTests
 
     /// <summary>
     /// A node whose reader a script registered gets the option through the REST API: the PATCH answers (the scheduled
-    /// subscription reaches the script's reader, which calls into the script in the PATCH's lock instead of waiting for it)
-    /// and the values the script writes while the node is subscribed land in the history.
+    /// subscription reaches the script's reader, which calls into the script in the PATCH's lock instead of waiting for it:
+    /// the lock awaited in an async method was not in the request's flow) and the values the script writes while the node
+    /// is subscribed land in the history; its DELETE answers as well.
     /// </summary>
     [Fact]
     public async Task NodeWithAScriptReader_GivenTheOptionThroughRest_Answers_AndGetsHistoryValues()
@@ -100,7 +101,7 @@ public class AutoSubscribeTests
             node.addReader({
                 readValues: function (nodes) { return [n]; },
                 subscriptionCreated: function (nodes) { t = timer.setInterval(function () { codabix.writeNodeValueAsync(node, ++n); }, 50); },
-                subscriptionRemoved: function (nodes) { timer.clearInterval(t); }
+                subscriptionRemoved: function (nodes) { timer.clearInterval(t); logger.log('removed'); }
             });
             logger.log('ready');
             """;
@@ -115,5 +116,10 @@ public class AutoSubscribeTests
             using var lck = nodeService.EnterLock();
             return nodeService.ReadNodeHistoryValues(lck.FindNode("/Nodes/Sensor")!, null, DateTime.UtcNow).Select(v => v.Value).OfType<double>().Distinct().Count() >= 3;
         });
+
+        // deleting it tells the script's reader in the DELETE's lock too
+        var removed = log.WaitFor("Script 'Feeder': removed");
+        Assert.Equal(HttpStatusCode.NoContent, (await program.SendAsync(HttpMethod.Delete, "/api/Nodes/" + created!["id"]).WaitAsync(TimeSpan.FromSeconds(20))).Status);
+        await removed;
     }
 }

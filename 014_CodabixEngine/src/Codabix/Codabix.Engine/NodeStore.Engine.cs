@@ -180,14 +180,16 @@ internal sealed partial class NodeStore
     }
 
     /// <summary>
-    /// Lets the current flow carry the session in <paramref name="box"/> (an action scheduled for a session runs under it, and
-    /// the flow that runs it may not carry it: a lock awaited inside an async method); returns the flow's box before.
+    /// Lets the current flow carry <paramref name="session"/>, which holds the lock, where it does not carry it yet (the lock was
+    /// awaited inside an async method, whose flow slot its caller does not see): what the session's operation calls sees the
+    /// lock as held (CurrentNodeLock, a nested EnterLock) instead of waiting for it.
     /// </summary>
-    internal static StrongBox<NodeLockSession> SetFlowSession(StrongBox<NodeLockSession> box)
+    internal void JoinFlow(NodeLockSession session)
     {
-        var previous = flowSession.Value;
-        flowSession.Value = box;
-        return previous;
+        if (cqs() == null && ReferenceEquals(activeSession, session))
+        {
+            flowSession.Value = new StrongBox<NodeLockSession>(session);
+        }
     }
 
     /// <summary>Throws if the current thread runs a node event handler (it must not wait for the lock there).</summary>

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Threading.Tasks;
 using Codabix;
@@ -51,6 +50,8 @@ internal sealed partial class NodeLockSession
         {
             throw new ObjectDisposedException(nameof(NodeLockSession), "The node lock has been released.");
         }
+
+        store.JoinFlow(this);
     }
 
     /// <summary>Throws if the session does not hold the lock right now.</summary>
@@ -237,8 +238,6 @@ internal sealed partial class NodeLockSession
 
     private void RunAction(Action action, CodabixNodeLockAccessLevel level)
     {
-        // what the action calls sees the lock held by this session (CurrentNodeLock, a nested EnterLock), not a lock to wait for
-        var flow = NodeStore.SetFlowSession(new StrongBox<NodeLockSession>(this));
         try
         {
             using (EnterAccessLevel(level))
@@ -249,10 +248,6 @@ internal sealed partial class NodeLockSession
         catch (Exception ex) when (ex.CanCatch())
         {
             CodabixRuntimeLog.LogError("A scheduled node action failed: " + ex);
-        }
-        finally
-        {
-            NodeStore.SetFlowSession(flow);
         }
     }
 
