@@ -179,6 +179,19 @@ internal sealed partial class NodeStore
         }
     }
 
+    /// <summary>
+    /// Lets the current flow carry <paramref name="session"/>, which holds the lock, where it does not carry it yet (the lock was
+    /// awaited inside an async method, whose flow slot its caller does not see): what the session's operation calls sees the
+    /// lock as held (CurrentNodeLock, a nested EnterLock) instead of waiting for it.
+    /// </summary>
+    internal void JoinFlow(NodeLockSession session)
+    {
+        if (cqs() == null && ReferenceEquals(activeSession, session))
+        {
+            flowSession.Value = new StrongBox<NodeLockSession>(session);
+        }
+    }
+
     /// <summary>Throws if the current thread runs a node event handler (it must not wait for the lock there).</summary>
     internal static void cre()
     {

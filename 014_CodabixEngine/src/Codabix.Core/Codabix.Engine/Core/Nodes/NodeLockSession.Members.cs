@@ -50,6 +50,8 @@ internal sealed partial class NodeLockSession
         {
             throw new ObjectDisposedException(nameof(NodeLockSession), "The node lock has been released.");
         }
+
+        store.JoinFlow(this);
     }
 
     /// <summary>Throws if the session does not hold the lock right now.</summary>
