@@ -15,12 +15,14 @@ public enum CodabixFindNodeOptions
     FindAllRecorded = 256,
     FindAllExisting = 512,
     NoException = 1024,
+    // The entity registry's lookup of an entity's node below its owner's node (a member's node is its owner's child):
+    // no search of the descendants by name (Recursive), which bound a member to a same-named node deeper down.
+    Deep = 2048,
 
     // Names under which callers use the same options.
     Default = None,
     NotRecursive = None,
     WithoutCreation = None,
-    Deep = Recursive,
     ThrowOnNotFound = ThrowIfNotFound,
     ResolveLinks = FollowVirtualLinks,
     ReturnNullIfNotFound = NoException,

@@ -27,13 +27,15 @@ public class EuromapDeviceTests
         await host.SwitchOnWithoutLicenceAsync(channel);
     }
 
-    /// <summary>A channel (its reports, its events) is found again after a restart: the plugin loads it.</summary>
+    /// <summary>A channel just made has its alarm filter under Events/Alarms/Settings, not among its own Settings; it (its reports, its events) is found again after a restart: the plugin loads it.</summary>
     [Fact]
     public void AChannel_IsLoadedAgainAfterARestart()
     {
         using var host = new ProjectHost();
         host.Start();
-        AddChannel(host, withReport: true);
+        var channel = AddChannel(host, withReport: true);
+        host.FindNode(channel, "Events", "Alarms", "Settings", "EventType");
+        Assert.Throws<KeyNotFoundException>(() => host.FindNode(channel, "Settings", "EventType"));
         host.Restart();
         Assert.DoesNotContain("Failed to post initialize plugin \"Codabix.EuromapDevicePlugin", host.ReadServiceLog());
     }
