@@ -74,6 +74,12 @@ public class SocketDeviceTests
 
         // without a licence the channel's volume is 0: it does not connect
         await host.SwitchOnWithoutLicenceAsync(channel, "The licence volume");
+
+        // switched on, it starts again with the program: a text written to its Transmit buffer reaches it (and is refused)
+        host.Restart();
+        channel = (CodabixDeviceChannel)((System.Collections.IEnumerable)host.GetDevice("SocketDevice").Channels).Cast<object>().Single();
+        await WaitForAsync(() => channel.Control.Sequence == Codabix.EntityModel.Modules.CodabixModuleChannelControlSequence.Started);
+        Assert.True((await host.WriteValueAsync(BufferNode(channel, "Transmit"), "hello"))!.Value.IsBad());
         channel.Stop();
 
         // nothing listens at the port

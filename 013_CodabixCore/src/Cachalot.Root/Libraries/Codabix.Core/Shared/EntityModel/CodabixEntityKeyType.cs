@@ -6,8 +6,6 @@ namespace Codabix.EntityModel
         Name = 1,
 
         // Names under which callers use the same key types.
-        Default = Identifier,
-        ByIdentifier = Identifier,
         Guid = Identifier,
         Index = Identifier,
         Automatic = Name,
@@ -29,5 +27,8 @@ namespace Codabix.EntityModel
         Id = Name,
         // the EUROMAP report's fixed settings (Schedule, Condition) likewise
         None = Name,
+        // the Socket channel's Endpoints and its Receive and Transmit endpoints likewise
+        Default = Name,
+        ByIdentifier = Name,
     }
 }
