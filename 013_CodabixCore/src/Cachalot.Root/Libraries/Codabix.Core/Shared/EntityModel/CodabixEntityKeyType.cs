@@ -6,8 +6,6 @@ namespace Codabix.EntityModel
         Name = 1,
 
         // Names under which callers use the same key types.
-        Default = Identifier,
-        ByIdentifier = Identifier,
         Guid = Identifier,
         Automatic = Name,
         Generated = Name,
@@ -30,5 +28,8 @@ namespace Codabix.EntityModel
         Id = Name,
         // the EUROMAP report's fixed settings (Schedule, Condition) likewise
         None = Name,
+        // the Socket channel's Endpoints and its Receive and Transmit endpoints likewise
+        Default = Name,
+        ByIdentifier = Name,
     }
 }
