@@ -55,6 +55,11 @@ public class MqttClientDeviceTests
 
         // without a licence the channel's volume is 0: it does not connect
         await host.SwitchOnWithoutLicenceAsync(channel, "The licence volume");
+
+        // switched on, it starts again with the program, its settings found again in their nodes
+        host.Restart();
+        channel = (CodabixDeviceChannel)((System.Collections.IEnumerable)host.GetDevice("MqttClientDevice").Channels).Cast<object>().Single();
+        await WaitForAsync(() => channel.Control.Sequence == Codabix.EntityModel.Modules.CodabixModuleChannelControlSequence.Started);
         channel.Stop();
 
         var bridge = StartLicensed(channel, "MqttBridge");

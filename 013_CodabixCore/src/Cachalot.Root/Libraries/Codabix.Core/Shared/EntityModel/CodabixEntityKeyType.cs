@@ -6,7 +6,6 @@ namespace Codabix.EntityModel
         Name = 1,
 
         // Names under which callers use the same key types.
-        Guid = Identifier,
         Automatic = Name,
         Generated = Name,
         Key = Name,
@@ -31,5 +30,7 @@ namespace Codabix.EntityModel
         // the Socket channel's Endpoints and its Receive and Transmit endpoints likewise
         Default = Name,
         ByIdentifier = Name,
+        // the MQTT channel's Transport and Application settings likewise
+        Guid = Name,
     }
 }
