@@ -218,7 +218,7 @@ namespace Opc.UaFx
             if (parent is OpcNode parentNode)
             {
                 this.Parent = parentNode;
-                parentNode.children.Add(this);
+                parentNode.AddChild(this);
             }
         }
 
@@ -236,19 +236,28 @@ namespace Opc.UaFx
 
         IOpcNodeInfo? IOpcNodeInfo.Parent => this.Parent;
 
-        public IReadOnlyList<OpcNode> Children => this.children;
+        // A copy: a client browses the Objects folder while the servers' node managers add and remove their roots.
+        public IReadOnlyList<OpcNode> Children
+        {
+            get { lock (this.children) return this.children.ToArray(); }
+        }
 
         public abstract OpcNodeCategory Category { get; }
 
-        internal void RemoveChild(OpcNode child) => this.children.Remove(child);
+        internal void RemoveChild(OpcNode child)
+        {
+            lock (this.children)
+                this.children.Remove(child);
+        }
 
         internal void AddChild(OpcNode child)
         {
             child.Parent = this;
-            this.children.Add(child);
+            lock (this.children)
+                this.children.Add(child);
         }
 
-        internal IEnumerable<OpcNode> DescendantsAndSelf() => new[] { this }.Concat(this.children.SelectMany(c => c.DescendantsAndSelf()));
+        internal IEnumerable<OpcNode> DescendantsAndSelf() => new[] { this }.Concat(this.Children.SelectMany(c => c.DescendantsAndSelf()));
     }
 
     public class OpcFolderNode : OpcNode
