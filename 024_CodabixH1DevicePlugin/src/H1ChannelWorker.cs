@@ -38,14 +38,14 @@ internal sealed partial class H1ChannelWorker : CodabixBasicChannelWorker<H1Requ
     }
     protected override void CloseConnectionCore(ConnectionState connection)
     {
-        (ChannelHost primary, ChannelHost secondary) = connection.Connection.Value;
+        (ChannelHost primary, ChannelHost secondary) = connection.Connection ?? default;
         try
         {
             secondary?.Dispose();
         }
         finally
         {
-            primary.Dispose();
+            primary?.Dispose();
         }
     }
     protected override IReadOnlyList<CodabixWriteNodeValueTuple> ReadValuesFromDevice(ConnectionState connection, IReadOnlyList<(ICodabixNode, object, object, CodabixType, CodabixNodeValue)> nodes, object state)

@@ -60,7 +60,7 @@ internal sealed partial class AllenBradleyChannelWorker : CodabixBasicChannelWor
             socket = null;
         }
 
-        connectionState.Connection.Dispose();
+        connectionState.Connection?.Dispose();
     }
 
     protected override IReadOnlyList<CodabixWriteNodeValueTuple> ReadValuesFromDevice(ConnectionState connectionState, IReadOnlyList<(ICodabixNode node, object? variable, object? target, CodabixType type, CodabixNodeValue? value)> nodes, object? cancellationToken)
