@@ -65,10 +65,15 @@ public class XmlExtensionTests
         Assert.StartsWith("<?xml version=\"1.0\" encoding=\"utf-8\"?>", document);
         Assert.Contains("<Nodes xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" xmlns:xsd=\"http://www.w3.org/2001/XMLSchema\" xmlns=\"https://schemas.lorvirix.de/codabix/2018/nodes\">", document);
 
-        var imported = await RunWizardAsync(socket, 4, "Import from XML", copyId, new JArray(document, false));
+        // a file upload's value as /syncer gives it: [file name, base64 content]
+        static JArray Upload(string text) => new JArray("Plant.xml", Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(text)));
+        var imported = await RunWizardAsync(socket, 4, "Import from XML", copyId, new JArray(Upload(document), false));
         Assert.Equal("VoidResult", (string?)imported["Data"]!["result"]!["Type"]);
+        // overwritten, the read-only node takes the file's value
+        var overwritten = await RunWizardAsync(socket, 7, "Import from XML", copyId, new JArray(Upload(document.Replace(",3,4", ",5,6")), true));
+        Assert.Equal("VoidResult", (string?)overwritten["Data"]!["result"]!["Type"]);
 
-        var refused = await RunWizardAsync(socket, 7, "Import from XML", copyId, new JArray("<Plant/>", false));
+        var refused = await RunWizardAsync(socket, 10, "Import from XML", copyId, new JArray(Upload("<Plant/>"), false));
         Assert.Contains("no node list", (string?)refused["Error"]);
 
         using (var lck = nodeService.EnterLock())
@@ -77,7 +82,7 @@ public class XmlExtensionTests
             Assert.Equal<(string?, double?, string?, double?)>(("°C", -20.0, "0.0", 0.1), (copy.Unit, copy.MinValue, copy.Format, copy.ScalingFactor));
             Assert.Equal(21.5, copy.Value!.Value);
             var levels = lck.FindNode("/Nodes/Copy/Plant/Levels")!;
-            Assert.Equal(new[] { 3, 4 }, ((ICodabixArray)levels.Value!.Value!).Cast<int>());
+            Assert.Equal(new[] { 5, 6 }, ((ICodabixArray)levels.Value!.Value!).Cast<int>());
             Assert.True(levels.IsReadOnly);
             Assert.Single(lck.FindNode("/Nodes/Copy")!.RealChildren);
         }

@@ -182,7 +182,12 @@ internal static class NodeLockHelpers
         if (node == null)
             node = nodeLock.CreateNode(structure);
         else if (overwrite)
+        {
+            // a read-only node takes the file's value as a new node does: writable until its value is written
+            xmlNode.IsReadOnly ??= XmlConvert.ToString(node.IsReadOnly);
+            structure.IsReadOnly = false;
             nodeLock.UpdateNode(node.Identifier, structure);
+        }
         else if (!(createDirectories && node.Type.IsFolderNode() && type.IsFolderNode()))
             throw new ArgumentException($"The node '{parent.Name}/{xmlNode.Name}' exists already.");
 
@@ -248,10 +253,8 @@ internal sealed class WizardLaunchAction : CodabixContextMenuAction
 
         public override async ValueTask<CodabixContextMenuResult> ContinueWizardAsync(IReadOnlyList<object> userChoices)
         {
-            // the uploaded file comes as its text (or base64 of its bytes)
-            var content = Convert.ToString(userChoices[0], CultureInfo.InvariantCulture) ?? string.Empty;
-            if (!content.TrimStart().StartsWith("<", StringComparison.Ordinal))
-                content = Encoding.UTF8.GetString(Convert.FromBase64String(content));
+            // the uploaded file comes as [file name, base64 of its bytes]
+            var content = Encoding.UTF8.GetString(Convert.FromBase64String((string)((object[])userChoices[0])[1]));
             var overwrite = userChoices.Count > 1 && Convert.ToBoolean(userChoices[1], CultureInfo.InvariantCulture);
 
             using var @lock = await _nodeService.EnterLockAsync(CodabixNodeLockMode.Write);
