@@ -254,7 +254,7 @@ internal sealed class WizardLaunchAction : CodabixContextMenuAction
         public override async ValueTask<CodabixContextMenuResult> ContinueWizardAsync(IReadOnlyList<object> userChoices)
         {
             // the uploaded file comes as [file name, base64 of its bytes]
-            var content = Encoding.UTF8.GetString(Convert.FromBase64String((string)((object[])userChoices[0])[1]));
+            var content = new StreamReader(new MemoryStream(Convert.FromBase64String((string)((object[])userChoices[0])[1]))).ReadToEnd();
             var overwrite = userChoices.Count > 1 && Convert.ToBoolean(userChoices[1], CultureInfo.InvariantCulture);
 
             using var @lock = await _nodeService.EnterLockAsync(CodabixNodeLockMode.Write);
