@@ -6,7 +6,10 @@ namespace Codabix.EntityModel
     {
         private sealed partial class CustomEntityBinding
         {
-            public CustomEntityBinding(CodabixEntityValueMember entity) : base(entity)
+            // a member named after a node property (Name, Description, Path, Type, ValueType, ...) is a property of its
+            // owner's node (bound to it, see CodabixEntityObjectBinding.OnBound), not a child node of its own
+            public CustomEntityBinding(CodabixEntityValueMember entity)
+                : base(entity, entity.IsNodeProperty ? CodabixEntityBindingSource.Parent : CodabixEntityBindingSource.Default, CodabixEntityBindingMode.Default)
             {
             }
 
