@@ -21,6 +21,8 @@ internal sealed class NodeTreeStandIn : ICodabixServiceProvider
             ["WriteNodeValuesScheduled"] = a => this.Write((IEnumerable<CodabixWriteNodeValueTuple>)a[0]!),
             ["CreateNode"] = a => this.Create((CodabixNodeStructure)a[0]!),
             ["WriteNodeValues"] = a => this.Write((IEnumerable<CodabixWriteNodeValueTuple>)a[0]!),
+            // an entity's Save (the S7 wizard saves the channel's settings) finds no node here (GetNode) and commits nothing
+            ["BeginTransaction"] = _ => StandIn<ICodabixNodeLockTransaction>.Create(new()),
         });
         this.NodeService = StandIn<ICodabixNodeService>.Create(new()
         {
@@ -35,6 +37,7 @@ internal sealed class NodeTreeStandIn : ICodabixServiceProvider
             ["Lock"] = _ => this.Lock,
             ["LockRead"] = _ => this.Lock,
             ["LockWrite"] = _ => this.Lock,
+            ["GetNode"] = a => { a[^1] = default(CodabixNodeRetrievalResult); return null; },
         });
     }
 

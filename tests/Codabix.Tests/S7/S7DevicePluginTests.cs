@@ -132,27 +132,51 @@ public class S7DevicePluginTests
         }
     }
 
-    [Fact]
-    public void TheConfigureWizard_TakesAnS7SettingsFile_AndCreatesItsVariables()
+    /// <summary>Runs a context menu action of the channel's node (outside the lock, as the configuration does).</summary>
+    private static Task<CodabixContextMenuResult> RunActionAsync(ProjectHost host, ICodabixEntity channel, string name)
     {
-        var (channel, tree) = BindChannel(_ => { });
-        var file = new S7PluginXSettings();
-        file.Channel.Settings.Address = "127.0.0.1";
-        file.Channel.Settings.Rack = 1;
-        file.Channel.Variables.Add(new S7PluginDeviceVariableSettings("Speed", S7DeviceVariableType.Word, "DB1.DBW 2"));
-        file.Channel.Variables.Add(new S7PluginDeviceVariableSettings("Running", S7DeviceVariableType.Bool, "M 0.1"));
-        using var stream = new MemoryStream();
-        file.Save(stream);
+        var nodeService = host.GetService<ICodabixNodeService>();
+        using (nodeService.EnterLock(CodabixNodeLockMode.ReadWrite))
+            return CodabixNodeConfigurationExtensions.GetContextMenuActions(nodeService, new[] { (channel.Binding.Node!, (Func<CodabixContextMenuAction, bool>)(_ => true)) })
+                .Single(a => a.DisplayName == name).HandleActionAsync(channel.Binding.Node!);
+    }
 
-        var wizard = new S7ImportWizard(tree.NodeService, channel);
-        var result = wizard.ContinueWizardAsync(new object[] { new object[] { "plc.s7l", Convert.ToBase64String(stream.ToArray()) }, false }).AsTask().GetAwaiter().GetResult();
+    private static string[] ChildNames(ProjectHost host, ICodabixNode node)
+    {
+        using var nodeLock = host.GetService<ICodabixNodeService>().EnterLock();
+        return node.Children.Select(c => c.Name).ToArray();
+    }
 
-        Assert.IsType<Codabix.NodeConfiguration.ContextMenu.CodabixContextMenuVoidResult>(result);
-        Assert.Equal("127.0.0.1", channel.S7Settings.Address);
-        Assert.Equal(1, channel.S7Settings.Rack);
-        Assert.Collection(tree.Created,
-            s => Assert.Equal(("Speed", "DB1.DBW 2", CodabixTypeCode.UInt16), (s.Name, (string)s.Path, s.ValueType.TypeCode)),
-            s => Assert.Equal(("Running", "M 0.1", CodabixTypeCode.Boolean), (s.Name, (string)s.Path, s.ValueType.TypeCode)));
+    /// <summary>
+    /// In the running program, Configure writes the file's settings into the channel's Settings nodes (the worker reads them
+    /// at its start) and makes its variables, an Object folder with its nested one and no nodes of their members (also after
+    /// a restart); Download Settings gives them back nested.
+    /// </summary>
+    [Fact]
+    public async Task TheConfigureWizard_TakesAnS7SettingsFile_AndCreatesItsVariables()
+    {
+        using var host = new ProjectHost();
+        host.Start();
+        var channel = AddChannel(host);
+        var file = "<Data><Channel Address=\"10.1.2.3\" Rack=\"1\" Slot=\"3\" DeviceType=\"S71500\"><Variable Name=\"Speed\" Type=\"Word\" Address=\"DB1.DBW 2\" />"
+            + "<Variable Name=\"Motor\" Type=\"Object\"><Variable Name=\"Rpm\" Type=\"DInt\" Address=\"DB2.DBD 4\" /></Variable></Channel></Data>";
+
+        var wizard = (CodabixContextMenuWizardResult)await RunActionAsync(host, channel, "Configure");
+        Assert.IsType<CodabixContextMenuVoidResult>(await wizard.ContinueWizardAsync(new object[] { new object[] { "plc.s7l", Convert.ToBase64String(Encoding.UTF8.GetBytes(file)) }, false }));
+
+        Assert.Equal(new object?[] { "10.1.2.3", 1, 3, (int)S7DeviceChannelDeviceType.S71500 },
+            new[] { "Address", "Rack", "Slot", "DeviceType" }.Select(name => host.ReadValue(host.FindNode(channel.Settings, name))));
+        var variables = (ICodabixEntity)Get(channel, "Variables");
+        Assert.Equal("DB2.DBD 4", host.FindNode(variables, "Motor", "Rpm").Path);
+        var download = (CodabixContextMenuDownloadResult)await RunActionAsync(host, channel, "Download Settings");
+        var names = System.Xml.Linq.XDocument.Load(new MemoryStream(download.ByteContent!)).Descendants("Variable").Select(v => v.Attribute("Name")!.Value + "/" + v.Parent!.Attribute("Name")?.Value);
+        Assert.Equal(new[] { "Speed/", "Motor/", "Rpm/Motor" }, names);
+
+        host.Restart();
+        variables = (ICodabixEntity)Get(((System.Collections.IEnumerable)host.GetDevice("S7Device").Channels).Cast<ICodabixEntity>().Single(), "Variables");
+        Assert.Equal(new[] { "Speed", "Motor" }, ChildNames(host, variables.Binding.Node!));
+        Assert.Empty(ChildNames(host, host.FindNode(variables, "Speed")));
+        Assert.Equal(new[] { "Rpm" }, ChildNames(host, host.FindNode(variables, "Motor")));
     }
 
     [Fact]

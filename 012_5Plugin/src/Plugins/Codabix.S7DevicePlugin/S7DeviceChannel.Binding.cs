@@ -53,6 +53,8 @@ namespace Codabix.S7DevicePlugin
             s7Settings.DateTimeInterpretation = channelSettings.DateTimeInterpretation;
             s7Settings.SolveSiemensPduBug = channelSettings.SolveSiemensPduBug;
             s7Settings.IsSimulation = channelSettings.IsSimulation;
+            // into the channel's Settings nodes: the worker loads its settings from them at its start
+            s7Settings.Save();
 
             ICodabixNodeLock nodeLock = this.Binding.Service!.NodeService.CurrentNodeLock;
             ICodabixNode variablesNode = this.Variables.Binding.Node!;
