@@ -49,7 +49,8 @@ public class WebServiceClientTests
                 ["data"] = new JObject { ["name"] = "Calc", ["nodeType"] = "folder", ["parentid"] = parent } }));
 
             var channel = Assert.Single(Find(Channels).Children);
-            Assert.Equal(new[] { "Browse", "Control", "Description", "Methods", "Name", "Settings", "Status" }, channel.Children.Select(n => n.Name).Order());
+            // its Name and Description are the node's own properties, no child nodes
+            Assert.Equal(new[] { "Browse", "Control", "Methods", "Settings", "Status" }, channel.Children.Select(n => n.Name).Order());
         }
 
         project.Stop();
