@@ -89,6 +89,27 @@ public class EngineProjectTests
         }
     }
 
+    /// <summary>
+    /// A timer started under a held lock carries the holder's execution flow but runs on another thread: it does not hold the
+    /// lock (it would use the session beside its holder), neither while the holder holds it nor after it released it.
+    /// </summary>
+    [Fact]
+    public void ATimerStartedUnderALock_DoesNotHoldIt()
+    {
+        using var project = new ProjectHost();
+        project.Start();
+        var nodeService = project.GetService<ICodabixNodeService>();
+        var seen = new System.Collections.Concurrent.BlockingCollection<bool>();
+        using (var lck = nodeService.EnterLock())
+        using (new Timer(_ => seen.Add(nodeService.CurrentNodeLock != null), null, 0, 200))
+        {
+            Assert.False(seen.Take());
+            Assert.Same(lck, nodeService.CurrentNodeLock);
+            lck.Dispose();
+            Assert.False(seen.Take());
+        }
+    }
+
     [Theory]
     [InlineData(CodabixHistoryValueMode.Default, CodabixHistoryValueMode.TablePerNode)]
     [InlineData(CodabixHistoryValueMode.TablePerNode, CodabixHistoryValueMode.Default)]

@@ -16,8 +16,26 @@ using Lorvirix;
 /// </summary>
 internal sealed partial class NodeStore
 {
-    /// <summary>The session of the current execution flow (a fresh box per lock acquisition, see <see cref="PrepareFlow"/>).</summary>
-    private static readonly AsyncLocal<StrongBox<NodeLockSession>> flowSession = new AsyncLocal<StrongBox<NodeLockSession>>();
+    /// <summary>
+    /// The session of the current execution flow (a fresh box per lock acquisition, see <see cref="PrepareFlow"/>). Timers and
+    /// tasks started in the flow capture the box too: the flow holds the session only on the thread that runs it (<see cref="threadSession"/>).
+    /// </summary>
+    private static readonly AsyncLocal<StrongBox<NodeLockSession>> flowSession = new AsyncLocal<StrongBox<NodeLockSession>>(static change =>
+    {
+        // the thread leaves the flow of a session it runs without having taken its lock synchronously (an async holder awaits)
+        if (change.ThreadContextChanged && !threadPinned && change.PreviousValue?.Value is { } left && ReferenceEquals(threadSession, left))
+        {
+            threadSession = null;
+        }
+    });
+
+    /// <summary>The session whose flow the current thread runs (it acquired, resumed or used the lock in it).</summary>
+    [ThreadStatic]
+    private static NodeLockSession threadSession;
+
+    /// <summary>Whether the current thread took the lock of <see cref="threadSession"/> synchronously (it runs the flow until it releases it).</summary>
+    [ThreadStatic]
+    private static bool threadPinned;
 
     [ThreadStatic]
     private static bool rollingBack;
@@ -155,9 +173,10 @@ internal sealed partial class NodeStore
     internal static NodeLockSession cqs()
     {
         var session = flowSession.Value?.Value;
-        if (session == null || session.IsDisposed || session.IsSuspended)
+        if (session == null || session.IsDisposed || session.IsSuspended || !ReferenceEquals(threadSession, session))
         {
-            // a suspended session waits for readers or writers: its flow (and the tasks it started) must lock anew
+            // a suspended session waits for readers or writers: its flow (and the tasks it started) must lock anew; a timer or
+            // task started in the flow runs on another thread and must lock anew too
             return null;
         }
 
@@ -189,6 +208,7 @@ internal sealed partial class NodeStore
         if (cqs() == null && ReferenceEquals(activeSession, session))
         {
             flowSession.Value = new StrongBox<NodeLockSession>(session);
+            (threadSession, threadPinned) = (session, false);
         }
     }
 
@@ -276,6 +296,7 @@ internal sealed partial class NodeStore
     private void bjd(NodeLockSession session)
     {
         activeSession = session;
+        (threadSession, threadPinned) = (session, false);
         session.OnLockAcquired();
         var box = flowSession.Value;
         if (box != null && box.Value == null)
@@ -326,6 +347,7 @@ internal sealed partial class NodeStore
         }
 
         bjd(session);
+        threadPinned = true;
     }
 
     /// <summary>Releases the lock for good (the session is disposed).</summary>
@@ -392,6 +414,7 @@ internal sealed partial class NodeStore
 
         session.IsSuspended = false;
         activeSession = session;
+        threadSession = session;
     }
 
     /// <summary>Resumes the suspended lock of <paramref name="session"/> (asynchronously).</summary>
@@ -417,6 +440,7 @@ internal sealed partial class NodeStore
 
         session.IsSuspended = false;
         activeSession = session;
+        (threadSession, threadPinned) = (session, false);
     }
 
     internal Task<ICodabixNodeSession> OpenSessionAsync(CodabixNodeLockMode mode, CodabixNodeLockAccessLevel accessLevel) => crp(mode, accessLevel);

@@ -41,7 +41,12 @@ internal sealed partial class NodeLockSession
     {
     }
 
-    ICodabixNodeLockAccessLevelContext ICodabixNodeLock.EnterAccessLevel(CodabixNodeLockAccessLevel accessLevel) => EnterAccessLevel(accessLevel);
+    ICodabixNodeLockAccessLevelContext ICodabixNodeLock.EnterAccessLevel(CodabixNodeLockAccessLevel accessLevel)
+    {
+        // a plugin enters an access level where its lock, awaited, may go on on another thread than the one that acquired it
+        store.JoinFlow(this);
+        return EnterAccessLevel(accessLevel);
+    }
 
     /// <summary>Throws if the session is disposed.</summary>
     internal void xw()
