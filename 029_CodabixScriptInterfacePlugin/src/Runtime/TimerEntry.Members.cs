@@ -13,7 +13,9 @@ internal sealed partial class TimerEntry
     private void Schedule()
     {
         r_dueTime = Environment.TickCount64 + r_interval;
-        r_timer = new Timer(_ => Fire(), null, r_interval, r_repeat ? r_interval : Timeout.Infinite);
+        // one shot: a repeating timer is set again once its callback has run (a callback waiting for the node lock does not pile up)
+        r_timer = new Timer(_ => Fire());
+        r_timer.Change(r_interval, Timeout.Infinite);
     }
 
     private void Fire()
@@ -27,6 +29,10 @@ internal sealed partial class TimerEntry
         if (!r_repeat)
         {
             Cancel();
+        }
+        else if (!r_cancelled)
+        {
+            r_timer.Change(r_interval, Timeout.Infinite);
         }
     }
 
