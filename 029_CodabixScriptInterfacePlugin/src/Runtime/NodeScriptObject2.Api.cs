@@ -72,11 +72,13 @@ internal sealed partial class NodeScriptObject2
         }
         else
         {
-            var status = nodeLock.WriteNodeValues(new CodabixWriteNodeValueTuple(node, value))[0];
-            if (status?.IsBad() == true)
-            {
-                throw new JavaScriptException(ErrorType.Error, "The value could not be written: " + status.Value.StatusText);
-            }
+            // not WriteNodeValues: it gives up the node lock while the write runs, and a call into the script that takes it
+            // meanwhile waits for the session's lock this call holds (the write never gets the node lock back: a dead lock)
+            var written = new TaskCompletionSource<IReadOnlyList<CodabixNodeValueStatus?>>(TaskCreationOptions.RunContinuationsAsynchronously);
+            nodeLock.WriteNodeValuesWithCallback(new[] { new CodabixWriteNodeValueTuple(node, value) }, written.SetResult);
+            return runtime.CreatePromise(async () => (await written.Task)[0] is { } status && status.IsBad()
+                ? throw new JavaScriptException(ErrorType.Error, "The value could not be written: " + status.StatusText)
+                : Undefined.Value);
         }
         return Engine.Promise.Resolve(Undefined.Value);
     }
