@@ -944,7 +944,7 @@ public sealed partial class MainWindow : Window
             Icon = TaskDialogIcon.ShieldWarningYellowBar,
             Buttons = { TaskDialogButton.Yes, TaskDialogButton.No },
             DefaultButton = TaskDialogButton.No,
-            Footnote = { Text = StringTable.aap(-1196281444), Icon = TaskDialogIcon.Information },
+            Footnote = new System.Windows.Forms.TaskDialogFootnote { Text = StringTable.aap(-1196281444), Icon = TaskDialogIcon.Information },
             AllowCancel = true,
         };
         dialog.SizeToContent = true;
