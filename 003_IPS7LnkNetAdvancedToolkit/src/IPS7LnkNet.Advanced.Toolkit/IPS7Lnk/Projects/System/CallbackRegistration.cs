@@ -12,12 +12,16 @@ internal sealed partial class CallbackRegistration : IDisposable
     [DebuggerBrowsable(DebuggerBrowsableState.Never)]
     private HookType hookType;
 
+    [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+    private HookProcedure hookProcedure;
+
     private CallbackRegistration(HookType hookType, ProcessCallback callback)
     {
         this.hookType = hookType;
         this.callback = callback;
         uint currentThreadId = ConsoleNative.ConsoleApi.GetCurrentThreadId();
-        hookId = UserNative.UserApi.SetWindowsHookEx(this.hookType, new HookProcedure(HookCallback), IntPtr.Zero, currentThreadId);
+        hookProcedure = new HookProcedure(HookCallback);
+        hookId = UserNative.UserApi.SetWindowsHookEx(this.hookType, hookProcedure, IntPtr.Zero, currentThreadId);
     }
 
     ~CallbackRegistration()
