@@ -15,7 +15,7 @@ internal sealed partial class ViewSettings
         scheme = 0;
     }
 
-    public ViewSettings(ConfigSection properties)
+    public ViewSettings(ConfigSection properties) : this()
     {
         LabeledValue property = properties.FindEntry(ResourceStrings.GetString(-1055687885));
 
