@@ -179,7 +179,7 @@ namespace IPS7Lnk.Advanced.ProjectModel
 				_parent = directory._parent;
 				_name = directory._name;
 
-				LoadCore();
+				Load();
 			}
 		}
 
