@@ -9,7 +9,7 @@ namespace System.Reflection
         [Preserve]
         public AssemblyBuildInfoAttribute( String buildDate, Int32 buildNumber )
         {
-            BuildDate   = DateTime.ParseExact( buildDate, @"yyyy-MM-ddThh-mm-ss.fffK", Globalization.CultureInfo.InvariantCulture, Globalization.DateTimeStyles.RoundtripKind );
+            BuildDate   = DateTime.ParseExact( buildDate, @"yyyy-MM-ddTHH-mm-ss.fffK", Globalization.CultureInfo.InvariantCulture, Globalization.DateTimeStyles.RoundtripKind );
             BuildNumber = buildNumber;
         }
 
