@@ -112,7 +112,7 @@ internal sealed partial class TableDataReader
 
             bytes = this.ReadMemoBlock(_memoFile, _blockRef);
 
-            length = System.Math.Min(buffer.Length, bytes.Length);
+            length = (int)System.Math.Max(0L, System.Math.Min(System.Math.Min((long)length, (long)buffer.Length - bufferOffset), bytes.Length - dataOffset));
             System.Array.Copy(bytes, dataOffset, buffer, bufferOffset, length);
         }
         else
@@ -160,8 +160,7 @@ internal sealed partial class TableDataReader
         {
             if (buffer.Length < 8) return DateTime.MinValue;
 
-            int iYear = BitConverter.ToInt32(buffer, 0), iMonth = BitConverter.ToInt16(buffer, 3), iDay = BitConverter.ToInt16(buffer, 6);
-            return new DateTime(iYear, iMonth, iDay);
+            return DateTime.TryParseExact(this.cea().GetString(buffer, 0, 8), "yyyyMMdd", CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime dOut) ? dOut : DateTime.MinValue;
         }
 
         return DateTime.MinValue;
@@ -345,7 +344,7 @@ internal sealed partial class TableDataReader
         else if (_fieldType == typeof(long)) return this.GetInt64(ordinal);
         else if (_fieldType == typeof(float)) return this.GetFloat(ordinal);
         else if (_fieldType == typeof(double)) return this.GetDouble(ordinal);
-        else if (_fieldType == typeof(decimal)) return this.GetDouble(ordinal);
+        else if (_fieldType == typeof(decimal)) return this.GetDecimal(ordinal);
         else if (_fieldType == typeof(string)) return this.GetString(ordinal);
         else if (_fieldType == typeof(DateTime)) return this.GetDateTime(ordinal);
         else if (_fieldType == typeof(byte[]))
@@ -427,7 +426,7 @@ internal sealed partial class TableDataReader
 
     public override bool Read()
     {
-        if (recordIndex > document.bvg().GetSize() - 1L) return false;
+        if (recordIndex >= document.bvg().GetSize() - 1L) return false;
 
         if (dataReader == null)
         {
@@ -458,7 +457,7 @@ internal sealed partial class TableDataReader
         while (recordReader.ReadChar() == '*')
         {
             _record = dataReader.ReadBytes(_blockSize);
-            if (_record.Length == 0) break;
+            if (_record.Length < _blockSize) return false;
             recordReader = new BinaryReader(new MemoryStream(_record), this.cea());
             recordIndex++;
         }
