@@ -200,7 +200,7 @@ namespace Codabix.Host.Utils
                         builder.Append(@"'\''");
                         break;
                     case '\\':
-                        builder.Append(@"\\");
+                        builder.Append(character);
                         break;
                     default:
                         if (character < ' ' || character == 127)
