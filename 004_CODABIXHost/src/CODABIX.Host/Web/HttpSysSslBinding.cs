@@ -115,7 +115,7 @@ internal static unsafe class HttpSysSslBinding
 	#region Native
 	private const uint HttpInitializeConfig = 2;
 	private const int ConfigSslCertInfo = 1;
-	private const int ConfigSslSniCertInfo = 7;
+	private const int ConfigSslSniCertInfo = 5;
 	private const uint ErrorAlreadyExists = 183;
 
 	private const int FlagDisableHttp2 = 0x10;
