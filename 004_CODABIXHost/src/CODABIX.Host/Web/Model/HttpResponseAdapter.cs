@@ -48,7 +48,7 @@ internal sealed class HttpResponseAdapter : ICodabixHttpResponse
 
 	#region Methods
 	public void AppendHeader(string key, string value)
-		=> _context.Response.Headers.Add(key, value);
+		=> _context.Response.Headers.Append(key, value);
 
 	public void Redirect(string location, bool permanant)
 		=> _context.Response.Redirect(location, permanant);
