@@ -22,10 +22,19 @@ internal abstract partial class WebServerBase
 
 		var faults = new List<(CodabixHttpBinding, Exception)>();
 		var webHostBuilder = new WebHostBuilder();
-		ConfigureWebHost(webHostBuilder, faults);
-		webHostBuilder.Configure(app => _onConfiguration(app));
+		IWebHost webHost;
+		try
+		{
+			ConfigureWebHost(webHostBuilder, faults);
+			webHostBuilder.Configure(app => _onConfiguration(app));
 
-		var webHost = webHostBuilder.Build();
+			webHost = webHostBuilder.Build();
+		}
+		catch
+		{
+			OnStopped();
+			throw;
+		}
 		try
 		{
 			webHost.Start();
