@@ -118,18 +118,18 @@ partial class MqttDeviceChannel
 
         private async Task<(Boolean success, String reason)> Disconnect(CancellationToken token)
         {
-            Boolean has_client;
+            IMqttClient client;
             lock (this._lock)
             {
-                has_client = this._client != null;
+                client = this._client;
             }
 
-            if (has_client)
+            if (client != null)
             {
                 this._context.Logger?.LogWarning(Resources.Channel_StoppingBuffer);
 
                 var options = new MqttClientDisconnectOptions();
-                await this._client.DisconnectAsync(options, token).ConfigureAwait(false);
+                await client.DisconnectAsync(options, token).ConfigureAwait(false);
 
                 lock (this._lock)
                 {
@@ -157,8 +157,19 @@ partial class MqttDeviceChannel
             if (this._context.Logger != null)
                 await this._context.Logger.LogErrorAsync(Resources.Channel_BufferConnectionLost);
 
+            IMqttClient client;
+            lock (this._lock)
+            {
+                client = this._client;
+            }
+
             await this.Disconnect(this._context.CancelToken);
-            this._client = null;
+
+            lock (this._lock)
+            {
+                if (ReferenceEquals(this._client, client))
+                    this._client = null;
+            }
         }
 
         public void Dispose()
