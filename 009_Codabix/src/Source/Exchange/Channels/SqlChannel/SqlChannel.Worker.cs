@@ -258,15 +258,21 @@ internal sealed partial class NodeCommandHost : IDisposable
 	/// <summary>Writes one row of values (the arguments, by column name) to a table.</summary>
 	public Task WriteRows((string, string?) table, long rowId, string columnPath, IReadOnlyList<CodabixNodeArgument> arguments)
 	{
-		var tcs = new TaskCompletionSource<IReadOnlyList<CodabixNodeValueStatus?>>(TaskCreationOptions.RunContinuationsAsynchronously);
+		var tcs = new TaskCompletionSource(TaskCreationOptions.RunContinuationsAsynchronously);
 		var request = new ExecutionRequest(ExecutionMode.WriteNodeValues)
 		{
 			FolderBasicIdentifiers = table,
 			FolderRootNodeIdentifier = rowId,
 			Arguments = arguments,
 			NodeSettPairs = new List<NodeValueRow>(),
-			WriteCompletionAction = tcs.SetResult,
 		};
+		request.jg((error, _) =>
+		{
+			if (error != null)
+				tcs.TrySetException(error.SourceException);
+			else
+				tcs.TrySetResult();
+		});
 		if (!fb(request))
 			throw new InvalidOperationException("Not Connected.");
 		return tcs.Task;
@@ -427,7 +433,7 @@ internal sealed partial class NodeCommandHost : IDisposable
 				var status = error == null ? new CodabixNodeValueStatus(CodabixNodeValueStatusCode.Good, null) : new CodabixNodeValueStatus(CodabixNodeValueStatusCode.Bad, error.SourceException.Message);
 				writeCompleted(request.NodeSettPairs!.Select(_ => (CodabixNodeValueStatus?)status).ToList());
 				break;
-			case Action<ExceptionDispatchInfo?, DbConnection?> callback when error != null:
+			case Action<ExceptionDispatchInfo?, DbConnection?> callback when error != null || request.RequestType == ExecutionMode.WriteNodeValues:
 				callback(error, null);
 				break;
 		}
