@@ -241,7 +241,15 @@ sealed partial class XmlExchangeChannelWorker
             var result = doc.XPathEvaluate(path, namespaceManager);
             var text = result switch
             {
-                IEnumerable<object> objects => objects.OfType<XObject>().Select(o => o is XAttribute a ? a.Value : ((XElement)o).Value).FirstOrDefault(),
+                IEnumerable<object> objects => objects.OfType<XObject>().Select(o => o switch
+                {
+                    XAttribute a => a.Value,
+                    XElement e => e.Value,
+                    XText t => t.Value,
+                    XComment c => c.Value,
+                    XProcessingInstruction p => p.Data,
+                    _ => null
+                }).FirstOrDefault(),
                 bool or double or string => Convert.ToString(result, CultureInfo.InvariantCulture),
                 _ => null
             };
