@@ -161,8 +161,8 @@ public class AutoSubscribePlugin : CodabixPlugin
 
             if (newNodeIndex >= 0)
                 firstNodeChangeCompletedNewNodes.RemoveAt(newNodeIndex);
-            else
-                firstNodeChangeCompletedChangedNodes.Add(changedNode);
+
+            firstNodeChangeCompletedChangedNodes.Add(changedNode);
         }
     }
 
