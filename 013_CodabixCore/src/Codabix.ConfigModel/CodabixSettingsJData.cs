@@ -69,7 +69,7 @@ public partial class CodabixSettingsJData : CodabixSettingsData
     }
 
     public override void ClearSections() {
-        foreach (JObject section in this.arc.Children<JObject>().ToArray())
+        foreach (JProperty section in this.arc.Properties().Where(p => p.Value is JObject).ToArray())
             section.Remove();
     }
 
@@ -109,7 +109,7 @@ public partial class CodabixSettingsJData : CodabixSettingsData
     }
 
     public override IEnumerable<CodabixSettingsData> GetSections() {
-        foreach (var section in this.arc.Children<JObject>())
+        foreach (var section in this.arc.PropertyValues().OfType<JObject>())
             yield return new CodabixSettingsJData(section);
     }
 
@@ -122,7 +122,7 @@ public partial class CodabixSettingsJData : CodabixSettingsData
         if (options.IsSet(CodabixSettingsSectionRetrievalOptions.CreateNew)) {
             var newSection = new JArray();
 
-            this.arc.Add(new JProperty(sectionName, newSection));
+            this.arc[sectionName] = newSection;
         } else {
             var container      = this.arc[sectionName];
             JArray currentArray = null;
