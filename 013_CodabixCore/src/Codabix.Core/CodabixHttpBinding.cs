@@ -122,7 +122,7 @@ namespace Codabix
         private readonly bool httpSysHttpsDisableTls13;
 
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        private static readonly Regex shaRegex = new Regex(@"^([0-9a-f]{40}|[0-9a-f]{64})$");
+        private static readonly Regex shaRegex = new Regex(@"^([0-9a-fA-F]{40}|[0-9a-fA-F]{64})$");
 
         public string Hostname => this.hostname;
         public bool HostnameIsIPAddress => this.hostnameIsIPAddress;
@@ -164,7 +164,7 @@ namespace Codabix
 
         internal static void ValidateHostname(string hostname)
         {
-            var invalidHostnameChars = @"@/°^!\""§$%&/()=?+*~#',;.:_¡<>";
+            var invalidHostnameChars = @"@/°^!\""§$%&/()=?+*~#',;:_¡<>";
 
             for (var i = 0; i < invalidHostnameChars.Length; i++)
             {
