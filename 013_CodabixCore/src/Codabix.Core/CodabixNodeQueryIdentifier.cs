@@ -212,7 +212,10 @@ public class CodabixNodeQueryIdentifier : IEquatable<CodabixNodeQueryIdentifier>
         var otherType = other.value.GetType();
 
         if (thisType != otherType)
-            return ((int)Type.GetTypeCode(thisType) > (int)Type.GetTypeCode(otherType)) ? 1 : -1;
+        {
+            var typeCodeResult = ((int)Type.GetTypeCode(thisType)).CompareTo((int)Type.GetTypeCode(otherType));
+            return typeCodeResult != 0 ? typeCodeResult : string.CompareOrdinal(thisType.AssemblyQualifiedName, otherType.AssemblyQualifiedName);
+        }
 
         switch (this.value)
         {
