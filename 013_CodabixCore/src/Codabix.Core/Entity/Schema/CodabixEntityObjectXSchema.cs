@@ -154,13 +154,13 @@ namespace Codabix.EntityModel.Schema
             } else if (typeText == @"gDay" || typeText == @"gMonthDay" || typeText == @"gYearMonth") {
                 return CodabixTypes.Int32;
             } else if (typeText == @"hexBinary") {
-                return CodabixTypes.Int64;
+                return CodabixTypes.Blob;
             } else if (typeText == @"int") {
-                return CodabixTypes.UInt32;
+                return CodabixTypes.Int32;
             } else if (typeText == @"integer" || typeText == @"language") {
                 return CodabixTypes.String;
             } else if (typeText == @"long") {
-                return CodabixTypes.Int16;
+                return CodabixTypes.Int64;
             } else if (typeText == @"negativeInteger") {
                 return CodabixTypes.Byte;
             } else if (typeText == @"nonNegativeInteger") {
@@ -168,7 +168,7 @@ namespace Codabix.EntityModel.Schema
             } else if (typeText == @"nonPositiveInteger") {
                 return CodabixTypes.UInt32;
             } else if (typeText == @"normalizedString") {
-                return CodabixTypes.UInt64;
+                return CodabixTypes.String;
             }
             return CodabixTypes.String;
         }
