@@ -29,6 +29,9 @@ namespace Codabix.IO
 
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
         private readonly SerializeDelegate serialize;
+
+        [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+        private readonly object syncLock = new object();
         #endregion
 
         #region Constructors
@@ -108,19 +111,22 @@ namespace Codabix.IO
                 directory.Create();
             }
 
-            var number = -1;
-
-            foreach (var f in directory.EnumerateFiles())
+            lock (syncLock)
             {
-                var index = ExtractIndex(f.Name);
+                var number = -1;
 
-                if (number < index)
+                foreach (var f in directory.EnumerateFiles())
                 {
-                    number = index;
-                }
-            }
+                    var index = ExtractIndex(f.Name);
 
-            SerializeItem(item, number + 1);
+                    if (number < index)
+                    {
+                        number = index;
+                    }
+                }
+
+                SerializeItem(item, number + 1);
+            }
         });
 
         public IEnumerator<T> GetEnumerator() => CodabixPath.VerifyReadAccess(directory.FullName).RunImpersonated(GetEnumeratorCore);
@@ -138,35 +144,38 @@ namespace Codabix.IO
                     return false;
                 }
 
-                FileInfo file = null;
-                var minIdx = int.MaxValue;
-
-                foreach (var f in directory.EnumerateFiles())
+                lock (syncLock)
                 {
-                    var idx = ExtractIndex(f.Name);
+                    FileInfo file = null;
+                    var minIdx = int.MaxValue;
 
-                    if (idx != -1 && minIdx > idx)
+                    foreach (var f in directory.EnumerateFiles())
                     {
-                        file = f;
-                        minIdx = idx;
+                        var idx = ExtractIndex(f.Name);
+
+                        if (idx != -1 && minIdx > idx)
+                        {
+                            file = f;
+                            minIdx = idx;
+                        }
+
+                        if (minIdx == 0)
+                        {
+                            break;
+                        }
                     }
 
-                    if (minIdx == 0)
+                    if (file is not null)
                     {
-                        break;
-                    }
-                }
+                        var i = DeserializeItem(file);
+                        file.Delete();
+                        file.Refresh();
 
-                if (file is not null)
-                {
-                    var i = DeserializeItem(file);
-                    file.Delete();
-                    file.Refresh();
-
-                    if (!file.Exists)
-                    {
-                        item = i;
-                        return true;
+                        if (!file.Exists)
+                        {
+                            item = i;
+                            return true;
+                        }
                     }
                 }
 
