@@ -343,6 +343,7 @@ namespace Codabix.EntityModel.Schema
                     if (type.IsGenericType)
                     {
                         var types = type.GetGenericArguments();
+                        type = null;
                         for (var i = 0; i < types.Length; i++)
                         {
                             if (typeof(ICodabixEntityObject).IsAssignableFrom(types[i]))
