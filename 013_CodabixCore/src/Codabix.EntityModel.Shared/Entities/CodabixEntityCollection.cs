@@ -698,7 +698,7 @@ public partial class CodabixEntityCollection<T> : CodabixEntityObject, ICodabixE
 				Suspend();
 				try
 				{
-					using (service.LockRead())
+					using (service.LockWrite())
 					{
 						var items = entity.items;
 						//remove old
