@@ -41,7 +41,7 @@ public static partial class CodabixOSEnvironment
                 return false;
             }
 
-            if (!DllImports.IsWow64Process2(IntPtr.Zero, out _, out ushort machine))
+            if (!DllImports.IsWow64Process2((nint)(-1), out _, out ushort machine)) // current-process pseudo-handle
             {
                 throw new Win32Exception();
             }
@@ -80,7 +80,7 @@ public static partial class CodabixOSEnvironment
             int minorVersion = mainWindowsVersion.Minor;
             int buildNumber = mainWindowsVersion.Build;
 
-            if (isMainWindowsVersionServer)
+            if (!isMainWindowsVersionServer)
             {
                 if (majorVersion == 6 && minorVersion == 0)
                 {
