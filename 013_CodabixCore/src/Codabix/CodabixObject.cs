@@ -89,6 +89,8 @@ public sealed class CodabixObject
 
     public void SetFieldValues(IEnumerable<object?> values)
     {
+        ThrowIfImmutable();
+
         object? value = default;
         int index = 0;
 
