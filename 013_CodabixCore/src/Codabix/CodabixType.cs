@@ -813,7 +813,7 @@ namespace Codabix
         /// Ruft einen Wert ab, der angibt, ob dieser Typ ein Anwendertyp ist.
         /// </para>
         /// </summary>
-        public bool IsUserType => !systemTypes.ContainsValue(this);
+        public bool IsUserType => !(this.identifier is long id && systemTypes.TryGetValue(id, out CodabixType? systemType) && ReferenceEquals(systemType, this));
 
         /// <summary>
         /// <para lang="en">
