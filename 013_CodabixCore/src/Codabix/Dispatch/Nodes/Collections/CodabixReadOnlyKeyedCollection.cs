@@ -326,7 +326,7 @@ namespace Codabix.Collections.Specialized
         /// <exception cref="ArgumentOutOfRangeException"><paramref name="index"/> is less than zero.</exception>
         void ICollection.CopyTo(Array array, int index)
         {
-            CopyTo((TItem[])array, index);
+            ((ICollection)this.collection).CopyTo(array, index);
         }
 
         /// <summary>
