@@ -287,10 +287,10 @@ namespace Codabix.IO
             for (; ; )
             {
                 // Wait until we shall check the files' state
-                bool hasInterval = data.Semaphore.Wait((int) Math.Max(0, waitInterval - ((CodabixTimeUtils.GetTimestampTicks(true) / TimeSpan.TicksPerMillisecond) - lastFinished)));
+                bool hasInterval = data.Semaphore.Wait(waitInterval < 0 ? Timeout.Infinite : (int) Math.Max(0, waitInterval - ((CodabixTimeUtils.GetTimestampTicks(true) / TimeSpan.TicksPerMillisecond) - lastFinished)));
                 var newFinishedTimestamp = CodabixTimeUtils.GetTimestampTicks(true) / TimeSpan.TicksPerMillisecond;
                 var triggerFullCheck = false;
-                if (!hasInterval || ((newFinishedTimestamp - lastFinished) >= waitInterval))
+                if (!hasInterval || (waitInterval >= 0 && (newFinishedTimestamp - lastFinished) >= waitInterval))
                 {
                     triggerFullCheck = true;
                     lastFinished = newFinishedTimestamp;
