@@ -119,7 +119,14 @@ public abstract class CodabixDataProducer<T> : ICodabixDataProducer<T>, ICodabix
 
 			await Task.WhenAny(runCoreTask, dataflowCompletion).ConfigureAwait(false);
 
-			Complete();
+			if (runCoreTask.IsFaulted)
+			{
+				Fault(runCoreTask.Exception!.GetBaseException());
+			}
+			else
+			{
+				Complete();
+			}
 		}
 		catch (Exception exception)
 		{
@@ -127,6 +134,14 @@ public abstract class CodabixDataProducer<T> : ICodabixDataProducer<T>, ICodabix
 		}
 		finally
 		{
+			try
+			{
+				await dataflowCompletion.ConfigureAwait(false);
+			}
+			catch
+			{
+			}
+
 			foreach (IDisposable? disposable in disposables)
 			{
 				disposable?.Dispose();
