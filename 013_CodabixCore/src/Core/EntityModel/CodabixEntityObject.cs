@@ -544,7 +544,7 @@ namespace Codabix.EntityModel
 
         protected virtual void LoadCore(CodabixEntityLoadSettings settings, ICodabixEntityMember member)
         {
-            if (!(member is ICodabixEntityObject) || this.IsFolder)
+            if (!(member is ICodabixEntityObjectMember) || this.IsFolder)
             {
                 ((ICodabixEntity)member).Load(settings);
             }
