@@ -93,7 +93,7 @@ namespace Codabix
                             string? mediaType = null;
                             string? filename = null;
 
-                            int n = value!.IndexOf(';');
+                            int n = value!.LastIndexOf(';');
                             if (n >= 0)
                             {
                                 if (n > 0)
