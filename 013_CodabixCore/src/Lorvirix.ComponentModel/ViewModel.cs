@@ -120,6 +120,8 @@ namespace Lorvirix.ComponentModel
             if (errors.Count != errorCount)
             {
                 RaisePropertyChanged(nameof(HasErrors));
+                RaisePropertyChanged(nameof(IsValid));
+                RaisePropertyChanged(nameof(IDataErrorInfo.Error));
             }
         }
 
