@@ -246,9 +246,9 @@ namespace Lorvirix.Configuration
             {
                 value = true;
             }
-            else if (subArgumentValue is not null && isEnumType && Enum.IsDefined(propertyType, subArgumentValue))
+            else if (subArgumentValue is not null && isEnumType && Enum.GetNames(propertyType).Any(name => string.Equals(name, subArgumentValue, StringComparison.OrdinalIgnoreCase)))
             {
-                value = Enum.Parse(propertyType, subArgumentValue);
+                value = Enum.Parse(propertyType, subArgumentValue, true);
             }
             else if (subArgumentValue is not null)
             {
