@@ -31,7 +31,7 @@ namespace Codabix.Configuration
         public void Save(string filePath)
         {
             string directory = Path.GetDirectoryName(filePath) ?? throw new ArgumentException();
-            if (!Directory.Exists(directory))
+            if (directory.Length > 0 && !Directory.Exists(directory))
             {
                 Directory.CreateDirectory(directory);
             }
