@@ -87,7 +87,7 @@ namespace Codabix.Configuration
         }
         public override void ClearSections()
         {
-            foreach (var node in this.document.Elements().ToArray())
+            foreach (var node in this.document.Root.Elements().ToArray())
                 node.Remove();
         }
         public override void ClearValue(string propertyName)
@@ -124,7 +124,7 @@ namespace Codabix.Configuration
         }
         public override IEnumerable<CodabixSettingsData> GetSections()
         {
-            foreach (var section in this.document.Elements())
+            foreach (var section in this.document.Root.Elements())
                 yield return new CodabixSettingsXElementData(section);
         }
         /// <summary>
@@ -221,7 +221,7 @@ namespace Codabix.Configuration
                 if (rawValue == null)
                     attribute.Remove();
                 else
-                    attribute.Value = Convert.ToString(rawValue);
+                    attribute.SetValue(rawValue);
             }
         }
         /// <inheritdoc cref="Object.ToString()" />
