@@ -91,7 +91,9 @@ namespace Lorvirix.Reflection
             {
                 string version = this.InformationalVersion;
                 int plus = version?.IndexOf('+', StringComparison.Ordinal) ?? -1;
-                return plus != -1 ? version.Substring(plus + 1) : null;
+                string core = plus != -1 ? version.Substring(0, plus) : version;
+                int dash = core?.IndexOf('-', StringComparison.Ordinal) ?? -1;
+                return dash != -1 ? core.Substring(dash + 1) : null;
             }
         }
 
