@@ -25,7 +25,7 @@ namespace Lorvirix.Resources
             }
 
             var @namespace = rootNamespace ?? Boilerplate.CallerType.Namespace;
-            return new(typeof(T).FullName, typeof(T).Assembly);
+            return new($"{@namespace}.{typeof(T).Name}", typeof(T).Assembly);
         }
 
         /// <summary>
