@@ -104,7 +104,7 @@ namespace Lorvirix.Resources
         {
             resourceManager = default;
 
-            var designerName = type.Name + ".Designer.cs";
+            var designerName = "." + type.Name + ".resources";
             var resources = type.Assembly.GetManifestResourceNames();
             foreach (var resource in resources)
             {
