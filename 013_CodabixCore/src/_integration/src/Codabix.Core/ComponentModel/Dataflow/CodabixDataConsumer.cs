@@ -76,7 +76,11 @@ namespace Codabix.ComponentModel.Dataflow
             Task task = target.Completion;
             try
             {
-                await Task.WhenAny(RunCoreAsync(context, token), task).ConfigureAwait(false);
+                Task runTask = RunCoreAsync(context, token);
+                if (await Task.WhenAny(runTask, task).ConfigureAwait(false) == runTask)
+                {
+                    await runTask.ConfigureAwait(false);
+                }
                 Complete();
             }
             catch (Exception exception)
