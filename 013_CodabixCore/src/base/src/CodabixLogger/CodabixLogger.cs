@@ -457,6 +457,8 @@ public partial class CodabixLogger : ICodabixRuntimeLogListener, IDisposable
 						continue;
 					}
 
+					file.writer.Close();
+					File.Move(file.path, rotatedFilename);
 					rotatedTo = rotatedFilename;
 					return true;
 				}
