@@ -97,7 +97,8 @@ public class CodabixSimpleThreadPool : IDisposable
 		}
 
 		// release all threads
-		workSignal!.Release(list.Count);
+		if (list.Count > 0)
+			workSignal!.Release(list.Count);
 
 		// wait for all threads to finish
 		foreach (Thread thread in list)
