@@ -253,8 +253,14 @@ namespace Codabix.Handlers.RestJsonInterface
                     sub.Enqueue(node);
 
                     bool isFirst = true;
+                    var visited = new HashSet<TreeNode>();
                     while (sub.TryDequeue(out var child))
                     {
+                        if (!visited.Add(child))
+                        {
+                            continue;
+                        }
+
                         if (!isFirst)
                         {
                             AddGroupAccess(child, group, CodabixUserGroupAccessType.Read, false, ref accessList);
@@ -444,7 +450,7 @@ namespace Codabix.Handlers.RestJsonInterface
                 var cur = queue.Dequeue();
                 if (list.TryGetValue(cur.GetId().Value, out var accData))
                 {
-                    if ((accData.AccessType > direct && isFirst) || accData.IsRecursively)
+                    if (accData.AccessType > direct && (isFirst || accData.IsRecursively))
                     {
                         direct = accData.AccessType;
                     }
