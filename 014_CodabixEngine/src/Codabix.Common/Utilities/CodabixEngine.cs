@@ -723,6 +723,12 @@ example: /codabix/bin/resources/en-gb.messages.json -> LicenseHandlingSettingsSt
             {
                 SetState(CodabixEngineStatus.Disposed);
 
+                DisposeOfLockFile();
+
+                _CodabixRuntimeLogger?.Dispose();
+
+                _CodabixRuntimeLogger = null;
+
                 CancellationTokenSource.Dispose();
 
                 CodabixEntityTaskScheduler.Scheduler.Dispose();
