@@ -689,7 +689,7 @@ internal sealed partial class NodeLockSession
         var targetNode = target is null ? null : Resolve(target, true);
         RunInTransaction(() =>
         {
-            if (targetNode != null)
+            if (link && targetNode != null)
             {
                 for (var t = targetNode; t != null; t = t.GetLinkTarget())
                 {
@@ -700,7 +700,7 @@ internal sealed partial class NodeLockSession
                 }
             }
 
-            if (!ReferenceEquals(sourceNode.GetLinkTarget(), targetNode))
+            if (!ReferenceEquals(sourceNode.GetLinkTarget(), link ? targetNode : null))
             {
                 SetLink(sourceNode, link ? targetNode : null);
             }
