@@ -139,7 +139,7 @@ internal abstract class EntityRegistry<TEntity, TProvider> : EntityTypeRegistry<
         if (!IsEntityType(entityType)) { Register(entityType); }
         TEntity existing;
         entities.TryGetValue(entity.Identifier, out existing);
-        if (!object.Equals(existing, null))
+        if (!object.Equals(existing, null) && !object.Equals(existing, entity))
         {
             existing.Binding.Unbind();
             ((System.IDisposable)(existing as Codabix.EntityModel.ICodabixEntityObject))?.Dispose();
@@ -236,7 +236,7 @@ internal abstract class EntityRegistry<TEntity, TProvider> : EntityTypeRegistry<
         {
             using (Codabix.ICodabixNodeLock nodeLock = LockWrite())
             {
-                Codabix.ICodabixNode parentNode = GetParentEntity(entity).Binding.Node ?? node;
+                Codabix.ICodabixNode parentNode = GetParentEntity(entity)?.Binding?.Node ?? node;
                 Codabix.CodabixNodeQueryIdentifier query = Codabix.CodabixNodeQueryIdentifier.Of(entity);
                 entityNode = parentNode.FindNode(query, Codabix.CodabixFindNodeOptions.Deep);
                 if (entityNode == null)
@@ -414,7 +414,7 @@ internal abstract class EntityRegistry<TEntity, TProvider> : EntityTypeRegistry<
                     }
                     else if (valueType.IsNumeric)
                     {
-                        nodeValue = new Codabix.CodabixNodeValue((object)(int)(object)value);
+                        nodeValue = new Codabix.CodabixNodeValue((object)System.Convert.ToInt32((object)value));
                     }
                     else
                     {
