@@ -133,7 +133,7 @@ namespace Codabix.Handlers.Configuration
             {
                 if (c.IsArray && s.StartsWith("[\"", StringComparison.Ordinal) && s.EndsWith("\"]", StringComparison.Ordinal))
                 {
-                    o = s.Substring(1, s.Length - 1 - 1).Split(',');
+                    o = JLinq.ParseJArray(s).Select(t => (string)t).ToArray();
                 }
 
                 if (c.TypeCode == CodabixTypeCode.DateTime)
