@@ -33,9 +33,9 @@ public class HtmlFormParameters : IEnumerable<KeyValuePair<string, List<string> 
 				value = p.Substring (pos + 1, p.Length - pos - 1);
 			}
 
-			name = Uri.UnescapeDataString (name);
+			name = Uri.UnescapeDataString (name.Replace ('+', ' '));
 			if (value != null) {
-				value = Uri.UnescapeDataString (value);
+				value = Uri.UnescapeDataString (value.Replace ('+', ' '));
 			}
     
 			List<string>? values;
