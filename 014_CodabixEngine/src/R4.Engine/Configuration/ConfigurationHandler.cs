@@ -38,12 +38,12 @@ namespace Codabix.Handlers.Configuration
             if (requestedPageNode == null)
                throw new ArgumentException("Node: " + pageId + " not found!");
 
-            configObjects = CollectConfigObjects(requestedPageNode.GetDescendants(), forceFullObject, host, ref startNode);
+            configObjects = CollectConfigObjects(requestedPageNode.GetDescendants(), forceFullObject, function, ref startNode);
          }
          else
          {
             var nodes = session.GetRootNode().GetDescendants();
-            configObjects = CollectConfigObjects(nodes, forceFullObject, host, ref startNode);
+            configObjects = CollectConfigObjects(nodes, forceFullObject, function, ref startNode);
          }
 
          if (DbConfig.Customer.Node.NeedToReadJoinObjectsFromDatabase(function))
