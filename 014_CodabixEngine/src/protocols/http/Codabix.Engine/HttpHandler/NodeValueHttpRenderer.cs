@@ -29,6 +29,7 @@ internal sealed class NodeValueHttpRenderer : ICodabixEngineHttpRenderer
 
             if (this.action is null)
             {
+                response.StatusCode = HttpStatusCode.InternalServerError;
                 code.AppendLine(this.node is not null ? "Something went wrong on server side processing" + (this.node.Status.StatusText is not null ? ": " + this.node.Status.StatusText : string.Empty) + "." : "Something went wrong on server side ...");
             }
             else
