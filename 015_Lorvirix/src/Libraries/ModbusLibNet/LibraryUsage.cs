@@ -119,6 +119,7 @@ namespace ModbusLibNet
       {
         if (value == 0 && mUseOneBasedAddressing)
           throw new ArgumentException("The modbus address specified cannot be smaller than 1 when One Based Addressing is used.");
+        mStartAddress = value;
       }
     }
 
@@ -208,7 +209,17 @@ namespace ModbusLibNet
 
     public override int GetHashCode()
     {
-      return base.GetHashCode();
+      unchecked
+      {
+        int hash = 17;
+        hash = hash * 31 + UnitId.GetHashCode();
+        hash = hash * 31 + StartAddress.GetHashCode();
+        hash = hash * 31 + Offset.GetHashCode();
+        hash = hash * 31 + Length.GetHashCode();
+        hash = hash * 31 + Location.GetHashCode();
+        hash = hash * 31 + Type.GetHashCode();
+        return hash;
+      }
     }
 
     internal Converter GetConverter(Converter converter)
