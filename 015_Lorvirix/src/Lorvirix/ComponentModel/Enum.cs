@@ -18,9 +18,13 @@ internal class Enum<T> : IEnumerable<T> where T : new()
             throw new ArgumentException(nameof(T) + "(" + typeof(T).Name + ") is not an enum");
 
         var members = new EnumMemberCollection<T>();
+        var seenValues = new HashSet<object>();
         foreach (var field in typeof(T).GetFields())
         {
             if (!field.FieldType.IsEnum)
+                continue;
+
+            if (!seenValues.Add(field.GetValue(null)))
                 continue;
 
             members.Add(field);
