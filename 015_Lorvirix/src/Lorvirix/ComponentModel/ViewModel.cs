@@ -117,7 +117,11 @@ internal abstract class ViewModel : Component,
         _errors.Clear();
 
         if (_errors.Count != errorsCount)
+        {
             RaisePropertyChanged(nameof(HasErrors));
+            RaisePropertyChanged(nameof(IsValid));
+            RaisePropertyChanged(nameof(IDataErrorInfo.Error));
+        }
     }
 
     /// <summary>
