@@ -475,7 +475,7 @@ namespace ModbusLibNet
         public uint[] ToUInt32Array(bool[] value)
         {
             ushort[] buffer = ToUInt16Array(value);
-            uint[] ret = new uint[(int)(buffer.Length * 2 / 4)];
+            uint[] ret = new uint[(int)((buffer.Length * 2 + 3) / 4)];
             Buffer.BlockCopy(buffer, 0, ret, 0, buffer.Length * 2);
             ret = EndiannessWrapper(ret);
             return ret;
@@ -520,7 +520,7 @@ namespace ModbusLibNet
         public ulong[] ToUInt64Array(bool[] value)
         {
             uint[] buffer = ToUInt32Array(value);
-            ulong[] ret = new ulong[(int)(buffer.Length * 4 / 8)];
+            ulong[] ret = new ulong[(int)((buffer.Length * 4 + 7) / 8)];
             Buffer.BlockCopy(buffer, 0, ret, 0, buffer.Length * 4);
             return EndiannessWrapper(ret);
         }
