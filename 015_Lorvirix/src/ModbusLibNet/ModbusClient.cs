@@ -289,24 +289,24 @@ public abstract class ModbusClient : IDisposable
             if (accessParams.Type == DataType.Enum.Bit)
             {
                 var registers = (ushort)((accessParams.Length + accessParams.Offset) / 16 + (((accessParams.Length + accessParams.Offset) % 16) > 0 ? 1 : 0));
-                var words = this.ReadInputRegisters(unitId: unitId, startAddress: accessParams.StartAddress, numRegisters: registers);
+                var words = this.ReadInputRegistersPriv(slaveAddress: unitId, startAddress: accessParams.StartAddress, numRegisters: registers);
                 results = convert.ToBoolArray(words).Skip((int)accessParams.Offset).Take((int)accessParams.Length).ToArray();
             }
             else if (accessParams.Type == DataType.Enum.Byte)
             {
-                var numReg = Math.Ceiling((double)accessParams.Length / 2);
+                var numReg = Math.Ceiling((double)(accessParams.Length + accessParams.Offset % 2) / 2);
                 var offset = Math.Floor((double)accessParams.Offset / 2);
                 var words = this.ReadInputRegistersPriv(slaveAddress: unitId, startAddress: (ushort)(accessParams.StartAddress + offset), numRegisters: (ushort)numReg);
 
-                results = convert.ToByteArray(words).AsSpan(accessParams.Offset % 2).ToArray();
+                results = convert.ToByteArray(words).AsSpan(accessParams.Offset % 2, accessParams.Length).ToArray();
             }
             else if (accessParams.Type == DataType.Enum.SByte)
             {
-                var numReg = Math.Ceiling((double)accessParams.Length / 2);
+                var numReg = Math.Ceiling((double)(accessParams.Length + accessParams.Offset % 2) / 2);
                 var offset = Math.Floor((double)accessParams.Offset / 2);
                 var words = this.ReadInputRegistersPriv(slaveAddress: unitId, startAddress: (ushort)(accessParams.StartAddress + offset), numRegisters: (ushort)numReg);
 
-                results = convert.ToSByteArray(words).AsSpan(accessParams.Offset % 2).ToArray();
+                results = convert.ToSByteArray(words).AsSpan(accessParams.Offset % 2, accessParams.Length).ToArray();
             }
             else if (accessParams.Type == DataType.Enum.Word)
             {
@@ -363,19 +363,19 @@ public abstract class ModbusClient : IDisposable
             }
             else if (accessParams.Type == DataType.Enum.Byte)
             {
-                var numReg = Math.Ceiling((double)accessParams.Length / 2);
+                var numReg = Math.Ceiling((double)(accessParams.Length + accessParams.Offset % 2) / 2);
                 var offset = Math.Floor((double)accessParams.Offset / 2);
                 var words = this.ReadHoldingRegistersPriv(slaveAddress: unitId, startAddress: (ushort)(accessParams.StartAddress + offset), numRegisters: (ushort)numReg);
 
-                results = convert.ToByteArray(words).AsSpan(accessParams.Offset % 2).ToArray();
+                results = convert.ToByteArray(words).AsSpan(accessParams.Offset % 2, accessParams.Length).ToArray();
             }
             else if (accessParams.Type == DataType.Enum.SByte)
             {
-                var numReg = Math.Ceiling((double)accessParams.Length / 2);
+                var numReg = Math.Ceiling((double)(accessParams.Length + accessParams.Offset % 2) / 2);
                 var offset = Math.Floor((double)accessParams.Offset / 2);
                 var words = this.ReadHoldingRegistersPriv(slaveAddress: unitId, startAddress: (ushort)(accessParams.StartAddress + offset), numRegisters: (ushort)numReg);
 
-                results = convert.ToSByteArray(words).AsSpan(accessParams.Offset % 2).ToArray();
+                results = convert.ToSByteArray(words).AsSpan(accessParams.Offset % 2, accessParams.Length).ToArray();
             }
             else if (accessParams.Type == DataType.Enum.Word)
             {
@@ -684,7 +684,7 @@ public abstract class ModbusClient : IDisposable
         var numRegs = (ushort)((numBits / 16) + (((numBits % 16) > 0) ? 1 : 0) + ((bitOffset > 0) ? 1 : 0));
 
         var buf = this.ReadHoldingRegistersPriv(slaveAddress: unitId, startAddress: startAddress, numRegisters: numRegs);
-        return conv.ToBoolArray(buf);
+        return conv.ToBoolArray(buf).Skip(bitOffset).Take(numBits).ToArray();
     }
 
     internal uint[] ReadHoldingRegistersDWord(byte unitId, ushort startAddress, ushort numRegisters, EndiannessSettings endiannessSetting = null)
@@ -714,21 +714,23 @@ public abstract class ModbusClient : IDisposable
             throw new ArgumentOutOfRangeException("n", "n cannot exceed the length of your input");
         }
 
+        var address = (ushort)(startAddress + offset / 2);
+
         if (offset % 2 > 0)
         {
-            buf.AddRange(this.ReadHoldingRegistersByte(unitId, startAddress, 1, (ushort)(offset - 1), endiannessSetting));
+            buf.AddRange(this.ReadHoldingRegistersByte(unitId, address, 1, (ushort)(offset - 1), endiannessSetting));
         }
 
         ReadOnlySpan<byte> segment = data.AsSpan(0, n);
         buf.AddRange(segment.ToArray());
 
-        if (n % 2 > 0)
+        if ((offset + n) % 2 > 0)
         {
-            buf.AddRange(this.ReadHoldingRegistersByte(unitId, startAddress, 1, (ushort)(n - 1), endiannessSetting));
+            buf.Add(this.ReadHoldingRegistersByte(unitId, (ushort)(address + (offset % 2 + n) / 2), 2, (ushort)(offset + n), endiannessSetting)[1]);
         }
 
         var writeData = this.converter.GetOverride(endiannessSetting).ToUInt16Array((object)buf.ToArray(typeof(byte)));
-        this.WriteMultipleRegistersPriv(slaveAddress: unitId, startAddress: startAddress, data: writeData);
+        this.WriteMultipleRegistersPriv(slaveAddress: unitId, startAddress: address, data: writeData);
     }
 
     internal void WriteSingleRegisterMixedBits(byte unitId, ushort startAddress, bool[] data, int n, int offset,
@@ -825,7 +827,7 @@ public abstract class ModbusClient : IDisposable
             offset += 1;
         }
 
-        this.WriteMultipleRegisters(unitId: unitId, startAddress: startAddress, data: buf, endiannessSetting: endiannessSetting);
+        this.WriteMultipleRegisters(unitId: unitId, startAddress: startAddress, data: this.converter.GetOverride(endiannessSetting).ToUInt16Array(buf), endiannessSetting: endiannessSetting);
     }
 
     internal void WriteMultipleRegistersMixedBits(byte unitId, ushort startAddress, bool[] data, int n, int offset,
