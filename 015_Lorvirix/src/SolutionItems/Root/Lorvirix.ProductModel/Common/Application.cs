@@ -135,9 +135,7 @@ internal abstract class Application
     {
         var fileName = Path ?? Process.GetCurrentProcess().MainModule!.FileName;
 
-        var startInfo = string.Join(" ", arguments);
-
-        return Process.Start(fileName, startInfo);
+        return Process.Start(fileName, (IEnumerable<string>)arguments);
     }
 
     public T? GetExtension<T>([CallerMemberName] string name = "")
