@@ -77,7 +77,7 @@ internal sealed partial class BlockReader
 		{
 			var layout = value.GetLayout();
 			var model = layout.GetModel();
-			var start = (model.Address - offset) / PointsPerWord;
+			var start = Bits ? model.Address - offset : (model.Address - offset) / PointsPerWord;
 			var elements = Array.CreateInstance(layout.GetValueType(), layout.GetElementCount());
 			for (var i = 0; i < elements.Length; i++)
 			{
