@@ -23,7 +23,9 @@ internal sealed class VariableCollection : ObservableCollection<VariableViewMode
 
     protected override void ClearItems()
     {
-        foreach (VariableViewModel item in this.Items)
+        VariableViewModel[] items = new VariableViewModel[this.Items.Count];
+        this.Items.CopyTo(items, 0);
+        foreach (VariableViewModel item in items)
         {
             item.Parent = null;
         }
