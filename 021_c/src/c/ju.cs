@@ -17,9 +17,14 @@ internal sealed partial class SocketConnection : global::System.IDisposable {
         int port = settings.GetPort();
         global::System.Net.Sockets.TcpClient tcpClient = new global::System.Net.Sockets.TcpClient();
         global::SocketConnection connection = new global::SocketConnection(tcpClient, settings);
-        await connection.RunWithTimeoutAsync(async token => await connection.client.ConnectAsync(host, port, token), settings.GetTimeout(), cancellationToken);
-        global::SocketConfiguration.Apply(tcpClient.Client, new global::TimeoutDefaults());
-        connection.stream = connection.client.GetStream();
+        try {
+            await connection.RunWithTimeoutAsync(async token => await connection.client.ConnectAsync(host, port, token), settings.GetTimeout(), cancellationToken);
+            global::SocketConfiguration.Apply(tcpClient.Client, new global::TimeoutDefaults());
+            connection.stream = connection.client.GetStream();
+        } catch {
+            tcpClient.Dispose();
+            throw;
+        }
         return connection;
     }
     public async global::System.Threading.Tasks.Task AuthenticateAsync(global::System.Threading.CancellationToken cancellationToken) {
