@@ -134,8 +134,8 @@ internal sealed partial class ExcelRangeEntity : CodabixEntityObject {
             var columnEndLetter = Regex.Match(end, @"[A-Za-z]+").Value.Trim();
             columnStart = column = ExcelConverter.GetColumnIndex(columnStartLetter);
             columnEnd = ExcelConverter.GetColumnIndex(columnEndLetter);
-            var rowStartNr = start.Replace(columnStartLetter, string.Empty);
-            var rowEndNr = end.Replace(columnEndLetter, string.Empty);
+            var rowStartNr = columnStartLetter.Length == 0 ? start : start.Replace(columnStartLetter, string.Empty);
+            var rowEndNr = columnEndLetter.Length == 0 ? end : end.Replace(columnEndLetter, string.Empty);
             if (string.IsNullOrWhiteSpace(rowStartNr)) {
                 rowStart = row = 1;
             } else {
@@ -169,10 +169,10 @@ internal sealed partial class ExcelRangeEntity : CodabixEntityObject {
                     } else {
                         CodabixRuntimeLog.LogError($"[Error] No base node");
                     }
-                    if (column + 1 != columnEnd + 1) {
+                    if (column < columnEnd) {
                         column++;
                         identifier = string.Concat(ExcelConverter.GetColumnLetter(column + 1), row.ToString());
-                    } else if (row + 1 != rowEnd + 1) {
+                    } else if (row < rowEnd) {
                         column = columnStart;
                         identifier = string.Concat(ExcelConverter.GetColumnLetter(column + 1), (++row).ToString());
                     } else {
