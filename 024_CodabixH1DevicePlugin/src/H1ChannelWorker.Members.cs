@@ -66,7 +66,7 @@ internal sealed partial class H1ChannelWorker
         }
         H1Address address = match.Groups["address"].Value;
         int? length = match.Groups["length"].Success ? int.Parse(match.Groups["length"].Value, CultureInfo.InvariantCulture) : null;
-        var format = match.Groups["format"].Success ? Enum.Parse<H1Format>(match.Groups["format"].Value, true) : H1Format.Binary;
+        var format = match.Groups["format"].Success && !string.Equals(match.Groups["format"].Value, "BIN", StringComparison.OrdinalIgnoreCase) ? Enum.Parse<H1Format>(match.Groups["format"].Value, true) : H1Format.Binary;
         return (address, length, format);
     }
 
