@@ -92,7 +92,7 @@ internal static class EnumTupleHelpers
             HistoryInterval = ToText(node.HistoryInterval)!,
             HistoryOptions = node.HistoryOptions == CodabixNodeHistoryOptions.Inactive ? null! : node.HistoryOptions.ToString(),
             Unit = node.Unit!,
-            Path = ToText(node.Path)!,
+            Path = (node.Path != null && node.PathType != null ? CodabixSerializer.Serialize(node.Path, node.PathType) : ToText(node.Path))!,
             NodeType = node.Type.ToString(),
             ValueType = ToText(node.ValueType)!,
             HistoryResolution = ToText(node.HistoryResolution)!,
