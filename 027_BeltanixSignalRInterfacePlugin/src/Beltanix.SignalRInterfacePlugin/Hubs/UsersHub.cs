@@ -11,20 +11,23 @@ namespace Codabix.SignalRInterfacePlugin.Hubs
     {
         private readonly ICodabixUserService userService;
 
-        private readonly Codabix.Web.Controllers.UserServiceController userServiceController;
+        private Codabix.Web.Controllers.UserServiceController userServiceController;
+
+        private Codabix.Web.Controllers.UserServiceController Controller =>
+            this.userServiceController ??= new UserServiceController(this.userService, this.Context.User, null);
 
         public UsersHub()
         {
             this.userService = Plugin.Instance!.UserService;
-            this.userServiceController = new UserServiceController(this.userService, this.Context.User, null);
+
         }
 
         [AllowAnonymous]
-        public IActionResult Authenticate(AuthenticateModel model) => userServiceController.Authenticate(model).Result;
+        public IActionResult Authenticate(AuthenticateModel model) => Controller.Authenticate(model).Result;
 
-        public IActionResult Get(long id) => userServiceController.Get(id).Result;
+        public IActionResult Get(long id) => Controller.Get(id).Result;
 
-        public IActionResult GetAll() => userServiceController.GetAll().Result;
+        public IActionResult GetAll() => Controller.GetAll().Result;
 
         private bool TryFindNodes(ICodabixNodeLock nodeLock, IEnumerable<CodabixNodeQueryIdentifier> identifiers, out List<ICodabixNode> result, out List<CodabixNodeQueryIdentifier> notFoundIds)
         {
