@@ -244,6 +244,7 @@ namespace Codabix.SignalRInterfacePlugin
             Plugin.Instance.Host.GetServices<ICodabixRequestHandlerService>().First().UnregisterHttpMiddleware(this);
             Plugin.Instance.ConnectionManager.Stop();            
             this.logger.Dispose();
+            Plugin.Instance.HandlerWasStarted = false;
             return true;
         }
     }
