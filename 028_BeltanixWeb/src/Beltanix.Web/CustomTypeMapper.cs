@@ -40,11 +40,24 @@ namespace Codabix.Web
             if (!context.JsonSchemaResolver.HasSchema(typeof(TType), false))
             {
                 var settings = context.JsonSchemaGenerator.Settings;
+                JsonSerializerSettings previousSerializerSettings = null;
                 if (serializerSettings != null)
                 {
+                    previousSerializerSettings = ((NJsonSchema.NewtonsoftJson.Generation.NewtonsoftJsonSchemaGeneratorSettings)settings).SerializerSettings;
                     ((NJsonSchema.NewtonsoftJson.Generation.NewtonsoftJsonSchemaGeneratorSettings)settings).SerializerSettings = serializerSettings;
                 }
-                var jsonSchema = JsonSchema.FromType<TType>(settings);
+                JsonSchema jsonSchema;
+                try
+                {
+                    jsonSchema = JsonSchema.FromType<TType>(settings);
+                }
+                finally
+                {
+                    if (serializerSettings != null)
+                    {
+                        ((NJsonSchema.NewtonsoftJson.Generation.NewtonsoftJsonSchemaGeneratorSettings)settings).SerializerSettings = previousSerializerSettings;
+                    }
+                }
                 jsonSchema.Title = null; // do not override type name of composed schema
                 context.JsonSchemaResolver.AddSchema(typeof(TType), false, jsonSchema);
             }
