@@ -9,7 +9,7 @@ namespace Codabix.Web
         [Required]
         public IEnumerable<DeleteNodeCommand> Commands { get; set; }
 
-        [JsonIgnore(Condition = JsonIgnoreCondition.WhenWritingDefault)]
+        [JsonIgnore(Condition = JsonIgnoreCondition.Never)]
         public bool IsSingleTransaction { get; set; } = true;
     }
 }
