@@ -41,9 +41,16 @@ public class NodeAccess : IDisposable
 
     private bool TryAddAncestorNodes(ICodabixUserGroup userGroup, ICodabixNode node)
     {
+        return this.TryAddAncestorNodes(userGroup, node, false);
+    }
+
+    private bool TryAddAncestorNodes(ICodabixUserGroup userGroup, ICodabixNode node, bool requireWrite)
+    {
         foreach (var kv in this.userGroupNodeAccessMap[userGroup])
         {
             var n = kv.Value;
+            if (requireWrite && !n.accessType.HasFlag(CodabixUserGroupAccessType.WRITE))
+                continue;
             if (node.Identifier == n.nodeInfo.Identifier)
                 return true;
 
@@ -172,7 +179,7 @@ public class NodeAccess : IDisposable
         if (this.User.IsInRole(CodabixConstants.Admin))
             return true;
 
-        return this.CodabixUser.UserGroups.Where(f => f.AccessType.HasFlag(CodabixUserGroupAccessType.WRITE)).Any(f => this.TryAddAncestorNodes(f, node));
+        return this.CodabixUser.UserGroups.Where(f => f.AccessType.HasFlag(CodabixUserGroupAccessType.WRITE)).Any(f => this.TryAddAncestorNodes(f, node, true));
     }
 
     public bool CanAccess(ICodabixNode node, CodabixUserGroupAccessType requiredAccessType = CodabixUserGroupAccessType.WRITE)
