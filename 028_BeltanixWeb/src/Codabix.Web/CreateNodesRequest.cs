@@ -18,7 +18,7 @@ namespace Codabix.Web
         /// <summary>
         /// Indicates whether all commands are processed in a single transaction.
         /// </summary>
-        [JsonIgnore(Condition = JsonIgnoreCondition.WhenWritingDefault)]
+        [JsonIgnore(Condition = JsonIgnoreCondition.Never)]
         public bool IsSingleTransaction
         {
             get
