@@ -40,7 +40,7 @@ public partial class TimeRange
         switch (predefinedTimeRange)
         {
             case PredefinedTimeRange.Today:
-                timeRange.SetStart(DateTime.Today);
+                timeRange.SetStart(DateTime.Today.ToUniversalTime());
                 break;
             case PredefinedTimeRange.LastMinute:
                 timeRange.SetStart(DateTime.UtcNow.Subtract(TimeSpan.FromMinutes(1)));
