@@ -14,6 +14,6 @@ public class UpdateNodesRequest
     [Required]
     public IEnumerable<UpdateNodeCommand> Commands { get; set; }
 
-    [JsonIgnore(Condition = JsonIgnoreCondition.WhenWritingDefault)]
+    [JsonIgnore(Condition = JsonIgnoreCondition.Never)]
     public bool IsSingleTransaction { get; set; } = true;
 }
