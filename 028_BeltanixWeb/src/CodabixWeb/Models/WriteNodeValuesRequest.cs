@@ -15,7 +15,7 @@ public class WriteNodeValuesRequest
         set => _commands = value;
     }
 
-    [JsonIgnore(Condition = JsonIgnoreCondition.WhenWritingDefault)]
+    [JsonIgnore(Condition = JsonIgnoreCondition.Never)]
     public bool IsSingleTransaction
     {
         get => _isSingleTransaction;
