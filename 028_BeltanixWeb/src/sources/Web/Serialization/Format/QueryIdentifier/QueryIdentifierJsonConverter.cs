@@ -56,16 +56,17 @@ internal sealed class QueryIdentifierJsonConverter : System.Text.Json.Serializat
                 if ((value).Value is System.Collections.Generic.IEnumerable<System.Int64> valueAsEnumerableLong)
                 {
                     var stringBuilder = new System.Text.StringBuilder();
-                    var last = valueAsEnumerableLong.Last();
+                    var isFirst = true;
 
                     foreach (var valueNode in valueAsEnumerableLong)
                     {
-                        stringBuilder.Append((valueNode));
-
-                        if (!(valueNode).Equals(last))
+                        if (!isFirst)
                         {
                             stringBuilder.Append('.');
                         }
+
+                        stringBuilder.Append((valueNode));
+                        isFirst = false;
                     }
 
                     (writer).WriteStringValue(stringBuilder.ToString());
