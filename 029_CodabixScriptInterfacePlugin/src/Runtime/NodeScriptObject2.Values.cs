@@ -65,7 +65,7 @@ internal sealed partial class NodeScriptObject2
                 return blobConstructor.Wrap(blob);
             case CodabixObject structValue:
                 return WrapObject(structValue);
-            case Array array:
+            case System.Collections.IEnumerable array when value is Array or ICodabixArray:
                 ArrayInstance items = Engine.Array.New();
                 foreach (object item in array)
                 {
@@ -103,7 +103,18 @@ internal sealed partial class NodeScriptObject2
             DateInstance date => date.Value.ToUniversalTime(),
             IResultSource<BlobPrototype.BlobHandle> blob => blob.Value.GetBlob(),
             IResultSource<ScriptHostObject.ObjectWrapper> structValue => structValue.Value.GetObject(),
+            ArrayInstance array => ToClrArray(array),
             _ => value,
         };
+    }
+
+    private static object[] ToClrArray(ArrayInstance array)
+    {
+        object[] result = new object[array.Length];
+        for (uint i = 0; i < array.Length; i++)
+        {
+            result[i] = ToClrObject(array[i]);
+        }
+        return result;
     }
 }
