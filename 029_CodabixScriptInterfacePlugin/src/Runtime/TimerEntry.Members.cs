@@ -32,7 +32,14 @@ internal sealed partial class TimerEntry
         }
         else if (!r_cancelled)
         {
-            r_timer.Change(r_interval, Timeout.Infinite);
+            try
+            {
+                r_timer.Change(r_interval, Timeout.Infinite);
+            }
+            catch (ObjectDisposedException)
+            {
+                // cancelled on another thread while the callback ran
+            }
         }
     }
 
