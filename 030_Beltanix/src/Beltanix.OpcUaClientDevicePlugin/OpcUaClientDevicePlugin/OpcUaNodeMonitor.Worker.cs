@@ -385,8 +385,8 @@ internal sealed partial class OpcUaNodeMonitor
             else if (application.LoginType == OpcClientDeviceChannelLoginType.Certificate)
                 newClient.UserIdentity = new OpcClientIdentity(application.LoginCertificate);
 
-            newClient.Connect();
             this.client = newClient;
+            newClient.Connect();
             this.connectionError = null;
             this.reconnectCount = 0;
             this.source.SetStatus($"Connected to {application.ServerAddress}.", 1);
@@ -697,7 +697,7 @@ internal sealed partial class OpcUaNodeMonitor
 
         void Create(ICodabixNode parent, List<(OpcNodeInfo Info, CodabixType? Type, object Children)> items)
         {
-            if (deleteOld)
+            if (deleteOld && (maxNodes <= 0 || count <= maxNodes) && (browseChildren || parent == target))
             {
                 foreach (var old in parent.Children.Where(c => !items.Any(i => i.Info.Name.Value == c.Name)).ToList())
                     nodeLock.DeleteNode(old.Identifier);
