@@ -38,7 +38,7 @@ namespace Lorvirix.Web
                 }
 
                 // restriction details
-                this.length = restriction?.Element(schema.GetName("length"))?.Attribute("value")?.Value;
+                this.length = restriction?.Element(schema.GetName("maxLength"))?.Attribute("value")?.Value ?? restriction?.Element(schema.GetName("length"))?.Attribute("value")?.Value;
                 this.minLength = restriction?.Element(schema.GetName("minLength"))?.Attribute("value")?.Value;
                 this.maxInclusive = restriction?.Element(schema.GetName("maxInclusive"))?.Attribute("value")?.Value;
                 this.minInclusive = restriction?.Element(schema.GetName("minInclusive"))?.Attribute("value")?.Value;
