@@ -212,7 +212,7 @@ namespace Codabix.WebServiceClientDevicePlugin
 
                                         if ((parameterNode != null) && (parameter != null))
                                         {
-                                            lockTrans.UpdateNode(parameterNode.Identifier, new CodabixNodeStructure() { Name = parameter.Value.ParameterName });
+                                            lockTrans.UpdateNode(parameterNode.Identifier, new CodabixNodeStructure() { Name = parameter.Value.ParameterName, ValueType = parameter.Value.ParameterType });
                                         }
                                         else if ((parameterNode == null) && (parameter != null))
                                         {
@@ -237,7 +237,7 @@ namespace Codabix.WebServiceClientDevicePlugin
                                     }
                                     else
                                     {
-                                        lockTrans.UpdateNode(outputParameterNode.Identifier, new CodabixNodeStructure() { Name = outputParameter.ParameterName });
+                                        lockTrans.UpdateNode(outputParameterNode.Identifier, new CodabixNodeStructure() { Name = outputParameter.ParameterName, ValueType = outputParameter.ParameterType });
                                     }
                                 }
                             }
