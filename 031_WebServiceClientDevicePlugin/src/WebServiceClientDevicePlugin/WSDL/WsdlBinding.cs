@@ -20,7 +20,7 @@ namespace Lorvirix.Web
          this.name = name;
          this.document = document;
 
-         this.typeXmlName = string.Empty;
+         this.typeXmlName = null;
          this.operations = null;
          this.transport = null;
          this.hasDefinition = false;
