@@ -118,10 +118,13 @@ partial class ChannelWriter
      writing.Wait();
     }
    }
-   catch (Exception ex) when (ex.CanCatch() && !token.IsCancellationRequested)
+   catch (Exception ex) when (ex.CanCatch())
    {
-    this.device.Status.Update(-1, ex.Message);
-    token.WaitHandle.WaitOne(5000);
+    if (!token.IsCancellationRequested)
+    {
+     this.device.Status.Update(-1, ex.Message);
+     token.WaitHandle.WaitOne(5000);
+    }
    }
   }
  }
