@@ -40,7 +40,7 @@ enum DeviceConditionOperandType: I
 /// <summary>
 /// Describes the different string encodings supported.
 /// </summary>
-[CodabixType(Name = "EuromapProtocolType", DisplayName = "EUROMAP Protocol Type", Description = "Defines the different string encodings supported.")]
+[CodabixType(Name = "EuromapEncoding", DisplayName = "EUROMAP Encoding", Description = "Defines the different string encodings supported.")]
 enum DeviceEncoding: I
 {
 	[CodabixTypeValue(Name = "UTF8", DisplayName = "UTF-8")]
