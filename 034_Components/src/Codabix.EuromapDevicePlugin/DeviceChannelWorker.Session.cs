@@ -243,8 +243,14 @@ internal sealed partial class EuromapDeviceWorker
                     continue;
 
                 for(var index=0;index<columns.Count&&index<row.Count;index++) {
-                    if(data.GetMember(columns[index]) is ICodabixEntity value&&value.Binding.IsBound)
-                        EntityService.UpdateNodeValue(value,ToNodeValue(row[index],value.Binding.Node.ValueType));
+                    if(data.GetMember(columns[index]) is ICodabixEntity value&&value.Binding.IsBound) {
+                        try {
+                            EntityService.UpdateNodeValue(value,ToNodeValue(row[index],value.Binding.Node.ValueType));
+                        }
+                        catch(Exception ex) when(ex is FormatException||ex is OverflowException) {
+                            Log(ex.Message,CodabixRuntimeLogCategory.Warning);
+                        }
+                    }
                 }
             }
         }
