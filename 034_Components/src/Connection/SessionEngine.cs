@@ -251,8 +251,8 @@ internal sealed partial class FtpConnection
 
     protected override DeviceConfig CreateEntry(Uri uri, Credentials credentials)
     {
-        if (!GetClient().DirectoryExists(uri.AbsolutePath))
-            throw new System.IO.DirectoryNotFoundException("The session directory '" + uri.AbsolutePath + "' does not exist on the FTP server.");
+        if (!GetClient().DirectoryExists(Uri.UnescapeDataString(uri.AbsolutePath)))
+            throw new System.IO.DirectoryNotFoundException("The session directory '" + Uri.UnescapeDataString(uri.AbsolutePath) + "' does not exist on the FTP server.");
 
         return new EndpointBinding(this, uri, credentials);
     }
