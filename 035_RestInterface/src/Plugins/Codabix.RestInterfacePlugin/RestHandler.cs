@@ -282,6 +282,7 @@ namespace Codabix.RestInterfacePlugin
         {
             Plugin.Instance.Host.GetServices<ICodabixRequestHandlerService>().First().UnregisterHttpMiddleware(this);
             this.logger.Dispose();
+            Plugin.Instance.HandlerWasStarted = false;
             return true;
         }
     }
