@@ -90,7 +90,7 @@ internal sealed partial class RecordStream : FramedStream
 		finally
 		{
 			lock (this.syncLock)
-				this.disposed = false;
+				this.isReading = false;
 		}
 	}
 
