@@ -21,6 +21,7 @@ internal sealed partial class HttpSysWebServer
 	protected override void ConfigureWebHost(WebHostBuilder webHostBuilder, List<(CodabixHttpBinding, Exception)> faults)
 	{
 		var selectedBindings = new List<CodabixHttpBinding>();
+		_selectedBindings = selectedBindings;
 
 		foreach (var (binding, required) in bindings)
 		{
@@ -38,8 +39,6 @@ internal sealed partial class HttpSysWebServer
 				faults.Add((binding, ex));
 			}
 		}
-
-		_selectedBindings = selectedBindings;
 
 		if (selectedBindings.Count == 0)
 			throw new InvalidOperationException("None of the HTTP bindings can be used" + (faults.Count > 0 ? ": " + faults[0].Item2.Message : "."), faults.Count > 0 ? faults[0].Item2 : null);
