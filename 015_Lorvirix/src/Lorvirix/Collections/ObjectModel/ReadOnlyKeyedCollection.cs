@@ -54,7 +54,7 @@ internal class ReadOnlyKeyedCollection<TKey, TItem> : IList<TItem>, IList
     void ICollection<TItem>.Add(TItem item) => throw new NotSupportedException("Cannot modify ReadOnlyCollection");
     void ICollection<TItem>.Clear() => throw new NotSupportedException("Cannot modify ReadOnlyCollection");
     bool ICollection<TItem>.Remove(TItem item) => throw new NotSupportedException("Cannot modify ReadOnlyCollection");
-    void ICollection.CopyTo(Array array, int index) => CopyTo((TItem[])array, index);
+    void ICollection.CopyTo(Array array, int index) => _keyedCollection.StaticCast<ICollection>().CopyTo(array, index);
     public IEnumerator<TItem> GetEnumerator() => _keyedCollection.GetEnumerator();
     #endregion
     #region IList<TItem>
