@@ -218,7 +218,7 @@ namespace Codabix.Configuration
                 if (rawValue == null)
                     attribute.Remove();
                 else
-                    attribute.Value = Convert.ToString(rawValue);
+                    attribute.SetValue(rawValue);
             }
         }
         /// <inheritdoc cref="Object.ToString()" />
