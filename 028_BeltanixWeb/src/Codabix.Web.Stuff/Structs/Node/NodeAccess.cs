@@ -118,8 +118,12 @@ public class NodeAccess : IDisposable
                 var queue = new Queue<ICodabixNode>();
                 queue.Enqueue(rootNode);
                 var first = true;
+                var visited = new HashSet<ICodabixNode>();
                 while (queue.TryDequeue(out var node))
                 {
+                    if (!visited.Add(node))
+                        continue;
+
                     if (!first)
                         AddAncestor(node, userGroup, CodabixUserGroupAccessType.READ, false, ref result);
 
