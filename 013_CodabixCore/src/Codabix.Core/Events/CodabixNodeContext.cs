@@ -264,7 +264,7 @@ namespace Codabix
                         }
                         else if ( nodeValueType.IsNumeric )
                         {
-                            nodeValue = new CodabixNodeValue( (object)(int)(object)value );
+                            nodeValue = new CodabixNodeValue( (object)Convert.ToInt32( (object)value ) );
                         }
                         else
                         {
