@@ -36,10 +36,11 @@ namespace Lorvirix.ComponentModel
             }
 
             EnumMemberCollection<T> enumMembers = new EnumMemberCollection<T>();
+            var values = new HashSet<object>();
 
             foreach (var field in typeof(T).GetFields())
             {
-                if (field.FieldType.IsEnum)
+                if (field.FieldType.IsEnum && values.Add(field.GetValue(null)!))
                 {
                     enumMembers.Add(field);
                 }
