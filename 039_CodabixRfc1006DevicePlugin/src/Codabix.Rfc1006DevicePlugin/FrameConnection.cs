@@ -171,7 +171,7 @@ namespace Codabix.Rfc1006DevicePlugin
                 {
                     lock (Owner.syncLock)
                     {
-                        Owner.disposed = false;
+                        Owner.isReading = false;
                     }
                 }
             }
