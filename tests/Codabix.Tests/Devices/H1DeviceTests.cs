@@ -62,7 +62,7 @@ public class H1DeviceTests
         });
     }
 
-    /// <summary>The codings a path names: bits of a data word (a bit write keeps the others), left and right bytes, BCD arrays;
+    /// <summary>The codings a path names: bits of a data word (a bit write keeps the others), left and right bytes, BCD arrays, BIN;
     /// a value that does not fit the operand is not written.</summary>
     [Fact]
     public async Task Paths_NameBitsBytesAndBcdArrays()
@@ -78,12 +78,15 @@ public class H1DeviceTests
             var bcd = createNode("Bcd", "DB2.DW 1,2 BCD", CodabixTypeCode.Int16, true);
             var left = createNode("Left", "DB2.DL 3", CodabixTypeCode.Byte);
             var right = createNode("Right", "DB2.DR 3", CodabixTypeCode.Int16);
-            var values = await host.ReadValuesAsync(bit, bits, bcd, left, right);
+            var bin = createNode("Bin", "DB2.DW 1 BIN", CodabixTypeCode.Int16);
+            var values = await host.ReadValuesAsync(bit, bits, bcd, left, right, bin);
             Assert.Equal(true, values[0].Value);
             Assert.Equal(new[] { false, true, false }, values[1].Value);
             Assert.Equal(new short[] { 1234, 999 }, values[2].Value);
             Assert.Equal((byte)0xFF, values[3].Value);
             Assert.Equal((short)-128, values[4].Value);
+            // The format BIN the path names is the binary coding (the default).
+            Assert.Equal((short)0x1234, values[5].Value);
 
             Assert.False((await host.WriteValueAsync(bit, false))?.IsBad());
             Assert.Equal(new byte[] { 0x01, 0x02 }, station.Read(2, 0, 2));
