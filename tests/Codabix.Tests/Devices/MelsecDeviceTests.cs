@@ -43,7 +43,7 @@ public class MelsecDeviceTests
         var channel = AddChannel(host);
         var nodes = AddVariables(host, channel, ("D100", CodabixTypeCode.Int16), ("D101", CodabixTypeCode.UInt16), ("D102", CodabixTypeCode.Int32),
             ("R10[2]", CodabixTypeCode.Single), ("M5", CodabixTypeCode.Boolean), ("D200.3", CodabixTypeCode.Boolean), ("X12", CodabixTypeCode.Boolean),
-            ("D12287", CodabixTypeCode.Int32), ("Q5", CodabixTypeCode.Int16), ("D300", CodabixTypeCode.Boolean));
+            ("D12287", CodabixTypeCode.Int32), ("Q5", CodabixTypeCode.Int16), ("D300", CodabixTypeCode.Boolean), ("M6", CodabixTypeCode.Boolean));
         var worker = StartLicensed(channel, "MelsecQjChannelWorker");
         try
         {
@@ -54,6 +54,8 @@ public class MelsecDeviceTests
             Assert.Contains("out of range", values[7].Status.StatusText);
             Assert.Contains("not a Melsec device address", values[8].Status.StatusText);
             Assert.Contains("does not hold values of type Boolean", values[9].Status.StatusText);
+            // M6 lies in M5's bit block and reads its own point, not the block's first one.
+            Assert.Equal(false, values[10].Value);
 
             using (var nodeLock = await host.GetService<ICodabixNodeService>().EnterLockAsync(CodabixNodeLockMode.Write))
                 Assert.All(await nodeLock.WriteNodeValuesAsync(
