@@ -202,6 +202,29 @@ public class ScriptInterfaceTests
     }
 
     [Fact]
+    public async Task Script_WritesAnArrayToAnArrayNode_AndReadsItBackAsAnArray()
+    {
+        using var log = new LogWaiter();
+        using var project = new ProjectHost();
+        project.Start();
+        ICodabixNode levels;
+        using (var lck = project.GetService<ICodabixNodeService>().EnterLock(CodabixNodeLockMode.Write))
+            levels = lck.CreateNode(new CodabixNodeStructure { ParentIdentifier = lck.FindNode("/Nodes")!.Identifier, Name = "Levels", Type = CodabixNodeType.Value, ValueType = CodabixType.GetType(CodabixTypeCode.Double, true) });
+
+        var shown = log.WaitFor("Script 'Arrays': read ");
+        SaveScript(project, "Arrays", """
+            var levels = codabix.findNode('/Nodes/Levels', true);
+            codabix.writeNodeValueAsync(levels, [1, 2.5, 3]).then(function () {
+                var v = levels.value && levels.value.value;
+                logger.log('read ' + Array.isArray(v) + ' ' + v);
+            }, function (e) { logger.log('read nothing: ' + e.message); });
+            """);
+
+        Assert.EndsWith("read true 1,2.5,3", await shown);
+        Assert.Equal(new[] { 1, 2.5, 3 }, ((ICodabixArray)levels.Value!.Value!).Cast<double>());
+    }
+
+    [Fact]
     public async Task Script_DefinesAnEnumAndAStructType_AndMakesAValueOfTheStruct()
     {
         using var log = new LogWaiter();
