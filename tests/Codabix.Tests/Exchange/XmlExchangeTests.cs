@@ -103,6 +103,13 @@ public class XmlExchangeTests
             File.WriteAllText(file, "<Plant><Temperature>22.5</Temperature><Pump><Speed>4</Speed></Pump></Plant>");
             Assert.Equal(new object[] { 22.5, 4L }, (await host.ReadValuesAsync(temperature, speed)).Select(v => v.Value));
 
+            // a path from the document that selects a text node reads the text, beside the other variables
+            ICodabixNode text;
+            using (var nodeLock = await host.GetService<ICodabixNodeService>().EnterLockAsync(CodabixNodeLockMode.Write))
+                text = nodeLock.CreateNode(new CodabixNodeStructure { Name = "Text", ParentIdentifier = temperature.Parent!.Identifier, Type = CodabixNodeType.Value,
+                    ValueType = CodabixType.GetType(CodabixTypeCode.String), Path = "/Plant/Temperature/text()" });
+            Assert.Equal(new object[] { 22.5, "22.5" }, (await host.ReadValuesAsync(temperature, text)).Select(v => v.Value));
+
             ICodabixNode level;
             using (var nodeLock = await host.GetService<ICodabixNodeService>().EnterLockAsync(CodabixNodeLockMode.Write))
                 level = nodeLock.CreateNode(new CodabixNodeStructure { Name = "Level", ParentIdentifier = speed.Parent!.Identifier, Type = CodabixNodeType.Value,
