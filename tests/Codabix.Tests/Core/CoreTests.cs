@@ -68,6 +68,11 @@ public class CodabixTypeTests
         Assert.Equal(new byte[] { 1, 2, 3 }, blob.ToArray());
         Assert.Equal("text/plain", blob.MediaType);
         Assert.Equal("f.txt", blob.FileName);
+
+        // a media type with parameters keeps its "; charset=..." and the file name stays apart from it
+        var textBlob = (CodabixBlob)CodabixSerializer.Deserialize(CodabixSerializer.Serialize(new CodabixBlob(new byte[] { 4, 5 }, "text/plain; charset=utf-8", "f.txt"), blobType), blobType)!;
+        Assert.Equal(new byte[] { 4, 5 }, textBlob.ToArray());
+        Assert.Equal(("text/plain; charset=utf-8", "f.txt"), (textBlob.MediaType, textBlob.FileName));
     }
 }
 
@@ -118,6 +123,31 @@ public class CodabixProjectSettingsTests
             Assert.Equal("s3cret!", loaded.SqlPassword);
             Assert.Equal(8181, loaded.HttpPort);
             Assert.Equal(CodabixWebServerMode.Kestrel, loaded.WebServerMode);
+        }
+        finally
+        {
+            Directory.Delete(directory, true);
+        }
+    }
+
+    /// <summary>
+    /// A project file written by hand whose binding listens at a DNS host name, with the HTTP.sys certificate's thumbprint
+    /// as Windows shows it (upper case): the project loads with that binding.
+    /// </summary>
+    [Fact]
+    public void Settings_WithABindingToADnsHostName_AreLoaded()
+    {
+        string directory = Directory.CreateTempSubdirectory("codabix-settings-").FullName;
+        try
+        {
+            File.WriteAllText(CodabixProjectSettings.GetProjectSettingsFilePath(directory),
+                "{\"serverSettings\":{\"httpPort\":null,\"httpSettings\":{\"useLocalPort\":false,\"bindings\":[{\"hostname\":\"codabix.example.com\",\"port\":8443,"
+                + "\"https\":true,\"httpSysHttpsCertificateThumbprint\":\"3B1EFD3A66EA28B16697394703A72CA340A05BD5\",\"httpSysHttpsCertificateIsWebhostingStore\":false}]}}}");
+
+            var binding = CodabixProjectSettings.LoadFromDirectory(directory).HttpBindingSettings.HttpBindings.Single();
+            Assert.Equal(("codabix.example.com", false), (binding.Hostname, binding.HostnameIsIPAddress));
+            Assert.Equal("3B1EFD3A66EA28B16697394703A72CA340A05BD5", binding.HttpSysHttpsCertificateThumbprint);
+            Assert.Equal("https://codabix.example.com:8443/", binding.BindingURL);
         }
         finally
         {
