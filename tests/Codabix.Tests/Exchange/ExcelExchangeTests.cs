@@ -41,7 +41,8 @@ public class ExcelExchangeTests
         }
 
         Assert.Empty(await BrowseCellsAsync("A1:B2:C3"));
-        Assert.Contains("Area not set|'A1:B2:C3'", host.ReadServiceLog());
+        // the engine's logger queues its messages and writes them on its own thread
+        Assert.True(SpinWait.SpinUntil(() => host.ReadServiceLog().Contains("Area not set|'A1:B2:C3'"), TimeSpan.FromSeconds(10)), host.ReadServiceLog());
         Assert.Equal(new[] { "A1=A1", "B1=B1", "A2=A2", "B2=B2" }, await BrowseCellsAsync("A1:B2"));
     }
 
