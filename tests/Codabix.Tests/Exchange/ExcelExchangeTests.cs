@@ -44,6 +44,8 @@ public class ExcelExchangeTests
         // the engine's logger queues its messages and writes them on its own thread
         Assert.True(SpinWait.SpinUntil(() => host.ReadServiceLog().Contains("Area not set|'A1:B2:C3'"), TimeSpan.FromSeconds(10)), host.ReadServiceLog());
         Assert.Equal(new[] { "A1=A1", "B1=B1", "A2=A2", "B2=B2" }, await BrowseCellsAsync("A1:B2"));
+        // an area whose start is after its end takes its start cell (here there already) and creates nothing more
+        Assert.Equal(new[] { "A1=A1", "B1=B1", "A2=A2", "B2=B2" }, await BrowseCellsAsync("B2:A1"));
     }
 
     [Fact]
