@@ -270,6 +270,35 @@ public class RestInterfaceTests : IClassFixture<RunningRestProgram>
     }
 
     /// <summary>
+    /// A user of a ReadWrite group granted on a folder creates below it; the folders above it (which it may browse) it may
+    /// not create in or delete. A link below the folder back to it does not keep the user's access from being found.
+    /// </summary>
+    [Fact]
+    public async Task Users_AGroupWritesOnlyBelowItsFolder()
+    {
+        var hall = await this.CreateAsync(new { type = "folder", name = "Hall", parentId = "1" });
+        var line = await this.CreateAsync(new { type = "folder", name = "Line", parentId = hall });
+        var back = await this.CreateAsync(new { type = "folder", name = "Back", parentId = line });
+        Assert.Equal(HttpStatusCode.NoContent, (await this.SendAsync(HttpMethod.Patch, $"/api/Nodes/{back}/link/{line}")).Status);
+
+        var users = this.program.UserService;
+        var id = users.CreateUser(new CodabixUserStructure { FirstName = "Grace", LastName = "Hopper", LoginName = "grace", LoginPassword = "engine-2" });
+        var group = users.CreateUserGroup(new CodabixUserGroupStructure { Name = "Line crew", AccessType = CodabixUserGroupAccessType.ReadWrite });
+        users.AddNodeUserGroup(new[] { (group, long.Parse(line)) });
+        users.AddUserUserGroup(new[] { (group, id) });
+        var token = await this.program.AuthenticateAsync("grace", "engine-2");
+
+        // the folders reach the database (where the user's groups are read with their nodes) in the background
+        var created = HttpStatusCode.Forbidden;
+        for (var i = 0; i < 50 && created != HttpStatusCode.Created; i++, await Task.Delay(100))
+            created = (await this.SendAsync(HttpMethod.Post, "/api/Nodes", new { type = "folder", name = "Cell", parentId = line }, token)).Status;
+        Assert.Equal(HttpStatusCode.Created, created);
+        Assert.Equal(HttpStatusCode.OK, (await this.SendAsync(HttpMethod.Get, "/api/Nodes/" + hall, token: token)).Status);
+        Assert.Equal(HttpStatusCode.Forbidden, (await this.SendAsync(HttpMethod.Post, "/api/Nodes", new { type = "folder", name = "Cell", parentId = hall }, token)).Status);
+        Assert.Equal(HttpStatusCode.Forbidden, (await this.SendAsync(HttpMethod.Delete, "/api/Nodes/" + hall, token: token)).Status);
+    }
+
+    /// <summary>
     /// The OpenAPI document (no token needed) lists the routes; its node type is the one the API reads and writes.
     /// </summary>
     [Fact]
