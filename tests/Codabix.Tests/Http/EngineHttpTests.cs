@@ -155,6 +155,38 @@ public class EngineHttpTests
         Assert.Equal("Unknown action.", (string?)error["Error"]);
     }
 
+    // a request that never ends holds the engine's node lock, so the project could not stop: the timeout fails the test instead
+    [Fact(Timeout = 60_000)]
+    public async Task JsonInterface_AnswersAUserWhoseFolderHasALinkBackToIt()
+    {
+        using var project = new RunningProject().Start();
+        var services = Codabix.Plugin.CodabixPluginManager.ServiceProvider!;
+        ICodabixNode area;
+        using (var lck = services.GetServices<ICodabixNodeService>().First().EnterLock(CodabixNodeLockMode.Write))
+        {
+            area = lck.CreateNode(new CodabixNodeStructure { ParentIdentifier = lck.FindNode("/Nodes")!.Identifier, Name = "Area", Type = CodabixNodeType.Folder });
+            var back = lck.CreateNode(new CodabixNodeStructure { ParentIdentifier = area.Identifier, Name = "Back", Type = CodabixNodeType.Folder });
+            lck.LinkNode(back.Identifier, area.Identifier);
+        }
+
+        var users = services.GetServices<ICodabixUserService>().First();
+        var user = users.CreateUser(new CodabixUserStructure { FirstName = "Ann", LastName = "Lee", LoginName = "ann", LoginPassword = "reader" });
+        var group = users.CreateUserGroup(new CodabixUserGroupStructure { Name = "Readers", AccessType = CodabixUserGroupAccessType.Read });
+        users.AddNodeUserGroup(new[] { (group, area.Identifier.Local) });
+        users.AddUserUserGroup(new[] { (group, user) });
+
+        // the nodes reach the database (where the user's groups are read with their nodes) in the background; the user's
+        // access follows the link below Area back to Area once
+        var read = new JObject { ["UserName"] = "ann", ["UserLogin"] = "reader", ["read"] = new JObject { ["Path"] = "/Nodes/Area" } };
+        JObject answer;
+        var stopwatch = System.Diagnostics.Stopwatch.StartNew();
+        do
+            (_, answer) = await project.PostJsonAsync(read).WaitAsync(TimeSpan.FromSeconds(10));
+        while ((int)answer["read"]!["status"]!["code"]! != 0 && stopwatch.Elapsed < TimeSpan.FromSeconds(10));
+
+        Assert.Equal(0, (int)answer["read"]!["status"]!["code"]!);
+    }
+
     /// <summary>Sends a request of the configuration protocol and receives its answer (the runtime log is pushed in between).</summary>
     internal static async Task<JObject> RequestAsync(WebSocket socket, long id, JObject request)
     {
