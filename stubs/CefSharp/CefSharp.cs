@@ -1,5 +1,5 @@
 // Stand-in for CefSharp (the embedded Chromium browser), which no package registry serves here.
-// Only the members the Codabix launcher (001) uses: a browser element on WPF's WebBrowser control, with the handlers the
+// Only the members the Codabix launcher (Codabix.Launcher) uses: a browser element on WPF's WebBrowser control, with the handlers the
 // launcher sets for downloads, context menus, drag and drop, page loads and script dialogs.
 
 using System.Windows;

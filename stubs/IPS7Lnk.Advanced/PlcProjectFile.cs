@@ -1,6 +1,6 @@
 // Stand-in for the IPS7Lnk.Advanced SDK (the maker's S7 SDK, served by no registry): the values and objects (data blocks) a
 // device of a PLC project declares, each with a type that names its address, and the parsing of a project file into its
-// devices. The stand-in reads the XML project files of the IPS7Lnk toolkit (003, XmlProjectStore: Project/Devices/Device
+// devices. The stand-in reads the XML project files of the IPS7Lnk toolkit (IPS7Lnk.Advanced.Toolkit, XmlProjectStore: Project/Devices/Device
 // with Name, Type, Communication and an EndPoint with Address, Rack, Slot); STEP 7 projects (.s7p) and IPS7 projects
 // (.ipsproj) are the vendor's formats, which it does not read.
 using System.Collections.ObjectModel;

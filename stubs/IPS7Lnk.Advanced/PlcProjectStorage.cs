@@ -1,5 +1,5 @@
 // Stand-in for the IPS7Lnk.Advanced SDK (the maker's S7 SDK, served by no registry): the base of the storages a project
-// is read from and written to (a file, a directory, the data of a file, an archive), which the IPS7Lnk toolkit (003)
+// is read from and written to (a file, a directory, the data of a file, an archive), which the IPS7Lnk toolkit (IPS7Lnk.Advanced.Toolkit)
 // derives from, and the SDK's licence registration, which records the objects that register (it checks nothing).
 using System.Collections.Generic;
 using System.IO;

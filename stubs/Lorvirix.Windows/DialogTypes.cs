@@ -1,5 +1,5 @@
 // Stand-in for the maker's Lorvirix WPF dialog kit, which no package registry serves.
-// Only the members the Codabix launcher (001) uses.
+// Only the members the Codabix launcher (Codabix.Launcher) uses.
 
 using System.Windows;
 using System.Windows.Controls;

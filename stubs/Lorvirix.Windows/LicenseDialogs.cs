@@ -1,5 +1,5 @@
 // Stand-in for the maker's Lorvirix WPF dialog kit, which no package registry serves.
-// Only the members the Codabix launcher (001) uses: the licence and the support dialog of a product.
+// Only the members the Codabix launcher (Codabix.Launcher) uses: the licence and the support dialog of a product.
 
 using System.Windows;
 using System.Windows.Controls;

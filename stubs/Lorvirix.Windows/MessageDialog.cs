@@ -1,5 +1,5 @@
 // Stand-in for the maker's Lorvirix WPF dialog kit, which no package registry serves.
-// Only the members the Codabix launcher (001) uses: a message dialog on the WinForms task dialog. The launcher calls it under
+// Only the members the Codabix launcher (Codabix.Launcher) uses: a message dialog on the WinForms task dialog. The launcher calls it under
 // the kit's short (obfuscated) names and under its readable names; both lead to the same members here.
 
 using System.Windows;

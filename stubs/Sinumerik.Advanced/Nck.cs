@@ -1,4 +1,4 @@
-// Stand-in for the maker's SINUMERIK SDK (Sinumerik.Advanced): only the members the Sinumerik device plugin (020) calls.
+// Stand-in for the maker's SINUMERIK SDK (Sinumerik.Advanced): only the members the Sinumerik device plugin (Codabix.SinumerikDevicePlugin) calls.
 // An NCK is a table of variables held in memory per address (NckMemory.Get(address)); NckDevice reads and writes it.
 // No S7/NCK protocol is spoken.
 using System.Collections.Concurrent;

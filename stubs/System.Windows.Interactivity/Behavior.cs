@@ -1,5 +1,5 @@
 // Compile-only stand-in for System.Windows.Interactivity (Blend's behaviours for WPF), which no package registry serves here:
-// a behaviour attached to an element of type T (Attach/Detach call OnAttached/OnDetaching). Only what the S7 configurator (017) calls.
+// a behaviour attached to an element of type T (Attach/Detach call OnAttached/OnDetaching). Only what the S7 configurator (Codabix.S7DevicePlugin.Configurator) calls.
 namespace System.Windows.Interactivity
 {
     public abstract class Behavior<T> : DependencyObject where T : DependencyObject

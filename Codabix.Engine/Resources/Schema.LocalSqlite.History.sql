@@ -1,0 +1,25 @@
+-- Codabix history database, SQLite (schema version 54); table and column names: see Codabix.Engine/StringTable.Database.cs.
+CREATE TABLE "tHistorySchema" (
+    uVersion BIGINT NOT NULL
+);
+INSERT INTO "tHistorySchema" (uVersion) VALUES (54);
+
+CREATE TABLE IF NOT EXISTS "HistoryValues" (
+    uIndex INTEGER PRIMARY KEY AUTOINCREMENT,
+    uNode BIGINT NOT NULL,
+    uSequence BIGINT NOT NULL DEFAULT 0,
+    uCategory INT NOT NULL DEFAULT 0,
+    uValueType BIGINT NOT NULL DEFAULT 0,
+    uValue TEXT NOT NULL DEFAULT '',
+    uStatusCode INT NOT NULL DEFAULT 0,
+    uStatusText VARCHAR(2048) NULL,
+    uTimestamp DATETIME NOT NULL,
+    uTimestampTicks BIGINT NOT NULL,
+    uServerTimestamp DATETIME NOT NULL,
+    uServerTimestampTicks BIGINT NOT NULL,
+    uModifiedBy BIGINT NOT NULL DEFAULT 1,
+    uModifiedAt DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP,
+    uCreatedBy BIGINT NOT NULL DEFAULT 1,
+    uCreatedAt DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP
+);
+CREATE INDEX IF NOT EXISTS "ix_HistoryValues_uNode" ON "HistoryValues" (uNode, uTimestampTicks);

@@ -1,0 +1,203 @@
+-- Codabix main database, SQLite (schema version 54); table and column names: see Codabix.Engine/StringTable.Database.cs.
+CREATE TABLE "tManagedVariable" (
+    uName VARCHAR(255) NOT NULL,
+    StoredValueAsInteger BIGINT NOT NULL,
+    uModifiedAt DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP,
+    uCreatedAt DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP,
+    PRIMARY KEY (uName)
+);
+
+CREATE TABLE "tSecurityKey" (
+    uIndex BIGINT NOT NULL PRIMARY KEY,
+    uKeyData TEXT NULL,
+    uModifiedAt DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP,
+    uCreatedAt DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP
+);
+
+CREATE TABLE "tUser" (
+    uIndex INTEGER PRIMARY KEY AUTOINCREMENT,
+    uFirstName TEXT NOT NULL DEFAULT '',
+    uLastName TEXT NOT NULL DEFAULT '',
+    uLoginName VARCHAR(255) COLLATE NOCASE NULL,
+    uLoginEmail VARCHAR(255) COLLATE NOCASE NULL,
+    uLoginPhone VARCHAR(255) COLLATE NOCASE NULL,
+    uLoginPassword BLOB NULL,
+    uLoginSalt BLOB NULL,
+    uIsDeleted INT NOT NULL DEFAULT 0,
+    uModifiedBy BIGINT NOT NULL DEFAULT 1,
+    uModifiedAt DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP,
+    uCreatedBy BIGINT NOT NULL DEFAULT 1,
+    uCreatedAt DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP,
+    UNIQUE (uLoginName),
+    UNIQUE (uLoginEmail),
+    UNIQUE (uLoginPhone)
+);
+
+CREATE TABLE "tUserGroup" (
+    uIndex INTEGER PRIMARY KEY AUTOINCREMENT,
+    uName TEXT NOT NULL,
+    uAccessType INT NOT NULL DEFAULT 0,
+    uIsDeleted INT NOT NULL DEFAULT 0,
+    uModifiedBy BIGINT NOT NULL DEFAULT 1,
+    uModifiedAt DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP,
+    uCreatedBy BIGINT NOT NULL DEFAULT 1,
+    uCreatedAt DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP
+);
+
+CREATE TABLE "tUser_UserGroup" (
+    uUser BIGINT NOT NULL,
+    uUserGroup BIGINT NOT NULL,
+    uModifiedBy BIGINT NOT NULL DEFAULT 1,
+    uModifiedAt DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP,
+    uCreatedBy BIGINT NOT NULL DEFAULT 1,
+    uCreatedAt DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP,
+    PRIMARY KEY (uUser, uUserGroup)
+);
+
+CREATE TABLE "tNode" (
+    uIndex INTEGER PRIMARY KEY AUTOINCREMENT,
+    uUUID VARCHAR(36) NOT NULL,
+    uParent BIGINT NULL,
+    uPosition BIGINT NOT NULL DEFAULT 0,
+    uVirtualLinkDestination BIGINT NULL,
+    uName TEXT NULL,
+    uDisplayName TEXT NULL,
+    uDescription TEXT NULL,
+    uType INT NOT NULL DEFAULT 0,
+    uValueType BIGINT NULL,
+    uIsDeleted INT NOT NULL DEFAULT 0,
+    uPath BLOB NULL,
+    uLocation TEXT NULL,
+    uPathType BIGINT NULL,
+    uUnit TEXT NULL,
+    uHistoryOptions INT NOT NULL DEFAULT 0,
+    uHistoryInterval INT NULL,
+    uMaxValueAge INT NULL,
+    uHistoryResolution DOUBLE NULL,
+    uMaxHistoryValues BIGINT NULL,
+    uMaxHistoryAge BIGINT NULL,
+    uMinValue DOUBLE NULL,
+    uMaxValue DOUBLE NULL,
+    uHysteresis DOUBLE NULL,
+    uScalingFactor DOUBLE NULL,
+    uScalingOffset DOUBLE NULL,
+    uFormat TEXT NULL,
+    uToken TEXT NULL,
+    uReadPropertyAccess BIGINT NOT NULL DEFAULT 0,
+    uWritePropertyAccess BIGINT NOT NULL DEFAULT 0,
+    uOperationAccess BIGINT NOT NULL DEFAULT 0,
+    uModifiedBy BIGINT NOT NULL DEFAULT 1,
+    uModifiedAt DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP,
+    uCreatedBy BIGINT NOT NULL DEFAULT 1,
+    uCreatedAt DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP,
+    UNIQUE (uUUID)
+);
+CREATE INDEX "ix_tNode_uParent" ON "tNode" (uParent, uPosition);
+
+CREATE TABLE "tNode_UserGroup" (
+    uNode BIGINT NOT NULL,
+    uUserGroup BIGINT NOT NULL,
+    uModifiedBy BIGINT NOT NULL DEFAULT 1,
+    uModifiedAt DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP,
+    uCreatedBy BIGINT NOT NULL DEFAULT 1,
+    uCreatedAt DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP,
+    PRIMARY KEY (uNode, uUserGroup)
+);
+
+CREATE TABLE "tNodeValue" (
+    uNode BIGINT NOT NULL,
+    uSequence BIGINT NOT NULL DEFAULT 0,
+    uCategory INT NOT NULL DEFAULT 0,
+    uValueType BIGINT NOT NULL DEFAULT 0,
+    uValue TEXT NOT NULL DEFAULT '',
+    uStatusCode INT NOT NULL DEFAULT 0,
+    uStatusText VARCHAR(2048) NULL,
+    uTimestamp DATETIME NOT NULL,
+    uTimestampTicks BIGINT NOT NULL,
+    uServerTimestamp DATETIME NOT NULL,
+    uServerTimestampTicks BIGINT NOT NULL,
+    uModifiedBy BIGINT NOT NULL DEFAULT 1,
+    uModifiedAt DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP,
+    uCreatedBy BIGINT NOT NULL DEFAULT 1,
+    uCreatedAt DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP,
+    PRIMARY KEY (uNode)
+);
+
+CREATE TABLE "tType" (
+    uIndex BIGINT NOT NULL PRIMARY KEY,
+    uIsDeleted INT NOT NULL DEFAULT 0,
+    uName TEXT NOT NULL,
+    uDisplayName TEXT NOT NULL DEFAULT '',
+    uDescription TEXT NOT NULL DEFAULT '',
+    uFullName TEXT NOT NULL DEFAULT '',
+    uTypeCode INT NOT NULL,
+    uLength INT NULL,
+    uArrayDimensions VARCHAR(2048) NULL,
+    uIsValueRestricted BOOLEAN NOT NULL DEFAULT 0,
+    uValidationExpression TEXT NULL,
+    uDefaultValue BIGINT NULL,
+    uModifiedBy BIGINT NOT NULL DEFAULT 1,
+    uModifiedAt DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP,
+    uCreatedBy BIGINT NOT NULL DEFAULT 1,
+    uCreatedAt DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP
+);
+
+CREATE TABLE "tTypeMember" (
+    uIndex INTEGER PRIMARY KEY AUTOINCREMENT,
+    uType BIGINT NOT NULL,
+    uName VARCHAR(750) NOT NULL,
+    uDisplayName TEXT NOT NULL DEFAULT '',
+    uDescription TEXT NOT NULL DEFAULT '',
+    uValue TEXT NULL,
+    uFieldType BIGINT NULL,
+    uModifiedBy BIGINT NOT NULL DEFAULT 1,
+    uModifiedAt DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP,
+    uCreatedBy BIGINT NOT NULL DEFAULT 1,
+    uCreatedAt DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP
+);
+CREATE INDEX "ix_tTypeMember_uType" ON "tTypeMember" (uType);
+
+CREATE TABLE "tScript" (
+    uIndex INTEGER PRIMARY KEY AUTOINCREMENT,
+    uName TEXT NOT NULL,
+    uDescription TEXT NULL,
+    uEditorStrictness INT NOT NULL DEFAULT 0,
+    uScriptState INT NOT NULL DEFAULT 0,
+    uCurrentScriptState INT NOT NULL DEFAULT 0,
+    uSourceScript TEXT NOT NULL,
+    uCompiledSourceScript TEXT NULL,
+    uCompiledScript TEXT NULL,
+    uCompiledScriptDeclaration TEXT NULL,
+    uCompiledScriptSourceMap TEXT NULL,
+    uScriptLog TEXT NULL,
+    uRevision BIGINT NOT NULL DEFAULT 0,
+    uIsDeleted INT NOT NULL DEFAULT 0,
+    uModifiedBy BIGINT NOT NULL DEFAULT 1,
+    uModifiedAt DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP,
+    uCreatedBy BIGINT NOT NULL DEFAULT 1,
+    uCreatedAt DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP
+);
+
+CREATE TABLE "tNotification" (
+    uIndex INTEGER PRIMARY KEY AUTOINCREMENT,
+    uNode BIGINT NOT NULL,
+    uCondition BIGINT NULL,
+    uCreationTimestamp DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP,
+    uHeader TEXT NULL,
+    uBody TEXT NULL,
+    uIsDeleted INT NOT NULL DEFAULT 0,
+    uModifiedBy BIGINT NOT NULL DEFAULT 1,
+    uModifiedAt DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP,
+    uCreatedBy BIGINT NOT NULL DEFAULT 1,
+    uCreatedAt DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP
+);
+
+CREATE TABLE "tCondition" (
+    uIndex INTEGER PRIMARY KEY AUTOINCREMENT,
+    uName TEXT NOT NULL,
+    uIsDeleted INT NOT NULL DEFAULT 0,
+    uModifiedBy BIGINT NOT NULL DEFAULT 1,
+    uModifiedAt DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP,
+    uCreatedBy BIGINT NOT NULL DEFAULT 1,
+    uCreatedAt DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP
+);

@@ -1,0 +1,201 @@
+-- Codabix main database, Microsoft SQL Server 2014+ (schema version 54); table and column names: see Codabix.Engine/StringTable.Database.cs.
+CREATE TABLE "tManagedVariable" (
+    uName NVARCHAR(255) NOT NULL,
+    StoredValueAsInteger BIGINT NOT NULL,
+    uModifiedAt DATETIME2 NOT NULL DEFAULT (SYSUTCDATETIME()),
+    uCreatedAt DATETIME2 NOT NULL DEFAULT (SYSUTCDATETIME()),
+    PRIMARY KEY (uName)
+);
+
+CREATE TABLE "tSecurityKey" (
+    uIndex BIGINT NOT NULL PRIMARY KEY,
+    uKeyData NVARCHAR(MAX) NULL,
+    uModifiedAt DATETIME2 NOT NULL DEFAULT (SYSUTCDATETIME()),
+    uCreatedAt DATETIME2 NOT NULL DEFAULT (SYSUTCDATETIME())
+);
+
+CREATE TABLE "tUser" (
+    uIndex BIGINT IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    uFirstName NVARCHAR(MAX) NOT NULL DEFAULT (''),
+    uLastName NVARCHAR(MAX) NOT NULL DEFAULT (''),
+    uLoginName NVARCHAR(255) NULL,
+    uLoginEmail NVARCHAR(255) NULL,
+    uLoginPhone NVARCHAR(255) NULL,
+    uLoginPassword VARBINARY(MAX) NULL,
+    uLoginSalt VARBINARY(MAX) NULL,
+    uIsDeleted INT NOT NULL DEFAULT (0),
+    uModifiedBy BIGINT NOT NULL DEFAULT (1),
+    uModifiedAt DATETIME2 NOT NULL DEFAULT (SYSUTCDATETIME()),
+    uCreatedBy BIGINT NOT NULL DEFAULT (1),
+    uCreatedAt DATETIME2 NOT NULL DEFAULT (SYSUTCDATETIME())
+);
+
+CREATE TABLE "tUserGroup" (
+    uIndex BIGINT IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    uName NVARCHAR(MAX) NOT NULL,
+    uAccessType INT NOT NULL DEFAULT (0),
+    uIsDeleted INT NOT NULL DEFAULT (0),
+    uModifiedBy BIGINT NOT NULL DEFAULT (1),
+    uModifiedAt DATETIME2 NOT NULL DEFAULT (SYSUTCDATETIME()),
+    uCreatedBy BIGINT NOT NULL DEFAULT (1),
+    uCreatedAt DATETIME2 NOT NULL DEFAULT (SYSUTCDATETIME())
+);
+
+CREATE TABLE "tUser_UserGroup" (
+    uUser BIGINT NOT NULL,
+    uUserGroup BIGINT NOT NULL,
+    uModifiedBy BIGINT NOT NULL DEFAULT (1),
+    uModifiedAt DATETIME2 NOT NULL DEFAULT (SYSUTCDATETIME()),
+    uCreatedBy BIGINT NOT NULL DEFAULT (1),
+    uCreatedAt DATETIME2 NOT NULL DEFAULT (SYSUTCDATETIME()),
+    PRIMARY KEY (uUser, uUserGroup)
+);
+
+CREATE TABLE "tNode" (
+    uIndex BIGINT IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    uUUID NVARCHAR(36) NOT NULL,
+    uParent BIGINT NULL,
+    uPosition BIGINT NOT NULL DEFAULT (0),
+    uVirtualLinkDestination BIGINT NULL,
+    uName NVARCHAR(MAX) NULL,
+    uDisplayName NVARCHAR(MAX) NULL,
+    uDescription NVARCHAR(MAX) NULL,
+    uType INT NOT NULL DEFAULT (0),
+    uValueType BIGINT NULL,
+    uIsDeleted INT NOT NULL DEFAULT (0),
+    uPath VARBINARY(MAX) NULL,
+    uLocation NVARCHAR(MAX) NULL,
+    uPathType BIGINT NULL,
+    uUnit NVARCHAR(MAX) NULL,
+    uHistoryOptions INT NOT NULL DEFAULT (0),
+    uHistoryInterval INT NULL,
+    uMaxValueAge INT NULL,
+    uHistoryResolution FLOAT NULL,
+    uMaxHistoryValues BIGINT NULL,
+    uMaxHistoryAge BIGINT NULL,
+    uMinValue FLOAT NULL,
+    uMaxValue FLOAT NULL,
+    uHysteresis FLOAT NULL,
+    uScalingFactor FLOAT NULL,
+    uScalingOffset FLOAT NULL,
+    uFormat NVARCHAR(MAX) NULL,
+    uToken NVARCHAR(MAX) NULL,
+    uReadPropertyAccess BIGINT NOT NULL DEFAULT (0),
+    uWritePropertyAccess BIGINT NOT NULL DEFAULT (0),
+    uOperationAccess BIGINT NOT NULL DEFAULT (0),
+    uModifiedBy BIGINT NOT NULL DEFAULT (1),
+    uModifiedAt DATETIME2 NOT NULL DEFAULT (SYSUTCDATETIME()),
+    uCreatedBy BIGINT NOT NULL DEFAULT (1),
+    uCreatedAt DATETIME2 NOT NULL DEFAULT (SYSUTCDATETIME())
+);
+CREATE INDEX "ix_tNode_uParent" ON "tNode" (uParent, uPosition);
+
+CREATE TABLE "tNode_UserGroup" (
+    uNode BIGINT NOT NULL,
+    uUserGroup BIGINT NOT NULL,
+    uModifiedBy BIGINT NOT NULL DEFAULT (1),
+    uModifiedAt DATETIME2 NOT NULL DEFAULT (SYSUTCDATETIME()),
+    uCreatedBy BIGINT NOT NULL DEFAULT (1),
+    uCreatedAt DATETIME2 NOT NULL DEFAULT (SYSUTCDATETIME()),
+    PRIMARY KEY (uNode, uUserGroup)
+);
+
+CREATE TABLE "tNodeValue" (
+    uNode BIGINT NOT NULL,
+    uSequence BIGINT NOT NULL DEFAULT (0),
+    uCategory INT NOT NULL DEFAULT (0),
+    uValueType BIGINT NOT NULL DEFAULT (0),
+    uValue NVARCHAR(MAX) NOT NULL DEFAULT (''),
+    uStatusCode INT NOT NULL DEFAULT (0),
+    uStatusText NVARCHAR(2048) NULL,
+    uTimestamp DATETIME2 NOT NULL,
+    uTimestampTicks BIGINT NOT NULL,
+    uServerTimestamp DATETIME2 NOT NULL,
+    uServerTimestampTicks BIGINT NOT NULL,
+    uModifiedBy BIGINT NOT NULL DEFAULT (1),
+    uModifiedAt DATETIME2 NOT NULL DEFAULT (SYSUTCDATETIME()),
+    uCreatedBy BIGINT NOT NULL DEFAULT (1),
+    uCreatedAt DATETIME2 NOT NULL DEFAULT (SYSUTCDATETIME()),
+    PRIMARY KEY (uNode)
+);
+
+CREATE TABLE "tType" (
+    uIndex BIGINT NOT NULL PRIMARY KEY,
+    uIsDeleted INT NOT NULL DEFAULT (0),
+    uName NVARCHAR(MAX) NOT NULL,
+    uDisplayName NVARCHAR(MAX) NOT NULL DEFAULT (''),
+    uDescription NVARCHAR(MAX) NOT NULL DEFAULT (''),
+    uFullName NVARCHAR(MAX) NOT NULL DEFAULT (''),
+    uTypeCode INT NOT NULL,
+    uLength INT NULL,
+    uArrayDimensions NVARCHAR(2048) NULL,
+    uIsValueRestricted BIT NOT NULL DEFAULT (0),
+    uValidationExpression NVARCHAR(MAX) NULL,
+    uDefaultValue BIGINT NULL,
+    uModifiedBy BIGINT NOT NULL DEFAULT (1),
+    uModifiedAt DATETIME2 NOT NULL DEFAULT (SYSUTCDATETIME()),
+    uCreatedBy BIGINT NOT NULL DEFAULT (1),
+    uCreatedAt DATETIME2 NOT NULL DEFAULT (SYSUTCDATETIME())
+);
+
+CREATE TABLE "tTypeMember" (
+    uIndex BIGINT IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    uType BIGINT NOT NULL,
+    uName NVARCHAR(750) NOT NULL,
+    uDisplayName NVARCHAR(MAX) NOT NULL DEFAULT (''),
+    uDescription NVARCHAR(MAX) NOT NULL DEFAULT (''),
+    uValue NVARCHAR(MAX) NULL,
+    uFieldType BIGINT NULL,
+    uModifiedBy BIGINT NOT NULL DEFAULT (1),
+    uModifiedAt DATETIME2 NOT NULL DEFAULT (SYSUTCDATETIME()),
+    uCreatedBy BIGINT NOT NULL DEFAULT (1),
+    uCreatedAt DATETIME2 NOT NULL DEFAULT (SYSUTCDATETIME())
+);
+CREATE INDEX "ix_tTypeMember_uType" ON "tTypeMember" (uType);
+
+CREATE TABLE "tScript" (
+    uIndex BIGINT IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    uName NVARCHAR(MAX) NOT NULL,
+    uDescription NVARCHAR(MAX) NULL,
+    uEditorStrictness INT NOT NULL DEFAULT (0),
+    uScriptState INT NOT NULL DEFAULT (0),
+    uCurrentScriptState INT NOT NULL DEFAULT (0),
+    uSourceScript NVARCHAR(MAX) NOT NULL,
+    uCompiledSourceScript NVARCHAR(MAX) NULL,
+    uCompiledScript NVARCHAR(MAX) NULL,
+    uCompiledScriptDeclaration NVARCHAR(MAX) NULL,
+    uCompiledScriptSourceMap NVARCHAR(MAX) NULL,
+    uScriptLog NVARCHAR(MAX) NULL,
+    uRevision BIGINT NOT NULL DEFAULT (0),
+    uIsDeleted INT NOT NULL DEFAULT (0),
+    uModifiedBy BIGINT NOT NULL DEFAULT (1),
+    uModifiedAt DATETIME2 NOT NULL DEFAULT (SYSUTCDATETIME()),
+    uCreatedBy BIGINT NOT NULL DEFAULT (1),
+    uCreatedAt DATETIME2 NOT NULL DEFAULT (SYSUTCDATETIME())
+);
+
+CREATE TABLE "tNotification" (
+    uIndex BIGINT IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    uNode BIGINT NOT NULL,
+    uCondition BIGINT NULL,
+    uCreationTimestamp DATETIME2 NOT NULL DEFAULT (SYSUTCDATETIME()),
+    uHeader NVARCHAR(MAX) NULL,
+    uBody NVARCHAR(MAX) NULL,
+    uIsDeleted INT NOT NULL DEFAULT (0),
+    uModifiedBy BIGINT NOT NULL DEFAULT (1),
+    uModifiedAt DATETIME2 NOT NULL DEFAULT (SYSUTCDATETIME()),
+    uCreatedBy BIGINT NOT NULL DEFAULT (1),
+    uCreatedAt DATETIME2 NOT NULL DEFAULT (SYSUTCDATETIME())
+);
+
+CREATE TABLE "tCondition" (
+    uIndex BIGINT IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    uName NVARCHAR(MAX) NOT NULL,
+    uIsDeleted INT NOT NULL DEFAULT (0),
+    uModifiedBy BIGINT NOT NULL DEFAULT (1),
+    uModifiedAt DATETIME2 NOT NULL DEFAULT (SYSUTCDATETIME()),
+    uCreatedBy BIGINT NOT NULL DEFAULT (1),
+    uCreatedAt DATETIME2 NOT NULL DEFAULT (SYSUTCDATETIME())
+);
+
+CREATE SEQUENCE "ScriptRevision" AS BIGINT START WITH 1 INCREMENT BY 1;

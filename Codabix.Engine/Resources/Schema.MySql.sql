@@ -1,0 +1,208 @@
+-- Codabix main database, MySQL 8.0.11+/MariaDB 10.3+ (schema version 54); table and column names: see Codabix.Engine/StringTable.Database.cs.
+CREATE TABLE "tManagedVariable" (
+    uName VARCHAR(255) NOT NULL,
+    StoredValueAsInteger BIGINT NOT NULL,
+    uModifiedAt DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP,
+    uCreatedAt DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP,
+    PRIMARY KEY (uName)
+) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4 COLLATE=utf8mb4_unicode_ci;
+
+CREATE TABLE "tSecurityKey" (
+    uIndex BIGINT NOT NULL PRIMARY KEY,
+    uKeyData LONGTEXT NULL,
+    uModifiedAt DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP,
+    uCreatedAt DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP
+) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4 COLLATE=utf8mb4_unicode_ci;
+
+CREATE TABLE "tUser" (
+    uIndex BIGINT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+    uFirstName TEXT NOT NULL,
+    uLastName TEXT NOT NULL,
+    uLoginName VARCHAR(255) NULL,
+    uLoginEmail VARCHAR(255) NULL,
+    uLoginPhone VARCHAR(255) NULL,
+    uLoginPassword LONGBLOB NULL,
+    uLoginSalt LONGBLOB NULL,
+    uIsDeleted INT NOT NULL DEFAULT 0,
+    uModifiedBy BIGINT NOT NULL DEFAULT 1,
+    uModifiedAt DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP,
+    uCreatedBy BIGINT NOT NULL DEFAULT 1,
+    uCreatedAt DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP,
+    UNIQUE (uLoginName),
+    UNIQUE (uLoginEmail),
+    UNIQUE (uLoginPhone)
+) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4 COLLATE=utf8mb4_unicode_ci;
+
+CREATE TABLE "tUserGroup" (
+    uIndex BIGINT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+    uName TEXT NOT NULL,
+    uAccessType INT NOT NULL DEFAULT 0,
+    uIsDeleted INT NOT NULL DEFAULT 0,
+    uModifiedBy BIGINT NOT NULL DEFAULT 1,
+    uModifiedAt DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP,
+    uCreatedBy BIGINT NOT NULL DEFAULT 1,
+    uCreatedAt DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP
+) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4 COLLATE=utf8mb4_unicode_ci;
+
+CREATE TABLE "tUser_UserGroup" (
+    uUser BIGINT NOT NULL,
+    uUserGroup BIGINT NOT NULL,
+    uModifiedBy BIGINT NOT NULL DEFAULT 1,
+    uModifiedAt DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP,
+    uCreatedBy BIGINT NOT NULL DEFAULT 1,
+    uCreatedAt DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP,
+    PRIMARY KEY (uUser, uUserGroup)
+) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4 COLLATE=utf8mb4_unicode_ci;
+
+CREATE TABLE "tNode" (
+    uIndex BIGINT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+    uUUID VARCHAR(36) NOT NULL,
+    uParent BIGINT NULL,
+    uPosition BIGINT NOT NULL DEFAULT 0,
+    uVirtualLinkDestination BIGINT NULL,
+    uName TEXT NULL,
+    uDisplayName TEXT NULL,
+    uDescription TEXT NULL,
+    uType INT NOT NULL DEFAULT 0,
+    uValueType BIGINT NULL,
+    uIsDeleted INT NOT NULL DEFAULT 0,
+    uPath LONGBLOB NULL,
+    uLocation TEXT NULL,
+    uPathType BIGINT NULL,
+    uUnit TEXT NULL,
+    uHistoryOptions INT NOT NULL DEFAULT 0,
+    uHistoryInterval INT NULL,
+    uMaxValueAge INT NULL,
+    uHistoryResolution DOUBLE NULL,
+    uMaxHistoryValues BIGINT NULL,
+    uMaxHistoryAge BIGINT NULL,
+    uMinValue DOUBLE NULL,
+    uMaxValue DOUBLE NULL,
+    uHysteresis DOUBLE NULL,
+    uScalingFactor DOUBLE NULL,
+    uScalingOffset DOUBLE NULL,
+    uFormat TEXT NULL,
+    uToken TEXT NULL,
+    uReadPropertyAccess BIGINT NOT NULL DEFAULT 0,
+    uWritePropertyAccess BIGINT NOT NULL DEFAULT 0,
+    uOperationAccess BIGINT NOT NULL DEFAULT 0,
+    uModifiedBy BIGINT NOT NULL DEFAULT 1,
+    uModifiedAt DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP,
+    uCreatedBy BIGINT NOT NULL DEFAULT 1,
+    uCreatedAt DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP,
+    UNIQUE (uUUID),
+    INDEX "ix_tNode_uParent" (uParent, uPosition)
+) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4 COLLATE=utf8mb4_unicode_ci;
+
+CREATE TABLE "tNode_UserGroup" (
+    uNode BIGINT NOT NULL,
+    uUserGroup BIGINT NOT NULL,
+    uModifiedBy BIGINT NOT NULL DEFAULT 1,
+    uModifiedAt DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP,
+    uCreatedBy BIGINT NOT NULL DEFAULT 1,
+    uCreatedAt DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP,
+    PRIMARY KEY (uNode, uUserGroup)
+) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4 COLLATE=utf8mb4_unicode_ci;
+
+CREATE TABLE "tNodeValue" (
+    uNode BIGINT NOT NULL,
+    uSequence BIGINT NOT NULL DEFAULT 0,
+    uCategory INT NOT NULL DEFAULT 0,
+    uValueType BIGINT NOT NULL DEFAULT 0,
+    uValue LONGTEXT NOT NULL,
+    uStatusCode INT NOT NULL DEFAULT 0,
+    uStatusText VARCHAR(2048) NULL,
+    uTimestamp DATETIME(6) NOT NULL,
+    uTimestampTicks BIGINT NOT NULL,
+    uServerTimestamp DATETIME(6) NOT NULL,
+    uServerTimestampTicks BIGINT NOT NULL,
+    uModifiedBy BIGINT NOT NULL DEFAULT 1,
+    uModifiedAt DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP,
+    uCreatedBy BIGINT NOT NULL DEFAULT 1,
+    uCreatedAt DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP,
+    PRIMARY KEY (uNode)
+) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4 COLLATE=utf8mb4_unicode_ci;
+
+CREATE TABLE "tType" (
+    uIndex BIGINT NOT NULL PRIMARY KEY,
+    uIsDeleted INT NOT NULL DEFAULT 0,
+    uName TEXT NOT NULL,
+    uDisplayName TEXT NOT NULL,
+    uDescription TEXT NOT NULL,
+    uFullName TEXT NOT NULL,
+    uTypeCode INT NOT NULL,
+    uLength INT NULL,
+    uArrayDimensions VARCHAR(2048) NULL,
+    uIsValueRestricted BOOLEAN NOT NULL DEFAULT 0,
+    uValidationExpression TEXT NULL,
+    uDefaultValue BIGINT NULL,
+    uModifiedBy BIGINT NOT NULL DEFAULT 1,
+    uModifiedAt DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP,
+    uCreatedBy BIGINT NOT NULL DEFAULT 1,
+    uCreatedAt DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP
+) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4 COLLATE=utf8mb4_unicode_ci;
+
+CREATE TABLE "tTypeMember" (
+    uIndex BIGINT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+    uType BIGINT NOT NULL,
+    uName VARCHAR(750) NOT NULL,
+    uDisplayName TEXT NOT NULL,
+    uDescription TEXT NOT NULL,
+    uValue LONGTEXT NULL,
+    uFieldType BIGINT NULL,
+    uModifiedBy BIGINT NOT NULL DEFAULT 1,
+    uModifiedAt DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP,
+    uCreatedBy BIGINT NOT NULL DEFAULT 1,
+    uCreatedAt DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP,
+    INDEX "ix_tTypeMember_uType" (uType)
+) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4 COLLATE=utf8mb4_unicode_ci;
+
+CREATE TABLE "tScript" (
+    uIndex BIGINT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+    uName TEXT NOT NULL,
+    uDescription TEXT NULL,
+    uEditorStrictness INT NOT NULL DEFAULT 0,
+    uScriptState INT NOT NULL DEFAULT 0,
+    uCurrentScriptState INT NOT NULL DEFAULT 0,
+    uSourceScript LONGTEXT NOT NULL,
+    uCompiledSourceScript LONGTEXT NULL,
+    uCompiledScript LONGTEXT NULL,
+    uCompiledScriptDeclaration LONGTEXT NULL,
+    uCompiledScriptSourceMap LONGTEXT NULL,
+    uScriptLog LONGTEXT NULL,
+    uRevision BIGINT NOT NULL DEFAULT 0,
+    uIsDeleted INT NOT NULL DEFAULT 0,
+    uModifiedBy BIGINT NOT NULL DEFAULT 1,
+    uModifiedAt DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP,
+    uCreatedBy BIGINT NOT NULL DEFAULT 1,
+    uCreatedAt DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP
+) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4 COLLATE=utf8mb4_unicode_ci;
+
+CREATE TABLE "tNotification" (
+    uIndex BIGINT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+    uNode BIGINT NOT NULL,
+    uCondition BIGINT NULL,
+    uCreationTimestamp DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP,
+    uHeader TEXT NULL,
+    uBody TEXT NULL,
+    uIsDeleted INT NOT NULL DEFAULT 0,
+    uModifiedBy BIGINT NOT NULL DEFAULT 1,
+    uModifiedAt DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP,
+    uCreatedBy BIGINT NOT NULL DEFAULT 1,
+    uCreatedAt DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP
+) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4 COLLATE=utf8mb4_unicode_ci;
+
+CREATE TABLE "tCondition" (
+    uIndex BIGINT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+    uName TEXT NOT NULL,
+    uIsDeleted INT NOT NULL DEFAULT 0,
+    uModifiedBy BIGINT NOT NULL DEFAULT 1,
+    uModifiedAt DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP,
+    uCreatedBy BIGINT NOT NULL DEFAULT 1,
+    uCreatedAt DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP
+) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4 COLLATE=utf8mb4_unicode_ci;
+
+CREATE TABLE "btm_key" (
+    key_name VARCHAR(255) NOT NULL PRIMARY KEY,
+    next_high BIGINT NOT NULL
+) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4 COLLATE=utf8mb4_unicode_ci;
