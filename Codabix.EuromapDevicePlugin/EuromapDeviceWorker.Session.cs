@@ -273,22 +273,22 @@ internal sealed partial class EuromapDeviceWorker
     private string GetEnvironment()=>"READ"+RandomNameSource.CreateName(4);
 
     /// <summary>A new job name.</summary>
-    internal static string gb()=>"J"+RandomNameSource.CreateName(7);
+    internal static string CreateJobName()=>"J"+RandomNameSource.CreateName(7);
 
     #region                     Entity methods (run in the worker thread)
     /// <summary>Runs the job (UPLOAD, DOWNLOAD) in the worker; null: Browse (GETINFO, the parameters become nodes).</summary>
-    internal Task ga(BaseRequest request)=>Queue(new CallbackState(request,null,null));
+    internal Task RunRequestAsync(BaseRequest request)=>Queue(new CallbackState(request,null,null));
 
     /// <summary>Downloads the content into the machine's data set (DOWNLOAD of a file the worker writes and removes).</summary>
-    internal Task ga(string dataSet,ReadOnlyMemory<byte> content) {
+    internal Task DownloadAsync(string dataSet,ReadOnlyMemory<byte> content) {
         var file=RandomNameSource.CreateName(8)+".DAT";
-        return Queue(new CallbackState(new DownloadRequest(gb(),file,dataSet),file,content));
+        return Queue(new CallbackState(new DownloadRequest(CreateJobName(),file,dataSet),file,content));
     }
 
     /// <summary>Uploads the machine's data set (UPLOAD into a file the worker reads and removes).</summary>
-    internal async Task<byte[]> ga(string dataSet) {
+    internal async Task<byte[]> UploadAsync(string dataSet) {
         var file=RandomNameSource.CreateName(8)+".DAT";
-        var state=new CallbackState(new UploadRequest(gb(),file,dataSet),file,null);
+        var state=new CallbackState(new UploadRequest(CreateJobName(),file,dataSet),file,null);
         await Queue(state);
         return state.Data;
     }

@@ -30,7 +30,7 @@ internal sealed class FileDeviceChannel : CodabixBasicDeviceChannel<DeviceReques
     public EuromapDeviceWorker Worker => (EuromapDeviceWorker)base.Worker;
 
     [CodabixEntity]
-    public Task Browse() => (this.Worker ?? throw new InvalidOperationException(TextLookup.yg(-715690581))).ga((BaseRequest)null);
+    public Task Browse() => (this.Worker ?? throw new InvalidOperationException(TextLookup.yg(-715690581))).RunRequestAsync(null);
 
     [CodabixEntity]
     public Task UploadFile([CodabixEntity] string DataSet, [CodabixEntity] string FilePath)
@@ -39,7 +39,7 @@ internal sealed class FileDeviceChannel : CodabixBasicDeviceChannel<DeviceReques
 
         if (string.IsNullOrEmpty(DataSet))
             DataSet = TextLookup.yg(-715692820);
-        return worker.ga(new UploadRequest(EuromapDeviceWorker.gb(), FilePath, DataSet));
+        return worker.RunRequestAsync(new UploadRequest(EuromapDeviceWorker.CreateJobName(), FilePath, DataSet));
     }
 
     [CodabixEntity]
@@ -49,7 +49,7 @@ internal sealed class FileDeviceChannel : CodabixBasicDeviceChannel<DeviceReques
 
         if (string.IsNullOrEmpty(DataSet))
             DataSet = TextLookup.yg(-715692820);
-        return worker.ga(new DownloadRequest(EuromapDeviceWorker.gb(), FilePath, DataSet));
+        return worker.RunRequestAsync(new DownloadRequest(EuromapDeviceWorker.CreateJobName(), FilePath, DataSet));
     }
 
     [CodabixEntity]
@@ -59,7 +59,7 @@ internal sealed class FileDeviceChannel : CodabixBasicDeviceChannel<DeviceReques
 
         if (string.IsNullOrEmpty(DataSet))
             DataSet = TextLookup.yg(-715692820);
-        return worker.ga(DataSet, ((CodabixArrayBase<byte>)Content).Memory);
+        return worker.DownloadAsync(DataSet, ((CodabixArrayBase<byte>)Content).Memory);
     }
 
     [CodabixEntity]
@@ -69,7 +69,7 @@ internal sealed class FileDeviceChannel : CodabixBasicDeviceChannel<DeviceReques
 
         if (string.IsNullOrEmpty(DataSet))
             DataSet = TextLookup.yg(-715692820);
-        Content.Value = new CodabixBlob(await worker.ga(DataSet));
+        Content.Value = new CodabixBlob(await worker.UploadAsync(DataSet));
     }
 
     protected override CodabixBasicChannelWorker<DeviceRequest, DeviceVariable, EuromapDeviceWorker.ConnectionSettings> CreateChannelWorker() => new EuromapDeviceWorker(this, this.volumeAcquired ? null : volumeLimit);

@@ -12,7 +12,7 @@ internal sealed partial class ItemSource : ConfigFlag
         if (items == null && itemsFactory == null)
             throw new ArgumentException();
 
-        this.wv(items);
+        this.SetItems(items);
         this.itemsFactory = itemsFactory;
         this.callback = callback;
     }

@@ -122,8 +122,8 @@ internal sealed partial class ScheduledTask
     protected internal override NamePattern GetNamePattern()
     {
         var report = new MultiValueDefinition(m_label, m_session, GetFileName(), m_parameter, m_entry, m_names);
-        report.zs(m_options);
-        report.zs(m_range);
+        report.SetCondition(m_options);
+        report.SetCyclic(m_range);
         return new NamePattern(GetName(), new ActionBase[] { report });
     }
 
@@ -275,10 +275,10 @@ internal abstract partial class ActionBase
 /// <summary>The REPORT command.</summary>
 internal sealed partial class MultiValueDefinition
 {
-    internal void zs(ValueParameter parameter) => this.parameter = parameter;
-    internal void zs(TimedEntry entry) => this.entry = entry;
-    internal void zs(ChannelOptions options) => this.options = options;
-    internal void zs(RangeBase range) => this.range = range;
+    internal void SetStart(ValueParameter parameter) => this.parameter = parameter;
+    internal void SetStop(TimedEntry entry) => this.entry = entry;
+    internal void SetCondition(ChannelOptions options) => this.options = options;
+    internal void SetCyclic(RangeBase range) => this.range = range;
 
     public override string Evaluate(EvaluationContext context) => context.Command(
         "REPORT " + name,
@@ -471,5 +471,5 @@ internal sealed class NodeEntry
 
 internal sealed partial class ItemSource
 {
-    private void wv(ReadOnlyItemList2 items) => this.items = items;
+    private void SetItems(ReadOnlyItemList2 items) => this.items = items;
 }

@@ -27,8 +27,8 @@ internal sealed partial class MultiValueDefinition : ActionBase
         this.name = name;
         this.session = session;
         this.text = text;
-        this.zs(parameter);
-        this.zs(entry);
+        this.SetStart(parameter);
+        this.SetStop(entry);
 
         this.names = names != null ? new System.Collections.ObjectModel.Collection<string>(names) : (new System.Collections.ObjectModel.Collection<string>());
     }

@@ -218,14 +218,14 @@ public class EuromapDeviceTests
         try
         {
             var content = new byte[] { 1, 2, 3, 250 };
-            await RunAsync(worker, "ga", "MOLD1", new ReadOnlyMemory<byte>(content));
+            await RunAsync(worker, "DownloadAsync", "MOLD1", new ReadOnlyMemory<byte>(content));
             Assert.Equal(content, machine.DataSets["MOLD1"]);
 
             machine.DataSets["MOLD1"] = new byte[] { 9, 8, 7 };
-            var upload = (Task<byte[]>)Invoke(worker, "ga", "MOLD1")!;
+            var upload = (Task<byte[]>)Invoke(worker, "UploadAsync", "MOLD1")!;
             Assert.Equal(new byte[] { 9, 8, 7 }, await upload.WaitAsync(TimeSpan.FromSeconds(20)));
 
-            var error = await Assert.ThrowsAnyAsync<Exception>(() => ((Task<byte[]>)Invoke(worker, "ga", "NOSUCH")!).WaitAsync(TimeSpan.FromSeconds(20)));
+            var error = await Assert.ThrowsAnyAsync<Exception>(() => ((Task<byte[]>)Invoke(worker, "UploadAsync", "NOSUCH")!).WaitAsync(TimeSpan.FromSeconds(20)));
             Assert.Contains("Unknown data set NOSUCH", error.Message);
         }
         finally
@@ -314,7 +314,7 @@ public class EuromapDeviceTests
 
     /// <summary>The channel's Browse (the worker's job of no request).</summary>
     internal static Task BrowseAsync(object worker) => ((Task)worker.GetType().GetMethods(BindingFlags.NonPublic | BindingFlags.Instance)
-        .Single(m => m.Name == "ga" && m.GetParameters().Length == 1 && m.GetParameters()[0].ParameterType.Name == "BaseRequest").Invoke(worker, new object?[] { null })!).WaitAsync(TimeSpan.FromSeconds(20));
+        .Single(m => m.Name == "RunRequestAsync" && m.GetParameters().Length == 1 && m.GetParameters()[0].ParameterType.Name == "BaseRequest").Invoke(worker, new object?[] { null })!).WaitAsync(TimeSpan.FromSeconds(20));
 
     internal static Task RunAsync(object worker, string method, params object?[] arguments) => ((Task)Invoke(worker, method, arguments)!).WaitAsync(TimeSpan.FromSeconds(20));
 
