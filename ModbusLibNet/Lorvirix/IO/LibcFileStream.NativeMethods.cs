@@ -4,10 +4,10 @@ internal partial class LibcFileStream
 {
     private static partial class NativeMethods
     {
-        public static int ts(string path, int flags) => useLargeFileApi ? Open64(path, flags) : Open(path, flags);
+        public static int OpenFile(string path, int flags) => useLargeFileApi ? Open64(path, flags) : Open(path, flags);
 
-        public static long ts(int fd, long offset, int whence) => useLargeFileApi ? Lseek64(fd, offset, whence) : Lseek(fd, offset, whence);
+        public static long Seek(int fd, long offset, int whence) => useLargeFileApi ? Lseek64(fd, offset, whence) : Lseek(fd, offset, whence);
 
-        public static int ts(int fd, long length) => useLargeFileApi ? Ftruncate64(fd, length) : Ftruncate(fd, length);
+        public static int Truncate(int fd, long length) => useLargeFileApi ? Ftruncate64(fd, length) : Ftruncate(fd, length);
     }
 }

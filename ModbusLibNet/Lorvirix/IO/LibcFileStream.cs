@@ -105,7 +105,7 @@ internal partial class LibcFileStream : Stream
         string path,
         LibcFileOpenMode mode)
     {
-        var descriptor = NativeMethods.ts(path, (int)mode);
+        var descriptor = NativeMethods.OpenFile(path, (int)mode);
 
         LibcFileStream.ThrowIfError(descriptor);
 
@@ -172,7 +172,7 @@ internal partial class LibcFileStream : Stream
         this.ThrowIfDisposed();
 
         var descriptor = this.fileDescriptor;
-        var result = LibcFileStream.NativeMethods.ts(descriptor, offset, (int)origin);
+        var result = LibcFileStream.NativeMethods.Seek(descriptor, offset, (int)origin);
 
         LibcFileStream.ThrowIfError(result);
 
@@ -210,7 +210,7 @@ internal partial class LibcFileStream : Stream
         {
             var descriptor = this.fileDescriptor;
 
-            var result = LibcFileStream.NativeMethods.ts(descriptor, value);
+            var result = LibcFileStream.NativeMethods.Truncate(descriptor, value);
 
             LibcFileStream.ThrowIfError(result);
 
