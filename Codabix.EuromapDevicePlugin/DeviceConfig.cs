@@ -9,5 +9,5 @@ internal abstract partial class DeviceConfig {
     protected abstract void Open();
     protected abstract void Close();
     protected abstract byte[] ReadData();
-    protected abstract void WriteData(byte[] data, ef mode);
+    protected abstract void WriteData(byte[] data, FileWriteMode mode);
 }

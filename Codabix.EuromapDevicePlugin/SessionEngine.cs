@@ -103,7 +103,7 @@ internal enum JobPriority : I
 /// <summary>
 /// How data is written to a file: replacing it, appended to it, or the file deleted.
 /// </summary>
-internal enum ef : I
+internal enum FileWriteMode : I
 {
     Replace = 0, Append = 1, Delete = 2
 }
@@ -154,7 +154,7 @@ internal abstract partial class DeviceConfig
         }
     }
 
-    internal void Write(byte[] data, ef mode) => WriteData(data, mode);
+    internal void Write(byte[] data, FileWriteMode mode) => WriteData(data, mode);
 }
 
 internal abstract partial class ResourceProvider
@@ -213,14 +213,14 @@ internal sealed partial class FileSystemEntry
 
     protected override byte[] ReadData() => System.IO.File.ReadAllBytes(_info.FullName);
 
-    protected override void WriteData(byte[] data, ef mode)
+    protected override void WriteData(byte[] data, FileWriteMode mode)
     {
         switch (mode)
         {
-            case ef.Delete:
+            case FileWriteMode.Delete:
                 System.IO.File.Delete(_info.FullName);
                 break;
-            case ef.Append:
+            case FileWriteMode.Append:
                 using (var stream = new System.IO.FileStream(_info.FullName, System.IO.FileMode.Append))
                     stream.Write(data);
                 break;
@@ -295,17 +295,17 @@ internal sealed partial class EndpointBinding
         return data;
     }
 
-    protected override void WriteData(byte[] data, ef mode)
+    protected override void WriteData(byte[] data, FileWriteMode mode)
     {
         var client = connection.GetClient();
         var path = GetPath();
         switch (mode)
         {
-            case ef.Delete:
+            case FileWriteMode.Delete:
                 if (client.FileExists(path))
                     client.DeleteFile(path);
                 break;
-            case ef.Append:
+            case FileWriteMode.Append:
                 client.UploadBytes(data, path, FluentFTP.FtpRemoteExists.AddToEnd);
                 break;
             default:
@@ -358,11 +358,11 @@ internal sealed partial class CsvSource
 
     internal byte[] ReadBytes(string file) => m_config.Child(file).Read();
 
-    internal void WriteBytes(string file, byte[] data) => m_config.Child(file).Write(data, ef.Replace);
+    internal void WriteBytes(string file, byte[] data) => m_config.Child(file).Write(data, FileWriteMode.Replace);
 
     internal void WriteText(string file, string text) => WriteBytes(file, m_encoding.GetBytes(text));
 
-    internal void Delete(string file) => m_config.Child(file).Write(null, ef.Delete);
+    internal void Delete(string file) => m_config.Child(file).Write(null, FileWriteMode.Delete);
 
     internal static string[] SplitLines(string text) => text.Split(new[] { "\r\n", "\r", "\n" }, StringSplitOptions.RemoveEmptyEntries);
 
