@@ -3,7 +3,7 @@ namespace Codabix.EuromapDevicePlugin;
 /// Describes the different command formats supported.
 /// </summary>
 [CodabixType(Name = "EuromapCommandFormat", DisplayName = "EUROMAP Command Format", Description = "Defines the different command formats supported.")]
-enum DeviceCommandFormat: I
+enum DeviceCommandFormat: int
 {
 	[CodabixTypeValue(Name = "Default", DisplayName = "Default")]
 	Default,
@@ -15,7 +15,7 @@ enum DeviceCommandFormat: I
 /// Describes the different command response modes supported.
 /// </summary>
 [CodabixType(Name = "EuromapCommandResponseMode", DisplayName = "EUROMAP Command Response Mode", Description = "Defines the different command response modes supported.")]
-enum DeviceCommandResponseMode: I
+enum DeviceCommandResponseMode: int
 {
 	[CodabixTypeValue(Name = "Default", DisplayName = "Default")]
 	Default,
@@ -27,7 +27,7 @@ enum DeviceCommandResponseMode: I
 /// Describes the different comparison operand types supported.
 /// </summary>
 [CodabixType(Name = "EuromapConditionOperandType", DisplayName = "EUROMAP Condition Operand Type", Description = "Defines the different comparison operand types supported.")]
-enum DeviceConditionOperandType: I
+enum DeviceConditionOperandType: int
 {
 	[CodabixTypeValue(Name = "String", DisplayName = "String")]
 	String,
@@ -41,7 +41,7 @@ enum DeviceConditionOperandType: I
 /// Describes the different string encodings supported.
 /// </summary>
 [CodabixType(Name = "EuromapEncoding", DisplayName = "EUROMAP Encoding", Description = "Defines the different string encodings supported.")]
-enum DeviceEncoding: I
+enum DeviceEncoding: int
 {
 	[CodabixTypeValue(Name = "UTF8", DisplayName = "UTF-8")]
 	UTF8,
@@ -53,7 +53,7 @@ enum DeviceEncoding: I
 /// Describes the different event data modes supported.
 /// </summary>
 [CodabixType(Name = "EuromapEventDataMode", DisplayName = "EUROMAP Event Data Mode", Description = "Defines the different event data modes supported.")]
-enum DeviceEventDataMode: I
+enum DeviceEventDataMode: int
 {
 	[CodabixTypeValue(Name = "Default", DisplayName = "Default")]
 	Default,
@@ -67,7 +67,7 @@ enum DeviceEventDataMode: I
 /// Describes the different line endings supported.
 /// </summary>
 [CodabixType(Name = "EuromapLineEnding", DisplayName = "EUROMAP Line Ending", Description = "Defines the different line endings supported.")]
-enum DeviceLineEnding: I
+enum DeviceLineEnding: int
 {
 	[CodabixTypeValue(Name = "CrLf", DisplayName = "CR+LF")]
 	CrLf,
@@ -79,7 +79,7 @@ enum DeviceLineEnding: I
 /// Describes the different comparison operators supported.
 /// </summary>
 [CodabixType(Name = "EuromapOperator", DisplayName = "EUROMAP Operator", Description = "Defines the different comparison operators supported.")]
-enum DeviceOperator: I
+enum DeviceOperator: int
 {
 	[CodabixTypeValue(Name = "Equals", DisplayName = "Equals (=)")]
 	Equals,
@@ -99,7 +99,7 @@ enum DeviceOperator: I
 /// Describes the different protcol types supported.
 /// </summary>
 [CodabixType(Name = "EuromapProtocolType", DisplayName = "EUROMAP Protocol Type", Description = "Defines the different protcol types supported.")]
-enum DeviceProtocolType: I
+enum DeviceProtocolType: int
 {
 	[CodabixTypeValue(Name = "Euromap63", DisplayName = "EUROMAP 63")]
 	Euromap63,
@@ -109,7 +109,7 @@ enum DeviceProtocolType: I
 /// Describes the different modes supported for reading values.
 /// </summary>
 [CodabixType(Name = "EuromapReadValueMode", DisplayName = "EUROMAP Read Value Mode", Description = "Defines the different modes supported for reading values.")]
-enum DeviceReadValueMode: I
+enum DeviceReadValueMode: int
 {
 	[CodabixTypeValue(Name = "Default", DisplayName = "Default")]
 	Default,
@@ -123,7 +123,7 @@ enum DeviceReadValueMode: I
 /// Describes the different schedule condition types supported.
 /// </summary>
 [CodabixType(Name = "EuromapScheduleCondition", DisplayName = "EUROMAP Schedule Condition", Description = "Defines the different schedule condition types supported.")]
-enum DeviceScheduleCondition: I
+enum DeviceScheduleCondition: int
 {
 	[CodabixTypeValue(Name = "None", DisplayName = "None (Immediate/Never)")]
 	None,
@@ -137,7 +137,7 @@ enum DeviceScheduleCondition: I
 /// Describes the different comparison operand types supported.
 /// </summary>
 [CodabixType(Name = "EuromapScheduleOperandType", DisplayName = "EUROMAP Schedule Operand Type", Description = "Defines the different comparison operand types supported.")]
-enum DeviceScheduleOperandType: I
+enum DeviceScheduleOperandType: int
 {
 	[CodabixTypeValue(Name = "String", DisplayName = "String")]
 	String,
@@ -149,7 +149,7 @@ enum DeviceScheduleOperandType: I
 /// Describes the different storage types supported.
 /// </summary>
 [CodabixType(Name = "DeviceStorageType", DisplayName = "EUROMAP Storage Type", Description = "Defines the different storage types supported.")]
-enum DeviceStorageType: I
+enum DeviceStorageType: int
 {
 	[CodabixTypeValue(Name = "LocalFileSystem", DisplayName = "Local File System")]
 	LocalFileSystem,

@@ -1,4 +1,4 @@
-internal enum DeviceSession : I
+internal enum DeviceSession : int
 {
     Default = 0, Append = 1, Rewrite = 2
 }

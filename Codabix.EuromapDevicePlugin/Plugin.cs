@@ -35,8 +35,6 @@ global using System.Text;
 global using System.Text.RegularExpressions;
 global using System.Threading;
 global using System.Threading.Tasks;
-global using I = System.Int32;
-global using L = System.Int64;
 using System.Diagnostics;
 
 namespace Codabix.EuromapDevicePlugin;

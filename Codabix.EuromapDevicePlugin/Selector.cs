@@ -1,4 +1,4 @@
-internal enum Selector : I
+internal enum Selector : int
 {
     Job = 0, Report = 1, Event = 2
 }

@@ -95,7 +95,7 @@ internal sealed class ExecutionContext
     }
 }
 
-internal enum JobPriority : I
+internal enum JobPriority : int
 {
     Normal = 0
 }
@@ -103,7 +103,7 @@ internal enum JobPriority : I
 /// <summary>
 /// How data is written to a file: replacing it, appended to it, or the file deleted.
 /// </summary>
-internal enum FileWriteMode : I
+internal enum FileWriteMode : int
 {
     Replace = 0, Append = 1, Delete = 2
 }
@@ -123,12 +123,12 @@ internal sealed class Credentials
     public string Password { get; }
 }
 
-internal enum Source : I
+internal enum Source : int
 {
     Alarms = 0, CurrentAlarms = 1, Changes = 2
 }
 
-internal enum TextFormat : I
+internal enum TextFormat : int
 {
     Plain = 0, Quoted = 1
 }

@@ -1,4 +1,4 @@
-internal enum ValueKind : I
+internal enum ValueKind : int
 {
     Alphanumeric = 0, Boolean = 1, Numeric = 2
 }
