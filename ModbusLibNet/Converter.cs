@@ -229,7 +229,7 @@ namespace ModbusLibNet
         public bool[] ToBoolArray(uint[] value)
         {
             value = EndiannessWrapper(value);
-            ushort[] buffer = new ushort[(int)(value.Length * 4 / 2)];
+            ushort[] buffer = new ushort[value.Length * 4 / 2];
             Buffer.BlockCopy(value, 0, buffer, 0, value.Length * 4);
             return ToBoolArray(buffer);
         }
@@ -272,7 +272,7 @@ namespace ModbusLibNet
         public bool[] ToBoolArray(ulong[] value)
         {
             value = EndiannessWrapper(value);
-            uint[] buffer = new uint[(int)(value.Length * 8 / 4)];
+            uint[] buffer = new uint[value.Length * 8 / 4];
             Buffer.BlockCopy(value, 0, buffer, 0, value.Length * 8);
             return ToBoolArray(buffer);
         }
@@ -400,7 +400,7 @@ namespace ModbusLibNet
         public ushort[] ToUInt16Array(uint[] value)
         {
             value = EndiannessWrapper(value);
-            ushort[] buffer = new ushort[(int)(value.Length * 4 / 2)];
+            ushort[] buffer = new ushort[value.Length * 4 / 2];
             Buffer.BlockCopy(value, 0, buffer, 0, value.Length * 4);
             return EndiannessWrapper(buffer);
         }
@@ -430,7 +430,7 @@ namespace ModbusLibNet
         public ushort[] ToUInt16Array(ulong[] value)
         {
             value = EndiannessWrapper(value);
-            uint[] buffer = new uint[(int)(value.Length * 8 / 4)];
+            uint[] buffer = new uint[value.Length * 8 / 4];
             Buffer.BlockCopy(value, 0, buffer, 0, value.Length * 8);
             return ToUInt16Array(buffer);
         }
@@ -441,7 +441,7 @@ namespace ModbusLibNet
         /// <param name="value">Value to convert.</param>
         public ushort[] ToUInt16Array(float[] value)
         {
-            uint[] buffer = new uint[(int)(value.Length * 4 / 4)];
+            uint[] buffer = new uint[value.Length * 4 / 4];
             Buffer.BlockCopy(value, 0, buffer, 0, value.Length * 4);
             return ToUInt16Array(buffer);
         }
@@ -452,7 +452,7 @@ namespace ModbusLibNet
         /// <param name="value">Value to convert.</param>
         public ushort[] ToUInt16Array(double[] value)
         {
-            ulong[] buffer = new ulong[(int)(value.Length * 8 / 8)];
+            ulong[] buffer = new ulong[value.Length * 8 / 8];
             Buffer.BlockCopy(value, 0, buffer, 0, value.Length * 8);
             return ToUInt16Array(buffer);
         }
@@ -475,7 +475,7 @@ namespace ModbusLibNet
         public uint[] ToUInt32Array(bool[] value)
         {
             ushort[] buffer = ToUInt16Array(value);
-            uint[] ret = new uint[(int)((buffer.Length * 2 + 3) / 4)];
+            uint[] ret = new uint[(buffer.Length * 2 + 3) / 4];
             Buffer.BlockCopy(buffer, 0, ret, 0, buffer.Length * 2);
             ret = EndiannessWrapper(ret);
             return ret;
@@ -506,7 +506,7 @@ namespace ModbusLibNet
         public uint[] ToUInt32Array(ushort[] value)
         {
             value = EndiannessWrapper(value);
-            uint[] ret = new uint[(int)(value.Length * 2 / 4)];
+            uint[] ret = new uint[value.Length * 2 / 4];
             Buffer.BlockCopy(value, 0, ret, 0, value.Length * 2);
             return EndiannessWrapper(ret);
         }
@@ -520,7 +520,7 @@ namespace ModbusLibNet
         public ulong[] ToUInt64Array(bool[] value)
         {
             uint[] buffer = ToUInt32Array(value);
-            ulong[] ret = new ulong[(int)((buffer.Length * 4 + 7) / 8)];
+            ulong[] ret = new ulong[(buffer.Length * 4 + 7) / 8];
             Buffer.BlockCopy(buffer, 0, ret, 0, buffer.Length * 4);
             return EndiannessWrapper(ret);
         }
@@ -559,7 +559,7 @@ namespace ModbusLibNet
         /// <param name="value">Value to convert.</param>
         public ulong[] ToUInt64Array(uint[] value)
         {
-            ulong[] ret = new ulong[(int)(value.Length * 4 / 8)];
+            ulong[] ret = new ulong[value.Length * 4 / 8];
             Buffer.BlockCopy(value, 0, ret, 0, value.Length * 4);
             ret = EndiannessWrapper(ret);
             return ret;
@@ -606,7 +606,7 @@ namespace ModbusLibNet
         public double[] ToDoubleArray(ushort[] value)
         {
             byte[] buffer = ToByteArray(value);
-            uint[] ubuffer = new uint[(int)(value.Length * 2 / 4)];
+            uint[] ubuffer = new uint[value.Length * 2 / 4];
 
             Buffer.BlockCopy(buffer, 0, ubuffer, 0, value.Length * 2);
             ubuffer = EndiannessWrapper(ubuffer);
@@ -920,7 +920,7 @@ namespace ModbusLibNet
         /// <param name="value">Value to flip word order.</param>
         private static uint Reverse(uint value)
         {
-            return (uint)(((value & 0xFFFF) << 16) | ((value & 0xFFFF0000) >> 16));
+            return ((value & 0xFFFF) << 16) | ((value & 0xFFFF0000) >> 16);
         }
 
         /// <summary>
@@ -929,7 +929,7 @@ namespace ModbusLibNet
         /// <param name="value">Value to flip double word order.</param>
         private static ulong Reverse(ulong value)
         {
-            return (ulong)(((value & 0xFFFFFFFF) << 32) | ((value & 0xFFFFFFFF00000000) >> 32));
+            return ((value & 0xFFFFFFFF) << 32) | ((value & 0xFFFFFFFF00000000) >> 32);
         }
 
         /// <summary>
@@ -938,7 +938,7 @@ namespace ModbusLibNet
         /// <param name="value">Value to flip double word order.</param>
         private static long Reverse(long value)
         {
-            return (long)(((value & 0xFFFFFFFF) << 32) | (long)(((ulong)value & 0xFFFFFFFF00000000) >> 32));
+            return ((value & 0xFFFFFFFF) << 32) | (long)(((ulong)value & 0xFFFFFFFF00000000) >> 32);
         }
 
         /// <summary>

@@ -290,7 +290,7 @@ public abstract class ModbusClient : IDisposable
             {
                 var registers = (ushort)((accessParams.Length + accessParams.Offset) / 16 + (((accessParams.Length + accessParams.Offset) % 16) > 0 ? 1 : 0));
                 var words = this.ReadInputRegistersPriv(slaveAddress: unitId, startAddress: accessParams.StartAddress, numRegisters: registers);
-                results = convert.ToBoolArray(words).Skip((int)accessParams.Offset).Take((int)accessParams.Length).ToArray();
+                results = convert.ToBoolArray(words).Skip(accessParams.Offset).Take(accessParams.Length).ToArray();
             }
             else if (accessParams.Type == DataType.Enum.Byte)
             {
@@ -359,7 +359,7 @@ public abstract class ModbusClient : IDisposable
             {
                 var registers = (ushort)((accessParams.Length + accessParams.Offset) / 16 + (((accessParams.Length + accessParams.Offset) % 16) > 0 ? 1 : 0));
                 var words = this.ReadHoldingRegistersPriv(slaveAddress: unitId, startAddress: accessParams.StartAddress, numRegisters: registers);
-                results = convert.ToBoolArray(words).Skip((int)accessParams.Offset).Take((int)accessParams.Length).ToArray();
+                results = convert.ToBoolArray(words).Skip(accessParams.Offset).Take(accessParams.Length).ToArray();
             }
             else if (accessParams.Type == DataType.Enum.Byte)
             {
@@ -474,7 +474,7 @@ public abstract class ModbusClient : IDisposable
         var res = this.ReadCoilsPriv(slaveAddress: unitId, startAddress: startAddress, numCoils: numCoils);
 
         var conv = this.converter.GetOverride(endiannessSetting);
-        return conv.ToBoolArray((object)res);
+        return conv.ToBoolArray(res);
     }
 
     /// <summary>
@@ -484,7 +484,7 @@ public abstract class ModbusClient : IDisposable
     {
         var res = this.ReadCoilsPriv(slaveAddress: (byte)this.UnitId, startAddress: startAddress, numCoils: numCoils);
         var conv = this.converter.GetOverride(endiannessSetting);
-        return conv.ToBoolArray((object)res);
+        return conv.ToBoolArray(res);
     }
 
     /// <summary>
@@ -629,7 +629,7 @@ public abstract class ModbusClient : IDisposable
     public void WriteSingleRegister(byte unitId, ushort registerAddress, ushort value, EndiannessSettings endiannessSetting = null)
     {
         var conv = this.converter.GetOverride(endiannessSetting);
-        value = conv.ToUInt16Array((object)value)[0];
+        value = conv.ToUInt16Array(value)[0];
 
         this.WriteSingleRegisterPriv(slaveAddress: unitId, registerAddress: registerAddress, value: value);
     }
@@ -637,7 +637,7 @@ public abstract class ModbusClient : IDisposable
     public void WriteSingleRegister(ushort registerAddress, ushort value, EndiannessSettings endiannessSetting = null)
     {
         var conv = this.converter.GetOverride(endiannessSetting);
-        value = conv.ToUInt16Array((object)value)[0];
+        value = conv.ToUInt16Array(value)[0];
 
         this.WriteSingleRegisterPriv(slaveAddress: (byte)this.UnitId, registerAddress: registerAddress, value: value);
     }
@@ -729,7 +729,7 @@ public abstract class ModbusClient : IDisposable
             buf.Add(this.ReadHoldingRegistersByte(unitId, (ushort)(address + (offset % 2 + n) / 2), 2, (ushort)(offset + n), endiannessSetting)[1]);
         }
 
-        var writeData = this.converter.GetOverride(endiannessSetting).ToUInt16Array((object)buf.ToArray(typeof(byte)));
+        var writeData = this.converter.GetOverride(endiannessSetting).ToUInt16Array(buf.ToArray(typeof(byte)));
         this.WriteMultipleRegistersPriv(slaveAddress: unitId, startAddress: address, data: writeData);
     }
 
@@ -919,7 +919,7 @@ public abstract class ModbusClient : IDisposable
             {
                 var buf = conv.ToUInt16Array(data);
 
-                this.WriteMultipleRegisters(unitId: unitId, startAddress: startAddress, data: buf, n: (int)length, offset: accessParams.Offset, endiannessSetting: accessParams.EndiannessSetting);
+                this.WriteMultipleRegisters(unitId: unitId, startAddress: startAddress, data: buf, n: length, offset: accessParams.Offset, endiannessSetting: accessParams.EndiannessSetting);
             }
         }
         else if (accessParams.Type is DataType.Enum.DWord or DataType.Enum.Int32)
@@ -1021,7 +1021,7 @@ public abstract class ModbusClient : IDisposable
         var unitId = this.ParseUnitId(accessParams.UnitId);
 
         var startAddress = accessParams.StartAddress;
-        var length = (ushort)accessParams.Length;
+        var length = accessParams.Length;
 
         var conv = this.converter.GetOverride(accessParams.EndiannessSetting);
 

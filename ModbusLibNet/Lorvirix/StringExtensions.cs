@@ -160,7 +160,7 @@ namespace Lorvirix
 
             StringBuilder sb = null;
 
-            int lineCount = (int)Math.Ceiling((double)value.Length / (double)count);
+            int lineCount = (int)Math.Ceiling(value.Length / (double)count);
 
             sb = new StringBuilder(lineCount * (count + 1));
 

@@ -289,7 +289,7 @@ internal partial class LibcFileStream : Stream
         nint argument;
         if (IntPtr.Size == 8)
         {
-            argument = new nint((long)(uint)parameter);
+            argument = new nint((uint)parameter);
         }
         else
         {
