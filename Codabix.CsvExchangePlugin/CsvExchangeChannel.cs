@@ -292,7 +292,7 @@ internal sealed partial class CsvExchangeChannel : CodabixExchangeChannel
                 yield return action;
             }
 
-            foreach (var subAction in ColumnsFlat((CsvExchangeColumnCollection)action))
+            foreach (var subAction in ColumnsFlat(action))
             {
                 yield return subAction;
             }

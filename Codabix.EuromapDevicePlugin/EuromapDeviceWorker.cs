@@ -50,7 +50,7 @@ internal sealed partial class EuromapDeviceWorker:CodabixBasicChannelWorker<Devi
     #endregion
 
     public EuromapDeviceWorker(FileDeviceChannel channel,long? userId=null):base("DeviceChannelWorker",channel) {
-        settings=(EuromapDeviceSettings)((CodabixModuleChannel)channel).Settings;
+        settings=(EuromapDeviceSettings)channel.Settings;
         this.userId=userId;
     }
 
@@ -66,7 +66,7 @@ internal sealed partial class EuromapDeviceWorker:CodabixBasicChannelWorker<Devi
     protected override void InitializeWorker(CodabixBasicChannelWorker<DeviceRequest,DeviceVariable,ConnectionSettings>.ConnectionState connectionState) {
         using(EntityService.LockWrite()) {
             // the settings as their nodes hold them now (a user writes them as node values; the entity took them once)
-            ((CodabixEntity)settings).Load();
+            settings.Load();
             GetDeviceChannel().Reports.Load();
 
             foreach(var report in GetDeviceChannel().Reports) {

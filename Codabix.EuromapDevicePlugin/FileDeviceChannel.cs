@@ -59,7 +59,7 @@ internal sealed class FileDeviceChannel : CodabixBasicDeviceChannel<DeviceReques
 
         if (string.IsNullOrEmpty(DataSet))
             DataSet = TextLookup.yg(-715692820);
-        return worker.DownloadAsync(DataSet, ((CodabixArrayBase<byte>)Content).Memory);
+        return worker.DownloadAsync(DataSet, Content.Memory);
     }
 
     [CodabixEntity]

@@ -376,7 +376,7 @@ internal sealed partial class CsvSource
         if (lines.Length == 0)
             return new StringTable(Array.Empty<string>(), Array.Empty<IReadOnlyList<string>>());
 
-        return new StringTable(SplitRow(lines[0]), lines.Skip(1).Select(line => (IReadOnlyList<string>)SplitRow(line)).ToList());
+        return new StringTable(SplitRow(lines[0]), lines.Skip(1).Select(line => SplitRow(line)).ToList());
     }
 
     private IReadOnlyList<string> SplitRow(string line)

@@ -13,7 +13,7 @@ internal sealed class AssemblyBuildInfoAttribute: Attribute
 
     public AssemblyBuildInfoAttribute(string buildDate, int buildNumber)
     {
-        this.buildDate = DateTime.ParseExact(buildDate, "yyyyMMddHHmmssZ", (IFormatProvider)CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind);
+        this.buildDate = DateTime.ParseExact(buildDate, "yyyyMMddHHmmssZ", CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind);
         this.buildNumber = buildNumber;
     }
 
