@@ -2,8 +2,8 @@ using Codabix;
 using Codabix.EntityModel;
 
 [CodabixEntity(KeyType = CodabixEntityKeyType.Name)]
-[CodabixEntityOperationAccess(Include = (CodabixNodeOperationAccess)32)]
-[CodabixEntityWriteAccess(Include = (CodabixNodePropertyAccess)17179869183, Exclude = (CodabixNodePropertyAccess)805309440)]
+[CodabixEntityOperationAccess(Include = CodabixNodeOperationAccess.Delete)]
+[CodabixEntityWriteAccess(Include = CodabixNodePropertyAccess.Full, Exclude = (CodabixNodePropertyAccess)805309440)]
 internal sealed class ChannelEntity : CodabixEntityObject
 {
     [CodabixEntity(Order = 10)]
