@@ -416,9 +416,9 @@ internal sealed partial class CsvSource
 
 internal sealed partial class StringTable
 {
-    public IReadOnlyList<string> GetColumns() => _identification;
+    public IReadOnlyList<string> GetColumns() => _columns;
 
-    public IReadOnlyList<IReadOnlyList<string>> GetRows() => _features;
+    public IReadOnlyList<IReadOnlyList<string>> GetRows() => _rows;
 }
 
 /// <summary>

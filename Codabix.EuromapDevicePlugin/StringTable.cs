@@ -6,12 +6,12 @@ using System.Linq;
 
 internal sealed partial class StringTable
 {
-    private readonly IReadOnlyList<String> _identification;
-    private readonly IReadOnlyList<IReadOnlyList<String>> _features;
+    private readonly IReadOnlyList<String> _columns;
+    private readonly IReadOnlyList<IReadOnlyList<String>> _rows;
 
-    public StringTable(IReadOnlyList<String> identification, IReadOnlyList<IReadOnlyList<String>> features)
+    public StringTable(IReadOnlyList<String> columns, IReadOnlyList<IReadOnlyList<String>> rows)
     {
-        _identification = identification;
-        _features = features;
+        _columns = columns;
+        _rows = rows;
     }
 }
