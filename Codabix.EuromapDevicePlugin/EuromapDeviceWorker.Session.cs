@@ -96,7 +96,7 @@ internal sealed partial class EuromapDeviceWorker
     #region                     Reports
     /// <summary>Queues the REPORT job of each report the worker prepared.</summary>
     private void StartReports(ConnectionSettings connection) {
-        foreach(var (node,(report,name,expressionFactory,requiredNodes)) in subscriptionNodes) {
+        foreach(var (node,(report,name,expressionFactory,requiredNodes)) in preparedReports) {
             var task=expressionFactory(EntityService);
             connection.GetCommandContext().QueueJobs(new[]{task},null,CancellationToken.None);
             pendingReports.Add((report,task,requiredNodes));
@@ -149,7 +149,7 @@ internal sealed partial class EuromapDeviceWorker
     /// <summary>Ends the reports of the bindings on the machine and removes their data files.</summary>
     private void UnsubscribeBindings(in ConnectionSettings connection,IEnumerable<CommandBinding> bindings) {
         var list=bindings.ToList();
-        var jobs=list.Select(binding=>(BaseRequest)new ConditionRequest(GetChannel(),Selector.Report,binding.GetTask().GetLabel())).ToList();
+        var jobs=list.Select(binding=>(BaseRequest)new ConditionRequest(GetJobName(),Selector.Report,binding.GetTask().GetLabel())).ToList();
         try {
             using(var timeoutTokenSource=new CancellationTokenSource(connection.GetRequestTimeout())) {
                 connection.GetCommandContext().QueueJobs(jobs,null,timeoutTokenSource.Token);
@@ -178,12 +178,12 @@ internal sealed partial class EuromapDeviceWorker
 
     /// <summary>Queues the channel's EVENT jobs: the machine's alarms (into Events/Alarms/Data) and its parameter changes (into Events/Changes/Data).</summary>
     private void StartEvents(ConnectionSettings connection) {
-        var session=(DeviceSession)connection.GetEventSession();
+        var session=(DeviceSession)connection.GetEventDataMode();
         pendingEvents.Clear();
-        pendingEvents.Add(new ActionRequest(GetChannel(),"CBXALARMS",Source.Alarms,new ValueParameter(),new TimedEntry(),session));
-        pendingEvents.Add(new ActionRequest(GetChannel(),"CBXCHANGES",Source.Changes,new ValueParameter(),new TimedEntry(),session));
+        pendingEvents.Add(new ActionRequest(GetJobName(),"CBXALARMS",Source.Alarms,new ValueParameter(),new TimedEntry(),session));
+        pendingEvents.Add(new ActionRequest(GetJobName(),"CBXCHANGES",Source.Changes,new ValueParameter(),new TimedEntry(),session));
         connection.GetCommandContext().QueueJobs(pendingEvents,null,CancellationToken.None);
-        subscriptionLocksExpirationTicks=Environment.TickCount+connection.GetRequestTimeout();
+        eventsDeadlineTicks=Environment.TickCount+connection.GetRequestTimeout();
     }
 
     /// <summary>Takes the answered EVENT jobs as the channel's subscriptions; one the machine did not answer in time (or at the close) is taken back.</summary>
@@ -191,7 +191,7 @@ internal sealed partial class EuromapDeviceWorker
         foreach(var job in pendingEvents.ToList()) {
             job.Update();
             if(job.GetOutcome()==null) {
-                if(closing||Environment.TickCount-subscriptionLocksExpirationTicks>0) {
+                if(closing||Environment.TickCount-eventsDeadlineTicks>0) {
                     job.Cancel();
                     pendingEvents.Remove(job);
                     Log("The machine did not answer the EVENT request in time.",CodabixRuntimeLogCategory.Warning);
@@ -202,9 +202,9 @@ internal sealed partial class EuromapDeviceWorker
             pendingEvents.Remove(job);
             try {
                 if(job.GetSource()==Source.Changes)
-                    subscriptionWriteJob=job.GetOutcome().GetResult();
+                    changesBinding=job.GetOutcome().GetResult();
                 else
-                    subscriptionReadJob=job.GetOutcome().GetResult();
+                    alarmsBinding=job.GetOutcome().GetResult();
             }
             catch(Exception ex) when(ex.CanCatch()) {
                 Log(ex.Message,CodabixRuntimeLogCategory.Error);
@@ -216,7 +216,7 @@ internal sealed partial class EuromapDeviceWorker
     private void UpdateEvents() {
         ResolveEvents(false);
 
-        foreach(var (binding,member,filter) in new[]{(subscriptionReadJob,"Alarms","EventType"),(subscriptionWriteJob,"Changes","Parameter")}) {
+        foreach(var (binding,member,filter) in new[]{(alarmsBinding,"Alarms","EventType"),(changesBinding,"Changes","Parameter")}) {
             if(binding==null)
                 continue;
             StringTable table;
@@ -267,10 +267,10 @@ internal sealed partial class EuromapDeviceWorker
     private FileDeviceChannel GetDeviceChannel()=>(FileDeviceChannel)Channel;
 
     /// <summary>The job name of the channel's jobs (an identifier).</summary>
-    private string GetChannel()=>"CODABIX";
+    private string GetJobName()=>"CODABIX";
 
     /// <summary>A new report name of a read.</summary>
-    private string GetEnvironment()=>"READ"+RandomNameSource.CreateName(4);
+    private string CreateReadReportName()=>"READ"+RandomNameSource.CreateName(4);
 
     /// <summary>A new job name.</summary>
     internal static string CreateJobName()=>"J"+RandomNameSource.CreateName(7);
@@ -339,7 +339,7 @@ internal sealed partial class EuromapDeviceWorker
 
     /// <summary>Browse: GETINFO lists the machine's parameters (name, description, unit, kind A/B/N); each one not yet under the channel's Parameters becomes a value node whose path is its name.</summary>
     private void Browse(ConnectionSettings connection) {
-        var job=new Handler(GetChannel(),null);
+        var job=new Handler(GetJobName(),null);
         RunJob(connection,job);
         var binding=job.GetOutcome().GetResult();
         StringTable table;
@@ -438,9 +438,9 @@ internal sealed partial class EuromapDeviceWorker
     {
         public int GetRequestTimeout()=>requestTimeout;
         public CommandContext GetCommandContext()=>commandContext;
-        public DeviceReadValueMode GetSession()=>readValueMode;
-        public DeviceEventDataMode GetEventSession()=>eventDataMode;
-        public ResourceProvider GetConnectionStatus()=>resourceProvider;
+        public DeviceReadValueMode GetReadValueMode()=>readValueMode;
+        public DeviceEventDataMode GetEventDataMode()=>eventDataMode;
+        public ResourceProvider GetResourceProvider()=>resourceProvider;
         public DeviceConfig GetDeviceConfig()=>deviceConfig;
     }
 

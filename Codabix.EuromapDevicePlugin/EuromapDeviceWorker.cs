@@ -22,13 +22,13 @@ internal sealed partial class EuromapDeviceWorker:CodabixBasicChannelWorker<Devi
     private readonly long? userId;
 
     [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-    private ChannelBinding subscriptionReadJob;
+    private ChannelBinding alarmsBinding;
 
     [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-    private ChannelBinding subscriptionWriteJob;
+    private ChannelBinding changesBinding;
 
     [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-    private ChannelBinding subscriptionCommandJob;
+    private ChannelBinding currentAlarmsBinding;
 
     [DebuggerBrowsable(DebuggerBrowsableState.Never)]
     private bool subscriptionIsActive;
@@ -40,10 +40,10 @@ internal sealed partial class EuromapDeviceWorker:CodabixBasicChannelWorker<Devi
     private int? subscriptionMessageEventId;
 
     [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-    private int subscriptionLocksExpirationTicks;
+    private int eventsDeadlineTicks;
 
     [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-    private readonly Dictionary<ICodabixNode,(ReportDefinition report,string name,Func<ICodabixEntityService,ScheduledTask> expressionFactory,List<ICodabixNode> requiredNodes)> subscriptionNodes=new Dictionary<ICodabixNode,(ReportDefinition report,string name,Func<ICodabixEntityService,ScheduledTask> expressionFactory,List<ICodabixNode> requiredNodes)>();
+    private readonly Dictionary<ICodabixNode,(ReportDefinition report,string name,Func<ICodabixEntityService,ScheduledTask> expressionFactory,List<ICodabixNode> requiredNodes)> preparedReports=new Dictionary<ICodabixNode,(ReportDefinition report,string name,Func<ICodabixEntityService,ScheduledTask> expressionFactory,List<ICodabixNode> requiredNodes)>();
 
     [DebuggerBrowsable(DebuggerBrowsableState.Never)]
     private readonly Dictionary<ICodabixNode,NodeMapping> nodeMappings=new Dictionary<ICodabixNode,NodeMapping>();
@@ -75,7 +75,7 @@ internal sealed partial class EuromapDeviceWorker:CodabixBasicChannelWorker<Devi
                 try {
                     var (expressionFactory,requiredNodes)=report.PrepareExecution();
 
-                    subscriptionNodes.Add(report.Binding.Node,(report,report.Name,expressionFactory,requiredNodes));
+                    preparedReports.Add(report.Binding.Node,(report,report.Name,expressionFactory,requiredNodes));
                 }
                 catch(Exception ex) when(ex.CanCatch()) {
                     Log(Strings.GenerateReportException+report.Name+"'("+ex.Message,CodabixRuntimeLogCategory.Error);
@@ -89,18 +89,18 @@ internal sealed partial class EuromapDeviceWorker:CodabixBasicChannelWorker<Devi
         var connection=connectionState.Connection;
         ResolveEvents(true);
 
-        if(connectionState.ConnectionErrorState==null&&(subscriptionReadJob!=null||subscriptionWriteJob!=null||subscriptionCommandJob!=null)) {
+        if(connectionState.ConnectionErrorState==null&&(alarmsBinding!=null||changesBinding!=null||currentAlarmsBinding!=null)) {
             var jobList=new List<BaseRequest>();
 
-            if(subscriptionReadJob!=null) {
-                jobList.Add(new ConditionRequest(GetChannel(),Selector.Event,subscriptionReadJob.GetSubscription().GetNodeNames()));
+            if(alarmsBinding!=null) {
+                jobList.Add(new ConditionRequest(GetJobName(),Selector.Event,alarmsBinding.GetRequest().GetLabel()));
             }
-            if(subscriptionWriteJob!=null) {
-                jobList.Add(new ConditionRequest(GetChannel(),Selector.Event,subscriptionWriteJob.GetSubscription().GetNodeNames()));
+            if(changesBinding!=null) {
+                jobList.Add(new ConditionRequest(GetJobName(),Selector.Event,changesBinding.GetRequest().GetLabel()));
             }
 
-            if(subscriptionCommandJob!=null) {
-                jobList.Add(new ConditionRequest(GetChannel(),Selector.Event,subscriptionCommandJob.GetSubscription().GetNodeNames()));
+            if(currentAlarmsBinding!=null) {
+                jobList.Add(new ConditionRequest(GetJobName(),Selector.Event,currentAlarmsBinding.GetRequest().GetLabel()));
             }
 
             try {
@@ -122,16 +122,16 @@ internal sealed partial class EuromapDeviceWorker:CodabixBasicChannelWorker<Devi
                     }
                 }
 
-                try {subscriptionReadJob?.Unsubscribe();}catch(Exception ex) when(ex.CanCatch()) {}
-                try {subscriptionWriteJob?.Unsubscribe();}catch(Exception ex) when(ex.CanCatch()) {}
-                try {subscriptionCommandJob?.Unsubscribe();}catch(Exception ex) when(ex.CanCatch()) {}
+                try {alarmsBinding?.Unsubscribe();}catch(Exception ex) when(ex.CanCatch()) {}
+                try {changesBinding?.Unsubscribe();}catch(Exception ex) when(ex.CanCatch()) {}
+                try {currentAlarmsBinding?.Unsubscribe();}catch(Exception ex) when(ex.CanCatch()) {}
             }
             catch(Exception ex) when(ex.CanCatch()) {}
         }
 
-        subscriptionReadJob=null;
-        subscriptionWriteJob=null;
-        subscriptionCommandJob=null;
+        alarmsBinding=null;
+        changesBinding=null;
+        currentAlarmsBinding=null;
         subscriptionIsActive=false;
         subscriptionErrorEventId=null;
         subscriptionMessageEventId=null;
@@ -141,7 +141,7 @@ internal sealed partial class EuromapDeviceWorker:CodabixBasicChannelWorker<Devi
 
             nodeMappings.Clear();
         }
-        connection?.GetConnectionStatus().Dispose();
+        connection?.GetResourceProvider().Dispose();
     }
     #endregion
 
@@ -165,7 +165,7 @@ internal sealed partial class EuromapDeviceWorker:CodabixBasicChannelWorker<Devi
             requestPaths.Add(path);
         }
 
-        var requestTask=new ScheduledTask(GetChannel(),GetEnvironment(),(DeviceSession)connection.GetSession(),new ValueParameter(),new TimedEntry(),null,null,requestPaths.ToArray());
+        var requestTask=new ScheduledTask(GetJobName(),CreateReadReportName(),(DeviceSession)connection.GetReadValueMode(),new ValueParameter(),new TimedEntry(),null,null,requestPaths.ToArray());
 
         IReadOnlyList<string> columns;
         IReadOnlyList<string> values;
@@ -294,7 +294,7 @@ internal sealed partial class EuromapDeviceWorker:CodabixBasicChannelWorker<Devi
         }
 
         if(writes.Count>0) {
-            var euromapJob=new KeyValueCollection(GetChannel(),writes.Select(item=>new KeyValuePair<string,object>(item.path,item.value)));
+            var euromapJob=new KeyValueCollection(GetJobName(),writes.Select(item=>new KeyValuePair<string,object>(item.path,item.value)));
 
             IReadOnlyList<OperationResult> result;
             using(var timeoutTokenSource=new CancellationTokenSource(connection.GetRequestTimeout())) {

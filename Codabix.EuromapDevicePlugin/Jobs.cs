@@ -141,7 +141,7 @@ internal sealed partial class ActionRequest
 
     protected internal override void Execute(ReadOnlyItemList2 items, ExecutionContext context) => SetOutcome(new ChannelBinding(context.Source, this, GetFileName()), context, items);
 
-    public string GetNodeNames() => m_label;
+    public string GetLabel() => m_label;
 
     internal Source GetSource() => m_source;
 }
@@ -252,7 +252,7 @@ internal sealed partial class CommandBinding
 /// <summary>The data file of an event.</summary>
 internal sealed partial class ChannelBinding
 {
-    public ActionRequest GetSubscription() => request;
+    public ActionRequest GetRequest() => request;
 
     public StringTable ReadTable() => source.ReadTable(name);
 
