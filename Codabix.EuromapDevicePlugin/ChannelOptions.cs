@@ -4,7 +4,7 @@ internal sealed partial class ChannelOptions
 {
     private bool m_enabled;
     private bool m_optional;
-    private string m_reasonNumber;
+    private string m_parameterName;
     private Kind? m_kind;
     private object m_value;
 

@@ -2,17 +2,17 @@ using Lorvirix;
 
 internal sealed partial class DefaultStatusRule : ActionBase
 {
-    private readonly string m_statusName;
-    private readonly string m_state;
+    private readonly string m_filePath;
+    private readonly string m_dataSet;
     private readonly ValueParameter m_parameter;
 
-    public DefaultStatusRule(string statusName, string state = "ACTIVE", ValueParameter parameter = null)
+    public DefaultStatusRule(string statusName, string dataSet = "ACTIVE", ValueParameter parameter = null)
         : base("DefaultStatusRule")
     {
         Guard.DenyNullOrEmpty(statusName, nameof(statusName));
 
-        this.m_statusName = statusName;
-        this.m_state = state;
+        this.m_filePath = statusName;
+        this.m_dataSet = dataSet;
         this.m_parameter = parameter ?? new ValueParameter();
     }
 }

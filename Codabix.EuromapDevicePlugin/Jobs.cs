@@ -315,13 +315,13 @@ internal sealed partial class ConditionalValue
 /// <summary>The UPLOAD command.</summary>
 internal sealed partial class StatusCondition
 {
-    public override string Evaluate(EvaluationContext context) => context.Command("UPLOAD", m_state, EvaluationContext.Quote(m_statusName));
+    public override string Evaluate(EvaluationContext context) => context.Command("UPLOAD", m_dataSet, EvaluationContext.Quote(m_filePath));
 }
 
 /// <summary>The DOWNLOAD command.</summary>
 internal sealed partial class DefaultStatusRule
 {
-    public override string Evaluate(EvaluationContext context) => context.Command("DOWNLOAD", m_state, EvaluationContext.Quote(m_statusName));
+    public override string Evaluate(EvaluationContext context) => context.Command("DOWNLOAD", m_dataSet, EvaluationContext.Quote(m_filePath));
 }
 
 /// <summary>The SET command of one parameter.</summary>
@@ -347,7 +347,7 @@ internal abstract partial class NamedValue
     /// <summary>IMMEDIATE/NEVER, a TIME, or a comparison of a parameter.</summary>
     protected string Describe(string always) => m_time.HasValue
         ? "TIME " + EvaluationContext.Time(m_time.Value)
-        : m_kind.HasValue ? m_reasonNumber + " " + EvaluationContext.Operator(m_kind.Value) + " " + EvaluationContext.Value(m_value) : always;
+        : m_kind.HasValue ? m_parameterName + " " + EvaluationContext.Operator(m_kind.Value) + " " + EvaluationContext.Value(m_value) : always;
 }
 
 /// <summary>When a report or event starts.</summary>
@@ -367,7 +367,7 @@ internal sealed partial class ChannelOptions
 {
     private void Set(bool enabled) => m_enabled = enabled;
     private void SetOptional(bool optional) => m_optional = optional;
-    private void Set(string reasonNumber) => m_reasonNumber = reasonNumber;
+    private void Set(string parameterName) => m_parameterName = parameterName;
     private void Set(Kind? kind) => m_kind = kind;
 
     public object Value
@@ -382,8 +382,8 @@ internal sealed partial class ChannelOptions
             return null;
 
         return m_optional || !m_kind.HasValue
-            ? "CONDITION " + m_reasonNumber + " CHANGE"
-            : "CONDITION " + m_reasonNumber + " " + EvaluationContext.Operator(m_kind.Value) + " " + EvaluationContext.Value(m_value);
+            ? "CONDITION " + m_parameterName + " CHANGE"
+            : "CONDITION " + m_parameterName + " " + EvaluationContext.Operator(m_kind.Value) + " " + EvaluationContext.Value(m_value);
     }
 }
 

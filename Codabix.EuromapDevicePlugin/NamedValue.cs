@@ -7,7 +7,7 @@ internal abstract partial class NamedValue
 {
     private readonly string m_name;
     private readonly DateTime? m_time;
-    private readonly string m_reasonNumber;
+    private readonly string m_parameterName;
     private readonly Kind? m_kind;
     private readonly object m_value;
 
@@ -24,7 +24,7 @@ internal abstract partial class NamedValue
         this.m_name = name;
         this.m_value = null;
         this.m_kind = null;
-        this.m_reasonNumber = null;
+        this.m_parameterName = null;
         this.m_time = null;
     }
 
@@ -42,15 +42,15 @@ internal abstract partial class NamedValue
     /// Creates a new instance for the specified value.
     /// </summary>
     /// <param name="name">The name of the parameter.</param>
-    /// <param name="reasonNumber">The reason number.</param>
+    /// <param name="parameterName">The name of the parameter compared.</param>
     /// <param name="kind">The kind of the value.</param>
     /// <param name="value">The value of the change request.</param>
-    public NamedValue(string name, string reasonNumber, Kind kind, object value)
+    public NamedValue(string name, string parameterName, Kind kind, object value)
         : this(name)
     {
         this.m_value = value;
         this.m_kind = kind;
-        this.m_reasonNumber = reasonNumber;
+        this.m_parameterName = parameterName;
         this.m_time = null;
     }
 }
