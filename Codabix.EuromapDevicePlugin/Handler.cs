@@ -1,6 +1,6 @@
 internal sealed partial class Handler : OutcomeSource<BindingDescriptor>
 {
-    string text; 
+    string fileName; 
     sealed class Entry
     {
         public string Label;

@@ -117,7 +117,7 @@ internal abstract partial class OutcomeSource<T>
 /// <summary>REPORT: the asked parameters into a data file.</summary>
 internal sealed partial class ScheduledTask
 {
-    private string GetFileName() => m_result ??= m_text ?? RandomNameSource.CreateName(8) + ".DAT";
+    private string GetFileName() => m_resolvedFileName ??= m_fileName ?? RandomNameSource.CreateName(8) + ".DAT";
 
     protected internal override NamePattern GetNamePattern()
     {
@@ -135,7 +135,7 @@ internal sealed partial class ScheduledTask
 /// <summary>EVENT: alarms or parameter changes into a data file.</summary>
 internal sealed partial class ActionRequest
 {
-    private string GetFileName() => m_result ??= m_text ?? RandomNameSource.CreateName(8) + ".DAT";
+    private string GetFileName() => m_resolvedFileName ??= m_fileName ?? RandomNameSource.CreateName(8) + ".DAT";
 
     protected internal override NamePattern GetNamePattern() => new NamePattern(GetName(), new ActionBase[] { new ParameterDefinition(m_label, m_source, GetFileName(), m_parameter, m_entry, m_session) });
 
@@ -184,12 +184,12 @@ internal sealed partial class KeyValueCollection
 /// <summary>GETINFO: the machine's parameters (name, description, unit, kind) into a data file.</summary>
 internal sealed partial class Handler
 {
-    public Handler(string name, string text) : base(name)
+    public Handler(string name, string fileName) : base(name)
     {
-        this.text = text;
+        this.fileName = fileName;
     }
 
-    private string GetFileName() => text ??= RandomNameSource.CreateName(8) + ".DAT";
+    private string GetFileName() => fileName ??= RandomNameSource.CreateName(8) + ".DAT";
 
     protected internal override NamePattern GetNamePattern() => new NamePattern(GetName(), new ActionBase[] { new NamedFault(GetFileName()) });
 
@@ -242,9 +242,9 @@ internal sealed partial class ReadOnlyItemList
 /// <summary>The data file of a report.</summary>
 internal sealed partial class CommandBinding
 {
-    public StringTable ReadTable() => m_source.ReadTable(m_text);
+    public StringTable ReadTable() => m_source.ReadTable(m_fileName);
 
-    public void Release() => m_source.Delete(m_text);
+    public void Release() => m_source.Delete(m_fileName);
 
     internal ScheduledTask GetTask() => m_task;
 }

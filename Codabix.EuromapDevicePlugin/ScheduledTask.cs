@@ -2,13 +2,13 @@ internal sealed partial class ScheduledTask : OutcomeSource<CommandBinding>
 {
     private readonly string m_label;
     private readonly DeviceSession m_session;
-    private readonly string m_text;
+    private readonly string m_fileName;
     private readonly ValueParameter m_parameter;
     private readonly TimedEntry m_entry;
     private readonly ChannelOptions m_options;
     private readonly RangeBase m_range;
     private readonly string[] m_names;
-    private string m_result;
+    private string m_resolvedFileName;
 
     public ScheduledTask(string name, string label, DeviceSession session, ValueParameter parameter, TimedEntry entry, ChannelOptions options, RangeBase range, params string[] names)
         : base(name)
@@ -22,9 +22,9 @@ internal sealed partial class ScheduledTask : OutcomeSource<CommandBinding>
         this.m_names = names;
     }
 
-    public ScheduledTask(string name, string label, DeviceSession session, string text, ValueParameter parameter, TimedEntry entry, ChannelOptions options, RangeBase range, params string[] names)
+    public ScheduledTask(string name, string label, DeviceSession session, string fileName, ValueParameter parameter, TimedEntry entry, ChannelOptions options, RangeBase range, params string[] names)
         : this(name, label, session, parameter, entry, options, range, names)
     {
-        this.m_text = text;
+        this.m_fileName = fileName;
     }
 }
