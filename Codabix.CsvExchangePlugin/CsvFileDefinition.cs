@@ -11,16 +11,16 @@ internal sealed partial class CsvFileDefinition
     private string? _host;
     private string? _userName;
     private string? _password;
-    private int _startRow;
+    private int _syncInterval;
     private bool _hasHeader;
 
-    public CsvFileDefinition(string filePath, bool hasHeader, int startRow, CsvFileType fileType = CsvFileType.LocalFile, string? host = null, string? userName = null, string? password = null, char separator = ';')
+    public CsvFileDefinition(string filePath, bool hasHeader, int syncInterval, CsvFileType fileType = CsvFileType.LocalFile, string? host = null, string? userName = null, string? password = null, char separator = ';')
     {
         Guard.DenyNullOrEmpty(filePath, nameof(filePath));
 
         _filePath = filePath;
         _hasHeader = hasHeader;
-        _startRow = startRow;
+        _syncInterval = syncInterval;
         _fileType = fileType;
         _host = host;
         _userName = userName;

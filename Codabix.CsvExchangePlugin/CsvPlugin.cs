@@ -225,24 +225,24 @@ namespace Codabix.CsvExchangePlugin
                             }
                             else
                             {
-                                if (!string.IsNullOrEmpty(clCsvColumn.Alias))
+                                if (!string.IsNullOrEmpty(clCsvColumn.Name))
                                 {
-                                    clCodabixNodeStructure.DisplayName = clCsvColumn.Alias;
+                                    clCodabixNodeStructure.DisplayName = clCsvColumn.Name;
                                 }
 
-                                if (!clCsvColumn.ElementType.HasValue)
+                                if (!clCsvColumn.TimestampKind.HasValue)
                                 {
-                                    clColumnNode = clLock.FindNode(clCsvColumn.IdentityValue);
-                                    if (clColumnNode == null) throw new Exception($@"Node ""{clCsvColumn.IdentityValue}"" not found.");
+                                    clColumnNode = clLock.FindNode(clCsvColumn.NodePath);
+                                    if (clColumnNode == null) throw new Exception($@"Node ""{clCsvColumn.NodePath}"" not found.");
 
-                                    if (clCsvColumn.Format != null) clCodabixNodeStructure.Format = clCsvColumn.Format;
+                                    if (clCsvColumn.TimeFormat != null) clCodabixNodeStructure.Format = clCsvColumn.TimeFormat;
                                 }
                                 else
                                 {
-                                    if (clCsvColumn.ElementFormat != null) clCodabixNodeStructure.Format = clCsvColumn.ElementFormat;
+                                    if (clCsvColumn.TimestampFormat != null) clCodabixNodeStructure.Format = clCsvColumn.TimestampFormat;
 
-                                    if (clCsvColumn.ElementType == TimestampKind.CreationTimestamp) clCodabixNodeStructure.Name = "Timestamp:Creation";
-                                    else if (clCsvColumn.ElementType == TimestampKind.TriggerTimestamp) clCodabixNodeStructure.Name = "Timestamp:Trigger";
+                                    if (clCsvColumn.TimestampKind == TimestampKind.CreationTimestamp) clCodabixNodeStructure.Name = "Timestamp:Creation";
+                                    else if (clCsvColumn.TimestampKind == TimestampKind.TriggerTimestamp) clCodabixNodeStructure.Name = "Timestamp:Trigger";
                                 }
                             }
 

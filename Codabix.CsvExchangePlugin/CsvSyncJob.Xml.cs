@@ -18,22 +18,22 @@ internal sealed partial class CsvSyncJob
 
     public CsvFileDefinition File => _fileDefinition;
 
-    public bool Active { get => _readAll; set => _readAll = value; }
+    public bool Active { get => _active; set => _active = value; }
 
     public CsvFileServerSyncMode SyncMode { get => _csvFileServerSyncMode; set => _csvFileServerSyncMode = value; }
 
-    public CsvFileServerSyncAction BeforeSyncAction { get => _firstCsvFileServerSyncAction; set => _firstCsvFileServerSyncAction = value; }
+    public CsvFileServerSyncAction BeforeSyncAction { get => _beforeSyncAction; set => _beforeSyncAction = value; }
 
-    public string? BeforeSyncMoveTo { get => _firstCsvFileServerSyncActionArguments; set => _firstCsvFileServerSyncActionArguments = value; }
+    public string? BeforeSyncMoveTo { get => _beforeSyncMoveTo; set => _beforeSyncMoveTo = value; }
 
-    public CsvFileServerSyncAction AfterSyncAction { get => _secondCsvFileServerSyncAction; set => _secondCsvFileServerSyncAction = value; }
+    public CsvFileServerSyncAction AfterSyncAction { get => _afterSyncAction; set => _afterSyncAction = value; }
 
-    public string? AfterSyncMoveTo { get => _secondCsvFileServerSyncActionArguments; set => _secondCsvFileServerSyncActionArguments = value; }
+    public string? AfterSyncMoveTo { get => _afterSyncMoveTo; set => _afterSyncMoveTo = value; }
 
     /// <summary>
     /// The triggers: type, interval, the trigger node, the trigger (command) value, the action value and the action node.
     /// </summary>
-    public List<(TriggerType csvFileServerSyncTriggerType, int interval, string? node, string? leftNode, string? compare, string? rightNode)> Triggers => _csvFileServerSyncTriggers;
+    public List<(TriggerType type, int interval, string? node, string? value, string? actionValue, string? actionNode)> Triggers => _csvFileServerSyncTriggers;
 
     private static T ParseEnum<T>(XElement element, string name, T defaultValue) where T : struct, Enum =>
         (string?)element.Attribute(name) is string text ? Enum.Parse<T>(text, true) : defaultValue;
@@ -96,12 +96,12 @@ internal sealed partial class CsvSyncJob
             File.Password == null ? null : new XAttribute("Password", File.Password),
             File.Columns.Select(column => new XElement("Column",
                 column.Index == null ? null : new XAttribute("Index", column.Index),
-                column.Alias == null ? null : new XAttribute("Name", column.Alias),
-                new XAttribute("Node", column.IdentityValue.ToString()),
+                column.Name == null ? null : new XAttribute("Name", column.Name),
+                new XAttribute("Node", column.NodePath.ToString()),
                 column.TimeValueKind == null ? null : new XAttribute("TimeValueKind", column.TimeValueKind),
-                column.Format == null ? null : new XAttribute("TimeFormat", column.Format),
-                column.ElementType == null ? null : new XAttribute("Timestamp", column.ElementType),
-                column.ElementFormat == null ? null : new XAttribute("TimestampFormat", column.ElementFormat))));
+                column.TimeFormat == null ? null : new XAttribute("TimeFormat", column.TimeFormat),
+                column.TimestampKind == null ? null : new XAttribute("Timestamp", column.TimestampKind),
+                column.TimestampFormat == null ? null : new XAttribute("TimestampFormat", column.TimestampFormat))));
 
         return new XElement("CsvLine",
             Id == null ? null : new XAttribute("Id", Id),
@@ -110,11 +110,11 @@ internal sealed partial class CsvSyncJob
             new XAttribute("AfterSyncAction", AfterSyncAction), AfterSyncMoveTo == null ? null : new XAttribute("AfterSyncMoveTo", AfterSyncMoveTo),
             fileElement,
             Triggers.Select(trigger => new XElement("Trigger",
-                new XAttribute("Type", trigger.csvFileServerSyncTriggerType), new XAttribute("Interval", trigger.interval),
+                new XAttribute("Type", trigger.type), new XAttribute("Interval", trigger.interval),
                 trigger.node == null ? null : new XAttribute("Node", trigger.node),
-                trigger.leftNode == null ? null : new XAttribute("Value", trigger.leftNode),
-                trigger.compare == null ? null : new XAttribute("ActionValue", trigger.compare),
-                trigger.rightNode == null ? null : new XAttribute("ActionNode", trigger.rightNode))));
+                trigger.value == null ? null : new XAttribute("Value", trigger.value),
+                trigger.actionValue == null ? null : new XAttribute("ActionValue", trigger.actionValue),
+                trigger.actionNode == null ? null : new XAttribute("ActionNode", trigger.actionNode))));
     }
 }
 
@@ -127,9 +127,9 @@ internal sealed partial class CsvFileDefinition
     public char ColumnSeparator => _separator;
 
     /// <summary>
-    /// The sync interval in milliseconds (the constructor's startRow).
+    /// The sync interval in milliseconds.
     /// </summary>
-    public int SyncInterval => _startRow;
+    public int SyncInterval => _syncInterval;
 
     public CsvFileType StorageType => _fileType;
 
@@ -146,15 +146,15 @@ internal sealed partial class ExchangeRuleSettings
 {
     public int? Index => _index;
 
-    public string? Alias => _name;
+    public string? Name => _name;
 
-    public CodabixNodePath IdentityValue => _nodePath;
+    public CodabixNodePath NodePath => _nodePath;
 
     public TimeValueKind? TimeValueKind => _timeValueKind;
 
-    public string? Format => _timeFormat;
+    public string? TimeFormat => _timeFormat;
 
-    public TimestampKind? ElementType => _timestampKind;
+    public TimestampKind? TimestampKind => _timestampKind;
 
-    public string? ElementFormat => _timestampFormat;
+    public string? TimestampFormat => _timestampFormat;
 }

@@ -6,16 +6,16 @@ using Lorvirix;
 
 internal sealed partial class CsvSyncJob
 {
-    private Codabix.CsvExchangePlugin.CsvFileServerSyncAction _firstCsvFileServerSyncAction;
-    private string? _firstCsvFileServerSyncActionArguments;
-    private Codabix.CsvExchangePlugin.CsvFileServerSyncAction _secondCsvFileServerSyncAction;
-    private string? _secondCsvFileServerSyncActionArguments;
+    private Codabix.CsvExchangePlugin.CsvFileServerSyncAction _beforeSyncAction;
+    private string? _beforeSyncMoveTo;
+    private Codabix.CsvExchangePlugin.CsvFileServerSyncAction _afterSyncAction;
+    private string? _afterSyncMoveTo;
     private readonly CsvFileDefinition _fileDefinition;
-    private bool _readAll;
+    private bool _active;
     private string? _csvFolderPath;
     private Codabix.CsvExchangePlugin.CsvFileServerSyncMode _csvFileServerSyncMode;
     private Codabix.CsvExchangePlugin.CsvFileServerSyncTrigger _csvFileServerSyncTrigger;
-    private readonly List<(TriggerType csvFileServerSyncTriggerType, int interval, string? node, string? leftNode, string? compare, string? rightNode)> _csvFileServerSyncTriggers;
+    private readonly List<(TriggerType type, int interval, string? node, string? value, string? actionValue, string? actionNode)> _csvFileServerSyncTriggers;
 
     public CsvSyncJob(CsvFileDefinition fileDefinition)
     {
@@ -23,7 +23,7 @@ internal sealed partial class CsvSyncJob
 
         _fileDefinition = fileDefinition;
 
-        _readAll = true;
+        _active = true;
 
         _csvFileServerSyncTriggers = new List<(TriggerType, int, string?, string?, string?, string?)>();
     }
