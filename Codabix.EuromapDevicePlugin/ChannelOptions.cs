@@ -12,15 +12,15 @@ internal sealed partial class ChannelOptions
     {
         Guard.DenyNullOrEmpty(reasonNumber, nameof(reasonNumber));
 
-        this.Set(enabled);
+        this.SetEnabled(enabled);
         this.SetOptional(optional);
-        this.Set(reasonNumber);
+        this.SetParameterName(reasonNumber);
     }
 
     public ChannelOptions(string reasonNumber, bool enabled, Kind? kind, object value)
         : this(reasonNumber, enabled, false)
     {
-        this.Set(kind);
+        this.SetOperator(kind);
         this.Value = value;
     }
 }

@@ -365,10 +365,10 @@ internal sealed partial class TimedEntry
 /// <summary>The CONDITION of a report: a parameter compared or its change.</summary>
 internal sealed partial class ChannelOptions
 {
-    private void Set(bool enabled) => m_enabled = enabled;
+    private void SetEnabled(bool enabled) => m_enabled = enabled;
     private void SetOptional(bool optional) => m_optional = optional;
-    private void Set(string parameterName) => m_parameterName = parameterName;
-    private void Set(Kind? kind) => m_kind = kind;
+    private void SetParameterName(string parameterName) => m_parameterName = parameterName;
+    private void SetOperator(Kind? kind) => m_kind = kind;
 
     public object Value
     {
@@ -392,8 +392,8 @@ internal partial class RangeBase
 {
     internal RangeBase With(int samples, int sessions)
     {
-        start = samples > 0 ? samples : null;
-        end = sessions > 0 ? sessions : null;
+        this.samples = samples > 0 ? samples : null;
+        this.sessions = sessions > 0 ? sessions : null;
         return this;
     }
 
@@ -405,7 +405,7 @@ internal partial class RangeBase
         if (interval == null)
             return null;
 
-        return "CYCLIC " + interval + (start.HasValue ? " SAMPLES " + start.Value : null) + (end.HasValue ? " SESSIONS " + end.Value : null);
+        return "CYCLIC " + interval + (samples.HasValue ? " SAMPLES " + samples.Value : null) + (sessions.HasValue ? " SESSIONS " + sessions.Value : null);
     }
 }
 

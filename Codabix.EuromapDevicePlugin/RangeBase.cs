@@ -1,8 +1,8 @@
 internal partial class RangeBase
 {
     private readonly string label = null;
-    private int? start = null;
-    private int? end = null;
+    private int? samples = null;
+    private int? sessions = null;
 
     public RangeBase() => this.label = TextLookup.yg(-715693225);
 }
