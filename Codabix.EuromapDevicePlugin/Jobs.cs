@@ -283,7 +283,7 @@ internal sealed partial class MultiValueDefinition
     public override string Evaluate(EvaluationContext context) => context.Command(
         "REPORT " + name,
         EvaluationContext.Mode(session),
-        EvaluationContext.Quote(text),
+        EvaluationContext.Quote(fileName),
         "START " + parameter.Describe(),
         "STOP " + entry.Describe(),
         options?.Describe(),
@@ -297,7 +297,7 @@ internal sealed partial class ParameterDefinition
     public override string Evaluate(EvaluationContext context) => context.Command(
         "EVENT " + name,
         EvaluationContext.Mode(session),
-        EvaluationContext.Quote(text),
+        EvaluationContext.Quote(fileName),
         source switch { Source.CurrentAlarms => "CURRENT_ALARMS", Source.Changes => "CHANGES", _ => "ALARMS" },
         "START " + parameter.Describe(),
         "STOP " + entry.Describe());

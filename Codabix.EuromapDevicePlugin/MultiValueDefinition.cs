@@ -4,7 +4,7 @@ internal sealed partial class MultiValueDefinition : ActionBase
 {
     private readonly string name;
     private readonly DeviceSession session;
-    private readonly string text;
+    private readonly string fileName;
 
     private ValueParameter parameter = null;
     private TimedEntry entry = null;
@@ -13,10 +13,10 @@ internal sealed partial class MultiValueDefinition : ActionBase
 
     private readonly System.Collections.ObjectModel.Collection<string> names;
 
-    public MultiValueDefinition(string name, DeviceSession session, string text, ValueParameter parameter, TimedEntry entry, params string[] names) : base(TextLookup.yg(-715693733))
+    public MultiValueDefinition(string name, DeviceSession session, string fileName, ValueParameter parameter, TimedEntry entry, params string[] names) : base(TextLookup.yg(-715693733))
     {
         Lorvirix.Guard.DenyNullOrEmpty(name, TextLookup.yg(-715686886));
-        Lorvirix.Guard.DenyNullOrEmpty(text, TextLookup.yg(-715686903));
+        Lorvirix.Guard.DenyNullOrEmpty(fileName, TextLookup.yg(-715686903));
         Lorvirix.Guard.DenyNull(parameter, TextLookup.yg(-715685902));
         Lorvirix.Guard.DenyNull(entry, TextLookup.yg(-715685906));
         Lorvirix.Guard.DenyNull(session, TextLookup.yg(-715685925));
@@ -26,7 +26,7 @@ internal sealed partial class MultiValueDefinition : ActionBase
 
         this.name = name;
         this.session = session;
-        this.text = text;
+        this.fileName = fileName;
         this.SetStart(parameter);
         this.SetStop(entry);
 

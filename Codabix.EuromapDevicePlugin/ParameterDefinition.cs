@@ -8,9 +8,9 @@ internal sealed partial class ParameterDefinition : ActionBase
     private readonly ValueParameter parameter;
     private readonly TimedEntry entry;
     private readonly DeviceSession session;
-    private readonly string text;
+    private readonly string fileName;
 
-    public ParameterDefinition(string name, Source source, string text, ValueParameter parameter, TimedEntry entry, DeviceSession session = DeviceSession.Default)
+    public ParameterDefinition(string name, Source source, string fileName, ValueParameter parameter, TimedEntry entry, DeviceSession session = DeviceSession.Default)
         : base(TextLookup.yg(-715693711))
     {
         Guard.DenyNullOrEmpty(name, TextLookup.yg(-715693317));
@@ -20,7 +20,7 @@ internal sealed partial class ParameterDefinition : ActionBase
 
         this.name = name;
         this.source = source;
-        this.text = text;
+        this.fileName = fileName;
         this.parameter = parameter;
         this.entry = entry;
         this.session = session;
