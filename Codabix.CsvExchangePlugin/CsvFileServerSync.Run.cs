@@ -27,7 +27,7 @@ internal sealed partial class CsvFileServerSync
             started = true;
         }
 
-        syncTransferer?.ReleaseHandle();
+        syncTransferer?.Activate();
         taskThread.Start();
         transferer.Run(CodabixNodeLockMode.Write, nodeLock =>
         {

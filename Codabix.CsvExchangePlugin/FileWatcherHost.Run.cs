@@ -10,7 +10,7 @@ internal sealed partial class FileWatcherHost
     /// <summary>
     /// Starts watching the files.
     /// </summary>
-    public void ReleaseHandle() => _csvFileWatcher.Start();
+    public void Activate() => _csvFileWatcher.Start();
 
     private void Dispose(bool disposing)
     {

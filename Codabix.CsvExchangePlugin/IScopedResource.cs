@@ -1,4 +1,4 @@
 internal interface IScopedResource : IDisposable
 {
-    void ReleaseHandle();
+    void Activate();
 }

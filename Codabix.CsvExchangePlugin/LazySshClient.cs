@@ -44,7 +44,7 @@ internal abstract partial class LazySshClient<T> : IScopedResource, IDisposable 
     /// <summary>
     /// Activates this instance.
     /// </summary>
-    public void ReleaseHandle()
+    public void Activate()
     {
         if (!Activated)
         {
