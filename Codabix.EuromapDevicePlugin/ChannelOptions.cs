@@ -4,7 +4,7 @@ internal sealed partial class ChannelOptions
 {
     private bool m_enabled;
     private bool m_optional;
-    private string m_reasonNumber;
+    private string m_parameterName;
     private Kind? m_kind;
     private object m_value;
 
@@ -12,15 +12,15 @@ internal sealed partial class ChannelOptions
     {
         Guard.DenyNullOrEmpty(reasonNumber, nameof(reasonNumber));
 
-        this.Set(enabled);
+        this.SetEnabled(enabled);
         this.SetOptional(optional);
-        this.Set(reasonNumber);
+        this.SetParameterName(reasonNumber);
     }
 
     public ChannelOptions(string reasonNumber, bool enabled, Kind? kind, object value)
         : this(reasonNumber, enabled, false)
     {
-        this.Set(kind);
+        this.SetOperator(kind);
         this.Value = value;
     }
 }

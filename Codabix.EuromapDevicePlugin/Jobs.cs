@@ -117,13 +117,13 @@ internal abstract partial class OutcomeSource<T>
 /// <summary>REPORT: the asked parameters into a data file.</summary>
 internal sealed partial class ScheduledTask
 {
-    private string GetFileName() => m_result ??= m_text ?? RandomNameSource.CreateName(8) + ".DAT";
+    private string GetFileName() => m_resolvedFileName ??= m_fileName ?? RandomNameSource.CreateName(8) + ".DAT";
 
     protected internal override NamePattern GetNamePattern()
     {
         var report = new MultiValueDefinition(m_label, m_session, GetFileName(), m_parameter, m_entry, m_names);
-        report.zs(m_options);
-        report.zs(m_range);
+        report.SetCondition(m_options);
+        report.SetCyclic(m_range);
         return new NamePattern(GetName(), new ActionBase[] { report });
     }
 
@@ -135,13 +135,13 @@ internal sealed partial class ScheduledTask
 /// <summary>EVENT: alarms or parameter changes into a data file.</summary>
 internal sealed partial class ActionRequest
 {
-    private string GetFileName() => m_result ??= m_text ?? RandomNameSource.CreateName(8) + ".DAT";
+    private string GetFileName() => m_resolvedFileName ??= m_fileName ?? RandomNameSource.CreateName(8) + ".DAT";
 
     protected internal override NamePattern GetNamePattern() => new NamePattern(GetName(), new ActionBase[] { new ParameterDefinition(m_label, m_source, GetFileName(), m_parameter, m_entry, m_session) });
 
     protected internal override void Execute(ReadOnlyItemList2 items, ExecutionContext context) => SetOutcome(new ChannelBinding(context.Source, this, GetFileName()), context, items);
 
-    public string GetNodeNames() => m_label;
+    public string GetLabel() => m_label;
 
     internal Source GetSource() => m_source;
 }
@@ -184,12 +184,12 @@ internal sealed partial class KeyValueCollection
 /// <summary>GETINFO: the machine's parameters (name, description, unit, kind) into a data file.</summary>
 internal sealed partial class Handler
 {
-    public Handler(string name, string text) : base(name)
+    public Handler(string name, string fileName) : base(name)
     {
-        this.text = text;
+        this.fileName = fileName;
     }
 
-    private string GetFileName() => text ??= RandomNameSource.CreateName(8) + ".DAT";
+    private string GetFileName() => fileName ??= RandomNameSource.CreateName(8) + ".DAT";
 
     protected internal override NamePattern GetNamePattern() => new NamePattern(GetName(), new ActionBase[] { new NamedFault(GetFileName()) });
 
@@ -242,9 +242,9 @@ internal sealed partial class ReadOnlyItemList
 /// <summary>The data file of a report.</summary>
 internal sealed partial class CommandBinding
 {
-    public StringTable ReadTable() => m_source.ReadTable(m_text);
+    public StringTable ReadTable() => m_source.ReadTable(m_fileName);
 
-    public void Release() => m_source.Delete(m_text);
+    public void Release() => m_source.Delete(m_fileName);
 
     internal ScheduledTask GetTask() => m_task;
 }
@@ -252,7 +252,7 @@ internal sealed partial class CommandBinding
 /// <summary>The data file of an event.</summary>
 internal sealed partial class ChannelBinding
 {
-    public ActionRequest GetSubscription() => request;
+    public ActionRequest GetRequest() => request;
 
     public StringTable ReadTable() => source.ReadTable(name);
 
@@ -275,15 +275,15 @@ internal abstract partial class ActionBase
 /// <summary>The REPORT command.</summary>
 internal sealed partial class MultiValueDefinition
 {
-    internal void zs(ValueParameter parameter) => this.parameter = parameter;
-    internal void zs(TimedEntry entry) => this.entry = entry;
-    internal void zs(ChannelOptions options) => this.options = options;
-    internal void zs(RangeBase range) => this.range = range;
+    internal void SetStart(ValueParameter parameter) => this.parameter = parameter;
+    internal void SetStop(TimedEntry entry) => this.entry = entry;
+    internal void SetCondition(ChannelOptions options) => this.options = options;
+    internal void SetCyclic(RangeBase range) => this.range = range;
 
     public override string Evaluate(EvaluationContext context) => context.Command(
         "REPORT " + name,
         EvaluationContext.Mode(session),
-        EvaluationContext.Quote(text),
+        EvaluationContext.Quote(fileName),
         "START " + parameter.Describe(),
         "STOP " + entry.Describe(),
         options?.Describe(),
@@ -297,7 +297,7 @@ internal sealed partial class ParameterDefinition
     public override string Evaluate(EvaluationContext context) => context.Command(
         "EVENT " + name,
         EvaluationContext.Mode(session),
-        EvaluationContext.Quote(text),
+        EvaluationContext.Quote(fileName),
         source switch { Source.CurrentAlarms => "CURRENT_ALARMS", Source.Changes => "CHANGES", _ => "ALARMS" },
         "START " + parameter.Describe(),
         "STOP " + entry.Describe());
@@ -315,13 +315,13 @@ internal sealed partial class ConditionalValue
 /// <summary>The UPLOAD command.</summary>
 internal sealed partial class StatusCondition
 {
-    public override string Evaluate(EvaluationContext context) => context.Command("UPLOAD", m_state, EvaluationContext.Quote(m_statusName));
+    public override string Evaluate(EvaluationContext context) => context.Command("UPLOAD", m_dataSet, EvaluationContext.Quote(m_filePath));
 }
 
 /// <summary>The DOWNLOAD command.</summary>
 internal sealed partial class DefaultStatusRule
 {
-    public override string Evaluate(EvaluationContext context) => context.Command("DOWNLOAD", m_state, EvaluationContext.Quote(m_statusName));
+    public override string Evaluate(EvaluationContext context) => context.Command("DOWNLOAD", m_dataSet, EvaluationContext.Quote(m_filePath));
 }
 
 /// <summary>The SET command of one parameter.</summary>
@@ -347,7 +347,7 @@ internal abstract partial class NamedValue
     /// <summary>IMMEDIATE/NEVER, a TIME, or a comparison of a parameter.</summary>
     protected string Describe(string always) => m_time.HasValue
         ? "TIME " + EvaluationContext.Time(m_time.Value)
-        : m_kind.HasValue ? m_reasonNumber + " " + EvaluationContext.Operator(m_kind.Value) + " " + EvaluationContext.Value(m_value) : always;
+        : m_kind.HasValue ? m_parameterName + " " + EvaluationContext.Operator(m_kind.Value) + " " + EvaluationContext.Value(m_value) : always;
 }
 
 /// <summary>When a report or event starts.</summary>
@@ -365,10 +365,10 @@ internal sealed partial class TimedEntry
 /// <summary>The CONDITION of a report: a parameter compared or its change.</summary>
 internal sealed partial class ChannelOptions
 {
-    private void Set(bool enabled) => m_enabled = enabled;
+    private void SetEnabled(bool enabled) => m_enabled = enabled;
     private void SetOptional(bool optional) => m_optional = optional;
-    private void Set(string reasonNumber) => m_reasonNumber = reasonNumber;
-    private void Set(Kind? kind) => m_kind = kind;
+    private void SetParameterName(string parameterName) => m_parameterName = parameterName;
+    private void SetOperator(Kind? kind) => m_kind = kind;
 
     public object Value
     {
@@ -382,8 +382,8 @@ internal sealed partial class ChannelOptions
             return null;
 
         return m_optional || !m_kind.HasValue
-            ? "CONDITION " + m_reasonNumber + " CHANGE"
-            : "CONDITION " + m_reasonNumber + " " + EvaluationContext.Operator(m_kind.Value) + " " + EvaluationContext.Value(m_value);
+            ? "CONDITION " + m_parameterName + " CHANGE"
+            : "CONDITION " + m_parameterName + " " + EvaluationContext.Operator(m_kind.Value) + " " + EvaluationContext.Value(m_value);
     }
 }
 
@@ -392,8 +392,8 @@ internal partial class RangeBase
 {
     internal RangeBase With(int samples, int sessions)
     {
-        start = samples > 0 ? samples : null;
-        end = sessions > 0 ? sessions : null;
+        this.samples = samples > 0 ? samples : null;
+        this.sessions = sessions > 0 ? sessions : null;
         return this;
     }
 
@@ -405,7 +405,7 @@ internal partial class RangeBase
         if (interval == null)
             return null;
 
-        return "CYCLIC " + interval + (start.HasValue ? " SAMPLES " + start.Value : null) + (end.HasValue ? " SESSIONS " + end.Value : null);
+        return "CYCLIC " + interval + (samples.HasValue ? " SAMPLES " + samples.Value : null) + (sessions.HasValue ? " SESSIONS " + sessions.Value : null);
     }
 }
 
@@ -471,5 +471,5 @@ internal sealed class NodeEntry
 
 internal sealed partial class ItemSource
 {
-    private void wv(ReadOnlyItemList2 items) => this.items = items;
+    private void SetItems(ReadOnlyItemList2 items) => this.items = items;
 }

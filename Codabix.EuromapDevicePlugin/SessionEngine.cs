@@ -95,7 +95,7 @@ internal sealed class ExecutionContext
     }
 }
 
-internal enum JobPriority : I
+internal enum JobPriority : int
 {
     Normal = 0
 }
@@ -103,7 +103,7 @@ internal enum JobPriority : I
 /// <summary>
 /// How data is written to a file: replacing it, appended to it, or the file deleted.
 /// </summary>
-internal enum ef : I
+internal enum FileWriteMode : int
 {
     Replace = 0, Append = 1, Delete = 2
 }
@@ -123,12 +123,12 @@ internal sealed class Credentials
     public string Password { get; }
 }
 
-internal enum Source : I
+internal enum Source : int
 {
     Alarms = 0, CurrentAlarms = 1, Changes = 2
 }
 
-internal enum TextFormat : I
+internal enum TextFormat : int
 {
     Plain = 0, Quoted = 1
 }
@@ -154,7 +154,7 @@ internal abstract partial class DeviceConfig
         }
     }
 
-    internal void Write(byte[] data, ef mode) => WriteData(data, mode);
+    internal void Write(byte[] data, FileWriteMode mode) => WriteData(data, mode);
 }
 
 internal abstract partial class ResourceProvider
@@ -213,14 +213,14 @@ internal sealed partial class FileSystemEntry
 
     protected override byte[] ReadData() => System.IO.File.ReadAllBytes(_info.FullName);
 
-    protected override void WriteData(byte[] data, ef mode)
+    protected override void WriteData(byte[] data, FileWriteMode mode)
     {
         switch (mode)
         {
-            case ef.Delete:
+            case FileWriteMode.Delete:
                 System.IO.File.Delete(_info.FullName);
                 break;
-            case ef.Append:
+            case FileWriteMode.Append:
                 using (var stream = new System.IO.FileStream(_info.FullName, System.IO.FileMode.Append))
                     stream.Write(data);
                 break;
@@ -295,17 +295,17 @@ internal sealed partial class EndpointBinding
         return data;
     }
 
-    protected override void WriteData(byte[] data, ef mode)
+    protected override void WriteData(byte[] data, FileWriteMode mode)
     {
         var client = connection.GetClient();
         var path = GetPath();
         switch (mode)
         {
-            case ef.Delete:
+            case FileWriteMode.Delete:
                 if (client.FileExists(path))
                     client.DeleteFile(path);
                 break;
-            case ef.Append:
+            case FileWriteMode.Append:
                 client.UploadBytes(data, path, FluentFTP.FtpRemoteExists.AddToEnd);
                 break;
             default:
@@ -358,11 +358,11 @@ internal sealed partial class CsvSource
 
     internal byte[] ReadBytes(string file) => m_config.Child(file).Read();
 
-    internal void WriteBytes(string file, byte[] data) => m_config.Child(file).Write(data, ef.Replace);
+    internal void WriteBytes(string file, byte[] data) => m_config.Child(file).Write(data, FileWriteMode.Replace);
 
     internal void WriteText(string file, string text) => WriteBytes(file, m_encoding.GetBytes(text));
 
-    internal void Delete(string file) => m_config.Child(file).Write(null, ef.Delete);
+    internal void Delete(string file) => m_config.Child(file).Write(null, FileWriteMode.Delete);
 
     internal static string[] SplitLines(string text) => text.Split(new[] { "\r\n", "\r", "\n" }, StringSplitOptions.RemoveEmptyEntries);
 
@@ -376,7 +376,7 @@ internal sealed partial class CsvSource
         if (lines.Length == 0)
             return new StringTable(Array.Empty<string>(), Array.Empty<IReadOnlyList<string>>());
 
-        return new StringTable(SplitRow(lines[0]), lines.Skip(1).Select(line => (IReadOnlyList<string>)SplitRow(line)).ToList());
+        return new StringTable(SplitRow(lines[0]), lines.Skip(1).Select(line => SplitRow(line)).ToList());
     }
 
     private IReadOnlyList<string> SplitRow(string line)
@@ -416,9 +416,9 @@ internal sealed partial class CsvSource
 
 internal sealed partial class StringTable
 {
-    public IReadOnlyList<string> GetColumns() => _identification;
+    public IReadOnlyList<string> GetColumns() => _columns;
 
-    public IReadOnlyList<IReadOnlyList<string>> GetRows() => _features;
+    public IReadOnlyList<IReadOnlyList<string>> GetRows() => _rows;
 }
 
 /// <summary>
