@@ -7,14 +7,14 @@ using IPS7Lnk.Advanced.ProjectModel;
 // The dBase tables of a STEP 7 project (a .dbf file, its memo file beside it): the parts TableDataReader reads with.
 internal sealed partial class EncodedDocument
 {
-    // the records of the table (bve), its fields (bvd), its header (bvg), its memo file (bvh) and text encoding (cea)
-    public byte[] bve() => data;
+    // the records of the table, its fields, its header, its memo file and text encoding
+    public byte[] GetData() => data;
 
-    public System.Collections.ObjectModel.ReadOnlyCollection<StorageEntry> bvd() => entries;
+    public System.Collections.ObjectModel.ReadOnlyCollection<StorageEntry> GetFields() => entries;
 
-    public RecordDateHeader bvg() => header;
+    public RecordDateHeader GetHeader() => header;
 
-    public ContentBlock bvh() => content;
+    public ContentBlock GetMemo() => content;
 
     public Encoding GetEncoding() => encoding;
 
@@ -43,9 +43,9 @@ internal sealed partial class EncodedDocument
 
 internal sealed partial class ContentBlock
 {
-    public byte[] avw() => data;
+    public byte[] GetData() => data;
 
-    public HeaderRecord avy() => header;
+    public HeaderRecord GetHeader() => header;
 
     public static ContentBlock Read(byte[] data, Encoding encoding)
     {
@@ -77,23 +77,23 @@ internal sealed class HeaderRecord
 
 internal sealed partial class TableDataReader
 {
-    private Encoding cea() => document.GetEncoding();
+    private Encoding GetEncoding() => document.GetEncoding();
 
     // the text of a field in the current record
-    private string cec(StorageEntry field)
+    private string ReadFieldText(StorageEntry field)
     {
-        return cea().GetString(ReadField(field)).Trim();
+        return GetEncoding().GetString(ReadField(field)).Trim();
     }
 
     // the bytes of a field in the current record
-    private byte[] cef(int ordinal)
+    private byte[] ReadFieldBytes(int ordinal)
     {
-        ceg(ordinal);
-        return ReadField(document.bvd()[ordinal]);
+        CheckOrdinal(ordinal);
+        return ReadField(document.GetFields()[ordinal]);
     }
 
     // checks the ordinal and the current record
-    private void ceg(int ordinal)
+    private void CheckOrdinal(int ordinal)
     {
         if (ordinal < 0 || ordinal >= FieldCount)
         {

@@ -45,9 +45,9 @@ internal sealed partial class TableDataReader
 
     public override int Depth { get => 0; }
 
-    public override int FieldCount { get => document.bvd().Count; }
+    public override int FieldCount { get => document.GetFields().Count; }
 
-    public override bool HasRows { get => (document.bvg().GetSize() > 0L); }
+    public override bool HasRows { get => (document.GetHeader().GetSize() > 0L); }
 
     public override bool IsClosed { get => isClosed; }
 
@@ -83,16 +83,16 @@ internal sealed partial class TableDataReader
 
     public override bool GetBoolean(int ordinal)
     {
-        byte[] buffer = this.cef(ordinal);
+        byte[] buffer = this.ReadFieldBytes(ordinal);
         if (buffer.Length == 0) return false;
 
-        char cOut = this.cea().GetString(buffer, 0, 1)[0];
+        char cOut = this.GetEncoding().GetString(buffer, 0, 1)[0];
         return (cOut == 'Y' || cOut == 'y' || cOut == 'T' || cOut == 't');
     }
 
     public override byte GetByte(int ordinal)
     {
-        byte[] buffer = this.cef(ordinal);
+        byte[] buffer = this.ReadFieldBytes(ordinal);
         if (buffer.Length == 0) return 0;
 
         return buffer[0];
@@ -102,11 +102,11 @@ internal sealed partial class TableDataReader
     {
         byte[] bytes = new byte[0];
 
-        this.ceg(ordinal);
+        this.CheckOrdinal(ordinal);
 
-        if (document.bvd()[ordinal].GetEntryKind() == DbfFieldType.Memo)
+        if (document.GetFields()[ordinal].GetEntryKind() == DbfFieldType.Memo)
         {
-            ContentBlock _memoFile = document.bvh();
+            ContentBlock _memoFile = document.GetMemo();
             int _blockRef = this.GetInt32(ordinal);
             if (_memoFile == null || _blockRef == 0) return 0;
 
@@ -117,7 +117,7 @@ internal sealed partial class TableDataReader
         }
         else
         {
-            long start = document.bvd()[ordinal].GetSize() + dataOffset;
+            long start = document.GetFields()[ordinal].GetSize() + dataOffset;
             this.recordReader.BaseStream.Seek(start, SeekOrigin.Begin);
             bytes = this.recordReader.ReadBytes(length);
 
@@ -128,7 +128,7 @@ internal sealed partial class TableDataReader
 
     public override char GetChar(int ordinal)
     {
-        byte[] buffer = this.cef(ordinal);
+        byte[] buffer = this.ReadFieldBytes(ordinal);
         if (buffer.Length == 0) return '\0';
 
         return (char)buffer[0];
@@ -136,9 +136,9 @@ internal sealed partial class TableDataReader
 
     public override long GetChars(int ordinal, long dataOffset, char[] buffer, int bufferOffset, int length)
     {
-        this.ceg(ordinal);
+        this.CheckOrdinal(ordinal);
 
-        long start = document.bvd()[ordinal].GetSize() + dataOffset;
+        long start = document.GetFields()[ordinal].GetSize() + dataOffset;
         this.recordReader.BaseStream.Seek(start, SeekOrigin.Begin);
         char[] chars = this.recordReader.ReadChars(length);
 
@@ -154,13 +154,13 @@ internal sealed partial class TableDataReader
 
     public override DateTime GetDateTime(int ordinal)
     {
-        byte[] buffer = this.cef(ordinal);
+        byte[] buffer = this.ReadFieldBytes(ordinal);
 
-        if (document.bvd()[ordinal].GetEntryKind() == DbfFieldType.Date)
+        if (document.GetFields()[ordinal].GetEntryKind() == DbfFieldType.Date)
         {
             if (buffer.Length < 8) return DateTime.MinValue;
 
-            return DateTime.TryParseExact(this.cea().GetString(buffer, 0, 8), "yyyyMMdd", CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime dOut) ? dOut : DateTime.MinValue;
+            return DateTime.TryParseExact(this.GetEncoding().GetString(buffer, 0, 8), "yyyyMMdd", CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime dOut) ? dOut : DateTime.MinValue;
         }
 
         return DateTime.MinValue;
@@ -173,7 +173,7 @@ internal sealed partial class TableDataReader
 
     public override double GetDouble(int ordinal)
     {
-        StorageEntry _field = document.bvd()[ordinal];
+        StorageEntry _field = document.GetFields()[ordinal];
         this.numberFormat.NumberDecimalDigits = _field.GetFlags();
         NumberStyles _styles = NumberStyles.AllowLeadingSign | NumberStyles.AllowLeadingWhite;
 
@@ -184,7 +184,7 @@ internal sealed partial class TableDataReader
 
         double dOut = 0.0;
 
-        double.TryParse(this.cec(_field), _styles, numberFormat, out dOut);
+        double.TryParse(this.ReadFieldText(_field), _styles, numberFormat, out dOut);
 
         return dOut;
     }
@@ -196,9 +196,9 @@ internal sealed partial class TableDataReader
 
     public override Type GetFieldType(int ordinal)
     {
-        if (ordinal < 0 || ordinal >= document.bvd().Count) throw new IndexOutOfRangeException();
+        if (ordinal < 0 || ordinal >= document.GetFields().Count) throw new IndexOutOfRangeException();
 
-        StorageEntry _field = document.bvd()[ordinal];
+        StorageEntry _field = document.GetFields()[ordinal];
 
         if (_field.GetEntryKind() == DbfFieldType.Binary)
         {
@@ -277,7 +277,7 @@ internal sealed partial class TableDataReader
 
     public override Guid GetGuid(int ordinal)
     {
-        this.ceg(ordinal);
+        this.CheckOrdinal(ordinal);
         return new Guid(this.recordReader.ReadBytes(16));
     }
 
@@ -298,16 +298,16 @@ internal sealed partial class TableDataReader
 
     public override string GetName(int ordinal)
     {
-        if (ordinal < 0 || ordinal >= document.bvd().Count) return string.Empty;
+        if (ordinal < 0 || ordinal >= document.GetFields().Count) return string.Empty;
 
-        return document.bvd()[ordinal].GetName();
+        return document.GetFields()[ordinal].GetName();
     }
 
     public override int GetOrdinal(string name)
     {
         int iOut = -1;
 
-        var _fields = document.bvd();
+        var _fields = document.GetFields();
         for (int i = 0; i < _fields.Count; ++i)
         {
             if (string.Equals(_fields[i].GetName(), name, StringComparison.OrdinalIgnoreCase))
@@ -322,11 +322,11 @@ internal sealed partial class TableDataReader
 
     public override string GetString(int ordinal)
     {
-        this.ceg(ordinal);
+        this.CheckOrdinal(ordinal);
 
-        StorageEntry _field = document.bvd()[ordinal];
+        StorageEntry _field = document.GetFields()[ordinal];
 
-        if (_field.GetEntryKind() == DbfFieldType.Character) return this.cec(_field);
+        if (_field.GetEntryKind() == DbfFieldType.Character) return this.ReadFieldText(_field);
 
         return string.Empty;
     }
@@ -349,7 +349,7 @@ internal sealed partial class TableDataReader
         else if (_fieldType == typeof(DateTime)) return this.GetDateTime(ordinal);
         else if (_fieldType == typeof(byte[]))
         {
-            ContentBlock _memoFile = document.bvh();
+            ContentBlock _memoFile = document.GetMemo();
             int _blockRef = this.GetInt32(ordinal);
             if (_memoFile != null && _blockRef != 0)
             {
@@ -363,7 +363,7 @@ internal sealed partial class TableDataReader
     public override int GetValues(object[] values)
     {
         int iOut = values.Length;
-        if (iOut >= document.bvd().Count) iOut = document.bvd().Count;
+        if (iOut >= document.GetFields().Count) iOut = document.GetFields().Count;
 
         for (int i = 0; i < iOut; ++i)
         {
@@ -401,7 +401,7 @@ internal sealed partial class TableDataReader
                 ((DataColumn)c).ReadOnly = true;
             }
 
-            foreach (var _field in document.bvd())
+            foreach (var _field in document.GetFields())
             {
                 _row = schemaTable.NewRow();
 
@@ -426,39 +426,39 @@ internal sealed partial class TableDataReader
 
     public override bool Read()
     {
-        if (recordIndex >= document.bvg().GetSize() - 1L) return false;
+        if (recordIndex >= document.GetHeader().GetSize() - 1L) return false;
 
         if (dataReader == null)
         {
-            byte[] _dataFile = document.bve();
+            byte[] _dataFile = document.GetData();
             dataReader = new BinaryReader(new MemoryStream(_dataFile));
 
-            RecordDateHeader _header = document.bvg();
+            RecordDateHeader _header = document.GetHeader();
             dataReader.BaseStream.Seek((long)_header.GetRecordType(), SeekOrigin.Begin);
         }
 
-        if (memoReader == null && document.bvh() != null)
+        if (memoReader == null && document.GetMemo() != null)
         {
-            byte[] _memoFile = document.bvh().avw();
+            byte[] _memoFile = document.GetMemo().GetData();
             memoReader = new BinaryReader(new MemoryStream(_memoFile));
 
-            HeaderRecord _memo = document.bvh().avy();
+            HeaderRecord _memo = document.GetMemo().GetHeader();
             memoReader.BaseStream.Seek((long)_memo.GetStructSize(), SeekOrigin.Begin);
         }
 
-        int _blockSize = document.bvg().GetFlags();
+        int _blockSize = document.GetHeader().GetFlags();
 
         byte[] _record = dataReader.ReadBytes(_blockSize);
         if (_record.Length == 0) return false;
 
-        recordReader = new BinaryReader(new MemoryStream(_record), this.cea());
+        recordReader = new BinaryReader(new MemoryStream(_record), this.GetEncoding());
         recordIndex++;
 
         while (recordReader.ReadChar() == '*')
         {
             _record = dataReader.ReadBytes(_blockSize);
             if (_record.Length < _blockSize) return false;
-            recordReader = new BinaryReader(new MemoryStream(_record), this.cea());
+            recordReader = new BinaryReader(new MemoryStream(_record), this.GetEncoding());
             recordIndex++;
         }
 
@@ -468,7 +468,7 @@ internal sealed partial class TableDataReader
     private byte[] ReadMemoBlock(ContentBlock memoFile, int blockRef)
     {
         Stream _stream = this.memoReader.BaseStream;
-        _stream.Position = (long)memoFile.avy().GetLength() * blockRef;
+        _stream.Position = (long)memoFile.GetHeader().GetLength() * blockRef;
         RecordHeader _memo = RecordHeader.Read(this.memoReader);
 
         long _count = (long)_memo.GetValue() - _memo.GetFlags();
