@@ -11,7 +11,7 @@ internal sealed class ConfigDocument
 
 	public ConfigDocument(IEnumerable<ConfigSection> sections)
 	{
-		Guard.vs(sections, ResourceStrings.caa(-1055688655), true);
+		Guard.ArgumentNotNull(sections, ResourceStrings.caa(-1055688655), true);
 		this.sections = new List<ConfigSection>(sections);
 	}
 

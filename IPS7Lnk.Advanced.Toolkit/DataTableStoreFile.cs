@@ -26,7 +26,7 @@ internal sealed partial class DataTableStoreFile
         entries.Clear();
 
         TableDataReader _reader;
-        if (this.aii(out _reader))
+        if (this.TryReadTable(out _reader))
         {
             try
             {

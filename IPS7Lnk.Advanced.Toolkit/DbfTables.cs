@@ -144,8 +144,6 @@ internal abstract partial class SiemensStoreFileBase : SiemensProjectStoreFile
 
     protected bool TryOpenReader(out TableDataReader reader) => TryReadTable(out reader);
 
-    protected bool aii(out TableDataReader reader) => TryReadTable(out reader);
-
     private static byte[] ReadAll(Stream stream)
     {
         using (stream)

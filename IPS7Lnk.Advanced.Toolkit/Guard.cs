@@ -1,6 +1,6 @@
 using System;
 
-// The toolkit's argument checks (the obfuscated names vs/vt are the ones its callers use).
+// The toolkit's argument checks.
 internal static class Guard
 {
 	public static void ArgumentNotNull(object value, string name, bool allowNull)
@@ -19,10 +19,6 @@ internal static class Guard
 		if (value.Length == 0)
 			throw new ArgumentException("The value cannot be empty.", name);
 	}
-
-	public static void vs(object value, string name, bool allowNull) => ArgumentNotNull(value, name, allowNull);
-
-	public static void vt(string value, string name) => NotNullOrEmpty(value, name);
 }
 
 namespace IPS7Lnk.Advanced

@@ -74,14 +74,14 @@ namespace IPS7Lnk.Advanced
 
 		protected PlcProject(IPlcProjectDataStore store)
 		{
-			Guard.vs(store, ResourceStrings.caa(-1055687419), allowNull: false);
+			Guard.ArgumentNotNull(store, ResourceStrings.caa(-1055687419), allowNull: false);
 			dataStore = store;
 			CheckLicense();
 		}
 
 		public static PlcProject Create(IPlcProjectStore store)
 		{
-			Guard.vs(store, ResourceStrings.caa(-1055687419), allowNull: false);
+			Guard.ArgumentNotNull(store, ResourceStrings.caa(-1055687419), allowNull: false);
 			lock (factoriesLock)
 			{
 				foreach (IPlcProjectFactory item in factories)
@@ -98,7 +98,7 @@ namespace IPS7Lnk.Advanced
 
 		public static PlcProject Load(string path)
 		{
-			Guard.vt(path, ResourceStrings.caa(-1055687399));
+			Guard.NotNullOrEmpty(path, ResourceStrings.caa(-1055687399));
 			path = Path.GetFullPath(path);
 			if (!File.Exists(path))
 			{
@@ -114,7 +114,7 @@ namespace IPS7Lnk.Advanced
 
 		public static PlcProject Load(byte[] data, PlcProjectType type, bool isArchive)
 		{
-			Guard.vs(data, ResourceStrings.caa(-1055687355), allowNull: false);
+			Guard.ArgumentNotNull(data, ResourceStrings.caa(-1055687355), allowNull: false);
 			if (isArchive || type == PlcProjectType.Step7ProjectV5)
 			{
 				using MemoryStream memoryStream = new MemoryStream(data);
@@ -142,20 +142,20 @@ namespace IPS7Lnk.Advanced
 
 		public static PlcProject LoadArchive(byte[] data)
 		{
-			Guard.vs(data, ResourceStrings.caa(-1055687355), allowNull: false);
+			Guard.ArgumentNotNull(data, ResourceStrings.caa(-1055687355), allowNull: false);
 			using MemoryStream memoryStream = new MemoryStream(data);
 			return Load(new PlcProjectZipFile(memoryStream));
 		}
 
 		public static PlcProject LoadArchive(System.IO.Compression.ZipArchive archive)
 		{
-			Guard.vs(archive, ResourceStrings.caa(-1055687247), allowNull: false);
+			Guard.ArgumentNotNull(archive, ResourceStrings.caa(-1055687247), allowNull: false);
 			return Load(new PlcProjectZipFile(archive));
 		}
 
 		public static PlcProject Load(PlcProjectStorage storage)
 		{
-			Guard.vs(storage, ResourceStrings.caa(-1055687293), allowNull: false);
+			Guard.ArgumentNotNull(storage, ResourceStrings.caa(-1055687293), allowNull: false);
 			static IEnumerable<PlcProjectStorage> InterateFileStorage(PlcProjectStorage parent)
 			{
 				if (parent.Type == PlcProjectStorageType.File)
@@ -198,7 +198,7 @@ namespace IPS7Lnk.Advanced
 
 		public static void RegisterFactory(IPlcProjectFactory factory)
 		{
-			Guard.vs(factory, ResourceStrings.caa(-1055687645), allowNull: false);
+			Guard.ArgumentNotNull(factory, ResourceStrings.caa(-1055687645), allowNull: false);
 			lock (factoriesLock)
 			{
 				if (!factories.Contains(factory))
@@ -210,7 +210,7 @@ namespace IPS7Lnk.Advanced
 
 		public static void UnregisterFactory(IPlcProjectFactory factory)
 		{
-			Guard.vs(factory, ResourceStrings.caa(-1055687645), allowNull: false);
+			Guard.ArgumentNotNull(factory, ResourceStrings.caa(-1055687645), allowNull: false);
 			lock (factoriesLock)
 			{
 				if (factories.Contains(factory))
@@ -222,14 +222,14 @@ namespace IPS7Lnk.Advanced
 
 		public virtual void Save(string path)
 		{
-			Guard.vt(path, ResourceStrings.caa(-1055687399));
+			Guard.NotNullOrEmpty(path, ResourceStrings.caa(-1055687399));
 			path = Path.GetFullPath(path);
 			Save(new PlcProjectFile(path));
 		}
 
 		public virtual void Save(PlcProjectStorage storage)
 		{
-			Guard.vs(storage, ResourceStrings.caa(-1055687293), allowNull: false);
+			Guard.ArgumentNotNull(storage, ResourceStrings.caa(-1055687293), allowNull: false);
 			IPlcProjectStore plcProjectStore = PlcProjectStore.Create(new PlcProjectStorage[1]
 			{
 				storage

@@ -36,7 +36,7 @@ internal sealed partial class TableDataReader
 
     public TableDataReader(EncodedDocument sourceDocument)
     {
-        Guard.vs(sourceDocument, ResourceStrings.caa(-1055691862), false);
+        Guard.ArgumentNotNull(sourceDocument, ResourceStrings.caa(-1055691862), false);
         document = sourceDocument;
         recordIndex = -1;
         numberFormat = new NumberFormatInfo();

@@ -25,8 +25,8 @@ namespace IPS7Lnk.Advanced.ProjectModel
 
 		public static IPlcProjectFileFormatType Of<T>(string name, string extension) where T : PlcProjectFileFormat, new()
 		{
-			Guard.vt(name, ResourceStrings.caa(-1055687627));
-			Guard.vt(extension, ResourceStrings.caa(-1055688952));
+			Guard.NotNullOrEmpty(name, ResourceStrings.caa(-1055687627));
+			Guard.NotNullOrEmpty(extension, ResourceStrings.caa(-1055688952));
 			return (IPlcProjectFileFormatType)PlcProjectFormatType.Of<T>(() => new FileFormatType<T>(name, extension));
 		}
 

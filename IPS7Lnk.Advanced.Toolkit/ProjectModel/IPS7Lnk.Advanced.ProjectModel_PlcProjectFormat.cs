@@ -35,7 +35,7 @@ namespace IPS7Lnk.Advanced.ProjectModel
 
 		protected PlcProjectFormat(IPlcProjectFormatType type)
 		{
-			Guard.vs(type, ResourceStrings.caa(-1055688856), allowNull: false);
+			Guard.ArgumentNotNull(type, ResourceStrings.caa(-1055688856), allowNull: false);
 			formatType = type;
 			encoding = Encoding.Default;
 		}

@@ -33,7 +33,7 @@ namespace IPS7Lnk.Advanced.ProjectModel
 
 		public static IPlcProjectFormatType Of<T>(string name) where T : PlcProjectFormat, new()
 		{
-			Guard.vt(name, ResourceStrings.caa(-1055687627));
+			Guard.NotNullOrEmpty(name, ResourceStrings.caa(-1055687627));
 			return Of<T>(() => new ProjectFormatType<T>(name));
 		}
 
@@ -44,7 +44,7 @@ namespace IPS7Lnk.Advanced.ProjectModel
 
 		protected static IPlcProjectFormatType Of<T>(Func<IPlcProjectFormatType> create) where T : PlcProjectFormat, new()
 		{
-			Guard.vs(create, ResourceStrings.caa(-1055688833), allowNull: false);
+			Guard.ArgumentNotNull(create, ResourceStrings.caa(-1055688833), allowNull: false);
 			IPlcProjectFormatType plcProjectFormatType = null;
 			Type typeFromHandle = typeof(T);
 			lock (syncRoot)
