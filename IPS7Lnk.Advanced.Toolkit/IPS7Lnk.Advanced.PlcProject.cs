@@ -64,11 +64,11 @@ namespace IPS7Lnk.Advanced
 			factoriesLock = new object();
 			factories = new List<IPlcProjectFactory>
 			{
-				KyStoreProjectFactory.aib(),
-				StoreBackedProjectFactory.aah(),
-				ProjectFactory2.bzh(),
-				DefaultProjectFactory.coq(),
-				ProjectFactory.bcl()
+				DocumentProjectFactory.GetInstance(),
+				StoreBackedProjectFactory.GetInstance(),
+				StoreProviderProjectFactory.GetInstance(),
+				DefaultProjectFactory.GetInstance(),
+				ProjectFactory.GetInstance()
 			};
 		}
 

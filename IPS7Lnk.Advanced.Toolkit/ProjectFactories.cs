@@ -27,5 +27,5 @@ internal sealed class StoredPlcProject : PlcProject
 
 internal sealed partial class ProjectFactory
 {
-	internal static ProjectFactory bcl() => instance ??= new ProjectFactory();
+	internal static ProjectFactory GetInstance() => instance ??= new ProjectFactory();
 }

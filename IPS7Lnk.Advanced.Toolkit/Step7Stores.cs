@@ -249,15 +249,15 @@ internal sealed class SiemensStoreFileFactory : PlcProjectStoreFileFactory
 }
 
 // PLC projects on the settings-file documents (IProjectDocument)
-internal sealed class KyStoreProjectFactory : IPlcProjectFactory
+internal sealed class DocumentProjectFactory : IPlcProjectFactory
 {
-    private static KyStoreProjectFactory instance;
+    private static DocumentProjectFactory instance;
 
-    private KyStoreProjectFactory()
+    private DocumentProjectFactory()
     {
     }
 
-    public static KyStoreProjectFactory aib() => instance ??= new KyStoreProjectFactory();
+    public static DocumentProjectFactory GetInstance() => instance ??= new DocumentProjectFactory();
 
     public PlcProject Create(IPlcProjectStore store) => store is IProjectDocument document ? new InternalPlcProject(document) : null;
 }
@@ -271,17 +271,17 @@ internal sealed class StoreBackedProjectFactory : IPlcProjectFactory
     {
     }
 
-    public static StoreBackedProjectFactory aah() => instance ??= new StoreBackedProjectFactory();
+    public static StoreBackedProjectFactory GetInstance() => instance ??= new StoreBackedProjectFactory();
 
     public PlcProject Create(IPlcProjectStore store) => store is IProjectLibrary library ? new ProjectHandle(library) : null;
 }
 
-internal sealed partial class ProjectFactory2
+internal sealed partial class StoreProviderProjectFactory
 {
-    public static ProjectFactory2 bzh() => instance ??= new ProjectFactory2();
+    public static StoreProviderProjectFactory GetInstance() => instance ??= new StoreProviderProjectFactory();
 }
 
 internal sealed partial class DefaultProjectFactory
 {
-    public static DefaultProjectFactory coq() => instance ??= new DefaultProjectFactory();
+    public static DefaultProjectFactory GetInstance() => instance ??= new DefaultProjectFactory();
 }

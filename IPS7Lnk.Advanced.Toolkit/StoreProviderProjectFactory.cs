@@ -5,9 +5,9 @@ using IPS7Lnk.Advanced.ProjectModel;
 /// <summary>
 /// Provides a factory for SIMATIC PLC projects.
 /// </summary>
-internal sealed partial class ProjectFactory2 : IPlcProjectFactory
+internal sealed partial class StoreProviderProjectFactory : IPlcProjectFactory
 {
-    private ProjectFactory2()
+    private StoreProviderProjectFactory()
     { }
 
     /// <summary>
@@ -32,6 +32,6 @@ internal sealed partial class ProjectFactory2 : IPlcProjectFactory
     /// The instance of the current object.
     /// </summary>
     [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-    private static ProjectFactory2 instance;
+    private static StoreProviderProjectFactory instance;
     #endregion
 }
