@@ -32,7 +32,7 @@ internal sealed partial class DataTableStoreFile
             {
                 System.Data.DataTable _data = new System.Data.DataTable();
                 _data.Load(_reader);
-                coa(_data);
+                LoadRows(_data);
             }
             finally
             {

@@ -25,7 +25,7 @@ internal sealed partial class FileLoggerConfig
     private IPS7LnkR.Advanced.PlcAddress triggerAddress;
     private TimeSpan triggerInterval;
     private Lorvirix.Diagnostics.FileLoggerMode writeMode;
-    private mb fileFlags;
+    private LoggerFileFlags fileFlags;
     private bool overwriteOnSameTimeStamp;
     private string archiveName;
     private OriginKind origin;
@@ -59,7 +59,7 @@ internal sealed partial class FileLoggerConfig
     public FileLoggerConfig(XmlProjectNode project, string archiveName)
         : base()
     {
-        this.cke(project, archiveName);
+        this.InitializeDefaults(project, archiveName);
     }
 
     internal FileLoggerConfig(XmlProjectNode project, XElement configXml)
@@ -76,12 +76,12 @@ internal sealed partial class FileLoggerConfig
             new XAttribute(ResourceStrings.caa(-1055687514), this.archiveName));
 
         _config.Add(new XElement(ResourceStrings.caa(-1055688097),
-            new XAttribute(ResourceStrings.caa(-1055688010), gk.awy(this.deviceType)),
+            new XAttribute(ResourceStrings.caa(-1055688010), EnumLabels.GetLabel(this.deviceType)),
             new XAttribute(ResourceStrings.caa(-1055688321), this.ipAddress.ToString()),
             new XAttribute(ResourceStrings.caa(-1055687933), this.rack),
             new XAttribute(ResourceStrings.caa(-1055687914), this.slot),
             new XElement(ResourceStrings.caa(-1055687491),
-                new XAttribute(ResourceStrings.caa(-1055688010), gk.awy(this.channelType)),
+                new XAttribute(ResourceStrings.caa(-1055688010), EnumLabels.GetLabel(this.channelType)),
                 new XAttribute(ResourceStrings.caa(-1055689098), this.plcNumber),
                 new XAttribute(ResourceStrings.caa(-1055689149), this.accessPoint),
                 new XAttribute(ResourceStrings.caa(-1055689043), this.mpiTimeout),
@@ -96,10 +96,10 @@ internal sealed partial class FileLoggerConfig
                     new XAttribute(ResourceStrings.caa(-1055689446), this.diagnosticsEnabled),
                     new XAttribute(ResourceStrings.caa(-1055689373), this.diagnosticsTimeout),
                     new XElement(ResourceStrings.caa(-1055689399),
-                        new XAttribute(ResourceStrings.caa(-1055689384), gk.awy(this.storageType)),
+                        new XAttribute(ResourceStrings.caa(-1055689384), EnumLabels.GetLabel(this.storageType)),
                         new XAttribute(ResourceStrings.caa(-1055689306), this.timeStampEnabled),
                         new XAttribute(ResourceStrings.caa(-1055689329), this.parameterBlockAddress.ToString()),
-                        new XAttribute(ResourceStrings.caa(-1055689328), gk.awy(this.acknowledgementType)),
+                        new XAttribute(ResourceStrings.caa(-1055689328), EnumLabels.GetLabel(this.acknowledgementType)),
                         new XElement(ResourceStrings.caa(-1055689226),
                             new XAttribute(ResourceStrings.caa(-1055689270), this.readResendCounter),
                             new XAttribute(ResourceStrings.caa(-1055689252), this.readTimeout),
@@ -112,15 +112,15 @@ internal sealed partial class FileLoggerConfig
                             new XAttribute(ResourceStrings.caa(-1055689708), this.incomingWriteTriggerAddress.ToString()),
                             new XAttribute(ResourceStrings.caa(-1055689629), this.responseValueAddress.ToString()))),
                     new XElement(ResourceStrings.caa(-1055689616),
-                        new XAttribute(ResourceStrings.caa(-1055688010), gk.awy(this.fileFormat)),
-                        new XAttribute(ResourceStrings.caa(-1055689659), gk.awy(this.writeMode)),
-                        new XAttribute(ResourceStrings.caa(-1055689640), (this.fileFlags & mb.AppendFile) == mb.AppendFile),
+                        new XAttribute(ResourceStrings.caa(-1055688010), EnumLabels.GetLabel(this.fileFormat)),
+                        new XAttribute(ResourceStrings.caa(-1055689659), EnumLabels.GetLabel(this.writeMode)),
+                        new XAttribute(ResourceStrings.caa(-1055689640), (this.fileFlags & LoggerFileFlags.AppendFile) == LoggerFileFlags.AppendFile),
                         new XAttribute(ResourceStrings.caa(-1055689561), this.overwriteOnSameTimeStamp),
                         new XAttribute(ResourceStrings.caa(-1055689588), this.headerLineTemplate ?? string.Empty),
                         new XAttribute(ResourceStrings.caa(-1055689576), this.footerLineTemplate ?? string.Empty),
                         new XAttribute(ResourceStrings.caa(-1055689501), this.fileExtension),
                         new XAttribute(ResourceStrings.caa(-1055689486), this.createBackupOnOverwrite),
-                        new XAttribute(ResourceStrings.caa(-1055689507), gk.awy(this.timeStampType)),
+                        new XAttribute(ResourceStrings.caa(-1055689507), EnumLabels.GetLabel(this.timeStampType)),
                         new XAttribute(ResourceStrings.caa(-1055689943), this.uniqueFileNameTemplate),
                         new XAttribute(ResourceStrings.caa(-1055689933), this.staticPathFileName),
                         new XAttribute(ResourceStrings.caa(-1055689984), this.fileIntervalLineTemplate),

@@ -3,16 +3,16 @@ using IPS7LnkR = IPS7Lnk;
 internal sealed partial class LogEntry
 {
     private string message;
-    private bw dbId;
+    private LogValueKind valueKind;
     private int controllerId;
     private DeviceAttribute dbType;
     private object value;
 
-    public LogEntry(int nControllerId, DeviceAttribute dbType, bw dbId, object dataValue, string dataMessage)
+    public LogEntry(int nControllerId, DeviceAttribute dbType, LogValueKind valueKind, object dataValue, string dataMessage)
     {
         controllerId = nControllerId;
         this.dbType = dbType;
-        this.dbId = dbId;
+        this.valueKind = valueKind;
         value = dataValue;
         message = dataMessage;
     }

@@ -39,6 +39,6 @@ internal sealed partial class ProjectStoreFolder
 
         base.LoadCore();
 
-        records.AddRange(recordFile.awi());
+        records.AddRange(recordFile.GetAddresses());
     }
 }

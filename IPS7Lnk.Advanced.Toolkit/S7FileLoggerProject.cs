@@ -40,7 +40,7 @@ internal sealed partial class FileLoggerConfig
     public bool IsTriggerActive() => triggerActive;
 
     // a new configuration of the project with its defaults (an S7-300/400 in rack 0, slot 2)
-    private void cke(XmlProjectNode owner, string name)
+    private void InitializeDefaults(XmlProjectNode owner, string name)
     {
         project = owner;
         archiveName = name;
@@ -58,18 +58,18 @@ internal sealed partial class FileLoggerConfig
     // a configuration read back from the element ToXElement writes
     private void Initialize(XmlProjectNode owner, XElement config)
     {
-        cke(owner, (string)config.Attribute(ResourceStrings.caa(-1055687514)) ?? string.Empty);
+        InitializeDefaults(owner, (string)config.Attribute(ResourceStrings.caa(-1055687514)) ?? string.Empty);
         XElement device = config.Element(ResourceStrings.caa(-1055688097));
         if (device != null)
         {
-            deviceType = gk.Parse<S7FileLoggerDeviceType>((string)device.Attribute(ResourceStrings.caa(-1055688010)));
+            deviceType = EnumLabels.Parse<S7FileLoggerDeviceType>((string)device.Attribute(ResourceStrings.caa(-1055688010)));
             System.Net.IPAddress.TryParse((string)device.Attribute(ResourceStrings.caa(-1055688321)), out ipAddress);
             ipAddress ??= System.Net.IPAddress.None;
             rack = (int?)device.Attribute(ResourceStrings.caa(-1055687933)) ?? rack;
             slot = (int?)device.Attribute(ResourceStrings.caa(-1055687914)) ?? slot;
             if (device.Element(ResourceStrings.caa(-1055687491)) is XElement channel)
             {
-                channelType = gk.Parse<S7FileLoggerChannelType>((string)channel.Attribute(ResourceStrings.caa(-1055688010)));
+                channelType = EnumLabels.Parse<S7FileLoggerChannelType>((string)channel.Attribute(ResourceStrings.caa(-1055688010)));
                 plcNumber = (int?)channel.Attribute(ResourceStrings.caa(-1055689098)) ?? 0;
                 accessPoint = (int?)channel.Attribute(ResourceStrings.caa(-1055689149)) ?? 0;
                 mpiTimeout = (int?)channel.Attribute(ResourceStrings.caa(-1055689043)) ?? 0;
@@ -90,10 +90,10 @@ internal sealed partial class FileLoggerConfig
             diagnosticsTimeout = (int?)diagnostics.Attribute(ResourceStrings.caa(-1055689373)) ?? diagnosticsTimeout;
             if (diagnostics.Element(ResourceStrings.caa(-1055689399)) is XElement storage)
             {
-                storageType = gk.Parse<S7FileLoggerStorageType>((string)storage.Attribute(ResourceStrings.caa(-1055689384)));
+                storageType = EnumLabels.Parse<S7FileLoggerStorageType>((string)storage.Attribute(ResourceStrings.caa(-1055689384)));
                 timeStampEnabled = (bool?)storage.Attribute(ResourceStrings.caa(-1055689306)) ?? false;
                 parameterBlockAddress = Address(storage, -1055689329);
-                acknowledgementType = gk.Parse<S7FileLoggerAcknowledgementType>((string)storage.Attribute(ResourceStrings.caa(-1055689328)));
+                acknowledgementType = EnumLabels.Parse<S7FileLoggerAcknowledgementType>((string)storage.Attribute(ResourceStrings.caa(-1055689328)));
                 if (storage.Element(ResourceStrings.caa(-1055689226)) is XElement read)
                 {
                     readResendCounter = (int?)read.Attribute(ResourceStrings.caa(-1055689270)) ?? 0;
@@ -112,15 +112,15 @@ internal sealed partial class FileLoggerConfig
             }
             if (diagnostics.Element(ResourceStrings.caa(-1055689616)) is XElement file)
             {
-                fileFormat = gk.Parse<S7FileLoggerFileFormat>((string)file.Attribute(ResourceStrings.caa(-1055688010)));
-                writeMode = gk.Parse<Lorvirix.Diagnostics.FileLoggerMode>((string)file.Attribute(ResourceStrings.caa(-1055689659)));
-                fileFlags = ((bool?)file.Attribute(ResourceStrings.caa(-1055689640)) ?? false) ? mb.AppendFile : mb.None;
+                fileFormat = EnumLabels.Parse<S7FileLoggerFileFormat>((string)file.Attribute(ResourceStrings.caa(-1055688010)));
+                writeMode = EnumLabels.Parse<Lorvirix.Diagnostics.FileLoggerMode>((string)file.Attribute(ResourceStrings.caa(-1055689659)));
+                fileFlags = ((bool?)file.Attribute(ResourceStrings.caa(-1055689640)) ?? false) ? LoggerFileFlags.AppendFile : LoggerFileFlags.None;
                 overwriteOnSameTimeStamp = (bool?)file.Attribute(ResourceStrings.caa(-1055689561)) ?? false;
                 headerLineTemplate = (string)file.Attribute(ResourceStrings.caa(-1055689588));
                 footerLineTemplate = (string)file.Attribute(ResourceStrings.caa(-1055689576));
                 fileExtension = (string)file.Attribute(ResourceStrings.caa(-1055689501)) ?? fileExtension;
                 createBackupOnOverwrite = (bool?)file.Attribute(ResourceStrings.caa(-1055689486)) ?? false;
-                timeStampType = gk.Parse<Lorvirix.Diagnostics.TimeStampType>((string)file.Attribute(ResourceStrings.caa(-1055689507)));
+                timeStampType = EnumLabels.Parse<Lorvirix.Diagnostics.TimeStampType>((string)file.Attribute(ResourceStrings.caa(-1055689507)));
                 uniqueFileNameTemplate = (string)file.Attribute(ResourceStrings.caa(-1055689943)) ?? string.Empty;
                 staticPathFileName = (string)file.Attribute(ResourceStrings.caa(-1055689933)) ?? string.Empty;
                 fileIntervalLineTemplate = (string)file.Attribute(ResourceStrings.caa(-1055689984)) ?? string.Empty;

@@ -164,7 +164,7 @@ internal sealed class PlcItemCollection : Collection<CallableBlock>
 }
 
 // the kind of value a log entry holds
-internal enum bw
+internal enum LogValueKind
 {
     None,
     Value,

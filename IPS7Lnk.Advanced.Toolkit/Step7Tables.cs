@@ -251,7 +251,7 @@ internal sealed partial class DataTableStore
         foreach (DataRow row in table.Rows)
         {
             string text = Text(row, -1055691742);
-            entries.Add(new LogEntry(Number(row, -1055691716), (DeviceAttribute)Number(row, -1055691741), text.Length == 0 ? bw.Value : bw.Text, text.Length == 0 ? Number(row, -1055691743) : text, text));
+            entries.Add(new LogEntry(Number(row, -1055691716), (DeviceAttribute)Number(row, -1055691741), text.Length == 0 ? LogValueKind.Value : LogValueKind.Text, text.Length == 0 ? Number(row, -1055691743) : text, text));
         }
     }
 }
@@ -261,7 +261,7 @@ internal sealed partial class DataTableStoreFile
 {
     public IEnumerable<IndexPair> GetRows() => readOnlyEntries;
 
-    private void coa(DataTable table)
+    private void LoadRows(DataTable table)
     {
         foreach (DataRow row in table.Rows)
         {
@@ -286,7 +286,7 @@ internal sealed partial class TextRecordFile
 // the network addresses of the stations' interfaces (a binary file of records each starting with a frame header)
 internal sealed partial class BinaryRecordFile
 {
-    public IEnumerable<NamedRecordBase> awi() => tagsReadOnly;
+    public IEnumerable<NamedRecordBase> GetAddresses() => tagsReadOnly;
 
     private void ReadRecords(StreamReader reader)
     {

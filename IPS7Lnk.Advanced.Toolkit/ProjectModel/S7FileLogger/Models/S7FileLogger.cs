@@ -96,20 +96,20 @@ internal sealed class FieldLabelAttribute : Attribute
 }
 
 // the text of an enum member: its label, else its name
-internal static class gk
+internal static class EnumLabels
 {
-    public static string awy(Enum value)
+    public static string GetLabel(Enum value)
     {
         FieldInfo field = value.GetType().GetField(value.ToString());
         return field?.GetCustomAttribute<FieldLabelAttribute>()?.Label ?? value.ToString();
     }
 
-    // the enum member written as awy writes it (its label or its name); the default where none is
+    // the enum member written as GetLabel writes it (its label or its name); the default where none is
     public static T Parse<T>(string text) where T : struct, Enum
     {
         foreach (T value in Enum.GetValues<T>())
         {
-            if (awy(value) == text || value.ToString() == text)
+            if (GetLabel(value) == text || value.ToString() == text)
             {
                 return value;
             }
@@ -120,12 +120,12 @@ internal static class gk
 
 internal static class EnumTextHelper
 {
-    public static string GetText(Enum value) => gk.awy(value);
+    public static string GetText(Enum value) => EnumLabels.GetLabel(value);
 }
 
 // how a logger writes its files
 [Flags]
-internal enum mb
+internal enum LoggerFileFlags
 {
     None = 0,
     AppendFile = 1
