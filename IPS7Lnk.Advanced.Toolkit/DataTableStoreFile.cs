@@ -12,13 +12,13 @@ internal sealed partial class DataTableStoreFile
     private List<IndexPair> entries;
 
     [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
-    private BlockReadOnlyList2 readOnlyEntries;
+    private IndexPairReadOnlyList readOnlyEntries;
 
     public DataTableStoreFile(ProjectArchiveStore project, IPS7LnkR.Advanced.ProjectModel.PlcProjectFormat projectFormat)
         : base(project, ResourceStrings.caa(-1055694824), projectFormat)
     {
         entries = new List<IndexPair>();
-        readOnlyEntries = new BlockReadOnlyList2(entries);
+        readOnlyEntries = new IndexPairReadOnlyList(entries);
     }
 
     protected override void LoadCore()

@@ -3,9 +3,9 @@ using System.IO;
 using System.Linq;
 using IPS7Lnk.Advanced;
 
-// The project of the S7 Diagnostic Monitor (ProjectDataStore2, a settings file of sections): the device's section (its
+// The project of the S7 Diagnostic Monitor (SettingsFileProjectStore, a settings file of sections): the device's section (its
 // rack and slot, ViewSettings) and the watched values (ConnectionSlot, one entry each of the values' section).
-internal sealed partial class ProjectDataStore2
+internal sealed partial class SettingsFileProjectStore
 {
     public ViewSettings GetViewSettings() => viewSettings;
 

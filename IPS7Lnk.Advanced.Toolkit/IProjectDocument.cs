@@ -2,5 +2,5 @@ internal interface IProjectDocument : IPS7Lnk.Advanced.ProjectModel.IPlcProjectD
 {
 	ProjectDefaults GetStorage();
 
-	HeReadOnlyList GetSettings();
+	OperandDefaultReadOnlyList GetSettings();
 }

@@ -27,7 +27,7 @@ internal sealed partial class ProjectArchiveStore : ProjectStoreDirectoryBase
 	[DebuggerBrowsable(DebuggerBrowsableState.Never)]
 	private ReadOnlyEntryList entriesView;
 
-	public ProjectArchiveStore(PlcProjectStore2 store, PlcProjectFormat format)
+	public ProjectArchiveStore(Step7ProjectStore store, PlcProjectFormat format)
 		: base(store, ResourceStrings.Get(-1055695080), format)
 	{
 		indexFile = new DataTableStoreFile(this, format);

@@ -5,7 +5,7 @@ using IPS7Lnk.Advanced.ProjectModel;
 
 internal sealed partial class ProjectDirectory : ProjectStoreDirectoryBase
 {
-	public ProjectDirectory(PlcProjectStore2 store, PlcProjectFormat format) : base(store, "Descriptions", format)
+	public ProjectDirectory(Step7ProjectStore store, PlcProjectFormat format) : base(store, "Descriptions", format)
 	{
 		this.storeEntry = new StoreDirectoryEntry(this, format);
 		this.directoryStore = new DirectoryProjectStore(this, format);

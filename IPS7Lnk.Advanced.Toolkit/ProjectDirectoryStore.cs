@@ -16,7 +16,7 @@ internal sealed partial class ProjectDirectoryStore : ProjectStoreDirectoryBase
     [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
     private ReadOnlyBlockCollection rootItemsReadOnly;
 
-    public ProjectDirectoryStore(PlcProjectStore2 store, PlcProjectFormat format) : base((ProjectStoreDirectoryBase)store, ResourceStrings.GetString(-1055693901), format)
+    public ProjectDirectoryStore(Step7ProjectStore store, PlcProjectFormat format) : base((ProjectStoreDirectoryBase)store, ResourceStrings.GetString(-1055693901), format)
     {
         this.directories = new Dictionary<string, CompositeProjectStore>();
         this.items = new List<SymbolicBlock>();
@@ -124,8 +124,8 @@ internal sealed partial class ProjectDirectoryStore : ProjectStoreDirectoryBase
         public static readonly Func<CompositeProjectStore, FormattedRecord, FormattedRecord> directoryFileResult = Instance.SelectDirectoryFile;
         public static readonly Func<FormattedRecord, int> fileOrderKey = Instance.GetFileOrder;
         public static readonly Func<FormattedRecord, bool> fileFilter = Instance.IsFileIncluded;
-        public static readonly Func<SymbolicBlock, Pair3<int, PlcDeviceType>> itemGroupKey = Instance.GetItemGroupKey;
-        public static readonly Func<IGrouping<Pair3<int, PlcDeviceType>, SymbolicBlock>, Triplet<int, PlcDeviceType, SymbolicBlock[]>> groupResult = Instance.CreateGroup;
+        public static readonly Func<SymbolicBlock, Pair<int, PlcDeviceType>> itemGroupKey = Instance.GetItemGroupKey;
+        public static readonly Func<IGrouping<Pair<int, PlcDeviceType>, SymbolicBlock>, Triplet<int, PlcDeviceType, SymbolicBlock[]>> groupResult = Instance.CreateGroup;
         public static readonly Func<Triplet<int, PlcDeviceType, SymbolicBlock[]>, bool> groupFilter = Instance.IsRootGroup;
     }
 

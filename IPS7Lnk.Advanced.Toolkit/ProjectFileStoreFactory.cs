@@ -16,7 +16,7 @@ internal sealed partial class ProjectFileStoreFactory : PlcProjectStoreFileFacto
 	{
 		if (format is Utf8ProjectFormat)
 		{
-			return new ProjectDataStore2(storage);
+			return new SettingsFileProjectStore(storage);
 		}
 		return null;
 	}

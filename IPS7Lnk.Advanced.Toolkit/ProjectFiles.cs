@@ -6,7 +6,7 @@ using IPS7Lnk.Advanced.ProjectModel;
 
 internal sealed partial class ProjectFiles : ProjectStoreDirectoryBase
 {
-	public ProjectFiles(PlcProjectStore2 store, PlcProjectFormat format) : base(store, "Lnk7CommSettings.xml", format)
+	public ProjectFiles(Step7ProjectStore store, PlcProjectFormat format) : base(store, "Lnk7CommSettings.xml", format)
 	{
 		this.controllerTags = new TagTableLoader(this, "Controller.xml", format);
 		this.tags = new TagTableLoader(this, format);

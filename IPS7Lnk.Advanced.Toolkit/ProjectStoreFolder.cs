@@ -15,7 +15,7 @@ internal sealed partial class ProjectStoreFolder
     [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
     private BinaryRecordFile recordFile;
 
-    public ProjectStoreFolder(PlcProjectStore2 project, IPS7LnkR.Advanced.ProjectModel.PlcProjectFormat projectFormat)
+    public ProjectStoreFolder(Step7ProjectStore project, IPS7LnkR.Advanced.ProjectModel.PlcProjectFormat projectFormat)
         : base(project, ResourceStrings.caa(-1055694045), projectFormat)
     {
         recordFile = new BinaryRecordFile(this, projectFormat);

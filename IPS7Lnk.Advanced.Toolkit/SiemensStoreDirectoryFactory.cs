@@ -65,7 +65,7 @@ internal sealed partial class SiemensStoreDirectoryFactory : PlcProjectStoreDire
 
                 if (format is DefaultProjectFileFormat && parentStorage != null && parentStorage.Type == PlcProjectStorageType.Directory)
                 {
-                    return new PlcProjectStore2(parentStorage);
+                    return new Step7ProjectStore(parentStorage);
                 }
             }
         }

@@ -66,11 +66,11 @@ internal sealed partial class SymbolicBlock
 
     public TableEntryCollection GetRecords() => tableEntries;
 
-    public EntryCollection2 GetPrograms() => entries;
+    public NamedValueCollection GetPrograms() => entries;
 
     public TagCollection GetItems() => tags;
 
-    public ItemCollection2 GetAttributes() => items;
+    public LogEntryCollection GetAttributes() => items;
 
     public IProjectComponents GetProgram() => components;
 

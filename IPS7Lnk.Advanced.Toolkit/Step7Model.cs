@@ -6,7 +6,7 @@ using IPS7Lnk.Advanced;
 using IPS7Lnk.Advanced.ProjectModel;
 
 // The records of a STEP 7 project's tables (symbols, stations, modules, programs) and the lists and stores that hold
-// them, written from their callers in the project store (PlcProjectStore2 and its directories).
+// them, written from their callers in the project store (Step7ProjectStore and its directories).
 
 // a record of a table with a number and a name and up to eight numbers more (a program, a symbol table, a block)
 internal abstract class NamedValueBase
@@ -147,7 +147,7 @@ internal sealed class ReadOnlyItemRefList : ReadOnlyCollection<LogEntry>
     }
 }
 
-internal sealed class EntryCollection2 : Collection<NamedValueBase>
+internal sealed class NamedValueCollection : Collection<NamedValueBase>
 {
 }
 

@@ -6,7 +6,7 @@ using IPS7Lnk.Advanced;
 using IPS7Lnk.Advanced.ProjectModel;
 using IPS7Lnk.Advanced.ProjectModel.Storage;
 
-// The directories of a STEP 7 project store (PlcProjectStore2) and what each hands on to the store.
+// The directories of a STEP 7 project store (Step7ProjectStore) and what each hands on to the store.
 
 // the hardware configuration: the stations (the objects that belong to the project) with their racks and modules
 internal sealed partial class ProjectDirectoryStore
@@ -43,9 +43,9 @@ internal sealed partial class ProjectDirectoryStore
         private bool IsFileIncluded(FormattedRecord file) => file.GetSourceType() != PlcDeviceType.Project && file.GetSourceNumber() != 0;
 
         // the object an object belongs to
-        private Pair3<int, PlcDeviceType> GetItemGroupKey(SymbolicBlock item) => new Pair3<int, PlcDeviceType>(item.GetParentNumber(), item.GetParentType());
+        private Pair<int, PlcDeviceType> GetItemGroupKey(SymbolicBlock item) => new Pair<int, PlcDeviceType>(item.GetParentNumber(), item.GetParentType());
 
-        private Triplet<int, PlcDeviceType, SymbolicBlock[]> CreateGroup(IGrouping<Pair3<int, PlcDeviceType>, SymbolicBlock> group)
+        private Triplet<int, PlcDeviceType, SymbolicBlock[]> CreateGroup(IGrouping<Pair<int, PlcDeviceType>, SymbolicBlock> group)
         {
             return new Triplet<int, PlcDeviceType, SymbolicBlock[]>(group.Key.First(), group.Key.Second(), group.ToArray());
         }
@@ -159,7 +159,7 @@ internal sealed partial class CodePageFormat
     public override Encoding Encoding => GetEncodings().First();
 }
 
-internal sealed partial class PlcProjectStore2
+internal sealed partial class Step7ProjectStore
 {
     // the devices of the stations, made anew from the directories read
     public void LoadDirectories()
@@ -195,7 +195,7 @@ internal sealed class DefaultProjectFileFormat : PlcProjectFileFormat
     public static IPlcProjectFileFormatType GetFormatType() => formatType;
 }
 
-// The format of the settings-file projects (sections of name=value entries, ProjectDataStore2).
+// The format of the settings-file projects (sections of name=value entries, SettingsFileProjectStore).
 internal sealed class DefaultFileFormat : PlcProjectFileFormat
 {
     private static readonly IPlcProjectFileFormatType formatType = PlcProjectFileFormatType.Of<DefaultFileFormat>(ResourceStrings.GetString(-1055694166), ResourceStrings.GetString(-1055694167));
@@ -214,7 +214,7 @@ internal sealed partial class Utf8ProjectFormat
     public static IPlcProjectFileFormatType GetInstance() => formatType;
 }
 
-internal sealed partial class ProjectDataStore2
+internal sealed partial class SettingsFileProjectStore
 {
     public static readonly string DefaultStoreName = ResourceStrings.GetString(-1055694168);
 }
@@ -229,7 +229,7 @@ internal sealed class DefaultStoreFileFactory : PlcProjectStoreFileFactory
 
     protected override PlcProjectStoreFile CreateCore(PlcProjectStorage storage, PlcProjectFileFormat format)
     {
-        return format is DefaultFileFormat ? new ProjectDataStore2(storage) : null;
+        return format is DefaultFileFormat ? new SettingsFileProjectStore(storage) : null;
     }
 }
 
@@ -262,7 +262,7 @@ internal sealed class DocumentProjectFactory : IPlcProjectFactory
     public PlcProject Create(IPlcProjectStore store) => store is IProjectDocument document ? new InternalPlcProject(document) : null;
 }
 
-// PLC projects on the project libraries (IProjectLibrary: ProjectDataStore2)
+// PLC projects on the project libraries (IProjectLibrary: SettingsFileProjectStore)
 internal sealed class StoreBackedProjectFactory : IPlcProjectFactory
 {
     private static StoreBackedProjectFactory instance;

@@ -5,7 +5,7 @@ internal sealed partial class SymbolicBlock : AbstractBlock
 {
     #region 私有字段
 
-    private ItemCollection2 items;
+    private LogEntryCollection items;
     private OwnedItemCollection ownedItems;
     private int size;
     private string name;
@@ -14,7 +14,7 @@ internal sealed partial class SymbolicBlock : AbstractBlock
     private IProjectComponents components;
     private TagCollection tags;
     private OwnedItemCollection otherItems;
-    private EntryCollection2 entries;
+    private NamedValueCollection entries;
     private int offset;
     private int length;
     private int number;
@@ -36,8 +36,8 @@ internal sealed partial class SymbolicBlock : AbstractBlock
         ownedItems = new OwnedItemCollection(this);
         tags = new TagCollection();
         otherItems = new OwnedItemCollection();
-        items = new ItemCollection2();
-        entries = new EntryCollection2();
+        items = new LogEntryCollection();
+        entries = new NamedValueCollection();
         tableEntries = new TableEntryCollection();
     }
 

@@ -10,7 +10,7 @@ internal sealed partial class TextRecordFile : SiemensStoreFileBase
     [DebuggerBrowsable(DebuggerBrowsableState.Never)]
     private string text;
 
-    public TextRecordFile(PlcProjectStore2 store, string name, PlcProjectFormat format) : base(store, name, format)
+    public TextRecordFile(Step7ProjectStore store, string name, PlcProjectFormat format) : base(store, name, format)
     {
     }
 

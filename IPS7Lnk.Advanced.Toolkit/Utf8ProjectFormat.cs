@@ -11,5 +11,5 @@ internal sealed partial class Utf8ProjectFormat : PlcProjectFileFormat
 	}
 
 	[DebuggerBrowsable(DebuggerBrowsableState.Never)]
-	private static readonly IPlcProjectFileFormatType formatType = PlcProjectFileFormatType.Of<Utf8ProjectFormat>("S7 Diagnostic Monitor", ProjectDataStore2.DefaultStoreName);
+	private static readonly IPlcProjectFileFormatType formatType = PlcProjectFileFormatType.Of<Utf8ProjectFormat>("S7 Diagnostic Monitor", SettingsFileProjectStore.DefaultStoreName);
 }

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Diagnostics;
 
-internal sealed class Pair3<T0, T1>
+internal sealed class Pair<T0, T1>
 {
 	[DebuggerBrowsable(DebuggerBrowsableState.Never)]
 	private readonly T0 first;
@@ -10,7 +10,7 @@ internal sealed class Pair3<T0, T1>
 	private readonly T1 second;
 
 	[DebuggerHidden]
-	public Pair3(T0 first, T1 second)
+	public Pair(T0 first, T1 second)
 	{
 		this.first = first;
 		this.second = second;
@@ -29,7 +29,7 @@ internal sealed class Pair3<T0, T1>
 	[DebuggerHidden]
 	public override bool Equals(object obj)
 	{
-		Pair3<T0, T1> other = obj as Pair3<T0, T1>;
+		Pair<T0, T1> other = obj as Pair<T0, T1>;
 		return this == other || other != null && EqualityComparer<T0>.Default.Equals(first, other.first) && EqualityComparer<T1>.Default.Equals(second, other.second);
 	}
 

@@ -4,9 +4,9 @@ using System.Collections.ObjectModel;
 /// <summary>
 /// Represents a read-only list of operand defaults.
 /// </summary>
-internal sealed class HeReadOnlyList : ReadOnlyCollection<OperandDefault>
+internal sealed class OperandDefaultReadOnlyList : ReadOnlyCollection<OperandDefault>
 {
-    public HeReadOnlyList(IList<OperandDefault> list)
+    public OperandDefaultReadOnlyList(IList<OperandDefault> list)
         : base(list)
     {
     }

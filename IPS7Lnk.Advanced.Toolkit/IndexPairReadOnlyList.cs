@@ -4,9 +4,9 @@ using System.Collections.ObjectModel;
 /// <summary>
 /// Represents a read-only list of index pairs.
 /// </summary>
-internal sealed class BlockReadOnlyList2 : ReadOnlyCollection<IndexPair>
+internal sealed class IndexPairReadOnlyList : ReadOnlyCollection<IndexPair>
 {
-    public BlockReadOnlyList2(IList<IndexPair> list)
+    public IndexPairReadOnlyList(IList<IndexPair> list)
         : base(list)
     {
     }

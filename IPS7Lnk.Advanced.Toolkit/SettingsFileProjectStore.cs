@@ -4,9 +4,9 @@ using IPS7Lnk.Advanced;
 using IPS7Lnk.Advanced.ProjectModel;
 using IPS7Lnk.Advanced.ProjectModel.Storage;
 
-internal sealed partial class ProjectDataStore2 : LoadableProjectFile, IProjectLibrary, IPlcProjectDataStore, IPlcProjectStore
+internal sealed partial class SettingsFileProjectStore : LoadableProjectFile, IProjectLibrary, IPlcProjectDataStore, IPlcProjectStore
 {
-	public ProjectDataStore2(PlcProjectStorage storage) : base(storage, new DefaultFileFormat())
+	public SettingsFileProjectStore(PlcProjectStorage storage) : base(storage, new DefaultFileFormat())
 	{
 		this.devices = new PlcDeviceCollection();
 		this.connectionSlots = new List<ConnectionSlot>();

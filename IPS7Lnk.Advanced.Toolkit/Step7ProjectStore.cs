@@ -6,7 +6,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 
-sealed partial class PlcProjectStore2 : ProjectStoreDirectoryBase, ProjectStoreImpl, IPlcProjectDataStore, IPlcProjectStore
+sealed partial class Step7ProjectStore : ProjectStoreDirectoryBase, ProjectStoreImpl, IPlcProjectDataStore, IPlcProjectStore
 {
     private ProjectDirectory _BlockStore;
     private PlcDeviceCollection _Devices;
@@ -18,7 +18,7 @@ sealed partial class PlcProjectStore2 : ProjectStoreDirectoryBase, ProjectStoreI
     private ProjectFiles _SymbolStore;
     private ProjectArchiveStore _ArchiveStore;
 
-    public PlcProjectStore2(PlcProjectStorage storage) : base(storage, new DefaultProjectFileFormat())
+    public Step7ProjectStore(PlcProjectStorage storage) : base(storage, new DefaultProjectFileFormat())
     {
         var format = this.Format;
         this._BlockStore = new ProjectDirectory(this, format);

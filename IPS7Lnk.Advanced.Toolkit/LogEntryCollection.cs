@@ -1,0 +1,8 @@
+using System.Collections.ObjectModel;
+
+internal sealed class LogEntryCollection : Collection<LogEntry>
+{
+    public LogEntryCollection()
+    {
+    }
+}
