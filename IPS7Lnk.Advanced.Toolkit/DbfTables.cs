@@ -28,7 +28,7 @@ internal sealed partial class EncodedDocument
         }
         List<StorageEntry> entries = new List<StorageEntry>();
         // the field descriptors follow the header up to the terminator (0x0D) before the records
-        while (reader.BaseStream.Position + 32 <= header.GetRecordType() && data[reader.BaseStream.Position] != 0x0D)
+        while (reader.BaseStream.Position + 32 <= header.GetHeaderLength() && data[reader.BaseStream.Position] != 0x0D)
         {
             entries.Add(StorageEntry.Read(reader));
         }
@@ -107,8 +107,8 @@ internal sealed partial class TableDataReader
 
     private byte[] ReadField(StorageEntry field)
     {
-        recordReader.BaseStream.Seek(field.GetSize(), SeekOrigin.Begin);
-        return recordReader.ReadBytes(field.GetRevision());
+        recordReader.BaseStream.Seek(field.GetOffset(), SeekOrigin.Begin);
+        return recordReader.ReadBytes(field.GetLength());
     }
 }
 

@@ -26,15 +26,15 @@ internal sealed class RecordDateHeader
 
 		[FieldOffset(4)]
 		[DebuggerBrowsable(DebuggerBrowsableState.Never)]
-		public uint Size;
+		public uint RecordCount;
 
 		[FieldOffset(8)]
 		[DebuggerBrowsable(DebuggerBrowsableState.Never)]
-		public ushort Kind;
+		public ushort HeaderLength;
 
 		[FieldOffset(10)]
 		[DebuggerBrowsable(DebuggerBrowsableState.Never)]
-		public ushort Attributes;
+		public ushort RecordLength;
 
 		[FieldOffset(14)]
 		[DebuggerBrowsable(DebuggerBrowsableState.Never)]
@@ -79,9 +79,9 @@ internal sealed class RecordDateHeader
 		}
 	}
 
-	public int GetRecordType()
+	public int GetHeaderLength()
 	{
-		return header.Kind;
+		return header.HeaderLength;
 	}
 
 	public DateTime GetDate()
@@ -89,14 +89,14 @@ internal sealed class RecordDateHeader
 		return date;
 	}
 
-	public long GetSize()
+	public long GetRecordCount()
 	{
-		return header.Size;
+		return header.RecordCount;
 	}
 
-	public int GetFlags()
+	public int GetRecordLength()
 	{
-		return header.Attributes;
+		return header.RecordLength;
 	}
 
 	internal static RecordDateHeader Read(BinaryReader reader)

@@ -20,15 +20,15 @@ internal sealed class StorageEntry
 
 		[FieldOffset(12)]
 		[DebuggerBrowsable(DebuggerBrowsableState.Never)]
-		public uint Size;
+		public uint Offset;
 
 		[FieldOffset(16)]
 		[DebuggerBrowsable(DebuggerBrowsableState.Never)]
-		public byte Revision;
+		public byte Length;
 
 		[FieldOffset(17)]
 		[DebuggerBrowsable(DebuggerBrowsableState.Never)]
-		public byte Flags;
+		public byte DecimalCount;
 
 		[FieldOffset(18)]
 		[DebuggerBrowsable(DebuggerBrowsableState.Never)]
@@ -61,9 +61,9 @@ internal sealed class StorageEntry
 		name = Encoding.ASCII.GetString(entry.NameBytes).TrimEnd(new char[1]);
 	}
 
-	public int GetRevision()
+	public int GetLength()
 	{
-		return entry.Revision;
+		return entry.Length;
 	}
 
 	public string GetName()
@@ -71,14 +71,14 @@ internal sealed class StorageEntry
 		return name;
 	}
 
-	public long GetSize()
+	public long GetOffset()
 	{
-		return entry.Size;
+		return entry.Offset;
 	}
 
-	public int GetFlags()
+	public int GetDecimalCount()
 	{
-		return entry.Flags;
+		return entry.DecimalCount;
 	}
 
 	public DbfFieldType GetEntryKind()
@@ -102,6 +102,6 @@ internal sealed class StorageEntry
 
 	public override string ToString()
 	{
-		return string.Format(ResourceStrings.caa(-1055691580), name, GetEntryKind(), GetRevision());
+		return string.Format(ResourceStrings.caa(-1055691580), name, GetEntryKind(), GetLength());
 	}
 }

@@ -47,7 +47,7 @@ internal sealed partial class TableDataReader
 
     public override int FieldCount { get => document.GetFields().Count; }
 
-    public override bool HasRows { get => (document.GetHeader().GetSize() > 0L); }
+    public override bool HasRows { get => (document.GetHeader().GetRecordCount() > 0L); }
 
     public override bool IsClosed { get => isClosed; }
 
@@ -117,7 +117,7 @@ internal sealed partial class TableDataReader
         }
         else
         {
-            long start = document.GetFields()[ordinal].GetSize() + dataOffset;
+            long start = document.GetFields()[ordinal].GetOffset() + dataOffset;
             this.recordReader.BaseStream.Seek(start, SeekOrigin.Begin);
             bytes = this.recordReader.ReadBytes(length);
 
@@ -138,7 +138,7 @@ internal sealed partial class TableDataReader
     {
         this.CheckOrdinal(ordinal);
 
-        long start = document.GetFields()[ordinal].GetSize() + dataOffset;
+        long start = document.GetFields()[ordinal].GetOffset() + dataOffset;
         this.recordReader.BaseStream.Seek(start, SeekOrigin.Begin);
         char[] chars = this.recordReader.ReadChars(length);
 
@@ -174,10 +174,10 @@ internal sealed partial class TableDataReader
     public override double GetDouble(int ordinal)
     {
         StorageEntry _field = document.GetFields()[ordinal];
-        this.numberFormat.NumberDecimalDigits = _field.GetFlags();
+        this.numberFormat.NumberDecimalDigits = _field.GetDecimalCount();
         NumberStyles _styles = NumberStyles.AllowLeadingSign | NumberStyles.AllowLeadingWhite;
 
-        if (_field.GetFlags() > 0)
+        if (_field.GetDecimalCount() > 0)
         {
             _styles |= NumberStyles.AllowDecimalPoint;
         }
@@ -258,12 +258,12 @@ internal sealed partial class TableDataReader
         }
         else if (_field.GetEntryKind() == DbfFieldType.Character)
         {
-            if (_field.GetRevision() == 1) return typeof(char);
+            if (_field.GetLength() == 1) return typeof(char);
             else return typeof(string);
         }
         else if (_field.GetEntryKind() == DbfFieldType.Number)
         {
-            if (_field.GetFlags() == 0) return typeof(int);
+            if (_field.GetDecimalCount() == 0) return typeof(int);
             else return typeof(double);
         }
 
@@ -407,9 +407,9 @@ internal sealed partial class TableDataReader
 
                 _row[colName] = _field.GetName();
                 _row[colPosition] = schemaTable.Rows.Count;
-                _row[colLength] = _field.GetRevision();
+                _row[colLength] = _field.GetLength();
                 _row[colType] = _field.GetEntryKind().ToString();
-                _row[colPrecision] = _field.GetFlags();
+                _row[colPrecision] = _field.GetDecimalCount();
 
                 schemaTable.Rows.Add(_row);
                 _row.AcceptChanges();
@@ -426,7 +426,7 @@ internal sealed partial class TableDataReader
 
     public override bool Read()
     {
-        if (recordIndex >= document.GetHeader().GetSize() - 1L) return false;
+        if (recordIndex >= document.GetHeader().GetRecordCount() - 1L) return false;
 
         if (dataReader == null)
         {
@@ -434,7 +434,7 @@ internal sealed partial class TableDataReader
             dataReader = new BinaryReader(new MemoryStream(_dataFile));
 
             RecordDateHeader _header = document.GetHeader();
-            dataReader.BaseStream.Seek((long)_header.GetRecordType(), SeekOrigin.Begin);
+            dataReader.BaseStream.Seek((long)_header.GetHeaderLength(), SeekOrigin.Begin);
         }
 
         if (memoReader == null && document.GetMemo() != null)
@@ -446,7 +446,7 @@ internal sealed partial class TableDataReader
             memoReader.BaseStream.Seek((long)_memo.GetStructSize(), SeekOrigin.Begin);
         }
 
-        int _blockSize = document.GetHeader().GetFlags();
+        int _blockSize = document.GetHeader().GetRecordLength();
 
         byte[] _record = dataReader.ReadBytes(_blockSize);
         if (_record.Length == 0) return false;
