@@ -11,7 +11,7 @@ internal sealed partial class SettingsFileProjectStore
 
     public ConfigReader GetConfigReader() => configReader;
 
-    public ReadOnlyItems GetLibraryC() => readOnlyConnectionSlots;
+    public ReadOnlyItems GetConnectionSlots() => readOnlyConnectionSlots;
 
     protected override void OnContentLoaded(ConfigDocument document)
     {

@@ -4,5 +4,5 @@ internal interface IProjectLibrary : IPS7Lnk.Advanced.ProjectModel.IPlcProjectDa
 
 	ConfigReader GetConfigReader();
 
-	ReadOnlyItems GetLibraryC();
+	ReadOnlyItems GetConnectionSlots();
 }

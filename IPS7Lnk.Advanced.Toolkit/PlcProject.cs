@@ -156,7 +156,7 @@ namespace IPS7Lnk.Advanced
 		public static PlcProject Load(PlcProjectStorage storage)
 		{
 			Guard.ArgumentNotNull(storage, ResourceStrings.caa(-1055687293), allowNull: false);
-			static IEnumerable<PlcProjectStorage> InterateFileStorage(PlcProjectStorage parent)
+			static IEnumerable<PlcProjectStorage> IterateFileStorage(PlcProjectStorage parent)
 			{
 				if (parent.Type == PlcProjectStorageType.File)
 				{
@@ -182,7 +182,7 @@ namespace IPS7Lnk.Advanced
 					}
 				}
 			}
-			IPlcProjectStore plcProjectStore = PlcProjectStore.Create(InterateFileStorage(storage));
+			IPlcProjectStore plcProjectStore = PlcProjectStore.Create(IterateFileStorage(storage));
 			if (plcProjectStore == null)
 			{
 				throw new FormatException(ResourceStrings.caa(-1055687275));
