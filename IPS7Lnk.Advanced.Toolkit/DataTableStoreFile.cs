@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 
-using IPS7LnkR = IPS7Lnk;
-
 internal sealed partial class DataTableStoreFile
     : SiemensStoreFileBase
 {
@@ -14,7 +12,7 @@ internal sealed partial class DataTableStoreFile
     [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
     private IndexPairReadOnlyList readOnlyEntries;
 
-    public DataTableStoreFile(ProjectArchiveStore project, IPS7LnkR.Advanced.ProjectModel.PlcProjectFormat projectFormat)
+    public DataTableStoreFile(ProjectArchiveStore project, IPS7Lnk.Advanced.ProjectModel.PlcProjectFormat projectFormat)
         : base(project, ResourceStrings.caa(-1055694824), projectFormat)
     {
         entries = new List<IndexPair>();

@@ -1,13 +1,11 @@
 using System;
 using System.Xml.Linq;
 
-using IPS7LnkR = IPS7Lnk;
-
 internal sealed partial class FileLoggerConfig
     : GuidedXmlElement
 {
-    private IPS7LnkR.Advanced.PlcAddress parameterBlockAddress;
-    private IPS7LnkR.Advanced.ProjectModel.S7FileLogger.Models.S7FileLoggerAcknowledgementType acknowledgementType;
+    private IPS7Lnk.Advanced.PlcAddress parameterBlockAddress;
+    private IPS7Lnk.Advanced.ProjectModel.S7FileLogger.Models.S7FileLoggerAcknowledgementType acknowledgementType;
     private System.Net.IPAddress ipAddress;
     private bool diagnosticsEnabled;
 
@@ -15,14 +13,14 @@ internal sealed partial class FileLoggerConfig
     private int plcNumber;
     private string staticPathFileName, uniqueFileNameTemplate;
     private PlcDeviceProxy device;
-    private IPS7LnkR.Advanced.ProjectModel.S7FileLogger.Models.S7FileLoggerDeviceType deviceType;
+    private IPS7Lnk.Advanced.ProjectModel.S7FileLogger.Models.S7FileLoggerDeviceType deviceType;
     private string headerLineTemplate;
     private bool flushContentOnEachWrite;
     private int diagnosticsTimeout;
-    private IPS7LnkR.Advanced.ProjectModel.S7FileLogger.Models.S7FileLoggerFileFormat fileFormat;
+    private IPS7Lnk.Advanced.ProjectModel.S7FileLogger.Models.S7FileLoggerFileFormat fileFormat;
     private string fileExtension;
     private bool createBackupOnOverwrite;
-    private IPS7LnkR.Advanced.PlcAddress triggerAddress;
+    private IPS7Lnk.Advanced.PlcAddress triggerAddress;
     private TimeSpan triggerInterval;
     private Lorvirix.Diagnostics.FileLoggerMode writeMode;
     private LoggerFileFlags fileFlags;
@@ -32,22 +30,22 @@ internal sealed partial class FileLoggerConfig
     private XmlProjectNode project;
     private int rack;
     private int mpiTimeout;
-    private IPS7LnkR.Advanced.PlcAddress responseValueAddress;
+    private IPS7Lnk.Advanced.PlcAddress responseValueAddress;
     private TimeSpan delayBetweenTelegrams;
     private int readWriteTimeout;
     private int readWriteResendCounter;
-    private IPS7LnkR.Advanced.PlcAddress incomingWriteTriggerAddress;
+    private IPS7Lnk.Advanced.PlcAddress incomingWriteTriggerAddress;
     private int slot;
     private int readTimeout;
     private int readResendCounter;
-    private IPS7LnkR.Advanced.ProjectModel.S7FileLogger.Models.S7FileLoggerStorageType storageType;
+    private IPS7Lnk.Advanced.ProjectModel.S7FileLogger.Models.S7FileLoggerStorageType storageType;
     private string footerLineTemplate;
     private string fileIntervalLineTemplate;
     private Lorvirix.Diagnostics.TimeStampType timeStampType;
     private int accessPoint;
 
     private ProjectItemCollection keyConfigurations;
-    private IPS7LnkR.Advanced.ProjectModel.S7FileLogger.Models.S7FileLoggerChannelType channelType;
+    private IPS7Lnk.Advanced.ProjectModel.S7FileLogger.Models.S7FileLoggerChannelType channelType;
 
     private bool timeStampEnabled;
     private bool useIsoOverTcp;

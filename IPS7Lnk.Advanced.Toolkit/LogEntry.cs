@@ -1,5 +1,3 @@
-using IPS7LnkR = IPS7Lnk;
-
 internal sealed partial class LogEntry
 {
     private string message;

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 
-using IPS7LnkR = IPS7Lnk;
-
 internal sealed partial class ProjectStoreFolder
     : ProjectStoreDirectoryBase
 {
@@ -15,7 +13,7 @@ internal sealed partial class ProjectStoreFolder
     [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
     private BinaryRecordFile recordFile;
 
-    public ProjectStoreFolder(Step7ProjectStore project, IPS7LnkR.Advanced.ProjectModel.PlcProjectFormat projectFormat)
+    public ProjectStoreFolder(Step7ProjectStore project, IPS7Lnk.Advanced.ProjectModel.PlcProjectFormat projectFormat)
         : base(project, ResourceStrings.caa(-1055694045), projectFormat)
     {
         recordFile = new BinaryRecordFile(this, projectFormat);
@@ -23,7 +21,7 @@ internal sealed partial class ProjectStoreFolder
         readOnlyRecords = new TagReadOnlyList(records);
     }
 
-    protected override IPS7LnkR.Advanced.ProjectModel.PlcProjectStoreFile GetStoreFile(string pathFileName)
+    protected override IPS7Lnk.Advanced.ProjectModel.PlcProjectStoreFile GetStoreFile(string pathFileName)
     {
         if (pathFileName.Equals(recordFile.Name, StringComparison.OrdinalIgnoreCase))
         {

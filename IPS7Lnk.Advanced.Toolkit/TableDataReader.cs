@@ -5,8 +5,6 @@ using System.Data.Common;
 using System.Globalization;
 using System.IO;
 
-using IPS7LnkR = IPS7Lnk;
-
 internal sealed partial class TableDataReader
     : DbDataReader
 {
