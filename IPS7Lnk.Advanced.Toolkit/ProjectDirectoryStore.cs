@@ -16,7 +16,7 @@ internal sealed partial class ProjectDirectoryStore : ProjectStoreDirectoryBase
     [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
     private ReadOnlyBlockCollection rootItemsReadOnly;
 
-    public ProjectDirectoryStore(Step7ProjectStore store, PlcProjectFormat format) : base((ProjectStoreDirectoryBase)store, ResourceStrings.GetString(-1055693901), format)
+    public ProjectDirectoryStore(Step7ProjectStore store, PlcProjectFormat format) : base(store, ResourceStrings.GetString(-1055693901), format)
     {
         this.directories = new Dictionary<string, CompositeProjectStore>();
         this.items = new List<SymbolicBlock>();

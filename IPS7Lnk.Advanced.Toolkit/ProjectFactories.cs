@@ -6,7 +6,7 @@ using IPS7Lnk.Advanced.ProjectModel.Storage;
 internal sealed class AlternateStoreFileFactory : PlcProjectStoreFileFactory
 {
 	public AlternateStoreFileFactory()
-		: base((IPlcProjectFileFormatType)new Utf8ProjectFileFormat().Type)
+		: base(new Utf8ProjectFileFormat().Type)
 	{
 	}
 

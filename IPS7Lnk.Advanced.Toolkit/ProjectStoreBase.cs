@@ -12,7 +12,7 @@ internal abstract partial class ProjectStoreBase : ProjectStoreDirectoryBase
     [DebuggerBrowsable(DebuggerBrowsableState.Never)]
     private BlockTableStore signatures;
 
-    protected ProjectStoreBase(StoreDirectoryBase directory, string name, PlcProjectFormat format, ProgramDataBlock dataBlock) : base((ProjectStoreDirectoryBase)directory, name, format)
+    protected ProjectStoreBase(StoreDirectoryBase directory, string name, PlcProjectFormat format, ProgramDataBlock dataBlock) : base(directory, name, format)
     {
         Guard.NotNull(dataBlock, ResourceStrings.GetString(-1055693370), false);
 

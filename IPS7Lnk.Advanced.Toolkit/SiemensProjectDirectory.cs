@@ -17,7 +17,7 @@ internal sealed partial class SiemensProjectDirectory : ProjectStoreDirectoryBas
     #region 构造函数
 
     public SiemensProjectDirectory(Step7ProjectStore store, PlcProjectFormat format)
-        : base((ProjectStoreDirectoryBase)store, ResourceStrings.GetString(-1055693618), format)
+        : base(store, ResourceStrings.GetString(-1055693618), format)
     {
         projectFile = new CodePageFormat(this, format);
     }

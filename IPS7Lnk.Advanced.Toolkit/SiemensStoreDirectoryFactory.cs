@@ -21,7 +21,7 @@ internal sealed partial class SiemensStoreDirectoryFactory : PlcProjectStoreDire
     /// Initializes a new instance of the <see cref="SiemensStoreDirectoryFactory"/> class.
     /// </summary>
     internal SiemensStoreDirectoryFactory()
-        : base((IPlcProjectFormatType)DefaultProjectFileFormat.GetFormatType())
+        : base(DefaultProjectFileFormat.GetFormatType())
     { }
 
     /// <summary>

@@ -9,7 +9,7 @@ internal sealed partial class SingleFileProjectStore : ProjectStoreDirectoryBase
     [DebuggerBrowsable(DebuggerBrowsableState.Never)]
     private ProjectFieldTableFile fieldTable;
 
-    public SingleFileProjectStore(ProjectArchiveStore archive, string name, PlcProjectFormat format, NullEntry entry) : base((ProjectStoreDirectoryBase)archive, name, format)
+    public SingleFileProjectStore(ProjectArchiveStore archive, string name, PlcProjectFormat format, NullEntry entry) : base(archive, name, format)
     {
         Guard.NotNull(entry, ResourceStrings.GetString(-1055694733), false);
 

@@ -110,7 +110,7 @@ internal sealed partial class TableDataReader
 
             bytes = this.ReadMemoBlock(_memoFile, _blockRef);
 
-            length = (int)System.Math.Max(0L, System.Math.Min(System.Math.Min((long)length, (long)buffer.Length - bufferOffset), bytes.Length - dataOffset));
+            length = (int)System.Math.Max(0L, System.Math.Min(System.Math.Min(length, (long)buffer.Length - bufferOffset), bytes.Length - dataOffset));
             System.Array.Copy(bytes, dataOffset, buffer, bufferOffset, length);
         }
         else
@@ -432,7 +432,7 @@ internal sealed partial class TableDataReader
             dataReader = new BinaryReader(new MemoryStream(_dataFile));
 
             RecordDateHeader _header = document.GetHeader();
-            dataReader.BaseStream.Seek((long)_header.GetHeaderLength(), SeekOrigin.Begin);
+            dataReader.BaseStream.Seek(_header.GetHeaderLength(), SeekOrigin.Begin);
         }
 
         if (memoReader == null && document.GetMemo() != null)
@@ -441,7 +441,7 @@ internal sealed partial class TableDataReader
             memoReader = new BinaryReader(new MemoryStream(_memoFile));
 
             HeaderRecord _memo = document.GetMemo().GetHeader();
-            memoReader.BaseStream.Seek((long)_memo.GetStructSize(), SeekOrigin.Begin);
+            memoReader.BaseStream.Seek(_memo.GetStructSize(), SeekOrigin.Begin);
         }
 
         int _blockSize = document.GetHeader().GetRecordLength();

@@ -16,7 +16,7 @@ namespace IPS7Lnk.Advanced.ProjectModel
 		}
 
 		protected PlcProjectFileFormat(IPlcProjectFileFormatType type)
-			: base((IPlcProjectFormatType)type)
+			: base(type)
 		{
 		}
 	}
