@@ -101,14 +101,14 @@ internal sealed class RecordDateHeader
 
 	internal static RecordDateHeader Read(BinaryReader reader)
 	{
-		int num = Marshal.SizeOf(typeof(RecordDateHeaderLayout));
-		byte[] array = reader.ReadBytes(num);
-		if (array.Length == num)
+		int size = Marshal.SizeOf(typeof(RecordDateHeaderLayout));
+		byte[] data = reader.ReadBytes(size);
+		if (data.Length == size)
 		{
-			GCHandle gCHandle = GCHandle.Alloc(array, GCHandleType.Pinned);
-			RecordDateHeaderLayout result = (RecordDateHeaderLayout)Marshal.PtrToStructure(gCHandle.AddrOfPinnedObject(), typeof(RecordDateHeaderLayout));
-			gCHandle.Free();
-			return new RecordDateHeader(result);
+			GCHandle handle = GCHandle.Alloc(data, GCHandleType.Pinned);
+			RecordDateHeaderLayout layout = (RecordDateHeaderLayout)Marshal.PtrToStructure(handle.AddrOfPinnedObject(), typeof(RecordDateHeaderLayout));
+			handle.Free();
+			return new RecordDateHeader(layout);
 		}
 		return null;
 	}

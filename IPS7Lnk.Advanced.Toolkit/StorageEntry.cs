@@ -88,14 +88,14 @@ internal sealed class StorageEntry
 
 	internal static StorageEntry Read(BinaryReader reader)
 	{
-		int num = Marshal.SizeOf(typeof(StorageEntryLayout));
-		byte[] array = reader.ReadBytes(num);
-		if (array.Length == num)
+		int size = Marshal.SizeOf(typeof(StorageEntryLayout));
+		byte[] data = reader.ReadBytes(size);
+		if (data.Length == size)
 		{
-			GCHandle gCHandle = GCHandle.Alloc(array, GCHandleType.Pinned);
-			StorageEntryLayout result = (StorageEntryLayout)Marshal.PtrToStructure(gCHandle.AddrOfPinnedObject(), typeof(StorageEntryLayout));
-			gCHandle.Free();
-			return new StorageEntry(result);
+			GCHandle handle = GCHandle.Alloc(data, GCHandleType.Pinned);
+			StorageEntryLayout layout = (StorageEntryLayout)Marshal.PtrToStructure(handle.AddrOfPinnedObject(), typeof(StorageEntryLayout));
+			handle.Free();
+			return new StorageEntry(layout);
 		}
 		return null;
 	}
