@@ -17,8 +17,8 @@ internal sealed partial class FileLoggerVariable : GuidedXmlElement
 
 	public override System.Xml.Linq.XElement ToXElement()
 	{
-		System.Xml.Linq.XElement xelement = base.ToXElement();
-		xelement.Add(new object[]
+		System.Xml.Linq.XElement element = base.ToXElement();
+		element.Add(new object[]
 		{
 			new System.Xml.Linq.XAttribute("v82", this.name),
 			new System.Xml.Linq.XAttribute("v303", this.enabled),
@@ -27,54 +27,54 @@ internal sealed partial class FileLoggerVariable : GuidedXmlElement
 		});
 		if (this.interval != null)
 		{
-			xelement.Add(new System.Xml.Linq.XAttribute("v701", this.interval));
+			element.Add(new System.Xml.Linq.XAttribute("v701", this.interval));
 		}
-		if (this.aggregation != 0)
+		if (this.aggregation != S7FileLoggerVariableAggregation.None)
 		{
-			xelement.Add(new System.Xml.Linq.XAttribute("v297", this.aggregation));
+			element.Add(new System.Xml.Linq.XAttribute("v297", this.aggregation));
 		}
-		System.Xml.Linq.XElement xelement2 = new System.Xml.Linq.XElement("v292", new System.Xml.Linq.XAttribute("v272", EnumTextHelper.GetText(this.formatter.GetFormatType())));
-		S7FileLoggerFormatType s7FileLoggerFormatType = this.formatter.GetFormatType();
+		System.Xml.Linq.XElement formatElement = new System.Xml.Linq.XElement("v292", new System.Xml.Linq.XAttribute("v272", EnumTextHelper.GetText(this.formatter.GetFormatType())));
+		S7FileLoggerFormatType formatType = this.formatter.GetFormatType();
 		string text = string.Empty;
-		if (s7FileLoggerFormatType == 0)
+		if (formatType == S7FileLoggerFormatType.Numeric)
 		{
 			text = EnumTextHelper.GetText(this.formatter.GetNumericFormat());
 		}
-		else if (s7FileLoggerFormatType == S7FileLoggerFormatType.Date)
+		else if (formatType == S7FileLoggerFormatType.Date)
 		{
 			text = this.formatter.GetDateFormat();
 		}
-		else if (s7FileLoggerFormatType == S7FileLoggerFormatType.Time)
+		else if (formatType == S7FileLoggerFormatType.Time)
 		{
 			text = this.formatter.GetTimeFormat();
 		}
-		else if (s7FileLoggerFormatType == S7FileLoggerFormatType.DateTime)
+		else if (formatType == S7FileLoggerFormatType.DateTime)
 		{
 			text = this.formatter.GetDateTimeFormat();
 		}
-		if (s7FileLoggerFormatType == S7FileLoggerFormatType.Binary)
+		if (formatType == S7FileLoggerFormatType.Binary)
 		{
 			text = EnumTextHelper.GetText(this.formatter.GetBinaryFormat());
 		}
-		else if (s7FileLoggerFormatType == S7FileLoggerFormatType.Hexadecimal)
+		else if (formatType == S7FileLoggerFormatType.Hexadecimal)
 		{
 			text = EnumTextHelper.GetText(this.formatter.GetHexadecimalFormat());
 		}
 		if (text.Length != 0)
 		{
-			xelement2.Add(new System.Xml.Linq.XAttribute("v292", text));
+			formatElement.Add(new System.Xml.Linq.XAttribute("v292", text));
 		}
-		if (s7FileLoggerFormatType == S7FileLoggerFormatType.Boolean)
+		if (formatType == S7FileLoggerFormatType.Boolean)
 		{
-			xelement2.Add(new System.Xml.Linq.XAttribute("v250", this.formatter.GetTrueText()));
-			xelement2.Add(new System.Xml.Linq.XAttribute("v554", this.formatter.GetFalseText()));
+			formatElement.Add(new System.Xml.Linq.XAttribute("v250", this.formatter.GetTrueText()));
+			formatElement.Add(new System.Xml.Linq.XAttribute("v554", this.formatter.GetFalseText()));
 		}
 		if (this.formatter.GetDecimalPlaces() != 0)
 		{
-			xelement2.Add(new System.Xml.Linq.XAttribute("v557", this.formatter.GetDecimalPlaces()));
+			formatElement.Add(new System.Xml.Linq.XAttribute("v557", this.formatter.GetDecimalPlaces()));
 		}
-		xelement.Add(xelement2);
-		return xelement;
+		element.Add(formatElement);
+		return element;
 	}
 
 	private PlcAddress address;

@@ -15,23 +15,23 @@ internal sealed partial class XmlProjectNode : GuidedXmlElement
 
 	public override XElement ToXElement()
 	{
-		XElement xelement = base.ToXElement();
-		xelement.Add(new object[]
+		XElement element = base.ToXElement();
+		element.Add(new object[]
 		{
 			new XAttribute("v82", this.name),
 			new XAttribute("v291", "HexByteString")
 		});
 		if (this.IsActive())
 		{
-			xelement.Add(new XAttribute("v291", this.IsActive()));
+			element.Add(new XAttribute("v291", this.IsActive()));
 		}
-		XElement xelement2 = new XElement("v278");
+		XElement configsElement = new XElement("v278");
 		foreach (FileLoggerConfig config in this.configs)
 		{
-			xelement2.Add(config.ToXElement());
+			configsElement.Add(config.ToXElement());
 		}
-		xelement.Add(xelement2);
-		return xelement;
+		element.Add(configsElement);
+		return element;
 	}
 
 	private LookupCollection configs;
