@@ -2,7 +2,7 @@ using System;
 using IPS7Lnk.Advanced;
 using IPS7Lnk.Advanced.ProjectModel;
 
-internal sealed class FileFormatType<T0> : PlcProjectFileFormatType where T0 : PlcProjectFileFormat, new()
+internal sealed class FileFormatType<TFormat> : PlcProjectFileFormatType where TFormat : PlcProjectFileFormat, new()
 {
 	internal FileFormatType(string name, string extension) : base(name, extension)
 	{
@@ -12,12 +12,12 @@ internal sealed class FileFormatType<T0> : PlcProjectFileFormatType where T0 : P
 	{
 		get
 		{
-			return typeof(T0);
+			return typeof(TFormat);
 		}
 	}
 
 	public override PlcProjectFormat Create()
 	{
-		return new T0();
+		return new TFormat();
 	}
 }

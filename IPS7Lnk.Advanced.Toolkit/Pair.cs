@@ -1,27 +1,27 @@
 using System.Collections.Generic;
 using System.Diagnostics;
 
-internal sealed class Pair<T0, T1>
+internal sealed class Pair<TFirst, TSecond>
 {
 	[DebuggerBrowsable(DebuggerBrowsableState.Never)]
-	private readonly T0 first;
+	private readonly TFirst first;
 
 	[DebuggerBrowsable(DebuggerBrowsableState.Never)]
-	private readonly T1 second;
+	private readonly TSecond second;
 
 	[DebuggerHidden]
-	public Pair(T0 first, T1 second)
+	public Pair(TFirst first, TSecond second)
 	{
 		this.first = first;
 		this.second = second;
 	}
 
-	public T0 First()
+	public TFirst First()
 	{
 		return first;
 	}
 
-	public T1 Second()
+	public TSecond Second()
 	{
 		return second;
 	}
@@ -29,14 +29,14 @@ internal sealed class Pair<T0, T1>
 	[DebuggerHidden]
 	public override bool Equals(object obj)
 	{
-		Pair<T0, T1> other = obj as Pair<T0, T1>;
-		return this == other || other != null && EqualityComparer<T0>.Default.Equals(first, other.first) && EqualityComparer<T1>.Default.Equals(second, other.second);
+		Pair<TFirst, TSecond> other = obj as Pair<TFirst, TSecond>;
+		return this == other || other != null && EqualityComparer<TFirst>.Default.Equals(first, other.first) && EqualityComparer<TSecond>.Default.Equals(second, other.second);
 	}
 
 	[DebuggerHidden]
 	public override int GetHashCode()
 	{
-		return (-990995738 + EqualityComparer<T0>.Default.GetHashCode(first)) * -1521134295 + EqualityComparer<T1>.Default.GetHashCode(second);
+		return (-990995738 + EqualityComparer<TFirst>.Default.GetHashCode(first)) * -1521134295 + EqualityComparer<TSecond>.Default.GetHashCode(second);
 	}
 
 	[DebuggerHidden]

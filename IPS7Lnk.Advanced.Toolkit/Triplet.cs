@@ -2,27 +2,27 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 
-internal sealed class Triplet<T0, T1, T2>
+internal sealed class Triplet<TFirst, TSecond, TThird>
 {
 	[DebuggerHidden]
-	public Triplet(T0 first, T1 second, T2 third)
+	public Triplet(TFirst first, TSecond second, TThird third)
 	{
 		this.first = first;
 		this.second = second;
 		this.third = third;
 	}
 
-	public T0 GetFirst()
+	public TFirst GetFirst()
 	{
 		return this.first;
 	}
 
-	public T1 GetSecond()
+	public TSecond GetSecond()
 	{
 		return this.second;
 	}
 
-	public T2 GetThird()
+	public TThird GetThird()
 	{
 		return this.third;
 	}
@@ -30,14 +30,14 @@ internal sealed class Triplet<T0, T1, T2>
 	[DebuggerHidden]
 	public override bool Equals(object obj)
 	{
-		Triplet<T0, T1, T2> other = obj as Triplet<T0, T1, T2>;
-		return object.ReferenceEquals(this, other) || (other != null && EqualityComparer<T0>.Default.Equals(this.first, other.first) && EqualityComparer<T1>.Default.Equals(this.second, other.second) && EqualityComparer<T2>.Default.Equals(this.third, other.third));
+		Triplet<TFirst, TSecond, TThird> other = obj as Triplet<TFirst, TSecond, TThird>;
+		return object.ReferenceEquals(this, other) || (other != null && EqualityComparer<TFirst>.Default.Equals(this.first, other.first) && EqualityComparer<TSecond>.Default.Equals(this.second, other.second) && EqualityComparer<TThird>.Default.Equals(this.third, other.third));
 	}
 
 	[DebuggerHidden]
 	public override int GetHashCode()
 	{
-		return ((-421984451 + EqualityComparer<T0>.Default.GetHashCode(this.first)) * -1521134295 + EqualityComparer<T1>.Default.GetHashCode(this.second)) * -1521134295 + EqualityComparer<T2>.Default.GetHashCode(this.third);
+		return ((-421984451 + EqualityComparer<TFirst>.Default.GetHashCode(this.first)) * -1521134295 + EqualityComparer<TSecond>.Default.GetHashCode(this.second)) * -1521134295 + EqualityComparer<TThird>.Default.GetHashCode(this.third);
 	}
 
 	[DebuggerHidden]
@@ -54,11 +54,11 @@ internal sealed class Triplet<T0, T1, T2>
 	}
 
 	[DebuggerBrowsable(DebuggerBrowsableState.Never)]
-	private readonly T0 first;
+	private readonly TFirst first;
 
 	[DebuggerBrowsable(DebuggerBrowsableState.Never)]
-	private readonly T1 second;
+	private readonly TSecond second;
 
 	[DebuggerBrowsable(DebuggerBrowsableState.Never)]
-	private readonly T2 third;
+	private readonly TThird third;
 }

@@ -30,13 +30,13 @@ internal sealed class LicenseContext
 
 
 // the format type of a project format that is no file format (the counterpart of FileFormatType)
-internal sealed class ProjectFormatType<T0> : PlcProjectFormatType where T0 : PlcProjectFormat, new()
+internal sealed class ProjectFormatType<TFormat> : PlcProjectFormatType where TFormat : PlcProjectFormat, new()
 {
 	internal ProjectFormatType(string name) : base(name)
 	{
 	}
 
-	public override System.Type Type => typeof(T0);
+	public override System.Type Type => typeof(TFormat);
 
-	public override PlcProjectFormat Create() => new T0();
+	public override PlcProjectFormat Create() => new TFormat();
 }
