@@ -11,11 +11,11 @@ internal sealed class RecordHeader
     {
         [FieldOffset( 2 )]
         [DebuggerBrowsable( DebuggerBrowsableState.Never )]
-        public Int16 Flags;
+        public Int16 HeaderLength;
 
         [FieldOffset( 4 )]
         [DebuggerBrowsable( DebuggerBrowsableState.Never )]
-        public Int32 Value;
+        public Int32 Length;
     }
 
 
@@ -26,9 +26,9 @@ internal sealed class RecordHeader
         header = value;
     }
 
-    public Int32 GetValue()
+    public Int32 GetLength()
     {
-        return header.Value;
+        return header.Length;
     }
 
     public Int32 GetSize()
@@ -38,9 +38,9 @@ internal sealed class RecordHeader
         return size;
     }
 
-    public Int32 GetFlags()
+    public Int32 GetHeaderLength()
     {
-        return header.Flags;
+        return header.HeaderLength;
     }
 
     internal static RecordHeader Read( BinaryReader reader )
@@ -52,12 +52,12 @@ internal sealed class RecordHeader
         if( data.Length != size )
             return null;
 
-        var h = GCHandle.Alloc( data, GCHandleType.Pinned );
+        var handle = GCHandle.Alloc( data, GCHandleType.Pinned );
 
-        var s = (RawHeader)Marshal.PtrToStructure( h.AddrOfPinnedObject(), typeof( RawHeader ) );
+        var raw = (RawHeader)Marshal.PtrToStructure( handle.AddrOfPinnedObject(), typeof( RawHeader ) );
 
-        h.Free();
+        handle.Free();
 
-        return new RecordHeader( s );
+        return new RecordHeader( raw );
     }
 }

@@ -469,7 +469,7 @@ internal sealed partial class TableDataReader
         _stream.Position = (long)memoFile.GetHeader().GetLength() * blockRef;
         RecordHeader _memo = RecordHeader.Read(this.memoReader);
 
-        long _count = (long)_memo.GetValue() - _memo.GetFlags();
+        long _count = (long)_memo.GetLength() - _memo.GetHeaderLength();
         if (_count < 0) throw new InvalidDataException();
 
         long _remaining = _stream.Length - _stream.Position;
