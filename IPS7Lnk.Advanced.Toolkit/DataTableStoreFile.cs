@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 
-using IPS7LnkR = IPS7Lnk;
-
 internal sealed partial class DataTableStoreFile
     : SiemensStoreFileBase
 {
@@ -12,13 +10,13 @@ internal sealed partial class DataTableStoreFile
     private List<IndexPair> entries;
 
     [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
-    private BlockReadOnlyList2 readOnlyEntries;
+    private IndexPairReadOnlyList readOnlyEntries;
 
-    public DataTableStoreFile(ProjectArchiveStore project, IPS7LnkR.Advanced.ProjectModel.PlcProjectFormat projectFormat)
+    public DataTableStoreFile(ProjectArchiveStore project, IPS7Lnk.Advanced.ProjectModel.PlcProjectFormat projectFormat)
         : base(project, ResourceStrings.caa(-1055694824), projectFormat)
     {
         entries = new List<IndexPair>();
-        readOnlyEntries = new BlockReadOnlyList2(entries);
+        readOnlyEntries = new IndexPairReadOnlyList(entries);
     }
 
     protected override void LoadCore()
@@ -26,13 +24,13 @@ internal sealed partial class DataTableStoreFile
         entries.Clear();
 
         TableDataReader _reader;
-        if (this.aii(out _reader))
+        if (this.TryReadTable(out _reader))
         {
             try
             {
                 System.Data.DataTable _data = new System.Data.DataTable();
                 _data.Load(_reader);
-                coa(_data);
+                LoadRows(_data);
             }
             finally
             {

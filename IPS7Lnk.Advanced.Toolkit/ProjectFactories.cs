@@ -6,7 +6,7 @@ using IPS7Lnk.Advanced.ProjectModel.Storage;
 internal sealed class AlternateStoreFileFactory : PlcProjectStoreFileFactory
 {
 	public AlternateStoreFileFactory()
-		: base((IPlcProjectFileFormatType)new Utf8ProjectFileFormat().Type)
+		: base(new Utf8ProjectFileFormat().Type)
 	{
 	}
 
@@ -27,5 +27,5 @@ internal sealed class StoredPlcProject : PlcProject
 
 internal sealed partial class ProjectFactory
 {
-	internal static ProjectFactory bcl() => instance ??= new ProjectFactory();
+	internal static ProjectFactory GetInstance() => instance ??= new ProjectFactory();
 }

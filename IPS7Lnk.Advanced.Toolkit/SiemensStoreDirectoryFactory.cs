@@ -21,7 +21,7 @@ internal sealed partial class SiemensStoreDirectoryFactory : PlcProjectStoreDire
     /// Initializes a new instance of the <see cref="SiemensStoreDirectoryFactory"/> class.
     /// </summary>
     internal SiemensStoreDirectoryFactory()
-        : base((IPlcProjectFormatType)DefaultProjectFileFormat.GetFormatType())
+        : base(DefaultProjectFileFormat.GetFormatType())
     { }
 
     /// <summary>
@@ -65,7 +65,7 @@ internal sealed partial class SiemensStoreDirectoryFactory : PlcProjectStoreDire
 
                 if (format is DefaultProjectFileFormat && parentStorage != null && parentStorage.Type == PlcProjectStorageType.Directory)
                 {
-                    return new PlcProjectStore2(parentStorage);
+                    return new Step7ProjectStore(parentStorage);
                 }
             }
         }

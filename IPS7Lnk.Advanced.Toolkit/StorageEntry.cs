@@ -20,15 +20,15 @@ internal sealed class StorageEntry
 
 		[FieldOffset(12)]
 		[DebuggerBrowsable(DebuggerBrowsableState.Never)]
-		public uint Size;
+		public uint Offset;
 
 		[FieldOffset(16)]
 		[DebuggerBrowsable(DebuggerBrowsableState.Never)]
-		public byte Revision;
+		public byte Length;
 
 		[FieldOffset(17)]
 		[DebuggerBrowsable(DebuggerBrowsableState.Never)]
-		public byte Flags;
+		public byte DecimalCount;
 
 		[FieldOffset(18)]
 		[DebuggerBrowsable(DebuggerBrowsableState.Never)]
@@ -61,9 +61,9 @@ internal sealed class StorageEntry
 		name = Encoding.ASCII.GetString(entry.NameBytes).TrimEnd(new char[1]);
 	}
 
-	public int GetRevision()
+	public int GetLength()
 	{
-		return entry.Revision;
+		return entry.Length;
 	}
 
 	public string GetName()
@@ -71,14 +71,14 @@ internal sealed class StorageEntry
 		return name;
 	}
 
-	public long GetSize()
+	public long GetOffset()
 	{
-		return entry.Size;
+		return entry.Offset;
 	}
 
-	public int GetFlags()
+	public int GetDecimalCount()
 	{
-		return entry.Flags;
+		return entry.DecimalCount;
 	}
 
 	public DbfFieldType GetEntryKind()
@@ -88,20 +88,20 @@ internal sealed class StorageEntry
 
 	internal static StorageEntry Read(BinaryReader reader)
 	{
-		int num = Marshal.SizeOf(typeof(StorageEntryLayout));
-		byte[] array = reader.ReadBytes(num);
-		if (array.Length == num)
+		int size = Marshal.SizeOf(typeof(StorageEntryLayout));
+		byte[] data = reader.ReadBytes(size);
+		if (data.Length == size)
 		{
-			GCHandle gCHandle = GCHandle.Alloc(array, GCHandleType.Pinned);
-			StorageEntryLayout result = (StorageEntryLayout)Marshal.PtrToStructure(gCHandle.AddrOfPinnedObject(), typeof(StorageEntryLayout));
-			gCHandle.Free();
-			return new StorageEntry(result);
+			GCHandle handle = GCHandle.Alloc(data, GCHandleType.Pinned);
+			StorageEntryLayout layout = (StorageEntryLayout)Marshal.PtrToStructure(handle.AddrOfPinnedObject(), typeof(StorageEntryLayout));
+			handle.Free();
+			return new StorageEntry(layout);
 		}
 		return null;
 	}
 
 	public override string ToString()
 	{
-		return string.Format(ResourceStrings.caa(-1055691580), name, GetEntryKind(), GetRevision());
+		return string.Format(ResourceStrings.caa(-1055691580), name, GetEntryKind(), GetLength());
 	}
 }
