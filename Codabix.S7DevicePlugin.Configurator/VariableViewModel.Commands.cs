@@ -7,7 +7,7 @@ using Ui;
 sealed partial class VariableViewModel
 {
     // AddVariableCommand
-    private void ff()
+    private void AddVariable()
     {
         var settings = new S7PluginDeviceVariableSettings("Variable" + (this.variables.Count + 1), S7DeviceVariableType.Byte, "DB1.DBB 0");
         var variable = new VariableViewModel(settings);
@@ -16,7 +16,7 @@ sealed partial class VariableViewModel
     }
 
     // CopyVariableCommand
-    private void fj(VariableViewModel variable)
+    private void CopyVariable(VariableViewModel variable)
     {
         var copy = new VariableViewModel(variable.settings.Copy(variable.Name + "_Copy"));
         this.variables.Add(copy);
@@ -24,30 +24,30 @@ sealed partial class VariableViewModel
     }
 
     // RemoveVariableCommand
-    private void fl(VariableViewModel variable)
+    private void RemoveVariable(VariableViewModel variable)
     {
         this.variables.Remove(variable);
         this.CurrentVariable = this.variables.FirstOrDefault();
     }
 
     // only an object holds sub variables
-    private bool fm()
+    private bool CanAddVariable()
     {
         return this.IsObject;
     }
 
-    private bool fm(VariableViewModel variable)
+    private bool CanRemoveVariable(VariableViewModel variable)
     {
         return this.variables.Contains(variable);
     }
 
-    private bool fn(VariableViewModel variable)
+    private bool CanCopyVariable(VariableViewModel variable)
     {
         return this.variables.Contains(variable);
     }
 
     // the variables' collection changed: the settings take the same change
-    private void fm(object sender, NotifyCollectionChangedEventArgs e)
+    private void OnVariablesCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
     {
         this.settings.Variables.Clear();
         foreach (var variable in this.variables)

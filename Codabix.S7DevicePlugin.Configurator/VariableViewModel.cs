@@ -37,13 +37,13 @@ sealed partial class VariableViewModel : ViewModel
 			this.variables.Add(new VariableViewModel(vr));
 		}
 
-		this.variables.CollectionChanged += new NotifyCollectionChangedEventHandler(this.fm);
+		this.variables.CollectionChanged += new NotifyCollectionChangedEventHandler(this.OnVariablesCollectionChanged);
 
 		this.currentVariable = this.variables.FirstOrDefault();
 
-		this.addVariableCommand = new RelayCommand(new Action(this.ff), new Func<bool>(this.fm));
-		this.removeVariableCommand = new GenericRelayCommand<VariableViewModel>(new Action<VariableViewModel>(this.fl), new Predicate<VariableViewModel>(this.fm));
-		this.copyVariableCommand = new GenericRelayCommand<VariableViewModel>(new Action<VariableViewModel>(this.fj), new Predicate<VariableViewModel>(this.fn));
+		this.addVariableCommand = new RelayCommand(new Action(this.AddVariable), new Func<bool>(this.CanAddVariable));
+		this.removeVariableCommand = new GenericRelayCommand<VariableViewModel>(new Action<VariableViewModel>(this.RemoveVariable), new Predicate<VariableViewModel>(this.CanRemoveVariable));
+		this.copyVariableCommand = new GenericRelayCommand<VariableViewModel>(new Action<VariableViewModel>(this.CopyVariable), new Predicate<VariableViewModel>(this.CanCopyVariable));
 	}
 
 	/// <summary>
