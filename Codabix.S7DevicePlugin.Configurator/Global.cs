@@ -78,7 +78,7 @@ namespace Ui {
         public const string Tdb_Discard = "&Discard";
         public const string Tdh_SaveCurrent = "Save the changes to \"{0}\"?";
 
-        public static string FF(this string format, params object[] args) {
+        public static string FormatWith(this string format, params object[] args) {
             return string.Format(format, args);
         }
     }

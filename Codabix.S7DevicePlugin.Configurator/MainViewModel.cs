@@ -380,7 +380,7 @@ namespace Ui {
 
                 var page = new WinForms.TaskDialogPage() {
                     Caption = Global.WindowTitle,
-                    Heading = Strings.Tdh_SaveCurrent.FF(CurrentChannel.Title),
+                    Heading = Strings.Tdh_SaveCurrent.FormatWith(CurrentChannel.Title),
                     Buttons = {
                         WinForms.TaskDialogButton.Cancel,
                         save,
