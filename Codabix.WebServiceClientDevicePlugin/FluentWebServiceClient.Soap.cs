@@ -39,21 +39,21 @@ static partial class WsdlClient {
   /// <summary>
   /// The XML content of an argument value: XML schema text, an array as one element per item.
   /// </summary>
-  private static object? hd(object? value) => value switch {
+  private static object? ToXmlContent(object? value) => value switch {
     null => null,
     string text => text,
     bool flag => XmlConvert.ToString(flag),
     DateTime time => XmlConvert.ToString(time, XmlDateTimeSerializationMode.RoundtripKind),
     TimeSpan span => XmlConvert.ToString(span),
     byte[] bytes => Convert.ToBase64String(bytes),
-    IEnumerable items => items.Cast<object?>().Select(item => new XElement("item", hd(item))).ToList(),
+    IEnumerable items => items.Cast<object?>().Select(item => new XElement("item", ToXmlContent(item))).ToList(),
     _ => Convert.ToString(value, CultureInfo.InvariantCulture),
   };
 
   private sealed class NameValueBuffer {
-    public readonly IEnumerable<(string, object?)> ph;
+    public readonly IEnumerable<(string, object?)> Values;
 
-    public NameValueBuffer(IEnumerable<(string, object?)> values) => ph = values;
+    public NameValueBuffer(IEnumerable<(string, object?)> values) => Values = values;
   }
 
 }

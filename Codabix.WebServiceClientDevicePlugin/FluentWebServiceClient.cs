@@ -24,8 +24,8 @@ static partial class WsdlClient {
 
     internal IEnumerable<XNode> EnumerateNodes(object tag) {
       if (tag is NameValueBuffer buffer) {
-        foreach ((string name, object value) in buffer.ph) {
-          yield return new XElement(ElementNamespace + name, hd(value));
+        foreach ((string name, object value) in buffer.Values) {
+          yield return new XElement(ElementNamespace + name, ToXmlContent(value));
         }
       } else {
         yield return new XText(Convert.ToString(tag, CultureInfo.InvariantCulture));
