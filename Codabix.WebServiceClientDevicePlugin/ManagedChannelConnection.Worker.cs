@@ -12,7 +12,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Xml;
 
-internal sealed partial class WebServiceChannel2
+internal sealed partial class WebServiceChannelWorker
 {
     private readonly List<ICodabixNode> _commandNodes = new List<ICodabixNode>();
     private ICodabixNode? _methodsNode;

@@ -16,7 +16,7 @@ using Lorvirix;
 /// <summary>
 /// Represents a managed channel connection.
 /// </summary>
-internal sealed partial class WebServiceChannel2
+internal sealed partial class WebServiceChannelWorker
 {
     public static readonly HttpClient DefaultClient = MakeClient(ignoreSslErrors: false);
     public static readonly HttpClient IgnoreSslClient = MakeClient(ignoreSslErrors: true);
@@ -32,7 +32,7 @@ internal sealed partial class WebServiceChannel2
 
 
     /// <summary>
-    /// Initializes a new instance of the <see cref="WebServiceChannel2"/> class.
+    /// Initializes a new instance of the <see cref="WebServiceChannelWorker"/> class.
     /// </summary>
     /// <param name="ch">
     /// The channel.
@@ -43,7 +43,7 @@ internal sealed partial class WebServiceChannel2
     /// <exception cref="ArgumentException">
     /// The channel is not bound to a change tracking service.
     /// </exception>
-    public WebServiceChannel2(WebServiceChannel ch, long? hostVersion)
+    public WebServiceChannelWorker(WebServiceChannel ch, long? hostVersion)
     {
         _changeTrackingService = ch.Binding.Service ?? throw new ArgumentException();
         _channel = ch;
@@ -121,7 +121,7 @@ internal sealed partial class WebServiceChannel2
     /// </summary>
     private sealed class WebServiceCommand : ICodabixNodeAsyncCommand, ICodabixNodeCommand
     {
-        private readonly WebServiceChannel2 _managedChannelConnection;
+        private readonly WebServiceChannelWorker _managedChannelConnection;
 
 
         /// <summary>
@@ -130,7 +130,7 @@ internal sealed partial class WebServiceChannel2
         /// <param name="myChannel">
         /// The channel.
         /// </param>
-        public WebServiceCommand(WebServiceChannel2 myChannel)
+        public WebServiceCommand(WebServiceChannelWorker myChannel)
         {
             _managedChannelConnection = myChannel;
         }
@@ -209,7 +209,7 @@ internal sealed partial class WebServiceChannel2
 
                     try
                     {
-                        nodeArg.Value = WebServiceChannel2.ConvertTo(retArg.Item2, nodeArg.Type.TypeCode, nodeArg.Type.IsArray);
+                        nodeArg.Value = WebServiceChannelWorker.ConvertTo(retArg.Item2, nodeArg.Type.TypeCode, nodeArg.Type.IsArray);
                     }
                     catch (Exception ex) when (ex.CanCatch())
                     {

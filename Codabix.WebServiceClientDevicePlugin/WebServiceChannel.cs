@@ -21,7 +21,7 @@ namespace Codabix.WebServiceClientDevicePlugin
     internal sealed partial class WebServiceChannel : CodabixDeviceChannel
     {
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        private volatile WebServiceChannel2 worker;
+        private volatile WebServiceChannelWorker worker;
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
         private ICodabixNodeService NodeService;
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
@@ -55,7 +55,7 @@ namespace Codabix.WebServiceClientDevicePlugin
         public MethodCollection Methods => GetValue<MethodCollection>(WebServiceClientDevicePlugin.HierarchyIdentifiers.ChannelMethods, null);
 
         //Properties:
-        public WebServiceChannel2 Worker => this.worker;
+        public WebServiceChannelWorker Worker => this.worker;
 
         //Methods:
         [CodabixEntity(DisplayName = "Browse Methods")]
@@ -81,7 +81,7 @@ namespace Codabix.WebServiceClientDevicePlugin
                 CodabixProjectSettings.Instance.AccessSecurity.DenyIfOutboundConnectionsNotAllowed();
 
                 //Get WSDL:
-                var wsdl = await WsdlClient.GetWsdlAsync(ignoreSslErrors ? WebServiceChannel2.IgnoreSslClient : WebServiceChannel2.DefaultClient, wsdlAddress, authorization, default);
+                var wsdl = await WsdlClient.GetWsdlAsync(ignoreSslErrors ? WebServiceChannelWorker.IgnoreSslClient : WebServiceChannelWorker.DefaultClient, wsdlAddress, authorization, default);
 
                 //Interpret WSDL:
                 var methods = new List<(string MethodName, string SoapAction, List<(string ParameterName, CodabixType ParameterType, bool IsOutput)> Parameters)>();
@@ -261,7 +261,7 @@ namespace Codabix.WebServiceClientDevicePlugin
             AcquiredLicenseVolume = acquiredVolume > 0L;
 
             //Start worker:
-            worker = new WebServiceChannel2(this, AcquiredLicenseVolume ? (long?)null : volumeLimit);
+            worker = new WebServiceChannelWorker(this, AcquiredLicenseVolume ? (long?)null : volumeLimit);
             worker.Start();
             return true;
         }

@@ -132,7 +132,7 @@ public class WebServiceClientTests
         var channel = project.AddChannel("WebServiceClientDevice", "Codabix.WebServiceClientDevicePlugin.WebServiceChannel");
         WriteSettings(project, channel, ("Address", address), ("Namespace", "urn:calc"));
 
-        var worker = Activator.CreateInstance(channel.GetType().Assembly.GetType("WebServiceChannel2")!, channel, null)!;
+        var worker = Activator.CreateInstance(channel.GetType().Assembly.GetType("WebServiceChannelWorker")!, channel, null)!;
         channel.GetType().GetField("worker", BindingFlags.NonPublic | BindingFlags.Instance)!.SetValue(channel, worker);
         Invoke(worker, "Start");
         return channel;
