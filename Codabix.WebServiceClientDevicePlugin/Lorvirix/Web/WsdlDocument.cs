@@ -48,23 +48,23 @@ namespace Lorvirix.Web
             bindings = new List<WsdlBinding>();
             services = new List<WsdlService>();
             XElement root = document.Root;
-            foreach (XElement item in root.Elements(WsdlElementNames.ServiceName))
+            foreach (XElement item in root.Elements(WsdlElementNames.TypesElementName))
             {
                 types.Add(new WsdlTypes(this, item));
             }
-            foreach (XElement item2 in root.Elements(WsdlElementNames.PortTypeName))
+            foreach (XElement item2 in root.Elements(WsdlElementNames.MessageName))
             {
                 messages.Add(new WsdlMessage(this, item2));
             }
-            foreach (XElement item3 in root.Elements(WsdlElementNames.MessageName))
+            foreach (XElement item3 in root.Elements(WsdlElementNames.PortTypeName))
             {
                 portTypes.Add(new WsdlPortType(this, item3));
             }
-            foreach (XElement item4 in root.Elements(WsdlElementNames.FaultName))
+            foreach (XElement item4 in root.Elements(WsdlElementNames.BindingName))
             {
                 bindings.Add(new WsdlBinding(this, item4));
             }
-            foreach (XElement item5 in root.Elements(WsdlElementNames.PartName))
+            foreach (XElement item5 in root.Elements(WsdlElementNames.ServiceName))
             {
                 services.Add(new WsdlService(this, item5));
             }

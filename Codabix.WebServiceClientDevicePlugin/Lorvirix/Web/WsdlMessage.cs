@@ -33,7 +33,7 @@ namespace Lorvirix.Web
 
             var parts = new List<WsdlPart>();
 
-            foreach (var part in element.Elements(WsdlElementNames.BindingName))
+            foreach (var part in element.Elements(WsdlElementNames.PartName))
             {
                 parts.Add(new WsdlPart(document, part));
             }

@@ -26,11 +26,11 @@ namespace Lorvirix.Web
             _name = attrName.Value;
             _documentation = null;
 
-            _documentation = element.Element(WsdlElementNames.ServiceNodeName)?.Value;
+            _documentation = element.Element(WsdlElementNames.DocumentationName)?.Value;
 
             var ports = new List<WsdlPort>();
 
-            foreach (var operation in element.Elements(WsdlElementNames.ImportName))
+            foreach (var operation in element.Elements(WsdlElementNames.PortName))
             {
                 ports.Add(new WsdlPort(document, operation));
             }
