@@ -1,169 +1,181 @@
 using System.Collections.Concurrent;
-using System.Globalization;
-using System.Text;
+using System.Diagnostics;
 using Codabix;
 using Codabix.EntityModel;
+using Codabix.Mqtt.ClientDevicePlugin;
 using MQTTnet;
 using MQTTnet.Protocol;
 using Lorvirix;
 
-// The channel's runtime (the path StartCore takes while UseDataflow is off): connects to the broker, subscribes the topics,
-// writes received payloads into the nodes and publishes values written to the nodes; reconnects when the connection is lost.
-partial class MqttBridge
+internal sealed partial class MqttBridge
 {
-    public void Start()
+    private readonly MqttDeviceChannel codabixEntity;
+    private readonly ICodabixEntityService codabixService;
+    private readonly long? closeApplicationWhenLastEndpointDisconnected;
+
+    private readonly object syncRoot = new();
+
+    private Dictionary<ICodabixNode, ModuleVariable.VariableSummary> nodes;
+
+    private Dictionary<string, List<ICodabixNode>> nodesByTopic;
+
+    private DelegatingNodeWriter writer;
+
+    private CancellationTokenSource cancellationTokenSource;
+
+    private Task publishTask;
+    private ConcurrentQueue<(CodabixNodeValue, ModuleVariable.VariableSummary, Func<Exception, Task>)> publishingQueue;
+    private SemaphoreSlim connectSemaphore;
+
+    public MqttBridge(MqttDeviceChannel codabixEntity, long? closeApplicationWhenLastEndpointDisconnected = null)
     {
-        this.cancellationTokenSource = new CancellationTokenSource();
-        this.publishingQueue = new ConcurrentQueue<(CodabixNodeValue, ModuleVariable.VariableSummary, Func<Exception, Task>)>();
-        this.connectSemaphore = new SemaphoreSlim(0);
+        this.codabixEntity = codabixEntity;
+        this.codabixService = codabixEntity.Binding.Service ?? throw new ArgumentException();
 
-        using (this.codabixService.LockRead())
-        {
-            this.nodes = this.EnumerateNodes(this.codabixEntity.Topics).ToDictionary(item => item.Item1, item => item.Item2);
-            this.nodesByTopic = this.nodes.GroupBy(item => item.Value.GetTopic()).ToDictionary(group => group.Key, group => group.Select(item => item.Key).ToList());
-
-            this.writer = new DelegatingNodeWriter(this.EnqueueWrittenValues);
-            foreach (var node in this.nodes.Keys)
-                node.RegisterWriter(this.writer);
-        }
-
-        this.publishTask = Task.Run(() => this.RunAsync(this.cancellationTokenSource.Token));
+        this.closeApplicationWhenLastEndpointDisconnected = closeApplicationWhenLastEndpointDisconnected;
     }
 
-    public void Stop()
+    private sealed class DelegatingNodeWriter : CodabixNodeWriter
     {
-        using (this.codabixService.LockRead())
-        {
-            foreach (var node in this.nodes.Keys)
-                node.UnregisterWriter(this.writer);
-        }
+        [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+        private readonly Action<IReadOnlyList<CodabixWriteNodeValueTuple>, Action<IReadOnlyList<CodabixNodeValueStatus?>>> valueWriterAction;
 
-        this.cancellationTokenSource.Cancel();
-        this.connectSemaphore.Release();
+        public DelegatingNodeWriter(Action<IReadOnlyList<CodabixWriteNodeValueTuple>, Action<IReadOnlyList<CodabixNodeValueStatus?>>> valueWriterAction)
+        {
+            Guard.DenyNull(valueWriterAction, $"Value of '{nameof(valueWriterAction)}' can't be null", false);
+            this.valueWriterAction = valueWriterAction;
+        }
+        public override Task<IReadOnlyList<CodabixNodeValueStatus?>> WriteValuesAsync(IReadOnlyList<CodabixWriteNodeValueTuple> valueTuple)
+        {
+            TaskCompletionSource<IReadOnlyList<CodabixNodeValueStatus?>> tcs = new TaskCompletionSource<IReadOnlyList<CodabixNodeValueStatus?>>();
+            this.valueWriterAction(valueTuple, tcs.SetResult);
+            return tcs.Task;
+        }
+    }
+
+    private async ValueTask<(MqttClientOptionsBuilder, MqttQualityOfServiceLevel)> GenerateCodabixEntityMqttClientOptionsBuilderAsync()
+    {
+        using (ICodabixNodeLock l = await this.codabixService.LockReadAsync())
+        {
+            MqttChannelSettings entity = this.codabixEntity.GetSettings();
+            entity.Load();
+
+            ApplicationEntity settings = entity.Application;
+            TransportEntity settingsTransport = entity.Transport;
+            SecuritySettings settingsSecurity = entity.Security;
+
+            MqttClientOptionsBuilder builder = new MqttClientOptionsBuilder()
+              .WithTcpServer(settings.BrokerIpAddress, settings.GetBrokerPort())
+              .WithTimeout(settingsTransport.GetCommunicationTimeout())
+              .WithKeepAlivePeriod(settingsTransport.GetKeepAlivePeriod())
+              .WithProtocolVersion((MQTTnet.Formatter.MqttProtocolVersion)settingsTransport.ProtocolVersion)
+              .WithTlsOptions(tls => tls
+                  .UseTls(settingsSecurity.UseTls)
+                  .WithAllowUntrustedCertificates(settingsSecurity.AutoAcceptUntrustedCertificates)
+                  .WithIgnoreCertificateChainErrors(settingsSecurity.IgnoreCertificateChainErrors)
+                  .WithIgnoreCertificateRevocationErrors(settingsSecurity.IgnoreCertificateRevocationErrors));
+
+            if (settings.LoginType == LoginType.UserPassword)
+            {
+                builder = builder.WithCredentials(settings.LoginName, settings.LoginPassword);
+            }
+            return (builder, (MqttQualityOfServiceLevel)entity.Application.SubscriptionQoS);
+        }
+    }
+
+    private async Task UpdateConnectionStateAsync(int nodeId, string statusMessage)
+    {
         try
         {
-            this.publishTask.Wait(TimeSpan.FromSeconds(10));
+            await this.codabixEntity.Status.UpdateAsync(nodeId, statusMessage);
         }
-        catch (AggregateException)
+        catch (Exception ex) when (ex.CanCatch())
         {
+            CodabixRuntimeLog.LogWarning("Failed while Mqtt.Client<name>.Disconnected " + ex.Message);
         }
-
-        this.cancellationTokenSource.Dispose();
     }
 
-    private async Task RunAsync(CancellationToken token)
+    private async Task OnMessageAsync(MqttApplicationMessageReceivedEventArgs e)
     {
-        // over the licence volume the channel does not connect (as the dataflow path refuses to start)
-        if (this.closeApplicationWhenLastEndpointDisconnected is long limit)
+        var applicationMessage = e.ApplicationMessage;
+        string topic = applicationMessage.Topic;
+        string payload = applicationMessage.ConvertPayloadToString();
+        // try to find subscription
+        if (this.nodesByTopic.TryGetValue(topic, out List<ICodabixNode> nodeIds))
         {
-            this.codabixEntity.LogError(Resources.Channel_LicenseVolumeExceeded, limit);
-            await this.codabixEntity.Status.UpdateAsync(-1, string.Format(CultureInfo.InvariantCulture, Resources.Channel_LicenseVolumeExceeded, limit), CodabixEntityStatusCategory.Error);
-            return;
+
+            Func<CodabixNodeValue> nextValue = ModuleVariable.VariableSummary.GetNextValueFunction(payload);
+
+            using (ICodabixNodeLock l = await this.codabixService.LockWriteAsync())
+            {
+                UpdateCodabixState(l, nextValue, nodeIds);
+            }
         }
+    }
 
-        while (!token.IsCancellationRequested)
+    private async Task DelayBeforeReconnectAsync()
+    {
+        await this.DelayAsync(100, "Reconnect");
+    }
+
+    private IEnumerable<(ICodabixNode, ModuleVariable.VariableSummary)> EnumerateNodes(IEnumerable<ModuleVariable> rootNodes)
+    {
+        foreach (ModuleVariable variable in rootNodes)
         {
-            var (builder, qualityOfService) = await this.GenerateCodabixEntityMqttClientOptionsBuilderAsync();
-            using var client = new MqttClientFactory().CreateMqttClient();
-            var disconnected = new TaskCompletionSource();
-            client.ApplicationMessageReceivedAsync += this.OnMessageAsync;
-            client.DisconnectedAsync += _ => { disconnected.TrySetResult(); return Task.CompletedTask; };
+            if (variable.Node.Type.IsFolderNode())
+            {
+                foreach ((ICodabixNode, ModuleVariable.VariableSummary) item in this.EnumerateNodes(variable))
+                {
+                    yield return item;
+                }
+            }
+            else
+            {
+                yield return (variable.Node, new ModuleVariable.VariableSummary(variable));
+            }
+        }
+    }
 
+    private static async Task PublishQueuedValuesAsync(
+        SemaphoreSlim publishGate,
+        ConcurrentQueue<(CodabixNodeValue, ModuleVariable.VariableSummary, Func<Exception, Task>)> publishQueue,
+        CancellationToken cancellationToken,
+        MqttQualityOfServiceLevel qualityOfService,
+        IMqttClient mqttClient)
+    {
+        while (true)
+        {
+            await publishGate.WaitAsync(CancellationToken.None);
+            if (!publishQueue.TryDequeue(out var request))
+            {
+                break;
+            }
+
+            Exception ex = null;
             try
             {
-                await this.UpdateConnectionStateAsync(0, Resources.Channel_StartingBuffer);
-                var result = await client.ConnectAsync(builder.Build(), token).ConfigureAwait(false);
-                if (result.ResultCode != MqttClientConnectResultCode.Success)
-                    throw new InvalidOperationException(string.IsNullOrEmpty(result.ReasonString) ? result.ResultCode.ToString() : result.ReasonString);
+                cancellationToken.ThrowIfCancellationRequested();
+                var applicationMessage = new MqttApplicationMessageBuilder()
+                    .WithTopic(request.Item2.GetTopic())
+                    .WithPayload(GetOrCreateNodeValuePublishBuffer(request.Item1))
+                    .WithPayloadFormatIndicator(mqttClient.Options.ProtocolVersion == MQTTnet.Formatter.MqttProtocolVersion.V500 ? MqttPayloadFormatIndicator.CharacterData : MqttPayloadFormatIndicator.Unspecified)
+                    .WithQualityOfServiceLevel(qualityOfService)
+                    .Build();
 
-                if (this.nodesByTopic.Count > 0)
+                var wRes = await mqttClient.PublishAsync(applicationMessage, cancellationToken).ConfigureAwait(false);
+
+                if (wRes.ReasonCode != MqttClientPublishReasonCode.Success)
                 {
-                    var subscribe = new MqttClientSubscribeOptionsBuilder();
-                    foreach (var topic in this.nodesByTopic.Keys)
-                        subscribe.WithTopicFilter(topic, qualityOfService);
-
-                    await client.SubscribeAsync(subscribe.Build(), token).ConfigureAwait(false);
+                    throw new InvalidOperationException(String.IsNullOrEmpty(wRes.ReasonString)
+                      ? wRes.ReasonCode.ToString()
+                      : wRes.ReasonString);
                 }
-
-                await this.UpdateConnectionStateAsync(100, Resources.Channel_StartedBuffer);
-
-                var publishing = PublishQueuedValuesAsync(this.connectSemaphore, this.publishingQueue, token, qualityOfService, client);
-                await Task.WhenAny(disconnected.Task, Task.Delay(Timeout.Infinite, token)).ConfigureAwait(false);
-
-                // the publishing loop ends at the first release that finds the queue empty
-                this.connectSemaphore.Release();
-                await publishing.ConfigureAwait(false);
-
-                if (!token.IsCancellationRequested)
-                    await this.UpdateConnectionStateAsync(-1, Resources.Channel_BufferConnectionLost);
-                else if (client.IsConnected)
-                    await client.DisconnectAsync(new MqttClientDisconnectOptions(), CancellationToken.None).ConfigureAwait(false);
             }
-            catch (Exception ex) when (ex.CanCatch() && !token.IsCancellationRequested)
+            catch (Exception e) when (e.CanCatch())
             {
-                await this.codabixEntity.Status.UpdateAsync(-1, ex.InnerException?.Message ?? ex.Message, CodabixEntityStatusCategory.Error);
+                ex = e;
             }
-            catch (OperationCanceledException)
-            {
-            }
-
-            if (this.closeApplicationWhenLastEndpointDisconnected != null)
-                break;
-
-            if (!token.IsCancellationRequested)
-                await this.DelayBeforeReconnectAsync();
+            await request.Item3(ex);
         }
-
-        // values written after the connection ended are refused
-        while (this.publishingQueue.TryDequeue(out var request))
-            await request.Item3(new OperationCanceledException());
     }
-
-    private void EnqueueWrittenValues(IReadOnlyList<CodabixWriteNodeValueTuple> values, Action<IReadOnlyList<CodabixNodeValueStatus?>> complete)
-    {
-        var statuses = new CodabixNodeValueStatus?[values.Count];
-        var pending = 1;
-
-        for (var i = 0; i < values.Count; i++)
-        {
-            if (!this.nodes.TryGetValue(values[i].Node, out var summary))
-                continue;
-
-            // the channel the licence check refused does not connect: the value is refused at once
-            if (this.closeApplicationWhenLastEndpointDisconnected is long limit)
-            {
-                statuses[i] = new CodabixNodeValueStatus(CodabixNodeValueStatusCode.Bad, string.Format(CultureInfo.InvariantCulture, Resources.Channel_LicenseVolumeExceeded, limit));
-                continue;
-            }
-
-            var index = i;
-            Interlocked.Increment(ref pending);
-            this.publishingQueue.Enqueue((values[i].Value, summary, ex =>
-            {
-                if (ex != null)
-                    statuses[index] = new CodabixNodeValueStatus(CodabixNodeValueStatusCode.Bad, ex.Message);
-
-                if (Interlocked.Decrement(ref pending) == 0)
-                    complete(statuses);
-
-                return Task.CompletedTask;
-            }));
-            this.connectSemaphore.Release();
-        }
-
-        if (Interlocked.Decrement(ref pending) == 0)
-            complete(statuses);
-    }
-
-    private void UpdateCodabixState(ICodabixNodeLock nodeLock, Func<CodabixNodeValue> nextValue, List<ICodabixNode> nodeIds)
-    {
-        // values from the device: written without a completion callback, so they are stored and not handed to the node writers
-        this.codabixService.NodeService.WriteNodeValuesScheduled(nodeIds.Select(node => new CodabixWriteNodeValueTuple(node, nextValue(), this.writer)).ToArray());
-    }
-
-    private Task DelayAsync(int milliseconds, string reason) => Task.Delay(milliseconds, this.cancellationTokenSource.Token).ContinueWith(_ => { });
-
-    internal static string GetPayloadText(CodabixNodeValue value) => Convert.ToString(value.Value, CultureInfo.InvariantCulture) ?? string.Empty;
-
-    private static byte[] GetOrCreateNodeValuePublishBuffer(CodabixNodeValue value) => Encoding.UTF8.GetBytes(GetPayloadText(value));
 }
