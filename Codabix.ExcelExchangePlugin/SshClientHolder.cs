@@ -12,7 +12,7 @@ abstract partial class SshClientHolder<T> : IInitializable, IDisposable where T 
 
     public void Dispose()
     {
-        Dispose2( true );
+        Dispose( true );
         GC.SuppressFinalize( this );
     }
 
@@ -56,7 +56,7 @@ abstract partial class SshClientHolder<T> : IInitializable, IDisposable where T 
 
     protected abstract T CreateClient( TimeSpan keepAliveInterval );
 
-    protected virtual void Dispose2( bool isDisposing )
+    protected virtual void Dispose( bool isDisposing )
     {
         if( !isDisposed )
         {
