@@ -113,7 +113,7 @@ internal sealed partial class FileExportNode : CodabixEntityObject
         using var @lock = await request;
         using var accessLevel = @lock.EnterAccessLevel(writeAccess ? CodabixNodeLockAccessLevel.Full : CodabixNodeLockAccessLevel.Read);
         var node = GetNode(@lock, nodePath);
-        NodeLockHelpers.ImportDocument(
+        NodeListImporter.ImportDocument(
             _nodeService,
             @lock,
             node,
@@ -184,7 +184,7 @@ internal sealed class DownloadWizardResult : CodabixContextMenuWizardResult
         try
         {
             var ignoreArray = (bool)userChoices[0]!;
-            var result = EnumTupleHelpers.CreateXmlDocumentString(_node, ignoreArray);
+            var result = NodeListDocument.CreateXmlDocumentString(_node, ignoreArray);
             return new CodabixContextMenuDownloadResult(null, result, CodabixHttpUtilities.GetMimeType(".xml"), $"{_node.Name}.xml");
         }
         catch (Exception ex) when (ex.CanCatch())

@@ -49,7 +49,7 @@ internal static class StringCache
 /// <summary>
 /// Writes a node tree as an XML node list.
 /// </summary>
-internal static class EnumTupleHelpers
+internal static class NodeListDocument
 {
     private static readonly XmlSerializer serializer = new(typeof(NodeListContainer));
 
@@ -129,7 +129,7 @@ internal static class EnumTupleHelpers
 /// <summary>
 /// Creates the nodes an XML node list describes.
 /// </summary>
-internal static class NodeLockHelpers
+internal static class NodeListImporter
 {
     /// <summary>
     /// Reads the node list (<paramref name="content"/>, or the file <paramref name="fileName"/>) and creates its nodes below
@@ -138,7 +138,7 @@ internal static class NodeLockHelpers
     /// </summary>
     public static void ImportDocument(ICodabixNodeService nodeService, ICodabixNodeLock nodeLock, ICodabixNode parent, string fileName, string? content, bool overwrite, bool createDirectories)
     {
-        var container = EnumTupleHelpers.ReadXmlDocument(content ?? File.ReadAllText(fileName));
+        var container = NodeListDocument.ReadXmlDocument(content ?? File.ReadAllText(fileName));
         using var transaction = nodeLock.BeginTransaction();
         var links = new List<(ICodabixNode Node, string Destination)>();
         foreach (var node in container.Nodes ?? new List<Node>())
@@ -258,7 +258,7 @@ internal sealed class WizardLaunchAction : CodabixContextMenuAction
             var overwrite = userChoices.Count > 1 && Convert.ToBoolean(userChoices[1], CultureInfo.InvariantCulture);
 
             using var @lock = await _nodeService.EnterLockAsync(CodabixNodeLockMode.Write);
-            NodeLockHelpers.ImportDocument(_nodeService, @lock, _node, "upload.xml", content, overwrite, true);
+            NodeListImporter.ImportDocument(_nodeService, @lock, _node, "upload.xml", content, overwrite, true);
             return new CodabixContextMenuVoidResult(true);
         }
     }
@@ -289,7 +289,7 @@ internal sealed partial class FileExportNode
     {
         using var @lock = _nodeService.EnterLock(CodabixNodeLockMode.Write);
         var node = GetNode(@lock, nodePath);
-        var document = EnumTupleHelpers.CreateXmlDocumentString(node, ignoreArray);
+        var document = NodeListDocument.CreateXmlDocumentString(node, ignoreArray);
         _xmlDocumentNode ??= _ownerNode!.RealChildren.FirstOrDefault(n => n.Name == "XmlDocument")
             ?? @lock.CreateNode(new CodabixNodeStructure { ParentIdentifier = _ownerNode.Identifier, Name = "XmlDocument", Type = CodabixNodeType.Value, ValueType = CodabixTypes.String });
         @lock.WriteNodeValues(new CodabixWriteNodeValueTuple(_xmlDocumentNode, new CodabixNodeValue(document)));
