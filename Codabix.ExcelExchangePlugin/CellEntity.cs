@@ -169,8 +169,8 @@ internal sealed partial class ExcelExporter
         IWorkbookStorage storage,
         CodabixNodeQueryExpression templateFileSource)
     {
-        Lorvirix.Guard.DenyNull((Object)storage, nameof(storage), false);
-        Lorvirix.Guard.DenyNull((Object)templateFileSource, nameof(templateFileSource), false);
+        Lorvirix.Guard.DenyNull(storage, nameof(storage), false);
+        Lorvirix.Guard.DenyNull(templateFileSource, nameof(templateFileSource), false);
         Storage = storage;
         TemplateFileSource = templateFileSource;
         State = new();

@@ -119,7 +119,7 @@ internal sealed partial class NodeSyncChannel
             NodeSyncChannel owner = Owner;
             var request = new WorkRequest(WriteMode.Write);
             request.Items = values.Select(closure.CreateItem).ToList();
-            request.Set(((ICodabixEntity)Range.Parent.Parent).Binding.Node.Name);
+            request.Set(Range.Parent.Parent.Binding.Node.Name);
             request.Set(Sheet);
             request.Set(new Action<IReadOnlyList<CodabixNodeValueStatus?>>(closure.Complete));
             request.SetWriteIndex(Range.WriteIndex);
@@ -235,7 +235,7 @@ internal sealed partial class NodeSyncChannel
             NodeSyncChannel owner = Owner;
             var request = new WorkRequest(WriteMode.Read);
             request.Items = nodes.Select(closure.CreateItem).ToList();
-            request.Set(((ICodabixEntity)Range.Parent.Parent).Binding.Node.Name);
+            request.Set(Range.Parent.Parent.Binding.Node.Name);
             request.Set(Sheet);
             request.Callbacks = new List<Action> { closure.Complete };
             request.SetInput(Range.ReadIndex);
@@ -370,7 +370,7 @@ internal sealed partial class NodeSyncChannel
             Set(0);
             Set(false);
             Set(default(ValueKind));
-            SetLayout((string?)null);
+            SetLayout(null);
             Set((ExcelRangeEntity?)null);
             Label = null;
             SetLayout(false);

@@ -92,7 +92,7 @@ internal sealed partial class MqttDeviceChannel: CodabixDeviceChannel
         }
         else
         {
-            ((CodabixEntityStatus)this.Status).Update(0, Resources.Channel_Starting);
+            this.Status.Update(0, Resources.Channel_Starting);
 
             this._licenseManager = DevicePlugin.Instance.GetLicenseVolumeResourceManager();
             var (acquired, limit) = this._licenseManager.TryAcquireVolumeResource(1L);
@@ -124,7 +124,7 @@ internal sealed partial class MqttDeviceChannel: CodabixDeviceChannel
         if (this._licenseAcquired)
             this._licenseManager.ReleaseVolumeResource(1L);
 
-        ((CodabixEntityStatus)this.Status).Update(100, Resources.Channel_Stopped);
+        this.Status.Update(100, Resources.Channel_Stopped);
         return base.StopCore();
     }
 }

@@ -101,7 +101,7 @@ namespace Codabix.S7DevicePlugin
         [CodabixEntity(Name = "Path")]
         private object BasePath
         {
-            get => this.GetValue<object>("nodePath", (object) null);
+            get => this.GetValue<object>("nodePath", null);
             set => this.SetValue<object>("nodePath", value);
         }
 
@@ -115,7 +115,7 @@ namespace Codabix.S7DevicePlugin
         [CodabixEntity(Name = "ValueType")]
         private CodabixType BaseValueType
         {
-            get => this.GetValue<CodabixType>("itemValueType", (CodabixType) null);
+            get => this.GetValue<CodabixType>("itemValueType", null);
             set => this.SetValue<CodabixType>("itemValueType", value);
         }
 

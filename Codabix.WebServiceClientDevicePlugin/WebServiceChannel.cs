@@ -253,7 +253,7 @@ namespace Codabix.WebServiceClientDevicePlugin
             if (!base.StartCore()) { return false; }
             if (Binding.Service == null) { return false; }
 
-            ((CodabixEntityStatus)Status).Update(0, Constants.HI2);
+            Status.Update(0, Constants.HI2);
 
             //Acquire license volume:
             LicenseVolumeResourceManager = Plugin.Instance.GetLicenseVolumeResourceManager();
@@ -275,7 +275,7 @@ namespace Codabix.WebServiceClientDevicePlugin
             //Release license volume:
             if (AcquiredLicenseVolume) { LicenseVolumeResourceManager.ReleaseVolumeResource(1L); }
 
-            ((CodabixEntityStatus)Status).Update(100, Constants.HI16);
+            Status.Update(100, Constants.HI16);
             return base.StopCore();
         }
     }

@@ -186,7 +186,7 @@ internal sealed partial class WebServiceChannelWorker
                 if (string.IsNullOrEmpty(method_)) throw new InvalidOperationException(StringTable.Get(1529660563));
 
                 // process arguments with "in" direction
-                var arguments = ctx.InputArguments.Where(arg => arg.Direction == CodabixNodeArgumentDirection.In).Select(arg => (arg.Name, value: (object?)arg.Value));
+                var arguments = ctx.InputArguments.Where(arg => arg.Direction == CodabixNodeArgumentDirection.In).Select(arg => (arg.Name, value: arg.Value));
 
                 // Encode SOAP
                 var soapMessage = WsdlClient.EncodeSoap(method_, ns, arguments, defineElementsInEmptyNamespace);
