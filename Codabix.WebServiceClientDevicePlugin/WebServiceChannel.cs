@@ -64,7 +64,7 @@ namespace Codabix.WebServiceClientDevicePlugin
                 var currentWorker = this.worker;
                 if (currentWorker == null) { throw new InvalidOperationException(Constants.HI3); }
 
-                var lockObj = await currentWorker.GetNode().LockReadAsync();
+                var lockObj = await currentWorker.GetEntityService().LockReadAsync();
                 WebServiceChannelSettings settings;
                 string address, wsdlAddress, authorization;
                 bool isSoap12, ignoreSslErrors;
@@ -163,7 +163,7 @@ namespace Codabix.WebServiceClientDevicePlugin
 
                 
                 //Add methods to channel:
-                using (var lockTrans = (await currentWorker.GetNode().LockWriteAsync()))
+                using (var lockTrans = (await currentWorker.GetEntityService().LockWriteAsync()))
                 {
                         //Begin transaction:
                         using (var transaction = lockTrans.BeginTransaction())
@@ -192,7 +192,7 @@ namespace Codabix.WebServiceClientDevicePlugin
                                 else
                                 {
                                     var methodNodeStructure = new CodabixNodeStructure() { Name = method.MethodName, ParentIdentifier = Methods.Binding.Node.Identifier, Type = CodabixNodeType.Method, Path = jsonObj.ToString(Newtonsoft.Json.Formatting.None) };
-                                    currentWorker.GetNode().NodeService.PrepareNode(methodNodeStructure, CodabixPrepareNodeOptions.PrepareNewNode | CodabixPrepareNodeOptions.UseParentIdentity);
+                                    currentWorker.GetEntityService().NodeService.PrepareNode(methodNodeStructure, CodabixPrepareNodeOptions.PrepareNewNode | CodabixPrepareNodeOptions.UseParentIdentity);
                                     methodNode = lockTrans.CreateNode(methodNodeStructure);
                                 }
 

@@ -26,7 +26,7 @@ internal sealed partial class WebServiceChannelWorker
         _runTime = Stopwatch.StartNew();
         _maintenanceCancel = new CancellationTokenSource();
 
-        using (_changeTrackingService.LockRead())
+        using (_entityService.LockRead())
         {
             _methodsNode = _channel.Methods.Binding.Node;
             _methodsNode.ChildrenChanged += OnMethodsChanged;
@@ -39,7 +39,7 @@ internal sealed partial class WebServiceChannelWorker
 
     public void Stop()
     {
-        using (_changeTrackingService.LockRead())
+        using (_entityService.LockRead())
         {
             if (_methodsNode != null)
                 _methodsNode.ChildrenChanged -= OnMethodsChanged;
@@ -91,7 +91,7 @@ internal sealed partial class WebServiceChannelWorker
             throw new InvalidOperationException("The channel ran its " + limit.ToString(CultureInfo.InvariantCulture) + " seconds without a licence volume.");
     }
 
-    public ICodabixEntityService GetNode() => _changeTrackingService;
+    public ICodabixEntityService GetEntityService() => _entityService;
 
     private static HttpClient MakeClient(bool ignoreSslErrors)
     {

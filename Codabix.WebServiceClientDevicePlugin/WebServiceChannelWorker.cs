@@ -22,7 +22,7 @@ internal sealed partial class WebServiceChannelWorker
     public static readonly HttpClient IgnoreSslClient = MakeClient(ignoreSslErrors: true);
 
 
-    private readonly ICodabixEntityService _changeTrackingService;
+    private readonly ICodabixEntityService _entityService;
     private readonly WebServiceChannel _channel;
     private readonly long? _hostVersion;
     private readonly WebServiceCommand _command;
@@ -45,12 +45,12 @@ internal sealed partial class WebServiceChannelWorker
     /// </exception>
     public WebServiceChannelWorker(WebServiceChannel ch, long? hostVersion)
     {
-        _changeTrackingService = ch.Binding.Service ?? throw new ArgumentException();
+        _entityService = ch.Binding.Service ?? throw new ArgumentException();
         _channel = ch;
         _hostVersion = hostVersion;
         _command = new WebServiceCommand(this);
 
-        using (_changeTrackingService.LockRead())
+        using (_entityService.LockRead())
         {
             _logName = _channel.Name;
         }
@@ -73,7 +73,7 @@ internal sealed partial class WebServiceChannelWorker
 
                     string? url;
                     bool ignoreSslErrors;
-                    using (var lck = await _changeTrackingService.LockReadAsync())
+                    using (var lck = await _entityService.LockReadAsync())
                     {
                         var settings = (WebServiceChannelSettings)_channel.Settings;
                         settings.Load();
@@ -121,7 +121,7 @@ internal sealed partial class WebServiceChannelWorker
     /// </summary>
     private sealed class WebServiceCommand : ICodabixNodeAsyncCommand, ICodabixNodeCommand
     {
-        private readonly WebServiceChannelWorker _managedChannelConnection;
+        private readonly WebServiceChannelWorker _worker;
 
 
         /// <summary>
@@ -132,13 +132,13 @@ internal sealed partial class WebServiceChannelWorker
         /// </param>
         public WebServiceCommand(WebServiceChannelWorker myChannel)
         {
-            _managedChannelConnection = myChannel;
+            _worker = myChannel;
         }
 
 
         public async Task ExecuteAsync(CodabixNodeCommandContext ctx)
         {
-            _managedChannelConnection.VerifyEnabled();
+            _worker.VerifyEnabled();
 
             ChannelMode mode;
             ChannelSoapVersion soapVersion;
@@ -147,9 +147,9 @@ internal sealed partial class WebServiceChannelWorker
             string method;
 
 
-            using (var lck = await _managedChannelConnection._changeTrackingService.LockReadAsync())
+            using (var lck = await _worker._entityService.LockReadAsync())
             {
-                var settings = (WebServiceChannelSettings)_managedChannelConnection._channel.Settings;
+                var settings = (WebServiceChannelSettings)_worker._channel.Settings;
                 settings.Load();
 
                 url = settings.Address ?? string.Empty;
@@ -203,7 +203,7 @@ internal sealed partial class WebServiceChannelWorker
 
                     if (nodeArg is null)
                     {
-                        CodabixRuntimeLog.LogWarning($"{StringTable.Get(1529660623)}{StringTable.Get(1529660666)}{_managedChannelConnection._logName}{StringTable.Get(1529660659)}{StringTable.Get(1529660424)}{StringTable.Get(1529660467)}{retArg.Item1}{StringTable.Get(1529660491)}{StringTable.Get(1529660467)}{ctx.Node}{StringTable.Get(1529659980)}");
+                        CodabixRuntimeLog.LogWarning($"{StringTable.Get(1529660623)}{StringTable.Get(1529660666)}{_worker._logName}{StringTable.Get(1529660659)}{StringTable.Get(1529660424)}{StringTable.Get(1529660467)}{retArg.Item1}{StringTable.Get(1529660491)}{StringTable.Get(1529660467)}{ctx.Node}{StringTable.Get(1529659980)}");
                         continue;
                     }
 
@@ -213,7 +213,7 @@ internal sealed partial class WebServiceChannelWorker
                     }
                     catch (Exception ex) when (ex.CanCatch())
                     {
-                        CodabixRuntimeLog.LogWarning($"{StringTable.Get(1529660623)}{StringTable.Get(1529660666)}{_managedChannelConnection._logName}{StringTable.Get(1529660659)}{StringTable.Get(1529660519)}{method_}{StringTable.Get(1529660659)}{StringTable.Get(1529661334)}{retArg.Item1}{StringTable.Get(1529661370)}{ex.Message}");
+                        CodabixRuntimeLog.LogWarning($"{StringTable.Get(1529660623)}{StringTable.Get(1529660666)}{_worker._logName}{StringTable.Get(1529660659)}{StringTable.Get(1529660519)}{method_}{StringTable.Get(1529660659)}{StringTable.Get(1529661334)}{retArg.Item1}{StringTable.Get(1529661370)}{ex.Message}");
                     }
                 }
             }
@@ -238,7 +238,7 @@ internal sealed partial class WebServiceChannelWorker
 
                 if (expr.Identifiers.Any())
                 {
-                    using var lck = await _managedChannelConnection._changeTrackingService.LockReadAsync();
+                    using var lck = await _worker._entityService.LockReadAsync();
 
                     using var accessLevel = lck.EnterAccessLevel(CodabixNodeLockAccessLevel.Reading);
                     restMethod = expr.Replace(ctx.ResolveQueryIdentifier);
