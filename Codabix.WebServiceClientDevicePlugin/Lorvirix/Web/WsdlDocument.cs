@@ -52,21 +52,21 @@ namespace Lorvirix.Web
             {
                 types.Add(new WsdlTypes(this, item));
             }
-            foreach (XElement item2 in root.Elements(WsdlElementNames.MessageName))
+            foreach (XElement message in root.Elements(WsdlElementNames.MessageName))
             {
-                messages.Add(new WsdlMessage(this, item2));
+                messages.Add(new WsdlMessage(this, message));
             }
-            foreach (XElement item3 in root.Elements(WsdlElementNames.PortTypeName))
+            foreach (XElement portType in root.Elements(WsdlElementNames.PortTypeName))
             {
-                portTypes.Add(new WsdlPortType(this, item3));
+                portTypes.Add(new WsdlPortType(this, portType));
             }
-            foreach (XElement item4 in root.Elements(WsdlElementNames.BindingName))
+            foreach (XElement binding in root.Elements(WsdlElementNames.BindingName))
             {
-                bindings.Add(new WsdlBinding(this, item4));
+                bindings.Add(new WsdlBinding(this, binding));
             }
-            foreach (XElement item5 in root.Elements(WsdlElementNames.ServiceName))
+            foreach (XElement service in root.Elements(WsdlElementNames.ServiceName))
             {
-                services.Add(new WsdlService(this, item5));
+                services.Add(new WsdlService(this, service));
             }
         }
 

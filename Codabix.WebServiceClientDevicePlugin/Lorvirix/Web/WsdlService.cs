@@ -30,9 +30,9 @@ namespace Lorvirix.Web
 
             var ports = new List<WsdlPort>();
 
-            foreach (var operation in element.Elements(WsdlElementNames.PortName))
+            foreach (var port in element.Elements(WsdlElementNames.PortName))
             {
-                ports.Add(new WsdlPort(document, operation));
+                ports.Add(new WsdlPort(document, port));
             }
 
             _ports = new ReadOnlyCollection<WsdlPort>(ports);
