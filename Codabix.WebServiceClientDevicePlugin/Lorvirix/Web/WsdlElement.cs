@@ -84,25 +84,25 @@ namespace Lorvirix.Web
         private static IEnumerable<XElement> ElementChildren(XElement element)
         {
             XNamespace ns = element.GetDefaultNamespace();
-            XElement xelement = element.Element(ns.GetName("complexType"));
-            if (xelement != null)
+            XElement complexType = element.Element(ns.GetName("complexType"));
+            if (complexType != null)
             {
-                element = xelement;
-                XElement xelement2 = element.Element(ns.GetName("sequence"));
-                if (xelement2 != null)
+                element = complexType;
+                XElement sequence = element.Element(ns.GetName("sequence"));
+                if (sequence != null)
                 {
-                    element = xelement2;
+                    element = sequence;
                 }
-                XElement xelement3 = element.Element(ns.GetName("all"));
-                if (xelement3 != null)
+                XElement all = element.Element(ns.GetName("all"));
+                if (all != null)
                 {
-                    element = xelement3;
+                    element = all;
                 }
             }
             XName elementName = ns.GetName("element");
-            foreach (XElement xelement4 in element.Elements(elementName))
+            foreach (XElement child in element.Elements(elementName))
             {
-                yield return xelement4;
+                yield return child;
             }
             yield break;
         }
