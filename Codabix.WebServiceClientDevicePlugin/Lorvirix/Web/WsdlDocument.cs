@@ -169,8 +169,8 @@ namespace Lorvirix.Web
             string localName = name.LocalName;
             foreach (WsdlMessage message in messages)
             {
-                XName name2 = message.Name;
-                if (name2 == name || name2.LocalName.Equals(localName, StringComparison.Ordinal))
+                XName messageName = message.Name;
+                if (messageName == name || messageName.LocalName.Equals(localName, StringComparison.Ordinal))
                 {
                     return message;
                 }
@@ -188,8 +188,8 @@ namespace Lorvirix.Web
             string localName = name.LocalName;
             foreach (WsdlPortType portType in portTypes)
             {
-                XName name2 = portType.Name;
-                if (name2 == name || name2.LocalName.Equals(localName, StringComparison.Ordinal))
+                XName portTypeName = portType.Name;
+                if (portTypeName == name || portTypeName.LocalName.Equals(localName, StringComparison.Ordinal))
                 {
                     return portType;
                 }
@@ -207,8 +207,8 @@ namespace Lorvirix.Web
             string localName = name.LocalName;
             foreach (WsdlBinding binding in bindings)
             {
-                XName name2 = binding.Name;
-                if (name2 == name || name2.LocalName.Equals(localName, StringComparison.Ordinal))
+                XName bindingName = binding.Name;
+                if (bindingName == name || bindingName.LocalName.Equals(localName, StringComparison.Ordinal))
                 {
                     return binding;
                 }
@@ -236,12 +236,12 @@ namespace Lorvirix.Web
         internal XName ResolveQualifiedName(string name)
         {
             XNamespace defaultNamespace = this.defaultNamespace;
-            int num = name.IndexOf(':');
-            if (num != -1)
+            int colon = name.IndexOf(':');
+            if (colon != -1)
             {
-                string prefix = name.Substring(0, num);
+                string prefix = name.Substring(0, colon);
                 defaultNamespace = LookupNamespacePrefix(prefix) ?? defaultNamespace;
-                name = name.Substring(num + 1);
+                name = name.Substring(colon + 1);
             }
             return defaultNamespace.GetName(name);
         }
