@@ -69,8 +69,8 @@ internal sealed partial class FileExportNode : CodabixEntityObject
         }
         public void Prepare(CodabixNodeCommandContext context)
         {
-            var pluginName = context.InputArguments.FirstOrDefault(x => string.Equals(x.Name, "PluginName"))?.Value is {} pnv ? Convert.ToString(pnv, CultureInfo.InvariantCulture) : null;
-            var ignoreArray = context.InputArguments.FirstOrDefault(x => string.Equals(x.Name, "IgnoreArray"))?.Value is {} iav ? Convert.ToBoolean(iav, CultureInfo.InvariantCulture) : default(bool?);
+            var pluginName = context.InputArguments.FirstOrDefault(x => string.Equals(x.Name, "PluginName"))?.Value is {} pluginNameValue ? Convert.ToString(pluginNameValue, CultureInfo.InvariantCulture) : null;
+            var ignoreArray = context.InputArguments.FirstOrDefault(x => string.Equals(x.Name, "IgnoreArray"))?.Value is {} ignoreArrayValue ? Convert.ToBoolean(ignoreArrayValue, CultureInfo.InvariantCulture) : default(bool?);
             _handler.CreateNode(pluginName ?? throw new ArgumentNullException("PluginName"), ignoreArray ?? false, out var typeName);
             var typeNameArgument = context.OutputArguments.FirstOrDefault(x => string.Equals(x.Name, "TypeName"));
             if (typeNameArgument != null)
