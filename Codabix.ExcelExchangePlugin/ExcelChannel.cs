@@ -96,12 +96,12 @@ internal sealed partial class ExcelChannel : CodabixExchangeChannel {
                     throw new NotSupportedException("Storage type not supported");
                 }
 
-                var excell = CodabixNodeQueryExpression.Parse(settings.TemplateFile!);
+                var templateFileSource = CodabixNodeQueryExpression.Parse(settings.TemplateFile!);
 
-                ExcelExporter exporter = new ExcelExporter(fileAccessor, excell);
-                var a = new NodeSyncChannel(service.NodeService, nodeAccessor, exporter, this, sftpClient);
-                a.InitFileTrigger();
-                this.accessor = a;
+                ExcelExporter exporter = new ExcelExporter(fileAccessor, templateFileSource);
+                var syncChannel = new NodeSyncChannel(service.NodeService, nodeAccessor, exporter, this, sftpClient);
+                syncChannel.InitFileTrigger();
+                this.accessor = syncChannel;
             }
             Status.Update(1, "Started");
         }
