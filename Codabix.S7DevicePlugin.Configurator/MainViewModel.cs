@@ -149,8 +149,8 @@ namespace Ui {
                 channel.Slot = endPoint.Slot;
             }
 
-            foreach (var po in device.Objects.Where(x => x.Type.Address is not null).OrderBy(x => x.Name)) {
-                var type = po.Type;
+            foreach (var plcObject in device.Objects.Where(x => x.Type.Address is not null).OrderBy(x => x.Name)) {
+                var type = plcObject.Type;
 
                 if (type.Address is not null) {
                     channel.AddOrGetVariableFor(type);

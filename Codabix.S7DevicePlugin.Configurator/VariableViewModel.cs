@@ -32,9 +32,9 @@ sealed partial class VariableViewModel : ViewModel
 		this.settings = settings;
 		this.variables = new VariableCollection(this);
 
-		foreach (var vr in settings.Variables)
+		foreach (var variableSettings in settings.Variables)
 		{
-			this.variables.Add(new VariableViewModel(vr));
+			this.variables.Add(new VariableViewModel(variableSettings));
 		}
 
 		this.variables.CollectionChanged += new NotifyCollectionChangedEventHandler(this.OnVariablesCollectionChanged);
