@@ -69,8 +69,8 @@ internal sealed partial class FileExportNode : CodabixEntityObject
         }
         public void Prepare(CodabixNodeCommandContext context)
         {
-            var pluginName = context.InputArguments.FirstOrDefault(x => string.Equals(x.Name, "PluginName"))?.Value is {} pnv ? Convert.ToString(pnv, CultureInfo.InvariantCulture) : null;
-            var ignoreArray = context.InputArguments.FirstOrDefault(x => string.Equals(x.Name, "IgnoreArray"))?.Value is {} iav ? Convert.ToBoolean(iav, CultureInfo.InvariantCulture) : default(bool?);
+            var pluginName = context.InputArguments.FirstOrDefault(x => string.Equals(x.Name, "PluginName"))?.Value is {} pluginNameValue ? Convert.ToString(pluginNameValue, CultureInfo.InvariantCulture) : null;
+            var ignoreArray = context.InputArguments.FirstOrDefault(x => string.Equals(x.Name, "IgnoreArray"))?.Value is {} ignoreArrayValue ? Convert.ToBoolean(ignoreArrayValue, CultureInfo.InvariantCulture) : default(bool?);
             _handler.CreateNode(pluginName ?? throw new ArgumentNullException("PluginName"), ignoreArray ?? false, out var typeName);
             var typeNameArgument = context.OutputArguments.FirstOrDefault(x => string.Equals(x.Name, "TypeName"));
             if (typeNameArgument != null)
@@ -113,7 +113,7 @@ internal sealed partial class FileExportNode : CodabixEntityObject
         using var @lock = await request;
         using var accessLevel = @lock.EnterAccessLevel(writeAccess ? CodabixNodeLockAccessLevel.Full : CodabixNodeLockAccessLevel.Read);
         var node = GetNode(@lock, nodePath);
-        NodeLockHelpers.ImportDocument(
+        NodeListImporter.ImportDocument(
             _nodeService,
             @lock,
             node,
@@ -184,7 +184,7 @@ internal sealed class DownloadWizardResult : CodabixContextMenuWizardResult
         try
         {
             var ignoreArray = (bool)userChoices[0]!;
-            var result = EnumTupleHelpers.CreateXmlDocumentString(_node, ignoreArray);
+            var result = NodeListDocument.CreateXmlDocumentString(_node, ignoreArray);
             return new CodabixContextMenuDownloadResult(null, result, CodabixHttpUtilities.GetMimeType(".xml"), $"{_node.Name}.xml");
         }
         catch (Exception ex) when (ex.CanCatch())

@@ -149,8 +149,8 @@ namespace Ui {
                 channel.Slot = endPoint.Slot;
             }
 
-            foreach (var po in device.Objects.Where(x => x.Type.Address is not null).OrderBy(x => x.Name)) {
-                var type = po.Type;
+            foreach (var plcObject in device.Objects.Where(x => x.Type.Address is not null).OrderBy(x => x.Name)) {
+                var type = plcObject.Type;
 
                 if (type.Address is not null) {
                     channel.AddOrGetVariableFor(type);
@@ -380,7 +380,7 @@ namespace Ui {
 
                 var page = new WinForms.TaskDialogPage() {
                     Caption = Global.WindowTitle,
-                    Heading = Strings.Tdh_SaveCurrent.FF(CurrentChannel.Title),
+                    Heading = Strings.Tdh_SaveCurrent.FormatWith(CurrentChannel.Title),
                     Buttons = {
                         WinForms.TaskDialogButton.Cancel,
                         save,

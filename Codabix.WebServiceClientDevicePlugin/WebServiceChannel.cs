@@ -21,7 +21,7 @@ namespace Codabix.WebServiceClientDevicePlugin
     internal sealed partial class WebServiceChannel : CodabixDeviceChannel
     {
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        private volatile WebServiceChannel2 worker;
+        private volatile WebServiceChannelWorker worker;
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
         private ICodabixNodeService NodeService;
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
@@ -55,7 +55,7 @@ namespace Codabix.WebServiceClientDevicePlugin
         public MethodCollection Methods => GetValue<MethodCollection>(WebServiceClientDevicePlugin.HierarchyIdentifiers.ChannelMethods, null);
 
         //Properties:
-        public WebServiceChannel2 Worker => this.worker;
+        public WebServiceChannelWorker Worker => this.worker;
 
         //Methods:
         [CodabixEntity(DisplayName = "Browse Methods")]
@@ -64,7 +64,7 @@ namespace Codabix.WebServiceClientDevicePlugin
                 var currentWorker = this.worker;
                 if (currentWorker == null) { throw new InvalidOperationException(Constants.HI3); }
 
-                var lockObj = await currentWorker.GetNode().LockReadAsync();
+                var lockObj = await currentWorker.GetEntityService().LockReadAsync();
                 WebServiceChannelSettings settings;
                 string address, wsdlAddress, authorization;
                 bool isSoap12, ignoreSslErrors;
@@ -81,7 +81,7 @@ namespace Codabix.WebServiceClientDevicePlugin
                 CodabixProjectSettings.Instance.AccessSecurity.DenyIfOutboundConnectionsNotAllowed();
 
                 //Get WSDL:
-                var wsdl = await WsdlClient.GetWsdlAsync(ignoreSslErrors ? WebServiceChannel2.IgnoreSslClient : WebServiceChannel2.DefaultClient, wsdlAddress, authorization, default);
+                var wsdl = await WsdlClient.GetWsdlAsync(ignoreSslErrors ? WebServiceChannelWorker.IgnoreSslClient : WebServiceChannelWorker.DefaultClient, wsdlAddress, authorization, default);
 
                 //Interpret WSDL:
                 var methods = new List<(string MethodName, string SoapAction, List<(string ParameterName, CodabixType ParameterType, bool IsOutput)> Parameters)>();
@@ -163,7 +163,7 @@ namespace Codabix.WebServiceClientDevicePlugin
 
                 
                 //Add methods to channel:
-                using (var lockTrans = (await currentWorker.GetNode().LockWriteAsync()))
+                using (var lockTrans = (await currentWorker.GetEntityService().LockWriteAsync()))
                 {
                         //Begin transaction:
                         using (var transaction = lockTrans.BeginTransaction())
@@ -192,7 +192,7 @@ namespace Codabix.WebServiceClientDevicePlugin
                                 else
                                 {
                                     var methodNodeStructure = new CodabixNodeStructure() { Name = method.MethodName, ParentIdentifier = Methods.Binding.Node.Identifier, Type = CodabixNodeType.Method, Path = jsonObj.ToString(Newtonsoft.Json.Formatting.None) };
-                                    currentWorker.GetNode().NodeService.PrepareNode(methodNodeStructure, CodabixPrepareNodeOptions.PrepareNewNode | CodabixPrepareNodeOptions.UseParentIdentity);
+                                    currentWorker.GetEntityService().NodeService.PrepareNode(methodNodeStructure, CodabixPrepareNodeOptions.PrepareNewNode | CodabixPrepareNodeOptions.UseParentIdentity);
                                     methodNode = lockTrans.CreateNode(methodNodeStructure);
                                 }
 
@@ -253,7 +253,7 @@ namespace Codabix.WebServiceClientDevicePlugin
             if (!base.StartCore()) { return false; }
             if (Binding.Service == null) { return false; }
 
-            ((CodabixEntityStatus)Status).Update(0, Constants.HI2);
+            Status.Update(0, Constants.HI2);
 
             //Acquire license volume:
             LicenseVolumeResourceManager = Plugin.Instance.GetLicenseVolumeResourceManager();
@@ -261,7 +261,7 @@ namespace Codabix.WebServiceClientDevicePlugin
             AcquiredLicenseVolume = acquiredVolume > 0L;
 
             //Start worker:
-            worker = new WebServiceChannel2(this, AcquiredLicenseVolume ? (long?)null : volumeLimit);
+            worker = new WebServiceChannelWorker(this, AcquiredLicenseVolume ? (long?)null : volumeLimit);
             worker.Start();
             return true;
         }
@@ -275,7 +275,7 @@ namespace Codabix.WebServiceClientDevicePlugin
             //Release license volume:
             if (AcquiredLicenseVolume) { LicenseVolumeResourceManager.ReleaseVolumeResource(1L); }
 
-            ((CodabixEntityStatus)Status).Update(100, Constants.HI16);
+            Status.Update(100, Constants.HI16);
             return base.StopCore();
         }
     }

@@ -48,25 +48,25 @@ namespace Lorvirix.Web
             bindings = new List<WsdlBinding>();
             services = new List<WsdlService>();
             XElement root = document.Root;
-            foreach (XElement item in root.Elements(WsdlElementNames.ServiceName))
+            foreach (XElement item in root.Elements(WsdlElementNames.TypesElementName))
             {
                 types.Add(new WsdlTypes(this, item));
             }
-            foreach (XElement item2 in root.Elements(WsdlElementNames.PortTypeName))
+            foreach (XElement message in root.Elements(WsdlElementNames.MessageName))
             {
-                messages.Add(new WsdlMessage(this, item2));
+                messages.Add(new WsdlMessage(this, message));
             }
-            foreach (XElement item3 in root.Elements(WsdlElementNames.MessageName))
+            foreach (XElement portType in root.Elements(WsdlElementNames.PortTypeName))
             {
-                portTypes.Add(new WsdlPortType(this, item3));
+                portTypes.Add(new WsdlPortType(this, portType));
             }
-            foreach (XElement item4 in root.Elements(WsdlElementNames.FaultName))
+            foreach (XElement binding in root.Elements(WsdlElementNames.BindingName))
             {
-                bindings.Add(new WsdlBinding(this, item4));
+                bindings.Add(new WsdlBinding(this, binding));
             }
-            foreach (XElement item5 in root.Elements(WsdlElementNames.PartName))
+            foreach (XElement service in root.Elements(WsdlElementNames.ServiceName))
             {
-                services.Add(new WsdlService(this, item5));
+                services.Add(new WsdlService(this, service));
             }
         }
 
@@ -169,8 +169,8 @@ namespace Lorvirix.Web
             string localName = name.LocalName;
             foreach (WsdlMessage message in messages)
             {
-                XName name2 = message.Name;
-                if (name2 == name || name2.LocalName.Equals(localName, StringComparison.Ordinal))
+                XName messageName = message.Name;
+                if (messageName == name || messageName.LocalName.Equals(localName, StringComparison.Ordinal))
                 {
                     return message;
                 }
@@ -188,8 +188,8 @@ namespace Lorvirix.Web
             string localName = name.LocalName;
             foreach (WsdlPortType portType in portTypes)
             {
-                XName name2 = portType.Name;
-                if (name2 == name || name2.LocalName.Equals(localName, StringComparison.Ordinal))
+                XName portTypeName = portType.Name;
+                if (portTypeName == name || portTypeName.LocalName.Equals(localName, StringComparison.Ordinal))
                 {
                     return portType;
                 }
@@ -207,8 +207,8 @@ namespace Lorvirix.Web
             string localName = name.LocalName;
             foreach (WsdlBinding binding in bindings)
             {
-                XName name2 = binding.Name;
-                if (name2 == name || name2.LocalName.Equals(localName, StringComparison.Ordinal))
+                XName bindingName = binding.Name;
+                if (bindingName == name || bindingName.LocalName.Equals(localName, StringComparison.Ordinal))
                 {
                     return binding;
                 }
@@ -236,12 +236,12 @@ namespace Lorvirix.Web
         internal XName ResolveQualifiedName(string name)
         {
             XNamespace defaultNamespace = this.defaultNamespace;
-            int num = name.IndexOf(':');
-            if (num != -1)
+            int colon = name.IndexOf(':');
+            if (colon != -1)
             {
-                string prefix = name.Substring(0, num);
+                string prefix = name.Substring(0, colon);
                 defaultNamespace = LookupNamespacePrefix(prefix) ?? defaultNamespace;
-                name = name.Substring(num + 1);
+                name = name.Substring(colon + 1);
             }
             return defaultNamespace.GetName(name);
         }

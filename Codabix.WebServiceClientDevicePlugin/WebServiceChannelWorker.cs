@@ -16,13 +16,13 @@ using Lorvirix;
 /// <summary>
 /// Represents a managed channel connection.
 /// </summary>
-internal sealed partial class WebServiceChannel2
+internal sealed partial class WebServiceChannelWorker
 {
     public static readonly HttpClient DefaultClient = MakeClient(ignoreSslErrors: false);
     public static readonly HttpClient IgnoreSslClient = MakeClient(ignoreSslErrors: true);
 
 
-    private readonly ICodabixEntityService _changeTrackingService;
+    private readonly ICodabixEntityService _entityService;
     private readonly WebServiceChannel _channel;
     private readonly long? _hostVersion;
     private readonly WebServiceCommand _command;
@@ -32,7 +32,7 @@ internal sealed partial class WebServiceChannel2
 
 
     /// <summary>
-    /// Initializes a new instance of the <see cref="WebServiceChannel2"/> class.
+    /// Initializes a new instance of the <see cref="WebServiceChannelWorker"/> class.
     /// </summary>
     /// <param name="ch">
     /// The channel.
@@ -43,14 +43,14 @@ internal sealed partial class WebServiceChannel2
     /// <exception cref="ArgumentException">
     /// The channel is not bound to a change tracking service.
     /// </exception>
-    public WebServiceChannel2(WebServiceChannel ch, long? hostVersion)
+    public WebServiceChannelWorker(WebServiceChannel ch, long? hostVersion)
     {
-        _changeTrackingService = ch.Binding.Service ?? throw new ArgumentException();
+        _entityService = ch.Binding.Service ?? throw new ArgumentException();
         _channel = ch;
         _hostVersion = hostVersion;
         _command = new WebServiceCommand(this);
 
-        using (_changeTrackingService.LockRead())
+        using (_entityService.LockRead())
         {
             _logName = _channel.Name;
         }
@@ -73,7 +73,7 @@ internal sealed partial class WebServiceChannel2
 
                     string? url;
                     bool ignoreSslErrors;
-                    using (var lck = await _changeTrackingService.LockReadAsync())
+                    using (var lck = await _entityService.LockReadAsync())
                     {
                         var settings = (WebServiceChannelSettings)_channel.Settings;
                         settings.Load();
@@ -121,7 +121,7 @@ internal sealed partial class WebServiceChannel2
     /// </summary>
     private sealed class WebServiceCommand : ICodabixNodeAsyncCommand, ICodabixNodeCommand
     {
-        private readonly WebServiceChannel2 _managedChannelConnection;
+        private readonly WebServiceChannelWorker _worker;
 
 
         /// <summary>
@@ -130,15 +130,15 @@ internal sealed partial class WebServiceChannel2
         /// <param name="myChannel">
         /// The channel.
         /// </param>
-        public WebServiceCommand(WebServiceChannel2 myChannel)
+        public WebServiceCommand(WebServiceChannelWorker myChannel)
         {
-            _managedChannelConnection = myChannel;
+            _worker = myChannel;
         }
 
 
         public async Task ExecuteAsync(CodabixNodeCommandContext ctx)
         {
-            _managedChannelConnection.VerifyEnabled();
+            _worker.VerifyEnabled();
 
             ChannelMode mode;
             ChannelSoapVersion soapVersion;
@@ -147,9 +147,9 @@ internal sealed partial class WebServiceChannel2
             string method;
 
 
-            using (var lck = await _managedChannelConnection._changeTrackingService.LockReadAsync())
+            using (var lck = await _worker._entityService.LockReadAsync())
             {
-                var settings = (WebServiceChannelSettings)_managedChannelConnection._channel.Settings;
+                var settings = (WebServiceChannelSettings)_worker._channel.Settings;
                 settings.Load();
 
                 url = settings.Address ?? string.Empty;
@@ -186,7 +186,7 @@ internal sealed partial class WebServiceChannel2
                 if (string.IsNullOrEmpty(method_)) throw new InvalidOperationException(StringTable.Get(1529660563));
 
                 // process arguments with "in" direction
-                var arguments = ctx.InputArguments.Where(arg => arg.Direction == CodabixNodeArgumentDirection.In).Select(arg => (arg.Name, value: (object?)arg.Value));
+                var arguments = ctx.InputArguments.Where(arg => arg.Direction == CodabixNodeArgumentDirection.In).Select(arg => (arg.Name, value: arg.Value));
 
                 // Encode SOAP
                 var soapMessage = WsdlClient.EncodeSoap(method_, ns, arguments, defineElementsInEmptyNamespace);
@@ -203,17 +203,17 @@ internal sealed partial class WebServiceChannel2
 
                     if (nodeArg is null)
                     {
-                        CodabixRuntimeLog.LogWarning($"{StringTable.Get(1529660623)}{StringTable.Get(1529660666)}{_managedChannelConnection._logName}{StringTable.Get(1529660659)}{StringTable.Get(1529660424)}{StringTable.Get(1529660467)}{retArg.Item1}{StringTable.Get(1529660491)}{StringTable.Get(1529660467)}{ctx.Node}{StringTable.Get(1529659980)}");
+                        CodabixRuntimeLog.LogWarning($"{StringTable.Get(1529660623)}{StringTable.Get(1529660666)}{_worker._logName}{StringTable.Get(1529660659)}{StringTable.Get(1529660424)}{StringTable.Get(1529660467)}{retArg.Item1}{StringTable.Get(1529660491)}{StringTable.Get(1529660467)}{ctx.Node}{StringTable.Get(1529659980)}");
                         continue;
                     }
 
                     try
                     {
-                        nodeArg.Value = WebServiceChannel2.ConvertTo(retArg.Item2, nodeArg.Type.TypeCode, nodeArg.Type.IsArray);
+                        nodeArg.Value = WebServiceChannelWorker.ConvertTo(retArg.Item2, nodeArg.Type.TypeCode, nodeArg.Type.IsArray);
                     }
                     catch (Exception ex) when (ex.CanCatch())
                     {
-                        CodabixRuntimeLog.LogWarning($"{StringTable.Get(1529660623)}{StringTable.Get(1529660666)}{_managedChannelConnection._logName}{StringTable.Get(1529660659)}{StringTable.Get(1529660519)}{method_}{StringTable.Get(1529660659)}{StringTable.Get(1529661334)}{retArg.Item1}{StringTable.Get(1529661370)}{ex.Message}");
+                        CodabixRuntimeLog.LogWarning($"{StringTable.Get(1529660623)}{StringTable.Get(1529660666)}{_worker._logName}{StringTable.Get(1529660659)}{StringTable.Get(1529660519)}{method_}{StringTable.Get(1529660659)}{StringTable.Get(1529661334)}{retArg.Item1}{StringTable.Get(1529661370)}{ex.Message}");
                     }
                 }
             }
@@ -238,7 +238,7 @@ internal sealed partial class WebServiceChannel2
 
                 if (expr.Identifiers.Any())
                 {
-                    using var lck = await _managedChannelConnection._changeTrackingService.LockReadAsync();
+                    using var lck = await _worker._entityService.LockReadAsync();
 
                     using var accessLevel = lck.EnterAccessLevel(CodabixNodeLockAccessLevel.Reading);
                     restMethod = expr.Replace(ctx.ResolveQueryIdentifier);

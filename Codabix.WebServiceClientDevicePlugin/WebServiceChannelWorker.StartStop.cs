@@ -12,7 +12,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Xml;
 
-internal sealed partial class WebServiceChannel2
+internal sealed partial class WebServiceChannelWorker
 {
     private readonly List<ICodabixNode> _commandNodes = new List<ICodabixNode>();
     private ICodabixNode? _methodsNode;
@@ -26,7 +26,7 @@ internal sealed partial class WebServiceChannel2
         _runTime = Stopwatch.StartNew();
         _maintenanceCancel = new CancellationTokenSource();
 
-        using (_changeTrackingService.LockRead())
+        using (_entityService.LockRead())
         {
             _methodsNode = _channel.Methods.Binding.Node;
             _methodsNode.ChildrenChanged += OnMethodsChanged;
@@ -39,7 +39,7 @@ internal sealed partial class WebServiceChannel2
 
     public void Stop()
     {
-        using (_changeTrackingService.LockRead())
+        using (_entityService.LockRead())
         {
             if (_methodsNode != null)
                 _methodsNode.ChildrenChanged -= OnMethodsChanged;
@@ -91,7 +91,7 @@ internal sealed partial class WebServiceChannel2
             throw new InvalidOperationException("The channel ran its " + limit.ToString(CultureInfo.InvariantCulture) + " seconds without a licence volume.");
     }
 
-    public ICodabixEntityService GetNode() => _changeTrackingService;
+    public ICodabixEntityService GetEntityService() => _entityService;
 
     private static HttpClient MakeClient(bool ignoreSslErrors)
     {
