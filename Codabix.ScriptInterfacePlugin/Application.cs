@@ -32,12 +32,12 @@ internal sealed partial class EnvironmentObject : ObjectInstance
     private EventSubscription messageSubscription;
 
     public EnvironmentObject(ScriptRuntime runtime)
-        : base(runtime.xc().adt())
+        : base(runtime.GetSession().GetObjectPrototype())
     {
         this.runtime = runtime;
-        runtime.xa(this, StringLookup.beb(2120465631), Close, 1, false, null);
-        runtime.xa(this, StringLookup.beb(2120465645), Send, 1, true, null);
-        runtime.xa(this, StringLookup.beb(2120465674), GetOnMessage, SetOnMessage, true);
+        runtime.DefineMember(this, StringLookup.beb(2120465631), Close, 1, false, null);
+        runtime.DefineMember(this, StringLookup.beb(2120465645), Send, 1, true, null);
+        runtime.DefineAccessor(this, StringLookup.beb(2120465674), GetOnMessage, SetOnMessage, true);
         DefineProperty(StringLookup.beb(2120465691), new PropertyDescriptor(Environment.NewLine, PropertyAttributes.Sealed), true);
         DefineProperty(StringLookup.beb(2120465709), new PropertyDescriptor(new ScriptContextObject(runtime), PropertyAttributes.Sealed), true);
         DefineProperty(StringLookup.beb(2120465712), new PropertyDescriptor(new HostFunctionsObject(runtime), PropertyAttributes.Sealed), true);

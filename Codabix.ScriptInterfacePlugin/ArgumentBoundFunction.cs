@@ -5,7 +5,7 @@ internal sealed partial class ArgumentBoundFunction : GenericNativeFunction<Conf
     private readonly NodeScriptObject2 r_owner;
 
     public ArgumentBoundFunction(NodeScriptObject2 r_scriptObject, UnsupportedCallTarget r_target, ConfigBinding r_binding)
-        : base(r_scriptObject.bny(), r_target, r_binding, StringLookup.beb(2120455262), 4)
+        : base(r_scriptObject.GetRuntime(), r_target, r_binding, StringLookup.beb(2120455262), 4)
     {
         r_owner = r_scriptObject;
     }

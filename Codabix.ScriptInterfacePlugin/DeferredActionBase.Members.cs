@@ -16,7 +16,7 @@ internal abstract partial class DeferredActionBase
 
     public bool IsDone() => done;
 
-    public ObjectInstance anm() => scriptObject;
+    public ObjectInstance GetScriptObject() => scriptObject;
 
     public void SetScriptObject(ObjectInstance value) => scriptObject = value;
 

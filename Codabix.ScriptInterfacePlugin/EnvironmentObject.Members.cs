@@ -16,7 +16,7 @@ internal sealed partial class EnvironmentObject
     private object Send(object thisObject, object[] arguments)
     {
         string message = arguments.Length > 0 ? TypeConverter.ToString(arguments[0]) : string.Empty;
-        runtime.xh().ov(message, Codabix.CodabixRuntimeLogCategory.Info, true);
+        runtime.GetUtilityObject().Log(message, Codabix.CodabixRuntimeLogCategory.Info, true);
         return Undefined.Value;
     }
 

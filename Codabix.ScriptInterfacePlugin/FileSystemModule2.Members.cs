@@ -161,8 +161,8 @@ internal sealed class StreamReaderHost : EngineObject<StreamReaderHost.FileReade
 	public StreamReaderHost(ScriptRuntime runtime)
 		: base(runtime)
 	{
-		runtime.xc<FileReaderContext>(this, "readLineAsync", ReadLine, 0, false);
-		runtime.xc<FileReaderContext>(this, "closeAsync", (context, arguments) => context.CloseByScript(), 0, false);
+		runtime.DefineFunction<FileReaderContext>(this, "readLineAsync", ReadLine, 0, false);
+		runtime.DefineFunction<FileReaderContext>(this, "closeAsync", (context, arguments) => context.CloseByScript(), 0, false);
 	}
 
 	private object ReadLine(FileReaderContext context, object[] arguments)

@@ -10,9 +10,9 @@ internal sealed partial class FileWriter
 	public FileWriter(ScriptRuntime runtime)
 		: base(runtime)
 	{
-		runtime.xc<FileWriterSession>(this, "writeAsync", (session, arguments) => Write(session, false, arguments), 1, false);
-		runtime.xc<FileWriterSession>(this, "writeLineAsync", (session, arguments) => Write(session, true, arguments), 1, false);
-		runtime.xc<FileWriterSession>(this, "closeAsync", (session, arguments) => session.CloseByScript(), 0, false);
+		runtime.DefineFunction<FileWriterSession>(this, "writeAsync", (session, arguments) => Write(session, false, arguments), 1, false);
+		runtime.DefineFunction<FileWriterSession>(this, "writeLineAsync", (session, arguments) => Write(session, true, arguments), 1, false);
+		runtime.DefineFunction<FileWriterSession>(this, "closeAsync", (session, arguments) => session.CloseByScript(), 0, false);
 	}
 
 	private object Write(FileWriterSession session, bool useWriteLine, object[] arguments)

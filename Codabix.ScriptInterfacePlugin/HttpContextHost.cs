@@ -119,8 +119,8 @@ internal sealed class HttpContextHost : ObjectInstance
                 using var reader = new StreamReader(request.Body, Encoding.UTF8, true, 4096, true);
                 return await reader.ReadToEndAsync();
             }), 0);
-            runtime.xa(this, "statusCode", thisObject => (double)statusCode, (thisObject, value) => statusCode = TypeConverter.ToInt32(value), true);
-            runtime.xa(this, "contentType", thisObject => contentType, (thisObject, value) => contentType = TypeConverter.ToString(value), true);
+            runtime.DefineAccessor(this, "statusCode", thisObject => (double)statusCode, (thisObject, value) => statusCode = TypeConverter.ToInt32(value), true);
+            runtime.DefineAccessor(this, "contentType", thisObject => contentType, (thisObject, value) => contentType = TypeConverter.ToString(value), true);
             runtime.DefineMember(this, "setHeader", (thisObject, arguments) =>
             {
                 headers.Add((TypeConverter.ToString(arguments[0]), TypeConverter.ToString(arguments.Length > 1 ? arguments[1] : string.Empty)));

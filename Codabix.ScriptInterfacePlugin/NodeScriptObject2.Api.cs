@@ -34,7 +34,7 @@ internal sealed partial class NodeScriptObject2
         InitializeTypes();
         runtime.DefineMember(this, "subscribeNodes", subscriptionPrototype.Subscribe, 3);
         runtime.DefineMember(this, "unsubscribeNodes", subscriptionPrototype.Unsubscribe, 1);
-        runtime.xa(this, "rootNode", thisObject => GetNodeObject(GetCurrentLock().RootNode), null, true);
+        runtime.DefineAccessor(this, "rootNode", thisObject => GetNodeObject(GetCurrentLock().RootNode), null, true);
     }
 
     /// <summary>The Blob constructor (the global Blob).</summary>

@@ -14,8 +14,6 @@ internal sealed partial class NodeScriptObject2 : ObjectInstance
 
     public ScriptRuntime GetRuntime() => runtime;
 
-    public ScriptRuntime bny() => runtime;
-
     public ScriptRuntime GetRealm() => runtime;
 
     partial void InitializeMembers();

@@ -11,13 +11,13 @@ internal sealed partial class NodeTypeFactory : ObjectInstance {
     private readonly ScriptRuntime runtime;
     private readonly NodeScriptObject2 owner;
     public NodeTypeFactory (NodeScriptObject2 owner) : base (owner.Engine) {
-        this.runtime = owner.bny();
+        this.runtime = owner.GetRuntime();
         this.owner = owner;
-        this.runtime.xd<ValueContext>(this, StringLookup.beb(2120455675), new Func<ValueContext, object> (GetValue), null, false);
-        this.runtime.xd<ValueContext>(this, StringLookup.beb(2120452337), new Func<ValueContext, object> (Execute), null, false);
-        this.runtime.xd<ValueContext>(this, StringLookup.beb(2120466269), new Func<ValueContext, object> (GetFlag), null, true);
-        this.runtime.xd<ValueContext>(this, StringLookup.beb(2120466285), new Func<ValueContext, object> (GetState), null, true);
-        this.runtime.xc<ValueContext>(this, StringLookup.beb(2120454423), new Func<ValueContext, object [], object> (Execute), 0, true);
+        this.runtime.DefineProperty<ValueContext>(this, StringLookup.beb(2120455675), new Func<ValueContext, object> (GetValue), null, false);
+        this.runtime.DefineProperty<ValueContext>(this, StringLookup.beb(2120452337), new Func<ValueContext, object> (Execute), null, false);
+        this.runtime.DefineProperty<ValueContext>(this, StringLookup.beb(2120466269), new Func<ValueContext, object> (GetFlag), null, true);
+        this.runtime.DefineProperty<ValueContext>(this, StringLookup.beb(2120466285), new Func<ValueContext, object> (GetState), null, true);
+        this.runtime.DefineFunction<ValueContext>(this, StringLookup.beb(2120454423), new Func<ValueContext, object [], object> (Execute), 0, true);
     }
 
     public readonly partial struct ValueContext {

@@ -9,7 +9,7 @@ internal sealed partial class ScriptFunctionObject : ObjectInstance {
 
     private readonly ScriptRuntime runtime;
     public ScriptFunctionObject (NodeScriptObject2 owner, TypeMemberModule prototype) : base (prototype) {
-        this.runtime = owner.bny();
-        this.runtime.xd<ScriptValue>(this, StringLookup.beb(2120455675), new Func<ScriptValue, object> (GetResult), null, true);
+        this.runtime = owner.GetRuntime();
+        this.runtime.DefineProperty<ScriptValue>(this, StringLookup.beb(2120455675), new Func<ScriptValue, object> (GetResult), null, true);
     }
 }

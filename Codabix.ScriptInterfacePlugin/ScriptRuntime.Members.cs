@@ -7,14 +7,12 @@ using Jurassic;
 using Jurassic.Library;
 using Lorvirix;
 
-// The members of ScriptRuntime its callers use (several of them under two names: the readable and the obfuscated one).
+// The members of ScriptRuntime its callers use (several of them under more than one name).
 internal sealed partial class ScriptRuntime
 {
     public ScriptSession GetSession() => session;
 
     public ScriptSession GetEngineObject() => session;
-
-    public ScriptSession xc() => session;
 
     public ScriptSession GetHost() => session;
 
@@ -26,7 +24,7 @@ internal sealed partial class ScriptRuntime
 
     public ScriptRuntime GetRuntime() => this;
 
-    public ScriptUtilityObject xh() => utilityObject;
+    public ScriptUtilityObject GetUtilityObject() => utilityObject;
 
     public NodeScriptObject2 GetNodeObject() => nodeObject;
 
@@ -80,10 +78,8 @@ internal sealed partial class ScriptRuntime
 
     public void SetGlobalFunction(ObjectInstance target, string name, ObjectInstance value) => DefineMember(target, name, value);
 
-    public void xa(ObjectInstance target, string name, Func<object, object[], object> function, int length, bool enumerable, object unused) => DefineMember(target, name, function, length, enumerable);
-
     /// <summary>Defines an accessor property whose getter and setter take the object the script calls them on.</summary>
-    public void xa(ObjectInstance target, string name, Func<object, object> getter, Action<object, object> setter, bool enumerable)
+    public void DefineAccessor(ObjectInstance target, string name, Func<object, object> getter, Action<object, object> setter, bool enumerable)
     {
         var binding = new EventBinding { owner = this, getter = getter, setter = setter, isEnabled = true };
         ObjectInstance prototype = session.GetEngine().Function.InstancePrototype;
@@ -103,16 +99,12 @@ internal sealed partial class ScriptRuntime
         DefineMember(target, name, dispatcher.Dispatch, length, enumerable);
     }
 
-    public void xc<T>(ObjectInstance target, string name, Func<T, object[], object> function, int length, bool enumerable) => DefineFunction(target, name, function, length, enumerable);
-
     /// <summary>Defines an accessor property whose <c>this</c> must be a <see cref="BoxedValue{T}"/>.</summary>
     public void DefineProperty<T>(ObjectInstance target, string name, Func<T, object> getter, Action<T, object> setter, bool enumerable)
     {
         var bridge = new CallbackBridge<T> { engine = target, getter = getter, setter = setter };
-        xa(target, name, bridge.GetValue, setter == null ? null : bridge.SetValue, enumerable);
+        DefineAccessor(target, name, bridge.GetValue, setter == null ? null : bridge.SetValue, enumerable);
     }
-
-    public void xd<T>(ObjectInstance target, string name, Func<T, object> getter, Action<T, object> setter, bool enumerable) => DefineProperty(target, name, getter, setter, enumerable);
 
     /// <summary>Runs an action on the session (under its lock) when the current call has returned.</summary>
     public void Post(Action action)
@@ -171,7 +163,7 @@ internal sealed partial class ScriptRuntime
         }));
     }
 
-    public static string xa(string obsolete, string replacement) => "'" + obsolete + "' is obsolete; use '" + replacement + "' instead.";
+    public static string GetObsoleteMessage(string obsolete, string replacement) => "'" + obsolete + "' is obsolete; use '" + replacement + "' instead.";
 
     public static string GetErrorCode(Exception exception) => exception.GetType().Name;
 

@@ -45,8 +45,6 @@ internal sealed partial class ScriptSession
 
     public ObjectInstance GetObjectPrototype() => engine.Object.InstancePrototype;
 
-    public ObjectInstance adt() => GetObjectPrototype();
-
     public object GetSyncRoot() => syncRoot;
 
     public CancellationToken GetCancellationToken() => cancellation?.Token ?? CancellationToken.None;

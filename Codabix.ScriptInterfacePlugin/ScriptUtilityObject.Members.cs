@@ -7,7 +7,7 @@ using Jurassic;
 // with the script's name.
 internal sealed partial class ScriptUtilityObject
 {
-    public void ov(string message, CodabixRuntimeLogCategory category, bool fromScript)
+    public void Log(string message, CodabixRuntimeLogCategory category, bool fromScript)
     {
         CodabixRuntimeLog.Log("Script '" + runtime.GetSession().GetName() + "': " + message, category);
     }
@@ -26,38 +26,38 @@ internal sealed partial class ScriptUtilityObject
         return text.ToString();
     }
 
-    private object ov(object thisObject, object[] arguments)
+    private object LogWithCategory(object thisObject, object[] arguments)
     {
         var category = CodabixRuntimeLogCategory.Info;
         if (arguments.Length > 1 && arguments[1] is not Undefined)
         {
             category = (CodabixRuntimeLogCategory)TypeConverter.ToInt32(arguments[1]);
         }
-        ov(Format(arguments, 1), category, true);
+        Log(Format(arguments, 1), category, true);
         return Undefined.Value;
     }
 
-    private object ow(object thisObject, object[] arguments)
+    private object LogInfo(object thisObject, object[] arguments)
     {
-        ov(Format(arguments, arguments.Length), CodabixRuntimeLogCategory.Info, true);
+        Log(Format(arguments, arguments.Length), CodabixRuntimeLogCategory.Info, true);
         return Undefined.Value;
     }
 
-    private object ox(object thisObject, object[] arguments)
+    private object LogWarning(object thisObject, object[] arguments)
     {
-        ov(Format(arguments, arguments.Length), CodabixRuntimeLogCategory.Warning, true);
+        Log(Format(arguments, arguments.Length), CodabixRuntimeLogCategory.Warning, true);
         return Undefined.Value;
     }
 
-    private object oy(object thisObject, object[] arguments)
+    private object LogError(object thisObject, object[] arguments)
     {
-        ov(Format(arguments, arguments.Length), CodabixRuntimeLogCategory.Error, true);
+        Log(Format(arguments, arguments.Length), CodabixRuntimeLogCategory.Error, true);
         return Undefined.Value;
     }
 
-    private object oz(object thisObject, object[] arguments)
+    private object LogDebug(object thisObject, object[] arguments)
     {
-        ov(Format(arguments, arguments.Length), CodabixRuntimeLogCategory.Debug, true);
+        Log(Format(arguments, arguments.Length), CodabixRuntimeLogCategory.Debug, true);
         return Undefined.Value;
     }
 }
