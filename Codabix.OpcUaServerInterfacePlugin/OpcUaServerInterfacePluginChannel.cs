@@ -64,7 +64,7 @@ sealed partial class OpcUaServerChannel : CodabixInterfaceChannel
 
         using (var lk = service.LockWrite())
         {
-            this.gx();
+            this.CaptureLabel();
             this.Settings.Load();
             rootNode = this.Nodes.Binding.Node;
 
@@ -76,7 +76,7 @@ sealed partial class OpcUaServerChannel : CodabixInterfaceChannel
         }
 
         this.runtime = new ServerChannelRuntime(service.NodeService, userService, rootNode, useRootNode, this, volSpace, this.isTemp);
-        this.runtime.hr();
+        this.runtime.Start();
 
         if(!this.isTemp)
             channelCount++;
@@ -86,7 +86,7 @@ sealed partial class OpcUaServerChannel : CodabixInterfaceChannel
 
     protected override bool StopCore()
     {
-        this.runtime!.hs();
+        this.runtime!.Stop();
 
         if(!this.isTemp)
             channelCount--;

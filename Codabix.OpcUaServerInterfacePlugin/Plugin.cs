@@ -32,7 +32,7 @@ namespace Codabix.OpcUa.ServerInterfacePlugin
                 runtimes = this.Runtimes.ToArray();
 
             foreach (var runtime in runtimes)
-                runtime.hs();
+                runtime.Stop();
 
             base.StopCore();
         }

@@ -19,8 +19,7 @@ sealed partial class ServerChannelRuntime
 
     public DiagnosticsSettings.DiagnosticsFlags Diagnostics => this.diag;
 
-    // Start.
-    public void hr()
+    public void Start()
     {
         var application = this.settings.Application;
         var security = this.settings.Security;
@@ -90,8 +89,7 @@ sealed partial class ServerChannelRuntime
         this.Log(CodabixRuntimeLogCategory.Info, $"The server was started at {server.Address}.");
     }
 
-    // Stop.
-    public void hs()
+    public void Stop()
     {
         var server = Interlocked.Exchange(ref this.server, null);
 
@@ -159,7 +157,7 @@ sealed partial class OpcUaServerChannel
     public string Label => this.label?.label ?? this.Name;
 
     // Takes the channel's name for the lines the runtime logs.
-    private void gx()
+    private void CaptureLabel()
     {
         this.label = new ChannelLabel { label = this.Name };
     }
