@@ -10,7 +10,7 @@ namespace Codabix.RestInterfacePlugin
         {
             var problemDetails = new ProblemDetails()
             {
-                Status = 404,
+                Status = StatusCodes.Status404NotFound,
                 Title = title,
                 Detail = detail
             };

@@ -12,7 +12,7 @@ namespace Codabix.RestInterfacePlugin
             Error = "InvalidRequestFormat";
             Title = "Input request is invalid.";
             Detail = ex.Message;
-            Status = 406;
+            Status = StatusCodes.Status406NotAcceptable;
         }
 
         public string Error { get => error; set => error = value; }
