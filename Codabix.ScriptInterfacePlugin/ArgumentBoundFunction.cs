@@ -2,18 +2,18 @@ using Jurassic;
 
 internal sealed partial class ArgumentBoundFunction : GenericNativeFunction<ConfigBinding.NodeStructureItem>
 {
-    private readonly NodeScriptObject2 r_owner;
+    private readonly NodeScriptObject2 owner;
 
-    public ArgumentBoundFunction(NodeScriptObject2 r_scriptObject, UnsupportedCallTarget r_target, ConfigBinding r_binding)
-        : base(r_scriptObject.GetRuntime(), r_target, r_binding, StringLookup.beb(2120455262), 4)
+    public ArgumentBoundFunction(NodeScriptObject2 scriptObject, UnsupportedCallTarget target, ConfigBinding binding)
+        : base(scriptObject.GetRuntime(), target, binding, StringLookup.beb(2120455262), 4)
     {
-        r_owner = r_scriptObject;
+        owner = scriptObject;
     }
 
-    protected override object CallLateBoundCore(object r_thisObject, params object[] r_arguments)
+    protected override object CallLateBoundCore(object thisObject, params object[] arguments)
     {
-        var argumentList = new ArgumentList(r_arguments);
+        var argumentList = new ArgumentList(arguments);
         argumentList.Unpack(out object first, out object second, out object third, out object fourth);
-        return CallCore(first, second, third, fourth, r_thisObject ?? Undefined.Value);
+        return CallCore(first, second, third, fourth, thisObject ?? Undefined.Value);
     }
 }

@@ -2,10 +2,10 @@ using System;
 
 internal partial struct ArgumentList
 {
-    private readonly object[] r_arguments;
+    private readonly object[] arguments;
 
-    public ArgumentList(object[] r_values)
+    public ArgumentList(object[] values)
     {
-        r_arguments = r_values ?? throw new ArgumentNullException(StringLookup.beb(2120455154));
+        arguments = values ?? throw new ArgumentNullException(StringLookup.beb(2120455154));
     }
 }

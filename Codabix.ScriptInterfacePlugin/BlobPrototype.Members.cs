@@ -20,7 +20,7 @@ internal sealed partial class BlobPrototype
 
     public readonly partial struct BlobHandle
     {
-        public CodabixBlob GetBlob() => r_blob;
+        public CodabixBlob GetBlob() => blob;
     }
 }
 

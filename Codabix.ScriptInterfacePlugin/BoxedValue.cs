@@ -2,12 +2,12 @@ using Jurassic.Library;
 
 internal sealed class BoxedValue<T> : ObjectInstance, IResultSource<T>
 {
-    private readonly T r_value;
+    private readonly T value;
 
-    public BoxedValue(ObjectInstance r_prototype, T r_initialValue) : base(r_prototype)
+    public BoxedValue(ObjectInstance prototype, T initialValue) : base(prototype)
     {
-        r_value = r_initialValue;
+        value = initialValue;
     }
 
-    public T Value => r_value;
+    public T Value => value;
 }

@@ -25,9 +25,9 @@ internal sealed partial class ContextMenuPrototype
             throw new JavaScriptException(ErrorType.TypeError, "addAction(name, handler) needs a function.");
         }
         ICodabixNode node = nodeObject.Value.GetNode();
-        ICodabixNodeService nodeService = r_runtime.GetSession().GetServiceHost().GetNodeService();
+        ICodabixNodeService nodeService = runtime.GetSession().GetServiceHost().GetNodeService();
         ContextMenuActionHandler action = null;
-        EventSubscription subscription = EventSubscription.Create(r_runtime, handler, null, () => node.UnregisterContextMenuAction(nodeService, action), true);
+        EventSubscription subscription = EventSubscription.Create(runtime, handler, null, () => node.UnregisterContextMenuAction(nodeService, action), true);
         action = ContextMenuActionHandler.Create(subscription, handler, name);
         node.RegisterContextMenuAction(nodeService, action);
         if (!actions.TryGetValue(node, out var list))

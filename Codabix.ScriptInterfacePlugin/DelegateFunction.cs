@@ -3,16 +3,16 @@ using Jurassic.Library;
 
 internal sealed class DelegateFunction : NativeFunction
 {
-    private readonly Func<object, object[], object> r_function;
+    private readonly Func<object, object[], object> function;
 
-    public DelegateFunction(ObjectInstance r_prototype, ObjectInstance r_parent, string r_name, int r_length, Func<object, object[], object> r_callback, bool r_option = true)
-        : base(r_prototype, r_parent, r_name, r_length, r_option)
+    public DelegateFunction(ObjectInstance prototype, ObjectInstance instancePrototype, string name, int length, Func<object, object[], object> callback, bool isConstructor = true)
+        : base(prototype, instancePrototype, name, length, isConstructor)
     {
-        r_function = r_callback ?? throw new ArgumentNullException(StringLookup.beb(2120451241));
+        function = callback ?? throw new ArgumentNullException(StringLookup.beb(2120451241));
     }
 
-    protected override object CallLateBoundCore(object r_thisObject, params object[] r_arguments)
+    protected override object CallLateBoundCore(object thisObject, params object[] arguments)
     {
-        return r_function(r_thisObject, r_arguments);
+        return function(thisObject, arguments);
     }
 }

@@ -27,11 +27,11 @@ internal sealed partial class EventSubscription
         return Create(runtime, function, invoker, onRemove, pinned);
     }
 
-    public ScriptRuntime GetRuntime() => r_runtime;
+    public ScriptRuntime GetRuntime() => runtime;
 
-    public FunctionInstance GetFunction() => r_function;
+    public FunctionInstance GetFunction() => function;
 
-    public bool IsAlive() => !r_isCancelled && r_runtime.IsActive();
+    public bool IsAlive() => !isCancelled && runtime.IsActive();
 
     public bool IsActive() => IsAlive();
 
@@ -39,37 +39,37 @@ internal sealed partial class EventSubscription
 
     public Func<FunctionInstance, object[], object> Invoker
     {
-        get => r_invoker;
-        set => r_invoker = value;
+        get => invoker;
+        set => invoker = value;
     }
 
     public Func<FunctionInstance, object[], object> Callback
     {
-        get => r_invoker;
-        set => r_invoker = value;
+        get => invoker;
+        set => invoker = value;
     }
 
     /// <summary>Calls the function (or the invoker) in the session; an error the script does not catch stops the script.</summary>
     public object Invoke(object[] arguments)
     {
-        if (!IsAlive() || r_isInvoking && !r_option)
+        if (!IsAlive() || isInvoking && !pinned)
         {
             return Undefined.Value;
         }
-        return r_runtime.GetSession().Invoke(() =>
+        return runtime.GetSession().Invoke(() =>
         {
-            r_isInvoking = true;
+            isInvoking = true;
             try
             {
-                if (r_invoker != null)
+                if (invoker != null)
                 {
-                    return r_invoker(r_function, arguments);
+                    return invoker(function, arguments);
                 }
-                return r_function.Call(r_runtime.GetSession().GetEngine().Global, arguments);
+                return function.Call(runtime.GetSession().GetEngine().Global, arguments);
             }
             finally
             {
-                r_isInvoking = false;
+                isInvoking = false;
             }
         });
     }
@@ -78,12 +78,12 @@ internal sealed partial class EventSubscription
 
     public void Release()
     {
-        if (r_isCancelled)
+        if (isCancelled)
         {
             return;
         }
-        r_isCancelled = true;
-        r_runtime.RemoveSubscription(this);
-        r_onRemove?.Invoke();
+        isCancelled = true;
+        runtime.RemoveSubscription(this);
+        onRemove?.Invoke();
     }
 }

@@ -29,11 +29,11 @@ internal sealed partial class FileWriter
 		{
 		}
 
-		public void Add(FileStream stream) => r_fileStream = stream;
+		public void Add(FileStream stream) => fileStream = stream;
 
-		public void Add(StreamWriter writer) => r_streamWriter = writer;
+		public void Add(StreamWriter writer) => streamWriter = writer;
 
-		public StreamWriter GetWriter() => r_streamWriter!;
+		public StreamWriter GetWriter() => streamWriter!;
 
 		protected override Task HandleFaultAsync(Exception exception) => Task.CompletedTask;
 	}

@@ -8,43 +8,43 @@ internal sealed partial class FileWriter : EngineObject<FileWriter.FileWriterSes
 {
     public sealed partial class FileWriterSession : DeferredActionBase
     {
-        private FileStream? r_fileStream;
-        private StreamWriter? r_streamWriter;
+        private FileStream? fileStream;
+        private StreamWriter? streamWriter;
 
         public override async Task CloseAsync()
         {
             try
             {
-                if (r_streamWriter != null)
+                if (streamWriter != null)
                 {
-                    await r_streamWriter.DisposeAsync();
+                    await streamWriter.DisposeAsync();
                 }
             }
             finally
             {
-                if (r_fileStream != null)
+                if (fileStream != null)
                 {
-                    await r_fileStream.DisposeAsync();
+                    await fileStream.DisposeAsync();
                 }
             }
         }
     }
 
-    private static async Task<Undefined> WriteLinesAsync(FileWriterSession r_session, bool r_useWriteLine, IReadOnlyList<string> r_lines)
+    private static async Task<Undefined> WriteLinesAsync(FileWriterSession session, bool useWriteLine, IReadOnlyList<string> lines)
     {
-        for (int i = 0; i < r_lines.Count; i++)
+        for (int i = 0; i < lines.Count; i++)
         {
-            if (r_useWriteLine)
+            if (useWriteLine)
             {
-                await r_session.GetWriter().WriteLineAsync(r_lines[i]!);
+                await session.GetWriter().WriteLineAsync(lines[i]!);
             }
             else
             {
-                await r_session.GetWriter().WriteAsync(r_lines[i]!);
+                await session.GetWriter().WriteAsync(lines[i]!);
             }
         }
 
-        await r_session.GetWriter().FlushAsync();
+        await session.GetWriter().FlushAsync();
 
         return Undefined.Value;
     }

@@ -62,8 +62,8 @@ internal partial struct ArgumentList
 {
 	public void TakeAll(out object first, out object second, out object third)
 	{
-		first = r_arguments.Length > 0 ? r_arguments[0] : Undefined.Value;
-		second = r_arguments.Length > 1 ? r_arguments[1] : Undefined.Value;
-		third = r_arguments.Length > 2 ? r_arguments[2] : Undefined.Value;
+		first = arguments.Length > 0 ? arguments[0] : Undefined.Value;
+		second = arguments.Length > 1 ? arguments[1] : Undefined.Value;
+		third = arguments.Length > 2 ? arguments[2] : Undefined.Value;
 	}
 }

@@ -10,20 +10,20 @@ internal sealed partial class StreamPrototype
     private string GetPath(object[] arguments)
     {
         string path = TypeConverter.ToString(arguments.Length > 0 ? arguments[0] : Undefined.Value);
-        return Path.GetFullPath(path, r_runtime.GetSession().GetServiceHost().GetDataDirectory());
+        return Path.GetFullPath(path, runtime.GetSession().GetServiceHost().GetDataDirectory());
     }
 
     private object OpenFile(object thisObject, object[] arguments)
     {
         string path = GetPath(arguments);
-        return r_runtime.CreatePromise(() => File.ReadAllTextAsync(path));
+        return runtime.CreatePromise(() => File.ReadAllTextAsync(path));
     }
 
     private object CreateFile(object thisObject, object[] arguments)
     {
         string path = GetPath(arguments);
         string text = arguments.Length > 1 ? TypeConverter.ToString(arguments[1]) : string.Empty;
-        return r_runtime.CreatePromise(async () =>
+        return runtime.CreatePromise(async () =>
         {
             await File.WriteAllTextAsync(path, text);
             return Undefined.Value;
@@ -33,7 +33,7 @@ internal sealed partial class StreamPrototype
     private object DeleteFile(object thisObject, object[] arguments)
     {
         string path = GetPath(arguments);
-        return r_runtime.CreatePromise(() =>
+        return runtime.CreatePromise(() =>
         {
             File.Delete(path);
             return Task.FromResult(Undefined.Value);

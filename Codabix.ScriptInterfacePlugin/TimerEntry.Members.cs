@@ -4,37 +4,37 @@ using System.Threading;
 // A timer of a script: fires its subscription once or every interval until cancelled.
 internal sealed partial class TimerEntry
 {
-    private Timer r_timer;
+    private Timer timer;
 
-    private bool r_cancelled;
+    private bool cancelled;
 
-    public long GetId() => r_id;
+    public long GetId() => id;
 
     private void Schedule()
     {
-        r_dueTime = Environment.TickCount64 + r_interval;
+        dueTime = Environment.TickCount64 + interval;
         // one shot: a repeating timer is set again once its callback has run (a callback waiting for the node lock does not pile up)
-        r_timer = new Timer(_ => Fire());
-        r_timer.Change(r_interval, Timeout.Infinite);
+        timer = new Timer(_ => Fire());
+        timer.Change(interval, Timeout.Infinite);
     }
 
     private void Fire()
     {
-        if (r_cancelled)
+        if (cancelled)
         {
             return;
         }
-        r_dueTime += r_interval;
-        r_subscription.Invoke(Array.Empty<object>());
-        if (!r_repeat)
+        dueTime += interval;
+        subscription.Invoke(Array.Empty<object>());
+        if (!repeat)
         {
             Cancel();
         }
-        else if (!r_cancelled)
+        else if (!cancelled)
         {
             try
             {
-                r_timer.Change(r_interval, Timeout.Infinite);
+                timer.Change(interval, Timeout.Infinite);
             }
             catch (ObjectDisposedException)
             {
@@ -45,12 +45,12 @@ internal sealed partial class TimerEntry
 
     public void Cancel()
     {
-        if (r_cancelled)
+        if (cancelled)
         {
             return;
         }
-        r_cancelled = true;
-        r_timer?.Dispose();
-        r_subscription.Release();
+        cancelled = true;
+        timer?.Dispose();
+        subscription.Release();
     }
 }

@@ -1,17 +1,17 @@
 internal sealed partial class TimerEntry
 {
-    private readonly long r_id;
-    private readonly int r_interval;
-    private readonly bool r_repeat;
-    private readonly EventSubscription r_subscription;
-    private long r_dueTime;
+    private readonly long id;
+    private readonly int interval;
+    private readonly bool repeat;
+    private readonly EventSubscription subscription;
+    private long dueTime;
 
-    public TimerEntry(long r_timerId, int r_timerInterval, bool r_isRepeating, EventSubscription r_eventSubscription)
+    public TimerEntry(long id, int interval, bool repeat, EventSubscription subscription)
     {
-        r_id = r_timerId;
-        r_interval = r_timerInterval;
-        r_repeat = r_isRepeating;
-        r_subscription = r_eventSubscription;
+        this.id = id;
+        this.interval = interval;
+        this.repeat = repeat;
+        this.subscription = subscription;
         Schedule();
     }
 }

@@ -244,17 +244,17 @@ internal partial struct ArgumentList
     public void TakeAll(out object first, out object second, out object third, out object fourth)
     {
         TakeAll(out first, out second, out third);
-        fourth = r_arguments.Length > 3 ? r_arguments[3] : Undefined.Value;
+        fourth = arguments.Length > 3 ? arguments[3] : Undefined.Value;
     }
 
-    public object GetFirst() => r_arguments.Length > 0 ? r_arguments[0] : Undefined.Value;
+    public object GetFirst() => arguments.Length > 0 ? arguments[0] : Undefined.Value;
 
     public void Unpack(out object first, out object second, out object third, out object fourth) => TakeAll(out first, out second, out third, out fourth);
 
     public void TakeAll(out object first, out object second, out object third, out object fourth, out object fifth, out object sixth, out object seventh,
         out object eighth, out object ninth, out object tenth, out object eleventh)
     {
-        object[] arguments = r_arguments;
+        object[] arguments = this.arguments;
         object[] values = Enumerable.Range(0, 11).Select(i => i < arguments.Length ? arguments[i] : Undefined.Value).ToArray();
         (first, second, third, fourth, fifth, sixth, seventh, eighth, ninth, tenth, eleventh) =
             (values[0], values[1], values[2], values[3], values[4], values[5], values[6], values[7], values[8], values[9], values[10]);
