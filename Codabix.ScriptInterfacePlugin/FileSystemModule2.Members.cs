@@ -37,52 +37,52 @@ internal sealed partial class FileSystemModule2
 
 	private ArrayInstance ToArray(string[] items) => engine.GetSession().GetEngine().Array.New(items.Cast<object>().ToArray());
 
-	private object ScriptFunction1(object thisObject, object[] arguments)
+	private object ListFiles(object thisObject, object[] arguments)
 	{
 		string path = GetPath(arguments), pattern = GetPattern(arguments);
 		return Run(() => Directory.GetFiles(path, pattern), ToArray);
 	}
 
-	private object ScriptFunction2(object thisObject, object[] arguments)
+	private object ListDirectories(object thisObject, object[] arguments)
 	{
 		string path = GetPath(arguments), pattern = GetPattern(arguments);
 		return Run(() => Directory.GetDirectories(path, pattern), ToArray);
 	}
 
-	private object ScriptFunction3(object thisObject, object[] arguments)
+	private object ReadAllText(object thisObject, object[] arguments)
 	{
 		string path = GetPath(arguments);
-		return engine.CreatePromise(() => readAllTextAsync(Open(path, FileMode.Open, FileAccess.Read)));
+		return engine.CreatePromise(() => ReadAllTextAsync(Open(path, FileMode.Open, FileAccess.Read)));
 	}
 
-	private object ScriptFunction4(object thisObject, object[] arguments)
+	private object Exists(object thisObject, object[] arguments)
 	{
 		string path = GetPath(arguments);
 		return Run(() => File.Exists(path) || Directory.Exists(path), null);
 	}
 
-	private object ScriptFunction5(object thisObject, object[] arguments)
+	private object ReadAllBytes(object thisObject, object[] arguments)
 	{
 		string path = GetPath(arguments);
-		return engine.CreatePromise(() => readAllBytesAsync(Open(path, FileMode.Open, FileAccess.Read)),
+		return engine.CreatePromise(() => ReadAllBytesAsync(Open(path, FileMode.Open, FileAccess.Read)),
 			bytes => engine.GetSession().GetEngine().Array.New(bytes.ToArray().Select(b => (object)(int)b).ToArray()));
 	}
 
-	private object ScriptFunction6(object thisObject, object[] arguments)
+	private object WriteAllText(object thisObject, object[] arguments)
 	{
 		string path = GetPath(arguments);
 		string content = TypeConverter.ToString(arguments.Length > 1 ? arguments[1] : Undefined.Value);
 		bool writeBom = GetFlag(arguments, 2);
-		return engine.CreatePromise(() => writeAllTextAsync(Open(path, FileMode.Create, FileAccess.Write), writeBom, content));
+		return engine.CreatePromise(() => WriteAllTextAsync(Open(path, FileMode.Create, FileAccess.Write), writeBom, content));
 	}
 
-	private object ScriptFunction7(object thisObject, object[] arguments)
+	private object DeleteFile(object thisObject, object[] arguments)
 	{
 		string path = GetPath(arguments);
 		return Run(() => File.Delete(path));
 	}
 
-	private object ScriptFunction8(object thisObject, object[] arguments)
+	private object WriteAllBytes(object thisObject, object[] arguments)
 	{
 		string path = GetPath(arguments);
 		if (arguments.Length < 2 || arguments[1] is not ObjectInstance source)
@@ -90,7 +90,7 @@ internal sealed partial class FileSystemModule2
 			throw new JavaScriptException(ErrorType.TypeError, "writeAllBytesAsync(path, bytes) needs an array of bytes.");
 		}
 		byte[] bytes = ToBytes(source);
-		return engine.CreatePromise(() => writeBytesAsync(Open(path, FileMode.Create, FileAccess.Write), bytes));
+		return engine.CreatePromise(() => WriteBytesAsync(Open(path, FileMode.Create, FileAccess.Write), bytes));
 	}
 
 	/// <summary>The bytes of an array (or a typed array, a blob's getBytes()).</summary>
@@ -104,52 +104,52 @@ internal sealed partial class FileSystemModule2
 		return bytes;
 	}
 
-	private object ScriptFunction9(object thisObject, object[] arguments)
+	private object CreateDirectory(object thisObject, object[] arguments)
 	{
 		string path = GetPath(arguments);
 		return Run(() => Directory.CreateDirectory(path));
 	}
 
-	private object ScriptFunction10(object thisObject, object[] arguments)
+	private object DeleteDirectory(object thisObject, object[] arguments)
 	{
 		string path = GetPath(arguments);
 		bool recursive = GetFlag(arguments, 1);
 		return Run(() => Directory.Delete(path, recursive));
 	}
 
-	private object ScriptFunction11(object thisObject, object[] arguments)
+	private object MoveFile(object thisObject, object[] arguments)
 	{
 		string from = GetPath(arguments), to = GetPath(arguments, 1);
 		return Run(() => File.Move(from, to));
 	}
 
-	private object ScriptFunction12(object thisObject, object[] arguments)
+	private object CopyFile(object thisObject, object[] arguments)
 	{
 		string from = GetPath(arguments), to = GetPath(arguments, 1);
 		bool overwrite = GetFlag(arguments, 2);
 		return Run(() => File.Copy(from, to, overwrite));
 	}
 
-	private object ScriptFunction13(object thisObject, object[] arguments)
+	private object OpenReader(object thisObject, object[] arguments)
 	{
 		string path = GetPath(arguments);
 		var handle = new StreamReaderHost.FileReaderContext(engine);
 		var result = new BoxedValue<StreamReaderHost.FileReaderContext>(streamReaderHost, handle);
 		handle.SetScriptObject(result);
-		return engine.CreatePromise(() => openReaderAsync(Open(path, FileMode.Open, FileAccess.Read), handle, result));
+		return engine.CreatePromise(() => OpenReaderAsync(Open(path, FileMode.Open, FileAccess.Read), handle, result));
 	}
 
-	private object ScriptFunction14(object thisObject, object[] arguments)
+	private object OpenWriter(object thisObject, object[] arguments)
 	{
 		string path = GetPath(arguments);
 		FileMode mode = GetFlag(arguments, 1) ? FileMode.Append : FileMode.Create;
 		var handle = new FileWriter.FileWriterSession(engine);
 		var result = new BoxedValue<FileWriter.FileWriterSession>(fileWriter, handle);
 		handle.SetScriptObject(result);
-		return engine.CreatePromise(() => openWriterAsync(Open(path, mode, FileAccess.Write), false, handle, result));
+		return engine.CreatePromise(() => OpenWriterAsync(Open(path, mode, FileAccess.Write), false, handle, result));
 	}
 
-	private object ScriptFunction15(object thisObject, object[] arguments)
+	private object GetDirectoryName(object thisObject, object[] arguments)
 	{
 		return (object)Path.GetDirectoryName(TypeConverter.ToString(arguments.Length > 0 ? arguments[0] : Undefined.Value)) ?? Null.Value;
 	}

@@ -26,21 +26,21 @@ internal sealed partial class FileSystemModule2: ObjectInstance
 		streamReaderHost = new StreamReaderHost(engine);
 		fileWriter = new FileWriter(engine);
 
-		engine.SetGlobalFunction(this, StringLookup.Get(2120453203), (Func<object, object[], object>)ScriptFunction1, 1, false, null);
-		engine.SetGlobalFunction(this, StringLookup.Get(2120453392), (Func<object, object[], object>)ScriptFunction2, 2, false, null);
-		engine.SetGlobalFunction(this, StringLookup.Get(2120453261), (Func<object, object[], object>)ScriptFunction3, 2, false, null);
-		engine.SetGlobalFunction(this, StringLookup.Get(2120453247), (Func<object, object[], object>)ScriptFunction4, 1, false, null);
-		engine.SetGlobalFunction(this, StringLookup.Get(2120453408), (Func<object, object[], object>)ScriptFunction5, 1, false, null);
-		engine.SetGlobalFunction(this, StringLookup.Get(2120453435), (Func<object, object[], object>)ScriptFunction6, 2, false, null);
-		engine.SetGlobalFunction(this, StringLookup.Get(2120453459), (Func<object, object[], object>)ScriptFunction7, 1, false, null);
-		engine.SetGlobalFunction(this, StringLookup.Get(2120453483), (Func<object, object[], object>)ScriptFunction8, 2, false, null);
-		engine.SetGlobalFunction(this, StringLookup.Get(2120453504), (Func<object, object[], object>)ScriptFunction9, 1, false, null);
-		engine.SetGlobalFunction(this, StringLookup.Get(2120453530), (Func<object, object[], object>)ScriptFunction10, 1, false, null);
-		engine.SetGlobalFunction(this, StringLookup.Get(2120453556), (Func<object, object[], object>)ScriptFunction11, 2, false, null);
-		engine.SetGlobalFunction(this, StringLookup.Get(2120453568), (Func<object, object[], object>)ScriptFunction12, 2, false, null);
-		engine.SetGlobalFunction(this, StringLookup.Get(2120453596), (Func<object, object[], object>)ScriptFunction13, 1, false, null);
-		engine.SetGlobalFunction(this, StringLookup.Get(2120453622), (Func<object, object[], object>)ScriptFunction14, 1, false, null);
-		engine.SetGlobalFunction(this, StringLookup.Get(2120450572), (Func<object, object[], object>)ScriptFunction15, 1, false, null);
+		engine.SetGlobalFunction(this, StringLookup.Get(2120453203), ListFiles, 1, false, null);
+		engine.SetGlobalFunction(this, StringLookup.Get(2120453392), ListDirectories, 2, false, null);
+		engine.SetGlobalFunction(this, StringLookup.Get(2120453261), ReadAllText, 2, false, null);
+		engine.SetGlobalFunction(this, StringLookup.Get(2120453247), Exists, 1, false, null);
+		engine.SetGlobalFunction(this, StringLookup.Get(2120453408), ReadAllBytes, 1, false, null);
+		engine.SetGlobalFunction(this, StringLookup.Get(2120453435), WriteAllText, 2, false, null);
+		engine.SetGlobalFunction(this, StringLookup.Get(2120453459), DeleteFile, 1, false, null);
+		engine.SetGlobalFunction(this, StringLookup.Get(2120453483), WriteAllBytes, 2, false, null);
+		engine.SetGlobalFunction(this, StringLookup.Get(2120453504), CreateDirectory, 1, false, null);
+		engine.SetGlobalFunction(this, StringLookup.Get(2120453530), DeleteDirectory, 1, false, null);
+		engine.SetGlobalFunction(this, StringLookup.Get(2120453556), MoveFile, 2, false, null);
+		engine.SetGlobalFunction(this, StringLookup.Get(2120453568), CopyFile, 2, false, null);
+		engine.SetGlobalFunction(this, StringLookup.Get(2120453596), OpenReader, 1, false, null);
+		engine.SetGlobalFunction(this, StringLookup.Get(2120453622), OpenWriter, 1, false, null);
+		engine.SetGlobalFunction(this, StringLookup.Get(2120450572), GetDirectoryName, 1, false, null);
 		engine.SetGlobalFunction(this, StringLookup.Get(2120450594), streamReaderHost);
 		engine.SetGlobalFunction(this, StringLookup.Get(2120450615), fileWriter);
 	}
@@ -52,7 +52,7 @@ internal sealed partial class FileSystemModule2: ObjectInstance
 	[DebuggerBrowsable(DebuggerBrowsableState.Never)]
 	private static readonly Encoding DestinationEncoding = Encoding.GetEncoding(StringLookup.Get(2120450616));
 
-	private async Task<string> readAllTextAsync(Func<FileStream> openStream)
+	private async Task<string> ReadAllTextAsync(Func<FileStream> openStream)
 	{
 		FileStream fileStream = await CodabixSimpleThreadPool.RunUserWorkItemAsync(openStream);
 		using MemoryStream memoryStream = new MemoryStream();
@@ -91,7 +91,7 @@ internal sealed partial class FileSystemModule2: ObjectInstance
 		return streamReader2.ReadToEnd();
 	}
 
-	private async Task<Memory<byte>> readAllBytesAsync(Func<FileStream> openStream)
+	private async Task<Memory<byte>> ReadAllBytesAsync(Func<FileStream> openStream)
 	{
 		FileStream fileStream = await CodabixSimpleThreadPool.RunUserWorkItemAsync(openStream);
 		using MemoryStream memoryStream = new MemoryStream();
@@ -121,14 +121,14 @@ internal sealed partial class FileSystemModule2: ObjectInstance
 		return buffer.AsMemory();
 	}
 
-	private async Task<Undefined> writeBytesAsync(Func<FileStream> openStream, byte[] bytes)
+	private async Task<Undefined> WriteBytesAsync(Func<FileStream> openStream, byte[] bytes)
 	{
 		await using FileStream stream = await CodabixSimpleThreadPool.RunUserWorkItemAsync(openStream);
 		await stream.WriteAsync(bytes);
 		return Undefined.Value;
 	}
 
-	private async Task<Undefined> writeAllTextAsync(Func<FileStream> openStream, bool writeBom, string content)
+	private async Task<Undefined> WriteAllTextAsync(Func<FileStream> openStream, bool writeBom, string content)
 	{
 		FileStream stream = await CodabixSimpleThreadPool.RunUserWorkItemAsync(openStream);
 		await using StreamWriter streamWriter = new StreamWriter(stream, writeBom ? EncodingWithBom : EncodingNoBom);
@@ -136,7 +136,7 @@ internal sealed partial class FileSystemModule2: ObjectInstance
 		return Undefined.Value;
 	}
 
-	private async Task<BoxedValue<StreamReaderHost.FileReaderContext>> openReaderAsync(Func<FileStream> openStream, StreamReaderHost.FileReaderContext handle, BoxedValue<StreamReaderHost.FileReaderContext> result)
+	private async Task<BoxedValue<StreamReaderHost.FileReaderContext>> OpenReaderAsync(Func<FileStream> openStream, StreamReaderHost.FileReaderContext handle, BoxedValue<StreamReaderHost.FileReaderContext> result)
 	{
 		FileStream fileStream = await CodabixSimpleThreadPool.RunUserWorkItemAsync(openStream);
 		StreamReader streamReader = new StreamReader(fileStream, Encoding.UTF8, true, -1, true);
@@ -150,7 +150,7 @@ internal sealed partial class FileSystemModule2: ObjectInstance
 		return result;
 	}
 
-	private async Task<BoxedValue<FileWriter.FileWriterSession>> openWriterAsync(Func<FileStream> openStream, bool writeBom, FileWriter.FileWriterSession handle, BoxedValue<FileWriter.FileWriterSession> result)
+	private async Task<BoxedValue<FileWriter.FileWriterSession>> OpenWriterAsync(Func<FileStream> openStream, bool writeBom, FileWriter.FileWriterSession handle, BoxedValue<FileWriter.FileWriterSession> result)
 	{
 		FileStream fileStream = await CodabixSimpleThreadPool.RunUserWorkItemAsync(openStream);
 		StreamWriter streamWriter = new StreamWriter(fileStream, writeBom ? EncodingWithBom : EncodingNoBom);

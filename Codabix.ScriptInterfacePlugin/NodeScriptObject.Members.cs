@@ -47,17 +47,17 @@ internal sealed partial class NodeScriptObject
 
     private static object Number(double? value) => value.HasValue ? value.Value : Null.Value;
 
-    private object GetProperty01(CallbackRegistry registry) => registry.GetIdentifier(_Owner);
+    private object GetIdentifier(CallbackRegistry registry) => registry.GetIdentifier(_Owner);
 
-    private object GetProperty02(CallbackRegistry registry) => Text(registry.GetNode().Name);
+    private object GetName(CallbackRegistry registry) => Text(registry.GetNode().Name);
 
-    private object GetProperty03(CallbackRegistry registry) => Text(registry.GetNode().DisplayName);
+    private object GetDisplayName(CallbackRegistry registry) => Text(registry.GetNode().DisplayName);
 
-    private object GetProperty04(CallbackRegistry registry) => Text(registry.GetNode().Description);
+    private object GetDescription(CallbackRegistry registry) => Text(registry.GetNode().Description);
 
-    private object GetProperty05(CallbackRegistry registry) => NodeOrNull(registry.GetNode().Parent);
+    private object GetParent(CallbackRegistry registry) => NodeOrNull(registry.GetNode().Parent);
 
-    private object GetProperty06(CallbackRegistry registry)
+    private object GetChildren(CallbackRegistry registry)
     {
         ArrayInstance children = Engine.Array.New();
         foreach (ICodabixNode child in registry.GetNode().Children)
@@ -67,29 +67,29 @@ internal sealed partial class NodeScriptObject
         return children;
     }
 
-    private object GetProperty07(CallbackRegistry registry) => registry.GetNode().GetNodePath().ToString();
+    private object GetPath(CallbackRegistry registry) => registry.GetNode().GetNodePath().ToString();
 
-    private object GetProperty08(CallbackRegistry registry) => registry.GetNode().Type.ToString();
+    private object GetNodeType(CallbackRegistry registry) => registry.GetNode().Type.ToString();
 
-    private object GetProperty09(CallbackRegistry registry) => Text(registry.GetNode().ValueType?.Name);
+    private object GetValueType(CallbackRegistry registry) => Text(registry.GetNode().ValueType?.Name);
 
-    private object GetProperty10(CallbackRegistry registry) => Text(registry.GetNode().Unit);
+    private object GetUnit(CallbackRegistry registry) => Text(registry.GetNode().Unit);
 
-    private object GetProperty11(CallbackRegistry registry) => Text(registry.GetNode().Format);
+    private object GetFormat(CallbackRegistry registry) => Text(registry.GetNode().Format);
 
-    private object GetProperty12(CallbackRegistry registry) => Text(registry.GetNode().Location);
+    private object GetLocation(CallbackRegistry registry) => Text(registry.GetNode().Location);
 
-    private object GetProperty13(CallbackRegistry registry) => Number(registry.GetNode().MinValue);
+    private object GetMinValue(CallbackRegistry registry) => Number(registry.GetNode().MinValue);
 
-    private object GetProperty14(CallbackRegistry registry) => registry.GetNode().HistoryOptions.ToString();
+    private object GetHistoryOptions(CallbackRegistry registry) => registry.GetNode().HistoryOptions.ToString();
 
-    private object GetProperty15(CallbackRegistry registry) => Number(registry.GetNode().MaxValue);
+    private object GetMaxValue(CallbackRegistry registry) => Number(registry.GetNode().MaxValue);
 
-    private object GetProperty16(CallbackRegistry registry) => Number(registry.GetNode().ScalingFactor);
+    private object GetScalingFactor(CallbackRegistry registry) => Number(registry.GetNode().ScalingFactor);
 
-    private object GetProperty17(CallbackRegistry registry) => Number(registry.GetNode().ScalingOffset);
+    private object GetScalingOffset(CallbackRegistry registry) => Number(registry.GetNode().ScalingOffset);
 
-    private object GetProperty18(CallbackRegistry registry)
+    private object GetProperties(CallbackRegistry registry)
     {
         ICodabixNode node = registry.GetNode();
         ObjectInstance properties = Engine.Object.Construct();
@@ -101,28 +101,28 @@ internal sealed partial class NodeScriptObject
         return properties;
     }
 
-    private object GetProperty19(CallbackRegistry registry) => registry.GetNode().IsReadOnly;
+    private object GetIsReadOnly(CallbackRegistry registry) => registry.GetNode().IsReadOnly;
 
-    private object GetProperty20(CallbackRegistry registry) => registry.GetNode().IsDetached;
+    private object GetIsDetached(CallbackRegistry registry) => registry.GetNode().IsDetached;
 
-    private object GetProperty21(CallbackRegistry registry) => Text(registry.GetNode().Value?.Status.StatusCode.ToString());
+    private object GetStatus(CallbackRegistry registry) => Text(registry.GetNode().Value?.Status.StatusCode.ToString());
 
-    private object GetProperty22(CallbackRegistry registry) => _Owner.ToScriptValue(registry.GetNode().RealValue);
+    private object GetRealValue(CallbackRegistry registry) => _Owner.ToScriptValue(registry.GetNode().RealValue);
 
-    private object GetProperty23(CallbackRegistry registry) => Text(registry.GetNode().RealValueType?.Name);
+    private object GetRealValueType(CallbackRegistry registry) => Text(registry.GetNode().RealValueType?.Name);
 
-    private object GetProperty24(CallbackRegistry registry) => NodeOrNull(registry.GetNode().VirtualLinkDestination);
+    private object GetLinkedNode(CallbackRegistry registry) => NodeOrNull(registry.GetNode().VirtualLinkDestination);
 
-    private object GetProperty25(CallbackRegistry registry) => _Owner.ToScriptValue(registry.GetNode().Value);
+    private object GetValue(CallbackRegistry registry) => _Owner.ToScriptValue(registry.GetNode().Value);
 
-    private object GetProperty26(CallbackRegistry registry) => registry.Converters.Count > 0;
+    private object HasValueConverter(CallbackRegistry registry) => registry.Converters.Count > 0;
 
-    private object GetProperty27(CallbackRegistry registry) => (double)registry.Readers.Count;
+    private object GetReaderCount(CallbackRegistry registry) => (double)registry.Readers.Count;
 
-    private object GetProperty28(CallbackRegistry registry) => new BoxedValue<CallbackRegistry>(_Owner.GetContextMenuPrototype(), registry);
+    private object GetContextMenu(CallbackRegistry registry) => new BoxedValue<CallbackRegistry>(_Owner.GetContextMenuPrototype(), registry);
 
     /// <summary>getChild(name): the child node of that name, or null.</summary>
-    private object CallFunction01(CallbackRegistry registry, object[] arguments)
+    private object GetChild(CallbackRegistry registry, object[] arguments)
     {
         string name = TypeConverter.ToString(arguments.Length > 0 ? arguments[0] : Undefined.Value);
         ICodabixNode child = registry.GetNode().FindNode((CodabixNodeQueryIdentifier)name, CodabixFindNodeOptions.Relative);
@@ -130,14 +130,14 @@ internal sealed partial class NodeScriptObject
     }
 
     /// <summary>readValueAsync(): reads the value from the node's device (or its last value) and resolves with it.</summary>
-    private object CallFunction02(CallbackRegistry registry, object[] arguments)
+    private object ReadValueAsync(CallbackRegistry registry, object[] arguments)
     {
         var read = new TaskCompletionSource<CodabixNodeValue>(TaskCreationOptions.RunContinuationsAsynchronously);
         Lock.ReadNodeValuesWithCallback(new[] { registry.GetNode() }, null, values => read.TrySetResult(values.Count > 0 ? values[0] : null));
         return _Owner.GetRuntime().CreatePromise(() => read.Task, _Owner.ToScriptValue);
     }
 
-    private object CallFunction03(CallbackRegistry registry, object[] arguments) => "[Node " + registry.GetNode().GetNodePath() + "]";
+    private object NodeToString(CallbackRegistry registry, object[] arguments) => "[Node " + registry.GetNode().GetNodePath() + "]";
 
     private object AddListener(CallbackRegistry registry, IDictionary<FunctionInstance, EventSubscription> listeners, object[] arguments, Func<ICodabixNode, Action<object>, Action> attach)
     {
@@ -170,7 +170,7 @@ internal sealed partial class NodeScriptObject
     }
 
     /// <summary>addValueChangedEventListener(listener): listener({ oldValue, newValue, isValueChanged }) on each new value.</summary>
-    private object CallFunction04(CallbackRegistry registry, object[] arguments) =>
+    private object AddValueChangedEventListener(CallbackRegistry registry, object[] arguments) =>
         AddListener(registry, registry.ValueChanged, arguments, (node, call) => _Owner.GetRuntime().GetNodeEventSubscriber().AttachValueChanged(node, e =>
         {
             ObjectInstance eventObject = Engine.Object.Construct();
@@ -180,10 +180,10 @@ internal sealed partial class NodeScriptObject
             call(eventObject);
         }));
 
-    private object CallFunction05(CallbackRegistry registry, object[] arguments) => RemoveListener(registry.ValueChanged, arguments);
+    private object RemoveValueChangedEventListener(CallbackRegistry registry, object[] arguments) => RemoveListener(registry.ValueChanged, arguments);
 
     /// <summary>addPropertyChangedEventListener(listener): listener({ node }) when a property of the node changes.</summary>
-    private object CallFunction06(CallbackRegistry registry, object[] arguments) =>
+    private object AddPropertyChangedEventListener(CallbackRegistry registry, object[] arguments) =>
         AddListener(registry, registry.PropertyChanged, arguments, (node, call) => _Owner.GetRuntime().GetNodeEventSubscriber().AttachPropertyChanged(node, e =>
         {
             ObjectInstance eventObject = Engine.Object.Construct();
@@ -191,10 +191,10 @@ internal sealed partial class NodeScriptObject
             call(eventObject);
         }));
 
-    private object CallFunction07(CallbackRegistry registry, object[] arguments) => RemoveListener(registry.PropertyChanged, arguments);
+    private object RemovePropertyChangedEventListener(CallbackRegistry registry, object[] arguments) => RemoveListener(registry.PropertyChanged, arguments);
 
     /// <summary>addChildrenChangedEventListener(listener): listener({ node }) when children are added or removed.</summary>
-    private object CallFunction08(CallbackRegistry registry, object[] arguments) =>
+    private object AddChildrenChangedEventListener(CallbackRegistry registry, object[] arguments) =>
         AddListener(registry, registry.ChildrenChanged, arguments, (node, call) => _Owner.GetRuntime().GetNodeEventSubscriber().AttachChildrenChanged(node, e =>
         {
             ObjectInstance eventObject = Engine.Object.Construct();
@@ -202,10 +202,10 @@ internal sealed partial class NodeScriptObject
             call(eventObject);
         }));
 
-    private object CallFunction09(CallbackRegistry registry, object[] arguments) => RemoveListener(registry.ChildrenChanged, arguments);
+    private object RemoveChildrenChangedEventListener(CallbackRegistry registry, object[] arguments) => RemoveListener(registry.ChildrenChanged, arguments);
 
     /// <summary>addValueConverter(convert): convert(value, isGetter) returns the value the node stores or shows.</summary>
-    private object CallFunction10(CallbackRegistry registry, object[] arguments)
+    private object AddValueConverter(CallbackRegistry registry, object[] arguments)
     {
         if (arguments.Length == 0 || arguments[0] is not FunctionInstance function)
         {
@@ -228,13 +228,13 @@ internal sealed partial class NodeScriptObject
         return Undefined.Value;
     }
 
-    private object CallFunction11(CallbackRegistry registry, object[] arguments) => RemoveListener(registry.Converters, arguments);
+    private object RemoveValueConverter(CallbackRegistry registry, object[] arguments) => RemoveListener(registry.Converters, arguments);
 
     /// <summary>
     /// addCommandHandler(handler): the node's command runs handler({ node, inputArguments, outputArguments }); the command
     /// ends when the handler (or the promise it returns) ends; outputArguments' members are written to the output arguments.
     /// </summary>
-    private object CallFunction12(CallbackRegistry registry, object[] arguments)
+    private object AddCommandHandler(CallbackRegistry registry, object[] arguments)
     {
         if (arguments.Length == 0 || arguments[0] is not FunctionInstance function)
         {
@@ -256,7 +256,7 @@ internal sealed partial class NodeScriptObject
         return Undefined.Value;
     }
 
-    private object CallFunction13(CallbackRegistry registry, object[] arguments)
+    private object RemoveCommandHandler(CallbackRegistry registry, object[] arguments)
     {
         if (arguments.Length > 0 && arguments[0] is ObjectInstance handler && registry.Commands.TryGetValue(handler, out var subscription))
         {
@@ -270,7 +270,7 @@ internal sealed partial class NodeScriptObject
     /// addReader({ readValues(nodes), subscriptionCreated?, subscriptionModified?, subscriptionRemoved? }): the node's values
     /// are read by readValues, which returns (or resolves with) the values of the nodes in their order.
     /// </summary>
-    private object CallFunction14(CallbackRegistry registry, object[] arguments)
+    private object AddReader(CallbackRegistry registry, object[] arguments)
     {
         if (arguments.Length == 0 || arguments[0] is not ObjectInstance readerObject || readerObject["readValues"] is not FunctionInstance readValues)
         {
@@ -293,7 +293,7 @@ internal sealed partial class NodeScriptObject
         return Undefined.Value;
     }
 
-    private object CallFunction15(CallbackRegistry registry, object[] arguments)
+    private object RemoveReader(CallbackRegistry registry, object[] arguments)
     {
         if (arguments.Length > 0 && arguments[0] is ObjectInstance readerObject && registry.Readers.TryGetValue(readerObject, out var subscription))
         {

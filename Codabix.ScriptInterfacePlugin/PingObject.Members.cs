@@ -7,7 +7,7 @@ using Jurassic.Library;
 // io.net.ping.sendAsync(host): resolves with { status, roundtripTime } (status "Success" when the host answered).
 internal sealed partial class PingObject
 {
-    private object Ping2(object thisObject, object[] arguments)
+    private object Send(object thisObject, object[] arguments)
     {
         var request = new PingRequest { Host = TypeConverter.ToString(arguments.Length > 0 ? arguments[0] : Undefined.Value), Owner = this };
         return runtime.CreatePromise(request.SendAsync, reply =>

@@ -10,7 +10,7 @@ internal sealed partial class PingObject : ObjectInstance
         : base(runtime.GetEngineObject().GetScriptEngine())
     {
         this.runtime = runtime;
-        runtime.DefineMember(this, StringLookup.Get(2120450099), new Func<object, object[], object>(Ping2), 1);
+        runtime.DefineMember(this, StringLookup.Get(2120450099), new Func<object, object[], object>(Send), 1);
     }
 
     [global::System.Serializable]

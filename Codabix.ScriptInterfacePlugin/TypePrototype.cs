@@ -8,23 +8,23 @@ internal sealed partial class TypePrototype : Jurassic.Library.ObjectInstance {
         this.realm = realm.GetRealm();
         this.realmInternal = realm;
 
-        this.realm.DefineProperty<TypeWrapper>(this, StringLookup.Get(2120465018), GetProperty1, null, true);
-        this.realm.DefineProperty<TypeWrapper>(this, StringLookup.Get(2120452104), GetProperty2, null, true);
-        this.realm.DefineProperty<TypeWrapper>(this, StringLookup.Get(2120452127), GetProperty3, null, true);
-        this.realm.DefineProperty<TypeWrapper>(this, StringLookup.Get(2120452141), GetProperty4, null, true);
-        this.realm.DefineProperty<TypeWrapper>(this, StringLookup.Get(2120463028), GetProperty5, null, true);
-        this.realm.DefineProperty<TypeWrapper>(this, StringLookup.Get(2120463047), GetProperty6, null, true);
-        this.realm.DefineProperty<TypeWrapper>(this, StringLookup.Get(2120454330), GetProperty7, null, true);
-        this.realm.DefineProperty<TypeWrapper>(this, StringLookup.Get(2120463062), GetProperty8, null, true);
-        this.realm.DefineProperty<TypeWrapper>(this, StringLookup.Get(2120463069), GetProperty9, null, true);
-        this.realm.DefineProperty<TypeWrapper>(this, StringLookup.Get(2120463093), GetProperty10, null, true);
-        this.realm.DefineProperty<TypeWrapper>(this, StringLookup.Get(2120463112), GetProperty11, null, true);
-        this.realm.DefineProperty<TypeWrapper>(this, StringLookup.Get(2120463130), GetProperty12, null, true);
-        this.realm.DefineProperty<TypeWrapper>(this, StringLookup.Get(2120463151), GetProperty13, null, true);
-        this.realm.DefineProperty<TypeWrapper>(this, StringLookup.Get(2120463166), GetProperty14, null, true);
-        this.realm.DefineFunction<TypeWrapper>(this, StringLookup.Get(2120463183), CallFunction1, 0, false);
-        this.realm.DefineFunction<TypeWrapper>(this, StringLookup.Get(2120463199), CallFunction2, 0, false);
-        this.realm.DefineFunction<TypeWrapper>(this, StringLookup.Get(2120454423), CallFunction3, 0, true);
+        this.realm.DefineProperty<TypeWrapper>(this, StringLookup.Get(2120465018), GetIdentifier, null, true);
+        this.realm.DefineProperty<TypeWrapper>(this, StringLookup.Get(2120452104), GetName, null, true);
+        this.realm.DefineProperty<TypeWrapper>(this, StringLookup.Get(2120452127), GetDisplayName, null, true);
+        this.realm.DefineProperty<TypeWrapper>(this, StringLookup.Get(2120452141), GetDescription, null, true);
+        this.realm.DefineProperty<TypeWrapper>(this, StringLookup.Get(2120463028), GetFullName, null, true);
+        this.realm.DefineProperty<TypeWrapper>(this, StringLookup.Get(2120463047), GetTypeCode, null, true);
+        this.realm.DefineProperty<TypeWrapper>(this, StringLookup.Get(2120454330), GetLength, null, true);
+        this.realm.DefineProperty<TypeWrapper>(this, StringLookup.Get(2120463062), GetArrayDimensions, null, true);
+        this.realm.DefineProperty<TypeWrapper>(this, StringLookup.Get(2120463069), GetIsValueRestricted, null, true);
+        this.realm.DefineProperty<TypeWrapper>(this, StringLookup.Get(2120463093), GetValidationExpression, null, true);
+        this.realm.DefineProperty<TypeWrapper>(this, StringLookup.Get(2120463112), GetDefaultValue, null, true);
+        this.realm.DefineProperty<TypeWrapper>(this, StringLookup.Get(2120463130), GetValues, null, true);
+        this.realm.DefineProperty<TypeWrapper>(this, StringLookup.Get(2120463151), GetFields, null, true);
+        this.realm.DefineProperty<TypeWrapper>(this, StringLookup.Get(2120463166), GetIsSystemType, null, true);
+        this.realm.DefineFunction<TypeWrapper>(this, StringLookup.Get(2120463183), GetValues, 0, false);
+        this.realm.DefineFunction<TypeWrapper>(this, StringLookup.Get(2120463199), GetFields, 0, false);
+        this.realm.DefineFunction<TypeWrapper>(this, StringLookup.Get(2120454423), TypeToString, 0, true);
     }
 
     public readonly partial struct TypeWrapper {

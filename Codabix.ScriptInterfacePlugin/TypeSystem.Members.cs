@@ -56,41 +56,41 @@ internal sealed partial class NodeScriptObject2
 
 internal sealed partial class TypePrototype
 {
-    private object GetProperty1(TypeWrapper wrapper) => (object)wrapper.GetCodabixType().Identifier ?? Null.Value;
+    private object GetIdentifier(TypeWrapper wrapper) => (object)wrapper.GetCodabixType().Identifier ?? Null.Value;
 
-    private object GetProperty2(TypeWrapper wrapper) => wrapper.GetCodabixType().Name;
+    private object GetName(TypeWrapper wrapper) => wrapper.GetCodabixType().Name;
 
-    private object GetProperty3(TypeWrapper wrapper) => wrapper.GetCodabixType().DisplayName;
+    private object GetDisplayName(TypeWrapper wrapper) => wrapper.GetCodabixType().DisplayName;
 
-    private object GetProperty4(TypeWrapper wrapper) => wrapper.GetCodabixType().Description;
+    private object GetDescription(TypeWrapper wrapper) => wrapper.GetCodabixType().Description;
 
-    private object GetProperty5(TypeWrapper wrapper) => wrapper.GetCodabixType().FullName;
+    private object GetFullName(TypeWrapper wrapper) => wrapper.GetCodabixType().FullName;
 
-    private object GetProperty6(TypeWrapper wrapper) => wrapper.GetCodabixType().TypeCode.ToString();
+    private object GetTypeCode(TypeWrapper wrapper) => wrapper.GetCodabixType().TypeCode.ToString();
 
-    private object GetProperty7(TypeWrapper wrapper) => (object)wrapper.GetCodabixType().Length ?? Null.Value;
+    private object GetLength(TypeWrapper wrapper) => (object)wrapper.GetCodabixType().Length ?? Null.Value;
 
-    private object GetProperty8(TypeWrapper wrapper) =>
+    private object GetArrayDimensions(TypeWrapper wrapper) =>
         wrapper.GetCodabixType().Dimensions is { } dimensions ? Engine.Array.New(dimensions.Select(d => (object)d ?? Null.Value).ToArray()) : Null.Value;
 
-    private object GetProperty9(TypeWrapper wrapper) => wrapper.GetCodabixType().IsEnum;
+    private object GetIsValueRestricted(TypeWrapper wrapper) => wrapper.GetCodabixType().IsEnum;
 
-    private object GetProperty10(TypeWrapper wrapper) =>
+    private object GetValidationExpression(TypeWrapper wrapper) =>
         (object)wrapper.GetCodabixType().Validators.OfType<CodabixTypeRegexValidator>().FirstOrDefault()?.Expression ?? Null.Value;
 
-    private object GetProperty11(TypeWrapper wrapper) => realmInternal.WrapTypeValue(wrapper.GetCodabixType().DefaultValue);
+    private object GetDefaultValue(TypeWrapper wrapper) => realmInternal.WrapTypeValue(wrapper.GetCodabixType().DefaultValue);
 
-    private object GetProperty12(TypeWrapper wrapper) => Engine.Array.New(wrapper.GetCodabixType().Values.Select(realmInternal.WrapTypeValue).ToArray());
+    private object GetValues(TypeWrapper wrapper) => Engine.Array.New(wrapper.GetCodabixType().Values.Select(realmInternal.WrapTypeValue).ToArray());
 
-    private object GetProperty13(TypeWrapper wrapper) => Engine.Array.New(wrapper.GetCodabixType().Fields.Select(realmInternal.WrapField).ToArray());
+    private object GetFields(TypeWrapper wrapper) => Engine.Array.New(wrapper.GetCodabixType().Fields.Select(realmInternal.WrapField).ToArray());
 
-    private object GetProperty14(TypeWrapper wrapper) => !wrapper.GetCodabixType().IsUserType;
+    private object GetIsSystemType(TypeWrapper wrapper) => !wrapper.GetCodabixType().IsUserType;
 
-    private object CallFunction1(TypeWrapper wrapper, object[] arguments) => GetProperty12(wrapper);
+    private object GetValues(TypeWrapper wrapper, object[] arguments) => GetValues(wrapper);
 
-    private object CallFunction2(TypeWrapper wrapper, object[] arguments) => GetProperty13(wrapper);
+    private object GetFields(TypeWrapper wrapper, object[] arguments) => GetFields(wrapper);
 
-    private object CallFunction3(TypeWrapper wrapper, object[] arguments) => wrapper.GetCodabixType().ToString();
+    private object TypeToString(TypeWrapper wrapper, object[] arguments) => wrapper.GetCodabixType().ToString();
 
     public readonly partial struct TypeWrapper
     {
