@@ -38,13 +38,13 @@ internal sealed partial class OpcClientChannel
         }
 
         this.BrowseCommandNode = commandNode;
-        commandNode.RegisterCommand(this.LOAD_COMMAND);
+        commandNode.RegisterCommand(this.BrowseNodesCommand);
 
         if (this.Events?.Binding.Node is { } eventsNode)
         {
             this.EventsNode = eventsNode;
-            eventsNode.RegisterContextMenuAction(this.ChannelService, this.LOAD_ACTION);
-            eventsNode.RegisterContextMenuAction(this.ChannelService, this.LOAD_LISTED_ACTION);
+            eventsNode.RegisterContextMenuAction(this.ChannelService, this.RefreshConditionsAction);
+            eventsNode.RegisterContextMenuAction(this.ChannelService, this.CreateConditionsAction);
         }
     }
 
@@ -52,13 +52,13 @@ internal sealed partial class OpcClientChannel
     // calls this), they are made anew on the current nodes.
     private void OnVariableUnbind(object? sender = null, EventArgs? e = null)
     {
-        this.BrowseCommandNode?.UnregisterCommand(this.LOAD_COMMAND);
+        this.BrowseCommandNode?.UnregisterCommand(this.BrowseNodesCommand);
         this.BrowseCommandNode = null;
 
         if (this.EventsNode != null && this.ChannelService != null)
         {
-            this.EventsNode.UnregisterContextMenuAction(this.ChannelService, this.LOAD_ACTION);
-            this.EventsNode.UnregisterContextMenuAction(this.ChannelService, this.LOAD_LISTED_ACTION);
+            this.EventsNode.UnregisterContextMenuAction(this.ChannelService, this.RefreshConditionsAction);
+            this.EventsNode.UnregisterContextMenuAction(this.ChannelService, this.CreateConditionsAction);
         }
 
         this.EventsNode = null;
@@ -69,7 +69,7 @@ internal sealed partial class OpcClientChannel
 
     // The context actions of "Alarms + Events": "Create conditions" browses the fields of the events at (or below) the node,
     // "Refresh conditions" has the server send their conditions again.
-    private async Task ConsoleAsync(ICodabixNode node, bool doCreate)
+    private async Task RunConditionsActionAsync(ICodabixNode node, bool doCreate)
     {
         EventSubscriptionNode[] subscriptions;
         using (await (this.Binding.Service ?? throw new InvalidOperationException()).LockReadAsync())

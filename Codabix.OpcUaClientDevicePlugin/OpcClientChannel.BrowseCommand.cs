@@ -20,23 +20,23 @@ internal sealed partial class OpcClientChannel
 
         public Task ExecuteAsync(CodabixNodeCommandContext context)
         {
-            string? node_id = (
-                from o3 in context.InputArguments
-                where o3.IsName("nodeId")
-                select o3
+            string? nodeId = (
+                from argument in context.InputArguments
+                where argument.IsName("nodeId")
+                select argument
             ).FirstOrDefault<CodabixNodeArgument>()?.Value switch
             {
                 null => null,
                 object value => Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture),
             };
 
-            bool? nullable = (bool?)(
-                from o in context.InputArguments
-                where o.IsName("browseChildren")
-                select o
+            bool? browseChildren = (bool?)(
+                from argument in context.InputArguments
+                where argument.IsName("browseChildren")
+                select argument
             ).FirstOrDefault<CodabixNodeArgument>()?.Value;
 
-            return Channel.Browse(node_id, nullable);
+            return Channel.Browse(nodeId, browseChildren);
         }
     }
 }

@@ -21,11 +21,11 @@ internal sealed partial class OpcClientChannel
 {
     private readonly StatusTracker StatusLog;
 
-    private readonly CodabixContextMenuAction LOAD_ACTION;
+    private readonly CodabixContextMenuAction RefreshConditionsAction;
 
-    private readonly CodabixContextMenuAction LOAD_LISTED_ACTION;
+    private readonly CodabixContextMenuAction CreateConditionsAction;
 
-    private readonly BrowseCommand LOAD_COMMAND;
+    private readonly BrowseCommand BrowseNodesCommand;
 
     private ICodabixNodeService? ChannelService
         = null;
@@ -53,17 +53,17 @@ internal sealed partial class OpcClientChannel
     {
         this.StatusLog = new StatusTracker((CodabixEntityStatus)this.Status);
 
-        this.LOAD_ACTION = new DelegateContextMenuAction(
+        this.RefreshConditionsAction = new DelegateContextMenuAction(
             false,
-            ConsoleAsync
+            RunConditionsActionAsync
         );
 
-        this.LOAD_LISTED_ACTION = new DelegateContextMenuAction(
+        this.CreateConditionsAction = new DelegateContextMenuAction(
             true,
-            ConsoleAsync
+            RunConditionsActionAsync
         );
 
-        this.LOAD_COMMAND = new BrowseCommand(this);
+        this.BrowseNodesCommand = new BrowseCommand(this);
 
         this.Variables.Binding.Bound += OnVariableBind;
         this.Variables.Binding.Unbound += OnVariableUnbind;
@@ -122,11 +122,11 @@ internal sealed partial class OpcClientChannel
             throw new InvalidOperationException();
         }
 
-        ICodabixNodeLock? idk_lock = null;
+        ICodabixNodeLock? nodeLock = null;
 
         if (nodeId != null)
         {
-            idk_lock = await service.LockReadAsync();
+            nodeLock = await service.LockReadAsync();
         }
 
         Task browseTask;
@@ -138,16 +138,16 @@ internal sealed partial class OpcClientChannel
             if (nodeId != null)
             {
                 Guid guid;
-                long num;
+                long numericId;
 
                 if (Guid.TryParse(nodeId, out guid))
                 {
                     node = this.ChannelLoadNode.FindNode(guid, CodabixFindNodeOptions.Recursive);
                 }
-                else if (long.TryParse(nodeId, NumberStyles.Integer, CultureInfo.InvariantCulture, out num))
+                else if (long.TryParse(nodeId, NumberStyles.Integer, CultureInfo.InvariantCulture, out numericId))
                 {
                     node = this.ChannelLoadNode.FindNode(
-                        num,
+                        numericId,
                         CodabixFindNodeOptions.Recursive
                     );
                 }
@@ -177,7 +177,7 @@ internal sealed partial class OpcClientChannel
         }
         finally
         {
-            idk_lock?.Dispose();
+            nodeLock?.Dispose();
         }
 
         await browseTask;

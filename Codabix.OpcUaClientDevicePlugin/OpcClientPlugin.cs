@@ -15,7 +15,7 @@ namespace Codabix.OpcUa.ClientDevicePlugin;
 public partial class OpcClientPlugin : CodabixPlugin, ICodabixDeviceProvider, ICodabixModuleProvider, ICodabixEntityTypeProvider
 {
     [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-    private static OpcClientPlugin? instance_;
+    private static OpcClientPlugin? instance;
 
     static OpcClientPlugin()
     {
@@ -26,7 +26,7 @@ public partial class OpcClientPlugin : CodabixPlugin, ICodabixDeviceProvider, IC
         OpcTaskSchedule.CustomScheduler = new OpcTaskSchedule.Scheduler(ScheduleCallback);
     }
 
-    internal static OpcClientPlugin? GetInstance() => instance_;
+    internal static OpcClientPlugin? GetInstance() => instance;
 
     IEnumerable<Type> ICodabixEntityTypeProvider.GetTypes()
     {
@@ -35,7 +35,7 @@ public partial class OpcClientPlugin : CodabixPlugin, ICodabixDeviceProvider, IC
 
     protected override void StartCore()
     {
-        instance_ = this;
+        instance = this;
 
         base.StartCore();
     }
