@@ -55,11 +55,11 @@ internal sealed partial class OpcUaNodeMonitor
     private sealed partial class NodeCommand : ICodabixNodeAsyncCommand, ICodabixNodeCommand
     {
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        private readonly OpcUaNodeMonitor opcClientDevice;
+        private readonly OpcUaNodeMonitor monitor;
 
-        public NodeCommand(OpcUaNodeMonitor _opcClientDevice)
+        public NodeCommand(OpcUaNodeMonitor monitor)
         {
-            opcClientDevice = _opcClientDevice;
+            this.monitor = monitor;
         }
 
         public Task ExecuteAsync(CodabixNodeCommandContext context)
@@ -72,7 +72,7 @@ internal sealed partial class OpcUaNodeMonitor
             var callback = new Action<Exception, OpcClient>(state.OnClientAvailable);
             var operation = new PendingOperation(OperationKind.ExecuteCommand);
             operation.SetCallback(callback);
-            opcClientDevice.EnqueueOperation(operation);
+            monitor.EnqueueOperation(operation);
 
             return state.completionSource.Task;
         }
@@ -211,11 +211,11 @@ internal sealed partial class OpcUaNodeMonitor
     private sealed partial class NodeValueReader : CodabixNodeReader
     {
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        private readonly OpcUaNodeMonitor opcClientDevice;
+        private readonly OpcUaNodeMonitor monitor;
 
-        public NodeValueReader(OpcUaNodeMonitor _opcClientDevice)
+        public NodeValueReader(OpcUaNodeMonitor monitor)
         {
-            opcClientDevice = _opcClientDevice;
+            this.monitor = monitor;
         }
 
         public override Task ReadValuesAsync(IReadOnlyList<ICodabixNode> nodes)
@@ -228,7 +228,7 @@ internal sealed partial class OpcUaNodeMonitor
             var operation = new PendingOperation(OperationKind.ReadValues);
             operation.ReadItems = valueTuples;
             operation.SetCallback(new Action(completion.SetResult));
-            opcClientDevice.EnqueueOperation(operation);
+            monitor.EnqueueOperation(operation);
 
             return completion.Task;
         }
@@ -242,7 +242,7 @@ internal sealed partial class OpcUaNodeMonitor
                 .Select(ReaderDelegateCache.SelectSubscriptionStatus ??= ReaderDelegateCache.Instance.CreateSubscriptionStatus)
                 .ToList();
 
-            opcClientDevice.EnqueueOperation(new PendingOperation(OperationKind.SubscriptionCreated)
+            monitor.EnqueueOperation(new PendingOperation(OperationKind.SubscriptionCreated)
             {
                 ReadItems = addInfo,
                 SubscriptionStates = infoSubscriptionCreated
@@ -257,7 +257,7 @@ internal sealed partial class OpcUaNodeMonitor
 
             var operation = new PendingOperation(OperationKind.SubscriptionRemoved);
             operation.ReadItems = removedInfo;
-            opcClientDevice.EnqueueOperation(operation);
+            monitor.EnqueueOperation(operation);
         }
 
         [Serializable]
@@ -282,11 +282,11 @@ internal sealed partial class OpcUaNodeMonitor
     private sealed partial class NodeValueWriter : CodabixNodeWriter
     {
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        private readonly OpcUaNodeMonitor opcClientDevice;
+        private readonly OpcUaNodeMonitor monitor;
 
-        public NodeValueWriter(OpcUaNodeMonitor _opcClientDevice)
+        public NodeValueWriter(OpcUaNodeMonitor monitor)
         {
-            opcClientDevice = _opcClientDevice;
+            this.monitor = monitor;
         }
 
         public override IReadOnlyList<bool> SelectNodesToHandle(IReadOnlyList<ICodabixNode> nodes)
@@ -307,7 +307,7 @@ internal sealed partial class OpcUaNodeMonitor
             var operation = new PendingOperation(OperationKind.WriteValues);
             operation.WriteItems = valueTuples;
             operation.SetCallback(new Action<IReadOnlyList<CodabixNodeValueStatus?>>(resultHolder.Complete));
-            opcClientDevice.EnqueueOperation(operation);
+            monitor.EnqueueOperation(operation);
 
             return resultHolder.completion.Task;
         }
