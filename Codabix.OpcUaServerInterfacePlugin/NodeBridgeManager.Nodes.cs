@@ -23,7 +23,7 @@ internal sealed partial class NodeBridgeManager
     public void Stop()
     {
         this.isStopping = true;
-        this.CDBXService.GetNodeService().NodeChangeCompleted -= this.CodabixHandlerEvent;
+        this.Runtime.GetNodeService().NodeChangeCompleted -= this.CodabixHandlerEvent;
 
         if (this.WorkerThread.IsAlive)
         {
@@ -33,7 +33,7 @@ internal sealed partial class NodeBridgeManager
             this.WorkerThread.Join(TimeSpan.FromSeconds(5));
         }
 
-        using (var nodeLock = this.CDBXService.GetNodeService().EnterLock(CodabixNodeLockMode.Exclusive))
+        using (var nodeLock = this.Runtime.GetNodeService().EnterLock(CodabixNodeLockMode.Exclusive))
         using (nodeLock.EnterAccessLevel(CodabixNodeLockAccessLevel.Normal))
         {
             foreach (var subscription in this.NodeSubscriptions)
@@ -46,7 +46,7 @@ internal sealed partial class NodeBridgeManager
     // Creates the wrapper and the OPC UA node of a Codabix node below the parent (and, if recursive, of its children).
     private NodeWrapper CreateChildNode(NodeWrapper parent, ICodabixNode codabixNode, bool recursive, List<OpcNode>? created)
     {
-        var wrapper = new NodeWrapper(this.CDBXService, codabixNode, parent);
+        var wrapper = new NodeWrapper(this.Runtime, codabixNode, parent);
         var name = new OpcName(codabixNode.Name ?? codabixNode.Identifier.ToString(), this.DefaultNamespaceIndex);
         var parentNode = parent.Node;
 
@@ -64,7 +64,7 @@ internal sealed partial class NodeBridgeManager
                     variable.Timestamp = codabixNode.Value.Timestamp;
                 }
 
-                wrapper.History = new HistoryProvider(this.CDBXService, wrapper);
+                wrapper.History = new HistoryProvider(this.Runtime, wrapper);
                 node = variable;
                 break;
             case CodabixNodeType.File when codabixNode.Path is string path:
@@ -190,7 +190,7 @@ internal sealed partial class NodeBridgeManager
                 {
                     if (changedNodes.Length > 0)
                     {
-                        using (var nodeLock = this.CDBXService.GetNodeService().EnterLock(CodabixNodeLockMode.Shared))
+                        using (var nodeLock = this.Runtime.GetNodeService().EnterLock(CodabixNodeLockMode.Shared))
                         {
                             foreach (var codabixNode in changedNodes)
                             {
@@ -259,12 +259,12 @@ internal sealed partial class NodeBridgeManager
             return;
 
         this.ChangeStopwatch.Restart();
-        this.UserGroups = this.CDBXService.GetUserService().GetUsers().UserGroups.ToArray();
+        this.UserGroups = this.Runtime.GetUserService().GetUsers().UserGroups.ToArray();
 
         foreach (var wrapper in this.NodeWrappers.Values.SelectMany(w => w))
             wrapper.AccessGroups.Clear();
 
-        using (var nodeLock = this.CDBXService.GetNodeService().EnterLock(CodabixNodeLockMode.Shared))
+        using (var nodeLock = this.Runtime.GetNodeService().EnterLock(CodabixNodeLockMode.Shared))
         {
             foreach (var group in this.UserGroups)
             {
@@ -317,7 +317,7 @@ internal sealed partial class NodeBridgeManager
     }
 
     // Null if the value can be written to a Codabix node, else the reason why not.
-    private static OpcStatusCode? ToCDBXValue(OpcValue? value, out CodabixNodeValue codabixValue)
+    private static OpcStatusCode? ToCodabixValue(OpcValue? value, out CodabixNodeValue codabixValue)
     {
         var raw = value?.Value;
         codabixValue = new CodabixNodeValue(raw is byte[] bytes ? new CodabixBlob(bytes) : raw);
@@ -330,29 +330,29 @@ internal sealed partial class NodeBridgeManager
 
     private void TraceError(Exception exception, string operation)
     {
-        this.CDBXService.Log(CodabixRuntimeLogCategory.Error, $"{operation} failed: {exception.Message}");
+        this.Runtime.Log(CodabixRuntimeLogCategory.Error, $"{operation} failed: {exception.Message}");
     }
 
     private void TraceTokens(OpcContext context, OpcNodeAccessTokenCollection tokens, string operation, bool isWrite)
     {
-        if (!this.CDBXService.Diagnostics.LogReadWriteEvents)
+        if (!this.Runtime.Diagnostics.LogReadWriteEvents)
             return;
 
         var user = ((context.Identity as OpcIdentity)?.Token as Opc.Ua.UserNameIdentityToken)?.UserName ?? "anonymous";
         foreach (var token in tokens)
-            this.CDBXService.Log(CodabixRuntimeLogCategory.Info, $"{operation} by {user}: {token.Node.Id} {token.Attribute}" + (isWrite ? $" = {token.Value?.Value}" : ""));
+            this.Runtime.Log(CodabixRuntimeLogCategory.Info, $"{operation} by {user}: {token.Node.Id} {token.Attribute}" + (isWrite ? $" = {token.Value?.Value}" : ""));
     }
 
     private void TraceMonitoredItem(OpcMonitoredItemEventArgs e, string operation)
     {
-        if (this.CDBXService.Diagnostics.LogMonitoredItemEvents)
-            this.CDBXService.Log(CodabixRuntimeLogCategory.Info, $"{operation}: {e.Node.Id} (sampling interval {e.Item.SamplingInterval} ms)");
+        if (this.Runtime.Diagnostics.LogMonitoredItemEvents)
+            this.Runtime.Log(CodabixRuntimeLogCategory.Info, $"{operation}: {e.Node.Id} (sampling interval {e.Item.SamplingInterval} ms)");
     }
 
     private void TraceAddressSpace(string operation, NodeWrapper wrapper)
     {
-        if (this.CDBXService.Diagnostics.LogAddressSpaceChanges)
-            this.CDBXService.Log(CodabixRuntimeLogCategory.Info, $"{operation}: {wrapper.Node.Id}");
+        if (this.Runtime.Diagnostics.LogAddressSpaceChanges)
+            this.Runtime.Log(CodabixRuntimeLogCategory.Info, $"{operation}: {wrapper.Node.Id}");
     }
 
     private sealed partial class WorkQueue

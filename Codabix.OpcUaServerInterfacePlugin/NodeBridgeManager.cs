@@ -14,7 +14,7 @@ using Lorvirix;
 
 internal sealed partial class NodeBridgeManager : OpcNodeManager
 {
-    private readonly ServerChannelRuntime CDBXService;
+    private readonly ServerChannelRuntime Runtime;
     private readonly ICodabixNode CodabixRootNode;
     private readonly bool IsOwnFolder;
     private readonly char Separator;
@@ -27,10 +27,10 @@ internal sealed partial class NodeBridgeManager : OpcNodeManager
     private NodeWrapper RootNode;
     private ICodabixUserGroup[] UserGroups;
 
-    public NodeBridgeManager(ServerChannelRuntime cDBXService, ICodabixNode rootNode, bool isOwnFolder, string namespaceUri, char separator)
+    public NodeBridgeManager(ServerChannelRuntime runtime, ICodabixNode rootNode, bool isOwnFolder, string namespaceUri, char separator)
         : base(namespaceUri, Array.Empty<string>())
     {
-        this.CDBXService = cDBXService;
+        this.Runtime = runtime;
         this.CodabixRootNode = rootNode;
         this.IsOwnFolder = isOwnFolder;
         this.Separator = separator;
@@ -49,9 +49,9 @@ internal sealed partial class NodeBridgeManager : OpcNodeManager
     {
         try
         {
-            using (var nodeLock = this.CDBXService.GetNodeService().EnterLock(CodabixNodeLockMode.Shared))
+            using (var nodeLock = this.Runtime.GetNodeService().EnterLock(CodabixNodeLockMode.Shared))
             {
-                this.RootNode = new NodeWrapper(this.CDBXService, this.CodabixRootNode);
+                this.RootNode = new NodeWrapper(this.Runtime, this.CodabixRootNode);
                 if (this.IsOwnFolder)
                 {
                     var myRoot = new OpcFolderNode(new OpcName(StringLookup.Get(1063531325), this.DefaultNamespaceIndex))
@@ -68,7 +68,7 @@ internal sealed partial class NodeBridgeManager : OpcNodeManager
                     this.CreateChildNode(this.RootNode, child, true, null);
                 }
 
-                this.CDBXService.GetNodeService().NodeChangeCompleted += this.CodabixHandlerEvent;
+                this.Runtime.GetNodeService().NodeChangeCompleted += this.CodabixHandlerEvent;
             }
 
             if (this.RootNode.Node != null)
@@ -186,7 +186,7 @@ internal sealed partial class NodeBridgeManager : OpcNodeManager
                             continue;
                         }
 
-                        OpcStatusCode? codabixResult = ToCDBXValue(token.Value, out CodabixNodeValue codabixValue);
+                        OpcStatusCode? codabixResult = ToCodabixValue(token.Value, out CodabixNodeValue codabixValue);
                         if (codabixResult.HasValue)
                         {
                             token.Result = new OpcResult(codabixResult.Value);
@@ -206,7 +206,7 @@ internal sealed partial class NodeBridgeManager : OpcNodeManager
 
             try
             {
-                using (var nodeLock = this.CDBXService.GetNodeService().EnterLock(CodabixNodeLockMode.Exclusive))
+                using (var nodeLock = this.Runtime.GetNodeService().EnterLock(CodabixNodeLockMode.Exclusive))
                 using (nodeLock.EnterAccessLevel(CodabixNodeLockAccessLevel.Normal))
                 {
                     try
@@ -305,7 +305,7 @@ internal sealed partial class NodeBridgeManager : OpcNodeManager
 
                 try
                 {
-                    using (var nodeLock = this.CDBXService.GetNodeService().EnterLock(CodabixNodeLockMode.Exclusive))
+                    using (var nodeLock = this.Runtime.GetNodeService().EnterLock(CodabixNodeLockMode.Exclusive))
                     using (nodeLock.EnterAccessLevel(CodabixNodeLockAccessLevel.Normal))
                     {
                         if (wrappers.Any(n => n.GetCodabixNode().IsDetached))
@@ -380,7 +380,7 @@ internal sealed partial class NodeBridgeManager : OpcNodeManager
                     }
 
                     var myNode = (NodeWrapper)variableNode.Tag;
-                    using (var nodeLock = this.CDBXService.GetNodeService().EnterLock(CodabixNodeLockMode.Exclusive))
+                    using (var nodeLock = this.Runtime.GetNodeService().EnterLock(CodabixNodeLockMode.Exclusive))
                     using (nodeLock.EnterAccessLevel(CodabixNodeLockAccessLevel.Normal))
                     {
                         if (myNode.GetCodabixNode().IsDetached)
@@ -414,7 +414,7 @@ internal sealed partial class NodeBridgeManager : OpcNodeManager
                 if (e.Node is OpcDataVariableNode variableNode && e.Item.Attribute == OpcAttribute.Value)
                 {
                     var myNode = (NodeWrapper)variableNode.Tag;
-                    using (var nodeLock = this.CDBXService.GetNodeService().EnterLock(CodabixNodeLockMode.Exclusive))
+                    using (var nodeLock = this.Runtime.GetNodeService().EnterLock(CodabixNodeLockMode.Exclusive))
                     using (nodeLock.EnterAccessLevel(CodabixNodeLockAccessLevel.Normal))
                     {
                         int index = myNode.Subscriptions.FindIndex(s => s.Item1 == e.Item);
@@ -454,7 +454,7 @@ internal sealed partial class NodeBridgeManager : OpcNodeManager
                     }
 
                     var myNode = (NodeWrapper)variableNode.Tag;
-                    using (var nodeLock = this.CDBXService.GetNodeService().EnterLock(CodabixNodeLockMode.Exclusive))
+                    using (var nodeLock = this.Runtime.GetNodeService().EnterLock(CodabixNodeLockMode.Exclusive))
                     using (nodeLock.EnterAccessLevel(CodabixNodeLockAccessLevel.Normal))
                     {
                         int index = myNode.Subscriptions.FindIndex(s => s.Item1 == e.Item);
@@ -518,7 +518,7 @@ internal sealed partial class NodeBridgeManager : OpcNodeManager
     {
         private readonly NodeWrapper Wrapper;
 
-        public HistoryProvider(ServerChannelRuntime cDBXService, NodeWrapper node)
+        public HistoryProvider(ServerChannelRuntime runtime, NodeWrapper node)
         {
             Wrapper = node;
         }
@@ -665,16 +665,16 @@ internal sealed partial class NodeBridgeManager : OpcNodeManager
         private List<(OpcMonitoredItem, ICodabixNodeSubscription)> subscriptions;
         private bool isDetached;
 
-        public NodeWrapper(ServerChannelRuntime cDBXService, ICodabixNode codabixNode)
+        public NodeWrapper(ServerChannelRuntime runtime, ICodabixNode codabixNode)
         {
-            this.runtime = cDBXService;
+            this.runtime = runtime;
             this.codabixNode = codabixNode;
             this.children = new List<NodeWrapper>();
             this.accessGroups = new List<(ICodabixUserGroup, CodabixUserGroupAccessType)>(4);
         }
 
-        public NodeWrapper(ServerChannelRuntime cDBXService, ICodabixNode codabixNode, NodeWrapper parent)
-            : this(cDBXService, codabixNode)
+        public NodeWrapper(ServerChannelRuntime runtime, ICodabixNode codabixNode, NodeWrapper parent)
+            : this(runtime, codabixNode)
         {
             this.parent = parent;
         }

@@ -107,7 +107,7 @@ sealed partial class ServerChannelRuntime
     public void Log(CodabixRuntimeLogCategory category, string message)
     {
         if (this.diag.LoggingEnabled || category == CodabixRuntimeLogCategory.Error)
-            this.iplugin.DiagnosticsLogger?.Log(category, $"[{this.channel.Label}] {message}");
+            this.serverInterface.DiagnosticsLogger?.Log(category, $"[{this.channel.Label}] {message}");
     }
 
     // The identity a Codabix user logs in with (null: no such user).

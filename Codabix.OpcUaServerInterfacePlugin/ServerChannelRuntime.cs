@@ -14,7 +14,7 @@ sealed partial class ServerChannelRuntime
     private readonly ICodabixNode rootNode;
     private readonly bool addUserGroupFolder;
 
-    private readonly OpcUaServerInterface iplugin;
+    private readonly OpcUaServerInterface serverInterface;
     private readonly OpcUaServerChannel channel;
     private readonly OpcUaChannelSettings settings;
     private readonly long volSpace;
@@ -32,7 +32,7 @@ sealed partial class ServerChannelRuntime
         this.userService = userService;
         this.rootNode = rootNode!;
         this.addUserGroupFolder = addUserGroupFolder;
-        this.iplugin = (OpcUaServerInterface)channel.Parent!.Parent!;
+        this.serverInterface = (OpcUaServerInterface)channel.Parent!.Parent!;
         this.channel = channel;
         this.settings = (OpcUaChannelSettings)channel.Settings;
         this.volSpace = volSpace;
