@@ -111,17 +111,17 @@ internal sealed partial class NodeScriptObject
 
         private ArrayInstance ToArray(IEnumerable<ICodabixNode> nodes)
         {
-            ArrayInstance array = _List.Engine.Array.New();
+            ArrayInstance array = _Owner.Engine.Array.New();
             foreach (ICodabixNode node in nodes)
             {
-                array.Push(_List.GetNodeObject(node));
+                array.Push(_Owner.GetNodeObject(node));
             }
             return array;
         }
 
         private void InvokeCallback(FunctionInstance function, Func<object[]> arguments)
         {
-            _List.GetRuntime().GetSession().Invoke(() => function.Call(_Object, arguments()));
+            _Owner.GetRuntime().GetSession().Invoke(() => function.Call(_ReaderObject, arguments()));
         }
 
         internal sealed partial class ReadValuesState
@@ -130,8 +130,8 @@ internal sealed partial class NodeScriptObject
             internal object Invoke(FunctionInstance function, object[] arguments)
             {
                 ScriptNodeReader reader = readContext.reader;
-                ScriptEngine engine = reader._List.Engine;
-                object result = function.Call(reader._Object, reader.ToArray(readContext.nodes));
+                ScriptEngine engine = reader._Owner.Engine;
+                object result = function.Call(reader._ReaderObject, reader.ToArray(readContext.nodes));
                 WhenSettled(engine, result, values =>
                 {
                     if (values is ArrayInstance array)
@@ -139,9 +139,9 @@ internal sealed partial class NodeScriptObject
                         var writes = new List<CodabixWriteNodeValueTuple>();
                         for (int i = 0; i < readContext.nodes.Count && i < array.Length; i++)
                         {
-                            writes.Add(new CodabixWriteNodeValueTuple(readContext.nodes[i], reader._List.ToNodeValue(array[i])));
+                            writes.Add(new CodabixWriteNodeValueTuple(readContext.nodes[i], reader._Owner.ToNodeValue(array[i])));
                         }
-                        reader._List.GetCurrentLock().WriteNodeValuesScheduled(writes);
+                        reader._Owner.GetCurrentLock().WriteNodeValuesScheduled(writes);
                     }
                     Invoke();
                 }, error =>
@@ -169,7 +169,7 @@ internal sealed partial class NodeScriptObject
     {
         internal sealed partial class ConvertState
         {
-            internal object[] GetArguments() => new object[] { converter._CodabixList.ToScriptValue(inputValue), isReverse };
+            internal object[] GetArguments() => new object[] { converter._Owner.ToScriptValue(inputValue), isReverse };
         }
     }
 }

@@ -12,12 +12,12 @@ internal sealed partial class NodeScriptObject
     public sealed partial class ScriptNodeReader : CodabixNodeReader
     {
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        private readonly NodeScriptObject2 _List;
+        private readonly NodeScriptObject2 _Owner;
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        private readonly ObjectInstance _Object;
+        private readonly ObjectInstance _ReaderObject;
 
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        private readonly EventSubscription _Add;
+        private readonly EventSubscription _Subscription;
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
         private readonly FunctionInstance? _Test;
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
@@ -27,12 +27,12 @@ internal sealed partial class NodeScriptObject
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
         private readonly FunctionInstance? _SubscriptionRemoved;
 
-        public ScriptNodeReader(NodeScriptObject2 list, ObjectInstance obj, EventSubscription add, FunctionInstance? test,
+        public ScriptNodeReader(NodeScriptObject2 owner, ObjectInstance readerObject, EventSubscription subscription, FunctionInstance? test,
             FunctionInstance? subscriptionCreated, FunctionInstance? subscriptionModified, FunctionInstance? subscriptionRemoved)
         {
-            _List = list;
-            _Object = obj;
-            _Add = add;
+            _Owner = owner;
+            _ReaderObject = readerObject;
+            _Subscription = subscription;
             _Test = test;
             _SubscriptionCreated = subscriptionCreated;
             _SubscriptionModified = subscriptionModified;
@@ -45,21 +45,21 @@ internal sealed partial class NodeScriptObject
             var readContext = new ReadValuesContext();
             readContext.nodes = nodes;
             readContext.reader = this;
-            readContext.nodeContext = _Add.GetRuntime();
+            readContext.nodeContext = _Subscription.GetRuntime();
             Task? task = null;
             using (readContext.nodeContext.GetNodeLock().EnterAccessLevel(CodabixNodeLockAccessLevel.Write))
             {
                 lock (readContext.nodeContext.GetHost().GetSyncRoot())
                 {
-                    if (_Add.IsAlive())
+                    if (_Subscription.IsAlive())
                     {
                         var state = new ReadValuesState();
                         state.readContext = readContext;
                         state.completionSource = new TaskCompletionSource();
                         task = state.completionSource.Task;
                         state.scheduledCallback = EventSubscription.Create(state.readContext.nodeContext, null, new Action(state.Invoke), false);
-                        _Add.Invoker = new Func<FunctionInstance, object[], object>(state.Invoke);
-                        _Add.Invoke(Array.Empty<object>());
+                        _Subscription.Invoker = new Func<FunctionInstance, object[], object>(state.Invoke);
+                        _Subscription.Invoke(Array.Empty<object>());
                     }
                 }
                 return task ?? Task.CompletedTask;
@@ -105,12 +105,12 @@ internal sealed partial class NodeScriptObject
                 return false;
             if (ReferenceEquals(this, obj))
                 return true;
-            return EqualityComparer<ObjectInstance>.Default.Equals(_Object, ((ScriptNodeReader)obj)._Object);
+            return EqualityComparer<ObjectInstance>.Default.Equals(_ReaderObject, ((ScriptNodeReader)obj)._ReaderObject);
         }
 
         public override int GetHashCode()
         {
-            return _Object.GetHashCode();
+            return _ReaderObject.GetHashCode();
         }
 
         internal sealed partial class ReadValuesState

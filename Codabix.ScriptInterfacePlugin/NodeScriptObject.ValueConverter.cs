@@ -10,14 +10,14 @@ internal sealed partial class NodeScriptObject
     private sealed partial class ScriptValueConverter : ICodabixNodeValueConverter
     {
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        private readonly NodeScriptObject2 _CodabixList;
+        private readonly NodeScriptObject2 _Owner;
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        private readonly EventSubscription _Func;
+        private readonly EventSubscription _Subscription;
 
-        public ScriptValueConverter(NodeScriptObject2 codabixList, EventSubscription func)
+        public ScriptValueConverter(NodeScriptObject2 owner, EventSubscription subscription)
         {
-            _CodabixList = codabixList;
-            _Func = func;
+            _Owner = owner;
+            _Subscription = subscription;
         }
 
         public CodabixNodeValue Convert(CodabixNodeValue value, bool isGetter)
@@ -26,9 +26,9 @@ internal sealed partial class NodeScriptObject
             state.converter = this;
             state.inputValue = value;
             state.isReverse = isGetter;
-            using var _ = _CodabixList.GetRuntime().GetNodeLock().EnterAccessLevel(CodabixNodeLockAccessLevel.Write);
-            lock (_Func.GetRuntime().GetHost().GetSyncRoot())
-                return (CodabixNodeValue)_Func.Invoke(new Func<object[]>(state.GetArguments));
+            using var _ = _Owner.GetRuntime().GetNodeLock().EnterAccessLevel(CodabixNodeLockAccessLevel.Write);
+            lock (_Subscription.GetRuntime().GetHost().GetSyncRoot())
+                return (CodabixNodeValue)_Subscription.Invoke(new Func<object[]>(state.GetArguments));
         }
 
         internal sealed partial class ConvertState
