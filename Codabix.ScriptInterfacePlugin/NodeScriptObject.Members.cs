@@ -27,7 +27,7 @@ internal sealed partial class NodeScriptObject
 
         public IDictionary<FunctionInstance, EventSubscription> ChildrenChanged => _ChildrenChangedSubscriptions;
 
-        public IDictionary<FunctionInstance, EventSubscription> Converters => _QuerySubscriptions;
+        public IDictionary<FunctionInstance, EventSubscription> Converters => _ConverterSubscriptions;
 
         public IDictionary<ObjectInstance, EventSubscription> Readers => _ReaderSubscriptions;
 

@@ -71,7 +71,7 @@ internal sealed partial class NodeScriptObject : ObjectInstance
         private readonly IDictionary<FunctionInstance, EventSubscription> _ValueChangedSubscriptions;
         private readonly IDictionary<FunctionInstance, EventSubscription> _PropertyChangedSubscriptions;
         private readonly IDictionary<FunctionInstance, EventSubscription> _ChildrenChangedSubscriptions;
-        private readonly IDictionary<FunctionInstance, EventSubscription> _QuerySubscriptions;
+        private readonly IDictionary<FunctionInstance, EventSubscription> _ConverterSubscriptions;
         private readonly IDictionary<ObjectInstance, EventSubscription> _ReaderSubscriptions;
         private readonly IDictionary<ObjectInstance, EventSubscription> _CommandSubscriptions;
         private bool _IsReleased;
@@ -82,7 +82,7 @@ internal sealed partial class NodeScriptObject : ObjectInstance
             _ValueChangedSubscriptions = new Dictionary<FunctionInstance, EventSubscription>();
             _PropertyChangedSubscriptions = new Dictionary<FunctionInstance, EventSubscription>();
             _ChildrenChangedSubscriptions = new Dictionary<FunctionInstance, EventSubscription>();
-            _QuerySubscriptions = new Dictionary<FunctionInstance, EventSubscription>();
+            _ConverterSubscriptions = new Dictionary<FunctionInstance, EventSubscription>();
             _ReaderSubscriptions = new Dictionary<ObjectInstance, EventSubscription>();
             _CommandSubscriptions = new Dictionary<ObjectInstance, EventSubscription>();
         }

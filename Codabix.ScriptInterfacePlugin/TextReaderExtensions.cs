@@ -5,7 +5,7 @@ using System.Text;
 using System.Threading.Tasks;
 using Codabix.Common;
 
-internal static class Text2
+internal static class TextReaderExtensions
 {
     public static async Task<string> ReadTextAsync(this TextReader reader, int? maxLength = null, bool readMore = true)
     {
