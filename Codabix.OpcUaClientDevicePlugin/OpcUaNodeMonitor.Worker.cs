@@ -156,9 +156,9 @@ internal sealed partial class OpcUaNodeMonitor
             this.instanceNode = this.channel.Variables.Binding.Node;
             this.ConnectNodes(this.channel.Variables, true);
             this.channel.Variables.CollectionChangedRecursive += this.OnVariablesChanged;
-            this.workingFlag = true;
-            this.thHandler = CodabixTaskFactory.CreateThread(this.Run);
-            this.thHandler.Start();
+            this.isRunning = true;
+            this.workerThread = CodabixTaskFactory.CreateThread(this.Run);
+            this.workerThread.Start();
         }
     }
 
@@ -171,14 +171,14 @@ internal sealed partial class OpcUaNodeMonitor
         }
 
         lock (this.syncRoot)
-            this.workingFlag = false;
+            this.isRunning = false;
 
         this.actionsPresent.Release();
     }
 
     public void Stop()
     {
-        this.thHandler?.Join();
+        this.workerThread?.Join();
         this.actionsPresent.Dispose();
     }
 
@@ -259,7 +259,7 @@ internal sealed partial class OpcUaNodeMonitor
     {
         lock (this.syncRoot)
         {
-            if (this.workingFlag)
+            if (this.isRunning)
             {
                 this.pendingOperations.Add(operation);
                 this.actionsPresent.Release();
@@ -332,7 +332,7 @@ internal sealed partial class OpcUaNodeMonitor
             {
                 operations = this.pendingOperations.ToList();
                 this.pendingOperations.Clear();
-                stopping = !this.workingFlag;
+                stopping = !this.isRunning;
             }
 
             if (stopping)

@@ -419,7 +419,7 @@ internal sealed partial class OpcUaNodeMonitor
 
     #endregion
 
-    private static readonly Opc.Ua.BuiltInType[] allBuildInTypes;
+    private static readonly Opc.Ua.BuiltInType[] allBuiltInTypes;
 
     private readonly StatusTracker source;
     private readonly OpcClientChannel channel;
@@ -433,8 +433,8 @@ internal sealed partial class OpcUaNodeMonitor
     private int reconnectCount;
     private int reconnectMuteCount;
     private ICodabixNode? instanceNode;
-    private Thread? thHandler;
-    private bool workingFlag;
+    private Thread? workerThread;
+    private bool isRunning;
     private readonly List<PendingOperation> pendingOperations;
     private readonly SemaphoreSlim actionsPresent;
 
@@ -445,7 +445,7 @@ internal sealed partial class OpcUaNodeMonitor
 
     static OpcUaNodeMonitor()
     {
-        allBuildInTypes = Enum.GetValues<Opc.Ua.BuiltInType>();
+        allBuiltInTypes = Enum.GetValues<Opc.Ua.BuiltInType>();
 
         OpcEvent.TypeResolve += new OpcTypeResolveEventHandler(DelegateCache.Instance.OnTypeResolve);
     }
