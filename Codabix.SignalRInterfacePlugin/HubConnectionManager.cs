@@ -65,14 +65,14 @@ internal class HubConnectionManager
 
     public void Stop()
     {
-        Dictionary<HubCallerContext, HubConnection> _activeConnections;
+        Dictionary<HubCallerContext, HubConnection> connections;
         lock (this.syncRoot)
         {
             this.isRunning = false;
-            _activeConnections = new Dictionary<HubCallerContext, HubConnection>(this.activeConnections);
+            connections = new Dictionary<HubCallerContext, HubConnection>(this.activeConnections);
         }
 
-        foreach (HubConnection connection in _activeConnections.Values)
+        foreach (HubConnection connection in connections.Values)
             connection.Close();
 
         this.connectionTracker.Shutdown();
