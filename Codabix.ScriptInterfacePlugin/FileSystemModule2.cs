@@ -61,13 +61,13 @@ internal sealed partial class FileSystemModule2: ObjectInstance
 			byte[] array = ArrayPool<byte>.Shared.Rent(4096);
 			try
 			{
-				int num;
-				long num2 = 0L;
-				while ((num = await fileStream.ReadAsync(array)) > 0)
+				int bytesRead;
+				long totalRead = 0L;
+				while ((bytesRead = await fileStream.ReadAsync(array)) > 0)
 				{
-					if ((num2 += num) > 500 * 1024 * 1024)
+					if ((totalRead += bytesRead) > 500 * 1024 * 1024)
 						throw new ArgumentException(StringLookup.Get(2120453327) + StringLookup.Get(2120453372) + 500 + StringLookup.Get(2120457061) + StringLookup.Get(2120453389));
-					memoryStream.Write(array.AsSpan(0, num));
+					memoryStream.Write(array.AsSpan(0, bytesRead));
 				}
 			}
 			finally
@@ -87,8 +87,8 @@ internal sealed partial class FileSystemModule2: ObjectInstance
 		}
 
 		memoryStream.Position = 0L;
-		using StreamReader streamReader2 = new(memoryStream, DestinationEncoding, true, -1, true);
-		return streamReader2.ReadToEnd();
+		using StreamReader fallbackReader = new(memoryStream, DestinationEncoding, true, -1, true);
+		return fallbackReader.ReadToEnd();
 	}
 
 	private async Task<Memory<byte>> ReadAllBytesAsync(Func<FileStream> openStream)
@@ -100,13 +100,13 @@ internal sealed partial class FileSystemModule2: ObjectInstance
 			byte[] array = ArrayPool<byte>.Shared.Rent(4096);
 			try
 			{
-				int num;
-				long num2 = 0L;
-				while ((num = await fileStream.ReadAsync(array)) > 0)
+				int bytesRead;
+				long totalRead = 0L;
+				while ((bytesRead = await fileStream.ReadAsync(array)) > 0)
 				{
-					if ((num2 += num) > 500 * 1024 * 1024)
+					if ((totalRead += bytesRead) > 500 * 1024 * 1024)
 						throw new ArgumentException(StringLookup.Get(2120453327) + StringLookup.Get(2120453372) + 500 + StringLookup.Get(2120457061) + StringLookup.Get(2120453389));
-					memoryStream.Write(array.AsSpan(0, num));
+					memoryStream.Write(array.AsSpan(0, bytesRead));
 				}
 			}
 			finally
