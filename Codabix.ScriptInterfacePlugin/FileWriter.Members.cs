@@ -10,9 +10,9 @@ internal sealed partial class FileWriter
 	public FileWriter(ScriptRuntime runtime)
 		: base(runtime)
 	{
-		runtime.xc<FileWriterSession>(this, "writeAsync", (session, arguments) => Write(session, false, arguments), 1, false);
-		runtime.xc<FileWriterSession>(this, "writeLineAsync", (session, arguments) => Write(session, true, arguments), 1, false);
-		runtime.xc<FileWriterSession>(this, "closeAsync", (session, arguments) => session.CloseByScript(), 0, false);
+		runtime.DefineFunction<FileWriterSession>(this, "writeAsync", (session, arguments) => Write(session, false, arguments), 1, false);
+		runtime.DefineFunction<FileWriterSession>(this, "writeLineAsync", (session, arguments) => Write(session, true, arguments), 1, false);
+		runtime.DefineFunction<FileWriterSession>(this, "closeAsync", (session, arguments) => session.CloseByScript(), 0, false);
 	}
 
 	private object Write(FileWriterSession session, bool useWriteLine, object[] arguments)
@@ -29,11 +29,11 @@ internal sealed partial class FileWriter
 		{
 		}
 
-		public void Add(FileStream stream) => r_fileStream = stream;
+		public void Add(FileStream stream) => fileStream = stream;
 
-		public void Add(StreamWriter writer) => r_streamWriter = writer;
+		public void Add(StreamWriter writer) => streamWriter = writer;
 
-		public StreamWriter GetWriter() => r_streamWriter!;
+		public StreamWriter GetWriter() => streamWriter!;
 
 		protected override Task HandleFaultAsync(Exception exception) => Task.CompletedTask;
 	}

@@ -56,41 +56,41 @@ internal sealed partial class NodeScriptObject2
 
 internal sealed partial class TypePrototype
 {
-    private object GetProperty1(TypeWrapper wrapper) => (object)wrapper.GetCodabixType().Identifier ?? Null.Value;
+    private object GetIdentifier(TypeWrapper wrapper) => (object)wrapper.GetCodabixType().Identifier ?? Null.Value;
 
-    private object GetProperty2(TypeWrapper wrapper) => wrapper.GetCodabixType().Name;
+    private object GetName(TypeWrapper wrapper) => wrapper.GetCodabixType().Name;
 
-    private object GetProperty3(TypeWrapper wrapper) => wrapper.GetCodabixType().DisplayName;
+    private object GetDisplayName(TypeWrapper wrapper) => wrapper.GetCodabixType().DisplayName;
 
-    private object GetProperty4(TypeWrapper wrapper) => wrapper.GetCodabixType().Description;
+    private object GetDescription(TypeWrapper wrapper) => wrapper.GetCodabixType().Description;
 
-    private object GetProperty5(TypeWrapper wrapper) => wrapper.GetCodabixType().FullName;
+    private object GetFullName(TypeWrapper wrapper) => wrapper.GetCodabixType().FullName;
 
-    private object GetProperty6(TypeWrapper wrapper) => wrapper.GetCodabixType().TypeCode.ToString();
+    private object GetTypeCode(TypeWrapper wrapper) => wrapper.GetCodabixType().TypeCode.ToString();
 
-    private object GetProperty7(TypeWrapper wrapper) => (object)wrapper.GetCodabixType().Length ?? Null.Value;
+    private object GetLength(TypeWrapper wrapper) => (object)wrapper.GetCodabixType().Length ?? Null.Value;
 
-    private object GetProperty8(TypeWrapper wrapper) =>
+    private object GetArrayDimensions(TypeWrapper wrapper) =>
         wrapper.GetCodabixType().Dimensions is { } dimensions ? Engine.Array.New(dimensions.Select(d => (object)d ?? Null.Value).ToArray()) : Null.Value;
 
-    private object GetProperty9(TypeWrapper wrapper) => wrapper.GetCodabixType().IsEnum;
+    private object GetIsValueRestricted(TypeWrapper wrapper) => wrapper.GetCodabixType().IsEnum;
 
-    private object GetProperty10(TypeWrapper wrapper) =>
+    private object GetValidationExpression(TypeWrapper wrapper) =>
         (object)wrapper.GetCodabixType().Validators.OfType<CodabixTypeRegexValidator>().FirstOrDefault()?.Expression ?? Null.Value;
 
-    private object GetProperty11(TypeWrapper wrapper) => realmInternal.WrapTypeValue(wrapper.GetCodabixType().DefaultValue);
+    private object GetDefaultValue(TypeWrapper wrapper) => realmInternal.WrapTypeValue(wrapper.GetCodabixType().DefaultValue);
 
-    private object GetProperty12(TypeWrapper wrapper) => Engine.Array.New(wrapper.GetCodabixType().Values.Select(realmInternal.WrapTypeValue).ToArray());
+    private object GetValues(TypeWrapper wrapper) => Engine.Array.New(wrapper.GetCodabixType().Values.Select(realmInternal.WrapTypeValue).ToArray());
 
-    private object GetProperty13(TypeWrapper wrapper) => Engine.Array.New(wrapper.GetCodabixType().Fields.Select(realmInternal.WrapField).ToArray());
+    private object GetFields(TypeWrapper wrapper) => Engine.Array.New(wrapper.GetCodabixType().Fields.Select(realmInternal.WrapField).ToArray());
 
-    private object GetProperty14(TypeWrapper wrapper) => !wrapper.GetCodabixType().IsUserType;
+    private object GetIsSystemType(TypeWrapper wrapper) => !wrapper.GetCodabixType().IsUserType;
 
-    private object CallFunction1(TypeWrapper wrapper, object[] arguments) => GetProperty12(wrapper);
+    private object GetValues(TypeWrapper wrapper, object[] arguments) => GetValues(wrapper);
 
-    private object CallFunction2(TypeWrapper wrapper, object[] arguments) => GetProperty13(wrapper);
+    private object GetFields(TypeWrapper wrapper, object[] arguments) => GetFields(wrapper);
 
-    private object CallFunction3(TypeWrapper wrapper, object[] arguments) => wrapper.GetCodabixType().ToString();
+    private object TypeToString(TypeWrapper wrapper, object[] arguments) => wrapper.GetCodabixType().ToString();
 
     public readonly partial struct TypeWrapper
     {
@@ -244,17 +244,17 @@ internal partial struct ArgumentList
     public void TakeAll(out object first, out object second, out object third, out object fourth)
     {
         TakeAll(out first, out second, out third);
-        fourth = r_arguments.Length > 3 ? r_arguments[3] : Undefined.Value;
+        fourth = arguments.Length > 3 ? arguments[3] : Undefined.Value;
     }
 
-    public object GetFirst() => r_arguments.Length > 0 ? r_arguments[0] : Undefined.Value;
+    public object GetFirst() => arguments.Length > 0 ? arguments[0] : Undefined.Value;
 
     public void Unpack(out object first, out object second, out object third, out object fourth) => TakeAll(out first, out second, out third, out fourth);
 
     public void TakeAll(out object first, out object second, out object third, out object fourth, out object fifth, out object sixth, out object seventh,
         out object eighth, out object ninth, out object tenth, out object eleventh)
     {
-        object[] arguments = r_arguments;
+        object[] arguments = this.arguments;
         object[] values = Enumerable.Range(0, 11).Select(i => i < arguments.Length ? arguments[i] : Undefined.Value).ToArray();
         (first, second, third, fourth, fifth, sixth, seventh, eighth, ninth, tenth, eleventh) =
             (values[0], values[1], values[2], values[3], values[4], values[5], values[6], values[7], values[8], values[9], values[10]);
