@@ -5,16 +5,16 @@ using System.Runtime.InteropServices;
 using System.Runtime.Versioning;
 
 /// <summary>
-/// The Windows service control manager (advapi32): <see cref="ng(string, bool)"/> opens the service (read-only to query
-/// its configuration), <see cref="ng(string, cd)"/> creates it (own process, automatic start, LocalSystem).
+/// The Windows service control manager (advapi32): <see cref="OpenService(string, bool)"/> opens the service (read-only to query
+/// its configuration), <see cref="CreateService(string, ServiceConfiguration)"/> creates it (own process, automatic start, LocalSystem).
 /// </summary>
 [SupportedOSPlatform("windows")]
-internal static unsafe class Q
+internal static unsafe class ServiceControlManager
 {
     /// <summary>
     /// Opens a service.
     /// </summary>
-    public static Service ng(string serviceName, bool readOnly)
+    public static Service OpenService(string serviceName, bool readOnly)
     {
         var manager = OpenManager(readOnly ? ScManagerConnect : ScManagerConnect | ScManagerCreateService);
         try
@@ -33,7 +33,7 @@ internal static unsafe class Q
     /// <summary>
     /// Creates a service with the display name and image path of <paramref name="configuration"/>.
     /// </summary>
-    public static Service ng(string serviceName, cd configuration)
+    public static Service CreateService(string serviceName, ServiceConfiguration configuration)
     {
         var manager = OpenManager(ScManagerConnect | ScManagerCreateService);
         try
@@ -61,16 +61,16 @@ internal static unsafe class Q
     /// <summary>
     /// A service configuration: display name and image path (binary path with its arguments).
     /// </summary>
-    internal sealed class cd
+    internal sealed class ServiceConfiguration
     {
         public string DisplayName;
         public string BinaryPath;
 
-        public void nm(string displayName) => DisplayName = displayName;
+        public void SetDisplayName(string displayName) => DisplayName = displayName;
 
-        public void nn(string binaryPath) => BinaryPath = binaryPath;
+        public void SetBinaryPath(string binaryPath) => BinaryPath = binaryPath;
 
-        public string nn() => BinaryPath;
+        public string GetBinaryPath() => BinaryPath;
     }
 
     /// <summary>
@@ -83,14 +83,14 @@ internal static unsafe class Q
         public Service(IntPtr handle) => this.handle = handle;
 
         /// <summary>Changes display name and image path.</summary>
-        public void ng(cd configuration)
+        public void ChangeConfiguration(ServiceConfiguration configuration)
         {
             if (!ChangeServiceConfigW(handle, ServiceNoChange, ServiceNoChange, ServiceNoChange, configuration.BinaryPath, null, IntPtr.Zero, null, null, null, configuration.DisplayName))
                 throw new Win32Exception();
         }
 
         /// <summary>Sets the description.</summary>
-        public void ng(string description)
+        public void SetDescription(string description)
         {
             fixed (char* text = description)
             {
@@ -100,7 +100,7 @@ internal static unsafe class Q
         }
 
         /// <summary>Restarts the service this many milliseconds after it failed.</summary>
-        public void ng(int restartDelayMilliseconds)
+        public void SetRestartOnFailure(int restartDelayMilliseconds)
         {
             var actions = stackalloc ScAction[3];
             for (var i = 0; i < 3; i++)
@@ -111,28 +111,28 @@ internal static unsafe class Q
         }
 
         /// <summary>Whether the failure actions also apply when the service stops with an error exit code.</summary>
-        public void ng(bool failureActionsOnNonCrashFailures)
+        public void SetFailureActionsOnNonCrashFailures(bool failureActionsOnNonCrashFailures)
         {
             var info = failureActionsOnNonCrashFailures ? 1 : 0;
             ChangeConfig2(ServiceConfigFailureActionsFlag, &info);
         }
 
         /// <summary>Whether the automatic start is delayed.</summary>
-        public void nh(bool delayedAutoStart)
+        public void SetDelayedAutoStart(bool delayedAutoStart)
         {
             var info = delayedAutoStart ? 1 : 0;
             ChangeConfig2(ServiceConfigDelayedAutoStartInfo, &info);
         }
 
         /// <summary>Marks the service for deletion.</summary>
-        public void oo()
+        public void Delete()
         {
             if (!DeleteService(handle))
                 throw new Win32Exception();
         }
 
         /// <summary>Queries the configuration.</summary>
-        public cd om()
+        public ServiceConfiguration QueryConfiguration()
         {
             QueryServiceConfigW(handle, IntPtr.Zero, 0, out var needed);
             var buffer = Marshal.AllocHGlobal(needed);
@@ -142,7 +142,7 @@ internal static unsafe class Q
                     throw new Win32Exception();
 
                 var config = (QueryServiceConfig*)buffer;
-                return new cd
+                return new ServiceConfiguration
                 {
                     DisplayName = Marshal.PtrToStringUni(config->DisplayName),
                     BinaryPath = Marshal.PtrToStringUni(config->BinaryPathName),
@@ -253,29 +253,29 @@ internal static unsafe class Q
 /// Service control manager queries.
 /// </summary>
 [SupportedOSPlatform("windows")]
-internal static class b
+internal static class ServiceQuery
 {
     /// <summary>
     /// Whether the service is installed.
     /// </summary>
-    public static bool cj(string serviceName)
+    public static bool IsInstalled(string serviceName)
     {
-        var manager = Q.OpenSCManagerW(null, null, Q.ScManagerConnect);
+        var manager = ServiceControlManager.OpenSCManagerW(null, null, ServiceControlManager.ScManagerConnect);
         if (manager == IntPtr.Zero)
             return false;
 
         try
         {
-            var service = Q.OpenServiceW(manager, serviceName, Q.ServiceQueryConfig);
+            var service = ServiceControlManager.OpenServiceW(manager, serviceName, ServiceControlManager.ServiceQueryConfig);
             if (service == IntPtr.Zero)
                 return false;
 
-            Q.CloseServiceHandle(service);
+            ServiceControlManager.CloseServiceHandle(service);
             return true;
         }
         finally
         {
-            Q.CloseServiceHandle(manager);
+            ServiceControlManager.CloseServiceHandle(manager);
         }
     }
 }

@@ -132,8 +132,8 @@ public static class CodabixWindowsServiceControl
     public static string GetServiceProjectDirectory()
     {
       string imagePath;
-      using (var serviceRegistry = Q.ng(CodabixWindowsService.CodabixServiceName, true))
-        imagePath = serviceRegistry.om().nn();
+      using (var serviceRegistry = ServiceControlManager.OpenService(CodabixWindowsService.CodabixServiceName, true))
+        imagePath = serviceRegistry.QueryConfiguration().GetBinaryPath();
       var parameter = StringLookup.gm(1584819227)+CodabixEnvironment.FormatPrefixedCommandLineArgument(StringLookup.gm(1584817251), string.Empty);
       var startIndex = imagePath.IndexOf(parameter, StringComparison.Ordinal);
       if(startIndex < 0)
@@ -152,21 +152,21 @@ public static class CodabixWindowsServiceControl
     private static void InstallService(string directory, bool reinstall)
     {
       var assemblyLocation = System.Environment.ProcessPath;
-      var configuration = new Q.cd();
-      configuration.nm(CodabixWindowsService.CodabixServiceDisplayName);
-      configuration.nn(FormatImagePath(assemblyLocation, directory));
+      var configuration = new ServiceControlManager.ServiceConfiguration();
+      configuration.SetDisplayName(CodabixWindowsService.CodabixServiceDisplayName);
+      configuration.SetBinaryPath(FormatImagePath(assemblyLocation, directory));
       using(var service = reinstall
-        ? Q.ng(CodabixWindowsService.CodabixServiceName, false)
-        : Q.ng(CodabixWindowsService.CodabixServiceName, configuration))
+        ? ServiceControlManager.OpenService(CodabixWindowsService.CodabixServiceName, false)
+        : ServiceControlManager.CreateService(CodabixWindowsService.CodabixServiceName, configuration))
       {
         if(reinstall)
-          service.ng(configuration);
+          service.ChangeConfiguration(configuration);
         try
         {
-          service.ng(CodabixWindowsService.ServiceDescription);
-          service.ng(5000);
-          service.ng(true);
-          service.nh(true);
+          service.SetDescription(CodabixWindowsService.ServiceDescription);
+          service.SetRestartOnFailure(5000);
+          service.SetFailureActionsOnNonCrashFailures(true);
+          service.SetDelayedAutoStart(true);
         }
         catch(Exception e) when (Lorvirix.ExceptionExtensions.CanCatch(e))
         {
@@ -174,7 +174,7 @@ public static class CodabixWindowsServiceControl
           {
             try
             {
-              service.oo();
+              service.Delete();
             } catch(Exception deleteException) when (Lorvirix.ExceptionExtensions.CanCatch(deleteException)) {}
           }
           throw;
@@ -194,8 +194,8 @@ public static class CodabixWindowsServiceControl
 
     private static void UninstallService()
     {
-      using(var service = Q.ng(CodabixWindowsService.CodabixServiceName, false))
-        service.oo();
+      using(var service = ServiceControlManager.OpenService(CodabixWindowsService.CodabixServiceName, false))
+        service.Delete();
       try
       {
         var eventLogSource = CodabixWindowsService.CodabixServiceName;
@@ -216,10 +216,10 @@ public static class CodabixWindowsServiceControl
         case CodabixServiceStatus.Stopping:
           break;
         case CodabixServiceStatus.Stopped:
-          var sc1 = GetServiceController();
-          if(sc1==null)
+          var serviceController = GetServiceController();
+          if(serviceController==null)
             break;
-          sc1.Start();
+          serviceController.Start();
           break;
         default:
           return;
@@ -236,10 +236,10 @@ public static class CodabixWindowsServiceControl
         case CodabixServiceStatus.Starting:
           break;
         case CodabixServiceStatus.Started:
-          var sc = GetServiceController();
-          if(sc==null)
+          var serviceController = GetServiceController();
+          if(serviceController==null)
             break;
-          sc.Stop();
+          serviceController.Stop();
           break;
         case CodabixServiceStatus.Stopping:
           break;
@@ -253,7 +253,7 @@ public static class CodabixWindowsServiceControl
 
     private static ServiceController GetServiceController()
     {
-      if(b.cj(CodabixWindowsService.CodabixServiceName))
+      if(ServiceQuery.IsInstalled(CodabixWindowsService.CodabixServiceName))
       {
         if(serviceControllerField==null)
           serviceControllerField = new ServiceController(CodabixWindowsService.CodabixServiceName);
