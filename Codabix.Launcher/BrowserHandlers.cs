@@ -10,14 +10,14 @@ namespace BackupDialogs;
 /// Downloads of the web configurator (e.g. a backup): the user chooses the file on the UI thread, then the file is
 /// downloaded; <c>completed</c> is told the file (or <see langword="null"/> when the download failed or was cancelled).
 /// </summary>
-sealed class eq : IDownloadHandler
+sealed class BrowserDownloadHandler : IDownloadHandler
 {
     static readonly HttpClient httpClient = new();
 
     readonly Action<Action> dispatch;
     readonly Action<string?>? completed;
 
-    public eq(Action<Action> dispatch, Action<string?>? completed)
+    public BrowserDownloadHandler(Action<Action> dispatch, Action<string?>? completed)
     {
         this.dispatch = dispatch;
         this.completed = completed;
@@ -59,29 +59,29 @@ sealed class eq : IDownloadHandler
 }
 
 /// <summary>The web configurator has no browser context menu.</summary>
-sealed class ay : IContextMenuHandler
+sealed class NoContextMenuHandler : IContextMenuHandler
 {
     public bool OnShowContextMenu() => false;
 }
 
 /// <summary>Files dragged onto the web configurator are not opened by the browser.</summary>
-sealed class cc : IDragHandler
+sealed class FileDropDragHandler : IDragHandler
 {
     public bool OnDragEnter(IDataObject data) => data.GetDataPresent(DataFormats.FileDrop);
 }
 
 /// <summary>Tells the window that a frame has loaded.</summary>
-sealed class dh : ILoadHandler
+sealed class FrameLoadHandler : ILoadHandler
 {
     readonly Action<string?, IFrame> frameLoadEnd;
 
-    public dh(Action<string?, IFrame> frameLoadEnd) => this.frameLoadEnd = frameLoadEnd;
+    public FrameLoadHandler(Action<string?, IFrame> frameLoadEnd) => this.frameLoadEnd = frameLoadEnd;
 
     public void OnFrameLoadEnd(string url, IFrame frame) => this.frameLoadEnd(url, frame);
 }
 
 /// <summary>The page's script dialogs as message boxes.</summary>
-sealed class bk : IJsDialogHandler
+sealed class MessageBoxJsDialogHandler : IJsDialogHandler
 {
     public bool OnJsDialog(string message, bool isConfirm, out bool result)
     {

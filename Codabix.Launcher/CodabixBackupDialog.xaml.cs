@@ -35,8 +35,8 @@ namespace BackupDialogs {
 
 		static BackupOptionsWindow() {
 			try {
-				backupIcon = ImageResources.aum(Path.Combine(Environment.SystemDirectory, StringTable.aap(-1196267066)), 68);
-				restoreIcon = ImageResources.aum(Path.Combine(Environment.SystemDirectory, StringTable.aap(-1196267066)), 239);
+				backupIcon = ImageResources.GetFileIcons(Path.Combine(Environment.SystemDirectory, StringTable.aap(-1196267066)), 68);
+				restoreIcon = ImageResources.GetFileIcons(Path.Combine(Environment.SystemDirectory, StringTable.aap(-1196267066)), 239);
 			}
 			catch (Exception ex) when (ex.CanCatch()) {
 				return;

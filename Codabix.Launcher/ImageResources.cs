@@ -11,14 +11,14 @@ namespace BackupDialogs;
 static class ImageResources
 {
     /// <summary>The product's logo (the launcher's icon).</summary>
-    public static ImageSource aun() => BitmapFrame.Create(Application.GetResourceStream(new Uri(StringTable.aap(-1196276443))).Stream);
+    public static ImageSource GetLogo() => BitmapFrame.Create(Application.GetResourceStream(new Uri(StringTable.aap(-1196276443))).Stream);
 
     /// <summary>The shield shown beside commands that run as administrator.</summary>
-    public static ImageSource aum() =>
+    public static ImageSource GetShield() =>
         Imaging.CreateBitmapSourceFromHIcon(System.Drawing.SystemIcons.Shield.Handle, Int32Rect.Empty, BitmapSizeOptions.FromWidthAndHeight(16, 16));
 
     /// <summary>The large and small icon at <paramref name="index"/> of a file's icons (icon handles).</summary>
-    public static (nint Large, nint Small) aum(string file, int index)
+    public static (nint Large, nint Small) GetFileIcons(string file, int index)
     {
         if (ExtractIconEx(file, index, out var large, out var small, 1) == 0)
             throw new InvalidOperationException(file);

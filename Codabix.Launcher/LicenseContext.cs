@@ -28,8 +28,8 @@ static class LicenseContext
 }
 
 /// <summary>The keyboard at the launcher's start.</summary>
-static class aw
+static class StartupKeyboard
 {
     /// <summary>Whether Shift is held down: the launcher then does not start the engine by itself.</summary>
-    public static bool ku() => (System.Windows.Input.Keyboard.Modifiers & System.Windows.Input.ModifierKeys.Shift) != 0;
+    public static bool IsShiftPressed() => (System.Windows.Input.Keyboard.Modifiers & System.Windows.Input.ModifierKeys.Shift) != 0;
 }

@@ -62,7 +62,7 @@ public sealed partial class MainWindow
     }
 
     /// <summary>Restarts the engine and the web server in this process (starts them when they are stopped).</summary>
-    internal void ahl()
+    internal void RestartInProcess()
     {
         if (this.GetCurrentState() == ServiceState.Running)
             this.BeginShutdown(() => this.BeginStartup(false, false), true);

@@ -99,7 +99,7 @@ public sealed partial class MainWindow : Window
         this.browser.Visibility = Visibility.Collapsed;
         this.BrowserHost.Children.Add(this.browser);
 
-        this.LogoImage.Source = ImageResources.aun();
+        this.LogoImage.Source = ImageResources.GetLogo();
 
         this.LoadingOverlay.Visibility = Visibility.Hidden;
 
@@ -146,7 +146,7 @@ public sealed partial class MainWindow : Window
             return;
         }
 
-        bool start = !aw.ku();
+        bool start = !StartupKeyboard.IsShiftPressed();
         if (licenseContext.ic())
             start &= this.AskRunAsAdministrator(start);
 
@@ -646,11 +646,11 @@ public sealed partial class MainWindow : Window
     {
         var browser = new ChromiumWebBrowser(StringTable.aap(-1196274750))
         {
-            DownloadHandler = new eq(this.Dispatch, null),
-            MenuHandler = new ay(),
-            DragHandler = new cc(),
-            LoadHandler = new dh(this.OnFrameLoadEnd),
-            JsDialogHandler = new bk(),
+            DownloadHandler = new BrowserDownloadHandler(this.Dispatch, null),
+            MenuHandler = new NoContextMenuHandler(),
+            DragHandler = new FileDropDragHandler(),
+            LoadHandler = new FrameLoadHandler(this.OnFrameLoadEnd),
+            JsDialogHandler = new MessageBoxJsDialogHandler(),
         };
         return browser;
     }

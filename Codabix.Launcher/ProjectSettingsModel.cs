@@ -28,7 +28,7 @@ internal sealed class ProjectSettingsModel
 	public event EventHandler? SettingsChanged;
 
 	/// <summary>Sets the window that owns the editor windows.</summary>
-	public void ld(Window owner) => this.owner = owner;
+	public void SetOwner(Window owner) => this.owner = owner;
 
 	[Category(GeneralCategory), DisplayName("Project name")]
 	public string ProjectName { get => this.settings.ProjectName; set => this.Set(() => this.settings.ProjectName = value); }

@@ -51,7 +51,7 @@ internal sealed partial class ProjectSettingsWindow : Window
 		this.mainWindow = mainWindow;
 		Title = StringTable.aap(-1196272536);
 		// --
-		var bitmapSource = ImageResources.aum();
+		var bitmapSource = ImageResources.GetShield();
 		this.shieldImage.Source = bitmapSource;
 		this.startImage.Source = bitmapSource;
 		this.stopImage.Source = bitmapSource;
@@ -334,7 +334,7 @@ internal sealed partial class ProjectSettingsWindow : Window
 			}
 			// --
 			this.settingsModel = new ProjectSettingsModel(this.projectSettings);
-			settingsModel.ld(this);
+			settingsModel.SetOwner(this);
 			// --
 			settingsModel.SettingsChanged += this.SettingsModel_SettingsChanged;
 			propertyGrid.SelectedObject = this.settingsModel;
@@ -681,7 +681,7 @@ internal sealed partial class ProjectSettingsWindow : Window
 			dialog.pm(true, 0);
 			try
 			{
-				this.mainWindow.ahl();
+				this.mainWindow.RestartInProcess();
 				var completion = new TaskCompletionSource();
 				var thread = new Thread(() => completion.SetResult());
 				thread.Start();
