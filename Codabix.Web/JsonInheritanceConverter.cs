@@ -46,7 +46,7 @@ internal sealed partial class DiscriminatorConverter : NJsonSchema.NewtonsoftJso
         var discriminatorHolder = new DiscriminatorHolder();
         discriminatorHolder.TargetType = type;
 
-        return (System.Linq.Enumerable.First(System.Linq.Enumerable.Where(discriminatorHolder.TargetType.BaseType.GetCustomAttributes(true), new System.Func<object, System.Boolean>(discriminatorHolder.IsMatch))) as TypeMappingAttribute).kc();
+        return (System.Linq.Enumerable.First(System.Linq.Enumerable.Where(discriminatorHolder.TargetType.BaseType.GetCustomAttributes(true), new System.Func<object, System.Boolean>(discriminatorHolder.IsMatch))) as TypeMappingAttribute).GetDiscriminatorValue();
     }
 
     protected override System.Type GetDiscriminatorType(Newtonsoft.Json.Linq.JObject jObject, System.Type objectType, string discriminatorValue)

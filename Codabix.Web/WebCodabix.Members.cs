@@ -17,7 +17,7 @@ sealed partial class TypeMappingAttribute
     /// <summary>
     /// The discriminator value ("type" in JSON) of the derived class.
     /// </summary>
-    internal string kc() => _targetField;
+    internal string GetDiscriminatorValue() => _discriminatorValue;
 }
 
 sealed partial class OperatorValidationAttribute

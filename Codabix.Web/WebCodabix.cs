@@ -16,13 +16,13 @@ using Umbrella.DataAnnotations.Utilities;
 [AttributeUsage(AttributeTargets.Class | AttributeTargets.Struct, Inherited = true, AllowMultiple = true)]
 sealed partial class TypeMappingAttribute : Attribute
 {
-    private readonly string _targetField;
+    private readonly string _discriminatorValue;
     private readonly System.Type _type;
 
-    public TypeMappingAttribute(System.Type type, string targetField)
+    public TypeMappingAttribute(System.Type type, string discriminatorValue)
     {
         _type = type;
-        _targetField = targetField;
+        _discriminatorValue = discriminatorValue;
     }
 }
 
