@@ -1,4 +1,4 @@
-// Members of DiscriminatorConverter that its callers use beside the ones declared in JsonInheritanceConverter.cs.
+// Members of DiscriminatorConverter that its callers use beside the ones declared in DiscriminatorConverter.cs.
 
 internal sealed partial class DiscriminatorConverter
 {
