@@ -41,7 +41,7 @@ namespace Codabix.Web.Controllers
             where TResponse : WebResponse, new()
             => await RunWithNodeAccessAsync((a, node) => Task.FromResult(selector(a, node)), path, reference, accessType, lockMode);
 
-        async Task<TResponse> RunWithIntermediateResult<TIntermediateResult, TResponse>(Func<NodeAccess, ICodabixNode, TIntermediateResult> task1, Func<TIntermediateResult, TResponse> task2, string nodeId, object reference, CodabixUserGroupAccessType nodeAccessType, CodabixNodeLockMode nodeLockMode)
+        async Task<TResponse> RunWithIntermediateResult<TIntermediateResult, TResponse>(Func<NodeAccess, ICodabixNode, TIntermediateResult> readIntermediateResult, Func<TIntermediateResult, TResponse> createResponse, string nodeId, object reference, CodabixUserGroupAccessType nodeAccessType, CodabixNodeLockMode nodeLockMode)
             where TIntermediateResult : class
             where TResponse : WebResponse, new()
         {
@@ -54,7 +54,7 @@ namespace Codabix.Web.Controllers
                     if (access.TryFindNode(nodeId, out var node))
                     {
                         if (access.CanAccess(node, nodeAccessType))
-                            result = task1(access, node);
+                            result = readIntermediateResult(access, node);
                         else
                             error = new UnauthorizedWebApiError(ErrorMessage.NotAuthorized, ("Id", nodeId));
                     }
@@ -63,7 +63,7 @@ namespace Codabix.Web.Controllers
                 }
 
                 if (result != null)
-                    return task2(result);
+                    return createResponse(result);
             }
             catch (Exception exception)
             {
@@ -99,7 +99,7 @@ namespace Codabix.Web.Controllers
         }
 
         async Task<TResponse> RunBatch<TResponse>(
-            Func<NodeAccess, ICodabixNode, WebCommand, WebBaseResult> task1,
+            Func<NodeAccess, ICodabixNode, WebCommand, WebBaseResult> executeCommand,
             IEnumerable<(string, WebCommand)> commands,
             CodabixUserGroupAccessType nodeAccessType,
             CodabixNodeLockMode nodeLockMode,
@@ -123,7 +123,7 @@ namespace Codabix.Web.Controllers
                     {
                         if (access.CanAccess(node, nodeAccessType))
                         {
-                            var data = task1(access, node, command);
+                            var data = executeCommand(access, node, command);
                             if (data is WebResult webResult)
                                 results.Add(webResult);
                             else
