@@ -20,14 +20,14 @@ internal sealed class GzipAwareFileResolver : IStaticFileResolver
             Array.Copy(decodedSegments, newSegments, decodedSegments.Length);
             newSegments[newSegments.Length - 1] = $"{newSegments[newSegments.Length - 1]}.gz";
 
-            var result2 = resolver.FindFile(newSegments);
+            var gzipResult = resolver.FindFile(newSegments);
 
-            if (result2.file != null)
+            if (gzipResult.file != null)
             {
-                var file = result2.file.Value;
+                var file = gzipResult.file.Value;
                 file.IsGzipCompressed = true;
-                result2.file = file;
-                return result2;
+                gzipResult.file = file;
+                return gzipResult;
             }
         }
         
