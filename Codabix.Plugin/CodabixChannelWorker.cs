@@ -237,8 +237,8 @@ namespace Codabix.Plugin
           try {
             WriteCodabixValues(newCodabixValueTuples, nodeService, nodeLock);
           }
-          catch (Exception ex1) when (ex1.CanCatch()) {
-            Log("Exception while writing to codabix: " + ex1.Message, CodabixRuntimeLogCategory.Warning);
+          catch (Exception retryException) when (retryException.CanCatch()) {
+            Log("Exception while writing to codabix: " + retryException.Message, CodabixRuntimeLogCategory.Warning);
           }
         }
       }
@@ -804,16 +804,16 @@ namespace Codabix.Plugin
         var tag = worker.GetReadWriteNodeActionTag();
 
         var nodeValuesConverted = nodeValues.Select(t => (t.Node, (object?)t.Node.Path, worker.GetNodePathTag(t.Node), t.Value, (object?)t.Source)).ToList();
-        var completionSource2 = new TaskCompletionSource<IReadOnlyList<CodabixNodeValueStatus?>>();
+        var completionSource = new TaskCompletionSource<IReadOnlyList<CodabixNodeValueStatus?>>();
 
         var item = new WorkItem(CustomWorkerItemType.WriteNodeValues) {
           WriteItems = nodeValuesConverted,
         };
-        item.SetStatusCallback(completionSource2.SetResult);
+        item.SetStatusCallback(completionSource.SetResult);
         item.SetTag(tag);
         worker.AddCustomWorkerItem(item);
 
-        return completionSource2.Task;
+        return completionSource.Task;
       }
 
       private readonly CodabixBasicChannelWorker<TVariableCollection, TVariable, TConnection> worker;

@@ -71,9 +71,9 @@ internal partial class PluginHost : ICodabixPluginHost, IDisposable
       foreach (var service in serviceProvider.GetServices<T>()) { yield return service; }
     }
 
-    foreach (var serviceProvider2 in this.GetProviders<ICodabixServiceProvider>())
+    foreach (var provider in this.GetProviders<ICodabixServiceProvider>())
     {
-      foreach (var service in serviceProvider2.GetServices<T>()) { yield return service; }
+      foreach (var service in provider.GetServices<T>()) { yield return service; }
     }
   }
 
