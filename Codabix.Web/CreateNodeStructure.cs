@@ -24,7 +24,7 @@ namespace Codabix.Web
         {
             get
             {
-                return NodeStructure.TypeIsSet ? NodeStructure.Type : (CodabixNodeType?)null;
+                return NodeStructure.TypeIsSet ? NodeStructure.Type : null;
             }
             set
             {

@@ -12,9 +12,9 @@ namespace Codabix.Web
                 : ex is InvalidOperationException
                     ? new WebError("INVALID_OPERATION", 400, ex.Message, parameters)
                     : ex is UnauthorizedAccessException
-                        ? (WebError)new UnauthorizedWebApiError(ex.Message, parameters)
+                        ? new UnauthorizedWebApiError(ex.Message, parameters)
                         : ex is KeyNotFoundException
-                            ? (WebError)new NotFoundWebApiError(ex.Message, parameters)
+                            ? new NotFoundWebApiError(ex.Message, parameters)
                             : new WebError("DEFAULT", 400, ex.Message, parameters);
         }
     }

@@ -211,7 +211,7 @@ namespace Codabix.Web.Controllers
             }
             if (this.HttpContext != null)
                 problemDetails.Extensions.Add("trace-id", this.HttpContext.TraceIdentifier);
-            return Unauthorized((object)problemDetails);
+            return Unauthorized(problemDetails);
         }
 
         public async Task<DeleteNodeResponse> DeleteNode(DeleteNodeRequest request)
@@ -332,7 +332,7 @@ namespace Codabix.Web.Controllers
             if (request.BaseNode == null)
                 baseNode = access.RootNode;
             else if (!access.TryFindNode(request.BaseNode, out baseNode))
-                return new FindNodesResponse((WebError)new NotFoundWebApiError(ErrorMessage.BadRequest, ("BaseNode", request.BaseNode)));
+                return new FindNodesResponse(new NotFoundWebApiError(ErrorMessage.BadRequest, ("BaseNode", request.BaseNode)));
 
             var nameComparison = request.IgnoreCase ? StringComparison.OrdinalIgnoreCase : StringComparison.Ordinal;
             var nodes = NodeTraversal.GetAllNodes(baseNode)
@@ -353,7 +353,7 @@ namespace Codabix.Web.Controllers
             {
                 baseNode = access.FindNode(request.BaseNode);
                 if (baseNode == null && !access.TryFindNode(request.BaseNode, out baseNode))
-                    return new FindNodeResponse((WebError)new NotFoundWebApiError(ErrorMessage.BadRequest, ("BaseNode", request.BaseNode)));
+                    return new FindNodeResponse(new NotFoundWebApiError(ErrorMessage.BadRequest, ("BaseNode", request.BaseNode)));
             }
 
             var node = baseNode.FindNode(new CodabixNodeQueryIdentifier(new CodabixNodePath(request.Path)), CodabixFindNodeOptions.Relative | CodabixFindNodeOptions.ResolveLinks);
@@ -364,7 +364,7 @@ namespace Codabix.Web.Controllers
                 return new FindNodeResponse(readResult);
             }
 
-            return new FindNodeResponse((WebError)new NotFoundWebApiError(ErrorMessage.BadRequest, ("Path", request.Path), ("BaseNode", request.BaseNode)));
+            return new FindNodeResponse(new NotFoundWebApiError(ErrorMessage.BadRequest, ("Path", request.Path), ("BaseNode", request.BaseNode)));
         }
 
         public async Task<UpdateNodeResponse> UpdateNode(UpdateNodeRequest request)
@@ -424,7 +424,7 @@ namespace Codabix.Web.Controllers
                 if (request.PerformRead)
                 {
                     if (!EnumExtensions.IsSet(node.OperationAccess, CodabixNodeOperationAccess.Read))
-                        return new ReadNodeValueResponse((WebError)new UnauthorizedWebApiError(ErrorMessage.NotAuthorized, ("Id", request.Command.Id)));
+                        return new ReadNodeValueResponse(new UnauthorizedWebApiError(ErrorMessage.NotAuthorized, ("Id", request.Command.Id)));
                     value = (await a.ReadNodeValuesAsync(new[] { node }, request.TimeToLive)).First();
                 }
                 else
@@ -432,7 +432,7 @@ namespace Codabix.Web.Controllers
 
                 if (value != null)
                     return new ReadNodeValueResponse(((CodabixNodeQueryIdentifier)node.Identifier).ToString(), new NodeValue(value, request.Properties));
-                return new ReadNodeValueResponse(new ReadNodeValueResult(((CodabixNodeQueryIdentifier)node.Identifier).ToString(), (NodeValue?)null));
+                return new ReadNodeValueResponse(new ReadNodeValueResult(((CodabixNodeQueryIdentifier)node.Identifier).ToString(), null));
             }, request.Command.Id, request, CodabixUserGroupAccessType.Read, CodabixNodeLockMode.Write);
 
         public async Task<ReadNodeValuesResponse> ReadNodeValues(ReadNodeValuesRequest request)
@@ -472,7 +472,7 @@ namespace Codabix.Web.Controllers
                     var value = values[i];
                     results.Add(value != null
                         ? new ReadNodeValueResult(id.ToString() ?? string.Empty, value, request.Properties)
-                        : new ReadNodeValueResult(id.ToString() ?? string.Empty, (NodeValue?)null));
+                        : new ReadNodeValueResult(id.ToString() ?? string.Empty, null));
                 }
 
                 foreach (var (id, _) in foundNodes.Where(x => !EnumExtensions.IsSet(x.Node.OperationAccess, CodabixNodeOperationAccess.Read)))
@@ -484,7 +484,7 @@ namespace Codabix.Web.Controllers
                 {
                     results.Add(node.Value != null
                         ? new ReadNodeValueResult(id.ToString() ?? string.Empty, node.Value, request.Properties)
-                        : new ReadNodeValueResult(id.ToString() ?? string.Empty, (NodeValue?)null));
+                        : new ReadNodeValueResult(id.ToString() ?? string.Empty, null));
                 }
             }
 
@@ -539,7 +539,7 @@ namespace Codabix.Web.Controllers
                     {
                         try
                         {
-                            values.Add((((CodabixNodeQueryIdentifier)node.Identifier).ToString(), (IEnumerable<CodabixNodeValue>)s_nodeService.ReadNodeHistoryValues(node, timeRange.Start, timeRange.End, null)));
+                            values.Add((((CodabixNodeQueryIdentifier)node.Identifier).ToString(), s_nodeService.ReadNodeHistoryValues(node, timeRange.Start, timeRange.End, null)));
                         }
                         catch (Exception exception)
                         {
