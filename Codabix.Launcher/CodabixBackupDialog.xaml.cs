@@ -51,8 +51,8 @@ namespace BackupDialogs {
 			this.projectSettings = settings;
 
 			SaveFileDialog saveFileDialog = new SaveFileDialog();
-			((FileDialog)saveFileDialog).DefaultExt = StringTable.aap(-1196267032);
-			((FileDialog)saveFileDialog).Filter = StringTable.aap(-1196267035);
+			saveFileDialog.DefaultExt = StringTable.aap(-1196267032);
+			saveFileDialog.Filter = StringTable.aap(-1196267035);
 			this.saveFileDialog = saveFileDialog;
 
 			InitializeComponent();
@@ -63,7 +63,7 @@ namespace BackupDialogs {
 			FilePathTextBox.Text = System.IO.Path.Combine(
 				Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory,
 					Environment.SpecialFolderOption.DoNotVerify), filename);
-			((FileDialog)this.saveFileDialog).FileName = FilePathTextBox.Text;
+			this.saveFileDialog.FileName = FilePathTextBox.Text;
 			isInitialized = true;
 
 			UpdateScanOptions();
@@ -164,8 +164,8 @@ namespace BackupDialogs {
 		}
 
 		private void BrowseButton_Click(object sender, RoutedEventArgs e) {
-			if (((CommonDialog)saveFileDialog).ShowDialog(new WindowHandleWrapper((System.Windows.Window)this)) != System.Windows.Forms.DialogResult.OK) return;
-			FilePathTextBox.Text = ((FileDialog)saveFileDialog).FileName;
+			if (saveFileDialog.ShowDialog(new WindowHandleWrapper(this)) != System.Windows.Forms.DialogResult.OK) return;
+			FilePathTextBox.Text = saveFileDialog.FileName;
 			isFilePathChanged = true;
 		}
 
@@ -180,24 +180,24 @@ namespace BackupDialogs {
 		}
 
 		private void UpdateScanOptions() {
-			CodabixBackupScanOptions scanOptions = (CodabixBackupScanOptions)47L;
-			if (((System.Windows.Controls.Primitives.ToggleButton)IncludeSettingsCheckBox).IsChecked == true) {
-				scanOptions |= (CodabixBackupScanOptions)2L;
-			} else if (((System.Windows.Controls.Primitives.ToggleButton)IncludeSettingsCheckBox).IsChecked == false) {
-				scanOptions &= unchecked((CodabixBackupScanOptions)(-3L));
+			CodabixBackupScanOptions scanOptions = CodabixBackupScanOptions.Default;
+			if (IncludeSettingsCheckBox.IsChecked == true) {
+				scanOptions |= CodabixBackupScanOptions.SecurityKeys;
+			} else if (IncludeSettingsCheckBox.IsChecked == false) {
+				scanOptions &= ~CodabixBackupScanOptions.SecurityKeys;
 			}
-			if (((System.Windows.Controls.Primitives.ToggleButton)IncludeLogsCheckBox).IsChecked == true) {
-				scanOptions |= (CodabixBackupScanOptions)32L;
-			} else if (((System.Windows.Controls.Primitives.ToggleButton)IncludeLogsCheckBox).IsChecked == false) {
-				scanOptions &= unchecked((CodabixBackupScanOptions)(-33L));
+			if (IncludeLogsCheckBox.IsChecked == true) {
+				scanOptions |= CodabixBackupScanOptions.HistoryValues;
+			} else if (IncludeLogsCheckBox.IsChecked == false) {
+				scanOptions &= ~CodabixBackupScanOptions.HistoryValues;
 			}
-			if (((System.Windows.Controls.Primitives.ToggleButton)IncludeCacheCheckBox).IsChecked == true) {
-				scanOptions |= (CodabixBackupScanOptions)16L;
-			} else if (((System.Windows.Controls.Primitives.ToggleButton)IncludeCacheCheckBox).IsChecked == false) {
-				scanOptions &= unchecked((CodabixBackupScanOptions)(-17L));
+			if (IncludeCacheCheckBox.IsChecked == true) {
+				scanOptions |= CodabixBackupScanOptions.Logfiles;
+			} else if (IncludeCacheCheckBox.IsChecked == false) {
+				scanOptions &= ~CodabixBackupScanOptions.Logfiles;
 			}
 			this.scanOptions = scanOptions;
-			((UIElement)CreateBackupButton).IsEnabled = FilePathTextBox.Text.Length > 0 && this.scanOptions != 0;
+			CreateBackupButton.IsEnabled = FilePathTextBox.Text.Length > 0 && this.scanOptions != 0;
 		}
 
 		private void CreateBackupButton_Click(object sender, RoutedEventArgs e) {

@@ -258,7 +258,7 @@ namespace BackupDialogs
                     throw new ArgumentException(StringTable.aap(-1196265482));
                 }
 
-                binding = new CodabixHttpBinding(((bool)HostnameTextBox.IsEnabled) ? HostnameTextBox.Text.Trim() : string.Empty, result, isHttps, CodabixHttpBindingType.CODABIX_HTTP_BINDING_TYPE_UNSPECIFIED, readOnlyMemory, pfxPassword, isHttps ? text : null, isWebhostingStore, ((bool?)DisableHttp2CheckBox.IsChecked) == true, ((bool?)DisableOcspStaplingCheckBox.IsChecked) == true, ((bool?)DisableQuicCheckBox.IsChecked) == true, ((bool?)DisableTlsLegacyCheckBox.IsChecked) == true, ((bool?)DisableTls12CheckBox.IsChecked) == true, ((bool?)DisableTls13CheckBox.IsChecked) == true);
+                binding = new CodabixHttpBinding(HostnameTextBox.IsEnabled ? HostnameTextBox.Text.Trim() : string.Empty, result, isHttps, CodabixHttpBindingType.CODABIX_HTTP_BINDING_TYPE_UNSPECIFIED, readOnlyMemory, pfxPassword, isHttps ? text : null, isWebhostingStore, DisableHttp2CheckBox.IsChecked == true, DisableOcspStaplingCheckBox.IsChecked == true, DisableQuicCheckBox.IsChecked == true, DisableTlsLegacyCheckBox.IsChecked == true, DisableTls12CheckBox.IsChecked == true, DisableTls13CheckBox.IsChecked == true);
                 binding.Validate(webServerMode);
                 bindingCallback(binding);
                 base.DialogResult = true;
