@@ -44,7 +44,7 @@ namespace BackupDialogs {
 				var message = this.PendingMessage;
 				if (message != null) {
 					this.PendingMessage = null;
-					this.Dialog.pq(message);
+					this.Dialog.SetContent(message);
 				}
 				if (!this.finished) {
 					return;
@@ -53,18 +53,18 @@ namespace BackupDialogs {
 				this.PollTimer.Stop();
 				this.Dialog.Close();
 				var result = new MessageDialog();
-				result.pm(this.Owner.Title);
-				result.pm(DialogImage.Ok);
+				result.SetCaption(this.Owner.Title);
+				result.SetCommonButtons(DialogImage.Ok);
 				if (this.error != null) {
-					result.pm(DialogIcon.Error);
-					result.po(this.IsModern ? StringTable.aap(-1196267452) : StringTable.aap(-1196267479));
-					result.pq(this.error.Message);
+					result.SetStandardIcon(DialogIcon.Error);
+					result.SetMainInstruction(this.IsModern ? StringTable.aap(-1196267452) : StringTable.aap(-1196267479));
+					result.SetContent(this.error.Message);
 				} else {
-					result.pm(DialogIcon.ShieldSuccessGreenBar);
-					result.po(this.IsModern ? StringTable.aap(-1196267513) : StringTable.aap(-1196267538));
-					result.pq(this.FilePath);
+					result.SetStandardIcon(DialogIcon.ShieldSuccessGreenBar);
+					result.SetMainInstruction(this.IsModern ? StringTable.aap(-1196267513) : StringTable.aap(-1196267538));
+					result.SetContent(this.FilePath);
 				}
-				result.po(this.Source);
+				result.Show(this.Source);
 			}
 
 			/// <summary>The restore stops the engine of this process first (the project must not be in use).</summary>

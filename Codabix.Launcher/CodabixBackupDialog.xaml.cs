@@ -85,22 +85,22 @@ namespace BackupDialogs {
 			state.IsCancelled = false;
 
 			MessageDialog window = new MessageDialog();
-			window.pm(state.Owner.Title);
-			window.po(string.Concat(
+			window.SetCaption(state.Owner.Title);
+			window.SetMainInstruction(string.Concat(
 				state.IsModern ? StringTable.aap(-1196267170) : StringTable.aap(-1196267192),
 				StringTable.aap(-1196267604)
 			));
-			window.pq(string.Concat(
+			window.SetContent(string.Concat(
 				StringTable.aap(-1196267161),
 				state.IsModern ? StringTable.aap(-1196267222) : StringTable.aap(-1196267262),
 				StringTable.aap(-1196264225)
 			));
-			window.qc(true);
-			window.pu(true);
+			window.SetMarqueeProgress(true);
+			window.SetDetailsExpanded(true);
 
-			window.pw(StringTable.aap(-1196267211));
+			window.SetDetails(StringTable.aap(-1196267211));
 
-			window.pt(true);
+			window.SetSizeToContent(true);
 			state.Dialog = window;
 
 			state.Result = null;
@@ -113,12 +113,12 @@ namespace BackupDialogs {
 				context.State = state;
 				context.State.Dialog.Opened += new EventHandler(context.State.OnRestoreDialogOpened);
 				context.State.Dialog.Closing += new EventHandler(context.State.OnRestoreDialogClosing);
-				context.State.Dialog.pm(restoreIcon.Item1);
-				if (context.State.Dialog.qc() == IntPtr.Zero)
+				context.State.Dialog.SetCustomIcon(restoreIcon.Item1);
+				if (context.State.Dialog.GetCustomIcon() == IntPtr.Zero)
 				{
-					context.State.Dialog.pm(DialogIcon.Information);
+					context.State.Dialog.SetStandardIcon(DialogIcon.Information);
 				}
-				context.Button = context.State.Dialog.pm(StringTable.aap(-1196267300), false);
+				context.Button = context.State.Dialog.AddCustomButton(StringTable.aap(-1196267300), false);
 				context.Button.ButtonClicked += new EventHandler<ButtonClickEventArgs>(context.OnButtonClicked);
 			}
 			else
@@ -127,14 +127,14 @@ namespace BackupDialogs {
 				context.State = state;
 				context.State.Dialog.Opened += new EventHandler(context.State.OnBackupDialogOpened);
 				context.State.Dialog.Closing += new EventHandler(context.State.OnBackupDialogClosing);
-				context.State.Dialog.pm(backupIcon.Item1);
-				if (context.State.Dialog.qc() == IntPtr.Zero)
+				context.State.Dialog.SetCustomIcon(backupIcon.Item1);
+				if (context.State.Dialog.GetCustomIcon() == IntPtr.Zero)
 				{
-					context.State.Dialog.pm(DialogIcon.Information);
+					context.State.Dialog.SetStandardIcon(DialogIcon.Information);
 				}
-				context.Button = context.State.Dialog.pm(StringTable.aap(-1196267277), false);
+				context.Button = context.State.Dialog.AddCustomButton(StringTable.aap(-1196267277), false);
 				context.Button.ButtonClicked += new EventHandler<ButtonClickEventArgs>(context.OnButtonClicked);
-				context.State.Dialog.pr(true);
+				context.State.Dialog.SetShowCancelButton(true);
 				context.State.Dialog.CommonButtonClicked += new EventHandler<CommonButtonEventArgs>(context.OnCommonButtonClicked);
 			}
 
@@ -155,12 +155,12 @@ namespace BackupDialogs {
 
 			if (state.IsModern)
 			{
-				state.Dialog.po(state.Owner.Owner);
+				state.Dialog.Show(state.Owner.Owner);
 				return;
 			}
 
 			state.Dialog.Closing += new EventHandler(state.OnDialogClosing);
-			state.Dialog.pq();
+			state.Dialog.Show();
 		}
 
 		private void BrowseButton_Click(object sender, RoutedEventArgs e) {

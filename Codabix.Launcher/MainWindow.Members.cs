@@ -204,7 +204,7 @@ public sealed partial class MainWindow
 
     sealed partial class DeferredMessage
     {
-        public void Show() => MessageDialog.pm(this.Owner!, this.Message!, null, this.Owner!.Title, DialogImage.Ok, DialogIcon.Information);
+        public void Show() => MessageDialog.ShowMessage(this.Owner!, this.Message!, null, this.Owner!.Title, DialogImage.Ok, DialogIcon.Information);
     }
 
     sealed partial class CloseDialogState

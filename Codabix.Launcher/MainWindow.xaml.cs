@@ -106,7 +106,7 @@ public sealed partial class MainWindow : Window
         var interopHelper = new WindowInteropHelper(this);
         interopHelper.EnsureHandle();
         this.taskbar = new(interopHelper.Handle);
-        this.taskbar.tm();
+        this.taskbar.AttachTaskbarItem();
 
         this.UpdateTitle();
 
@@ -746,8 +746,8 @@ public sealed partial class MainWindow : Window
             Grid.SetColumn(this.confirmPanel, 1);
             Grid.SetRow(this.confirmPanel, 3);
             this.progressIndicator = new();
-            this.confirmPanel.Children.Add(this.progressIndicator.nl());
-            this.progressIndicator.nm();
+            this.confirmPanel.Children.Add(this.progressIndicator.GetElement());
+            this.progressIndicator.Start();
             this.confirmLabel = new()
             {
                 HorizontalAlignment = HorizontalAlignment.Center,
@@ -786,7 +786,7 @@ public sealed partial class MainWindow : Window
         }
 
         this.RootGrid.Children.Remove(this.confirmPanel);
-        this.progressIndicator!.nn();
+        this.progressIndicator!.Stop();
         this.progressIndicator = null;
         this.confirmLabel = null;
         this.confirmPanel = null;
@@ -883,10 +883,10 @@ public sealed partial class MainWindow : Window
                 if (!this.settings.IsEffectiveProjectDirectoryDefined)
                 {
                     var messageDialog = new MessageDialog();
-                    messageDialog.pm(this.Title);
-                    messageDialog.pm(DialogIcon.Warning);
-                    messageDialog.pq(StringTable.aap(-1196274468));
-                    messageDialog.po(this);
+                    messageDialog.SetCaption(this.Title);
+                    messageDialog.SetStandardIcon(DialogIcon.Warning);
+                    messageDialog.SetContent(StringTable.aap(-1196274468));
+                    messageDialog.Show(this);
                     return;
                 }
 
@@ -929,7 +929,7 @@ public sealed partial class MainWindow : Window
 
     void ShowSupportDialog()
     {
-        SupportDialog.tt(this.CreateProductInfo(CreateLicenseContext()), new WindowHandleWrapper(this));
+        SupportDialog.Show(this.CreateProductInfo(CreateLicenseContext()), new WindowHandleWrapper(this));
     }
 
     bool AskRunAsAdministrator(bool start)
@@ -988,21 +988,21 @@ public sealed partial class MainWindow : Window
     {
         if (this.newStatus.HasValue)
         {
-            this.taskbar.tk(this.newStatus.Value);
+            this.taskbar.SetProgress(this.newStatus.Value);
             return;
         }
 
         if (this.viewMode == ViewMode2.Status)
         {
-            this.taskbar.tk(TaskbarState.Indeterminate, null);
+            this.taskbar.SetProgress(TaskbarState.Indeterminate, null);
             return;
         }
         if (this.viewMode == ViewMode2.None)
         {
-            this.taskbar.tk(TaskbarState.Paused, (100L, 100L));
+            this.taskbar.SetProgress(TaskbarState.Paused, (100L, 100L));
             return;
         }
-        this.taskbar.tk(TaskbarState.NoProgress, null);
+        this.taskbar.SetProgress(TaskbarState.NoProgress, null);
     }
 
     void ShowDeferredMessage(string message)

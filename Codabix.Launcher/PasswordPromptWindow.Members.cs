@@ -23,7 +23,7 @@ sealed partial class PasswordPromptWindow
         catch (Exception ex) when (ex.CanCatch())
         {
             e.Cancel = true;
-            MessageDialog.pm(this, ex.Message, null, this.Title, DialogImage.Ok, DialogIcon.Error);
+            MessageDialog.ShowMessage(this, ex.Message, null, this.Title, DialogImage.Ok, DialogIcon.Error);
         }
     }
 }

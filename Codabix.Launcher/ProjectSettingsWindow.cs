@@ -541,7 +541,7 @@ internal sealed partial class ProjectSettingsWindow : Window
 		catch (Exception e) when (e.CanCatch())
 		{
 			var title = (e is CodabixProjectSettingsValidationException t) ? t.MessageTitle : StringTable.aap(-1196271436);
-			MessageDialog.pm(this, e.Message, title, base.Title, DialogImage.Ok, DialogIcon.Error);
+			MessageDialog.ShowMessage(this, e.Message, title, base.Title, DialogImage.Ok, DialogIcon.Error);
 			return null;
 		}
 	}
@@ -576,7 +576,7 @@ internal sealed partial class ProjectSettingsWindow : Window
 				{
 					if (exitCode != 0)
 					{
-						MessageDialog.pm(this, StringTable.aap(-1196276928), null, base.Title, DialogImage.Ok, DialogIcon.Error);
+						MessageDialog.ShowMessage(this, StringTable.aap(-1196276928), null, base.Title, DialogImage.Ok, DialogIcon.Error);
 					}
 				}
 			});
@@ -645,15 +645,15 @@ internal sealed partial class ProjectSettingsWindow : Window
 	private void HelpButton_Click(object sender, RoutedEventArgs e)
 	{
 		MessageDialog dialog = new();
-		dialog.pm(StringTable.aap(-1196273124));
-		dialog.pm(DialogIcon.Question);
-		dialog.po(StringTable.aap(-1196270854));
-		dialog.pq(StringTable.aap(-1196270936));
-		dialog.pw(StringTable.aap(-1196270415));
-		dialog.pu(true);
-		dialog.pm(DialogImage.Yes | DialogImage.No);
-		dialog.pm(DialogAnswer.No);
-		dialog.po(true);
+		dialog.SetCaption(StringTable.aap(-1196273124));
+		dialog.SetStandardIcon(DialogIcon.Question);
+		dialog.SetMainInstruction(StringTable.aap(-1196270854));
+		dialog.SetContent(StringTable.aap(-1196270936));
+		dialog.SetDetails(StringTable.aap(-1196270415));
+		dialog.SetDetailsExpanded(true);
+		dialog.SetCommonButtons(DialogImage.Yes | DialogImage.No);
+		dialog.SetDefaultButton(DialogAnswer.No);
+		dialog.SetAllowDialogCancellation(true);
 		dialog.CommonButtonClicked += (s, args) =>
 		{
 			if (args.Button == DialogAnswer.Yes)
@@ -661,24 +661,24 @@ internal sealed partial class ProjectSettingsWindow : Window
 				this.ShowPasswordDialog();
 			}
 		};
-		dialog.po(this);
+		dialog.Show(this);
 	}
 
 	private void RunButton_Click(object sender, RoutedEventArgs e)
 	{
 		MessageDialog dialog = new();
-		dialog.pm(StringTable.aap(-1196272194));
-		dialog.pm(DialogIcon.Refresh);
-		dialog.po(StringTable.aap(-1196270074));
-		dialog.pq(StringTable.aap(-1196270042));
-		dialog.pm(DialogImage.Yes | DialogImage.No);
-		dialog.pm(DialogAnswer.No);
-		dialog.po(true);
+		dialog.SetCaption(StringTable.aap(-1196272194));
+		dialog.SetStandardIcon(DialogIcon.Refresh);
+		dialog.SetMainInstruction(StringTable.aap(-1196270074));
+		dialog.SetContent(StringTable.aap(-1196270042));
+		dialog.SetCommonButtons(DialogImage.Yes | DialogImage.No);
+		dialog.SetDefaultButton(DialogAnswer.No);
+		dialog.SetAllowDialogCancellation(true);
 		// --
 		async void Restart()
 		{
-			dialog.po(DialogAnswer.Close, false);
-			dialog.pm(true, 0);
+			dialog.SetButtonEnabled(DialogAnswer.Close, false);
+			dialog.SetProgressBar(true, 0);
 			try
 			{
 				this.mainWindow.RestartInProcess();
@@ -693,24 +693,24 @@ internal sealed partial class ProjectSettingsWindow : Window
 				{
 					thread.Join();
 				}
-				dialog.px(true);
-				dialog.pm(StringTable.aap(-1196272194));
-				dialog.pm(DialogImage.Ok);
-				dialog.pm(DialogIcon.ShieldSuccessGreenBar);
-				dialog.po(StringTable.aap(-1196272293));
-				dialog.pq(StringTable.aap(-1196272267));
-				dialog.po(true);
-				dialog.pm(default(EventHandler));
+				dialog.BeginNewPage(true);
+				dialog.SetCaption(StringTable.aap(-1196272194));
+				dialog.SetCommonButtons(DialogImage.Ok);
+				dialog.SetStandardIcon(DialogIcon.ShieldSuccessGreenBar);
+				dialog.SetMainInstruction(StringTable.aap(-1196272293));
+				dialog.SetContent(StringTable.aap(-1196272267));
+				dialog.SetAllowDialogCancellation(true);
+				dialog.ShowNewPage(default(EventHandler));
 			}
 			catch (Exception ex) when (ex.CanCatch())
 			{
-				dialog.px(true);
-				dialog.pm(StringTable.aap(-1196272194));
-				dialog.pm(DialogImage.Ok);
-				dialog.pm(DialogIcon.Error);
-				dialog.po(StringTable.aap(-1196272324));
-				dialog.pq(ex.Message);
-				dialog.pm(default(EventHandler));
+				dialog.BeginNewPage(true);
+				dialog.SetCaption(StringTable.aap(-1196272194));
+				dialog.SetCommonButtons(DialogImage.Ok);
+				dialog.SetStandardIcon(DialogIcon.Error);
+				dialog.SetMainInstruction(StringTable.aap(-1196272324));
+				dialog.SetContent(ex.Message);
+				dialog.ShowNewPage(default(EventHandler));
 			}
 		}
 		// --
@@ -722,7 +722,7 @@ internal sealed partial class ProjectSettingsWindow : Window
 				Restart();
 			}
 		};
-		dialog.po(this);
+		dialog.Show(this);
 	}
 
 	private void ShowPasswordDialog() =>
@@ -813,12 +813,12 @@ internal sealed partial class ProjectSettingsWindow : Window
 			catch (Exception ex) when (ex.CanCatch())
 			{
 				MessageDialog mb = new();
-				mb.pm(ofd.Title);
-				mb.po(StringTable.aap(-1196277651));
-				mb.pq(ex.Message);
-				mb.pm(DialogIcon.Error);
-				mb.pm(DialogImage.Ok);
-				mb.po(this);
+				mb.SetCaption(ofd.Title);
+				mb.SetMainInstruction(StringTable.aap(-1196277651));
+				mb.SetContent(ex.Message);
+				mb.SetStandardIcon(DialogIcon.Error);
+				mb.SetCommonButtons(DialogImage.Ok);
+				mb.Show(this);
 			}
 		}
 	}
@@ -847,12 +847,12 @@ internal sealed partial class ProjectSettingsWindow : Window
 			catch (Exception ex) when (ex.CanCatch())
 			{
 				MessageDialog mb = new();
-				mb.pm(sfd.Title);
-				mb.po(StringTable.aap(-1196276758));
-				mb.pq(ex.Message);
-				mb.pm(DialogIcon.Error);
-				mb.pm(DialogImage.Ok);
-				mb.po(this);
+				mb.SetCaption(sfd.Title);
+				mb.SetMainInstruction(StringTable.aap(-1196276758));
+				mb.SetContent(ex.Message);
+				mb.SetStandardIcon(DialogIcon.Error);
+				mb.SetCommonButtons(DialogImage.Ok);
+				mb.Show(this);
 			}
 		}
 	}
@@ -891,7 +891,7 @@ internal sealed partial class ProjectSettingsWindow : Window
 		{
 			if (exitCode != 0)
 			{
-				MessageDialog.pm(this, StringTable.aap(-1196276928), null, base.Title, DialogImage.Ok, DialogIcon.Error);
+				MessageDialog.ShowMessage(this, StringTable.aap(-1196276928), null, base.Title, DialogImage.Ok, DialogIcon.Error);
 			}
 		}
 	}

@@ -120,16 +120,16 @@ namespace Lorvirix
         public DialogHandle(IntPtr handle) => this.window = HwndSource.FromHwnd(handle)?.RootVisual as Window;
 
         /// <summary>Attaches the taskbar item to the window.</summary>
-        public void tm()
+        public void AttachTaskbarItem()
         {
             if (this.window is not null)
                 this.window.TaskbarItemInfo ??= new TaskbarItemInfo();
         }
 
-        public void tk(ProgressState state) => this.tk(state.State, state.Value);
+        public void SetProgress(ProgressState state) => this.SetProgress(state.State, state.Value);
 
         /// <summary>Sets the taskbar progress.</summary>
-        public void tk(TaskbarState state, (long Completed, long Total)? value)
+        public void SetProgress(TaskbarState state, (long Completed, long Total)? value)
         {
             var info = this.window?.TaskbarItemInfo;
             if (info is null)
@@ -165,12 +165,12 @@ namespace Lorvirix
         private readonly ProgressBar bar = new() { Width = 200, Height = 8, Margin = new Thickness(8) };
 
         /// <summary>Returns the element to show.</summary>
-        public UIElement nl() => this.bar;
+        public UIElement GetElement() => this.bar;
 
         /// <summary>Starts the animation.</summary>
-        public void nm() => this.bar.IsIndeterminate = true;
+        public void Start() => this.bar.IsIndeterminate = true;
 
         /// <summary>Stops the animation.</summary>
-        public void nn() => this.bar.IsIndeterminate = false;
+        public void Stop() => this.bar.IsIndeterminate = false;
     }
 }

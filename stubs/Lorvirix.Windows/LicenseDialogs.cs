@@ -51,7 +51,7 @@ namespace Lorvirix
                 }
                 catch (Exception ex) when (ex.CanCatch())
                 {
-                    MessageDialog.pm(window, ex.Message, null, window.Title, DialogImage.Ok, DialogIcon.Error);
+                    MessageDialog.ShowMessage(window, ex.Message, null, window.Title, DialogImage.Ok, DialogIcon.Error);
                     return;
                 }
 
@@ -68,7 +68,7 @@ namespace Lorvirix
     /// <summary>The support dialog: the product, its version and where to get support.</summary>
     public static class SupportDialog
     {
-        public static void tt(ProductInfo product, System.Windows.Forms.IWin32Window owner)
+        public static void Show(ProductInfo product, System.Windows.Forms.IWin32Window owner)
         {
             var page = new System.Windows.Forms.TaskDialogPage
             {

@@ -1,6 +1,5 @@
 // Stand-in for the maker's Lorvirix WPF dialog kit, which no package registry serves.
-// Only the members the Codabix launcher (Codabix.Launcher) uses: a message dialog on the WinForms task dialog. The launcher calls it under
-// the kit's short (obfuscated) names and under its readable names; both lead to the same members here.
+// Only the members the Codabix launcher (Codabix.Launcher) uses: a message dialog on the WinForms task dialog.
 
 using System.Windows;
 using System.Windows.Interop;
@@ -27,7 +26,7 @@ namespace Lorvirix
         public event EventHandler<CommonButtonEventArgs>? CommonButtonClicked;
 
         /// <summary>Shows a message: content, main instruction, caption, buttons and icon.</summary>
-        public static DialogAnswer pm(Window owner, string content, string? instruction, string caption, DialogImage buttons, DialogIcon icon)
+        public static DialogAnswer ShowMessage(Window owner, string content, string? instruction, string caption, DialogImage buttons, DialogIcon icon)
         {
             var dialog = new MessageDialog();
             dialog.SetCaption(caption);
@@ -39,35 +38,24 @@ namespace Lorvirix
             return dialog.GetResultButton();
         }
 
-        public void pm(string caption) => this.SetCaption(caption);
-
-        public void pm(DialogIcon icon) => this.SetStandardIcon(icon);
-
-        public void pm(DialogImage buttons) => this.SetCommonButtons(buttons);
-
-        public void pm(DialogAnswer button) => this.SetDefaultButton(button);
-
         /// <summary>Sets a custom icon (an icon handle) instead of the standard one.</summary>
-        public void pm(IntPtr iconHandle)
+        public void SetCustomIcon(IntPtr iconHandle)
         {
             this.customIcon = iconHandle;
             if (iconHandle != IntPtr.Zero)
                 this.page.Icon = new Forms.TaskDialogIcon(iconHandle);
         }
 
-        /// <summary>Adds a custom (command link) button.</summary>
-        public DangerLevel pm(string text, bool isDefault) => this.AddCustomButton(text, isDefault);
-
         /// <summary>Shows (or hides) a running progress bar; the value is in percent, 0 runs it as a marquee.</summary>
-        public void pm(bool visible, int value)
+        public void SetProgressBar(bool visible, int value)
         {
             this.page.ProgressBar = visible
                 ? new Forms.TaskDialogProgressBar(value == 0 ? Forms.TaskDialogProgressBarState.Marquee : Forms.TaskDialogProgressBarState.Normal) { Value = value }
                 : null;
         }
 
-        /// <summary>Shows the page prepared since <see cref="px"/> in the open dialog; <paramref name="navigated"/> runs when it shows.</summary>
-        public void pm(EventHandler? navigated)
+        /// <summary>Shows the page prepared since <see cref="BeginNewPage"/> in the open dialog; <paramref name="navigated"/> runs when it shows.</summary>
+        public void ShowNewPage(EventHandler? navigated)
         {
             var newPage = this.BuildPage();
             if (navigated is not null)
@@ -77,13 +65,8 @@ namespace Lorvirix
             this.shownPage = newPage;
         }
 
-        public void po(string instruction) => this.SetMainInstruction(instruction);
-
-        /// <summary>Sets whether the dialog can be closed with Esc or its close button.</summary>
-        public void po(bool allowCancel) => this.SetAllowDialogCancellation(allowCancel);
-
         /// <summary>Enables or disables a common button of the open dialog.</summary>
-        public void po(DialogAnswer button, bool enabled)
+        public void SetButtonEnabled(DialogAnswer button, bool enabled)
         {
             foreach (var item in this.page.Buttons)
             {
@@ -92,28 +75,20 @@ namespace Lorvirix
             }
         }
 
-        /// <summary>Shows the dialog modally for <paramref name="owner"/>.</summary>
-        public void po(Window? owner) => this.Show(owner);
-
-        public void pq(string content) => this.SetContent(content);
-
         /// <summary>Shows the dialog (owned by the window given by <see cref="SetOwner"/>, if any).</summary>
-        public void pq() => this.Show(this.owner);
+        public void Show() => this.Show(this.owner);
 
         /// <summary>Adds a Cancel button.</summary>
-        public void pr(bool showCancelButton) => this.showCancelButton = showCancelButton;
+        public void SetShowCancelButton(bool showCancelButton) => this.showCancelButton = showCancelButton;
 
         /// <summary>Sizes the dialog to its content.</summary>
-        public void pt(bool sizeToContent) => this.page.SizeToContent = sizeToContent;
+        public void SetSizeToContent(bool sizeToContent) => this.page.SizeToContent = sizeToContent;
 
-        /// <summary>Shows the details (<see cref="pw"/>) expanded.</summary>
-        public void pu(bool expanded) => (this.page.Expander ??= new Forms.TaskDialogExpander()).Expanded = expanded;
+        /// <summary>Shows the details (<see cref="SetDetails"/>) expanded.</summary>
+        public void SetDetailsExpanded(bool expanded) => (this.page.Expander ??= new Forms.TaskDialogExpander()).Expanded = expanded;
 
-        /// <summary>Sets the details text, shown in an expander.</summary>
-        public void pw(string details) => this.SetDetails(details);
-
-        /// <summary>Begins a new page of the open dialog (shown by <see cref="pm(EventHandler)"/>).</summary>
-        public void px(bool keepCaption)
+        /// <summary>Begins a new page of the open dialog (shown by <see cref="ShowNewPage(EventHandler)"/>).</summary>
+        public void BeginNewPage(bool keepCaption)
         {
             string? caption = keepCaption ? this.page.Caption : null;
             this.page = new Forms.TaskDialogPage { Caption = caption, AllowCancel = this.page.AllowCancel };
@@ -124,10 +99,10 @@ namespace Lorvirix
         }
 
         /// <summary>Shows a running progress bar (marquee).</summary>
-        public void qc(bool showProgress) => this.pm(showProgress, 0);
+        public void SetMarqueeProgress(bool showProgress) => this.SetProgressBar(showProgress, 0);
 
         /// <summary>Returns the custom icon handle (<see cref="IntPtr.Zero"/> when there is none).</summary>
-        public IntPtr qc() => this.customIcon;
+        public IntPtr GetCustomIcon() => this.customIcon;
 
         public string? WindowTitle { get => this.page.Caption; set => this.page.Caption = value; }
 
