@@ -49,14 +49,14 @@ namespace BackupDialogs
             }
 
             UpdateProjectSettings();
-            bool flag = peek.DataIndex.CreationScanOptions.HasValue && (peek.DataIndex.CreationScanOptions.Value & CodabixBackupScanOptions.IncludeProjectSettings) == CodabixBackupScanOptions.IncludeProjectSettings;
-            bool flag2 = peek.DataIndex.CreationScanOptions.HasValue && (peek.DataIndex.CreationScanOptions.Value & CodabixBackupScanOptions.IncludeLooseFiles) == CodabixBackupScanOptions.IncludeLooseFiles;
+            bool includesProjectSettings = peek.DataIndex.CreationScanOptions.HasValue && (peek.DataIndex.CreationScanOptions.Value & CodabixBackupScanOptions.IncludeProjectSettings) == CodabixBackupScanOptions.IncludeProjectSettings;
+            bool includesLooseFiles = peek.DataIndex.CreationScanOptions.HasValue && (peek.DataIndex.CreationScanOptions.Value & CodabixBackupScanOptions.IncludeLooseFiles) == CodabixBackupScanOptions.IncludeLooseFiles;
             nameTextBox.Text = backupName;
             projectNameLabel.Content = ContentWrapper.Create(peek.ProjectSettings.ProjectName ?? string.Empty);
             creationDateLabel.Content = ContentWrapper.Create(((DateTimeOffset)peek.DataIndex.CreationDate).ToLocalTime().ToString());
             engineVersionLabel.Content = ContentWrapper.Create(peek.DataIndex.CreationEngineVersion);
-            filesStatusLabel.Content = ContentWrapper.Create(flag ? StringTable.Get(-1196273187) : StringTable.Get(-1196280807));
-            historyStatusLabel.Content = ContentWrapper.Create(flag2 ? StringTable.Get(-1196273187) : StringTable.Get(-1196280807));
+            filesStatusLabel.Content = ContentWrapper.Create(includesProjectSettings ? StringTable.Get(-1196273187) : StringTable.Get(-1196280807));
+            historyStatusLabel.Content = ContentWrapper.Create(includesLooseFiles ? StringTable.Get(-1196273187) : StringTable.Get(-1196280807));
             includeSecretsCheck.IsEnabled = peek.DataIndex.CreationScanOptions.HasValue && (peek.DataIndex.CreationScanOptions.Value & CodabixBackupScanOptions.IncludeStubs) == CodabixBackupScanOptions.IncludeStubs;
             if (!includeSecretsCheck.IsEnabled)
             {
@@ -90,9 +90,9 @@ namespace BackupDialogs
 
         private void UpdateProjectSettings()
         {
-            string text = folderTextBox.Text;
-            currentProjectSettings = LoadProjectSettings(text);
-            restoreButton.IsEnabled = CodabixProjectSettings.IsProjectDirectoryDefined(text);
+            string projectDirectory = folderTextBox.Text;
+            currentProjectSettings = LoadProjectSettings(projectDirectory);
+            restoreButton.IsEnabled = CodabixProjectSettings.IsProjectDirectoryDefined(projectDirectory);
             UpdateButtons();
         }
 
@@ -124,9 +124,9 @@ namespace BackupDialogs
             viewCurrentButton.IsEnabled = (useProjectRadio.IsChecked == true) && restoreButton.IsEnabled;
         }
 
-        private CodabixProjectSettings LoadProjectSettings(string text)
+        private CodabixProjectSettings LoadProjectSettings(string projectDirectory)
         {
-            HostUtils.LoadOrCreateNewProjectSettings(text, out CodabixProjectSettings projectSettings);
+            HostUtils.LoadOrCreateNewProjectSettings(projectDirectory, out CodabixProjectSettings projectSettings);
             if (!string.IsNullOrEmpty(storedProjectSettings.ProjectName))
             {
                 projectSettings.ProjectName = storedProjectSettings.ProjectName;
@@ -137,9 +137,9 @@ namespace BackupDialogs
 
         private void RestoreButton_Click(object sender, RoutedEventArgs e)
         {
-            string text = nameTextBox.Text;
-            string text2 = folderTextBox.Text;
-            if (!CodabixProjectSettings.IsProjectDirectoryDefined(text2))
+            string backupName = nameTextBox.Text;
+            string projectDirectory = folderTextBox.Text;
+            if (!CodabixProjectSettings.IsProjectDirectoryDefined(projectDirectory))
             {
                 MessageDialog dialog = new MessageDialog();
                 dialog.SetCaption(base.Title);
@@ -150,34 +150,34 @@ namespace BackupDialogs
             }
 
             CodabixProjectSettings codabixProjectSettings = ((useDefaultRadio.IsChecked == true) ? storedProjectSettings : currentProjectSettings);
-            MessageDialog dialog2 = new MessageDialog();
-            dialog2.SetCaption(base.Title);
-            dialog2.SetStandardIcon(DialogIcon.Warning);
-            dialog2.SetMainInstruction(StringTable.Get(-1196279936));
-            dialog2.SetContent($"{StringTable.Get(-1196279898)}{StringTable.Get(-1196279941)}{StringTable.Get(-1196280026)}{StringTable.Get(-1196280072)}{StringTable.Get(-1196280073)}{StringTable.Get(-1196280185)}{StringTable.Get(-1196280072)}{StringTable.Get(-1196280161)}{StringTable.Get(-1196280185)}{StringTable.Get(-1196280072)}{StringTable.Get(-1196280151)}{StringTable.Get(-1196280185)}{StringTable.Get(-1196280072)}{StringTable.Get(-1196280153)}{StringTable.Get(-1196280185)}{StringTable.Get(-1196280072)}{StringTable.Get(-1196280140)}{StringTable.Get(-1196276374)}{StringTable.Get(-1196277218)}{text2}{StringTable.Get(-1196276374)}{StringTable.Get(-1196280251)}");
-            dialog2.SetCommonButtons(DialogImage.Yes | DialogImage.No);
-            dialog2.SetDefaultButton(DialogAnswer.No);
-            dialog2.SetAllowDialogCancellation(true);
-            dialog2.SetShowRadioButtons(true);
-            dialog2.Show(this);
-            if (dialog2.GetResultButton() != DialogAnswer.Yes)
+            MessageDialog confirmDialog = new MessageDialog();
+            confirmDialog.SetCaption(base.Title);
+            confirmDialog.SetStandardIcon(DialogIcon.Warning);
+            confirmDialog.SetMainInstruction(StringTable.Get(-1196279936));
+            confirmDialog.SetContent($"{StringTable.Get(-1196279898)}{StringTable.Get(-1196279941)}{StringTable.Get(-1196280026)}{StringTable.Get(-1196280072)}{StringTable.Get(-1196280073)}{StringTable.Get(-1196280185)}{StringTable.Get(-1196280072)}{StringTable.Get(-1196280161)}{StringTable.Get(-1196280185)}{StringTable.Get(-1196280072)}{StringTable.Get(-1196280151)}{StringTable.Get(-1196280185)}{StringTable.Get(-1196280072)}{StringTable.Get(-1196280153)}{StringTable.Get(-1196280185)}{StringTable.Get(-1196280072)}{StringTable.Get(-1196280140)}{StringTable.Get(-1196276374)}{StringTable.Get(-1196277218)}{projectDirectory}{StringTable.Get(-1196276374)}{StringTable.Get(-1196280251)}");
+            confirmDialog.SetCommonButtons(DialogImage.Yes | DialogImage.No);
+            confirmDialog.SetDefaultButton(DialogAnswer.No);
+            confirmDialog.SetAllowDialogCancellation(true);
+            confirmDialog.SetShowRadioButtons(true);
+            confirmDialog.Show(this);
+            if (confirmDialog.GetResultButton() != DialogAnswer.Yes)
             {
                 return;
             }
 
             if (codabixProjectSettings.IsDangerous)
             {
-                MessageDialog dialog3 = new MessageDialog();
-                dialog3.SetCaption(base.Title);
-                dialog3.SetStandardIcon(DialogIcon.ShieldWarningYellowBar);
-                dialog3.SetMainInstruction(StringTable.Get(-1196280202));
-                dialog3.SetContent(StringTable.Get(-1196280263));
-                dialog3.SetCommonButtons(DialogImage.Cancel);
-                dialog3.SetDefaultButton(DialogAnswer.Cancel);
-                dialog3.SetShowRadioButtons(true);
-                DangerLevel continueButton = dialog3.AddCustomButton(StringTable.Get(-1196279498), false);
-                dialog3.Show(this);
-                if (dialog3.GetResultCustomButton() != continueButton)
+                MessageDialog dangerousSettingsDialog = new MessageDialog();
+                dangerousSettingsDialog.SetCaption(base.Title);
+                dangerousSettingsDialog.SetStandardIcon(DialogIcon.ShieldWarningYellowBar);
+                dangerousSettingsDialog.SetMainInstruction(StringTable.Get(-1196280202));
+                dangerousSettingsDialog.SetContent(StringTable.Get(-1196280263));
+                dangerousSettingsDialog.SetCommonButtons(DialogImage.Cancel);
+                dangerousSettingsDialog.SetDefaultButton(DialogAnswer.Cancel);
+                dangerousSettingsDialog.SetShowRadioButtons(true);
+                DangerLevel continueButton = dangerousSettingsDialog.AddCustomButton(StringTable.Get(-1196279498), false);
+                dangerousSettingsDialog.Show(this);
+                if (dangerousSettingsDialog.GetResultCustomButton() != continueButton)
                 {
                     return;
                 }
@@ -208,7 +208,7 @@ namespace BackupDialogs
                 tuple = keyBuffers;
             }
 
-            BackupOptionsWindow.StartBackup(this, mainWindow, text, false, true, text2, codabixProjectSettings, codabixBackupScanOptions, tuple);
+            BackupOptionsWindow.StartBackup(this, mainWindow, backupName, false, true, projectDirectory, codabixProjectSettings, codabixBackupScanOptions, tuple);
         }
     }
 }

@@ -57,7 +57,7 @@ public sealed partial class MainWindow
     void Refresh()
     {
         this.RefreshServiceStatus(true, false);
-        if (this.viewMode == ViewMode2.Browser)
+        if (this.viewMode == ViewMode.Browser)
             this.NavigateBrowser(this.GetBrowserUrl(), true);
     }
 

@@ -62,7 +62,7 @@ public sealed partial class MainWindow : Window
     bool startDeclined;
     bool closing;
     ProjectSettingsWindow? settingsWindow;
-    ViewMode2 viewMode;
+    ViewMode viewMode;
 
     readonly ChromiumWebBrowser browser;
     volatile string? browserUrl;
@@ -600,7 +600,7 @@ public sealed partial class MainWindow : Window
     internal void RefreshServiceStatus(bool force, bool whenIdle)
     {
         var status = CodabixWindowsServiceControl.Status;
-        if (status != this.serviceStatus || force || whenIdle && this.viewMode == ViewMode2.None)
+        if (status != this.serviceStatus || force || whenIdle && this.viewMode == ViewMode.None)
         {
             this.serviceStatus = status;
             this.RaiseStatusChanged(EventArgs.Empty);
@@ -666,17 +666,17 @@ public sealed partial class MainWindow : Window
 
     void UpdateView()
     {
-        var viewMode = ViewMode2.None;
+        var viewMode = ViewMode.None;
         bool showStatusText = false;
         (bool? hostStarting, bool? serviceStarting) labelState = default;
 
         if (this.projectDirectorySelected)
         {
             if (this.serviceStatus == CodabixServiceStatus.Running)
-                viewMode = ViewMode2.Browser;
+                viewMode = ViewMode.Browser;
             else if (this.serviceStatus is CodabixServiceStatus.Starting or CodabixServiceStatus.Stopping)
             {
-                viewMode = ViewMode2.Status;
+                viewMode = ViewMode.Status;
                 labelState.serviceStarting = this.serviceStatus == CodabixServiceStatus.Starting;
             }
             else if (this.serviceStatus == CodabixServiceStatus.Stopped)
@@ -695,7 +695,7 @@ public sealed partial class MainWindow : Window
         }
         else if (this.GetCurrentState() != ServiceState.Stopped)
         {
-            viewMode = this.GetCurrentState() == ServiceState.Running ? ViewMode2.Browser : ViewMode2.Status;
+            viewMode = this.GetCurrentState() == ServiceState.Running ? ViewMode.Browser : ViewMode.Status;
             labelState.hostStarting = this.currentState == ServiceState.Starting;
         }
         else if (!this.statusTextSuppressed)
@@ -709,32 +709,32 @@ public sealed partial class MainWindow : Window
             showStatusText = true;
         }
 
-        if (this.viewMode == ViewMode2.None)
+        if (this.viewMode == ViewMode.None)
             this.SetLoadingOverlayVisible(false);
 
         this.SetViewMode(viewMode, labelState);
 
-        if (viewMode == ViewMode2.None)
+        if (viewMode == ViewMode.None)
             this.SetLoadingOverlayVisible(showStatusText);
 
         this.ApplyTaskbarItem();
     }
 
-    void SetViewMode(ViewMode2 viewMode, (bool? hostStarting, bool? serviceStarting) labelState)
+    void SetViewMode(ViewMode viewMode, (bool? hostStarting, bool? serviceStarting) labelState)
     {
-        if (this.viewMode == ViewMode2.Status)
+        if (this.viewMode == ViewMode.Status)
             this.SetStatusPanelVisible(false, labelState);
-        else if (this.viewMode == ViewMode2.Browser)
+        else if (this.viewMode == ViewMode.Browser)
             this.SetBrowserVisible(false);
 
         this.viewMode = viewMode;
 
-        if (viewMode == ViewMode2.Status)
+        if (viewMode == ViewMode.Status)
         {
             this.SetStatusPanelVisible(true, labelState);
             return;
         }
-        if (viewMode == ViewMode2.Browser)
+        if (viewMode == ViewMode.Browser)
             this.SetBrowserVisible(true);
     }
 
@@ -992,12 +992,12 @@ public sealed partial class MainWindow : Window
             return;
         }
 
-        if (this.viewMode == ViewMode2.Status)
+        if (this.viewMode == ViewMode.Status)
         {
             this.taskbar.SetProgress(TaskbarState.Indeterminate, null);
             return;
         }
-        if (this.viewMode == ViewMode2.None)
+        if (this.viewMode == ViewMode.None)
         {
             this.taskbar.SetProgress(TaskbarState.Paused, (100L, 100L));
             return;
@@ -1187,7 +1187,7 @@ public sealed partial class MainWindow : Window
         this.SetProgressState(null);
     }
 
-    enum ViewMode2
+    enum ViewMode
     {
         None,
         Status,
