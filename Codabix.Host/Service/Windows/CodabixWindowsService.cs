@@ -21,7 +21,7 @@ public sealed partial class CodabixWindowsService: ServiceBase
 
     private CodabixHost host;
     private bool running;
-    private Action running_exceptionAction;
+    private Action abandonAction;
 
     private readonly object eventLogLock = new();
     private readonly CodabixHostRunner runner = new();
@@ -49,12 +49,12 @@ public sealed partial class CodabixWindowsService: ServiceBase
       var service = new CodabixWindowsService();
       ServiceBase.Run(service);
       System.Threading.Thread.MemoryBarrier();
-      var runningExceptionAction = service.running_exceptionAction;
-      if(runningExceptionAction != null)
-        runningExceptionAction();
+      var abandonAction = service.abandonAction;
+      if(abandonAction != null)
+        abandonAction();
     }
 
-    private static Action<string, CodabixRuntimeLogCategory> CodabixModules_LogAction(System.Diagnostics.EventLog eventLog, object eventLogLock)
+    private static Action<string, CodabixRuntimeLogCategory> CreateEventLogAction(System.Diagnostics.EventLog eventLog, object eventLogLock)
     {
       var target = new LogTarget();
       target.Owner = eventLogLock;
@@ -87,7 +87,7 @@ public sealed partial class CodabixWindowsService: ServiceBase
       ExitCode = 1;
       runner.Start();
       var task = runner.ScheduleAction(
-        startupAction,
+        StartupAction,
         false,
         false);
       while(true)
@@ -103,8 +103,7 @@ public sealed partial class CodabixWindowsService: ServiceBase
       }
       try
       {
-        System.Runtime.CompilerServices.TaskAwaiter h = task.GetAwaiter();
-        h.GetResult();
+        task.GetAwaiter().GetResult();
       } catch(Exception e) when (Lorvirix.ExceptionExtensions.CanCatch(e)) {
         runner.ScheduleAction(
           null,
@@ -132,7 +131,7 @@ public sealed partial class CodabixWindowsService: ServiceBase
         if (requestAdditionalTime)
           RequestAdditionalTime(120000);
         var task = runner.ScheduleAction(
-          shutdownAction,
+          ShutdownAction,
           true,
           false);
         bool success;
@@ -148,8 +147,7 @@ public sealed partial class CodabixWindowsService: ServiceBase
 
           try
           {
-            System.Runtime.CompilerServices.TaskAwaiter h = task.GetAwaiter();
-            h.GetResult();
+            task.GetAwaiter().GetResult();
           } catch(Exception e) when (Lorvirix.ExceptionExtensions.CanCatch(e)) {
             try
             {
@@ -161,20 +159,20 @@ public sealed partial class CodabixWindowsService: ServiceBase
         } else {
           EventLog.WriteEntry(StringLookup.gm(1584816810),
             System.Diagnostics.EventLogEntryType.Error);
-          running_exceptionAction = DelegateCache.cachedAbandonAction ??
+          abandonAction = DelegateCache.cachedAbandonAction ??
             (DelegateCache.cachedAbandonAction = new Action(DelegateCache.Instance.Abandon));
           System.Threading.Thread.MemoryBarrier();
         }
         this.running = false;
       }
 
-    private void startupAction()
+    private void StartupAction()
     {
       Codabix.Engine.CodabixEngine.InitializeLicense();
 
-      var debugProjectDirectory = CodabixApplicationSettings.OverrideProjectDirectory ??
+      var projectDirectory = CodabixApplicationSettings.OverrideProjectDirectory ??
                                   CodabixApplicationSettings.CreateAndLoadInstance().EffectiveProjectDirectory;
-      CodabixProjectSettings.InitializeSingletonProjectSettings(debugProjectDirectory);
+      CodabixProjectSettings.InitializeSingletonProjectSettings(projectDirectory);
       var projectSettings = CodabixProjectSettings.Instance;
       List<(CodabixHttpBinding Binding, bool Required)> bindings = new();
       bindings.AddRange(
@@ -191,7 +189,7 @@ public sealed partial class CodabixWindowsService: ServiceBase
 
       try
       {
-        host.StartEngine(false, false, startResult, runAsync, CodabixModules_LogAction(EventLog, eventLogLock), null);
+        host.StartEngine(false, false, startResult, RunAsync, CreateEventLogAction(EventLog, eventLogLock), null);
       }
       catch
       {
@@ -199,16 +197,16 @@ public sealed partial class CodabixWindowsService: ServiceBase
         throw;
       }
     }
-    private void shutdownAction()
+    private void ShutdownAction()
     {
-      host.StopEngine(CodabixModules_LogAction(EventLog, eventLogLock), null);
+      host.StopEngine(CreateEventLogAction(EventLog, eventLogLock), null);
       host.StopWebServer();
       host = null;
     }
 
-    private void runAsync(Action action)
+    private void RunAsync(Action action)
     {
-      var task = runner.ScheduleAction(
+      runner.ScheduleAction(
         action,
         false,
         true);
