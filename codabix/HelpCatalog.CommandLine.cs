@@ -60,15 +60,15 @@ internal static partial class HelpCatalog
     // built on use: the command sets are made by the static constructor, after the field initializers
     private static Dictionary<string, (ConsoleCommand Command, IReadOnlyList<(string, bool, bool)> Words)> GetCommands() => new()
     {
-        [StringLookup.de(1757932093)] = (ConsoleCommand.Run, _commandSet2),
-        [StringLookup.de(1757913600)] = (ConsoleCommand.Install, _commandSet3),
-        [StringLookup.de(1757913796)] = (ConsoleCommand.Uninstall, _commandSet5),
-        [StringLookup.de(1757913741)] = (ConsoleCommand.Start, _commandSet4),
-        [StringLookup.de(1757913757)] = (ConsoleCommand.Stop, _commandSet4),
-        [StringLookup.de(1757913773)] = (ConsoleCommand.Restart, _commandSet4),
-        [StringLookup.de(1757913788)] = (ConsoleCommand.Status, _commandSet5),
-        [StringLookup.de(1757913778)] = (ConsoleCommand.License, _commandSet5),
-        [StringLookup.de(1757913923)] = (ConsoleCommand.Help, _commandSet5),
+        [StringLookup.de(1757932093)] = (ConsoleCommand.Run, _runOptions),
+        [StringLookup.de(1757913600)] = (ConsoleCommand.Install, _installOptions),
+        [StringLookup.de(1757913796)] = (ConsoleCommand.Uninstall, _basicOptions),
+        [StringLookup.de(1757913741)] = (ConsoleCommand.Start, _serviceControlOptions),
+        [StringLookup.de(1757913757)] = (ConsoleCommand.Stop, _serviceControlOptions),
+        [StringLookup.de(1757913773)] = (ConsoleCommand.Restart, _serviceControlOptions),
+        [StringLookup.de(1757913788)] = (ConsoleCommand.Status, _basicOptions),
+        [StringLookup.de(1757913778)] = (ConsoleCommand.License, _basicOptions),
+        [StringLookup.de(1757913923)] = (ConsoleCommand.Help, _basicOptions),
     };
 
     internal static TerminalFormatter CreateTerminalFormatter() => new TerminalFormatter(_stdOutFormatter.Enabled);
@@ -96,7 +96,7 @@ internal static partial class HelpCatalog
             if (i == commandIndex)
                 continue;
 
-            var set = i < commandIndex || commandIndex < 0 ? _commandSet1 : words;
+            var set = i < commandIndex || commandIndex < 0 ? _globalWords : words;
             if (set.Any(w => Matches(args[i], w.Item1)))
             {
                 result.HelpRequested |= args[i] == HelpOption || args[i] == StringLookup.de(1757913688);
@@ -134,7 +134,7 @@ internal static partial class HelpCatalog
             output.WriteLine($"Usage: codabix [<command>] [options]");
             output.WriteLine();
             output.WriteLine("Commands:");
-            foreach (var (word, _, _) in _commandSet1.Where(w => w.Item2 && !w.Item1.StartsWith('-')))
+            foreach (var (word, _, _) in _globalWords.Where(w => w.Item2 && !w.Item1.StartsWith('-')))
                 output.WriteLine($"  {bold}{word,-10}{reset}  {_helpEntries[word].Summary}");
             output.WriteLine();
             output.WriteLine("Options of every command:");

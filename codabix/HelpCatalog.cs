@@ -6,15 +6,15 @@ using Lorvirix.Platform.Console;
 
 internal static partial class HelpCatalog
 {
-    private static readonly IReadOnlyList<(string, bool, bool)> _commandSet1;
+    private static readonly IReadOnlyList<(string, bool, bool)> _globalWords;
 
-    private static readonly IReadOnlyList<(string, bool, bool)> _commandSet2;
+    private static readonly IReadOnlyList<(string, bool, bool)> _runOptions;
 
-    private static readonly IReadOnlyList<(string, bool, bool)> _commandSet3;
+    private static readonly IReadOnlyList<(string, bool, bool)> _installOptions;
 
-    private static readonly IReadOnlyList<(string, bool, bool)> _commandSet4;
+    private static readonly IReadOnlyList<(string, bool, bool)> _serviceControlOptions;
 
-    private static readonly IReadOnlyList<(string, bool, bool)> _commandSet5;
+    private static readonly IReadOnlyList<(string, bool, bool)> _basicOptions;
 
     private static readonly object _lock;
 
@@ -36,7 +36,7 @@ internal static partial class HelpCatalog
         _stdOutFormatter = new TerminalFormatter(noFormatting ? false : !System.Console.IsOutputRedirected);
         _stdErrFormatter = new TerminalFormatter(noFormatting ? false : !System.Console.IsErrorRedirected);
 
-        _commandSet1 = new (string, bool, bool)[]
+        _globalWords = new (string, bool, bool)[]
         {
             (StringLookup.de(1757932093), true, true),
             (StringLookup.de(1757913480), false, false),
@@ -60,7 +60,7 @@ internal static partial class HelpCatalog
             (StringLookup.de(1757913923), true, true),
         };
 
-        _commandSet2 = new (string, bool, bool)[]
+        _runOptions = new (string, bool, bool)[]
         {
             (StringLookup.de(1757913675), false, false),
             (StringLookup.de(1757913688), false, false),
@@ -75,7 +75,7 @@ internal static partial class HelpCatalog
             (StringLookup.de(1757931939), true, true),
         };
 
-        _commandSet3 = new (string, bool, bool)[]
+        _installOptions = new (string, bool, bool)[]
         {
             (StringLookup.de(1757913675), false, false),
             (StringLookup.de(1757913688), false, false),
@@ -88,7 +88,7 @@ internal static partial class HelpCatalog
             (StringLookup.de(1757931939), true, true),
         };
 
-        _commandSet4 = new (string, bool, bool)[]
+        _serviceControlOptions = new (string, bool, bool)[]
         {
             (StringLookup.de(1757913675), false, false),
             (StringLookup.de(1757913688), false, false),
@@ -98,7 +98,7 @@ internal static partial class HelpCatalog
             (StringLookup.de(1757931939), true, true),
         };
 
-        _commandSet5 = new (string, bool, bool)[]
+        _basicOptions = new (string, bool, bool)[]
         {
             (StringLookup.de(1757913675), false, false),
             (StringLookup.de(1757913688), false, false),
