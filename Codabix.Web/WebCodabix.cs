@@ -149,13 +149,13 @@ sealed partial class CodabixNodeHistoryOptionsConverter : JsonConverter<CodabixN
 		}
 		else
 		{
-			var ar = Enum.GetValues<CodabixNodeHistoryOptions>();
+			var allFlags = Enum.GetValues<CodabixNodeHistoryOptions>();
 			int index = 0;
 			var appended = false;
 			var sb = new StringBuilder();
 			while (value != default)
 			{
-				var current = ar[index];
+				var current = allFlags[index];
 				if ((value & current) > 0)
 				{
 					if (appended) sb.Append('|');
@@ -222,49 +222,49 @@ sealed class UpdateNodeConverter : JsonConverter<UpdateNode>
 {
 	public override UpdateNode Read(ref Utf8JsonReader reader, System.Type typeToConvert, JsonSerializerOptions options)
 	{
-		var options1 = new JsonSerializerOptions(options);
-		var converter = options1.Converters.Where(i => i.GetType() == typeof(UpdateNodeConverter)).First();
+		var localOptions = new JsonSerializerOptions(options);
+		var converter = localOptions.Converters.Where(i => i.GetType() == typeof(UpdateNodeConverter)).First();
 		if (converter != null)
 		{
-			options1.Converters.Remove(converter);
+			localOptions.Converters.Remove(converter);
 		}
-		return JsonSerializer.Deserialize<UpdateNode>(ref reader, options1);
+		return JsonSerializer.Deserialize<UpdateNode>(ref reader, localOptions);
 	}
 
 	public override void Write(Utf8JsonWriter writer, UpdateNode value, JsonSerializerOptions options)
 	{
 		var structure = value.GetCodabixNodeStructure();
-		var ot = typeof(UpdateNode);
-		var s = typeof(CodabixNodeStructure);
+		var updateNodeType = typeof(UpdateNode);
+		var structureType = typeof(CodabixNodeStructure);
 		var writeObj = new Dictionary<string, object>();
 
-		var props = ot.GetProperties();
+		var props = updateNodeType.GetProperties();
 
 		for (int i = 0; i < props.Length; i++)
 		{
-			var j = props[i];
+			var property = props[i];
 
-			if (Attribute.IsDefined(j, typeof(JsonIgnoreAttribute))) continue;
+			if (Attribute.IsDefined(property, typeof(JsonIgnoreAttribute))) continue;
 
-			bool flag;
-			var name = j.Name;
+			bool isSet;
+			var name = property.Name;
 			if (name == nameof(UpdateNode.LinkDestination))
-				flag = value.HasLinkDestination();
+				isSet = value.HasLinkDestination();
 			else if (name == nameof(UpdateNode.Value))
-				flag = false;
+				isSet = false;
 			else
 			{
 				if (name == nameof(UpdateNode.ParentId))
 					name = nameof(CodabixNodeStructure.ParentIdentifier);
 				
 				var booleanPropName = name + "IsSet";
-				flag = (bool?)s.GetProperty(booleanPropName)?.GetValue(structure) ?? false;
+				isSet = (bool?)structureType.GetProperty(booleanPropName)?.GetValue(structure) ?? false;
 			}
 
-			if (flag)
+			if (isSet)
 			{
-				var propValue = j.GetValue(value);
-				writeObj.Add(j.Name.ToCamelCase(), propValue);
+				var propValue = property.GetValue(value);
+				writeObj.Add(property.Name.ToCamelCase(), propValue);
 			}
 		}
 
@@ -343,14 +343,14 @@ sealed class AuthenticateModelConverter : JsonConverter<AuthenticateModel>
 {
 	public override AuthenticateModel Read(ref Utf8JsonReader reader, System.Type typeToConvert, JsonSerializerOptions options)
 	{
-		var options1 = new JsonSerializerOptions();
-		JsonOptionConfigurator.Configure(options1);
-		var converter = options1.Converters.Where(i => i.GetType() == typeof(AuthenticateModelConverter)).First();
+		var localOptions = new JsonSerializerOptions();
+		JsonOptionConfigurator.Configure(localOptions);
+		var converter = localOptions.Converters.Where(i => i.GetType() == typeof(AuthenticateModelConverter)).First();
 		if (converter != null)
 		{
-			options1.Converters.Remove(converter);
+			localOptions.Converters.Remove(converter);
 		}
-		return JsonSerializer.Deserialize<AuthenticateModel>(ref reader, options1);
+		return JsonSerializer.Deserialize<AuthenticateModel>(ref reader, localOptions);
 	}
 
 	public override void Write(Utf8JsonWriter writer, AuthenticateModel value, JsonSerializerOptions options)
