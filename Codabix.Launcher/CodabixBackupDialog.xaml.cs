@@ -201,8 +201,8 @@ namespace BackupDialogs {
 		}
 
 		private void CreateBackupButton_Click(object sender, RoutedEventArgs e) {
-			string text = FilePathTextBox.Text;
-			StartBackup(this, host, text, isFilePathChanged, false, projectName, projectSettings, scanOptions, null);
+			string filePath = FilePathTextBox.Text;
+			StartBackup(this, host, filePath, isFilePathChanged, false, projectName, projectSettings, scanOptions, null);
 		}
 
 		[System.Diagnostics.DebuggerNonUserCode]

@@ -234,31 +234,31 @@ namespace BackupDialogs
             try
             {
                 bool isHttps = IsHttpsSelected();
-                string text = null;
+                string thumbprint = null;
                 bool isWebhostingStore = false;
-                ReadOnlyMemory<byte>? readOnlyMemory = null;
+                ReadOnlyMemory<byte>? pfxData = null;
                 string pfxPassword = null;
                 if (isHttps)
                 {
                     if (webServerMode == CodabixWebServerMode.CODABIX_WEBSERVER_MODE_APP)
                     {
                         CertificateEntry entry = CertificateComboBox.SelectionBoxItem as CertificateEntry;
-                        text = entry?.Thumbprint;
+                        thumbprint = entry?.Thumbprint;
                         isWebhostingStore = entry?.IsWebhostingStore == true;
                     }
                     else
                     {
-                        readOnlyMemory = pfxBlob;
+                        pfxData = pfxBlob;
                         pfxPassword = PfxPasswordBox.Password;
                     }
                 }
 
-                if (!int.TryParse(PortTextBox.Text.Trim(), out var result))
+                if (!int.TryParse(PortTextBox.Text.Trim(), out var port))
                 {
                     throw new ArgumentException(StringTable.aap(-1196265482));
                 }
 
-                binding = new CodabixHttpBinding(HostnameTextBox.IsEnabled ? HostnameTextBox.Text.Trim() : string.Empty, result, isHttps, CodabixHttpBindingType.CODABIX_HTTP_BINDING_TYPE_UNSPECIFIED, readOnlyMemory, pfxPassword, isHttps ? text : null, isWebhostingStore, DisableHttp2CheckBox.IsChecked == true, DisableOcspStaplingCheckBox.IsChecked == true, DisableQuicCheckBox.IsChecked == true, DisableTlsLegacyCheckBox.IsChecked == true, DisableTls12CheckBox.IsChecked == true, DisableTls13CheckBox.IsChecked == true);
+                binding = new CodabixHttpBinding(HostnameTextBox.IsEnabled ? HostnameTextBox.Text.Trim() : string.Empty, port, isHttps, CodabixHttpBindingType.CODABIX_HTTP_BINDING_TYPE_UNSPECIFIED, pfxData, pfxPassword, isHttps ? thumbprint : null, isWebhostingStore, DisableHttp2CheckBox.IsChecked == true, DisableOcspStaplingCheckBox.IsChecked == true, DisableQuicCheckBox.IsChecked == true, DisableTlsLegacyCheckBox.IsChecked == true, DisableTls12CheckBox.IsChecked == true, DisableTls13CheckBox.IsChecked == true);
                 binding.Validate(webServerMode);
                 bindingCallback(binding);
                 base.DialogResult = true;
