@@ -35,8 +35,8 @@ namespace BackupDialogs {
 
 		static BackupOptionsWindow() {
 			try {
-				backupIcon = ImageResources.aum(Path.Combine(Environment.SystemDirectory, StringTable.aap(-1196267066)), 68);
-				restoreIcon = ImageResources.aum(Path.Combine(Environment.SystemDirectory, StringTable.aap(-1196267066)), 239);
+				backupIcon = ImageResources.GetFileIcons(Path.Combine(Environment.SystemDirectory, StringTable.aap(-1196267066)), 68);
+				restoreIcon = ImageResources.GetFileIcons(Path.Combine(Environment.SystemDirectory, StringTable.aap(-1196267066)), 239);
 			}
 			catch (Exception ex) when (ex.CanCatch()) {
 				return;
@@ -51,8 +51,8 @@ namespace BackupDialogs {
 			this.projectSettings = settings;
 
 			SaveFileDialog saveFileDialog = new SaveFileDialog();
-			((FileDialog)saveFileDialog).DefaultExt = StringTable.aap(-1196267032);
-			((FileDialog)saveFileDialog).Filter = StringTable.aap(-1196267035);
+			saveFileDialog.DefaultExt = StringTable.aap(-1196267032);
+			saveFileDialog.Filter = StringTable.aap(-1196267035);
 			this.saveFileDialog = saveFileDialog;
 
 			InitializeComponent();
@@ -63,7 +63,7 @@ namespace BackupDialogs {
 			FilePathTextBox.Text = System.IO.Path.Combine(
 				Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory,
 					Environment.SpecialFolderOption.DoNotVerify), filename);
-			((FileDialog)this.saveFileDialog).FileName = FilePathTextBox.Text;
+			this.saveFileDialog.FileName = FilePathTextBox.Text;
 			isInitialized = true;
 
 			UpdateScanOptions();
@@ -85,22 +85,22 @@ namespace BackupDialogs {
 			state.IsCancelled = false;
 
 			MessageDialog window = new MessageDialog();
-			window.pm(state.Owner.Title);
-			window.po(string.Concat(
+			window.SetCaption(state.Owner.Title);
+			window.SetMainInstruction(string.Concat(
 				state.IsModern ? StringTable.aap(-1196267170) : StringTable.aap(-1196267192),
 				StringTable.aap(-1196267604)
 			));
-			window.pq(string.Concat(
+			window.SetContent(string.Concat(
 				StringTable.aap(-1196267161),
 				state.IsModern ? StringTable.aap(-1196267222) : StringTable.aap(-1196267262),
 				StringTable.aap(-1196264225)
 			));
-			window.qc(true);
-			window.pu(true);
+			window.SetMarqueeProgress(true);
+			window.SetDetailsExpanded(true);
 
-			window.pw(StringTable.aap(-1196267211));
+			window.SetDetails(StringTable.aap(-1196267211));
 
-			window.pt(true);
+			window.SetSizeToContent(true);
 			state.Dialog = window;
 
 			state.Result = null;
@@ -113,12 +113,12 @@ namespace BackupDialogs {
 				context.State = state;
 				context.State.Dialog.Opened += new EventHandler(context.State.OnRestoreDialogOpened);
 				context.State.Dialog.Closing += new EventHandler(context.State.OnRestoreDialogClosing);
-				context.State.Dialog.pm(restoreIcon.Item1);
-				if (context.State.Dialog.qc() == IntPtr.Zero)
+				context.State.Dialog.SetCustomIcon(restoreIcon.Item1);
+				if (context.State.Dialog.GetCustomIcon() == IntPtr.Zero)
 				{
-					context.State.Dialog.pm(DialogIcon.Information);
+					context.State.Dialog.SetStandardIcon(DialogIcon.Information);
 				}
-				context.Button = context.State.Dialog.pm(StringTable.aap(-1196267300), false);
+				context.Button = context.State.Dialog.AddCustomButton(StringTable.aap(-1196267300), false);
 				context.Button.ButtonClicked += new EventHandler<ButtonClickEventArgs>(context.OnButtonClicked);
 			}
 			else
@@ -127,14 +127,14 @@ namespace BackupDialogs {
 				context.State = state;
 				context.State.Dialog.Opened += new EventHandler(context.State.OnBackupDialogOpened);
 				context.State.Dialog.Closing += new EventHandler(context.State.OnBackupDialogClosing);
-				context.State.Dialog.pm(backupIcon.Item1);
-				if (context.State.Dialog.qc() == IntPtr.Zero)
+				context.State.Dialog.SetCustomIcon(backupIcon.Item1);
+				if (context.State.Dialog.GetCustomIcon() == IntPtr.Zero)
 				{
-					context.State.Dialog.pm(DialogIcon.Information);
+					context.State.Dialog.SetStandardIcon(DialogIcon.Information);
 				}
-				context.Button = context.State.Dialog.pm(StringTable.aap(-1196267277), false);
+				context.Button = context.State.Dialog.AddCustomButton(StringTable.aap(-1196267277), false);
 				context.Button.ButtonClicked += new EventHandler<ButtonClickEventArgs>(context.OnButtonClicked);
-				context.State.Dialog.pr(true);
+				context.State.Dialog.SetShowCancelButton(true);
 				context.State.Dialog.CommonButtonClicked += new EventHandler<CommonButtonEventArgs>(context.OnCommonButtonClicked);
 			}
 
@@ -155,17 +155,17 @@ namespace BackupDialogs {
 
 			if (state.IsModern)
 			{
-				state.Dialog.po(state.Owner.Owner);
+				state.Dialog.Show(state.Owner.Owner);
 				return;
 			}
 
 			state.Dialog.Closing += new EventHandler(state.OnDialogClosing);
-			state.Dialog.pq();
+			state.Dialog.Show();
 		}
 
 		private void BrowseButton_Click(object sender, RoutedEventArgs e) {
-			if (((CommonDialog)saveFileDialog).ShowDialog(new WindowHandleWrapper((System.Windows.Window)this)) != System.Windows.Forms.DialogResult.OK) return;
-			FilePathTextBox.Text = ((FileDialog)saveFileDialog).FileName;
+			if (saveFileDialog.ShowDialog(new WindowHandleWrapper(this)) != System.Windows.Forms.DialogResult.OK) return;
+			FilePathTextBox.Text = saveFileDialog.FileName;
 			isFilePathChanged = true;
 		}
 
@@ -180,29 +180,29 @@ namespace BackupDialogs {
 		}
 
 		private void UpdateScanOptions() {
-			CodabixBackupScanOptions scanOptions = (CodabixBackupScanOptions)47L;
-			if (((System.Windows.Controls.Primitives.ToggleButton)IncludeSettingsCheckBox).IsChecked == true) {
-				scanOptions |= (CodabixBackupScanOptions)2L;
-			} else if (((System.Windows.Controls.Primitives.ToggleButton)IncludeSettingsCheckBox).IsChecked == false) {
-				scanOptions &= unchecked((CodabixBackupScanOptions)(-3L));
+			CodabixBackupScanOptions scanOptions = CodabixBackupScanOptions.Default;
+			if (IncludeSettingsCheckBox.IsChecked == true) {
+				scanOptions |= CodabixBackupScanOptions.SecurityKeys;
+			} else if (IncludeSettingsCheckBox.IsChecked == false) {
+				scanOptions &= ~CodabixBackupScanOptions.SecurityKeys;
 			}
-			if (((System.Windows.Controls.Primitives.ToggleButton)IncludeLogsCheckBox).IsChecked == true) {
-				scanOptions |= (CodabixBackupScanOptions)32L;
-			} else if (((System.Windows.Controls.Primitives.ToggleButton)IncludeLogsCheckBox).IsChecked == false) {
-				scanOptions &= unchecked((CodabixBackupScanOptions)(-33L));
+			if (IncludeLogsCheckBox.IsChecked == true) {
+				scanOptions |= CodabixBackupScanOptions.HistoryValues;
+			} else if (IncludeLogsCheckBox.IsChecked == false) {
+				scanOptions &= ~CodabixBackupScanOptions.HistoryValues;
 			}
-			if (((System.Windows.Controls.Primitives.ToggleButton)IncludeCacheCheckBox).IsChecked == true) {
-				scanOptions |= (CodabixBackupScanOptions)16L;
-			} else if (((System.Windows.Controls.Primitives.ToggleButton)IncludeCacheCheckBox).IsChecked == false) {
-				scanOptions &= unchecked((CodabixBackupScanOptions)(-17L));
+			if (IncludeCacheCheckBox.IsChecked == true) {
+				scanOptions |= CodabixBackupScanOptions.Logfiles;
+			} else if (IncludeCacheCheckBox.IsChecked == false) {
+				scanOptions &= ~CodabixBackupScanOptions.Logfiles;
 			}
 			this.scanOptions = scanOptions;
-			((UIElement)CreateBackupButton).IsEnabled = FilePathTextBox.Text.Length > 0 && this.scanOptions != 0;
+			CreateBackupButton.IsEnabled = FilePathTextBox.Text.Length > 0 && this.scanOptions != 0;
 		}
 
 		private void CreateBackupButton_Click(object sender, RoutedEventArgs e) {
-			string text = FilePathTextBox.Text;
-			StartBackup(this, host, text, isFilePathChanged, false, projectName, projectSettings, scanOptions, null);
+			string filePath = FilePathTextBox.Text;
+			StartBackup(this, host, filePath, isFilePathChanged, false, projectName, projectSettings, scanOptions, null);
 		}
 
 		[System.Diagnostics.DebuggerNonUserCode]

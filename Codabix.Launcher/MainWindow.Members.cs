@@ -57,12 +57,12 @@ public sealed partial class MainWindow
     void Refresh()
     {
         this.RefreshServiceStatus(true, false);
-        if (this.viewMode == ViewMode2.Browser)
+        if (this.viewMode == ViewMode.Browser)
             this.NavigateBrowser(this.GetBrowserUrl(), true);
     }
 
     /// <summary>Restarts the engine and the web server in this process (starts them when they are stopped).</summary>
-    internal void ahl()
+    internal void RestartInProcess()
     {
         if (this.GetCurrentState() == ServiceState.Running)
             this.BeginShutdown(() => this.BeginStartup(false, false), true);
@@ -204,7 +204,7 @@ public sealed partial class MainWindow
 
     sealed partial class DeferredMessage
     {
-        public void Show() => MessageDialog.pm(this.Owner!, this.Message!, null, this.Owner!.Title, DialogImage.Ok, DialogIcon.Information);
+        public void Show() => MessageDialog.ShowMessage(this.Owner!, this.Message!, null, this.Owner!.Title, DialogImage.Ok, DialogIcon.Information);
     }
 
     sealed partial class CloseDialogState

@@ -62,7 +62,7 @@ public sealed partial class MainWindow : Window
     bool startDeclined;
     bool closing;
     ProjectSettingsWindow? settingsWindow;
-    ViewMode2 viewMode;
+    ViewMode viewMode;
 
     readonly ChromiumWebBrowser browser;
     volatile string? browserUrl;
@@ -99,14 +99,14 @@ public sealed partial class MainWindow : Window
         this.browser.Visibility = Visibility.Collapsed;
         this.BrowserHost.Children.Add(this.browser);
 
-        this.LogoImage.Source = ImageResources.aun();
+        this.LogoImage.Source = ImageResources.GetLogo();
 
         this.LoadingOverlay.Visibility = Visibility.Hidden;
 
         var interopHelper = new WindowInteropHelper(this);
         interopHelper.EnsureHandle();
         this.taskbar = new(interopHelper.Handle);
-        this.taskbar.tm();
+        this.taskbar.AttachTaskbarItem();
 
         this.UpdateTitle();
 
@@ -146,7 +146,7 @@ public sealed partial class MainWindow : Window
             return;
         }
 
-        bool start = !aw.ku();
+        bool start = !StartupKeyboard.IsShiftPressed();
         if (licenseContext.ic())
             start &= this.AskRunAsAdministrator(start);
 
@@ -600,7 +600,7 @@ public sealed partial class MainWindow : Window
     internal void RefreshServiceStatus(bool force, bool whenIdle)
     {
         var status = CodabixWindowsServiceControl.Status;
-        if (status != this.serviceStatus || force || whenIdle && this.viewMode == ViewMode2.None)
+        if (status != this.serviceStatus || force || whenIdle && this.viewMode == ViewMode.None)
         {
             this.serviceStatus = status;
             this.RaiseStatusChanged(EventArgs.Empty);
@@ -646,11 +646,11 @@ public sealed partial class MainWindow : Window
     {
         var browser = new ChromiumWebBrowser(StringTable.aap(-1196274750))
         {
-            DownloadHandler = new eq(this.Dispatch, null),
-            MenuHandler = new ay(),
-            DragHandler = new cc(),
-            LoadHandler = new dh(this.OnFrameLoadEnd),
-            JsDialogHandler = new bk(),
+            DownloadHandler = new BrowserDownloadHandler(this.Dispatch, null),
+            MenuHandler = new NoContextMenuHandler(),
+            DragHandler = new FileDropDragHandler(),
+            LoadHandler = new FrameLoadHandler(this.OnFrameLoadEnd),
+            JsDialogHandler = new MessageBoxJsDialogHandler(),
         };
         return browser;
     }
@@ -666,17 +666,17 @@ public sealed partial class MainWindow : Window
 
     void UpdateView()
     {
-        var viewMode = ViewMode2.None;
+        var viewMode = ViewMode.None;
         bool showStatusText = false;
         (bool? hostStarting, bool? serviceStarting) labelState = default;
 
         if (this.projectDirectorySelected)
         {
             if (this.serviceStatus == CodabixServiceStatus.Running)
-                viewMode = ViewMode2.Browser;
+                viewMode = ViewMode.Browser;
             else if (this.serviceStatus is CodabixServiceStatus.Starting or CodabixServiceStatus.Stopping)
             {
-                viewMode = ViewMode2.Status;
+                viewMode = ViewMode.Status;
                 labelState.serviceStarting = this.serviceStatus == CodabixServiceStatus.Starting;
             }
             else if (this.serviceStatus == CodabixServiceStatus.Stopped)
@@ -695,7 +695,7 @@ public sealed partial class MainWindow : Window
         }
         else if (this.GetCurrentState() != ServiceState.Stopped)
         {
-            viewMode = this.GetCurrentState() == ServiceState.Running ? ViewMode2.Browser : ViewMode2.Status;
+            viewMode = this.GetCurrentState() == ServiceState.Running ? ViewMode.Browser : ViewMode.Status;
             labelState.hostStarting = this.currentState == ServiceState.Starting;
         }
         else if (!this.statusTextSuppressed)
@@ -709,32 +709,32 @@ public sealed partial class MainWindow : Window
             showStatusText = true;
         }
 
-        if (this.viewMode == ViewMode2.None)
+        if (this.viewMode == ViewMode.None)
             this.SetLoadingOverlayVisible(false);
 
         this.SetViewMode(viewMode, labelState);
 
-        if (viewMode == ViewMode2.None)
+        if (viewMode == ViewMode.None)
             this.SetLoadingOverlayVisible(showStatusText);
 
         this.ApplyTaskbarItem();
     }
 
-    void SetViewMode(ViewMode2 viewMode, (bool? hostStarting, bool? serviceStarting) labelState)
+    void SetViewMode(ViewMode viewMode, (bool? hostStarting, bool? serviceStarting) labelState)
     {
-        if (this.viewMode == ViewMode2.Status)
+        if (this.viewMode == ViewMode.Status)
             this.SetStatusPanelVisible(false, labelState);
-        else if (this.viewMode == ViewMode2.Browser)
+        else if (this.viewMode == ViewMode.Browser)
             this.SetBrowserVisible(false);
 
         this.viewMode = viewMode;
 
-        if (viewMode == ViewMode2.Status)
+        if (viewMode == ViewMode.Status)
         {
             this.SetStatusPanelVisible(true, labelState);
             return;
         }
-        if (viewMode == ViewMode2.Browser)
+        if (viewMode == ViewMode.Browser)
             this.SetBrowserVisible(true);
     }
 
@@ -746,8 +746,8 @@ public sealed partial class MainWindow : Window
             Grid.SetColumn(this.confirmPanel, 1);
             Grid.SetRow(this.confirmPanel, 3);
             this.progressIndicator = new();
-            this.confirmPanel.Children.Add(this.progressIndicator.nl());
-            this.progressIndicator.nm();
+            this.confirmPanel.Children.Add(this.progressIndicator.GetElement());
+            this.progressIndicator.Start();
             this.confirmLabel = new()
             {
                 HorizontalAlignment = HorizontalAlignment.Center,
@@ -786,7 +786,7 @@ public sealed partial class MainWindow : Window
         }
 
         this.RootGrid.Children.Remove(this.confirmPanel);
-        this.progressIndicator!.nn();
+        this.progressIndicator!.Stop();
         this.progressIndicator = null;
         this.confirmLabel = null;
         this.confirmPanel = null;
@@ -883,10 +883,10 @@ public sealed partial class MainWindow : Window
                 if (!this.settings.IsEffectiveProjectDirectoryDefined)
                 {
                     var messageDialog = new MessageDialog();
-                    messageDialog.pm(this.Title);
-                    messageDialog.pm(DialogIcon.Warning);
-                    messageDialog.pq(StringTable.aap(-1196274468));
-                    messageDialog.po(this);
+                    messageDialog.SetCaption(this.Title);
+                    messageDialog.SetStandardIcon(DialogIcon.Warning);
+                    messageDialog.SetContent(StringTable.aap(-1196274468));
+                    messageDialog.Show(this);
                     return;
                 }
 
@@ -929,7 +929,7 @@ public sealed partial class MainWindow : Window
 
     void ShowSupportDialog()
     {
-        SupportDialog.tt(this.CreateProductInfo(CreateLicenseContext()), new WindowHandleWrapper(this));
+        SupportDialog.Show(this.CreateProductInfo(CreateLicenseContext()), new WindowHandleWrapper(this));
     }
 
     bool AskRunAsAdministrator(bool start)
@@ -988,21 +988,21 @@ public sealed partial class MainWindow : Window
     {
         if (this.newStatus.HasValue)
         {
-            this.taskbar.tk(this.newStatus.Value);
+            this.taskbar.SetProgress(this.newStatus.Value);
             return;
         }
 
-        if (this.viewMode == ViewMode2.Status)
+        if (this.viewMode == ViewMode.Status)
         {
-            this.taskbar.tk(TaskbarState.Indeterminate, null);
+            this.taskbar.SetProgress(TaskbarState.Indeterminate, null);
             return;
         }
-        if (this.viewMode == ViewMode2.None)
+        if (this.viewMode == ViewMode.None)
         {
-            this.taskbar.tk(TaskbarState.Paused, (100L, 100L));
+            this.taskbar.SetProgress(TaskbarState.Paused, (100L, 100L));
             return;
         }
-        this.taskbar.tk(TaskbarState.NoProgress, null);
+        this.taskbar.SetProgress(TaskbarState.NoProgress, null);
     }
 
     void ShowDeferredMessage(string message)
@@ -1187,7 +1187,7 @@ public sealed partial class MainWindow : Window
         this.SetProgressState(null);
     }
 
-    enum ViewMode2
+    enum ViewMode
     {
         None,
         Status,
