@@ -39,7 +39,7 @@ internal static class StringTable
         [-1196275321] = ", or start the ",
         [-1196275565] = " service.</p></body></html>",
         [-1196267066] = "imageres.dll",
-        [-1196267386] = "/CodabixLauncher;component/src/codabixhost-main/dll-export/ui-cs/backupandrestore/codabixbackupdialog.xaml",
+        [-1196267386] = "/CodabixLauncher;component/codabixbackupdialog.xaml",
         [-1196278441] = "DesaturationFactor",
         [-1196278402] = "Input",
         [-1196278518] = "pack://application:,,,/CodabixLauncher;component/src/Libraries/Codabix.UI/Effects/DesaturationEffect.ps",
