@@ -60,17 +60,17 @@ internal sealed partial class NodeService : ICodabixServiceHost
     {
         get
         {
-            var session = NodeStore.cqs();
+            var session = NodeStore.GetCurrentLockSession();
             return session != null && ReferenceEquals(session.GetStore(), store) ? session : null;
         }
     }
 
     public ICodabixNodeLock EnterLock(CodabixNodeLockMode mode = CodabixNodeLockMode.Read)
-        => this.nodeStore.cro(mode, CodabixNodeLockAccessLevel.Plugin);
+        => this.nodeStore.EnterLock(mode, CodabixNodeLockAccessLevel.Plugin);
 
     /// <remarks>Not an async method: the execution flow of the caller must get its session slot before the lock is awaited.</remarks>
     public Task<ICodabixNodeLock> EnterLockAsync(CodabixNodeLockMode mode = CodabixNodeLockMode.Read)
-        => AsLockTask(this.nodeStore.crp(mode, CodabixNodeLockAccessLevel.Plugin));
+        => AsLockTask(this.nodeStore.EnterLockAsync(mode, CodabixNodeLockAccessLevel.Plugin));
 
     /// <summary>Opens a node lock session (the engine's own handlers use it).</summary>
     internal Task<ICodabixNodeSession> OpenSessionAsync(CodabixNodeLockMode mode, CodabixNodeLockAccessLevel accessLevel)
@@ -90,7 +90,7 @@ internal sealed partial class NodeService : ICodabixServiceHost
     internal Task<ICodabixNodeLock> LockNodeAsync(ICodabixNode node, CodabixNodeLockAccessLevel accessLevel)
     {
         Guard.DenyNull(node, nameof(node), false);
-        return AsLockTask(this.nodeStore.crp(CodabixNodeLockMode.Write, accessLevel));
+        return AsLockTask(this.nodeStore.EnterLockAsync(CodabixNodeLockMode.Write, accessLevel));
     }
 
     private static async Task<ICodabixNodeLock> AsLockTask(Task<ICodabixNodeSession> task) => await task.ConfigureAwait(false);
@@ -137,12 +137,12 @@ internal sealed partial class NodeService : ICodabixServiceHost
         if (options.IsSet(CodabixPrepareNodeOptions.RenameDuplicates) && structure.NameIsSet && structure.Name != null
             && structure.ParentIdentifierIsSet && structure.ParentIdentifier is not null)
         {
-            var parent = currentStore.cqu().Query(structure.ParentIdentifier, false);
+            var parent = currentStore.GetRootNode().Query(structure.ParentIdentifier, false);
             var existing = (TreeNode)NodeResolver.auc(blockRootNode);
             if (parent != null)
             {
                 var baseName = structure.Name;
-                for (int i = 2; parent.apr(structure.Name, false) is { } sibling && !ReferenceEquals(sibling, existing); i++)
+                for (int i = 2; parent.FindChild(structure.Name, false) is { } sibling && !ReferenceEquals(sibling, existing); i++)
                 {
                     structure.Name = baseName + " (" + i.ToInvariantString() + ")";
                 }

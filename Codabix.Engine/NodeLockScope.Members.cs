@@ -22,7 +22,7 @@ sealed partial class NodeLockScope
 			if (!dataManager.IsCompleted)
 				dataManager.Dispose();
 
-			if (!NodeStore.bjc())
+			if (!NodeStore.IsInEventHandler())
 				dataManager.GetSession().RunPendingActions();
 		}
 	}

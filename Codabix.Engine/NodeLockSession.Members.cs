@@ -29,11 +29,11 @@ internal sealed partial class NodeLockSession
 
     internal NodeStore GetStore() => store;
 
-    public TreeNode GetRootNode() => store.cqu();
+    public TreeNode GetRootNode() => store.GetRootNode();
 
     internal NodeLockTransaction Transaction => transaction;
 
-    public ICodabixNode RootNode => store.cqu();
+    public ICodabixNode RootNode => store.GetRootNode();
 
     public ICodabixNodeLockTransaction CurrentTransaction => transaction;
 
@@ -49,7 +49,7 @@ internal sealed partial class NodeLockSession
     }
 
     /// <summary>Throws if the session is disposed.</summary>
-    internal void xw()
+    internal void ThrowIfDisposed()
     {
         if (disposed)
         {
@@ -60,7 +60,7 @@ internal sealed partial class NodeLockSession
     }
 
     /// <summary>Throws if the session does not hold the lock right now.</summary>
-    internal void xx()
+    internal void ThrowIfSuspended()
     {
         if (isSuspended)
         {
@@ -69,10 +69,10 @@ internal sealed partial class NodeLockSession
     }
 
     /// <summary>Gets the current access level.</summary>
-    internal CodabixNodeLockAccessLevel cmu() => accessLevelStack.Count > 0 ? accessLevelStack.Peek() : CodabixNodeLockAccessLevel.User;
+    internal CodabixNodeLockAccessLevel GetAccessLevel() => accessLevelStack.Count > 0 ? accessLevelStack.Peek() : CodabixNodeLockAccessLevel.User;
 
     /// <summary>Throws if values cannot be written now (while a transaction is rolled back).</summary>
-    internal void cmv()
+    internal void ThrowIfRollingBack()
     {
         if (NodeStore.IsRollingBack())
         {
@@ -81,7 +81,7 @@ internal sealed partial class NodeLockSession
     }
 
     /// <summary>Starts a new transaction of the session.</summary>
-    internal NodeLockTransaction cmw()
+    internal NodeLockTransaction StartTransaction()
     {
         var created = new NodeLockTransaction(this, null);
         transaction = created;
@@ -100,14 +100,14 @@ internal sealed partial class NodeLockSession
     /// <summary>Runs an action in the current transaction, or in a transaction of its own that is committed afterwards.</summary>
     internal void RunInTransaction(Action action)
     {
-        xw();
+        ThrowIfDisposed();
         if (transaction != null)
         {
             action();
             return;
         }
 
-        var own = cmw();
+        var own = StartTransaction();
         try
         {
             action();
@@ -127,7 +127,7 @@ internal sealed partial class NodeLockSession
             own.Dispose();
         }
 
-        if (!NodeStore.bjc())
+        if (!NodeStore.IsInEventHandler())
         {
             RunPendingActions();
         }
@@ -140,7 +140,7 @@ internal sealed partial class NodeLockSession
         return result;
     }
 
-    private void __nae54f78599a3b84df6820cae(bool disposing)
+    private void Dispose(bool disposing)
     {
         if (disposed)
         {
@@ -182,15 +182,15 @@ internal sealed partial class NodeLockSession
 
     #region Scheduled actions
 
-    public void ScheduleAction(Action action, bool outsideTransaction = false) => Execute(action, cmu(), outsideTransaction);
+    public void ScheduleAction(Action action, bool outsideTransaction = false) => Execute(action, GetAccessLevel(), outsideTransaction);
 
-    public void Execute(Action action) => Execute(action, cmu(), false);
+    public void Execute(Action action) => Execute(action, GetAccessLevel(), false);
 
     public void Execute(Action action, CodabixNodeLockAccessLevel accessLevel, bool strict)
     {
         Guard.DenyNull(action, nameof(action), false);
-        xw();
-        if (NodeStore.bjc() || (strict && transaction != null))
+        ThrowIfDisposed();
+        if (NodeStore.IsInEventHandler() || (strict && transaction != null))
         {
             EnqueueScheduledAction(action, accessLevel, strict);
             return;
@@ -262,7 +262,7 @@ internal sealed partial class NodeLockSession
 
     public TreeNode Resolve(CodabixNodeQueryIdentifier identifier, bool strict)
     {
-        xw();
+        ThrowIfDisposed();
         if (identifier is null)
         {
             if (strict)
@@ -273,14 +273,14 @@ internal sealed partial class NodeLockSession
             return null;
         }
 
-        return store.bjb(identifier, strict);
+        return store.QueryNode(identifier, strict);
     }
 
     /// <summary>Gets the node the structure describes (its parent and name), creating it if it does not exist, else updating it.</summary>
     public ICodabixNode Resolve(CodabixNodeStructure structure, bool strict)
     {
         Guard.DenyNull(structure, nameof(structure), false);
-        xw();
+        ThrowIfDisposed();
         TreeNode existing = null;
         if (structure.GuidIsSet && structure.Guid is Guid guid)
         {
@@ -290,7 +290,7 @@ internal sealed partial class NodeLockSession
         if (existing == null && structure.NameIsSet && structure.Name != null)
         {
             var parent = GetParentOf(structure);
-            existing = parent.apr(structure.Name, false);
+            existing = parent.FindChild(structure.Name, false);
         }
 
         if (existing != null)
@@ -325,7 +325,7 @@ internal sealed partial class NodeLockSession
             return Resolve(structure.ParentIdentifier, true);
         }
 
-        return store.cqu();
+        return store.GetRootNode();
     }
 
     #endregion
@@ -335,21 +335,21 @@ internal sealed partial class NodeLockSession
     public ICodabixNode CreateNode(CodabixNodeStructure structure)
     {
         Guard.DenyNull(structure, nameof(structure), false);
-        xw();
+        ThrowIfDisposed();
         return RunInTransaction(() => CreateNodeCore(structure, null, null));
     }
 
     internal TreeNode CreateNodeCore(CodabixNodeStructure structure, long? fixedId, TreeNode fixedParent)
     {
         var parent = fixedParent ?? GetParentOf(structure);
-        if (parent.cnh())
+        if (parent.IsDetached())
         {
             throw new ArgumentException("The parent node has been removed.");
         }
 
         var name = structure.Name;
         ValidateName(name);
-        if (parent.apr(name, false) != null)
+        if (parent.FindChild(name, false) != null)
         {
             throw new ArgumentException("The node " + parent + " already has a child node named '" + name + "'.");
         }
@@ -375,7 +375,7 @@ internal sealed partial class NodeLockSession
             assigned |= TreeNode.ToPropertyAccess(property);
         }
 
-        if (node.com() == CodabixNodeType.Value && node.cow() == null)
+        if (node.GetNodeType() == CodabixNodeType.Value && node.GetDeclaredValueType() == null)
         {
             node.SetProperty(CodabixNodeProperty.ValueType, CodabixTypes.String);
         }
@@ -402,7 +402,7 @@ internal sealed partial class NodeLockSession
 
         var change = new CodabixNodeChange(node, CodabixNodeChangeType.Created);
         tx.cqm().Add(change);
-        store.bjb(change);
+        store.RaiseNodeChanged(change);
         RaiseChildrenChanged(parent, new ICodabixNode[] { node }, Array.Empty<ICodabixNode>(), Array.Empty<ICodabixNode>(), 0);
         store.GetChangeTracker()?.OnNodeChanged(node);
         return node;
@@ -436,7 +436,7 @@ internal sealed partial class NodeLockSession
 
     private static int Detach(TreeNode node)
     {
-        var parent = node.cox();
+        var parent = node.GetParent();
         if (parent == null)
         {
             return -1;
@@ -459,14 +459,14 @@ internal sealed partial class NodeLockSession
         {
             var change = new CodabixNodeChildrenChange(parent, moved, moveDirection);
             transaction?.cqm().Add(change);
-            store.bjb(change);
+            store.RaiseNodeChanged(change);
         }
     }
 
     public void UpdateNode(CodabixNodeQueryIdentifier id, CodabixNodeStructure structure)
     {
         Guard.DenyNull(structure, nameof(structure), false);
-        xw();
+        ThrowIfDisposed();
         var node = Resolve(id, true);
         RunInTransaction(() => UpdateNodeCore(node, structure));
     }
@@ -483,10 +483,10 @@ internal sealed partial class NodeLockSession
 
         if (structure.ParentIdentifierIsSet)
         {
-            var newParent = structure.ParentIdentifier is null ? store.cqu() : Resolve(structure.ParentIdentifier, true);
-            if (!ReferenceEquals(newParent, node.cox()))
+            var newParent = structure.ParentIdentifier is null ? store.GetRootNode() : Resolve(structure.ParentIdentifier, true);
+            if (!ReferenceEquals(newParent, node.GetParent()))
             {
-                MoveToParent(node, newParent, structure.NameIsSet ? structure.Name : node.coj());
+                MoveToParent(node, newParent, structure.NameIsSet ? structure.Name : node.GetName());
                 changed = true;
             }
         }
@@ -504,10 +504,10 @@ internal sealed partial class NodeLockSession
             {
                 var name = (string)value;
                 ValidateName(name);
-                var sibling = node.cox()?.apr(name, false);
+                var sibling = node.GetParent()?.FindChild(name, false);
                 if (sibling != null && !ReferenceEquals(sibling, node))
                 {
-                    throw new ArgumentException("The node " + node.cox() + " already has a child node named '" + name + "'.");
+                    throw new ArgumentException("The node " + node.GetParent() + " already has a child node named '" + name + "'.");
                 }
             }
 
@@ -548,10 +548,10 @@ internal sealed partial class NodeLockSession
 
     private void RaisePropertyChanged(TreeNode node, CodabixNodeProperty property, object oldValue, object newValue)
     {
-        node.apr(new CodabixNodePropertyChangedEventArgs(this, property, oldValue, newValue));
+        node.RaisePropertyChanged(new CodabixNodePropertyChangedEventArgs(this, property, oldValue, newValue));
         var change = new CodabixNodePropertyChange(node, property, oldValue, newValue);
         transaction?.cqm().Add(change);
-        store.bjb(change);
+        store.RaiseNodeChanged(change);
     }
 
     private void MoveToParent(TreeNode node, TreeNode newParent, string name)
@@ -561,13 +561,13 @@ internal sealed partial class NodeLockSession
             throw new ArgumentException("A node cannot be moved below itself.");
         }
 
-        var sibling = newParent.apr(name, false);
+        var sibling = newParent.FindChild(name, false);
         if (sibling != null && !ReferenceEquals(sibling, node))
         {
             throw new ArgumentException("The node " + newParent + " already has a child node named '" + name + "'.");
         }
 
-        var oldParent = node.cox();
+        var oldParent = node.GetParent();
         var oldPosition = node.Position;
         int oldIndex = Detach(node);
         node.SetSortKey(newParent.ChildList.Count == 0 ? 1 : newParent.ChildList.Max(static s => s.Position) + 1);
@@ -586,7 +586,7 @@ internal sealed partial class NodeLockSession
 
     public CodabixDeleteNodeResult DeleteNode(CodabixNodeQueryIdentifier id)
     {
-        xw();
+        ThrowIfDisposed();
         var node = Resolve(id, false);
         if (node == null || node.IsRoot)
         {
@@ -607,10 +607,10 @@ internal sealed partial class NodeLockSession
         var tx = transaction;
 
         // subscriptions end with the node
-        foreach (var subscription in node.cnk().ToArray())
+        foreach (var subscription in node.GetSubscriptions().ToArray())
         {
-            var pairs = subscription.clh.Where(p => ReferenceEquals(p.Item1, node)).ToArray();
-            xv(subscription, pairs, false);
+            var pairs = subscription.NodeList.Where(p => ReferenceEquals(p.Item1, node)).ToArray();
+            ChangeSubscription(subscription, pairs, false);
         }
 
         // virtual links to the node are removed
@@ -624,7 +624,7 @@ internal sealed partial class NodeLockSession
             SetLink(node, null);
         }
 
-        var parent = node.cox();
+        var parent = node.GetParent();
         int index = Detach(node);
         store.UnregisterNode(node);
         node.SetRemoved();
@@ -634,13 +634,13 @@ internal sealed partial class NodeLockSession
             Attach(node, parent, index);
             store.RegisterNode(node);
         });
-        tx.AddCommand(store.CreateDeleteNodeCommand(node.cnm()!.Value));
+        tx.AddCommand(store.CreateDeleteNodeCommand(node.GetLocalId()!.Value));
         tx.MarkChanged(node);
         store.GetChangeTracker()?.OnNodeChanged(node);
 
         var change = new CodabixNodeChange(node, CodabixNodeChangeType.Deleted);
         tx.cqm().Add(change);
-        store.bjb(change);
+        store.RaiseNodeChanged(change);
         RaiseChildrenChanged(parent, Array.Empty<ICodabixNode>(), new ICodabixNode[] { node }, Array.Empty<ICodabixNode>(), 0);
     }
 
@@ -653,7 +653,7 @@ internal sealed partial class NodeLockSession
             throw new ArgumentException("Only user types can be deleted.");
         }
 
-        var user = store.GetNodes().FirstOrDefault(n => n.cow() == type || n.cof() == type);
+        var user = store.GetNodes().FirstOrDefault(n => n.GetDeclaredValueType() == type || n.GetPathType() == type);
         if (user != null)
         {
             throw new InvalidOperationException("The type " + type.Name + " is still used by the node " + user + ".");
@@ -682,9 +682,9 @@ internal sealed partial class NodeLockSession
     #region Links and moves
 
     /// <summary>Links the source node to the target node (a virtual link), or removes the link (target null).</summary>
-    internal void xv(CodabixNodeQueryIdentifier source, CodabixNodeQueryIdentifier target, bool link)
+    internal void LinkNodeCore(CodabixNodeQueryIdentifier source, CodabixNodeQueryIdentifier target, bool link)
     {
-        xw();
+        ThrowIfDisposed();
         var sourceNode = Resolve(source, true);
         var targetNode = target is null ? null : Resolve(target, true);
         RunInTransaction(() =>
@@ -719,7 +719,7 @@ internal sealed partial class NodeLockSession
             node.SetLinkTarget(old);
             old?.LinkSourceList.Add(node);
         });
-        if (!node.cnh())
+        if (!node.IsDetached())
         {
             transaction.AddCommand(store.CreateUpdateNodeCommand(node));
         }
@@ -729,10 +729,10 @@ internal sealed partial class NodeLockSession
     }
 
     /// <summary>Moves sibling nodes by <paramref name="direction"/> places, or before the node <paramref name="target"/> (to the end for null).</summary>
-    internal void xv(IEnumerable<ICodabixNode> nodes, int? direction, TreeNode target)
+    internal void MoveNodesCore(IEnumerable<ICodabixNode> nodes, int? direction, TreeNode target)
     {
         Guard.DenyNull(nodes, nameof(nodes), false);
-        xw();
+        ThrowIfDisposed();
         var moving = nodes.Select(NodeResolver.auc).Where(static n => n != null).ToList();
         if (moving.Count == 0)
         {
@@ -741,12 +741,12 @@ internal sealed partial class NodeLockSession
 
         RunInTransaction(() =>
         {
-            var parent = target?.cox() ?? moving[0].cox();
+            var parent = target?.GetParent() ?? moving[0].GetParent();
             foreach (var node in moving)
             {
-                if (!ReferenceEquals(node.cox(), parent))
+                if (!ReferenceEquals(node.GetParent(), parent))
                 {
-                    MoveToParent(node, parent, node.coj());
+                    MoveToParent(node, parent, node.GetName());
                 }
             }
 
@@ -816,9 +816,9 @@ internal sealed partial class NodeLockSession
     #region Access checks, reads and subscriptions
 
     /// <summary>Throws if the operation access of a node does not allow the operation.</summary>
-    internal void xv(CodabixNodeOperationAccess access, CodabixNodeOperationAccess required, TreeNode node)
+    internal void DemandAccess(CodabixNodeOperationAccess access, CodabixNodeOperationAccess required, TreeNode node)
     {
-        if ((access & required) == 0 && cmu() != CodabixNodeLockAccessLevel.System)
+        if ((access & required) == 0 && GetAccessLevel() != CodabixNodeLockAccessLevel.System)
         {
             throw new UnauthorizedAccessException("The operation " + required + " is not allowed on the node " + node + ".");
         }
@@ -828,7 +828,7 @@ internal sealed partial class NodeLockSession
     /// Sorts the nodes to read into groups of their innermost node reader (the nodes to be read by a device) and the
     /// nodes whose current value is returned as it is.
     /// </summary>
-    internal (Dictionary<(ICodabixNodeReader, int), List<(TreeNode, List<int>)>>, List<(int, TreeNode)>) xv(TreeNode[] nodes, Func<TreeNode, bool> needsRead, bool mergeDuplicates)
+    internal (Dictionary<(ICodabixNodeReader, int), List<(TreeNode, List<int>)>>, List<(int, TreeNode)>) GroupByReader(TreeNode[] nodes, Func<TreeNode, bool> needsRead, bool mergeDuplicates)
     {
         var groups = new Dictionary<(ICodabixNodeReader, int), List<(TreeNode, List<int>)>>();
         var cached = new List<(int, TreeNode)>();
@@ -863,19 +863,19 @@ internal sealed partial class NodeLockSession
     }
 
     /// <summary>Adds the nodes to a subscription and tells the innermost readers of the nodes.</summary>
-    internal void xv(NodeSubscription subscription, List<(TreeNode, TreeNode)> pairs)
+    internal void AddToSubscription(NodeSubscription subscription, List<(TreeNode, TreeNode)> pairs)
     {
         var created = new Dictionary<ICodabixNodeReader, List<(ICodabixNode, int?, bool)>>();
         var modified = new Dictionary<ICodabixNode, ICodabixNodeReader>();
         foreach (var pair in pairs)
         {
             var node = pair.Item1;
-            bool first = node.cnk().Count == 0;
-            var oldInterval = node.cph();
-            var oldForce = node.cpe();
-            node.cnk().Add(subscription);
-            subscription.clh.Add(pair);
-            var reader = node.cnl();
+            bool first = node.GetSubscriptions().Count == 0;
+            var oldInterval = node.GetShortestInterval();
+            var oldForce = node.HasForceUpdateSubscription();
+            node.GetSubscriptions().Add(subscription);
+            subscription.NodeList.Add(pair);
+            var reader = node.GetInnermostReader();
             if (reader == null)
             {
                 continue;
@@ -883,9 +883,9 @@ internal sealed partial class NodeLockSession
 
             if (first)
             {
-                Add(created, reader, (node, node.cph(), node.cpe()));
+                Add(created, reader, (node, node.GetShortestInterval(), node.HasForceUpdateSubscription()));
             }
-            else if (oldInterval != node.cph() || oldForce != node.cpe())
+            else if (oldInterval != node.GetShortestInterval() || oldForce != node.HasForceUpdateSubscription())
             {
                 modified[node] = reader;
             }
@@ -900,19 +900,19 @@ internal sealed partial class NodeLockSession
 
             foreach (var group in modified.GroupBy(static m => m.Value))
             {
-                group.Key.SubscriptionModified(group.Select(static m => (m.Key, ((TreeNode)m.Key).cph(), ((TreeNode)m.Key).cpe())).ToArray());
+                group.Key.SubscriptionModified(group.Select(static m => (m.Key, ((TreeNode)m.Key).GetShortestInterval(), ((TreeNode)m.Key).HasForceUpdateSubscription())).ToArray());
             }
         }
 
-        subscription.aty(true);
+        subscription.SetActive(true);
     }
 
     /// <summary>Removes nodes from a subscription (<paramref name="add"/> false) and tells the innermost readers of the nodes.</summary>
-    internal void xv(NodeSubscription subscription, (TreeNode, TreeNode)[] pairs, bool add)
+    internal void ChangeSubscription(NodeSubscription subscription, (TreeNode, TreeNode)[] pairs, bool add)
     {
         if (add)
         {
-            xv(subscription, pairs.ToList());
+            AddToSubscription(subscription, pairs.ToList());
             return;
         }
 
@@ -921,19 +921,19 @@ internal sealed partial class NodeLockSession
         foreach (var pair in pairs)
         {
             var node = pair.Item1;
-            subscription.clh.Remove(pair);
-            if (!node.cnk().Remove(subscription))
+            subscription.NodeList.Remove(pair);
+            if (!node.GetSubscriptions().Remove(subscription))
             {
                 continue;
             }
 
-            var reader = node.cnl();
+            var reader = node.GetInnermostReader();
             if (reader == null)
             {
                 continue;
             }
 
-            if (node.cnk().Count == 0)
+            if (node.GetSubscriptions().Count == 0)
             {
                 if (!removed.TryGetValue(reader, out var list))
                 {
@@ -944,7 +944,7 @@ internal sealed partial class NodeLockSession
             }
             else
             {
-                Add(modified, reader, (node, node.cph(), node.cpe()));
+                Add(modified, reader, (node, node.GetShortestInterval(), node.HasForceUpdateSubscription()));
             }
         }
 
@@ -973,9 +973,9 @@ internal sealed partial class NodeLockSession
     }
 
     /// <summary>Runs a tree change in the current (or an own) transaction.</summary>
-    internal void xv(Action action)
+    internal void RunTreeChange(Action action)
     {
-        xw();
+        ThrowIfDisposed();
         RunInTransaction(action);
     }
 
@@ -987,7 +987,7 @@ internal sealed partial class NodeLockSession
 
     private sealed partial class ReadState
     {
-        internal void yc(IReadOnlyList<CodabixNodeValue> result)
+        internal void OnValuesRead(IReadOnlyList<CodabixNodeValue> result)
         {
             lock (syncLock)
             {
@@ -1006,7 +1006,7 @@ internal sealed partial class NodeLockSession
 
     private sealed partial class SyncWriteState
     {
-        internal void aaz(IReadOnlyList<CodabixNodeValueStatus?> statuses)
+        internal void OnValuesWritten(IReadOnlyList<CodabixNodeValueStatus?> statuses)
         {
             lock (syncLock)
             {
@@ -1025,9 +1025,9 @@ internal sealed partial class NodeLockSession
 
     private sealed partial class WriteCallbackState
     {
-        internal void adx(IReadOnlyList<CodabixNodeValueStatus?> statuses)
+        internal void OnValuesWritten(IReadOnlyList<CodabixNodeValueStatus?> statuses)
         {
-            bool inSession = !session.IsDisposed && !session.IsSuspended && ReferenceEquals(NodeStore.cqs(), session);
+            bool inSession = !session.IsDisposed && !session.IsSuspended && ReferenceEquals(NodeStore.GetCurrentLockSession(), session);
             if (!inSession)
             {
                 completed(statuses);
@@ -1051,7 +1051,7 @@ internal sealed partial class NodeLockSession
 
     private sealed partial class CommandCompletion
     {
-        internal void zg(Exception exception)
+        internal void Complete(Exception exception)
         {
             if (exception != null)
             {
@@ -1067,14 +1067,14 @@ internal sealed partial class NodeLockSession
     private sealed partial class ReadRequestState
     {
         /// <summary>Gets whether the value of a node must be read from its reader (it is older than the maximum age).</summary>
-        internal bool ahh(TreeNode node)
+        internal bool NeedsRead(TreeNode node)
         {
             if (depth == null)
             {
                 return false;
             }
 
-            var value = node.cnr();
+            var value = node.GetStoredValue();
             if (value == null || depth.Value <= 0)
             {
                 return true;
@@ -1090,7 +1090,7 @@ internal sealed partial class NodeLockSession
                 return;
             }
 
-            bool inSession = !session.IsDisposed && !session.IsSuspended && ReferenceEquals(NodeStore.cqs(), session);
+            bool inSession = !session.IsDisposed && !session.IsSuspended && ReferenceEquals(NodeStore.GetCurrentLockSession(), session);
             if (inSession)
             {
                 session.SetCallbackActive(true);
@@ -1113,7 +1113,7 @@ internal sealed partial class NodeLockSession
     private sealed partial class ReadCompletionState
     {
         /// <summary>Lets the reader of the group read its nodes; the values are collected once it has finished.</summary>
-        internal void ajd()
+        internal void ReadGroup()
         {
             var reader = entry.Key.Item1;
             var nodes = entry.Value.Select(static e => (ICodabixNode)e.Item1).ToArray();
@@ -1145,7 +1145,7 @@ internal sealed partial class NodeLockSession
             {
                 var value = error != null
                     ? new CodabixNodeValue(null, new CodabixNodeValueStatus(CodabixNodeValueStatusCode.Bad, error.Message))
-                    : node.cnr();
+                    : node.GetStoredValue();
                 foreach (var index in indices)
                 {
                     request.results[index] = value;
@@ -1158,12 +1158,12 @@ internal sealed partial class NodeLockSession
 
     private sealed partial class NodeCapture
     {
-        internal bool abi(CodabixNodeArgument argument) => argument != null && TreeNode.IsNameEqual(argument.Name, node.coj());
+        internal bool MatchesNode(CodabixNodeArgument argument) => argument != null && TreeNode.IsNameEqual(argument.Name, node.GetName());
     }
 
     private sealed partial class TypeDeletion
     {
-        internal void aac()
+        internal void Run()
         {
             session.DeleteTypeCore(type);
             onDeleted?.Invoke();
@@ -1172,17 +1172,17 @@ internal sealed partial class NodeLockSession
 
     private sealed partial class DelegateCache
     {
-        internal TreeNode ahy(ICodabixNode node) => NodeResolver.auc(node);
+        internal TreeNode SelectNode(ICodabixNode node) => NodeResolver.auc(node);
 
-        internal CodabixNodeArgument ahy((CodabixNodeArgument, TreeNode) pair) => pair.Item1;
+        internal CodabixNodeArgument SelectArgument((CodabixNodeArgument, TreeNode) pair) => pair.Item1;
 
-        internal CodabixNodeArgument ahz((CodabixNodeArgument, TreeNode) pair) => pair.Item1;
+        internal CodabixNodeArgument SelectPairArgument((CodabixNodeArgument, TreeNode) pair) => pair.Item1;
 
         /// <summary>Selects the argument nodes of a command (the value nodes of its argument folders).</summary>
-        internal bool cmy(TreeNode node) => !node.com().IsFolderNode() && !node.cnh();
+        internal bool IsArgumentNode(TreeNode node) => !node.GetNodeType().IsFolderNode() && !node.IsDetached();
 
         /// <summary>Selects the output arguments that belong to an argument node (their values are written to it).</summary>
-        internal bool cna((CodabixNodeArgument, TreeNode) pair) => pair.Item2 != null;
+        internal bool IsOutputArgument((CodabixNodeArgument, TreeNode) pair) => pair.Item2 != null;
     }
 
     private sealed partial class CommandExecution
@@ -1191,7 +1191,7 @@ internal sealed partial class NodeLockSession
         /// Steps through the commands of the command node: gets the next step (a command to run, then the completion),
         /// or null when all steps ran. Called with null, it starts running the steps in the background.
         /// </summary>
-        internal Func<bool, Task> aes(bool? asynchronous)
+        internal Func<bool, Task> Advance(bool? asynchronous)
         {
             if (asynchronous == null)
             {

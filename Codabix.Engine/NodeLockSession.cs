@@ -28,24 +28,24 @@ internal sealed partial class NodeLockSession : ICodabixNodeSession, ICodabixNod
   }
 
   public CodabixNodeLockMode Mode { get { return this.mode; } }
-  public bool ScheduleActionRequired { get { return NodeStore.bjc(); } }
-  public bool ScheduleActionRequiredForWritingValues { get { return (NodeStore.bjc() && !NodeStore.bjd()); } }
+  public bool ScheduleActionRequired { get { return NodeStore.IsInEventHandler(); } }
+  public bool ScheduleActionRequiredForWritingValues { get { return (NodeStore.IsInEventHandler() && !NodeStore.CanWriteInEventHandler()); } }
 
   public void Dispose() {
-    this.__nae54f78599a3b84df6820cae(true);
+    this.Dispose(true);
     GC.SuppressFinalize(this);
   }
 
   public ICodabixNode FindNode(CodabixNodeQueryIdentifier identifier, CodabixFindNodeOptions options) {
-    this.xw();
+    this.ThrowIfDisposed();
     if (options.IsSet(CodabixFindNodeOptions.FindAllRecorded)) {
       IEnumerable<long> path = identifier.Value as IEnumerable<long>;
       if (path != null) {
         var identifiers = new List<CodabixNodeIdentifier>();
-        var node = this.store.cqu();
+        var node = this.store.GetRootNode();
         foreach (var item in path) {
           CodabixNodePath nodePath;
-          node = node.apr(item, out nodePath, identifiers, !options.IsSet(CodabixFindNodeOptions.FindAllExisting));
+          node = node.FindInVirtualPath(item, out nodePath, identifiers, !options.IsSet(CodabixFindNodeOptions.FindAllExisting));
           if (node == null) {
             return null;
           }
@@ -53,48 +53,48 @@ internal sealed partial class NodeLockSession : ICodabixNodeSession, ICodabixNod
         return new VirtualNode(this.store, node, new CodabixNodeIdentifierReadOnlyCollection(identifiers));
       }
     }
-    return this.store.cqu().aps(identifier, options);
+    return this.store.GetRootNode().FindNodeInTree(identifier, options);
   }
 
   public async Task ExecuteNodeCommandsAsync(CodabixNodeQueryIdentifier identifier, IEnumerable<CodabixNodeArgument> inputArguments, IEnumerable<CodabixNodeArgument> outputArguments) {
     var completion = new CommandCompletion();
-    this.xw();
-    NodeStore.cre();
+    this.ThrowIfDisposed();
+    NodeStore.ThrowIfInEventHandler();
     if (this.callbackActive) {
       throw new System.InvalidOperationException(StringTable.GetString2(-1202444451));
     }
 
     completion.completionSource = new TaskCompletionSource(TaskCreationOptions.RunContinuationsAsynchronously);
-    this.ExecuteNodeCommands(identifier, inputArguments, outputArguments, completion.zg);
+    this.ExecuteNodeCommands(identifier, inputArguments, outputArguments, completion.Complete);
 
-    this.store.bjc(this);
+    this.store.SuspendLock(this);
     try {
       await completion.completionSource.Task;
     } finally {
-      await this.store.cri(this);
+      await this.store.ResumeLockAsync(this);
     }
   }
 
   public async Task ExecuteAsync(Func<Task> action) {
-    this.xw();
-    NodeStore.cre();
+    this.ThrowIfDisposed();
+    NodeStore.ThrowIfInEventHandler();
     if (this.callbackActive) {
       throw new System.InvalidOperationException(StringTable.GetString2(-1202444295));
     }
-    if (NodeStore.bjc()) {
+    if (NodeStore.IsInEventHandler()) {
       throw new System.InvalidOperationException(StringTable.GetString2(-1202444354));
     }
-    this.store.bjc(this);
+    this.store.SuspendLock(this);
     try {
       await action();
     } finally {
-      await this.store.cri(this);
+      await this.store.ResumeLockAsync(this);
     }
   }
 
   public IReadOnlyList<CodabixNodeValue> ReadNodeValues(IEnumerable<ICodabixNode> nodes, int? maxAge) {
     var state = new ReadState();
-    this.xw();
+    this.ThrowIfDisposed();
     if (this.callbackActive) {
       throw new System.InvalidOperationException(StringTable.GetString2(-1202443926));
     }
@@ -103,10 +103,10 @@ internal sealed partial class NodeLockSession : ICodabixNodeSession, ICodabixNod
     state.syncLock = new object();
     state.completion = new SemaphoreSlim(0);
     try {
-      this.ReadNodeValuesWithCallback(nodes, maxAge, state.yc);
-      this.store.bjc(this);
+      this.ReadNodeValuesWithCallback(nodes, maxAge, state.OnValuesRead);
+      this.store.SuspendLock(this);
       state.completion.Wait();
-      this.store.crh(this);
+      this.store.ResumeLock(this);
     } finally {
       lock (state.syncLock) {
         state.completion.Dispose();
@@ -117,8 +117,8 @@ internal sealed partial class NodeLockSession : ICodabixNodeSession, ICodabixNod
   }
 
   public async Task<IReadOnlyList<CodabixNodeValue>> ReadNodeValuesAsync(IEnumerable<ICodabixNode> nodes, int? maxAge) {
-    this.xw();
-    NodeStore.cre();
+    this.ThrowIfDisposed();
+    NodeStore.ThrowIfInEventHandler();
     if (this.callbackActive) {
       throw new System.InvalidOperationException(StringTable.GetString2(-1202444498));
     }
@@ -126,11 +126,11 @@ internal sealed partial class NodeLockSession : ICodabixNodeSession, ICodabixNod
     var completion = new TaskCompletionSource<IReadOnlyList<CodabixNodeValue>>(TaskCreationOptions.RunContinuationsAsynchronously);
     this.ReadNodeValuesWithCallback(nodes, maxAge, completion.SetResult);
     
-    this.store.bjc(this);
+    this.store.SuspendLock(this);
     try {
       return await completion.Task;
     } finally {
-      await this.store.cri(this);
+      await this.store.ResumeLockAsync(this);
     }
   }
 
@@ -147,8 +147,8 @@ internal sealed partial class NodeLockSession : ICodabixNodeSession, ICodabixNod
   }
 
   public void WriteNodeValuesScheduled(IEnumerable<CodabixWriteNodeValueTuple> values, CodabixWriteNodeValueMode writeMode = CodabixWriteNodeValueMode.Normal) {
-    this.xw();
-    this.store.bjb(values as IReadOnlyList<CodabixWriteNodeValueTuple> ?? values.ToList(), null, writeMode);
+    this.ThrowIfDisposed();
+    this.store.WriteValues(values as IReadOnlyList<CodabixWriteNodeValueTuple> ?? values.ToList(), null, writeMode);
   }
 
   public void WriteNodeValuesWithCallback(IEnumerable<CodabixWriteNodeValueTuple> values, CodabixWriteValuesCompletedDelegate callback) {
@@ -156,16 +156,16 @@ internal sealed partial class NodeLockSession : ICodabixNodeSession, ICodabixNod
     state.session = this;
     state.completed = callback;
     Lorvirix.Guard.DenyNull(state.completed, StringTable.GetString2(-1202443982), false);
-    this.xw();
-    this.cmv();
-    state.accessLevel = this.cmu();
-    this.store.bjb(values as IReadOnlyList<CodabixWriteNodeValueTuple> ?? values.ToList(), state.adx, CodabixWriteNodeValueMode.Normal);
+    this.ThrowIfDisposed();
+    this.ThrowIfRollingBack();
+    state.accessLevel = this.GetAccessLevel();
+    this.store.WriteValues(values as IReadOnlyList<CodabixWriteNodeValueTuple> ?? values.ToList(), state.OnValuesWritten, CodabixWriteNodeValueMode.Normal);
   }
 
   public IReadOnlyList<CodabixNodeValueStatus?> WriteNodeValues(IEnumerable<CodabixWriteNodeValueTuple> values) {
     var state = new SyncWriteState();
-    this.xw();
-    this.cmv();
+    this.ThrowIfDisposed();
+    this.ThrowIfRollingBack();
     if (this.callbackActive) {
       throw new System.InvalidOperationException(StringTable.GetString2(-1202443837));
     }
@@ -173,10 +173,10 @@ internal sealed partial class NodeLockSession : ICodabixNodeSession, ICodabixNod
     state.completion = new SemaphoreSlim(0);
     try {
       state.results = null;
-      this.store.bjb(values as IReadOnlyList<CodabixWriteNodeValueTuple> ?? values.ToList(), state.aaz, CodabixWriteNodeValueMode.Normal);
-      this.store.bjc(this);
+      this.store.WriteValues(values as IReadOnlyList<CodabixWriteNodeValueTuple> ?? values.ToList(), state.OnValuesWritten, CodabixWriteNodeValueMode.Normal);
+      this.store.SuspendLock(this);
       state.completion.Wait();
-      this.store.crh(this);
+      this.store.ResumeLock(this);
       System.Threading.Thread.MemoryBarrier();
       return state.results;
     } finally {
@@ -187,20 +187,20 @@ internal sealed partial class NodeLockSession : ICodabixNodeSession, ICodabixNod
   }
 
   public async Task<IReadOnlyList<CodabixNodeValueStatus?>> WriteNodeValuesAsync(IEnumerable<CodabixWriteNodeValueTuple> values) {
-    this.xw();
-    NodeStore.cre();
-    this.cmv();
+    this.ThrowIfDisposed();
+    NodeStore.ThrowIfInEventHandler();
+    this.ThrowIfRollingBack();
     if (this.callbackActive) {
       throw new System.InvalidOperationException(StringTable.GetString2(-1202444165));
     }
 
     var completion = new TaskCompletionSource<IReadOnlyList<CodabixNodeValueStatus?>>(TaskCreationOptions.RunContinuationsAsynchronously);
-    this.store.bjb(values as IReadOnlyList<CodabixWriteNodeValueTuple> ?? values.ToList(), completion.SetResult, CodabixWriteNodeValueMode.Normal);
-    this.store.bjc(this);
+    this.store.WriteValues(values as IReadOnlyList<CodabixWriteNodeValueTuple> ?? values.ToList(), completion.SetResult, CodabixWriteNodeValueMode.Normal);
+    this.store.SuspendLock(this);
     try {
       return await completion.Task;
     } finally {
-      await this.store.cri(this);
+      await this.store.ResumeLockAsync(this);
     }
   }
 
@@ -210,33 +210,33 @@ internal sealed partial class NodeLockSession : ICodabixNodeSession, ICodabixNod
     request.session = this;
     request.callback = callback;
     Lorvirix.Guard.DenyNull(nodes, StringTable.GetString2(-1202369220), false);
-    this.xw();
+    this.ThrowIfDisposed();
     request.startedUtc = DateTime.UtcNow;
 
     Codabix.Engine.CodabixEngine.TestLicense();
 
-    this.xx();
-    if (NodeStore.bjc()) {
+    this.ThrowIfSuspended();
+    if (NodeStore.IsInEventHandler()) {
       throw new System.InvalidOperationException(StringTable.GetString2(-1202443894));
     }
-    request.accessLevel = this.cmu();
-    TreeNode[] resolvedNodes = nodes.Select(DelegateCache.nodeSelector ??= new Func<ICodabixNode, TreeNode>(DelegateCache.Instance.ahy)).ToArray();
+    request.accessLevel = this.GetAccessLevel();
+    TreeNode[] resolvedNodes = nodes.Select(DelegateCache.nodeSelector ??= new Func<ICodabixNode, TreeNode>(DelegateCache.Instance.SelectNode)).ToArray();
     for (int i = 0; i < resolvedNodes.Length; i++) {
       var node = resolvedNodes[i];
-      if (node.cnh()) {
+      if (node.IsDetached()) {
         throw new System.Exception(StringTable.GetString2(-1202443710));
       }
-      resolvedNodes[i] = node = node.coi();
-      this.xv(node.coa(), CodabixNodeOperationAccess.ReadAllAttributes, node);
+      resolvedNodes[i] = node = node.ResolveLink();
+      this.DemandAccess(node.GetOperationAccess(), CodabixNodeOperationAccess.ReadAllAttributes, node);
     }
     Dictionary<(ICodabixNodeReader, int), List<(TreeNode, List<int>)>> readerGroups;
     List<(int, TreeNode)> cachedNodes;
-    (readerGroups, cachedNodes) = this.xv(resolvedNodes, request.ahh, true);
+    (readerGroups, cachedNodes) = this.GroupByReader(resolvedNodes, request.NeedsRead, true);
     request.totalCount = readerGroups.Count;
     request.completedCount = 0;
     request.results = new CodabixNodeValue[resolvedNodes.Length];
     foreach (var (index, cachedNode) in cachedNodes) {
-      request.results[index] = cachedNode.cnr();
+      request.results[index] = cachedNode.GetStoredValue();
     }
     if (readerGroups.Count > 0) {
       foreach (var group in readerGroups) {
@@ -244,7 +244,7 @@ internal sealed partial class NodeLockSession : ICodabixNodeSession, ICodabixNod
         completion.request = request;
         completion.entry = group;
         using (this.EnterAccessLevel(CodabixNodeLockAccessLevel.Upgradable)) {
-          CodabixTaskFactory.WrapCallContextChange(new Action(completion.ajd));
+          CodabixTaskFactory.WrapCallContextChange(new Action(completion.ReadGroup));
         }
       }
     } else {
@@ -254,132 +254,132 @@ internal sealed partial class NodeLockSession : ICodabixNodeSession, ICodabixNod
 
   public ICodabixNodeSubscription SubscribeNodes(IEnumerable<ICodabixNode> nodes, int? interval = null, bool flag = false) {
     Lorvirix.Guard.DenyNull(nodes, StringTable.GetString2(-1202369220), false);
-    this.xw();
-    this.store.crg();
+    this.ThrowIfDisposed();
+    this.store.ThrowIfLockNotHeld();
     List<(TreeNode, TreeNode)> pairs = new List<(TreeNode, TreeNode)>();
     foreach (var item in nodes) {
       var node = NodeResolver.auc(item);
-      if (node.cnh()) {
+      if (node.IsDetached()) {
         throw new System.ArgumentException(StringTable.GetString2(-1202443653) + node);
       }
-      if (!this.store.crq(node)) {
+      if (!this.store.ContainsNode(node)) {
         throw new System.ArgumentException(StringTable.GetString2(-1202443741) + this.store + StringTable.GetString2(-1202379972));
       }
-      if (node.com().IsFolderNode()) {
-        throw new System.ArgumentException(StringTable.GetString2(-1202443577) + node.com() + StringTable.GetString2(-1202375086) + node);
+      if (node.GetNodeType().IsFolderNode()) {
+        throw new System.ArgumentException(StringTable.GetString2(-1202443577) + node.GetNodeType() + StringTable.GetString2(-1202375086) + node);
       }
       var original = node;
-      node = node.coi();
+      node = node.ResolveLink();
       if ((object)original == (object)node) {
         original = null;
       }
       pairs.Add((node, original));
     }
     var subscription = new NodeSubscription();
-    subscription.atx(interval);
-    subscription.atx(flag);
-    subscription.atx(this.store);
-    this.xv(subscription, pairs);
+    subscription.SetInterval(interval);
+    subscription.SetForceUpdate(flag);
+    subscription.SetStore(this.store);
+    this.AddToSubscription(subscription, pairs);
     return subscription;
   }
 
   public void UnsubscribeNodes(ICodabixNodeSubscription subscription) {
     Lorvirix.Guard.DenyNull(subscription, StringTable.GetString2(-1202443540), false);
-    this.xw();
-    this.store.crg();
+    this.ThrowIfDisposed();
+    this.store.ThrowIfLockNotHeld();
     var nodeSubscription = (NodeSubscription)subscription;
-    if (!nodeSubscription.cpn()) {
+    if (!nodeSubscription.IsActive()) {
       throw new System.ArgumentException(StringTable.GetString2(-1202443647));
     }
-    if ((object)nodeSubscription.cpm() != (object)this.store) {
+    if ((object)nodeSubscription.GetStore() != (object)this.store) {
       throw new System.ArgumentException(StringTable.GetString2(-1202443606));
     }
-    this.xv(nodeSubscription, nodeSubscription.clh.ToArray(), false);
-    nodeSubscription.aty(false);
+    this.ChangeSubscription(nodeSubscription, nodeSubscription.NodeList.ToArray(), false);
+    nodeSubscription.SetActive(false);
   }
 
   public void DeleteType(CodabixType type) {
     var deletion = new TypeDeletion();
     deletion.type = type;
     deletion.session = this;
-    this.xv(new Action(deletion.aac));
+    this.RunTreeChange(new Action(deletion.Run));
   }
 
   public void LinkNode(CodabixNodeQueryIdentifier source, CodabixNodeQueryIdentifier target) {
-    this.xv(source, target, true);
+    this.LinkNodeCore(source, target, true);
   }
 
   public void MoveNodes(IEnumerable<ICodabixNode> nodes, ICodabixNode target) {
-    this.xv(nodes, null, NodeResolver.auc(target));
+    this.MoveNodesCore(nodes, null, NodeResolver.auc(target));
   }
 
   public void MoveNodes(IEnumerable<ICodabixNode> nodes, int index) {
-    this.xv(nodes, index, null);
+    this.MoveNodesCore(nodes, index, null);
   }
 
   public void ExecuteNodeCommands(CodabixNodeQueryIdentifier identifier, IEnumerable<CodabixNodeArgument> inputArguments, IEnumerable<CodabixNodeArgument> outputArguments, Action<Exception> onCompleted = null) {
     var execution = new CommandExecution();
     execution.session = this;
     execution.onError = onCompleted;
-    this.xw();
+    this.ThrowIfDisposed();
     Codabix.Engine.CodabixEngine.TestLicense();
 
-    var commandNode = this.store.bjb(QueryIdentifierConverter.wf(identifier), false);
+    var commandNode = this.store.QueryNode(QueryIdentifierConverter.wf(identifier), false);
     if (commandNode == null) {
       throw new System.ArgumentException(StringTable.GetString2(-1202443422) + identifier + StringTable.GetString2(-1202387378));
     }
-    commandNode = commandNode.coi();
-    if ((commandNode.com() != CodabixNodeType.Command)) {
+    commandNode = commandNode.ResolveLink();
+    if ((commandNode.GetNodeType() != CodabixNodeType.Command)) {
       throw new System.ArgumentException(StringTable.GetString2(-1202443506));
     }
-    this.xv(commandNode.coa(), CodabixNodeOperationAccess.ExecuteCommand, commandNode);
-    execution.commands = new List<ICodabixNodeCommand>(commandNode.cni());
+    this.DemandAccess(commandNode.GetOperationAccess(), CodabixNodeOperationAccess.ExecuteCommand, commandNode);
+    execution.commands = new List<ICodabixNodeCommand>(commandNode.GetCommands());
     var inputPairs = new List<(CodabixNodeArgument, TreeNode)>();
     execution.argumentPairs = new List<(CodabixNodeArgument, TreeNode)>();
     for (int i = 0; i < 2; i++) {
-      TreeNode argumentFolder = commandNode.apr(i == 0 ? StringTable.GetString2(-1202370247) : StringTable.GetString2(-1202370112), false);
+      TreeNode argumentFolder = commandNode.FindChild(i == 0 ? StringTable.GetString2(-1202370247) : StringTable.GetString2(-1202370112), false);
       var targetPairs = ((i == 0) ? inputPairs : execution.argumentPairs);
       var provided = i == 0 ? inputArguments : outputArguments;
       var providedArray = ((provided as CodabixNodeArgument[]) ?? provided.ToArray());
       if ((argumentFolder != null)) {
-        foreach (var argumentNode in argumentFolder.aps().Where(DelegateCache.nodeFilter ??= new Func<TreeNode, bool>(DelegateCache.Instance.cmy))) {
+        foreach (var argumentNode in argumentFolder.GetChildren().Where(DelegateCache.nodeFilter ??= new Func<TreeNode, bool>(DelegateCache.Instance.IsArgumentNode))) {
           var capture = new NodeCapture();
           capture.node = argumentNode;
-          var argument = providedArray.Where(capture.abi).FirstOrDefault();
+          var argument = providedArray.Where(capture.MatchesNode).FirstOrDefault();
           if ((argument != null)) {
             targetPairs.Add((argument, null));
           } else {
-            var created = new CodabixNodeArgument(capture.node.coj(), capture.node.cnt(), capture.node.cnu(), capture.node.cnr()?.Value);
+            var created = new CodabixNodeArgument(capture.node.GetName(), capture.node.GetValueType(), capture.node.GetPath(), capture.node.GetStoredValue()?.Value);
             targetPairs.Add((created, capture.node));
           }
         }
       }
     }
     execution.context = new CodabixNodeCommandContext(commandNode,
-      Codabix.Collections.Specialized.ReadOnlyListExtensions.SelectList(inputPairs, DelegateCache.argumentSelector ??= new Func<(CodabixNodeArgument, TreeNode), CodabixNodeArgument>(DelegateCache.Instance.ahy)),
-      Codabix.Collections.Specialized.ReadOnlyListExtensions.SelectList(execution.argumentPairs, DelegateCache.pairArgumentSelector ??= new Func<(CodabixNodeArgument, TreeNode), CodabixNodeArgument>(DelegateCache.Instance.ahz)));
-    bool wasScheduling = NodeStore.bjc();
-    NodeStore.bjb(true);
+      Codabix.Collections.Specialized.ReadOnlyListExtensions.SelectList(inputPairs, DelegateCache.argumentSelector ??= new Func<(CodabixNodeArgument, TreeNode), CodabixNodeArgument>(DelegateCache.Instance.SelectArgument)),
+      Codabix.Collections.Specialized.ReadOnlyListExtensions.SelectList(execution.argumentPairs, DelegateCache.pairArgumentSelector ??= new Func<(CodabixNodeArgument, TreeNode), CodabixNodeArgument>(DelegateCache.Instance.SelectPairArgument)));
+    bool wasScheduling = NodeStore.IsInEventHandler();
+    NodeStore.SetInEventHandler(true);
     try {
       foreach (ICodabixNodeCommand command in execution.commands) {
         command.Prepare(execution.context);
       }
     } finally {
-      NodeStore.bjb(wasScheduling);
+      NodeStore.SetInEventHandler(wasScheduling);
     }
-    this.store.cra().BeginOperation();
+    this.store.GetBackgroundTracker().BeginOperation();
     execution.succeeded = false;
     execution.stage = 0;
-    execution.aes((bool?)null);
+    execution.Advance((bool?)null);
   }
 
   public ICodabixNodeLockTransaction BeginTransaction() {
-    this.xw();
+    this.ThrowIfDisposed();
     NodeLockTransaction current;
     if (this.transaction != null) {
       current = this.transaction;
     } else {
-      current = this.cmw();
+      current = this.StartTransaction();
     }
     return new NodeLockScope(current);
   }
@@ -572,18 +572,18 @@ internal sealed partial class NodeLockSession : ICodabixNodeSession, ICodabixNod
       NodeLockSession session = this.group.scope.session.session;
       if (this.property.HasValue) {
         TreeNode target = this.childProperty.HasValue ? this.group.scope.next : this.group.scope.node;
-        target.apr(new CodabixNodePropertyChangedEventArgs(session, this.property.Value, this.oldValue, this.newValue));
+        target.RaisePropertyChanged(new CodabixNodePropertyChangedEventArgs(session, this.property.Value, this.oldValue, this.newValue));
         var change = new CodabixNodePropertyChange(target, this.property.Value, this.oldValue, this.newValue);
         session.transaction.cqm().Add(change);
-        session.store.bjb(change);
+        session.store.RaiseNodeChanged(change);
       }
       if (this.childProperty.HasValue) {
         var args = new CodabixNodePropertyChangedEventArgs(session, this.childProperty.Value, this.oldValue, this.newValue);
         foreach (TreeNode node in this.group.nodes) {
-          node.apr(args);
+          node.RaisePropertyChanged(args);
           var change = new CodabixNodePropertyChange(node, this.childProperty.Value, this.oldValue, this.newValue);
           session.transaction.cqm().Add(change);
-          session.store.bjb(change);
+          session.store.RaiseNodeChanged(change);
         }
       }
     }
@@ -614,17 +614,17 @@ internal sealed partial class NodeLockSession : ICodabixNodeSession, ICodabixNod
     public List<(CodabixNodeArgument, TreeNode)> argumentPairs;
     public Action<Exception> onError;
 
-    internal async Task aes(bool asynchronous) {
+    internal async Task FinishAsync(bool asynchronous) {
       if (!this.succeeded) {
         this.context.Exception = new System.InvalidOperationException(StringTable.GetString2(-1202445640));
       }
-      IEnumerable<(CodabixNodeArgument, TreeNode)> outputs = this.argumentPairs.Where(DelegateCache.argumentFilter ??= new Func<(CodabixNodeArgument, TreeNode), bool>(DelegateCache.Instance.cna));
+      IEnumerable<(CodabixNodeArgument, TreeNode)> outputs = this.argumentPairs.Where(DelegateCache.argumentFilter ??= new Func<(CodabixNodeArgument, TreeNode), bool>(DelegateCache.Instance.IsOutputArgument));
       if (outputs.Any()) {
         ICodabixNodeLock nodeLock;
         if (asynchronous) {
-          nodeLock = await this.session.store.crp(CodabixNodeLockMode.Write, CodabixNodeLockAccessLevel.Write);
+          nodeLock = await this.session.store.EnterLockAsync(CodabixNodeLockMode.Write, CodabixNodeLockAccessLevel.Write);
         } else {
-          nodeLock = this.session.store.cro(CodabixNodeLockMode.Write, CodabixNodeLockAccessLevel.Write);
+          nodeLock = this.session.store.EnterLock(CodabixNodeLockMode.Write, CodabixNodeLockAccessLevel.Write);
         }
         using (nodeLock) {
           var writes = new List<CodabixWriteNodeValueTuple>();
@@ -654,7 +654,7 @@ internal sealed partial class NodeLockSession : ICodabixNodeSession, ICodabixNod
       } else {
         this.onError?.Invoke(this.context.Exception);
       }
-      this.session.store.cra().EndOperation();
+      this.session.store.GetBackgroundTracker().EndOperation();
     }
   }
 
@@ -699,7 +699,7 @@ internal sealed partial class NodeLockSession : ICodabixNodeSession, ICodabixNod
 
     internal async Task InvokeAsync(bool asynchronous) {
       if (this.command == null) {
-        await this.execution.aes(asynchronous);
+        await this.execution.FinishAsync(asynchronous);
         return;
       }
       if (!this.command.CanExecute(this.execution.context)) {
@@ -721,7 +721,7 @@ internal sealed partial class NodeLockSession : ICodabixNodeSession, ICodabixNod
       Func<bool, Task> step = this.canExecuteAsync;
       do {
         await step(true);
-      } while ((step = this.execution.aes((bool?)true)) != null);
+      } while ((step = this.execution.Advance((bool?)true)) != null);
     }
   }
 

@@ -73,7 +73,7 @@ internal sealed partial class NodeLockTransaction
     /// <summary>Stores the new last value of a node (tNodeValue) when the transaction commits (one row write per node).</summary>
     internal void SetLastValue(TreeNode node, CodabixNodeValue value, bool fromDevice)
     {
-        if (!node.IsValuePersistent || node.cnm() is null)
+        if (!node.IsValuePersistent || node.GetLocalId() is null)
         {
             return;
         }
@@ -81,7 +81,7 @@ internal sealed partial class NodeLockTransaction
         lastValues ??= new Dictionary<TreeNode, NodeStore.LastValue>();
         if (!lastValues.TryGetValue(node, out var holder))
         {
-            holder = new NodeStore.LastValue(node.cnm()!.Value);
+            holder = new NodeStore.LastValue(node.GetLocalId()!.Value);
             lastValues.Add(node, holder);
             AddCommand(holder.Write);
         }

@@ -83,7 +83,7 @@ internal sealed partial class NodeStore
         workerThread.Name = "Codabix node store";
         workerThread.Start();
 
-        using (var session = cro(CodabixNodeLockMode.Write, CodabixNodeLockAccessLevel.System))
+        using (var session = EnterLock(CodabixNodeLockMode.Write, CodabixNodeLockAccessLevel.System))
         {
             EnsureSystemNodes((NodeLockSession)session);
         }
@@ -170,7 +170,7 @@ internal sealed partial class NodeStore
     #region Current session and thread state
 
     /// <summary>Gets the session of the current execution flow, or null if the flow holds no lock.</summary>
-    internal static NodeLockSession cqs()
+    internal static NodeLockSession GetCurrentLockSession()
     {
         var session = flowSession.Value?.Value;
         if (session == null || session.IsDisposed || session.IsSuspended || !ReferenceEquals(threadSession, session))
@@ -183,16 +183,16 @@ internal sealed partial class NodeStore
         return session;
     }
 
-    internal static ICodabixNodeSession GetCurrentSession() => cqs();
+    internal static ICodabixNodeSession GetCurrentSession() => GetCurrentLockSession();
 
-    internal static ICodabixNodeSession GetCurrent() => cqs();
+    internal static ICodabixNodeSession GetCurrent() => GetCurrentLockSession();
 
-    internal static ICodabixNodeSession GetActiveSession() => cqs();
+    internal static ICodabixNodeSession GetActiveSession() => GetCurrentLockSession();
 
     /// <summary>Gives the current execution flow its own session slot (called before a lock is acquired in it).</summary>
     private static void PrepareFlow()
     {
-        if (cqs() == null)
+        if (GetCurrentLockSession() == null)
         {
             flowSession.Value = new StrongBox<NodeLockSession>();
         }
@@ -205,7 +205,7 @@ internal sealed partial class NodeStore
     /// </summary>
     internal void JoinFlow(NodeLockSession session)
     {
-        if (cqs() == null && ReferenceEquals(activeSession, session))
+        if (GetCurrentLockSession() == null && ReferenceEquals(activeSession, session))
         {
             flowSession.Value = new StrongBox<NodeLockSession>(session);
             (threadSession, threadPinned) = (session, false);
@@ -213,22 +213,22 @@ internal sealed partial class NodeStore
     }
 
     /// <summary>Throws if the current thread runs a node event handler (it must not wait for the lock there).</summary>
-    internal static void cre()
+    internal static void ThrowIfInEventHandler()
     {
-        if (bjc())
+        if (IsInEventHandler())
         {
             throw new InvalidOperationException("This operation cannot wait inside a node event handler; use ICodabixNodeLock.ScheduleAction instead.");
         }
     }
 
     /// <summary>Gets whether the current thread runs a node event handler (actions must be scheduled).</summary>
-    internal static bool bjc() => threadInReadLock.Value;
+    internal static bool IsInEventHandler() => threadInReadLock.Value;
 
     /// <summary>Sets whether the current thread runs a node event handler.</summary>
-    internal static void bjb(bool value) => threadInReadLock.Value = value;
+    internal static void SetInEventHandler(bool value) => threadInReadLock.Value = value;
 
     /// <summary>Gets whether values may be written directly in the current handler (structure events, not value events).</summary>
-    internal static bool bjd() => threadInWriteLock.Value;
+    internal static bool CanWriteInEventHandler() => threadInWriteLock.Value;
 
     internal static bool IsRollingBack() => rollingBack;
 
@@ -239,7 +239,7 @@ internal sealed partial class NodeStore
     /// <summary>Gets the session that holds the lock (throws if nobody holds it).</summary>
     internal NodeLockSession RequireSession()
     {
-        var session = cqs();
+        var session = GetCurrentLockSession();
         if (session != null && ReferenceEquals(session.GetStore(), this) && !session.IsSuspended)
         {
             return session;
@@ -249,43 +249,43 @@ internal sealed partial class NodeStore
     }
 
     /// <summary>Throws if the node lock is not held.</summary>
-    internal void crg()
+    internal void ThrowIfLockNotHeld()
     {
-        if (activeSession == null && cqs() == null)
+        if (activeSession == null && GetCurrentLockSession() == null)
         {
             throw new InvalidOperationException("The node lock must be held for this operation.");
         }
     }
 
     /// <summary>Gets whether the node belongs to this store and is part of the tree.</summary>
-    internal bool crq(TreeNode node) => node != null && ReferenceEquals(node.Store, this) && !node.cnh();
+    internal bool ContainsNode(TreeNode node) => node != null && ReferenceEquals(node.Store, this) && !node.IsDetached();
 
     /// <summary>Gets the root container of the tree.</summary>
-    internal TreeNode cqu() => rootNode;
+    internal TreeNode GetRootNode() => rootNode;
 
     /// <summary>Gets the tracker of background operations (node commands) that shutdown waits for.</summary>
-    internal CodabixBackgroundOperationTracker cra() => backgroundTracker;
+    internal CodabixBackgroundOperationTracker GetBackgroundTracker() => backgroundTracker;
 
     #endregion
 
     #region Locking
 
     /// <summary>Gets a nested lock on the session the current flow already holds.</summary>
-    private ICodabixNodeSession bjb(CodabixNodeLockMode mode, CodabixNodeLockAccessLevel accessLevel)
+    private ICodabixNodeSession EnterNestedLock(CodabixNodeLockMode mode, CodabixNodeLockAccessLevel accessLevel)
     {
         // a node event handler runs under the session that raised the event (its flow may not carry that session)
-        var owner = cqs() ?? (bjc() ? activeSession : null) ?? throw new InvalidOperationException("No node lock is held.");
+        var owner = GetCurrentLockSession() ?? (IsInEventHandler() ? activeSession : null) ?? throw new InvalidOperationException("No node lock is held.");
         return new NodeLockWrapper(owner, (int)accessLevel, null);
     }
 
     /// <summary>Gets whether lock waits use a timeout (to report a dead lock instead of hanging forever).</summary>
-    private void bjb(out bool timeoutOccurrence)
+    private void GetUseLockTimeout(out bool timeoutOccurrence)
     {
         timeoutOccurrence = !System.Diagnostics.Debugger.IsAttached;
     }
 
     /// <summary>Reports that the lock could not be acquired although nobody released it for a long time.</summary>
-    private void bjh()
+    private void ThrowDeadLock()
     {
         var message = "The node lock could not be acquired within 20 minutes; a lock holder seems to hang (dead lock).";
         CodabixRuntimeLog.LogError(message);
@@ -293,7 +293,7 @@ internal sealed partial class NodeStore
     }
 
     /// <summary>Called once the lock is acquired for <paramref name="session"/>.</summary>
-    private void bjd(NodeLockSession session)
+    private void OnLockAcquired(NodeLockSession session)
     {
         activeSession = session;
         (threadSession, threadPinned) = (session, false);
@@ -306,11 +306,11 @@ internal sealed partial class NodeStore
     }
 
     /// <summary>Enters the lock synchronously (the node service's EnterLock).</summary>
-    internal ICodabixNodeSession cro(CodabixNodeLockMode mode, CodabixNodeLockAccessLevel accessLevel)
+    internal ICodabixNodeSession EnterLock(CodabixNodeLockMode mode, CodabixNodeLockAccessLevel accessLevel)
     {
-        if (cqs() != null || (bjc() && activeSession != null))
+        if (GetCurrentLockSession() != null || (IsInEventHandler() && activeSession != null))
         {
-            return bjb(mode, accessLevel);
+            return EnterNestedLock(mode, accessLevel);
         }
 
         ThrowIfDisposed();
@@ -321,7 +321,7 @@ internal sealed partial class NodeStore
     }
 
     /// <summary>Enters the lock asynchronously (the node service's EnterLockAsync).</summary>
-    internal Task<ICodabixNodeSession> crp(CodabixNodeLockMode mode, CodabixNodeLockAccessLevel accessLevel)
+    internal Task<ICodabixNodeSession> EnterLockAsync(CodabixNodeLockMode mode, CodabixNodeLockAccessLevel accessLevel)
     {
         ThrowIfDisposed();
         PrepareFlow();
@@ -330,7 +330,7 @@ internal sealed partial class NodeStore
 
     private void EnterLockSync(NodeLockSession session)
     {
-        bjb(out bool timeoutOccurrence);
+        GetUseLockTimeout(out bool timeoutOccurrence);
         for (; ; )
         {
             Thread.MemoryBarrier();
@@ -340,13 +340,13 @@ internal sealed partial class NodeStore
             {
                 Thread.MemoryBarrier();
                 if (writeVersion != targetValue) continue;
-                bjh();
+                ThrowDeadLock();
             }
 
             break;
         }
 
-        bjd(session);
+        OnLockAcquired(session);
         threadPinned = true;
     }
 
@@ -374,7 +374,7 @@ internal sealed partial class NodeStore
     }
 
     /// <summary>Suspends the lock of <paramref name="session"/> while it waits for node readers or writers.</summary>
-    internal void bjc(NodeLockSession session)
+    internal void SuspendLock(NodeLockSession session)
     {
         if (session.IsSuspended)
         {
@@ -392,21 +392,21 @@ internal sealed partial class NodeStore
     }
 
     /// <summary>Resumes the suspended lock of <paramref name="session"/> (synchronously).</summary>
-    internal void crh(NodeLockSession session)
+    internal void ResumeLock(NodeLockSession session)
     {
         if (!session.IsSuspended)
         {
             return;
         }
 
-        bjb(out bool timeoutOccurrence);
+        GetUseLockTimeout(out bool timeoutOccurrence);
         for (; ; )
         {
             var targetValue = writeVersion;
             if (!asyncRwLock.TryEnterWriteLock(timeoutOccurrence ? 1200000 : -1, default))
             {
                 if (writeVersion != targetValue) continue;
-                bjh();
+                ThrowDeadLock();
             }
 
             break;
@@ -418,21 +418,21 @@ internal sealed partial class NodeStore
     }
 
     /// <summary>Resumes the suspended lock of <paramref name="session"/> (asynchronously).</summary>
-    internal async Task cri(NodeLockSession session)
+    internal async Task ResumeLockAsync(NodeLockSession session)
     {
         if (!session.IsSuspended)
         {
             return;
         }
 
-        bjb(out bool timeoutOccurrence);
+        GetUseLockTimeout(out bool timeoutOccurrence);
         for (; ; )
         {
             var targetValue = writeVersion;
             if (!await asyncRwLock.TryEnterWriteLockAsync(timeoutOccurrence ? 1200000 : -1, default))
             {
                 if (writeVersion != targetValue) continue;
-                bjh();
+                ThrowDeadLock();
             }
 
             break;
@@ -443,7 +443,7 @@ internal sealed partial class NodeStore
         (threadSession, threadPinned) = (session, false);
     }
 
-    internal Task<ICodabixNodeSession> OpenSessionAsync(CodabixNodeLockMode mode, CodabixNodeLockAccessLevel accessLevel) => crp(mode, accessLevel);
+    internal Task<ICodabixNodeSession> OpenSessionAsync(CodabixNodeLockMode mode, CodabixNodeLockAccessLevel accessLevel) => EnterLockAsync(mode, accessLevel);
 
     private void ThrowIfDisposed()
     {
@@ -496,7 +496,7 @@ internal sealed partial class NodeStore
     }
 
     /// <summary>Raises the service's NodeChanged event for a change made under the lock.</summary>
-    internal void bjb(CodabixNodeChange change)
+    internal void RaiseNodeChanged(CodabixNodeChange change)
     {
         (Codabix.EventHandler<ICodabixNodeService, CodabixNodeChangedEventArgs>, CodabixNodeLockAccessLevel)[] snapshot;
         lock (changedHandlers)
@@ -532,7 +532,7 @@ internal sealed partial class NodeStore
 
     /// <summary>
     /// Invokes event handlers (the ones of higher access levels first). While they run, actions that change the tree
-    /// must be scheduled (<see cref="bjc()"/>); the actions scheduled by them run when the outermost handlers return.
+    /// must be scheduled (<see cref="IsInEventHandler()"/>); the actions scheduled by them run when the outermost handlers return.
     /// </summary>
     internal void InvokeHandlers<TSender, TArgs>((Codabix.EventHandler<TSender, TArgs>, CodabixNodeLockAccessLevel)[] handlers, TSender sender, TArgs args, bool isValueEvent)
         where TSender : class
@@ -551,7 +551,7 @@ internal sealed partial class NodeStore
         callbackDepth++;
         try
         {
-            var session = activeSession ?? cqs();
+            var session = activeSession ?? GetCurrentLockSession();
             foreach (var (handler, level) in ordered)
             {
                 try
@@ -583,7 +583,7 @@ internal sealed partial class NodeStore
 
         if (callbackDepth == 0 && !oldInCallback)
         {
-            (activeSession ?? cqs())?.RunScheduledActions();
+            (activeSession ?? GetCurrentLockSession())?.RunScheduledActions();
         }
     }
 
@@ -636,17 +636,17 @@ internal sealed partial class NodeStore
     }
 
     /// <summary>Finds a node by a query identifier (from the root container).</summary>
-    internal TreeNode bjb(CodabixNodeQueryIdentifier identifier, bool throwIfNotFound) => rootNode.Query(identifier, throwIfNotFound);
+    internal TreeNode QueryNode(CodabixNodeQueryIdentifier identifier, bool throwIfNotFound) => rootNode.Query(identifier, throwIfNotFound);
 
     internal void RegisterNode(TreeNode node)
     {
         lock (nodesById)
         {
-            nodesById[node.cnm()!.Value] = node;
+            nodesById[node.GetLocalId()!.Value] = node;
             nodesByGuid[node.GetGlobalId()!.Value] = node;
-            if (node.cnm()!.Value >= nextNodeId)
+            if (node.GetLocalId()!.Value >= nextNodeId)
             {
-                nextNodeId = node.cnm()!.Value + 1;
+                nextNodeId = node.GetLocalId()!.Value + 1;
             }
         }
     }
@@ -655,7 +655,7 @@ internal sealed partial class NodeStore
     {
         lock (nodesById)
         {
-            nodesById.Remove(node.cnm()!.Value);
+            nodesById.Remove(node.GetLocalId()!.Value);
             nodesByGuid.Remove(node.GetGlobalId()!.Value);
         }
     }

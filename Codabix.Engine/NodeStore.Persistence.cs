@@ -423,24 +423,24 @@ internal sealed partial class NodeStore
 
     private object[] CaptureNodeColumns(TreeNode node)
     {
-        var parent = node.cox();
+        var parent = node.GetParent();
         var link = node.GetLinkTarget();
         var code = node.GetSecurityCodeBytes();
         return new object[]
         {
-            node.cnm()!.Value,
+            node.GetLocalId()!.Value,
             node.GetGlobalId()!.Value.ToString("D"),
-            parent == null || parent.IsRoot ? null : parent.cnm(),
+            parent == null || parent.IsRoot ? null : parent.GetLocalId(),
             node.Position,
-            link?.cnm(),
-            node.coj(),
-            node.cou(),
-            node.apu(),
-            (int)node.com(),
-            node.cow()?.Identifier,
-            SerializePath(node.cnu(), node.cof()),
+            link?.GetLocalId(),
+            node.GetName(),
+            node.GetDisplayName(),
+            node.GetDescription(),
+            (int)node.GetNodeType(),
+            node.GetDeclaredValueType()?.Identifier,
+            SerializePath(node.GetPath(), node.GetPathType()),
             node.Location,
-            node.cof()?.Identifier,
+            node.GetPathType()?.Identifier,
             node.RealUnit,
             (int)node.RealHistoryOptions,
             node.RealHistoryInterval,
@@ -453,7 +453,7 @@ internal sealed partial class NodeStore
             node.Hysteresis,
             node.RealScalingFactor,
             node.RealScalingOffset,
-            node.cpf(),
+            node.GetFormat(),
             code == null ? null : Convert.ToBase64String(code),
             (long)node.ReadPropertyAccess,
             (long)node.WritePropertyAccess,
@@ -514,7 +514,7 @@ internal sealed partial class NodeStore
                         var timestamp = new DateTime(Convert.ToInt64(reader.GetValue(4), CultureInfo.InvariantCulture), DateTimeKind.Utc);
                         var received = reader.IsDBNull(5) ? timestamp : new DateTime(Convert.ToInt64(reader.GetValue(5), CultureInfo.InvariantCulture), DateTimeKind.Utc);
                         var value = DeserializeValue(node, text, typeId, statusCode, statusText, timestamp);
-                        result.Add(new CodabixStoredNodeValue(value.Value, GetTypeById(typeId) ?? node.cnt(), value.Status, timestamp, received));
+                        result.Add(new CodabixStoredNodeValue(value.Value, GetTypeById(typeId) ?? node.GetValueType(), value.Status, timestamp, received));
                     }
                 }
             }

@@ -45,7 +45,7 @@ internal sealed partial class NodeStore
                     continue;
                 }
 
-                var existing = parent.apr(known.Name, false);
+                var existing = parent.FindChild(known.Name, false);
                 if (existing != null && guid == CodabixSystemNodeIdentifiers.MainNode)
                 {
                     // the seeded root node has another global identifier: it becomes the main node
@@ -74,7 +74,7 @@ internal sealed partial class NodeStore
     /// <summary>Gives a node another global identifier (the node object is replaced by one with that identifier).</summary>
     private void AdoptIdentity(NodeLockSession session, TreeNode node, Guid guid)
     {
-        var replacement = new TreeNode(this, node.cnm()!.Value, guid);
+        var replacement = new TreeNode(this, node.GetLocalId()!.Value, guid);
         foreach (CodabixNodeProperty property in Enum.GetValues<CodabixNodeProperty>())
         {
             try
@@ -92,10 +92,10 @@ internal sealed partial class NodeStore
         }
 
         replacement.SetSecurityCode(node.GetSecurityCodeBytes());
-        replacement.SetCurrentValue(node.cnr());
+        replacement.SetCurrentValue(node.GetStoredValue());
         replacement.IsValuePersistent = node.IsValuePersistent;
 
-        var parent = node.cox();
+        var parent = node.GetParent();
         int index = parent.ChildList.IndexOf(node);
         parent.ChildList[index] = replacement;
         parent.InvalidateChildren();
@@ -132,7 +132,7 @@ internal sealed partial class NodeStore
         }
 
         PrepareFlow();
-        using (var nodeLock = cro(CodabixNodeLockMode.Write, CodabixNodeLockAccessLevel.System))
+        using (var nodeLock = EnterLock(CodabixNodeLockMode.Write, CodabixNodeLockAccessLevel.System))
         {
             var session = (NodeLockSession)nodeLock;
             var now = DateTime.UtcNow;
@@ -140,8 +140,8 @@ internal sealed partial class NodeStore
             {
                 foreach (var node in nodes)
                 {
-                    var value = node.cnr();
-                    if (!crq(node) || value == null)
+                    var value = node.GetStoredValue();
+                    if (!ContainsNode(node) || value == null)
                     {
                         continue;
                     }

@@ -26,14 +26,14 @@ internal sealed partial class NodeStore
     /// directly; the callback gets one status per value. Without a callback (WriteNodeValuesScheduled) the values are
     /// stored directly (this is how devices and readers deliver values).
     /// </summary>
-    internal void bjb(IReadOnlyList<CodabixWriteNodeValueTuple> values, Action<IReadOnlyList<CodabixNodeValueStatus?>> callback, CodabixWriteNodeValueMode mode)
+    internal void WriteValues(IReadOnlyList<CodabixWriteNodeValueTuple> values, Action<IReadOnlyList<CodabixNodeValueStatus?>> callback, CodabixWriteNodeValueMode mode)
     {
         Guard.DenyNull(values, nameof(values), false);
         var session = RequireSession();
-        if (bjc() && !bjd())
+        if (IsInEventHandler() && !CanWriteInEventHandler())
         {
             // inside a value change handler: write once the handlers have returned
-            session.EnqueueScheduledAction(() => bjb(values, callback, mode), session.cmu(), false);
+            session.EnqueueScheduledAction(() => WriteValues(values, callback, mode), session.GetAccessLevel(), false);
             return;
         }
 
@@ -49,18 +49,18 @@ internal sealed partial class NodeStore
             try
             {
                 var node = NodeResolver.auc(tuple.Node);
-                if (!crq(node))
+                if (!ContainsNode(node))
                 {
                     throw new ArgumentException("The node " + tuple.Node + " is not part of the node tree.");
                 }
 
-                node = node.coi();
-                if (node.com().IsFolderNode() || node.com() == CodabixNodeType.Method)
+                node = node.ResolveLink();
+                if (node.GetNodeType().IsFolderNode() || node.GetNodeType() == CodabixNodeType.Method)
                 {
-                    throw new ArgumentException("The node " + node + " of type " + node.com() + " cannot hold a value.");
+                    throw new ArgumentException("The node " + node + " of type " + node.GetNodeType() + " cannot hold a value.");
                 }
 
-                if (!fromDevice && !node.coa().IsSet(CodabixNodeOperationAccess.WriteNodeValue))
+                if (!fromDevice && !node.GetOperationAccess().IsSet(CodabixNodeOperationAccess.WriteNodeValue))
                 {
                     throw new UnauthorizedAccessException("The value of the node " + node + " must not be written.");
                 }
@@ -228,14 +228,14 @@ internal sealed partial class NodeStore
             if (rest.Count > 0 && !isDisposed)
             {
                 PrepareFlow();
-                using (var nodeLock = await crp(CodabixNodeLockMode.Write, CodabixNodeLockAccessLevel.System))
+                using (var nodeLock = await EnterLockAsync(CodabixNodeLockMode.Write, CodabixNodeLockAccessLevel.System))
                 {
                     var session = (NodeLockSession)nodeLock;
                     session.RunInTransaction(() =>
                     {
                         foreach (var i in rest)
                         {
-                            if (crq(entries[i].Node))
+                            if (ContainsNode(entries[i].Node))
                             {
                                 StoreValue(session, entries[i].Node, entries[i].Value, entries[i].Tuple, mode);
                                 results[entries[i].Index] = GoodStatus;
@@ -281,7 +281,7 @@ internal sealed partial class NodeStore
             value = converter.Converter.Convert(value, fromDevice) ?? value;
         }
 
-        var type = node.cnt();
+        var type = node.GetValueType();
         object raw = value.Value;
         if (raw != null && type != null && type.TypeCode != CodabixTypeCode.Null && !type.IsStruct)
         {
@@ -320,7 +320,7 @@ internal sealed partial class NodeStore
     internal void StoreValue(NodeLockSession session, TreeNode node, CodabixNodeValue value, CodabixWriteNodeValueTuple tuple, CodabixWriteNodeValueMode mode)
     {
         var transaction = session.Transaction ?? throw new InvalidOperationException("No transaction is active.");
-        var oldValue = node.cnr();
+        var oldValue = node.GetStoredValue();
         bool isValueChanged = !CodabixNodeValue.AreNodeValuesEqual(oldValue, value);
 
         if (tuple.ActualValueWriteOption != CodabixWriteNodeValueOption.Exclude)
@@ -346,7 +346,7 @@ internal sealed partial class NodeStore
         var change = new CodabixNodeValueChange(node, oldValue, value);
         transaction.cqm().Add(change);
         node.RaiseValueChanged(new CodabixNodeValueChangedEventArgs(session, oldValue, value, isValueChanged));
-        bjb(change);
+        RaiseNodeChanged(change);
     }
 
     private static bool ShouldWriteHistory(TreeNode node, CodabixNodeValue oldValue, CodabixNodeValue value, bool isValueChanged, CodabixWriteNodeValueOption option)
@@ -418,10 +418,10 @@ internal sealed partial class NodeStore
     {
         if (value?.Value == null)
         {
-            return node.cnt() ?? CodabixTypes.Null;
+            return node.GetValueType() ?? CodabixTypes.Null;
         }
 
-        var type = value.ValueType ?? node.cnt();
+        var type = value.ValueType ?? node.GetValueType();
         if (type == null || type.TypeCode == CodabixTypeCode.Null)
         {
             type = CodabixType.GetType(value.Value.GetType()) ?? CodabixTypes.String;
@@ -455,7 +455,7 @@ internal sealed partial class NodeStore
     /// <summary>Deserializes a node value read from the database.</summary>
     internal CodabixNodeValue DeserializeValue(TreeNode node, string text, long? valueTypeId, int statusCode, string statusText, DateTime timestamp)
     {
-        var type = GetTypeById(valueTypeId) ?? node.cnt() ?? CodabixTypes.String;
+        var type = GetTypeById(valueTypeId) ?? node.GetValueType() ?? CodabixTypes.String;
         object raw = null;
         if (text != null)
         {
@@ -485,7 +485,7 @@ internal sealed partial class NodeStore
 #pragma warning disable CS0612, CS0618
         var category = value.Category;
 #pragma warning restore CS0612, CS0618
-        return new DbCommandPipeline.HistoryEntry(node.cnm()!.Value, category, value.Status, value.Timestamp, DateTime.UtcNow,
+        return new DbCommandPipeline.HistoryEntry(node.GetLocalId()!.Value, category, value.Status, value.Timestamp, DateTime.UtcNow,
             Interlocked.Increment(ref historySequence), text, type?.Identifier);
     }
 
@@ -496,10 +496,10 @@ internal sealed partial class NodeStore
     /// <summary>Queues values to be stored by the worker of the store (or stores them at once if this flow holds the lock).</summary>
     internal void WriteValuesScheduled(IReadOnlyList<CodabixWriteNodeValueTuple> values, Action<IReadOnlyList<CodabixNodeValueStatus?>> callback, CodabixWriteNodeValueMode mode)
     {
-        var session = cqs();
+        var session = GetCurrentLockSession();
         if (session != null && ReferenceEquals(session.GetStore(), this) && !session.IsSuspended)
         {
-            bjb(values, callback, mode);
+            WriteValues(values, callback, mode);
             return;
         }
 
@@ -533,13 +533,13 @@ internal sealed partial class NodeStore
                 try
                 {
                     PrepareFlow();
-                    using (var nodeLock = cro(CodabixNodeLockMode.Write, CodabixNodeLockAccessLevel.System))
+                    using (var nodeLock = EnterLock(CodabixNodeLockMode.Write, CodabixNodeLockAccessLevel.System))
                     {
                         foreach (var batch in batches)
                         {
                             try
                             {
-                                bjb(batch.Values, batch.Callback, batch.Mode);
+                                WriteValues(batch.Values, batch.Callback, batch.Mode);
                             }
                             catch (Exception ex) when (ex.CanCatch())
                             {
@@ -570,8 +570,8 @@ internal sealed partial class NodeStore
     {
         var treeNode = NodeResolver.auc(node);
         Guard.DenyNull(treeNode, nameof(node), false);
-        treeNode = treeNode.coi();
-        if (treeNode.cnm() is not long nodeId)
+        treeNode = treeNode.ResolveLink();
+        if (treeNode.GetLocalId() is not long nodeId)
         {
             return Array.Empty<CodabixStoredNodeValue>();
         }
@@ -602,13 +602,13 @@ internal sealed partial class NodeStore
             {
                 foreach (var node in nodes)
                 {
-                    if (node.cnh())
+                    if (node.IsDetached())
                     {
                         savedValues.Remove(node);
                         continue;
                     }
 
-                    var value = node.cnr();
+                    var value = node.GetStoredValue();
                     savedValues[node] = value == null ? null : SerializeValue(node, value, out _);
                 }
             }

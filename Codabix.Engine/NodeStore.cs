@@ -197,7 +197,7 @@ internal sealed partial class NodeStore : IDisposable {
       var value = valueProvider();
 
       try {
-        cqs().WriteNodeValuesScheduled(new CodabixWriteNodeValueTuple[] { new CodabixWriteNodeValueTuple(node, value, null, CodabixWriteNodeValueOption.None, CodabixWriteNodeValueOption.None) }, CodabixWriteNodeValueMode.OverrideActive);
+        GetCurrentLockSession().WriteNodeValuesScheduled(new CodabixWriteNodeValueTuple[] { new CodabixWriteNodeValueTuple(node, value, null, CodabixWriteNodeValueOption.None, CodabixWriteNodeValueOption.None) }, CodabixWriteNodeValueMode.OverrideActive);
       } catch (Exception ex) when (ex.CanCatch()) {
       }
 
@@ -206,10 +206,10 @@ internal sealed partial class NodeStore : IDisposable {
   }
 
   private async Task<ICodabixNodeSession> AcquireLockAsync(CodabixNodeLockMode mode, CodabixNodeLockAccessLevel accessLevel) {
-    if (cqs() != null) {
-      cre();
+    if (GetCurrentLockSession() != null) {
+      ThrowIfInEventHandler();
 
-      return bjb(mode, accessLevel);
+      return EnterNestedLock(mode, accessLevel);
     }
 
     var session = new NodeLockSession(this, mode, accessLevel);
@@ -220,8 +220,8 @@ internal sealed partial class NodeStore : IDisposable {
   }
 
   private async Task AcquireLockAsync(NodeLockSession session) {
-    cre();
-    bjb(out bool timeoutOccurrence);
+    ThrowIfInEventHandler();
+    GetUseLockTimeout(out bool timeoutOccurrence);
 
     for (; ; ) {
       Thread.MemoryBarrier();
@@ -234,13 +234,13 @@ internal sealed partial class NodeStore : IDisposable {
         Thread.MemoryBarrier();
 
         if (writeVersion != targetValue) continue;
-        bjh();
+        ThrowDeadLock();
       }
 
       break;
     }
 
-    bjd(session);
+    OnLockAcquired(session);
   }
 
   #endregion

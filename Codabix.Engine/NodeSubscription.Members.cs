@@ -8,24 +8,24 @@ using System.Linq;
 internal sealed partial class NodeSubscription
 {
     /// <summary>Gets the subscribed nodes (resolved node, node the caller passed in or null).</summary>
-    internal List<(TreeNode, TreeNode)> clh => this.nodes;
+    internal List<(TreeNode, TreeNode)> NodeList => this.nodes;
 
     internal IReadOnlyList<(TreeNode, TreeNode)> NodePairs => this.nodes.ToArray();
 
-    internal void atx(int? interval) => this.interval = interval;
+    internal void SetInterval(int? interval) => this.interval = interval;
 
-    internal void atx(bool forceUpdate) => this.forceUpdate = forceUpdate;
+    internal void SetForceUpdate(bool forceUpdate) => this.forceUpdate = forceUpdate;
 
-    internal void atx(NodeStore store) => this.nodeStore = store;
+    internal void SetStore(NodeStore store) => this.nodeStore = store;
 
     /// <summary>Sets whether the subscription is active.</summary>
-    internal void aty(bool active) => Update(active);
+    internal void SetActive(bool active) => Update(active);
 
     private void Update(bool active) => this.isDynamic = active;
 
     /// <summary>Gets whether the subscription is active.</summary>
-    internal bool cpn() => this.isDynamic;
+    internal bool IsActive() => this.isDynamic;
 
     /// <summary>Gets the node store of the subscription.</summary>
-    internal NodeStore cpm() => this.nodeStore;
+    internal NodeStore GetStore() => this.nodeStore;
 }

@@ -18,7 +18,7 @@ internal sealed partial class ThreadedNodeUpdater
     internal void RunInBackground() => this.thread.IsBackground = true;
 
     private static bool IsIntervalNode(TreeNode node)
-        => !node.cnh() && !node.com().IsFolderNode() && node.HistoryOptions.IsSet(CodabixNodeHistoryOptions.Active)
+        => !node.IsDetached() && !node.GetNodeType().IsFolderNode() && node.HistoryOptions.IsSet(CodabixNodeHistoryOptions.Active)
            && node.HistoryInterval is int interval && interval > 0;
 
     private void AddNodes(List<TreeNode> nodesToAdd)

@@ -44,32 +44,24 @@ internal sealed partial class TreeNode
 
     internal long? GetId() => nodeId;
 
-    internal long? GetLocalId() => nodeId;
-
     internal Guid? GetGlobalId() => nodeGuid;
 
     /// <summary>Gets the local identifier (null for the root container).</summary>
-    internal long? cnm() => nodeId;
-
-    internal TreeNode GetParent() => parent;
+    internal long? GetLocalId() => nodeId;
 
     /// <summary>Gets the parent node.</summary>
-    internal TreeNode cox() => parent;
-
-    internal bool IsDetached() => isRemoved;
+    internal TreeNode GetParent() => parent;
 
     /// <summary>Gets whether the node has been removed from the tree.</summary>
-    internal bool cnh() => isRemoved;
-
-    internal IReadOnlyList<TreeNode> GetChildren() => children.ToArray();
+    internal bool IsDetached() => isRemoved;
 
     internal IEnumerable<TreeNode> GetNodes() => children.ToArray();
 
     /// <summary>Gets the (real) child nodes.</summary>
-    internal IReadOnlyList<TreeNode> aps() => children.ToArray();
+    internal IReadOnlyList<TreeNode> GetChildren() => children.ToArray();
 
     /// <summary>Gets this node and all its descendants (depth first, parents before children).</summary>
-    internal IEnumerable<TreeNode> cnp()
+    internal IEnumerable<TreeNode> GetSelfAndDescendants()
     {
         var stack = new Stack<TreeNode>();
         stack.Push(this);
@@ -85,7 +77,7 @@ internal sealed partial class TreeNode
     }
 
     /// <summary>Gets all descendants of this node (without the node itself).</summary>
-    internal IReadOnlyList<TreeNode> GetDescendants() => cnp().Skip(1).ToArray();
+    internal IReadOnlyList<TreeNode> GetDescendants() => GetSelfAndDescendants().Skip(1).ToArray();
 
     internal TreeNode GetLinkTarget() => linkTarget;
 
@@ -93,7 +85,7 @@ internal sealed partial class TreeNode
     internal TreeNode Template => linkTarget;
 
     /// <summary>Resolves a virtual link: gets the node whose value and properties this node stands for.</summary>
-    internal TreeNode coi()
+    internal TreeNode ResolveLink()
     {
         var node = this;
         for (int i = 0; node.linkTarget != null && i < 64; i++)
@@ -106,7 +98,7 @@ internal sealed partial class TreeNode
 
     internal IReadOnlyList<TreeNode> GetLinkSources() => linkedNodes.ToArray();
 
-    internal IReadOnlyList<ICodabixNodeCommand> cni() => commands.ToArray();
+    internal IReadOnlyList<ICodabixNodeCommand> GetCommands() => commands.ToArray();
 
     internal IReadOnlyList<(ICodabixNodeReader Reader, int Level)> GetReaders() => readers.ToArray();
 
@@ -117,13 +109,13 @@ internal sealed partial class TreeNode
     internal readonly record struct ValueConverterEntryInfo(ICodabixNodeValueConverter Converter, int Level);
 
     /// <summary>Gets the subscriptions of this node.</summary>
-    internal List<NodeSubscription> cnk() => subscriptions;
+    internal List<NodeSubscription> GetSubscriptions() => subscriptions;
 
     /// <summary>Gets the innermost (last registered, highest level) node reader or null.</summary>
-    internal ICodabixNodeReader cnl() => readers.Count > 0 ? readers[readers.Count - 1].Reader : null;
+    internal ICodabixNodeReader GetInnermostReader() => readers.Count > 0 ? readers[readers.Count - 1].Reader : null;
 
     /// <summary>Gets the shortest interval of the subscriptions of this node (null: as fast as possible).</summary>
-    internal int? cph()
+    internal int? GetShortestInterval()
     {
         if (subscriptions.Count == 0 || subscriptions.Any(static s => s.Interval == null))
         {
@@ -134,7 +126,7 @@ internal sealed partial class TreeNode
     }
 
     /// <summary>Gets whether any subscription of this node asks for every value (not only changed ones).</summary>
-    internal bool cpe() => subscriptions.Any(static s => s.ForceUpdate);
+    internal bool HasForceUpdateSubscription() => subscriptions.Any(static s => s.ForceUpdate);
 
     internal static bool IsNameEqual(string name1, string name2) => string.Equals(name1, name2, StringComparison.Ordinal);
 
@@ -154,57 +146,51 @@ internal sealed partial class TreeNode
     #region Obfuscated property getters (used by the session and the configuration API)
 
     /// <summary>Gets the operation access.</summary>
-    internal CodabixNodeOperationAccess coa() => IsReadOnly ? operationAccess & ~CodabixNodeOperationAccess.WriteNodeValue : operationAccess;
+    internal CodabixNodeOperationAccess GetOperationAccess() => IsReadOnly ? operationAccess & ~CodabixNodeOperationAccess.WriteNodeValue : operationAccess;
 
     /// <summary>Gets the name.</summary>
-    internal string coj() => name;
+    internal string GetName() => name;
 
     /// <summary>Gets the display name.</summary>
-    internal string cou() => displayName;
+    internal string GetDisplayName() => displayName;
 
     /// <summary>Gets the description.</summary>
-    internal string apu() => description;
+    internal string GetDescription() => description;
 
     /// <summary>Gets the format.</summary>
-    internal string cpf() => valueFormat;
+    internal string GetFormat() => valueFormat;
 
     /// <summary>Gets the node type.</summary>
-    internal CodabixNodeType com() => nodeType;
-
-    /// <summary>Gets the effective node type (the type of the linked node for a virtual link).</summary>
-    internal CodabixNodeType cns() => coi().nodeType;
-
-    /// <summary>Gets the declared value type.</summary>
-    internal CodabixType cow() => valueType;
-
-    /// <summary>Gets the effective value type (the type of the linked node for a virtual link).</summary>
-    internal CodabixType cnt() => coi().valueType;
-
-    /// <summary>Gets the path (the device address of the node).</summary>
-    internal object cnu() => path;
-
-    /// <summary>Gets the path type.</summary>
-    internal CodabixType cof() => pathType;
-
-    /// <summary>Gets the current value.</summary>
-    internal CodabixNodeValue cnr() => currentValue;
-
     internal CodabixNodeType GetNodeType() => nodeType;
 
-    internal CodabixType GetValueType() => coi().valueType;
+    /// <summary>Gets the effective node type (the type of the linked node for a virtual link).</summary>
+    internal CodabixNodeType GetEffectiveNodeType() => ResolveLink().nodeType;
 
+    /// <summary>Gets the declared value type.</summary>
+    internal CodabixType GetDeclaredValueType() => valueType;
+
+    /// <summary>Gets the effective value type (the type of the linked node for a virtual link).</summary>
+    internal CodabixType GetValueType() => ResolveLink().valueType;
+
+    /// <summary>Gets the path (the device address of the node).</summary>
+    internal object GetPath() => path;
+
+    /// <summary>Gets the path type.</summary>
     internal CodabixType GetPathType() => pathType;
 
-    internal CodabixNodeValue GetCurrentValue() => coi().currentValue;
+    /// <summary>Gets the current value.</summary>
+    internal CodabixNodeValue GetStoredValue() => currentValue;
 
-    internal object GetRawValue() => coi().currentValue?.Value;
+    internal CodabixNodeValue GetCurrentValue() => ResolveLink().currentValue;
+
+    internal object GetRawValue() => ResolveLink().currentValue?.Value;
 
     #endregion
 
     #region Lookups
 
     /// <summary>Finds the direct child with the specified name.</summary>
-    internal TreeNode apr(string childName, bool ignoreCase)
+    internal TreeNode FindChild(string childName, bool ignoreCase)
     {
         foreach (var child in children)
         {
@@ -222,14 +208,14 @@ internal sealed partial class TreeNode
     /// when this node is a virtual link, the node is searched below the linked node and this node is recorded in
     /// <paramref name="identifiers"/>.
     /// </summary>
-    internal TreeNode apr(long localId, out CodabixNodePath nodePath, List<CodabixNodeIdentifier> identifiers, bool mustBeDescendant)
+    internal TreeNode FindInVirtualPath(long localId, out CodabixNodePath nodePath, List<CodabixNodeIdentifier> identifiers, bool mustBeDescendant)
     {
         nodePath = null;
         var start = this;
         if (!IsRoot && linkTarget != null)
         {
             identifiers?.Add(identifier);
-            start = coi();
+            start = ResolveLink();
         }
 
         var found = nodeStore.FindById(localId);
@@ -248,7 +234,7 @@ internal sealed partial class TreeNode
     }
 
     /// <summary>Raises <see cref="PropertyChanged"/>.</summary>
-    internal void apr(CodabixNodePropertyChangedEventArgs args)
+    internal void RaisePropertyChanged(CodabixNodePropertyChangedEventArgs args)
     {
         RaiseEvent(propertyChangedHandlers, args);
     }
@@ -286,7 +272,7 @@ internal sealed partial class TreeNode
         => FindNodeStatic(queryIdentifier, out foundPath, identifiers, throwIfNotFound);
 
     /// <summary>The <see cref="ICodabixNode.FindNode"/> of the tree (the session's FindNode starts at the root container).</summary>
-    internal ICodabixNode aps(CodabixNodeQueryIdentifier queryIdentifier, CodabixFindNodeOptions options)
+    internal ICodabixNode FindNodeInTree(CodabixNodeQueryIdentifier queryIdentifier, CodabixFindNodeOptions options)
     {
         return FindNodeCore(queryIdentifier, options, out _, null, options.IsSet(CodabixFindNodeOptions.ThrowIfNotFound));
     }
@@ -321,10 +307,10 @@ internal sealed partial class TreeNode
                 break;
             case IEnumerable<long> virtualIds:
                 {
-                    TreeNode current = nodeStore.cqu();
+                    TreeNode current = nodeStore.GetRootNode();
                     foreach (var id in virtualIds)
                     {
-                        current = current?.apr(id, out _, identifiers, false);
+                        current = current?.FindInVirtualPath(id, out _, identifiers, false);
                     }
                     found = current == null ? null : FilterDescendant(current);
                     break;
@@ -358,7 +344,7 @@ internal sealed partial class TreeNode
         }
 
         // A node below the node this node links to is found through the link as well.
-        var target = coi();
+        var target = ResolveLink();
         if (!ReferenceEquals(target, this) && (ReferenceEquals(node, target) || node.IsDescendantOf(target)))
         {
             return node;
@@ -371,7 +357,7 @@ internal sealed partial class TreeNode
     {
         bool ignoreCase = options.IsSet(CodabixFindNodeOptions.IgnoreCase);
         bool followLinks = options.IsSet(CodabixFindNodeOptions.FollowVirtualLinks) || options == CodabixFindNodeOptions.None;
-        TreeNode current = nodePathValue.IsAbsolute ? nodeStore.cqu() : this;
+        TreeNode current = nodePathValue.IsAbsolute ? nodeStore.GetRootNode() : this;
         var elements = nodePathValue.PathElements;
         if (elements.Count == 0)
         {
@@ -417,11 +403,11 @@ internal sealed partial class TreeNode
                 continue;
             }
 
-            var next = current.apr(element, ignoreCase);
+            var next = current.FindChild(element, ignoreCase);
             if (next == null && followLinks && current.linkTarget != null)
             {
                 identifiers?.Add(current.identifier);
-                next = current.coi().apr(element, ignoreCase);
+                next = current.ResolveLink().FindChild(element, ignoreCase);
             }
 
             current = next;
@@ -462,11 +448,11 @@ internal sealed partial class TreeNode
 
     public string Format => valueFormat;
 
-    public int? HistoryInterval => coi().historyInterval;
+    public int? HistoryInterval => ResolveLink().historyInterval;
 
-    public CodabixNodeHistoryOptions HistoryOptions => coi().historyOptions;
+    public CodabixNodeHistoryOptions HistoryOptions => ResolveLink().historyOptions;
 
-    public double? HistoryResolution => coi().historyDeadband;
+    public double? HistoryResolution => ResolveLink().historyDeadband;
 
     public double? Hysteresis => deadband;
 
@@ -476,9 +462,9 @@ internal sealed partial class TreeNode
 
     public string Location => location;
 
-    public long? MaxHistoryValues => coi().historyMaximumCount;
+    public long? MaxHistoryValues => ResolveLink().historyMaximumCount;
 
-    public long? MaxHistoryAge => coi().historyMaximumAge;
+    public long? MaxHistoryAge => ResolveLink().historyMaximumAge;
 
     public double? MaxValue => maximumValue;
 
@@ -496,29 +482,29 @@ internal sealed partial class TreeNode
 
     public CodabixNodeType RealType => nodeType;
 
-    public string Unit => coi().unit;
+    public string Unit => ResolveLink().unit;
 
     public CodabixNodeValue RealValue => currentValue;
 
     public CodabixType RealValueType => valueType;
 
-    public double? ScalingFactor => coi().scalingFactor;
+    public double? ScalingFactor => ResolveLink().scalingFactor;
 
-    public double? ScalingOffset => coi().scalingOffset;
+    public double? ScalingOffset => ResolveLink().scalingOffset;
 
     public string Token => nodeId == null || securityCode == null ? null : nodeId.Value.ToInvariantString() + ":" + Convert.ToBase64String(securityCode);
 
     public CodabixNodeType Type => nodeType;
 
-    public CodabixNodeValue Value => coi().currentValue;
+    public CodabixNodeValue Value => ResolveLink().currentValue;
 
-    public CodabixType ValueType => coi().valueType;
+    public CodabixType ValueType => ResolveLink().valueType;
 
     public CodabixType RealPathType => pathType;
 
-    public object Path => coi().path;
+    public object Path => ResolveLink().path;
 
-    public CodabixType PathType => coi().pathType;
+    public CodabixType PathType => ResolveLink().pathType;
 
     public long Position => sortKey;
 
@@ -551,7 +537,7 @@ internal sealed partial class TreeNode
     public IEnumerable<(ICodabixNodeWriter writer, int level)> NodeWriters => writers.ToArray();
 
     public ICodabixNode FindNode(CodabixNodeQueryIdentifier identifier, CodabixFindNodeOptions options = CodabixFindNodeOptions.FollowVirtualLinks)
-        => aps(identifier, options);
+        => FindNodeInTree(identifier, options);
 
     #endregion
 
@@ -559,8 +545,8 @@ internal sealed partial class TreeNode
 
     private static CodabixNodeLockAccessLevel CurrentAccessLevel()
     {
-        var session = NodeStore.cqs();
-        return session != null ? session.cmu() : CodabixNodeLockAccessLevel.User;
+        var session = NodeStore.GetCurrentLockSession();
+        return session != null ? session.GetAccessLevel() : CodabixNodeLockAccessLevel.User;
     }
 
     private static void AddHandler<TArgs>(List<(Codabix.EventHandler<ICodabixNode, TArgs>, CodabixNodeLockAccessLevel)> handlers, Codabix.EventHandler<ICodabixNode, TArgs> handler)

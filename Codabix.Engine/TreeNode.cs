@@ -81,7 +81,7 @@ internal sealed partial class TreeNode : ICodabixNode
     {
         Guard.DenyNull(command, StringTable.GetString2(-1202330271));
 
-        nodeStore.crg();
+        nodeStore.ThrowIfLockNotHeld();
 
         if (isRemoved)
             throw new InvalidOperationException(StringTable.GetString2(-1202337885));
@@ -93,7 +93,7 @@ internal sealed partial class TreeNode : ICodabixNode
     {
         Guard.DenyNull(command, StringTable.GetString2(-1202330271));
 
-        nodeStore.crg();
+        nodeStore.ThrowIfLockNotHeld();
 
         return commands.Remove(command);
     }
@@ -102,7 +102,7 @@ internal sealed partial class TreeNode : ICodabixNode
     {
         Guard.DenyNull(converter, StringTable.GetString2(-1202337705));
 
-        nodeStore.crg();
+        nodeStore.ThrowIfLockNotHeld();
 
         if (isRemoved)
             throw new InvalidOperationException(StringTable.GetString2(-1202337689));
@@ -135,7 +135,7 @@ internal sealed partial class TreeNode : ICodabixNode
     {
         Guard.DenyNull(converter, StringTable.GetString2(-1202337705));
 
-        nodeStore.crg();
+        nodeStore.ThrowIfLockNotHeld();
 
         int index = valueConverters.FindIndex((x) => x.Converter == converter && x.Level == level);
         if (index >= 0)
@@ -159,13 +159,13 @@ internal sealed partial class TreeNode : ICodabixNode
     {
         Guard.DenyNull(reader, StringTable.GetString2(-1202337757));
 
-        nodeStore.crg();
+        nodeStore.ThrowIfLockNotHeld();
 
         if (isRemoved)
             throw new InvalidOperationException(StringTable.GetString2(-1202337746));
 
         // Grab access to the outer scope node reader
-        ICodabixNodeReader outerScopeReader = cnl();
+        ICodabixNodeReader outerScopeReader = GetInnermostReader();
 
         // Find a right spot within the 'readers' collection with a binary search
         var addReader = ValueTuple.Create(reader, level);
@@ -188,16 +188,16 @@ internal sealed partial class TreeNode : ICodabixNode
         readers.Insert(index, addReader);
 
         // Subscriptions exist?
-        if (cnk().Count > 0)
+        if (GetSubscriptions().Count > 0)
         {
             // The very new reader is the innermost reader
             if (index == readers.Count - 1)
             {
                 // Obtain the common required information
-                int? subscriptionKeepAlive = cph();
-                bool subscriptionRemoteLoad = cpe();
+                int? subscriptionKeepAlive = GetShortestInterval();
+                bool subscriptionRemoteLoad = HasForceUpdateSubscription();
 
-                using (NodeStore.cqs().EnterAccessLevel(CodabixNodeLockAccessLevel.Subscriptions))
+                using (NodeStore.GetCurrentLockSession().EnterAccessLevel(CodabixNodeLockAccessLevel.Subscriptions))
                 {
                     // Unsubscribe the outer scope node reader if required
                     outerScopeReader?.SubscriptionRemoved(new ICodabixNode[] { this });
@@ -220,7 +220,7 @@ internal sealed partial class TreeNode : ICodabixNode
     {
         Guard.DenyNull(reader, StringTable.GetString2(-1202337757));
 
-        nodeStore.crg();
+        nodeStore.ThrowIfLockNotHeld();
 
         int index = readers.FindIndex((x) => x.Reader == reader && x.Level == level);
         if (index >= 0)
@@ -228,7 +228,7 @@ internal sealed partial class TreeNode : ICodabixNode
             readers.RemoveAt(index);
 
             // Subscriptions exist?
-            if (cnk().Count > 0)
+            if (GetSubscriptions().Count > 0)
             {
                 // The removed reader was the innermost node reader?
                 if (index == readers.Count)
@@ -237,10 +237,10 @@ internal sealed partial class TreeNode : ICodabixNode
                     ICodabixNodeReader innermostReader = readers.Count > 0 ? readers[readers.Count - 1].Reader : null;
 
                     // Obtain the common required information
-                    int? subscriptionKeepAlive = cph();
-                    bool subscriptionRemoteLoad = cpe();
+                    int? subscriptionKeepAlive = GetShortestInterval();
+                    bool subscriptionRemoteLoad = HasForceUpdateSubscription();
 
-                    using (NodeStore.cqs().EnterAccessLevel(CodabixNodeLockAccessLevel.Subscriptions))
+                    using (NodeStore.GetCurrentLockSession().EnterAccessLevel(CodabixNodeLockAccessLevel.Subscriptions))
                     {
                         // Unsubscribe the now removed node reader
                         reader.SubscriptionRemoved(new ICodabixNode[] { this });
@@ -268,7 +268,7 @@ internal sealed partial class TreeNode : ICodabixNode
     {
         Guard.DenyNull(writer, StringTable.GetString2(-1202337565));
 
-        nodeStore.crg();
+        nodeStore.ThrowIfLockNotHeld();
 
         if (isRemoved)
             throw new InvalidOperationException(StringTable.GetString2(-1202337554));
@@ -308,7 +308,7 @@ internal sealed partial class TreeNode : ICodabixNode
     {
         Guard.DenyNull(writer, StringTable.GetString2(-1202337565));
 
-        nodeStore.crg();
+        nodeStore.ThrowIfLockNotHeld();
 
         int index = writers.FindIndex((x) => x.Writer == writer && x.Level == level);
         if (index >= 0)

@@ -243,7 +243,7 @@ namespace Codabix.Handlers.Configuration
                             {
                                 throw new ArgumentException($"{StringTable.GetString2(-1202368611)}{sourceNodeId}{StringTable.GetString2(-1202379972)}");
                             }
-                            long copiedNodeId = MoveNodeAfter(nodeContext, sourceNode, sourceNode.cox(), true).cnm()!.Value;
+                            long copiedNodeId = MoveNodeAfter(nodeContext, sourceNode, sourceNode.GetParent(), true).GetLocalId()!.Value;
                             string? p = nodeAction == StringTable.GetString2(-1202368635) ? StringTable.GetString2(-1202369103) : null;
                             nodeAction = p;
                             objectId = copiedNodeId;
@@ -413,7 +413,7 @@ namespace Codabix.Handlers.Configuration
                             ICodabixNode? configSourceNode = null;
                             if (configNodeId.HasValue && configNodeId.Value != 0L)
                             {
-                                configSourceNode = nodeContext!.Resolve(configNodeId.Value, false)?.cox();
+                                configSourceNode = nodeContext!.Resolve(configNodeId.Value, false)?.GetParent();
                             }
                             else
                             {
@@ -527,19 +527,19 @@ namespace Codabix.Handlers.Configuration
                                     }
                                     else if (nodeConfigObject.dragDropMode == StringTable.GetString2(-1202365726))
                                     {
-                                        if (nodeConfigObject.nextNodeId.HasValue || parentNode!.com().IsFolderNode() != nodeToMove!.com().IsFolderNode())
+                                        if (nodeConfigObject.nextNodeId.HasValue || parentNode!.GetNodeType().IsFolderNode() != nodeToMove!.GetNodeType().IsFolderNode())
                                         {
                                             var dragDropMetadata = new CodabixNodeStructure
                                             {
-                                                Name = nodeToMove!.coj(),
-                                                DisplayName = nodeToMove.cou(),
-                                                Format = nodeToMove.cpf(),
-                                                Type = nodeToMove.com().IsFolderNode() ? CodabixNodeType.Folder : CodabixNodeType.Variable,
+                                                Name = nodeToMove!.GetName(),
+                                                DisplayName = nodeToMove.GetDisplayName(),
+                                                Format = nodeToMove.GetFormat(),
+                                                Type = nodeToMove.GetNodeType().IsFolderNode() ? CodabixNodeType.Folder : CodabixNodeType.Variable,
                                                 ParentIdentifier = parentNode?.Identifier,
                                             };
                                             if (dragDropMetadata.Type == CodabixNodeType.Variable)
                                             {
-                                                dragDropMetadata.ValueType = nodeToMove.cow();
+                                                dragDropMetadata.ValueType = nodeToMove.GetDeclaredValueType();
                                             }
                                             nodeManager.PrepareNode(dragDropMetadata, CodabixPrepareNodeOptions.SkipCheckTypeExistence | CodabixPrepareNodeOptions.SkipCheckTypeAttributes, null);
                                             TreeNode oldNode = nodeToMove;
@@ -552,7 +552,7 @@ namespace Codabix.Handlers.Configuration
                                             nodeContext.LinkNode(parentNode.Identifier, nodeToMove.Identifier);
                                         }
                                     }
-                                    if (linkNode && !nodeToMove!.cnh())
+                                    if (linkNode && !nodeToMove!.IsDetached())
                                     {
                                         if (nodeConfigObject.nextNodeId.HasValue)
                                         {
@@ -579,7 +579,7 @@ namespace Codabix.Handlers.Configuration
                                 {
                                     codabixNodeStructure.DisplayName = string.IsNullOrEmpty(nodeConfigObject.displayName) ? null : nodeConfigObject.displayName;
                                 }
-                                if (isNewObject || (!fieldsToIgnoreUpdate.Contains(StringTable.GetString2(-1202365810)) && (!string.IsNullOrEmpty(nodeConfigObject.description) || nodeToMove!.apu() is not null)))
+                                if (isNewObject || (!fieldsToIgnoreUpdate.Contains(StringTable.GetString2(-1202365810)) && (!string.IsNullOrEmpty(nodeConfigObject.description) || nodeToMove!.GetDescription() is not null)))
                                 {
                                     codabixNodeStructure.Description = nodeConfigObject.description;
                                 }
@@ -589,9 +589,9 @@ namespace Codabix.Handlers.Configuration
                                 }
                                 if (isNewObject || !fieldsToIgnoreUpdate.Contains(StringTable.GetString2(-1202358628)))
                                 {
-                                    if (isNewObject || FormatNodeValue(null, nodeToMove!.cnu() is null ? null : new CodabixNodeValue(nodeToMove.cnu())) != nodeConfigObject.path)
+                                    if (isNewObject || FormatNodeValue(null, nodeToMove!.GetPath() is null ? null : new CodabixNodeValue(nodeToMove.GetPath())) != nodeConfigObject.path)
                                     {
-                                        codabixNodeStructure.Path = ConvertValue(ICodabixNode.GetEffectivePathType(nodeToMove?.cof()), null, nodeConfigObject.path);
+                                        codabixNodeStructure.Path = ConvertValue(ICodabixNode.GetEffectivePathType(nodeToMove?.GetPathType()), null, nodeConfigObject.path);
                                     }
                                 }
                                 if (isNewObject || !fieldsToIgnoreUpdate.Contains(StringTable.GetString2(-1202365775)))
@@ -662,16 +662,16 @@ namespace Codabix.Handlers.Configuration
                                 if (isNewObject)
                                 {
                                     nodeToMove = (TreeNode)nodeContext!.Resolve(codabixNodeStructure, false);
-                                    if (nodeToMove.cnh())
+                                    if (nodeToMove.IsDetached())
                                     {
-                                        nodeToMove = (parentNode3 ?? nodeContext.GetRootNode()).apr(nodeToMove.coj(), false) ?? throw new InvalidOperationException(StringTable.GetString2(-1202365522));
+                                        nodeToMove = (parentNode3 ?? nodeContext.GetRootNode()).FindChild(nodeToMove.GetName(), false) ?? throw new InvalidOperationException(StringTable.GetString2(-1202365522));
                                     }
                                 }
                                 else
                                 {
                                     nodeContext!.Assign(nodeToMove!.Identifier, codabixNodeStructure, false);
                                 }
-                                long nodeId = nodeToMove.cnm()!.Value;
+                                long nodeId = nodeToMove.GetLocalId()!.Value;
                                 if (parentNode3 is null)
                                 {
                                     if (isNewObject)
@@ -725,7 +725,7 @@ namespace Codabix.Handlers.Configuration
                                 {
                                     WriteNodeValues(nodeContext, nodeConfigObject, codabixAttachedNodeConfiguration, nodeToMove);
                                 }
-                                if (nodeToMove.cns() == CodabixNodeType.Variable && initialNodeAction == StringTable.GetString2(-1202365413))
+                                if (nodeToMove.GetEffectiveNodeType() == CodabixNodeType.Variable && initialNodeAction == StringTable.GetString2(-1202365413))
                                 {
                                     object? valValue = nodeConfigObject.valueNew;
                                     bool writeValue = true;
@@ -737,7 +737,7 @@ namespace Codabix.Handlers.Configuration
                                         }
                                         if (jo.Properties().Any())
                                         {
-                                            valValue = global::Codabix.Handlers.RestJsonInterface.RestJsonInterface.ParseBlob(jo, nodeToMove.cnt() == CodabixTypes.PasswordBlob);
+                                            valValue = global::Codabix.Handlers.RestJsonInterface.RestJsonInterface.ParseBlob(jo, nodeToMove.GetValueType() == CodabixTypes.PasswordBlob);
                                         }
                                         else
                                         {
@@ -746,7 +746,7 @@ namespace Codabix.Handlers.Configuration
                                     }
                                     if (writeValue)
                                     {
-                                        valValue = ConvertValue(nodeToMove.cnt(), nodeToMove.cpf(), valValue);
+                                        valValue = ConvertValue(nodeToMove.GetValueType(), nodeToMove.GetFormat(), valValue);
                                         var ourValue = new CodabixNodeValue(valValue);
                                         var valRes = (await nodeContext.WriteNodeValuesAsync(new CodabixWriteNodeValueTuple[]
                                         {
@@ -941,9 +941,9 @@ namespace Codabix.Handlers.Configuration
                                 throw new ArgumentException($"{StringTable.GetString2(-1202368611)}{nodeIdToDelete}{StringTable.GetString2(-1202379972)}");
                             }
                             List<long> descendantNodes = new List<long>();
-                            foreach (var descendantNode in nodeToDelete.cnp())
+                            foreach (var descendantNode in nodeToDelete.GetSelfAndDescendants())
                             {
-                                descendantNodes.Add(descendantNode.cnm()!.Value);
+                                descendantNodes.Add(descendantNode.GetLocalId()!.Value);
                             }
                             JArray idsOutput = new JArray();
                             DbConfig.Customer.Node? nodeConfig = null;

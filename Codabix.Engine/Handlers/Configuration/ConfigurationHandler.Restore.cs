@@ -62,9 +62,9 @@ namespace Codabix.Handlers.Configuration
         {
             var holder = new CompletionHolder();
             IEnumerable<TreeNode> nodes;
-            if (CodabixNodeTypeExtensions.IsFolderNode(node.cns()))
+            if (CodabixNodeTypeExtensions.IsFolderNode(node.GetEffectiveNodeType()))
             {
-                nodes = node.aps();
+                nodes = node.GetChildren();
             }
             else
             {
