@@ -67,7 +67,7 @@ internal abstract class AsyncBufferedWriter
                 return null;
 
             var chunk = received.Value;
-            var data = chunk.cqq();
+            var data = chunk.GetMemory();
             if (length + data.Length > maximumLength)
                 throw new InvalidDataException($"The message exceeds the maximum length of {maximumLength} bytes.");
 
@@ -87,9 +87,6 @@ internal abstract class AsyncBufferedWriter
                 return new PayloadBuffer(this.receiveBuffer.AsMemory(0, length), flags & ~ChunkFlags.EndOfMessage);
         }
     }
-
-    public Task<PayloadBuffer?> __n564c6db2365a740b761d9080(int maximumLength, CancellationToken cancellationToken) =>
-        this.ReadHeaderAsync(maximumLength, cancellationToken);
 
     /// <summary>
     /// Lets the next read use a new buffer, so that the message last read stays intact while it is processed.

@@ -141,8 +141,8 @@ internal sealed partial class BackupArchiveReader : BackupSourceBase, IEnumerabl
                     List<object> row = new List<object>(columns.Count);
                     for (int i = 0; i < columns.Count; ++i) {
                         ColumnDefinition column = columns[i];
-                        values.TryGetValue(column.cf(), out string? text);
-                        row.Add(ValueConverter.fo(column.ob(), text));
+                        values.TryGetValue(column.GetName(), out string? text);
+                        row.Add(ValueConverter.FromText(column.GetDataType(), text));
                     }
                     yield return new ValueRow(row);
                 }

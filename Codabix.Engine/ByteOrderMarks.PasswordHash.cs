@@ -13,9 +13,6 @@ internal static partial class ByteOrderMarks
     /// <inheritdoc cref="CreatePasswordSalt"/>
     public static byte[] GenerateSalt() => CreatePasswordSalt();
 
-    /// <inheritdoc cref="CreatePasswordSalt"/>
-    public static byte[] ajt() => CreatePasswordSalt();
-
     /// <summary>Computes the salted hash of <paramref name="password"/>.</summary>
     public static byte[] CreatePasswordHash(string password, byte[] salt) => CodabixPasswordSecurity.CreateSaltedPasswordHash(password, salt);
 
@@ -23,8 +20,5 @@ internal static partial class ByteOrderMarks
     public static byte[] ComputePasswordHash(string password, byte[] salt) => CreatePasswordHash(password, salt);
 
     /// <inheritdoc cref="CreatePasswordHash"/>
-    public static byte[] ajt(string password, byte[] salt) => CreatePasswordHash(password, salt);
-
-    /// <inheritdoc cref="CreatePasswordHash"/>
-    public static byte[] ajt(string password, ArraySegment<byte> salt) => CreatePasswordHash(password, salt.ToArray());
+    public static byte[] CreatePasswordHash(string password, ArraySegment<byte> salt) => CreatePasswordHash(password, salt.ToArray());
 }

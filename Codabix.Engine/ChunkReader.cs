@@ -25,7 +25,7 @@ internal sealed class ChunkReader
                 {
                     return false;
                 }
-                currentChunk = chunk.Value.cqq();
+                currentChunk = chunk.Value.GetMemory();
                 chunkOffset = 0;
             }
 

@@ -14,8 +14,4 @@ internal sealed class ColumnDefinition
 	public string GetName() => name;
 
 	public DbType GetDataType() => dataType;
-
-	public string cf() => name;
-
-	public DbType ob() => dataType;
 }

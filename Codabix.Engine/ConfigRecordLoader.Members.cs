@@ -16,9 +16,8 @@ internal interface IConfigFieldAccessor : IDynamicAccessor
     Type GetValueType();
 }
 
-// The loader of one configuration datasource (ProjectContext.cqa()): reads and writes its records in the database
-// (DbConfig tables, see the schema in StringTable.Database.cs) and in the JSON of the configuration protocol. The
-// short names are the ones the ConfigurationHandler calls.
+// The loader of one configuration datasource (ProjectContext.GetObjectToReadValuesFromDatabase()): reads and writes its records in the database
+// (DbConfig tables, see the schema in StringTable.Database.cs) and in the JSON of the configuration protocol.
 internal sealed partial class ConfigRecordLoader
 {
     private static readonly string ParameterPrefix = StringTable.GetString2(-1202375604);
@@ -29,19 +28,19 @@ internal sealed partial class ConfigRecordLoader
     internal sealed class DatasourceInfo
     {
         /// <summary>Read only: no field of the records can be written (a log like the notifications); listed newest first, paged.</summary>
-        public bool clm { get; init; }
+        public bool IsReadOnly { get; init; }
 
         /// <summary>The condition every record read through the configuration meets.</summary>
-        public string cli { get; init; }
+        public string ReadCondition { get; init; }
     }
 
     internal partial struct StringPair
     {
         /// <summary>The column list of an INSERT.</summary>
-        public string wp() => _ColumnDefinition;
+        public string GetColumns() => _ColumnDefinition;
 
         /// <summary>The value list of an INSERT.</summary>
-        public string wq() => _ForeignKeyDefinition;
+        public string GetValues() => _ForeignKeyDefinition;
     }
 
     private sealed partial class BindingEntry
@@ -76,30 +75,30 @@ internal sealed partial class ConfigRecordLoader
     // ---- the datasource
 
     /// <summary>Gets the configuration object class.</summary>
-    public Type wk() => _Observer.GetObservedType();
+    public Type GetObjectType() => _Observer.GetObservedType();
 
     /// <summary>Creates a new configuration object.</summary>
-    public IAttributedConfigObject cmr() => _Observer.CreateInstance();
+    public IAttributedConfigObject CreateObject() => _Observer.CreateInstance();
 
     /// <summary>Gets the name of the datasource.</summary>
-    public string wl() => _MetaAttribute.Name;
+    public string GetName() => _MetaAttribute.Name;
 
     /// <summary>Gets the table of the datasource (null when its records do not live in the database).</summary>
-    public string cmp() => _MetaAttribute.TableName == null ? null : DatasourceAttribute.GetTableName(_MetaAttribute.TableName);
+    public string GetTableName() => _MetaAttribute.TableName == null ? null : DatasourceAttribute.GetTableName(_MetaAttribute.TableName);
 
     /// <summary>Gets the condition the records changed through the configuration must meet, or null.</summary>
-    public string wm() => _MetaAttribute.NullResolutionExpression;
+    public string GetChangeCondition() => _MetaAttribute.NullResolutionExpression;
 
     /// <summary>Whether a deleted record stays in its table, marked deleted (every table of the configuration).</summary>
-    public bool cmq() => _MetaAttribute.TableName != null;
+    public bool KeepsDeletedRecords() => _MetaAttribute.TableName != null;
 
     /// <summary>Whether the records note who changed them last (every table of the configuration).</summary>
-    public bool cms() => _MetaAttribute.TableName != null;
+    public bool RecordsLastChange() => _MetaAttribute.TableName != null;
 
-    public DatasourceInfo cmo() => _Info ??= new DatasourceInfo
+    public DatasourceInfo GetInfo() => _Info ??= new DatasourceInfo
     {
-        clm = !_ColumnAttributes.Any(static c => c.GetKey() != null && c.GetAttribute().CanWrite),
-        cli = "1 = 1",
+        IsReadOnly = !_ColumnAttributes.Any(static c => c.GetKey() != null && c.GetAttribute().CanWrite),
+        ReadCondition = "1 = 1",
     };
 
     /// <summary>Gets the type name of a value type ("string", "int", "long", "double", "bool").</summary>
@@ -139,7 +138,7 @@ internal sealed partial class ConfigRecordLoader
     // ---- JSON
 
     /// <summary>Writes the fields of the object that belong to the action into the JSON object.</summary>
-    public void wk(NodeService nodeService, IAttributedConfigObject obj, JObject json, string action, string initialAction)
+    public void AppendValueToConfig(NodeService nodeService, IAttributedConfigObject obj, JObject json, string action, string initialAction)
     {
         var config = obj as BasicConfigObject;
         foreach (var col in GetCols(config))
@@ -160,7 +159,7 @@ internal sealed partial class ConfigRecordLoader
     /// Reads the fields in the JSON object into the object. The keys of the fields the JSON does not hold are added
     /// to the fields to ignore when the record is updated.
     /// </summary>
-    public void wk(IAttributedConfigObject obj, JObject json)
+    public void ReadFromJson(IAttributedConfigObject obj, JObject json)
     {
         var config = obj as BasicConfigObject;
         var ignore = obj.GetFieldsToIgnoreUpdate();
@@ -222,7 +221,7 @@ internal sealed partial class ConfigRecordLoader
     // ---- database
 
     /// <summary>Gets the columns to read for the action, joined by the separator.</summary>
-    public string wk(string separator, string action)
+    public string GetColumnList(string separator, string action)
     {
         return string.Join(separator, ColumnsFor(action).Select(static c => Database.QuoteIdentifier(c.GetColumn(), Database.IdentifierQuoteChar.Default)));
     }
@@ -230,8 +229,8 @@ internal sealed partial class ConfigRecordLoader
     private IEnumerable<BindingEntry> ColumnsFor(string action) =>
         _ColumnAttributes.Where(c => c.GetColumn() != null && c.GetAttribute().MetaColumnAppliedTo(action, c.GetAccessor().GetName(), true));
 
-    /// <summary>Reads the columns of the action (<see cref="wk(string, string)"/>) of the current row into the object.</summary>
-    public void wk(IAttributedConfigObject obj, DbDataReader reader, string action)
+    /// <summary>Reads the columns of the action (<see cref="GetColumnList(string, string)"/>) of the current row into the object.</summary>
+    public void ReadRow(IAttributedConfigObject obj, DbDataReader reader, string action)
     {
         foreach (var col in ColumnsFor(action))
         {
@@ -267,7 +266,7 @@ internal sealed partial class ConfigRecordLoader
     }
 
     /// <summary>Gets the column and value lists of an INSERT of all columns (parameters @p0, @p1, ... from <paramref name="parameterCount"/> on).</summary>
-    public StringPair wk(ref int parameterCount)
+    public StringPair GetInsertLists(ref int parameterCount)
     {
         var columns = new List<string>();
         var values = new List<string>();
@@ -287,7 +286,7 @@ internal sealed partial class ConfigRecordLoader
     }
 
     /// <summary>Gets the SET list of an UPDATE of the fields the object changes (parameters from <paramref name="parameterCount"/> on).</summary>
-    public string wk(IAttributedConfigObject obj, ref int parameterCount)
+    public string GetUpdateList(IAttributedConfigObject obj, ref int parameterCount)
     {
         var assignments = new List<string>();
         foreach (var col in ColumnsToUpdate(obj))
@@ -298,8 +297,8 @@ internal sealed partial class ConfigRecordLoader
         return string.Join(", ", assignments);
     }
 
-    /// <summary>Adds the parameters of <see cref="wk(ref int)"/> (INSERT) or of <see cref="wk(IAttributedConfigObject, ref int)"/> (UPDATE).</summary>
-    public void wk(IAttributedConfigObject obj, bool isUpdate, DbCommand command, ref int count)
+    /// <summary>Adds the parameters of <see cref="GetInsertLists(ref int)"/> (INSERT) or of <see cref="GetUpdateList(IAttributedConfigObject, ref int)"/> (UPDATE).</summary>
+    public void AddParameters(IAttributedConfigObject obj, bool isUpdate, DbCommand command, ref int count)
     {
         var columns = isUpdate ? ColumnsToUpdate(obj) : _ColumnAttributes.Where(static c => c.GetColumn() != null);
         foreach (var col in columns)
@@ -309,7 +308,7 @@ internal sealed partial class ConfigRecordLoader
     }
 
     /// <summary>Reads the link fields (ids of other records) of the action for the objects.</summary>
-    public void wk(DbConnection connection, List<BasicConfigObject> objects, string action)
+    public void AppendValueToConfig(DbConnection connection, List<BasicConfigObject> objects, string action)
     {
         var ids = objects.Where(static o => o.id.HasValue).Select(static o => o.id!.Value).Distinct().ToList();
         foreach (var col in _ColumnAttributes.Where(c => c.IsLinkField() && c.GetAttribute().MetaColumnAppliedTo(action, c.GetAccessor().GetName(), true)))
@@ -345,7 +344,7 @@ internal sealed partial class ConfigRecordLoader
     }
 
     /// <summary>Writes the link fields (ids of other records) the object changes into their link tables.</summary>
-    public void wk(DbCommand command, BasicConfigObject obj)
+    public void WriteLinkFields(DbCommand command, BasicConfigObject obj)
     {
         var ignore = obj.GetFieldsToIgnoreUpdate();
         foreach (var col in _ColumnAttributes.Where(static c => c.IsLinkField()))
@@ -377,14 +376,8 @@ internal sealed partial class ConfigRecordLoader
         }
     }
 
-    public void AppendValueToConfig(NodeService nodeService, IAttributedConfigObject obj, JObject json, string action, string initialAction)
-        => this.wk(nodeService, obj, json, action, initialAction);
-
-    public void AppendValueToConfig(DbConnection connection, List<BasicConfigObject> objects, string action)
-        => this.wk(connection, objects, action);
-
     /// <summary>Lists the columns of the datasource for the action (<see cref="ToJsonTest"/>).</summary>
-    public Task<JArray> wk(DbConnection connection, string action, long? objectId, BasicConfigObject config)
+    public Task<JArray> ListColumnsAsync(DbConnection connection, string action, long? objectId, BasicConfigObject config)
     {
         return ToJsonTest(config, action, objectId, connection);
     }

@@ -80,10 +80,6 @@ internal sealed partial class NodeService : ICodabixServiceHost
     internal Task<ICodabixNodeSession> AcquireLockAsync(CodabixNodeLockMode mode, CodabixNodeLockAccessLevel accessLevel)
         => this.nodeStore.OpenSessionAsync(mode, accessLevel);
 
-    /// <summary>Opens a node lock session (the configuration handler).</summary>
-    internal Task<ICodabixNodeSession> cnd(CodabixNodeLockMode mode, CodabixNodeLockAccessLevel accessLevel)
-        => this.nodeStore.OpenSessionAsync(mode, accessLevel);
-
     /// <summary>Prepares a node structure with no options (see <see cref="PrepareNodeCore"/>).</summary>
     public void PrepareNode(CodabixNodeStructure node) => this.PrepareNodeCore(node, CodabixPrepareNodeOptions.None, null, false);
 
@@ -138,7 +134,7 @@ internal sealed partial class NodeService : ICodabixServiceHost
             && structure.ParentIdentifierIsSet && structure.ParentIdentifier is not null)
         {
             var parent = currentStore.GetRootNode().Query(structure.ParentIdentifier, false);
-            var existing = (TreeNode)NodeResolver.auc(blockRootNode);
+            var existing = (TreeNode)NodeResolver.GetTreeNode(blockRootNode);
             if (parent != null)
             {
                 var baseName = structure.Name;

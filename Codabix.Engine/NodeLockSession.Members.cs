@@ -401,7 +401,7 @@ internal sealed partial class NodeLockSession
         });
 
         var change = new CodabixNodeChange(node, CodabixNodeChangeType.Created);
-        tx.cqm().Add(change);
+        tx.GetChanges().Add(change);
         store.RaiseNodeChanged(change);
         RaiseChildrenChanged(parent, new ICodabixNode[] { node }, Array.Empty<ICodabixNode>(), Array.Empty<ICodabixNode>(), 0);
         store.GetChangeTracker()?.OnNodeChanged(node);
@@ -458,7 +458,7 @@ internal sealed partial class NodeLockSession
         if (moved.Count > 0 && !parent.IsRoot)
         {
             var change = new CodabixNodeChildrenChange(parent, moved, moveDirection);
-            transaction?.cqm().Add(change);
+            transaction?.GetChanges().Add(change);
             store.RaiseNodeChanged(change);
         }
     }
@@ -550,7 +550,7 @@ internal sealed partial class NodeLockSession
     {
         node.RaisePropertyChanged(new CodabixNodePropertyChangedEventArgs(this, property, oldValue, newValue));
         var change = new CodabixNodePropertyChange(node, property, oldValue, newValue);
-        transaction?.cqm().Add(change);
+        transaction?.GetChanges().Add(change);
         store.RaiseNodeChanged(change);
     }
 
@@ -639,7 +639,7 @@ internal sealed partial class NodeLockSession
         store.GetChangeTracker()?.OnNodeChanged(node);
 
         var change = new CodabixNodeChange(node, CodabixNodeChangeType.Deleted);
-        tx.cqm().Add(change);
+        tx.GetChanges().Add(change);
         store.RaiseNodeChanged(change);
         RaiseChildrenChanged(parent, Array.Empty<ICodabixNode>(), new ICodabixNode[] { node }, Array.Empty<ICodabixNode>(), 0);
     }
@@ -733,7 +733,7 @@ internal sealed partial class NodeLockSession
     {
         Guard.DenyNull(nodes, nameof(nodes), false);
         ThrowIfDisposed();
-        var moving = nodes.Select(NodeResolver.auc).Where(static n => n != null).ToList();
+        var moving = nodes.Select(NodeResolver.GetTreeNode).Where(static n => n != null).ToList();
         if (moving.Count == 0)
         {
             return;
@@ -1172,7 +1172,7 @@ internal sealed partial class NodeLockSession
 
     private sealed partial class DelegateCache
     {
-        internal TreeNode SelectNode(ICodabixNode node) => NodeResolver.auc(node);
+        internal TreeNode SelectNode(ICodabixNode node) => NodeResolver.GetTreeNode(node);
 
         internal CodabixNodeArgument SelectArgument((CodabixNodeArgument, TreeNode) pair) => pair.Item1;
 

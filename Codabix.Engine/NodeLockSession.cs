@@ -258,7 +258,7 @@ internal sealed partial class NodeLockSession : ICodabixNodeSession, ICodabixNod
     this.store.ThrowIfLockNotHeld();
     List<(TreeNode, TreeNode)> pairs = new List<(TreeNode, TreeNode)>();
     foreach (var item in nodes) {
-      var node = NodeResolver.auc(item);
+      var node = NodeResolver.GetTreeNode(item);
       if (node.IsDetached()) {
         throw new System.ArgumentException(StringTable.GetString2(-1202443653) + node);
       }
@@ -310,7 +310,7 @@ internal sealed partial class NodeLockSession : ICodabixNodeSession, ICodabixNod
   }
 
   public void MoveNodes(IEnumerable<ICodabixNode> nodes, ICodabixNode target) {
-    this.MoveNodesCore(nodes, null, NodeResolver.auc(target));
+    this.MoveNodesCore(nodes, null, NodeResolver.GetTreeNode(target));
   }
 
   public void MoveNodes(IEnumerable<ICodabixNode> nodes, int index) {
@@ -324,7 +324,7 @@ internal sealed partial class NodeLockSession : ICodabixNodeSession, ICodabixNod
     this.ThrowIfDisposed();
     Codabix.Engine.CodabixEngine.TestLicense();
 
-    var commandNode = this.store.QueryNode(QueryIdentifierConverter.wf(identifier), false);
+    var commandNode = this.store.QueryNode(QueryIdentifierConverter.Normalize(identifier), false);
     if (commandNode == null) {
       throw new System.ArgumentException(StringTable.GetString2(-1202443422) + identifier + StringTable.GetString2(-1202387378));
     }
@@ -574,7 +574,7 @@ internal sealed partial class NodeLockSession : ICodabixNodeSession, ICodabixNod
         TreeNode target = this.childProperty.HasValue ? this.group.scope.next : this.group.scope.node;
         target.RaisePropertyChanged(new CodabixNodePropertyChangedEventArgs(session, this.property.Value, this.oldValue, this.newValue));
         var change = new CodabixNodePropertyChange(target, this.property.Value, this.oldValue, this.newValue);
-        session.transaction.cqm().Add(change);
+        session.transaction.GetChanges().Add(change);
         session.store.RaiseNodeChanged(change);
       }
       if (this.childProperty.HasValue) {
@@ -582,7 +582,7 @@ internal sealed partial class NodeLockSession : ICodabixNodeSession, ICodabixNod
         foreach (TreeNode node in this.group.nodes) {
           node.RaisePropertyChanged(args);
           var change = new CodabixNodePropertyChange(node, this.childProperty.Value, this.oldValue, this.newValue);
-          session.transaction.cqm().Add(change);
+          session.transaction.GetChanges().Add(change);
           session.store.RaiseNodeChanged(change);
         }
       }

@@ -28,7 +28,7 @@ internal sealed partial class NodeLockTransaction
     internal NodeLockSession GetSession() => session;
 
     /// <summary>Gets the changes made in this transaction (reported by NodeChangeCompleted).</summary>
-    internal List<CodabixNodeChange> cqm() => changes;
+    internal List<CodabixNodeChange> GetChanges() => changes;
 
     internal bool HasChanges() => changes.Count > 0;
 

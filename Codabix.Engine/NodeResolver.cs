@@ -6,7 +6,7 @@ using Codabix;
 /// </summary>
 internal static class NodeResolver
 {
-    internal static TreeNode auc(ICodabixNode node)
+    internal static TreeNode GetTreeNode(ICodabixNode node)
     {
         switch (node)
         {
@@ -28,7 +28,7 @@ internal static class NodeResolver
 internal static class QueryIdentifierConverter
 {
     /// <summary>Validates the identifier; a virtual identifier of a single node is looked up by that node's local identifier.</summary>
-    internal static CodabixNodeQueryIdentifier wf(CodabixNodeQueryIdentifier identifier)
+    internal static CodabixNodeQueryIdentifier Normalize(CodabixNodeQueryIdentifier identifier)
     {
         Lorvirix.Guard.DenyNull(identifier, nameof(identifier), false);
         if (identifier.Value is System.Collections.Generic.IEnumerable<long> ids && System.Linq.Enumerable.Count(ids) == 1)

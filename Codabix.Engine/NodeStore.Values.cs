@@ -48,7 +48,7 @@ internal sealed partial class NodeStore
             var tuple = values[i];
             try
             {
-                var node = NodeResolver.auc(tuple.Node);
+                var node = NodeResolver.GetTreeNode(tuple.Node);
                 if (!ContainsNode(node))
                 {
                     throw new ArgumentException("The node " + tuple.Node + " is not part of the node tree.");
@@ -344,7 +344,7 @@ internal sealed partial class NodeStore
         }
 
         var change = new CodabixNodeValueChange(node, oldValue, value);
-        transaction.cqm().Add(change);
+        transaction.GetChanges().Add(change);
         node.RaiseValueChanged(new CodabixNodeValueChangedEventArgs(session, oldValue, value, isValueChanged));
         RaiseNodeChanged(change);
     }
@@ -568,7 +568,7 @@ internal sealed partial class NodeStore
     /// <summary>Reads the stored history values of a node (oldest first, or newest first with <paramref name="descending"/>).</summary>
     internal IEnumerable<CodabixStoredNodeValue> ReadHistoryValues(ICodabixNode node, DateTime? startTime, DateTime? endTime, int? maxCount, bool descending)
     {
-        var treeNode = NodeResolver.auc(node);
+        var treeNode = NodeResolver.GetTreeNode(node);
         Guard.DenyNull(treeNode, nameof(node), false);
         treeNode = treeNode.ResolveLink();
         if (treeNode.GetLocalId() is not long nodeId)

@@ -23,7 +23,5 @@ internal struct PayloadBuffer
 
     public ChunkFlags GetFlags() => this.flags;
 
-    public ChunkFlags cqp() => this.flags;
-
-    public Memory<byte> cqq() => this.memory;
+    public Memory<byte> GetMemory() => this.memory;
 }

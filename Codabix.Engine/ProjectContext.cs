@@ -25,13 +25,11 @@ internal sealed class ProjectContext
     }
 
     /// <summary>Gets all datasources.</summary>
-    public static IEnumerable<ProjectContext> cpy() => Datasources;
+    public static IEnumerable<ProjectContext> GetAll() => Datasources;
 
     /// <summary>Gets the name of the datasource (the "name" of a request's "id" object).</summary>
-    public string cpz() => this.loader.wl();
+    public string GetName() => this.loader.GetName();
 
     /// <summary>Gets the loader of the datasource.</summary>
-    public ConfigRecordLoader cqa() => this.loader;
-
     public ConfigRecordLoader GetObjectToReadValuesFromDatabase() => this.loader;
 }

@@ -6,7 +6,7 @@ using Newtonsoft.Json.Linq;
 
 // QueuedDispatcher: collects changes for a configuration session and sends them in batches. Signal() queues a batch;
 // the dispatch loop (DispatchLoopAsync, running when a break function is given) waits until no further signal comes
-// within the interval and then calls FlushQueue. RunCycleAsync (bhc) publishes a last time under a node lock and stops.
+// within the interval and then calls FlushQueue. RunLastCycleAsync (RunCycleAsync) publishes a last time under a node lock and stops.
 partial class QueuedDispatcher
 {
     /// <summary>Starts the dispatcher.</summary>
@@ -62,7 +62,7 @@ partial class QueuedDispatcher
     protected bool ShouldBreak() => m_download?.Invoke() == true;
 
     /// <summary>Publishes a last time in the node session the function opens, and stops the dispatcher.</summary>
-    internal Task bhc(Func<Task<ICodabixNodeSession>> produce) => this.RunCycleAsync(produce);
+    internal Task RunLastCycleAsync(Func<Task<ICodabixNodeSession>> produce) => this.RunCycleAsync(produce);
 
     protected virtual void Dispose(bool disposing)
     {

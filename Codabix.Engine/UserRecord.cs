@@ -142,7 +142,7 @@ internal sealed class UserRecord : ICodabixUser
             if (salt == null)
                 return null;
 
-            return ByteOrderMarks.ajt(value, new ArraySegment<byte>(salt));
+            return ByteOrderMarks.CreatePasswordHash(value, new ArraySegment<byte>(salt));
         }
     }
 }

@@ -13,7 +13,7 @@ internal static class ValueConverter
     /// <summary>
     /// Converts the text of a column value of the type <paramref name="dataType"/> back into the value (null for a database NULL).
     /// </summary>
-    public static object? fo(DbType dataType, string? text)
+    public static object? FromText(DbType dataType, string? text)
     {
         if (text == null)
             return null;

@@ -151,7 +151,7 @@ namespace Codabix.Handlers.Configuration
 
          // The context menu actions of the node (own and inherited): run with the mode "contextmenu:" + guid.
          var actions = new NamedValueKey("actions", typeof(JArray), new MetadataAttribute { Kind = FieldKind.Actions, Views = new string[] { "tree", "treeexpand", "tree-value-update", null, "value-update" } });
-         actions.Invoke(null, new JArray(NodeQueryHelpers.vc(nodeManager, (TreeNode)node).Distinct().Select(a => new JObject { ["guid"] = a.Guid.ToString("D"), ["displayname"] = a.DisplayName })));
+         actions.Invoke(null, new JArray(NodeQueryHelpers.GetContextMenuActions(nodeManager, (TreeNode)node).Distinct().Select(a => new JObject { ["guid"] = a.Guid.ToString("D"), ["displayname"] = a.DisplayName })));
          retVal.VirtualProperties = new List<NamedValueKey> { actions };
 
       

@@ -53,7 +53,7 @@ namespace Codabix.Handlers.Configuration
             }
 
             /// <summary>Closes all configuration sessions (before a backup is restored).</summary>
-            public void ctg()
+            public void CloseAllSessions()
             {
                 StopAll();
             }
@@ -94,12 +94,12 @@ namespace Codabix.Handlers.Configuration
         {
             public TaskCompletionSource completion;
 
-            public void bzi(IReadOnlyList<CodabixNodeValue> values)
+            public void OnValuesRead(IReadOnlyList<CodabixNodeValue> values)
             {
                 this.completion.TrySetResult();
             }
 
-            public Task bzi()
+            public Task WhenRead()
             {
                 return this.completion.Task;
             }
@@ -112,7 +112,7 @@ namespace Codabix.Handlers.Configuration
 
             public CodabixBackupPeek peek;
 
-            public void bxn()
+            public void PeekBackup()
             {
                 FileStream stream = this.handler.logStream;
                 stream.Seek(0L, SeekOrigin.Begin);
@@ -126,7 +126,7 @@ namespace Codabix.Handlers.Configuration
         {
             public Guid key;
 
-            public void cdr(Exception exception)
+            public void OnRestoreCompleted(Exception exception)
             {
                 lock (SyncLock)
                 {
@@ -146,7 +146,7 @@ namespace Codabix.Handlers.Configuration
         {
             public string name;
 
-            public FileStream ccw()
+            public FileStream CreateFile()
             {
                 return new FileStream(this.name, FileMode.CreateNew, FileAccess.ReadWrite, FileShare.None, 81920, FileOptions.DeleteOnClose);
             }
@@ -184,7 +184,7 @@ namespace Codabix.Handlers.Configuration
 /// <summary>The context menu actions of a node: its own and the inherited ones of its ancestors.</summary>
 internal static class NodeQueryHelpers
 {
-    public static IEnumerable<CodabixContextMenuAction> vc(NodeService nodeService, TreeNode node)
+    public static IEnumerable<CodabixContextMenuAction> GetContextMenuActions(NodeService nodeService, TreeNode node)
     {
         var nodes = new List<(ICodabixNode Node, Func<CodabixContextMenuAction, bool> InheritanceFilter)>
         {

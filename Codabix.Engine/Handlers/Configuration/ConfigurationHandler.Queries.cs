@@ -12,12 +12,12 @@ public partial class ConfigurationHandler
 		DbConnection connection, string baseUri)
 	{
 		var result = new JArray();
-		var construct = project.cqa();
-		var basicConfigObject = typeof(DbConfig.BasicConfigObject).IsAssignableFrom(project.cqa().wk());
+		var construct = project.GetObjectToReadValuesFromDatabase();
+		var basicConfigObject = typeof(DbConfig.BasicConfigObject).IsAssignableFrom(project.GetObjectToReadValuesFromDatabase().GetObjectType());
 		// read from db
 		var list = new List<DbConfig.IAttributedConfigObject>();
-		var queriedTracegeQueue = construct.wk(StringTable.GetString2(-1202330342), context);
-		if (project.cpz() == StringTable.GetString2(-1202368656))
+		var queriedTracegeQueue = construct.GetColumnList(StringTable.GetString2(-1202330342), context);
+		if (project.GetName() == StringTable.GetString2(-1202368656))
 		{
 			if (context == "listing")
 			{
@@ -27,31 +27,31 @@ public partial class ConfigurationHandler
 			}
 		}
 
-		var withPagination = project.cqa().cmo().clm;
+		var withPagination = project.GetObjectToReadValuesFromDatabase().GetInfo().IsReadOnly;
 
 		var sql = StringTable.GetString2(-1202363340)
 			+ (basicConfigObject ? StringTable.GetString2(-1202330223) : StringTable.GetString2(-1202330114))
 			+ StringTable.GetString2(-1202386104)
 			+ (queriedTracegeQueue.Length > 0 ? ", " + queriedTracegeQueue : string.Empty)
 			+ StringTable.GetString2(-1202330210)
-			+ Codabix.Common.Database.QuoteIdentifier(construct.cmp(), Codabix.Common.Database.IdentifierQuoteChar.Default)
+			+ Codabix.Common.Database.QuoteIdentifier(construct.GetTableName(), Codabix.Common.Database.IdentifierQuoteChar.Default)
 			+ StringTable.GetString2(-1202330195)
-			+ construct.cmo().cli
+			+ construct.GetInfo().ReadCondition
 			+ StringTable.GetString2(-1202330183)
 			+ (limit.HasValue ? StringTable.GetString2(-1202330029) : StringTable.GetString2(-1202330041))
 			+ StringTable.GetString2(-1202330008)
 			+ (skip.HasValue
 				? StringTable.GetString2(-1202329996) + Codabix.Common.Database.QuoteIdentifier(tableName, Codabix.Common.Database.IdentifierQuoteChar.Default) + StringTable.GetString2(-1202329986)
 				: StringTable.GetString2(-1202330041));
-		if (construct.cmq())
+		if (construct.KeepsDeletedRecords())
 		{
 			sql += StringTable.GetString2(-1202330094);
 		}
-		if (project.cqa().wm() != null)
+		if (project.GetObjectToReadValuesFromDatabase().GetChangeCondition() != null)
 		{
-			sql = sql + StringTable.GetString2(-1202378867) + project.cqa().wm() + StringTable.GetString2(-1202362673);
+			sql = sql + StringTable.GetString2(-1202378867) + project.GetObjectToReadValuesFromDatabase().GetChangeCondition() + StringTable.GetString2(-1202362673);
 		}
-		if (typeof(DbConfig.Customer.Node).IsAssignableFrom(project.cqa().wk()) && !limit.HasValue)
+		if (typeof(DbConfig.Customer.Node).IsAssignableFrom(project.GetObjectToReadValuesFromDatabase().GetObjectType()) && !limit.HasValue)
 		{
 			if (context == StringTable.GetString2(-1202369103) ||
 				context == StringTable.GetString2(-1202368348) ||
@@ -60,7 +60,7 @@ public partial class ConfigurationHandler
 			else
 				sql += StringTable.GetString2(-1202329900);
 		}
-		if (project.cqa().cmo().clm)
+		if (project.GetObjectToReadValuesFromDatabase().GetInfo().IsReadOnly)
 		{
 			if (basicConfigObject)
 				sql += StringTable.GetString2(-1202329865);
@@ -85,8 +85,8 @@ public partial class ConfigurationHandler
 			{
 				while (reader.Read())
 				{
-					var value = construct.cmr();
-					construct.wk(value, reader, context);
+					var value = construct.CreateObject();
+					construct.ReadRow(value, reader, context);
 
 					if (basicConfigObject)
 					{
@@ -104,12 +104,12 @@ public partial class ConfigurationHandler
 			var bls = new List<DbConfig.BasicConfigObject>(list.Count);
 			for (var bsu = 0; bsu < list.Count; bsu++)
 				bls.Add((DbConfig.BasicConfigObject)list[bsu]);
-			construct.wk(connection, bls, context);
+			construct.AppendValueToConfig(connection, bls, context);
 		}
 		ICodabixNodeSession session = null;
-		if (project.cpz() == StringTable.GetString2(-1202368560))
+		if (project.GetName() == StringTable.GetString2(-1202368560))
 		{
-			session = await this.nodeManager.cnd(CodabixNodeLockMode.Read, default(CodabixNodeLockAccessLevel));
+			session = await this.nodeManager.AcquireLockAsync(CodabixNodeLockMode.Read, default(CodabixNodeLockAccessLevel));
 		}
 		// build
 		using (session)
@@ -117,7 +117,7 @@ public partial class ConfigurationHandler
 			for (var blq = 0; blq < list.Count; blq++)
 			{
 				var blr = new Newtonsoft.Json.Linq.JObject();
-				construct.wk(this.nodeManager, list[blq], blr, context, baseUri);
+				construct.AppendValueToConfig(this.nodeManager, list[blq], blr, context, baseUri);
 				result.Add(blr);
 			}
 		}
@@ -128,7 +128,7 @@ public partial class ConfigurationHandler
 	{
 		try
 		{
-			return await this.nodeUpdater.__n564c6db2365a740b761d9080(this.isDirty ? 104857600 : 1048576, cancellationToken);
+			return await this.nodeUpdater.ReadHeaderAsync(this.isDirty ? 104857600 : 1048576, cancellationToken);
 		}
 		catch (WebSocketException wsex)
 		{
@@ -146,7 +146,7 @@ public partial class ConfigurationHandler
 				while (bik.MoveNext())
 				{
 					var bil = bik.Current;
-					await bil.bhc(this.LockRootNodeAsync);
+					await bil.RunLastCycleAsync(this.LockRootNodeAsync);
 				}
 			}
 			finally

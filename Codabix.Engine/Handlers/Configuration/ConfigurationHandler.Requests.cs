@@ -186,9 +186,9 @@ namespace Codabix.Handlers.Configuration
                     throw new ArgumentException();
                 }
                 ProjectContext? nodeType = null;
-                foreach (var candidate in ProjectContext.cpy())
+                foreach (var candidate in ProjectContext.GetAll())
                 {
-                    if (candidate.cpz() == kind)
+                    if (candidate.GetName() == kind)
                     {
                         nodeType = candidate;
                         break;
@@ -201,11 +201,11 @@ namespace Codabix.Handlers.Configuration
                 ICodabixNodeSession? nodeContext = null;
                 Action? beginCallback = null;
                 Action? endCallback = null;
-                if (nodeType.cqa().wl() == StringTable.GetString2(-1202369131) || nodeType.cqa().wl() == StringTable.GetString2(-1202368560))
+                if (nodeType.GetObjectToReadValuesFromDatabase().GetName() == StringTable.GetString2(-1202369131) || nodeType.GetObjectToReadValuesFromDatabase().GetName() == StringTable.GetString2(-1202368560))
                 {
                     beginCallback = CachedDelegates.Instance.BeginCallContext;
                     endCallback = CachedDelegates.Instance.EndCallContext;
-                    nodeContext = await nodeManager.cnd(CodabixNodeLockMode.Write, default);
+                    nodeContext = await nodeManager.AcquireLockAsync(CodabixNodeLockMode.Write, default);
                     beginCallback();
                 }
 
@@ -220,12 +220,12 @@ namespace Codabix.Handlers.Configuration
                         long? parentIdNumber = null;
                         string? parentColumn = null;
                         JToken? valueToken;
-                        if (nodeType.cqa().wl() == StringTable.GetString2(-1202369131) && customerObject.TryGetValue(StringTable.GetString2(-1202369258), out valueToken))
+                        if (nodeType.GetObjectToReadValuesFromDatabase().GetName() == StringTable.GetString2(-1202369131) && customerObject.TryGetValue(StringTable.GetString2(-1202369258), out valueToken))
                         {
                             parentColumn = StringTable.GetString2(-1202368539);
                             parentIdNumber = (long?)valueToken;
                         }
-                        else if (nodeType.cqa().wl() == StringTable.GetString2(-1202368560) && customerObject.TryGetValue(StringTable.GetString2(-1202368522), out valueToken))
+                        else if (nodeType.GetObjectToReadValuesFromDatabase().GetName() == StringTable.GetString2(-1202368560) && customerObject.TryGetValue(StringTable.GetString2(-1202368522), out valueToken))
                         {
                             parentColumn = StringTable.GetString2(-1202378043);
                             parentIdNumber = (long?)valueToken;
@@ -235,7 +235,7 @@ namespace Codabix.Handlers.Configuration
                             hasObjectId = true;
                             objectId = (long?)valueToken;
                         }
-                        if (nodeType.cqa().wl() == StringTable.GetString2(-1202369131) && nodeAction == StringTable.GetString2(-1202368635))
+                        if (nodeType.GetObjectToReadValuesFromDatabase().GetName() == StringTable.GetString2(-1202369131) && nodeAction == StringTable.GetString2(-1202368635))
                         {
                             long sourceNodeId = objectId!.Value;
                             TreeNode? sourceNode = nodeContext!.Resolve(sourceNodeId, false);
@@ -248,7 +248,7 @@ namespace Codabix.Handlers.Configuration
                             nodeAction = p;
                             objectId = copiedNodeId;
                         }
-                        if (nodeType.cqa().wl() == StringTable.GetString2(-1202369131) && nodeAction == StringTable.GetString2(-1202368578))
+                        if (nodeType.GetObjectToReadValuesFromDatabase().GetName() == StringTable.GetString2(-1202369131) && nodeAction == StringTable.GetString2(-1202368578))
                         {
                             long linkNodeId = objectId!.Value;
                             TreeNode? linkNode = nodeContext!.Resolve(linkNodeId, false);
@@ -301,7 +301,7 @@ namespace Codabix.Handlers.Configuration
                                 throw new ArgumentException($"{StringTable.GetString2(-1202368611)}{actionNodeId}{StringTable.GetString2(-1202379972)}");
                             }
                             syncContext.actionGuid = Guid.ParseExact(nodeAction![StringTable.GetString2(-1202368480).Length..], StringTable.GetString2(-1202369550));
-                            syncContext.matchedAction = NodeQueryHelpers.vc(nodeManager, syncContext.targetNode).Where(syncContext.MatchesAction).FirstOrDefault();
+                            syncContext.matchedAction = NodeQueryHelpers.GetContextMenuActions(nodeManager, syncContext.targetNode).Where(syncContext.MatchesAction).FirstOrDefault();
                             if (syncContext.matchedAction is null)
                             {
                                 throw new ArgumentException(StringTable.GetString2(-1202368449));
@@ -334,11 +334,11 @@ namespace Codabix.Handlers.Configuration
                             JArray idsArray;
                             if (hasObjectId == false || (hasObjectId && objectId.HasValue))
                             {
-                                if (nodeType.cqa().wl() == StringTable.GetString2(-1202369131))
+                                if (nodeType.GetObjectToReadValuesFromDatabase().GetName() == StringTable.GetString2(-1202369131))
                                 {
                                     idsArray = BuildConfigurationArray(initialNodeAction, nodeAction, nodeType, nodeContext!, !hasObjectId, hasObjectId, objectId, parentIdNumber, ref parentConfigNode);
                                 }
-                                else if (nodeType.cqa().wl() == StringTable.GetString2(-1202368560))
+                                else if (nodeType.GetObjectToReadValuesFromDatabase().GetName() == StringTable.GetString2(-1202368560))
                                 {
                                     idsArray = await ReadConfigurationAsync(nodeType, nodeContext!, beginCallback!, endCallback!, objectId, parentIdNumber, nodeAction, initialNodeAction);
                                 }
@@ -360,8 +360,8 @@ namespace Codabix.Handlers.Configuration
                                 idsArray = new JArray();
                                 JObject jObject = new JObject();
                                 idsArray.Add(jObject);
-                                var loader = nodeType.cqa();
-                                var newBasicConfigObject = (DbConfig.BasicConfigObject)loader.cmr();
+                                var loader = nodeType.GetObjectToReadValuesFromDatabase();
+                                var newBasicConfigObject = (DbConfig.BasicConfigObject)loader.CreateObject();
                                 if (newBasicConfigObject is DbConfig.Customer.Node newConfigNode && parentIdNumber.HasValue)
                                 {
                                     newConfigNode.parentId = parentIdNumber.Value;
@@ -376,17 +376,17 @@ namespace Codabix.Handlers.Configuration
                                         }
                                     }
                                 }
-                                loader.wk(nodeManager, (DbConfig.IAttributedConfigObject)newBasicConfigObject, jObject, nodeAction, initialNodeAction);
+                                loader.AppendValueToConfig(nodeManager, (DbConfig.IAttributedConfigObject)newBasicConfigObject, jObject, nodeAction, initialNodeAction);
                             }
                             idsOutput.Add(StringTable.GetString2(-1202369796), idsArray);
                             DbConnection? joinConnection = null;
-                            if (nodeType.cqa().wl() != StringTable.GetString2(-1202369131) || DbConfig.Customer.Node.NeedToReadJoinObjectsFromDatabase(nodeAction))
+                            if (nodeType.GetObjectToReadValuesFromDatabase().GetName() != StringTable.GetString2(-1202369131) || DbConfig.Customer.Node.NeedToReadJoinObjectsFromDatabase(nodeAction))
                             {
                                 joinConnection = Database.OpenDbConnection(DatabaseKind.Main, false, false, true);
                             }
                             try
                             {
-                                JArray idsArray2 = await nodeType.cqa().wk(joinConnection, nodeAction, objectId, (DbConfig.BasicConfigObject?)parentConfigNode);
+                                JArray idsArray2 = await nodeType.GetObjectToReadValuesFromDatabase().ListColumnsAsync(joinConnection, nodeAction, objectId, (DbConfig.BasicConfigObject?)parentConfigNode);
                                 idsOutput.Add(StringTable.GetString2(-1202368334), idsArray2);
                             }
                             finally
@@ -398,13 +398,13 @@ namespace Codabix.Handlers.Configuration
                     else if (StringTable.GetString2(-1202369213) == operation)
                     {
                         CodabixEngine.TestLicense();
-                        if (nodeType.cqa().cmo().clm)
+                        if (nodeType.GetObjectToReadValuesFromDatabase().GetInfo().IsReadOnly)
                         {
-                            throw new InvalidOperationException(StringTable.GetString2(-1202368191) + nodeType.cpz() + StringTable.GetString2(-1202368171));
+                            throw new InvalidOperationException(StringTable.GetString2(-1202368191) + nodeType.GetName() + StringTable.GetString2(-1202368171));
                         }
                         var guiConfigObject = (JObject)request[StringTable.GetString2(-1202369796)]!;
-                        var configSearch = nodeType.cqa();
-                        var configObject = (DbConfig.BasicConfigObject)configSearch.cmr();
+                        var configSearch = nodeType.GetObjectToReadValuesFromDatabase();
+                        var configObject = (DbConfig.BasicConfigObject)configSearch.CreateObject();
                         CodabixAttachedNodeConfiguration? codabixAttachedNodeConfiguration = null;
                         if (configObject is DbConfig.Customer.Node && initialNodeAction == StringTable.GetString2(-1202368348))
                         {
@@ -429,7 +429,7 @@ namespace Codabix.Handlers.Configuration
                                 BuildVirtualProperties(parentConfigNode!, codabixAttachedNodeConfiguration, null);
                             }
                         }
-                        configSearch.wk((DbConfig.IAttributedConfigObject)configObject, guiConfigObject);
+                        configSearch.ReadFromJson((DbConfig.IAttributedConfigObject)configObject, guiConfigObject);
                         IList<string> fieldsToIgnoreUpdate = configObject.GetFieldsToIgnoreUpdate();
                         if (configObject.id == 0)
                         {
@@ -443,7 +443,7 @@ namespace Codabix.Handlers.Configuration
                         var isNewObject = !id.HasValue;
                         byte[]? passwordSalt = null;
                         byte[]? passwordHash = null;
-                        if (typeof(DbConfig.Customer.User).IsAssignableFrom(configSearch.wk()))
+                        if (typeof(DbConfig.Customer.User).IsAssignableFrom(configSearch.GetObjectType()))
                         {
                             var userObject = (DbConfig.Customer.User)configObject;
                             if (!isNewObject && id!.Value == -1)
@@ -470,11 +470,11 @@ namespace Codabix.Handlers.Configuration
                                 {
                                     throw new ArgumentException(StringTable.GetString2(-1202368128));
                                 }
-                                passwordSalt = ByteOrderMarks.ajt();
-                                passwordHash = ByteOrderMarks.ajt(unencryptedPassword, passwordSalt);
+                                passwordSalt = ByteOrderMarks.CreatePasswordSalt();
+                                passwordHash = ByteOrderMarks.CreatePasswordHash(unencryptedPassword, passwordSalt);
                             }
                         }
-                        if (typeof(DbConfig.Customer.Script).IsAssignableFrom(configSearch.wk()))
+                        if (typeof(DbConfig.Customer.Script).IsAssignableFrom(configSearch.GetObjectType()))
                         {
                             if (!CodabixEngine.IsScriptManagerEnabled())
                             {
@@ -502,7 +502,7 @@ namespace Codabix.Handlers.Configuration
                             }
                         }
                         configObject.Validate();
-                        if (nodeType.cpz() == StringTable.GetString2(-1202369131))
+                        if (nodeType.GetName() == StringTable.GetString2(-1202369131))
                         {
                             var nodeConfigObject = (DbConfig.Customer.Node)configObject;
                             TreeNode? nodeToMove = null;
@@ -699,7 +699,7 @@ namespace Codabix.Handlers.Configuration
                                         try
                                         {
                                             dbCommand.Transaction = transaction;
-                                            configSearch.wk(dbCommand, configObject);
+                                            configSearch.WriteLinkFields(dbCommand, configObject);
                                         }
                                         finally
                                         {
@@ -792,15 +792,15 @@ namespace Codabix.Handlers.Configuration
                                         if (isNewObject)
                                         {
                                             int parameterCount = 0;
-                                            var sqlTableNaming = configSearch.wk(ref parameterCount);
-                                            var insertfieldnames = sqlTableNaming.wp();
-                                            var insertValuenames = sqlTableNaming.wq();
-                                            if (configSearch.cmq())
+                                            var sqlTableNaming = configSearch.GetInsertLists(ref parameterCount);
+                                            var insertfieldnames = sqlTableNaming.GetColumns();
+                                            var insertValuenames = sqlTableNaming.GetValues();
+                                            if (configSearch.KeepsDeletedRecords())
                                             {
                                                 insertfieldnames += StringTable.GetString2(-1202365270);
                                                 insertValuenames += StringTable.GetString2(-1202365254);
                                             }
-                                            if (typeof(DbConfig.Customer.User).IsAssignableFrom(configSearch.wk()))
+                                            if (typeof(DbConfig.Customer.User).IsAssignableFrom(configSearch.GetObjectType()))
                                             {
                                                 insertfieldnames += StringTable.GetString2(-1202365116);
                                                 insertValuenames += StringTable.GetString2(-1202365069) + (parameterCount++).ToInvariantString() + StringTable.GetString2(-1202365069) + (parameterCount++).ToInvariantString();
@@ -814,14 +814,14 @@ namespace Codabix.Handlers.Configuration
                                             insertValuenames += StringTable.GetString2(-1202377053) + dbCommand.GetNowExpression() + StringTable.GetString2(-1202377053) + dbCommand.GetNowExpression();
                                             insertfieldnames += StringTable.GetString2(-1202365143);
                                             insertValuenames += StringTable.GetString2(-1202365069) + (parameterCount++).ToInvariantString() + StringTable.GetString2(-1202365069) + (parameterCount++).ToInvariantString();
-                                            commandText = StringTable.GetString2(-1202359488) + Database.QuoteIdentifier(configSearch.cmp(), Database.IdentifierQuoteChar.Default) + StringTable.GetString2(-1202380355) + insertfieldnames + StringTable.GetString2(-1202377176) + insertValuenames + StringTable.GetString2(-1202378697);
+                                            commandText = StringTable.GetString2(-1202359488) + Database.QuoteIdentifier(configSearch.GetTableName(), Database.IdentifierQuoteChar.Default) + StringTable.GetString2(-1202380355) + insertfieldnames + StringTable.GetString2(-1202377176) + insertValuenames + StringTable.GetString2(-1202378697);
                                         }
                                         else
                                         {
                                             int parameterCount = 0;
-                                            commandText = StringTable.GetString2(-1202364970) + Database.QuoteIdentifier(configSearch.cmp(), Database.IdentifierQuoteChar.Default) + StringTable.GetString2(-1202364956);
-                                            var listInserttext = configSearch.wk((DbConfig.IAttributedConfigObject)configObject, ref parameterCount);
-                                            if (typeof(DbConfig.Customer.User).IsAssignableFrom(configSearch.wk()))
+                                            commandText = StringTable.GetString2(-1202364970) + Database.QuoteIdentifier(configSearch.GetTableName(), Database.IdentifierQuoteChar.Default) + StringTable.GetString2(-1202364956);
+                                            var listInserttext = configSearch.GetUpdateList((DbConfig.IAttributedConfigObject)configObject, ref parameterCount);
+                                            if (typeof(DbConfig.Customer.User).IsAssignableFrom(configSearch.GetObjectType()))
                                             {
                                                 if (passwordHash is not null)
                                                 {
@@ -842,20 +842,20 @@ namespace Codabix.Handlers.Configuration
                                             listInserttext += StringTable.GetString2(-1202364841) + (parameterCount++).ToInvariantString();
                                             commandText += listInserttext;
                                             commandText += StringTable.GetString2(-1202364810);
-                                            if (nodeType.cqa().cmq())
+                                            if (nodeType.GetObjectToReadValuesFromDatabase().KeepsDeletedRecords())
                                             {
                                                 commandText += StringTable.GetString2(-1202364912);
                                             }
-                                            if (nodeType.cqa().wm() is not null)
+                                            if (nodeType.GetObjectToReadValuesFromDatabase().GetChangeCondition() is not null)
                                             {
-                                                commandText += StringTable.GetString2(-1202378867) + nodeType.cqa().wm() + StringTable.GetString2(-1202362673);
+                                                commandText += StringTable.GetString2(-1202378867) + nodeType.GetObjectToReadValuesFromDatabase().GetChangeCondition() + StringTable.GetString2(-1202362673);
                                             }
                                             commandText += StringTable.GetString2(-1202387251);
                                         }
                                         dbCommand.CommandText = commandText;
                                         int count = 0;
-                                        configSearch.wk((DbConfig.IAttributedConfigObject)configObject, !isNewObject, dbCommand, ref count);
-                                        if (typeof(DbConfig.Customer.User).IsAssignableFrom(configSearch.wk()))
+                                        configSearch.AddParameters((DbConfig.IAttributedConfigObject)configObject, !isNewObject, dbCommand, ref count);
+                                        if (typeof(DbConfig.Customer.User).IsAssignableFrom(configSearch.GetObjectType()))
                                         {
                                             if (isNewObject || passwordHash is not null)
                                             {
@@ -884,10 +884,10 @@ namespace Codabix.Handlers.Configuration
                                         }
                                         else if (dbCommand.ExecuteNonQuery() <= 0)
                                         {
-                                            throw new ArgumentException(StringTable.GetString2(-1202364869) + configSearch.wl() + $"{StringTable.GetString2(-1202364706)}{id}{StringTable.GetString2(-1202379972)}");
+                                            throw new ArgumentException(StringTable.GetString2(-1202364869) + configSearch.GetName() + $"{StringTable.GetString2(-1202364706)}{id}{StringTable.GetString2(-1202379972)}");
                                         }
                                         dbCommand.Parameters.Clear();
-                                        configSearch.wk(dbCommand, configObject);
+                                        configSearch.WriteLinkFields(dbCommand, configObject);
                                     }
                                     finally
                                     {
@@ -927,12 +927,12 @@ namespace Codabix.Handlers.Configuration
                     else if (StringTable.GetString2(-1202369194) == operation)
                     {
                         CodabixEngine.TestLicense();
-                        if (nodeType.cqa().cmo().clm)
+                        if (nodeType.GetObjectToReadValuesFromDatabase().GetInfo().IsReadOnly)
                         {
-                            throw new InvalidOperationException(StringTable.GetString2(-1202368191) + nodeType.cpz() + StringTable.GetString2(-1202368171));
+                            throw new InvalidOperationException(StringTable.GetString2(-1202368191) + nodeType.GetName() + StringTable.GetString2(-1202368171));
                         }
                         var guiConfigObject = (JObject)request[StringTable.GetString2(-1202369796)]!;
-                        if (nodeType.cqa().wl() == StringTable.GetString2(-1202369131))
+                        if (nodeType.GetObjectToReadValuesFromDatabase().GetName() == StringTable.GetString2(-1202369131))
                         {
                             long nodeIdToDelete = (long)guiConfigObject[StringTable.GetString2(-1202369265)]!;
                             TreeNode? nodeToDelete = nodeContext!.Resolve(nodeIdToDelete, false);
@@ -970,10 +970,10 @@ namespace Codabix.Handlers.Configuration
                                     {
                                         dbCommand.Transaction = transaction;
                                         string commandText;
-                                        if (nodeType.cqa().cmq())
+                                        if (nodeType.GetObjectToReadValuesFromDatabase().KeepsDeletedRecords())
                                         {
                                             string deletedFieldNote = string.Empty;
-                                            if (nodeType.cpz() == StringTable.GetString2(-1202369017))
+                                            if (nodeType.GetName() == StringTable.GetString2(-1202369017))
                                             {
                                                 if (nodeId == -1)
                                                 {
@@ -982,19 +982,19 @@ namespace Codabix.Handlers.Configuration
                                                 deletedFieldNote = StringTable.GetString2(-1202364690);
                                             }
                                             string whereDeletedClause = string.Empty;
-                                            if (nodeType.cqa().cms())
+                                            if (nodeType.GetObjectToReadValuesFromDatabase().RecordsLastChange())
                                             {
                                                 whereDeletedClause = StringTable.GetString2(-1202364757);
                                             }
-                                            commandText = $"{StringTable.GetString2(-1202364970)}{Database.QuoteIdentifier(nodeType.cqa().cmp(), Database.IdentifierQuoteChar.Default)}{StringTable.GetString2(-1202364593)}{whereDeletedClause}{StringTable.GetString2(-1202386104)}{deletedFieldNote}{StringTable.GetString2(-1202364569)}";
+                                            commandText = $"{StringTable.GetString2(-1202364970)}{Database.QuoteIdentifier(nodeType.GetObjectToReadValuesFromDatabase().GetTableName(), Database.IdentifierQuoteChar.Default)}{StringTable.GetString2(-1202364593)}{whereDeletedClause}{StringTable.GetString2(-1202386104)}{deletedFieldNote}{StringTable.GetString2(-1202364569)}";
                                         }
                                         else
                                         {
-                                            commandText = StringTable.GetString2(-1202359653) + Database.QuoteIdentifier(nodeType.cqa().cmp(), Database.IdentifierQuoteChar.Default) + StringTable.GetString2(-1202364569);
+                                            commandText = StringTable.GetString2(-1202359653) + Database.QuoteIdentifier(nodeType.GetObjectToReadValuesFromDatabase().GetTableName(), Database.IdentifierQuoteChar.Default) + StringTable.GetString2(-1202364569);
                                         }
-                                        if (nodeType.cqa().wm() is not null)
+                                        if (nodeType.GetObjectToReadValuesFromDatabase().GetChangeCondition() is not null)
                                         {
-                                            commandText += StringTable.GetString2(-1202378867) + nodeType.cqa().wm() + StringTable.GetString2(-1202362673);
+                                            commandText += StringTable.GetString2(-1202378867) + nodeType.GetObjectToReadValuesFromDatabase().GetChangeCondition() + StringTable.GetString2(-1202362673);
                                         }
                                         commandText += StringTable.GetString2(-1202387251);
                                         dbCommand.CommandText = commandText;

@@ -50,12 +50,12 @@ namespace Codabix.Handlers.Configuration
         private async Task<Memory<byte>?> ReadBlobAsync(CancellationToken token)
         {
             PayloadBuffer? payload = await ReadTypedValueAsync(token);
-            if (!payload.HasValue || payload.Value.cqp() != ChunkFlags.Binary)
+            if (!payload.HasValue || payload.Value.GetFlags() != ChunkFlags.Binary)
             {
                 return null;
             }
 
-            return payload.Value.cqq();
+            return payload.Value.GetMemory();
         }
 
         private static async Task LoadConfigurationAsync(ICodabixNodeSession session, Action onFinally, Action onStart, TreeNode node)
@@ -72,12 +72,12 @@ namespace Codabix.Handlers.Configuration
             }
 
             holder.completion = new TaskCompletionSource(TaskCreationOptions.RunContinuationsAsynchronously);
-            session.ReadNodeValuesWithCallback((IEnumerable<ICodabixNode>)nodes, null, new CodabixReadValuesCompletedDelegate(holder.bzi));
+            session.ReadNodeValuesWithCallback((IEnumerable<ICodabixNode>)nodes, null, new CodabixReadValuesCompletedDelegate(holder.OnValuesRead));
             onStart();
 
             try
             {
-                await session.ExecuteAsync(new Func<Task>(holder.bzi));
+                await session.ExecuteAsync(new Func<Task>(holder.WhenRead));
             }
             finally
             {
@@ -87,12 +87,12 @@ namespace Codabix.Handlers.Configuration
 
         private async Task ReleaseResourcesAsync()
         {
-            if (bus != null)
+            if (WorkerSignal != null)
             {
-                bus.Release();
+                WorkerSignal.Release();
                 await runningTask;
-                bus.Dispose();
-                bus = null;
+                WorkerSignal.Dispose();
+                WorkerSignal = null;
                 runningTask.Dispose();
                 runningTask = null;
             }
@@ -145,8 +145,8 @@ namespace Codabix.Handlers.Configuration
                         logStream,
                         options,
                         skipCachedKeys ? null : cachedKeys,
-                        CachedDelegates.FlushAction ??= new Action(CachedDelegates.Instance.ctg),
-                        new Action<Exception>(keyHolder.cdr));
+                        CachedDelegates.FlushAction ??= new Action(CachedDelegates.Instance.CloseAllSessions),
+                        new Action<Exception>(keyHolder.OnRestoreCompleted));
 
                     isInitialized = true;
                     lastError = null;
@@ -193,7 +193,7 @@ namespace Codabix.Handlers.Configuration
                 {
                     var nameHolder = new NameHolder();
                     nameHolder.name = Path.GetTempPath() + Guid.NewGuid().ToString() + StringTable.GetString2(-1202364510);
-                    logStream = await CodabixSimpleThreadPool.RunUserWorkItemAsync<FileStream>(new Func<FileStream>(nameHolder.ccw));
+                    logStream = await CodabixSimpleThreadPool.RunUserWorkItemAsync<FileStream>(new Func<FileStream>(nameHolder.CreateFile));
                 }
                 else
                 {
@@ -213,7 +213,7 @@ namespace Codabix.Handlers.Configuration
             if (includeSettings)
             {
                 binding.peek = null;
-                await CodabixSimpleThreadPool.RunUserWorkItemAsync(new Action(binding.bxn));
+                await CodabixSimpleThreadPool.RunUserWorkItemAsync(new Action(binding.PeekBackup));
                 backupPeek = binding.peek;
 
                 CodabixBackupPeek peek = binding.peek;

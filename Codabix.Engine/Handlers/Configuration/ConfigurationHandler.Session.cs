@@ -30,7 +30,7 @@ namespace Codabix.Handlers.Configuration
         private readonly NodeService nodeManager;
 
         /// <summary>The signal that stops the worker of the session (<see cref="StartWorker"/>).</summary>
-        private SemaphoreSlim bus
+        private SemaphoreSlim WorkerSignal
         {
             get => this.workerSignal;
             set => this.workerSignal = value;
@@ -148,7 +148,7 @@ namespace Codabix.Handlers.Configuration
                 beginCallback();
             }
 
-            var loader = datasource.cqa();
+            var loader = datasource.GetObjectToReadValuesFromDatabase();
             long index = 0;
             foreach (var value in values)
             {
@@ -158,7 +158,7 @@ namespace Codabix.Handlers.Configuration
                     continue;
                 }
 
-                var record = (HistoryValue)loader.cmr();
+                var record = (HistoryValue)loader.CreateObject();
                 record.id = index;
                 record.Status = value.Status.ToString();
                 record.CreationTimestamp = value.Timestamp;
@@ -166,7 +166,7 @@ namespace Codabix.Handlers.Configuration
                 record.Value = FormatNodeValue(node, value);
 
                 var json = new JObject();
-                loader.wk(this.nodeManager, record, json, action, initialAction);
+                loader.AppendValueToConfig(this.nodeManager, record, json, action, initialAction);
                 result.Add(json);
             }
 
