@@ -101,10 +101,10 @@ public partial class ConfigurationHandler
 		// load external data
 		if (basicConfigObject)
 		{
-			var bls = new List<DbConfig.BasicConfigObject>(list.Count);
-			for (var bsu = 0; bsu < list.Count; bsu++)
-				bls.Add((DbConfig.BasicConfigObject)list[bsu]);
-			construct.AppendValueToConfig(connection, bls, context);
+			var objects = new List<DbConfig.BasicConfigObject>(list.Count);
+			for (var i = 0; i < list.Count; i++)
+				objects.Add((DbConfig.BasicConfigObject)list[i]);
+			construct.AppendValueToConfig(connection, objects, context);
 		}
 		ICodabixNodeSession session = null;
 		if (project.GetName() == StringTable.GetString2(-1202368560))
@@ -114,11 +114,11 @@ public partial class ConfigurationHandler
 		// build
 		using (session)
 		{
-			for (var blq = 0; blq < list.Count; blq++)
+			for (var i = 0; i < list.Count; i++)
 			{
-				var blr = new Newtonsoft.Json.Linq.JObject();
-				construct.AppendValueToConfig(this.nodeManager, list[blq], blr, context, baseUri);
-				result.Add(blr);
+				var json = new Newtonsoft.Json.Linq.JObject();
+				construct.AppendValueToConfig(this.nodeManager, list[i], json, context, baseUri);
+				result.Add(json);
 			}
 		}
 		return result;
@@ -140,18 +140,18 @@ public partial class ConfigurationHandler
 	{
 		if (this.isDirty)
 		{
-			var bik = this.pendingRequests.Values.GetEnumerator();
+			var enumerator = this.pendingRequests.Values.GetEnumerator();
 			try
 			{
-				while (bik.MoveNext())
+				while (enumerator.MoveNext())
 				{
-					var bil = bik.Current;
-					await bil.RunLastCycleAsync(this.LockRootNodeAsync);
+					var dispatcher = enumerator.Current;
+					await dispatcher.RunLastCycleAsync(this.LockRootNodeAsync);
 				}
 			}
 			finally
 			{
-				bik.Dispose();
+				enumerator.Dispose();
 			}
 
 			this.pendingRequests.Clear();

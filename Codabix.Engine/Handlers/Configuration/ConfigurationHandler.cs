@@ -97,67 +97,67 @@ namespace Codabix.Handlers.Configuration
             changeRegistry = null;
         }
 
-        private static ConfigurationHandler CreateFromContext(ICodabixEngineHttpContext c)
+        private static ConfigurationHandler CreateFromContext(ICodabixEngineHttpContext context)
         {
-            return new ConfigurationHandler((c.Request.IsHttps, c.Request.ServerHost, c.Request.ServerPort));
+            return new ConfigurationHandler((context.Request.IsHttps, context.Request.ServerHost, context.Request.ServerPort));
         }
 
-        private static object ConvertValue(CodabixType c, string b, object o)
+        private static object ConvertValue(CodabixType valueType, string format, object nodeValue)
         {
-            if (o == null)
+            if (nodeValue == null)
             {
                 return null;
             }
 
-            if (c == CodabixTypes.Password)
+            if (valueType == CodabixTypes.Password)
             {
-                o = CodabixPasswordSecurity.Instance.EncryptPassword(o.ToString(), true);
+                nodeValue = CodabixPasswordSecurity.Instance.EncryptPassword(nodeValue.ToString(), true);
             }
-            else if (c.TypeCode == CodabixTypeCode.Object)
+            else if (valueType.TypeCode == CodabixTypeCode.Object)
             {
-                var objectRaw = o.ToString();
+                var objectRaw = nodeValue.ToString();
 
                 // Sub-Node objekte
                 if (objectRaw.StartsWith('['))
                 {
-                    var objects = JLinq.ParseJArray(objectRaw).Select(node => CodabixObjectExtensions.FromJson((JObject)node, c));
-                    o = objects;
+                    var objects = JLinq.ParseJArray(objectRaw).Select(node => CodabixObjectExtensions.FromJson((JObject)node, valueType));
+                    nodeValue = objects;
                 }
                 else
                 {
-                    var @object = CodabixObjectExtensions.FromJson(JLinq.ParseJObject(objectRaw), c);
-                    o = @object;
+                    var @object = CodabixObjectExtensions.FromJson(JLinq.ParseJObject(objectRaw), valueType);
+                    nodeValue = @object;
                 }
             }
-            else if (o is string s)
+            else if (nodeValue is string s)
             {
-                if (c.IsArray && s.StartsWith("[\"", StringComparison.Ordinal) && s.EndsWith("\"]", StringComparison.Ordinal))
+                if (valueType.IsArray && s.StartsWith("[\"", StringComparison.Ordinal) && s.EndsWith("\"]", StringComparison.Ordinal))
                 {
-                    o = JLinq.ParseJArray(s).Select(t => (string)t).ToArray();
+                    nodeValue = JLinq.ParseJArray(s).Select(t => (string)t).ToArray();
                 }
 
-                if (c.TypeCode == CodabixTypeCode.DateTime)
+                if (valueType.TypeCode == CodabixTypeCode.DateTime)
                 {
-                    if (o is string value)
+                    if (nodeValue is string value)
                     {
-                        if (!string.IsNullOrEmpty(b) &&
-                            DateTime.TryParseExact(value, b, null, DateTimeStyles.AssumeLocal, out var d))
+                        if (!string.IsNullOrEmpty(format) &&
+                            DateTime.TryParseExact(value, format, null, DateTimeStyles.AssumeLocal, out var d))
                         {
-                            o = d;
+                            nodeValue = d;
                         }
                         else
                         {
-                            o = DateTime.Parse(value, null, DateTimeStyles.AssumeLocal);
+                            nodeValue = DateTime.Parse(value, null, DateTimeStyles.AssumeLocal);
                         }
                     }
                     else
                     {
-                        var strings = (string[])o;
+                        var strings = (string[])nodeValue;
                         var dateTimes = new DateTime[strings.Length];
                         for (int i = 0; i < dateTimes.Length; i++)
                         {
-                            if (!string.IsNullOrEmpty(b) &&
-                                DateTime.TryParseExact(strings[i], b, null, DateTimeStyles.AssumeLocal, out var d))
+                            if (!string.IsNullOrEmpty(format) &&
+                                DateTime.TryParseExact(strings[i], format, null, DateTimeStyles.AssumeLocal, out var d))
                             {
                                 dateTimes[i] = d;
                             }
@@ -167,31 +167,31 @@ namespace Codabix.Handlers.Configuration
                             }
                         }
 
-                        o = dateTimes;
+                        nodeValue = dateTimes;
                     }
                 }
-                else if (c.TypeCode == CodabixTypeCode.TimeSpan)
+                else if (valueType.TypeCode == CodabixTypeCode.TimeSpan)
                 {
-                    if (o is string value)
+                    if (nodeValue is string value)
                     {
-                        if (!string.IsNullOrEmpty(b) &&
-                            TimeSpan.TryParseExact(value, b, null, out var d))
+                        if (!string.IsNullOrEmpty(format) &&
+                            TimeSpan.TryParseExact(value, format, null, out var d))
                         {
-                            o = d;
+                            nodeValue = d;
                         }
                         else
                         {
-                            o = TimeSpan.Parse(value);
+                            nodeValue = TimeSpan.Parse(value);
                         }
                     }
                     else
                     {
-                        var strings = (string[])o;
+                        var strings = (string[])nodeValue;
                         var dateTimes = new TimeSpan[strings.Length];
                         for (int i = 0; i < dateTimes.Length; i++)
                         {
-                            if (!string.IsNullOrEmpty(b) &&
-                                TimeSpan.TryParseExact(strings[i], b, null, out var d))
+                            if (!string.IsNullOrEmpty(format) &&
+                                TimeSpan.TryParseExact(strings[i], format, null, out var d))
                             {
                                 dateTimes[i] = d;
                             }
@@ -201,12 +201,12 @@ namespace Codabix.Handlers.Configuration
                             }
                         }
 
-                        o = dateTimes;
+                        nodeValue = dateTimes;
                     }
                 }
             }
 
-            return o;
+            return nodeValue;
         }
 
         private void StartWorker()
