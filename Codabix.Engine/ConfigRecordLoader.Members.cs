@@ -398,5 +398,5 @@ internal static class DbRecordQueryExtensions
 {
     /// <summary>Lists the choices of a field (value and text; the condition is the parent of a choice).</summary>
     public static Task<IList<BoundParameter>> GetFilters(this IDbRecordQuery query, DbConnection connection, string action, long? id)
-        => query.GetNodeHistoryStatsAsync(connection, action, id);
+        => query.GetChoicesAsync(connection, action, id);
 }

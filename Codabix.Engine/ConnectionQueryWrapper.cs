@@ -13,8 +13,8 @@ internal sealed class ConnectionQueryWrapper : IDbRecordQuery
         this.query = query;
     }
 
-    public Task<IList<BoundParameter>> GetNodeHistoryStatsAsync(DbConnection connection, string databaseName, long? monthsOffset)
-        => this.query(connection, databaseName, monthsOffset);
+    public Task<IList<BoundParameter>> GetChoicesAsync(DbConnection connection, string action, long? recordId)
+        => this.query(connection, action, recordId);
 }
 
 /// <summary>
@@ -23,11 +23,11 @@ internal sealed class ConnectionQueryWrapper : IDbRecordQuery
 /// </summary>
 internal static class CodabixDbConfigurationNodeColumn
 {
-    public const string Batch = "path";
+    public const string Path = "path";
 
-    public const string CallbackFunction = "valueType";
+    public const string ValueType = "valueType";
 
-    public const string DynamicFileStream = "historyoptions";
+    public const string HistoryOptions = "historyoptions";
 
-    public const string FileStreamContext = "historyinterval";
+    public const string HistoryInterval = "historyinterval";
 }

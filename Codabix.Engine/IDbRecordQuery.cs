@@ -4,5 +4,5 @@ using System.Threading.Tasks;
 
 internal interface IDbRecordQuery
 {
-    Task<IList<BoundParameter>> GetNodeHistoryStatsAsync(DbConnection connection, string databaseName, long? monthsOffset);
+    Task<IList<BoundParameter>> GetChoicesAsync(DbConnection connection, string action, long? recordId);
 }

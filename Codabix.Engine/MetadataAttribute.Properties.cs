@@ -341,7 +341,7 @@ internal sealed partial class MetadataAttribute
             this.enumType = enumType;
         }
 
-        public Task<IList<BoundParameter>> GetNodeHistoryStatsAsync(DbConnection connection, string databaseName, long? monthsOffset)
+        public Task<IList<BoundParameter>> GetChoicesAsync(DbConnection connection, string action, long? recordId)
         {
             IList<BoundParameter> result = Enum.GetValues(enumType).Cast<object>()
                 .Select(v => new BoundParameter(Convert.ToInt64(v), Enum.GetName(enumType, v)))

@@ -114,7 +114,7 @@ namespace Codabix.Handlers.Configuration
 
             public void PeekBackup()
             {
-                FileStream stream = this.handler.logStream;
+                FileStream stream = this.handler.backupUploadStream;
                 stream.Seek(0L, SeekOrigin.Begin);
                 this.peek = CodabixEngine.GetBackupProvider().PeekBackup(stream);
                 stream.Seek(0L, SeekOrigin.End);

@@ -43,9 +43,9 @@ public partial class ConfigurationHandler
                 {
                     var wsHandler = ConfigurationHandler.CreateFromContext(context);
 
-                    wsHandler.nodeUpdater = new WebSocketChannel(newClient, true, true);
+                    wsHandler.messageChannel = new WebSocketChannel(newClient, true, true);
 
-                    await wsHandler.nodeUpdater.Run(wsHandler.RunAsync, CodabixEngine.GetShutdownToken());
+                    await wsHandler.messageChannel.Run(wsHandler.RunAsync, CodabixEngine.GetShutdownToken());
                 }
 
                 return;

@@ -128,7 +128,7 @@ public partial class ConfigurationHandler
 	{
 		try
 		{
-			return await this.nodeUpdater.ReadHeaderAsync(this.isDirty ? 104857600 : 1048576, cancellationToken);
+			return await this.messageChannel.ReadHeaderAsync(this.isUploadingBackup ? 104857600 : 1048576, cancellationToken);
 		}
 		catch (WebSocketException wsex)
 		{
@@ -138,7 +138,7 @@ public partial class ConfigurationHandler
 
 	async Task DisposeCachesAsync()
 	{
-		if (this.isDirty)
+		if (this.isUploadingBackup)
 		{
 			var enumerator = this.pendingRequests.Values.GetEnumerator();
 			try
@@ -156,13 +156,13 @@ public partial class ConfigurationHandler
 
 			this.pendingRequests.Clear();
 
-			if (this.logStream is not null)
+			if (this.backupUploadStream is not null)
 			{
-				await this.logStream.DisposeAsync();
-				this.logStream = null;
+				await this.backupUploadStream.DisposeAsync();
+				this.backupUploadStream = null;
 			}
 
-			this.isDirty = false;
+			this.isUploadingBackup = false;
 			this.cachedKeys = null;
 		}
 	}

@@ -106,7 +106,7 @@ namespace Codabix.Handlers.Configuration
             if ((bool?)document[StringTable.GetString2(-1202364656)] == true)
             {
                 var keyHolder = new KeyHolder();
-                if (logStream == null || backupPeek == null)
+                if (backupUploadStream == null || backupPeek == null)
                 {
                     throw new InvalidOperationException(StringTable.GetString2(-1202364480));
                 }
@@ -142,7 +142,7 @@ namespace Codabix.Handlers.Configuration
 
                     ICodabixBackupProvider provider = CodabixEngine.GetBackupProvider();
                     provider.ScheduleRestoreBackup(
-                        logStream,
+                        backupUploadStream,
                         options,
                         skipCachedKeys ? null : cachedKeys,
                         CachedDelegates.FlushAction ??= new Action(CachedDelegates.Instance.CloseAllSessions),
@@ -150,7 +150,7 @@ namespace Codabix.Handlers.Configuration
 
                     isInitialized = true;
                     lastError = null;
-                    logStream = null;
+                    backupUploadStream = null;
 
                     var notification = new JObject
                     {
@@ -182,32 +182,32 @@ namespace Codabix.Handlers.Configuration
 
             bool isFirstChunk = (bool)document[StringTable.GetString2(-1202364633)];
             bool includeSettings = (bool)document[StringTable.GetString2(-1202364619)];
-            if (!isFirstChunk && logStream == null)
+            if (!isFirstChunk && backupUploadStream == null)
             {
                 throw new InvalidOperationException(StringTable.GetString2(-1202364480));
             }
 
             if (isFirstChunk)
             {
-                if (logStream == null)
+                if (backupUploadStream == null)
                 {
                     var nameHolder = new NameHolder();
                     nameHolder.name = Path.GetTempPath() + Guid.NewGuid().ToString() + StringTable.GetString2(-1202364510);
-                    logStream = await CodabixSimpleThreadPool.RunUserWorkItemAsync<FileStream>(new Func<FileStream>(nameHolder.CreateFile));
+                    backupUploadStream = await CodabixSimpleThreadPool.RunUserWorkItemAsync<FileStream>(new Func<FileStream>(nameHolder.CreateFile));
                 }
                 else
                 {
-                    logStream.Seek(0L, SeekOrigin.Begin);
-                    logStream.SetLength(0L);
+                    backupUploadStream.Seek(0L, SeekOrigin.Begin);
+                    backupUploadStream.SetLength(0L);
                 }
             }
 
-            if (logStream.Length > 1073741824L)
+            if (backupUploadStream.Length > 1073741824L)
             {
                 throw new InvalidOperationException(StringTable.GetString2(-1202364497));
             }
 
-            await logStream.WriteAsync((ReadOnlyMemory<byte>)data.Value, default(CancellationToken));
+            await backupUploadStream.WriteAsync((ReadOnlyMemory<byte>)data.Value, default(CancellationToken));
 
             var result = new JObject();
             if (includeSettings)

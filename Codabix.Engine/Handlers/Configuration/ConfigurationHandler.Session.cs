@@ -72,7 +72,7 @@ namespace Codabix.Handlers.Configuration
                     if ((string?)message[StringTable.GetString2(-1202369789)] == StringTable.GetString2(-1202369394))
                     {
                         // a backup upload: the next messages are its chunks
-                        this.isDirty = true;
+                        this.isUploadingBackup = true;
                     }
 
                     JObject? response;

@@ -34,8 +34,8 @@ namespace Codabix.Handlers.Configuration
         static bool isInitialized;
         static (Guid, Exception)? lastError;
         readonly (bool, string, int) endpoint;
-        AsyncBufferedWriter nodeUpdater;
-        bool isDirty;
+        AsyncBufferedWriter messageChannel;
+        bool isUploadingBackup;
         (byte[], byte[])? cachedKeys;
         readonly Dictionary<long, QueuedDispatcher> pendingRequests = new Dictionary<long, QueuedDispatcher>();
         long lastSequence;
@@ -44,7 +44,7 @@ namespace Codabix.Handlers.Configuration
         Task runningTask;
         SemaphoreSlim workerSignal;
 
-        FileStream logStream;
+        FileStream backupUploadStream;
 
         CodabixBackupPeek backupPeek;
 
@@ -86,7 +86,7 @@ namespace Codabix.Handlers.Configuration
                 isStopping = true;
                 foreach (var iterKonfigurationHandler in Instances)
                 {
-                    iterKonfigurationHandler.nodeUpdater.Write(default(Memory<byte>?), false);
+                    iterKonfigurationHandler.messageChannel.Write(default(Memory<byte>?), false);
                 }
             }
         }
@@ -251,7 +251,7 @@ namespace Codabix.Handlers.Configuration
         private void SaveJson(JObject o)
         {
             var json = o.ToString(Newtonsoft.Json.Formatting.None);
-            this.nodeUpdater.Write(json, false);
+            this.messageChannel.Write(json, false);
         }
 
 #if false // second copy of RequestAsync (a decompiled state machine stub); the method is in Handlers/ConfigurationHandler.cs
@@ -500,10 +500,10 @@ namespace Codabix.Handlers.Configuration
 
             node.HiddenNativeProperties = new[]
             {
-                CodabixDbConfigurationNodeColumn.Batch,
-                CodabixDbConfigurationNodeColumn.CallbackFunction,
-                CodabixDbConfigurationNodeColumn.DynamicFileStream,
-                CodabixDbConfigurationNodeColumn.FileStreamContext
+                CodabixDbConfigurationNodeColumn.Path,
+                CodabixDbConfigurationNodeColumn.ValueType,
+                CodabixDbConfigurationNodeColumn.HistoryOptions,
+                CodabixDbConfigurationNodeColumn.HistoryInterval
             };
 
             foreach (var iterHiddenProperty in node.HiddenNativeProperties)

@@ -58,8 +58,8 @@ namespace Codabix.Handlers.Configuration.DbConfig.Customer {
 
         public abstract partial class NodeLoaderBase {
 
-            Task<IList<BoundParameter>> IDbRecordQuery.GetNodeHistoryStatsAsync(DbConnection connection, string databaseName, long? monthsOffset) {
-                return this.GetTreeAsync(connection, databaseName, monthsOffset);
+            Task<IList<BoundParameter>> IDbRecordQuery.GetChoicesAsync(DbConnection connection, string action, long? recordId) {
+                return this.GetTreeAsync(connection, action, recordId);
             }
 
             /// <summary>Adds the descendants of the node (id and path); the virtual children below a link only when <paramref name="includeHidden"/>.</summary>
