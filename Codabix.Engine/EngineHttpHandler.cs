@@ -197,7 +197,7 @@ internal sealed partial class EngineHttpHandler : ICodabixEngineHttpHandler
             {
                 context.Parameters = json[StringTable.GetString2(-1202369796)];
                 context.MessageId = this.LastSessionIndex++;
-                if (context.MessageId > 9007199254740991L)
+                if (context.MessageId > Codabix.Utils.NumberHelper.MaxSafeFloatingPointInteger)
                     throw new InvalidOperationException();
                 context.Node = this.CurrentUser;
 

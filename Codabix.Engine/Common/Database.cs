@@ -551,7 +551,7 @@ public static partial class Database
 
     public static long ValidateGeneratedID(long id)
     {
-        if (id > 9007199254740991L)
+        if (id > Codabix.Utils.NumberHelper.MaxSafeFloatingPointInteger)
         {
             throw new InvalidOperationException(StringTable.GetString2(-1202385252));
         }
@@ -1321,7 +1321,7 @@ public static partial class Database
             $"{idsCondition}{StringTable.GetString2(-1202378697)}");
         if (ids is null)
         {
-            cmd.AddParameterExt(StringTable.GetString2(-1202361495), 20000L);
+            cmd.AddParameterExt(StringTable.GetString2(-1202361495), CodabixType.UserDefinedTypeIDOffset);
         }
         using (var reader = cmd.ExecuteReader())
         {
@@ -1368,7 +1368,7 @@ public static partial class Database
                         typeFields.Add(typeId, fields);
                     }
                     fields.Add((name, displayName, description, fieldTypeId.Value));
-                    if (fieldTypeId.Value >= 20000L)
+                    if (fieldTypeId.Value >= CodabixType.UserDefinedTypeIDOffset)
                     {
                         referencedTypeIds.Add(fieldTypeId.Value);
                     }
@@ -1425,7 +1425,7 @@ public static partial class Database
                     }
                     foreach (var (fieldName, fieldDisplayName, fieldDescription, fieldTypeId) in fieldInfos)
                     {
-                        var fieldType = fieldTypeId >= 20000L ? referencedTypes[fieldTypeId] : CodabixType.SystemTypes[fieldTypeId];
+                        var fieldType = fieldTypeId >= CodabixType.UserDefinedTypeIDOffset ? referencedTypes[fieldTypeId] : CodabixType.SystemTypes[fieldTypeId];
                         fields.Add(new CodabixTypeField(fieldName, fieldDisplayName, fieldDescription, fieldType));
                     }
                 }
