@@ -571,27 +571,27 @@ namespace Codabix.Handlers.Configuration
                 {
                     var jsCode = (string)script.scriptObject[Script.scriptObjectSourceKey];
 
-                    if (jsCode.Length > 1000000)
+                    if (jsCode.Length > ICodabixScriptService.MaxScriptContentLength)
                     {
                         throw new ArgumentException($"Js Code is limited to 1000000");
                     }
 
                     keyValuePairs.Add(new KeyValuePair<string, object>("uSourceScript", jsCode));
 
-                    if (script.scriptObject.TryGetValue(Script.scriptObjectCompiledScriptKey, out var columnsJson))
+                    if (script.scriptObject.TryGetValue(Script.scriptObjectCompiledScriptKey, out var compiledScriptToken))
                     {
-                        var tableName = (string)columnsJson;
-                        var methodName = (string)script.scriptObject[Script.scriptObjectCompiledScriptDeclarationKey];
-                        var parameterInJsonRaw = (string)script.scriptObject[Script.scriptObjectCompiledScriptSourceMapKey];
-                        if (tableName.Length > 1000000 || methodName.Length > 1000000 || parameterInJsonRaw.Length > 1000000)
+                        var compiledScript = (string)compiledScriptToken;
+                        var compiledScriptDeclaration = (string)script.scriptObject[Script.scriptObjectCompiledScriptDeclarationKey];
+                        var compiledScriptSourceMap = (string)script.scriptObject[Script.scriptObjectCompiledScriptSourceMapKey];
+                        if (compiledScript.Length > ICodabixScriptService.MaxScriptContentLength || compiledScriptDeclaration.Length > ICodabixScriptService.MaxScriptContentLength || compiledScriptSourceMap.Length > ICodabixScriptService.MaxScriptContentLength)
                         {
                             throw new ArgumentException($"Js Code is limited to 1000000");
                         }
 
                         keyValuePairs.Add(new KeyValuePair<string, object>("uCompiledSourceScript", jsCode));
-                        keyValuePairs.Add(new KeyValuePair<string, object>("uCompiledScript", tableName));
-                        keyValuePairs.Add(new KeyValuePair<string, object>("uCompiledScriptDeclaration", methodName));
-                        keyValuePairs.Add(new KeyValuePair<string, object>("uCompiledScriptSourceMap", parameterInJsonRaw));
+                        keyValuePairs.Add(new KeyValuePair<string, object>("uCompiledScript", compiledScript));
+                        keyValuePairs.Add(new KeyValuePair<string, object>("uCompiledScriptDeclaration", compiledScriptDeclaration));
+                        keyValuePairs.Add(new KeyValuePair<string, object>("uCompiledScriptSourceMap", compiledScriptSourceMap));
                     }
                 }
             }
