@@ -110,23 +110,22 @@ namespace Codabix.Common
 			return start;
 		}
 
-		internal static int ReadFirstInt32(this DbCommand c)
+		internal static int ReadFirstInt32(this DbCommand command)
 		{
 			int ret;
-			using (var reader = c.ExecuteReader())
+			using (var reader = command.ExecuteReader())
 			{
 				if (!reader.Read()) throw new InvalidOperationException();
-				var id = reader.GetInt32(0);
-				ret = id;
+				ret = reader.GetInt32(0);
 			}
 
 			return ret;
 		}
 
-		internal static bool IsMySqlCommand(this DbCommand c) =>
-			c.Connection.IsMySql();
+		internal static bool IsMySqlCommand(this DbCommand command) =>
+			command.Connection.IsMySql();
 
-		internal static bool IsMsSqlCommand(this DbCommand c) =>
-			c.Connection.IsMSSQL();
+		internal static bool IsMsSqlCommand(this DbCommand command) =>
+			command.Connection.IsMSSQL();
 	}
 }
