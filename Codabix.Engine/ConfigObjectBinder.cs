@@ -19,17 +19,17 @@ internal class ConfigObjectBinder<T> : ConfigObject<T>, INodeObserver where T : 
         return typeof(T);
     }
 
-    public JObject SerializeConfig(NodeService c, string name, IAttributedConfigObject obj)
+    public JObject SerializeConfig(NodeService nodeService, string name, IAttributedConfigObject obj)
     {
-        return SerializeTypedConfig(c, name, (T)obj);
+        return SerializeTypedConfig(nodeService, name, (T)obj);
     }
 
-    public virtual JObject SerializeTypedConfig(NodeService c, string name, T obj)
+    public virtual JObject SerializeTypedConfig(NodeService nodeService, string name, T obj)
     {
         return null;
     }
 
-    public virtual void Notify(MetadataAttribute c)
+    public virtual void Notify(MetadataAttribute attribute)
     {
     }
 }

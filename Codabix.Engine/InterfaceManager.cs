@@ -11,9 +11,9 @@ internal sealed partial class InterfaceManager : PluginModuleBase<ICodabixInterf
         return this.GetEntitiesOfType<T>();
     }
 
-    public void RegisterInterface(ICodabixInterface c)
+    public void RegisterInterface(ICodabixInterface codabixInterface)
     {
-        AddEntity(c);
+        AddEntity(codabixInterface);
     }
 
     public void StartInterfaces()
@@ -124,8 +124,8 @@ internal sealed partial class InterfaceManager : PluginModuleBase<ICodabixInterf
         }
     }
 
-    public void UnregisterInterface(ICodabixInterface c)
+    public void UnregisterInterface(ICodabixInterface codabixInterface)
     {
-        RemoveEntity(c);
+        RemoveEntity(codabixInterface);
     }
 }

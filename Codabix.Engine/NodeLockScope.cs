@@ -7,10 +7,10 @@ sealed partial class NodeLockScope : ICodabixNodeLockTransaction {
 	bool rolledBack;
 	bool committed;
 
-	public NodeLockScope(NodeLockTransaction c) {
-		dataManager = c;
+	public NodeLockScope(NodeLockTransaction transaction) {
+		dataManager = transaction;
 
-		c.SetTransactionCaller(c.GetTransactionCaller() + 1);
+		transaction.SetTransactionCaller(transaction.GetTransactionCaller() + 1);
 	}
 	
 	public void Dispose() {

@@ -48,9 +48,9 @@ namespace Codabix.Handlers.Configuration
 
         CodabixBackupPeek backupPeek;
 
-        internal ConfigurationHandler((bool htpps, string host, int port) c)
+        internal ConfigurationHandler((bool https, string host, int port) endpoint)
         {
-            this.endpoint = c;
+            this.endpoint = endpoint;
 
             this.nodeManager = CodabixEngine.GetServiceHost().GetServices<ICodabixNodeService>().OfType<NodeService>().First();
         }
@@ -228,18 +228,18 @@ namespace Codabix.Handlers.Configuration
             return this.ReleaseResourcesAsync();
         }
 
-        private Task RunAsync(CancellationToken c)
+        private Task RunAsync(CancellationToken cancellationToken)
         {
-            return this.RunMessageLoopAsync(c);
+            return this.RunMessageLoopAsync(cancellationToken);
         }
 
-        private void SendMessage(long c, JObject o)
+        private void SendMessage(long requestId, JObject message)
         {
             this.SaveJson(new JObject
             {
                 ["Type"] = "AppendToMessageTable",
-                ["ObjectId"] = c,
-                ["Data"] = o
+                ["ObjectId"] = requestId,
+                ["Data"] = message
             });
         }
 
@@ -248,9 +248,9 @@ namespace Codabix.Handlers.Configuration
             return this.DisposeCachesAsync();
         }
 
-        private void SaveJson(JObject o)
+        private void SaveJson(JObject message)
         {
-            var json = o.ToString(Newtonsoft.Json.Formatting.None);
+            var json = message.ToString(Newtonsoft.Json.Formatting.None);
             this.messageChannel.Write(json, false);
         }
 
@@ -269,19 +269,19 @@ namespace Codabix.Handlers.Configuration
         }
 #endif
 
-        private Task SendAsync(long invokeId, JObject o, CancellationToken c)
+        private Task SendAsync(long invokeId, JObject message, CancellationToken cancellationToken)
         {
-            return this.RestoreBackupAsync(o, c, invokeId);
+            return this.RestoreBackupAsync(message, cancellationToken, invokeId);
         }
 
-        private void MapContextMenuResult(CodabixContextMenuResult o, JObject json)
+        private void MapContextMenuResult(CodabixContextMenuResult result, JObject json)
         {
-            if (o == null)
+            if (result == null)
             {
                 throw new Exception("ContextMenuResult was null");
             }
 
-            if (o is CodabixContextMenuVoidResult voidResult)
+            if (result is CodabixContextMenuVoidResult voidResult)
             {
                 json["Type"] = "VoidResult";
                 if (voidResult.RefreshTable == true)
@@ -292,7 +292,7 @@ namespace Codabix.Handlers.Configuration
                 return;
             }
 
-            if (o is CodabixContextMenuDownloadResult downloadResult)
+            if (result is CodabixContextMenuDownloadResult downloadResult)
             {
                 json["Type"] = "DownloadResponse";
                 if (downloadResult.MimeType != null)
@@ -317,7 +317,7 @@ namespace Codabix.Handlers.Configuration
                 return;
             }
 
-            if (o is CodabixContextMenuWizardResult wizardResult)
+            if (result is CodabixContextMenuWizardResult wizardResult)
             {
                 var guid = Guid.NewGuid();
                 this.wizardResults.Add(guid, wizardResult);
@@ -385,7 +385,7 @@ namespace Codabix.Handlers.Configuration
             }
             else
             {
-                throw new Exception("Unknown ContextMenu response: " + (o?.GetType().ToString() ?? "<null>"));
+                throw new Exception("Unknown ContextMenu response: " + (result?.GetType().ToString() ?? "<null>"));
             }
         }
 
@@ -404,11 +404,11 @@ namespace Codabix.Handlers.Configuration
         }
 #endif
 
-        private static void BuildVirtualProperties(Node node, CodabixAttachedNodeConfiguration o, ICodabixNode d)
+        private static void BuildVirtualProperties(Node node, CodabixAttachedNodeConfiguration configuration, ICodabixNode baseNode)
         {
             List<NamedValueKey> properties = new List<NamedValueKey>();
 
-            foreach (var iterConfigEntry in o.Entries)
+            foreach (var iterConfigEntry in configuration.Entries)
             {
                 List<BoundParameter> options = null;
                 var isPassword = false;
@@ -482,13 +482,13 @@ namespace Codabix.Handlers.Configuration
                 });
                 if (!isPassword)
                 {
-                    if (d == null)
+                    if (baseNode == null)
                     {
                         virtualDomainProperty.Invoke(null, iterConfigEntry.DefaultValue);
                     }
                     else
                     {
-                        var value = d.FindNode(iterConfigEntry.NodePath)?.Value?.Value;
+                        var value = baseNode.FindNode(iterConfigEntry.NodePath)?.Value?.Value;
                         virtualDomainProperty.Invoke(null, value);
                     }
                 }
@@ -512,11 +512,11 @@ namespace Codabix.Handlers.Configuration
             }
         }
 
-        private static void WriteNodeValues(ICodabixNodeSession _connection, Node node, CodabixAttachedNodeConfiguration prog, ICodabixNode d)
+        private static void WriteNodeValues(ICodabixNodeSession session, Node node, CodabixAttachedNodeConfiguration configuration, ICodabixNode baseNode)
         {
-            using var transaction = _connection.BeginTransaction();
+            using var transaction = session.BeginTransaction();
 
-            foreach (var iterConfigEntry in prog.Entries)
+            foreach (var iterConfigEntry in configuration.Entries)
             {
                 var virtualDomainProperty = node.VirtualProperties.FirstOrDefault(p => p.Name == iterConfigEntry.DisplayName);
 
@@ -525,7 +525,7 @@ namespace Codabix.Handlers.Configuration
                     continue;
                 }
 
-                var node2 = d.FindNode(iterConfigEntry.NodePath);
+                var node2 = baseNode.FindNode(iterConfigEntry.NodePath);
 
                 if (node2 == null)
                 {
@@ -543,7 +543,7 @@ namespace Codabix.Handlers.Configuration
                             value = CodabixPasswordSecurity.Instance.EncryptPassword(value.ToString(), true);
                         }
 
-                        _connection.WriteNodeValuesScheduled(new[] { new CodabixWriteNodeValueTuple(node2, new CodabixNodeValue(value), null, default, default) });
+                        session.WriteNodeValuesScheduled(new[] { new CodabixWriteNodeValueTuple(node2, new CodabixNodeValue(value), null, default, default) });
                     }
                 }
                 catch (Exception ex) when (ex.CanCatch())

@@ -602,11 +602,11 @@ namespace Codabix.Handlers.RestJsonInterface
             }
         }
 
-        private static void CollectChildren(ICodabixNode nd, int level, int? maxLevel, List<ICodabixNode> children)
+        private static void CollectChildren(ICodabixNode node, int level, int? maxLevel, List<ICodabixNode> children)
         {
             if (maxLevel == null || level < maxLevel)
             {
-                foreach (var child in nd.Children)
+                foreach (var child in node.Children)
                 {
                     children.Add(child);
                     CollectChildren(child, level + 1, maxLevel, children);
