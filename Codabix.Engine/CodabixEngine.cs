@@ -164,17 +164,17 @@ namespace Codabix.Engine
 
             return InitialHandler;
 
-            async ValueTask InitialHandler(ICodabixHttpContext c)
+            async ValueTask InitialHandler(ICodabixHttpContext httpContext)
             {
-                AddHttpResponseCorsHeaders(c);
+                AddHttpResponseCorsHeaders(httpContext);
 
-                var context = new EngineHttpContext(c);
+                var context = new EngineHttpContext(httpContext);
 
                 var handler = CreateCodabixEngineHttpHandler(context);
                 
                 if (handler != null)
                 {
-                    if (CodabixHttpUtilities.ValidateHttpMethod(c, true))
+                    if (CodabixHttpUtilities.ValidateHttpMethod(httpContext, true))
                     {
                         await CodabixTaskFactory.WrapTaskExecution(async () =>
                         {
@@ -185,7 +185,7 @@ namespace Codabix.Engine
                     }
                 }
                 else
-                    await routeHandler(c);
+                    await routeHandler(httpContext);
             }
         }
         
@@ -1065,9 +1065,9 @@ example: /codabix/bin/resources/en-gb.messages.json -> LicenseHandlingSettingsSt
             RuntimeLogSemaphore = null;
         }
 
-        private static ICodabixEngineHttpHandler CreateCodabixEngineHttpHandler(ICodabixEngineHttpContext c)
+        private static ICodabixEngineHttpHandler CreateCodabixEngineHttpHandler(ICodabixEngineHttpContext httpContext)
         {
-            var path = c.Request.Path;
+            var path = httpContext.Request.Path;
             bool isManager = false;
 
             if (path == "/api" || (path == "/api/" || path == "/api/service"))
@@ -1088,9 +1088,9 @@ example: /codabix/bin/resources/en-gb.messages.json -> LicenseHandlingSettingsSt
 
             var handlerName = path.Substring(subdirectory.Length);
 
-            ICodabixHttpRouteContext cs = new RouteHttpContext(c, new RouteHttpRequest(c.Request, handlerName), c.Response);
+            ICodabixHttpRouteContext routeContext = new RouteHttpContext(httpContext, new RouteHttpRequest(httpContext.Request, handlerName), httpContext.Response);
 
-            return HttpRouteRegistry.GetInstance().CreateRouteHandler(cs,
+            return HttpRouteRegistry.GetInstance().CreateRouteHandler(routeContext,
                 isManager ? CodabixHttpRouteType.Manager : CodabixHttpRouteType.Listener);
         }
 

@@ -29,29 +29,29 @@ internal sealed partial class EngineHttpHandler : ICodabixEngineHttpHandler
     private SemaphoreSlim SemaphoreSlim;
     private readonly object Lock = new();
 
-    public async ValueTask HandleRequestAsync(ICodabixEngineHttpContext c)
+    public async ValueTask HandleRequestAsync(ICodabixEngineHttpContext httpContext)
     {
         Stopwatch stopWatch = Stopwatch.StartNew();
         try
         {
-            if (string.Equals(c.Request.HttpMethod, StringTable.GetString2(-1202329823), StringComparison.OrdinalIgnoreCase))
+            if (string.Equals(httpContext.Request.HttpMethod, StringTable.GetString2(-1202329823), StringComparison.OrdinalIgnoreCase))
                 return;
-            if (c.Request.Path == StringTable.GetString2(-1202356526))
+            if (httpContext.Request.Path == StringTable.GetString2(-1202356526))
             {
-                await HandleNodeValueRequestAsync(c);
+                await HandleNodeValueRequestAsync(httpContext);
                 return;
             }
-            if (c.Request.Path == StringTable.GetString2(-1202356509))
+            if (httpContext.Request.Path == StringTable.GetString2(-1202356509))
             {
-                await this.HandleApiRequestAsync(c);
+                await this.HandleApiRequestAsync(httpContext);
                 return;
             }
-            await WriteProductInfoAsync(c);
+            await WriteProductInfoAsync(httpContext);
         }
         finally
         {
             stopWatch.Stop();
-            CodabixRuntimeLog.LogDebug($"{StringTable.GetString2(-1202338670)}{StringTable.GetString2(-1202338635)}{StringTable.GetString2(-1202379980)}{c.Request.Path}{StringTable.GetString2(-1202338482)}{stopWatch.ElapsedMilliseconds}{StringTable.GetString2(-1202338466)}");
+            CodabixRuntimeLog.LogDebug($"{StringTable.GetString2(-1202338670)}{StringTable.GetString2(-1202338635)}{StringTable.GetString2(-1202379980)}{httpContext.Request.Path}{StringTable.GetString2(-1202338482)}{stopWatch.ElapsedMilliseconds}{StringTable.GetString2(-1202338466)}");
         }
     }
 
@@ -101,9 +101,9 @@ internal sealed partial class EngineHttpHandler : ICodabixEngineHttpHandler
         }
     }
 
-    private static async Task WriteProductInfoAsync(ICodabixEngineHttpContext c)
+    private static async Task WriteProductInfoAsync(ICodabixEngineHttpContext httpContext)
     {
-        ICodabixHttpResponse response = c.Response;
+        ICodabixHttpResponse response = httpContext.Response;
         var productModelDetails = CodabixEngine.GetLicense().GetModelProvider().CurrentProductModelDetails;
         string content = string.Concat(new string[]
         {
@@ -130,12 +130,12 @@ internal sealed partial class EngineHttpHandler : ICodabixEngineHttpHandler
         }
     }
 
-    private async Task HandleApiRequestAsync(ICodabixEngineHttpContext c)
+    private async Task HandleApiRequestAsync(ICodabixEngineHttpContext httpContext)
     {
-        ICodabixHttpRequest request = c.Request;
-        if (c.IsWebSocketRequest)
+        ICodabixHttpRequest request = httpContext.Request;
+        if (httpContext.IsWebSocketRequest)
         {
-            using (WebSocket webSocket = await c.AcceptWebSocketAsync(null))
+            using (WebSocket webSocket = await httpContext.AcceptWebSocketAsync(null))
             {
                 this.Server = new WebSocketChannel(webSocket, true, true);
                 await this.Server.RunAsync(this.ReceiveLoopAsync, CodabixEngine.GetShutdownToken());
@@ -147,11 +147,11 @@ internal sealed partial class EngineHttpHandler : ICodabixEngineHttpHandler
         {
             JObject requestObject = await ReceiveJsonObjectAsync(request);
             JObject result = (await RestJsonInterface.InvokeServiceAsync(requestObject)).Result;
-            c.Renderer = new JsonResponseRenderer(JsonResponseRenderer.RenderErrorKind.None, result);
+            httpContext.Renderer = new JsonResponseRenderer(JsonResponseRenderer.RenderErrorKind.None, result);
         }
         catch (Exception ex) when (ExceptionExtensions.CanCatch(ex))
         {
-            c.Renderer = new JsonResponseRenderer(JsonResponseRenderer.RenderErrorKind.Error, new JObject(
+            httpContext.Renderer = new JsonResponseRenderer(JsonResponseRenderer.RenderErrorKind.Error, new JObject(
                 new JProperty(StringTable.GetString2(-1202330552), ex.Message)
                 ));
         }
@@ -257,9 +257,9 @@ internal sealed partial class EngineHttpHandler : ICodabixEngineHttpHandler
         return JLinq.ParseJObject(receiveBuilder.ToString(), null);
     }
 
-    private static async Task HandleNodeValueRequestAsync(ICodabixEngineHttpContext c)
+    private static async Task HandleNodeValueRequestAsync(ICodabixEngineHttpContext httpContext)
     {
-        ICodabixHttpRequest request = c.Request;
+        ICodabixHttpRequest request = httpContext.Request;
         string token = request.QueryString[StringTable.GetString2(-1202338936)];
         try
         {
@@ -272,17 +272,17 @@ internal sealed partial class EngineHttpHandler : ICodabixEngineHttpHandler
                 if (node.GetNodeType() == FileNodeType && node.GetRawValue() is string filePath)
                 {
                     string expandedPath = Environment.ExpandEnvironmentVariables(filePath);
-                    c.Renderer = new StaticFileRenderer(expandedPath, Path.GetFileName(expandedPath), null);
+                    httpContext.Renderer = new StaticFileRenderer(expandedPath, Path.GetFileName(expandedPath), null);
                 }
                 else
                 {
-                    c.Renderer = new NodeValueHttpRenderer(node.GetCurrentValue(), null);
+                    httpContext.Renderer = new NodeValueHttpRenderer(node.GetCurrentValue(), null);
                 }
             }
         }
         catch (Exception ex) when (ExceptionExtensions.CanCatch(ex))
         {
-            c.Renderer = new NodeValueHttpRenderer(null, ex.Message);
+            httpContext.Renderer = new NodeValueHttpRenderer(null, ex.Message);
         }
     }
 
