@@ -37,10 +37,10 @@ internal sealed partial class ConfigRecordLoader
     internal partial struct StringPair
     {
         /// <summary>The column list of an INSERT.</summary>
-        public string GetColumns() => _ColumnDefinition;
+        public string GetColumns() => _Columns;
 
         /// <summary>The value list of an INSERT.</summary>
-        public string GetValues() => _ForeignKeyDefinition;
+        public string GetValues() => _Values;
     }
 
     private sealed partial class BindingEntry
@@ -49,7 +49,7 @@ internal sealed partial class ConfigRecordLoader
 
         public MetadataAttribute GetAttribute() => _Attribute;
 
-        public void SetIndex(IDynamicAccessor accessor)
+        public void SetAccessor(IDynamicAccessor accessor)
         {
             _Accessor = accessor;
             if (_Attribute.DataType == null && accessor is IConfigFieldAccessor field)
@@ -126,7 +126,7 @@ internal sealed partial class ConfigRecordLoader
             {
                 var entry = new BindingEntry();
                 entry.SetAttribute(property.GetMetadata());
-                entry.SetIndex(property);
+                entry.SetAccessor(property);
                 yield return entry;
             }
         }
@@ -376,10 +376,10 @@ internal sealed partial class ConfigRecordLoader
         }
     }
 
-    /// <summary>Lists the columns of the datasource for the action (<see cref="ToJsonTest"/>).</summary>
+    /// <summary>Lists the columns of the datasource for the action (<see cref="GetColumnsJsonAsync"/>).</summary>
     public Task<JArray> ListColumnsAsync(DbConnection connection, string action, long? objectId, BasicConfigObject config)
     {
-        return ToJsonTest(config, action, objectId, connection);
+        return GetColumnsJsonAsync(config, action, objectId, connection);
     }
 }
 

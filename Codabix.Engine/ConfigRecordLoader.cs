@@ -31,28 +31,28 @@ internal sealed partial class ConfigRecordLoader
 
         var columns = new List<BindingEntry>();
 
-        foreach (var p in observer.GetObservedType().GetProperties())
+        foreach (var property in observer.GetObservedType().GetProperties())
         {
-            var c = p.GetCustomAttribute<MetadataAttribute>(false);
-            if (c != null)
+            var attribute = property.GetCustomAttribute<MetadataAttribute>(false);
+            if (attribute != null)
             {
-                var pd = new BindingEntry();
-                pd.SetAttribute(c);
-                pd.SetIndex(new PropertyBinding(p));
-                columns.Add(pd);
+                var entry = new BindingEntry();
+                entry.SetAttribute(attribute);
+                entry.SetAccessor(new PropertyBinding(property));
+                columns.Add(entry);
             }
         }
 
-        foreach (var d in observer.GetObservedType().GetCustomAttributes<MetadataAttribute>())
+        foreach (var attribute in observer.GetObservedType().GetCustomAttributes<MetadataAttribute>())
         {
-            if(d.Type == FieldKind.ForeignKey)
+            if(attribute.Type == FieldKind.ForeignKey)
             {
-                var pd = new BindingEntry();
-                pd.SetAttribute(d);
+                var entry = new BindingEntry();
+                entry.SetAttribute(attribute);
 
-                observer.Notify(d);
+                observer.Notify(attribute);
 
-                columns.Add(pd);
+                columns.Add(entry);
             }
         }
 
@@ -63,18 +63,18 @@ internal sealed partial class ConfigRecordLoader
 
     internal partial struct StringPair
     {
-        private readonly string _ColumnDefinition;
+        private readonly string _Columns;
 
-        private readonly string _ForeignKeyDefinition;
+        private readonly string _Values;
 
-        public StringPair(string columnDefinition, string foreignKeyDefinition)
+        public StringPair(string columns, string values)
         {
-            _ColumnDefinition = columnDefinition;
-            _ForeignKeyDefinition = foreignKeyDefinition;
+            _Columns = columns;
+            _Values = values;
         }
     }
 
-    private static List<string> _DatatypeNeedsLengthDoes = new List<string>()
+    private static List<string> _DataTypesNeedingLength = new List<string>()
     {
         StringTable.GetString2(-1202369061),
         StringTable.GetString2(-1202369265),
@@ -86,7 +86,7 @@ internal sealed partial class ConfigRecordLoader
         StringTable.GetString2(-1202327441),
     };
 
-    public async Task<JArray> ToJsonTest(BasicConfigObject config, string schemaName, long? parentId, DbConnection connection)
+    public async Task<JArray> GetColumnsJsonAsync(BasicConfigObject config, string action, long? parentId, DbConnection connection)
     {
         var list = new JArray();
         var cols = this.GetCols(config);
@@ -96,7 +96,7 @@ internal sealed partial class ConfigRecordLoader
             var accessor = col.GetAccessor();
             var accessorName = accessor != null ? accessor.GetName() : null;
 
-            if (!col.GetAttribute().MetaColumnAppliedTo(schemaName, accessorName, true))
+            if (!col.GetAttribute().MetaColumnAppliedTo(action, accessorName, true))
                 continue;
 
             if (col.GetAttribute().Name == null)
@@ -138,7 +138,7 @@ internal sealed partial class ConfigRecordLoader
             {
                 var resolver = col.GetAttribute().ResolverObject ?? (IDbRecordQuery)col.GetAttribute().ResolverType.GetConstructor(Type.EmptyTypes).Invoke(null);
 
-                var filter = await resolver.GetFilters(connection, schemaName, parentId);
+                var filter = await resolver.GetFilters(connection, action, parentId);
                 if (filter != null)
                 {
                     var filterOut = new JArray();
