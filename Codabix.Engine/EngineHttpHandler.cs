@@ -199,7 +199,7 @@ internal sealed partial class EngineHttpHandler : ICodabixEngineHttpHandler
                 context.MessageId = this.LastSessionIndex++;
                 if (context.MessageId > Codabix.Utils.NumberHelper.MaxSafeFloatingPointInteger)
                     throw new InvalidOperationException();
-                context.Node = this.CurrentUser;
+                context.User = this.CurrentUser;
 
                 bool queueSizeLimitExceeded = false;
                 lock (this.Lock)
@@ -291,7 +291,7 @@ internal sealed partial class EngineHttpHandler : ICodabixEngineHttpHandler
         public EngineHttpHandler Owner;
         public string MessageType;
         public JToken Parameters;
-        public UserContext Node;
+        public UserContext User;
         public long MessageId;
 
         internal async Task InvokeAsync()
@@ -303,7 +303,7 @@ internal sealed partial class EngineHttpHandler : ICodabixEngineHttpHandler
                     RestJsonInterface.ApiResult result;
                     try
                     {
-                        result = await RestJsonInterface.ExecuteRequestAsync((JObject)this.Parameters, this.Node);
+                        result = await RestJsonInterface.ExecuteRequestAsync((JObject)this.Parameters, this.User);
                     }
                     finally
                     {
