@@ -45,7 +45,7 @@ public partial class ConfigurationHandler
 
                     wsHandler.messageChannel = new WebSocketChannel(newClient, true, true);
 
-                    await wsHandler.messageChannel.Run(wsHandler.RunAsync, CodabixEngine.GetShutdownToken());
+                    await wsHandler.messageChannel.Run(wsHandler.RunMessageLoopAsync, CodabixEngine.GetShutdownToken());
                 }
 
                 return;

@@ -198,7 +198,7 @@ public partial class ConfigurationHandler
 
     private async Task<JObject?> ReadJsonMessageAsync(CancellationToken cancellationToken)
     {
-        PayloadBuffer? payload = await ReadTypedValueAsync(cancellationToken);
+        PayloadBuffer? payload = await ReceiveMessageAsync(cancellationToken);
         if (!payload.HasValue || payload.Value.Flags != ChunkFlags.Text)
             return null;
 

@@ -19,7 +19,7 @@ namespace Codabix.Handlers.Configuration
 {
     public partial class ConfigurationHandler
     {
-        public async Task<JObject?> RequestAsync(long expectedLicenseId, JObject request, CancellationToken token)
+        public async Task<JObject?> RequestAsync(long requestId, JObject request, CancellationToken token)
         {
             JObject? response = new JObject();
 
@@ -69,7 +69,7 @@ namespace Codabix.Handlers.Configuration
             else if (operation == StringTable.GetString2(-1202369394))
             {
                 response = null;
-                await SendAsync(expectedLicenseId, request, token);
+                await RestoreBackupAsync(request, token, requestId);
             }
             else if (StringTable.GetString2(-1202369364) == operation || StringTable.GetString2(-1202369213) == operation || StringTable.GetString2(-1202369194) == operation)
             {

@@ -49,7 +49,7 @@ namespace Codabix.Handlers.Configuration
 
         private async Task<Memory<byte>?> ReadBlobAsync(CancellationToken token)
         {
-            PayloadBuffer? payload = await ReadTypedValueAsync(token);
+            PayloadBuffer? payload = await ReceiveMessageAsync(token);
             if (!payload.HasValue || payload.Value.GetFlags() != ChunkFlags.Binary)
             {
                 return null;

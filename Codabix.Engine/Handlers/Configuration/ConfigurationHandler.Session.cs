@@ -108,12 +108,10 @@ namespace Codabix.Handlers.Configuration
                     Instances.Remove(this);
                 }
 
-                await this.StartAsync();
-                await this.ExecuteAsync();
+                await this.ReleaseResourcesAsync();
+                await this.DisposeCachesAsync();
             }
         }
-
-        private Task<PayloadBuffer?> ReadTypedValueAsync(CancellationToken cancellationToken) => this.ReceiveMessageAsync(cancellationToken);
 
         /// <summary>Reads the records of a database datasource (all, one by id, or the ones below a parent).</summary>
         private Task<JArray> ReadConfigurationFromDbAsync(DbConnection connection, ProjectContext datasource, long? objectId, long? parentId, string? parentColumn, string? action, string? initialAction)

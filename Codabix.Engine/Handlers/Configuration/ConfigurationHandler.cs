@@ -223,16 +223,6 @@ namespace Codabix.Handlers.Configuration
             this.runningTask = CodabixTaskFactory.Start(() => gate.RunAsync());
         }
 
-        private Task StartAsync()
-        {
-            return this.ReleaseResourcesAsync();
-        }
-
-        private Task RunAsync(CancellationToken cancellationToken)
-        {
-            return this.RunMessageLoopAsync(cancellationToken);
-        }
-
         private void SendMessage(long requestId, JObject message)
         {
             this.SaveJson(new JObject
@@ -241,11 +231,6 @@ namespace Codabix.Handlers.Configuration
                 ["ObjectId"] = requestId,
                 ["Data"] = message
             });
-        }
-
-        private Task ExecuteAsync()
-        {
-            return this.DisposeCachesAsync();
         }
 
         private void SaveJson(JObject message)
@@ -268,11 +253,6 @@ namespace Codabix.Handlers.Configuration
             return stateMachine.Builder.Task;
         }
 #endif
-
-        private Task SendAsync(long invokeId, JObject message, CancellationToken cancellationToken)
-        {
-            return this.RestoreBackupAsync(message, cancellationToken, invokeId);
-        }
 
         private void MapContextMenuResult(CodabixContextMenuResult result, JObject json)
         {
