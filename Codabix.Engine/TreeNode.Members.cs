@@ -143,7 +143,7 @@ internal sealed partial class TreeNode
 
     #endregion
 
-    #region Obfuscated property getters (used by the session and the configuration API)
+    #region Property getters (used by the session and the configuration API)
 
     /// <summary>Gets the operation access.</summary>
     internal CodabixNodeOperationAccess GetOperationAccess() => IsReadOnly ? operationAccess & ~CodabixNodeOperationAccess.WriteNodeValue : operationAccess;
