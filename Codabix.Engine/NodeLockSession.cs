@@ -370,7 +370,7 @@ internal sealed partial class NodeLockSession : ICodabixNodeSession, ICodabixNod
     this.store.GetBackgroundTracker().BeginOperation();
     execution.succeeded = false;
     execution.stage = 0;
-    execution.Advance((bool?)null);
+    execution.Advance(null);
   }
 
   public ICodabixNodeLockTransaction BeginTransaction() {
@@ -721,7 +721,7 @@ internal sealed partial class NodeLockSession : ICodabixNodeSession, ICodabixNod
       Func<bool, Task> step = this.canExecuteAsync;
       do {
         await step(true);
-      } while ((step = this.execution.Advance((bool?)true)) != null);
+      } while ((step = this.execution.Advance(true)) != null);
     }
   }
 
