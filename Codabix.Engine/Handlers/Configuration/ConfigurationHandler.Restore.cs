@@ -49,22 +49,22 @@ namespace Codabix.Handlers.Configuration
 
         private async Task<Memory<byte>?> ReadBlobAsync(CancellationToken token)
         {
-            PayloadBuffer? payload = await ReadTypedValueAsync(token);
-            if (!payload.HasValue || payload.Value.cqp() != ChunkFlags.Binary)
+            PayloadBuffer? payload = await ReceiveMessageAsync(token);
+            if (!payload.HasValue || payload.Value.GetFlags() != ChunkFlags.Binary)
             {
                 return null;
             }
 
-            return payload.Value.cqq();
+            return payload.Value.GetMemory();
         }
 
         private static async Task LoadConfigurationAsync(ICodabixNodeSession session, Action onFinally, Action onStart, TreeNode node)
         {
             var holder = new CompletionHolder();
             IEnumerable<TreeNode> nodes;
-            if (CodabixNodeTypeExtensions.IsFolderNode(node.cns()))
+            if (CodabixNodeTypeExtensions.IsFolderNode(node.GetEffectiveNodeType()))
             {
-                nodes = node.aps();
+                nodes = node.GetChildren();
             }
             else
             {
@@ -72,12 +72,12 @@ namespace Codabix.Handlers.Configuration
             }
 
             holder.completion = new TaskCompletionSource(TaskCreationOptions.RunContinuationsAsynchronously);
-            session.ReadNodeValuesWithCallback((IEnumerable<ICodabixNode>)nodes, null, new CodabixReadValuesCompletedDelegate(holder.bzi));
+            session.ReadNodeValuesWithCallback((IEnumerable<ICodabixNode>)nodes, null, new CodabixReadValuesCompletedDelegate(holder.OnValuesRead));
             onStart();
 
             try
             {
-                await session.ExecuteAsync(new Func<Task>(holder.bzi));
+                await session.ExecuteAsync(new Func<Task>(holder.WhenRead));
             }
             finally
             {
@@ -87,12 +87,12 @@ namespace Codabix.Handlers.Configuration
 
         private async Task ReleaseResourcesAsync()
         {
-            if (bus != null)
+            if (WorkerSignal != null)
             {
-                bus.Release();
+                WorkerSignal.Release();
                 await runningTask;
-                bus.Dispose();
-                bus = null;
+                WorkerSignal.Dispose();
+                WorkerSignal = null;
                 runningTask.Dispose();
                 runningTask = null;
             }
@@ -106,7 +106,7 @@ namespace Codabix.Handlers.Configuration
             if ((bool?)document[StringTable.GetString2(-1202364656)] == true)
             {
                 var keyHolder = new KeyHolder();
-                if (logStream == null || backupPeek == null)
+                if (backupUploadStream == null || backupPeek == null)
                 {
                     throw new InvalidOperationException(StringTable.GetString2(-1202364480));
                 }
@@ -142,15 +142,15 @@ namespace Codabix.Handlers.Configuration
 
                     ICodabixBackupProvider provider = CodabixEngine.GetBackupProvider();
                     provider.ScheduleRestoreBackup(
-                        logStream,
+                        backupUploadStream,
                         options,
                         skipCachedKeys ? null : cachedKeys,
-                        CachedDelegates.FlushAction ??= new Action(CachedDelegates.Instance.ctg),
-                        new Action<Exception>(keyHolder.cdr));
+                        CachedDelegates.FlushAction ??= new Action(CachedDelegates.Instance.CloseAllSessions),
+                        new Action<Exception>(keyHolder.OnRestoreCompleted));
 
                     isInitialized = true;
                     lastError = null;
-                    logStream = null;
+                    backupUploadStream = null;
 
                     var notification = new JObject
                     {
@@ -182,38 +182,38 @@ namespace Codabix.Handlers.Configuration
 
             bool isFirstChunk = (bool)document[StringTable.GetString2(-1202364633)];
             bool includeSettings = (bool)document[StringTable.GetString2(-1202364619)];
-            if (!isFirstChunk && logStream == null)
+            if (!isFirstChunk && backupUploadStream == null)
             {
                 throw new InvalidOperationException(StringTable.GetString2(-1202364480));
             }
 
             if (isFirstChunk)
             {
-                if (logStream == null)
+                if (backupUploadStream == null)
                 {
                     var nameHolder = new NameHolder();
                     nameHolder.name = Path.GetTempPath() + Guid.NewGuid().ToString() + StringTable.GetString2(-1202364510);
-                    logStream = await CodabixSimpleThreadPool.RunUserWorkItemAsync<FileStream>(new Func<FileStream>(nameHolder.ccw));
+                    backupUploadStream = await CodabixSimpleThreadPool.RunUserWorkItemAsync<FileStream>(new Func<FileStream>(nameHolder.CreateFile));
                 }
                 else
                 {
-                    logStream.Seek(0L, SeekOrigin.Begin);
-                    logStream.SetLength(0L);
+                    backupUploadStream.Seek(0L, SeekOrigin.Begin);
+                    backupUploadStream.SetLength(0L);
                 }
             }
 
-            if (logStream.Length > 1073741824L)
+            if (backupUploadStream.Length > 1073741824L)
             {
                 throw new InvalidOperationException(StringTable.GetString2(-1202364497));
             }
 
-            await logStream.WriteAsync((ReadOnlyMemory<byte>)data.Value, default(CancellationToken));
+            await backupUploadStream.WriteAsync((ReadOnlyMemory<byte>)data.Value, default(CancellationToken));
 
             var result = new JObject();
             if (includeSettings)
             {
                 binding.peek = null;
-                await CodabixSimpleThreadPool.RunUserWorkItemAsync(new Action(binding.bxn));
+                await CodabixSimpleThreadPool.RunUserWorkItemAsync(new Action(binding.PeekBackup));
                 backupPeek = binding.peek;
 
                 CodabixBackupPeek peek = binding.peek;

@@ -30,7 +30,7 @@ namespace Codabix.Handlers.Configuration
         private readonly NodeService nodeManager;
 
         /// <summary>The signal that stops the worker of the session (<see cref="StartWorker"/>).</summary>
-        private SemaphoreSlim bus
+        private SemaphoreSlim WorkerSignal
         {
             get => this.workerSignal;
             set => this.workerSignal = value;
@@ -72,7 +72,7 @@ namespace Codabix.Handlers.Configuration
                     if ((string?)message[StringTable.GetString2(-1202369789)] == StringTable.GetString2(-1202369394))
                     {
                         // a backup upload: the next messages are its chunks
-                        this.isDirty = true;
+                        this.isUploadingBackup = true;
                     }
 
                     JObject? response;
@@ -108,12 +108,10 @@ namespace Codabix.Handlers.Configuration
                     Instances.Remove(this);
                 }
 
-                await this.StartAsync();
-                await this.ExecuteAsync();
+                await this.ReleaseResourcesAsync();
+                await this.DisposeCachesAsync();
             }
         }
-
-        private Task<PayloadBuffer?> ReadTypedValueAsync(CancellationToken cancellationToken) => this.ReceiveMessageAsync(cancellationToken);
 
         /// <summary>Reads the records of a database datasource (all, one by id, or the ones below a parent).</summary>
         private Task<JArray> ReadConfigurationFromDbAsync(DbConnection connection, ProjectContext datasource, long? objectId, long? parentId, string? parentColumn, string? action, string? initialAction)
@@ -148,7 +146,7 @@ namespace Codabix.Handlers.Configuration
                 beginCallback();
             }
 
-            var loader = datasource.cqa();
+            var loader = datasource.GetObjectToReadValuesFromDatabase();
             long index = 0;
             foreach (var value in values)
             {
@@ -158,7 +156,7 @@ namespace Codabix.Handlers.Configuration
                     continue;
                 }
 
-                var record = (HistoryValue)loader.cmr();
+                var record = (HistoryValue)loader.CreateObject();
                 record.id = index;
                 record.Status = value.Status.ToString();
                 record.CreationTimestamp = value.Timestamp;
@@ -166,7 +164,7 @@ namespace Codabix.Handlers.Configuration
                 record.Value = FormatNodeValue(node, value);
 
                 var json = new JObject();
-                loader.wk(this.nodeManager, record, json, action, initialAction);
+                loader.AppendValueToConfig(this.nodeManager, record, json, action, initialAction);
                 result.Add(json);
             }
 

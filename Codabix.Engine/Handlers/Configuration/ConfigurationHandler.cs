@@ -34,8 +34,8 @@ namespace Codabix.Handlers.Configuration
         static bool isInitialized;
         static (Guid, Exception)? lastError;
         readonly (bool, string, int) endpoint;
-        AsyncBufferedWriter nodeUpdater;
-        bool isDirty;
+        AsyncBufferedWriter messageChannel;
+        bool isUploadingBackup;
         (byte[], byte[])? cachedKeys;
         readonly Dictionary<long, QueuedDispatcher> pendingRequests = new Dictionary<long, QueuedDispatcher>();
         long lastSequence;
@@ -44,13 +44,13 @@ namespace Codabix.Handlers.Configuration
         Task runningTask;
         SemaphoreSlim workerSignal;
 
-        FileStream logStream;
+        FileStream backupUploadStream;
 
         CodabixBackupPeek backupPeek;
 
-        internal ConfigurationHandler((bool htpps, string host, int port) c)
+        internal ConfigurationHandler((bool https, string host, int port) endpoint)
         {
-            this.endpoint = c;
+            this.endpoint = endpoint;
 
             this.nodeManager = CodabixEngine.GetServiceHost().GetServices<ICodabixNodeService>().OfType<NodeService>().First();
         }
@@ -86,7 +86,7 @@ namespace Codabix.Handlers.Configuration
                 isStopping = true;
                 foreach (var iterKonfigurationHandler in Instances)
                 {
-                    iterKonfigurationHandler.nodeUpdater.Write(default(Memory<byte>?), false);
+                    iterKonfigurationHandler.messageChannel.Write(default(Memory<byte>?), false);
                 }
             }
         }
@@ -97,67 +97,67 @@ namespace Codabix.Handlers.Configuration
             changeRegistry = null;
         }
 
-        private static ConfigurationHandler CreateFromContext(ICodabixEngineHttpContext c)
+        private static ConfigurationHandler CreateFromContext(ICodabixEngineHttpContext context)
         {
-            return new ConfigurationHandler((c.Request.IsHttps, c.Request.ServerHost, c.Request.ServerPort));
+            return new ConfigurationHandler((context.Request.IsHttps, context.Request.ServerHost, context.Request.ServerPort));
         }
 
-        private static object ConvertValue(CodabixType c, string b, object o)
+        private static object ConvertValue(CodabixType valueType, string format, object nodeValue)
         {
-            if (o == null)
+            if (nodeValue == null)
             {
                 return null;
             }
 
-            if (c == CodabixTypes.Password)
+            if (valueType == CodabixTypes.Password)
             {
-                o = CodabixPasswordSecurity.Instance.EncryptPassword(o.ToString(), true);
+                nodeValue = CodabixPasswordSecurity.Instance.EncryptPassword(nodeValue.ToString(), true);
             }
-            else if (c.TypeCode == CodabixTypeCode.Object)
+            else if (valueType.TypeCode == CodabixTypeCode.Object)
             {
-                var objectRaw = o.ToString();
+                var objectRaw = nodeValue.ToString();
 
                 // Sub-Node objekte
                 if (objectRaw.StartsWith('['))
                 {
-                    var objects = JLinq.ParseJArray(objectRaw).Select(node => CodabixObjectExtensions.FromJson((JObject)node, c));
-                    o = objects;
+                    var objects = JLinq.ParseJArray(objectRaw).Select(node => CodabixObjectExtensions.FromJson((JObject)node, valueType));
+                    nodeValue = objects;
                 }
                 else
                 {
-                    var @object = CodabixObjectExtensions.FromJson(JLinq.ParseJObject(objectRaw), c);
-                    o = @object;
+                    var @object = CodabixObjectExtensions.FromJson(JLinq.ParseJObject(objectRaw), valueType);
+                    nodeValue = @object;
                 }
             }
-            else if (o is string s)
+            else if (nodeValue is string s)
             {
-                if (c.IsArray && s.StartsWith("[\"", StringComparison.Ordinal) && s.EndsWith("\"]", StringComparison.Ordinal))
+                if (valueType.IsArray && s.StartsWith("[\"", StringComparison.Ordinal) && s.EndsWith("\"]", StringComparison.Ordinal))
                 {
-                    o = JLinq.ParseJArray(s).Select(t => (string)t).ToArray();
+                    nodeValue = JLinq.ParseJArray(s).Select(t => (string)t).ToArray();
                 }
 
-                if (c.TypeCode == CodabixTypeCode.DateTime)
+                if (valueType.TypeCode == CodabixTypeCode.DateTime)
                 {
-                    if (o is string value)
+                    if (nodeValue is string value)
                     {
-                        if (!string.IsNullOrEmpty(b) &&
-                            DateTime.TryParseExact(value, b, null, DateTimeStyles.AssumeLocal, out var d))
+                        if (!string.IsNullOrEmpty(format) &&
+                            DateTime.TryParseExact(value, format, null, DateTimeStyles.AssumeLocal, out var d))
                         {
-                            o = d;
+                            nodeValue = d;
                         }
                         else
                         {
-                            o = DateTime.Parse(value, null, DateTimeStyles.AssumeLocal);
+                            nodeValue = DateTime.Parse(value, null, DateTimeStyles.AssumeLocal);
                         }
                     }
                     else
                     {
-                        var strings = (string[])o;
+                        var strings = (string[])nodeValue;
                         var dateTimes = new DateTime[strings.Length];
                         for (int i = 0; i < dateTimes.Length; i++)
                         {
-                            if (!string.IsNullOrEmpty(b) &&
-                                DateTime.TryParseExact(strings[i], b, null, DateTimeStyles.AssumeLocal, out var d))
+                            if (!string.IsNullOrEmpty(format) &&
+                                DateTime.TryParseExact(strings[i], format, null, DateTimeStyles.AssumeLocal, out var d))
                             {
                                 dateTimes[i] = d;
                             }
@@ -167,31 +167,31 @@ namespace Codabix.Handlers.Configuration
                             }
                         }
 
-                        o = dateTimes;
+                        nodeValue = dateTimes;
                     }
                 }
-                else if (c.TypeCode == CodabixTypeCode.TimeSpan)
+                else if (valueType.TypeCode == CodabixTypeCode.TimeSpan)
                 {
-                    if (o is string value)
+                    if (nodeValue is string value)
                     {
-                        if (!string.IsNullOrEmpty(b) &&
-                            TimeSpan.TryParseExact(value, b, null, out var d))
+                        if (!string.IsNullOrEmpty(format) &&
+                            TimeSpan.TryParseExact(value, format, null, out var d))
                         {
-                            o = d;
+                            nodeValue = d;
                         }
                         else
                         {
-                            o = TimeSpan.Parse(value);
+                            nodeValue = TimeSpan.Parse(value);
                         }
                     }
                     else
                     {
-                        var strings = (string[])o;
+                        var strings = (string[])nodeValue;
                         var dateTimes = new TimeSpan[strings.Length];
                         for (int i = 0; i < dateTimes.Length; i++)
                         {
-                            if (!string.IsNullOrEmpty(b) &&
-                                TimeSpan.TryParseExact(strings[i], b, null, out var d))
+                            if (!string.IsNullOrEmpty(format) &&
+                                TimeSpan.TryParseExact(strings[i], format, null, out var d))
                             {
                                 dateTimes[i] = d;
                             }
@@ -201,12 +201,12 @@ namespace Codabix.Handlers.Configuration
                             }
                         }
 
-                        o = dateTimes;
+                        nodeValue = dateTimes;
                     }
                 }
             }
 
-            return o;
+            return nodeValue;
         }
 
         private void StartWorker()
@@ -223,35 +223,20 @@ namespace Codabix.Handlers.Configuration
             this.runningTask = CodabixTaskFactory.Start(() => gate.RunAsync());
         }
 
-        private Task StartAsync()
-        {
-            return this.ReleaseResourcesAsync();
-        }
-
-        private Task RunAsync(CancellationToken c)
-        {
-            return this.RunMessageLoopAsync(c);
-        }
-
-        private void SendMessage(long c, JObject o)
+        private void SendMessage(long requestId, JObject message)
         {
             this.SaveJson(new JObject
             {
                 ["Type"] = "AppendToMessageTable",
-                ["ObjectId"] = c,
-                ["Data"] = o
+                ["ObjectId"] = requestId,
+                ["Data"] = message
             });
         }
 
-        private Task ExecuteAsync()
+        private void SaveJson(JObject message)
         {
-            return this.DisposeCachesAsync();
-        }
-
-        private void SaveJson(JObject o)
-        {
-            var json = o.ToString(Newtonsoft.Json.Formatting.None);
-            this.nodeUpdater.Write(json, false);
+            var json = message.ToString(Newtonsoft.Json.Formatting.None);
+            this.messageChannel.Write(json, false);
         }
 
 #if false // second copy of RequestAsync (a decompiled state machine stub); the method is in Handlers/ConfigurationHandler.cs
@@ -269,19 +254,14 @@ namespace Codabix.Handlers.Configuration
         }
 #endif
 
-        private Task SendAsync(long invokeId, JObject o, CancellationToken c)
+        private void MapContextMenuResult(CodabixContextMenuResult result, JObject json)
         {
-            return this.RestoreBackupAsync(o, c, invokeId);
-        }
-
-        private void MapContextMenuResult(CodabixContextMenuResult o, JObject json)
-        {
-            if (o == null)
+            if (result == null)
             {
                 throw new Exception("ContextMenuResult was null");
             }
 
-            if (o is CodabixContextMenuVoidResult voidResult)
+            if (result is CodabixContextMenuVoidResult voidResult)
             {
                 json["Type"] = "VoidResult";
                 if (voidResult.RefreshTable == true)
@@ -292,7 +272,7 @@ namespace Codabix.Handlers.Configuration
                 return;
             }
 
-            if (o is CodabixContextMenuDownloadResult downloadResult)
+            if (result is CodabixContextMenuDownloadResult downloadResult)
             {
                 json["Type"] = "DownloadResponse";
                 if (downloadResult.MimeType != null)
@@ -317,7 +297,7 @@ namespace Codabix.Handlers.Configuration
                 return;
             }
 
-            if (o is CodabixContextMenuWizardResult wizardResult)
+            if (result is CodabixContextMenuWizardResult wizardResult)
             {
                 var guid = Guid.NewGuid();
                 this.wizardResults.Add(guid, wizardResult);
@@ -385,7 +365,7 @@ namespace Codabix.Handlers.Configuration
             }
             else
             {
-                throw new Exception("Unknown ContextMenu response: " + (o?.GetType().ToString() ?? "<null>"));
+                throw new Exception("Unknown ContextMenu response: " + (result?.GetType().ToString() ?? "<null>"));
             }
         }
 
@@ -404,11 +384,11 @@ namespace Codabix.Handlers.Configuration
         }
 #endif
 
-        private static void BuildVirtualProperties(Node node, CodabixAttachedNodeConfiguration o, ICodabixNode d)
+        private static void BuildVirtualProperties(Node node, CodabixAttachedNodeConfiguration configuration, ICodabixNode baseNode)
         {
             List<NamedValueKey> properties = new List<NamedValueKey>();
 
-            foreach (var iterConfigEntry in o.Entries)
+            foreach (var iterConfigEntry in configuration.Entries)
             {
                 List<BoundParameter> options = null;
                 var isPassword = false;
@@ -482,13 +462,13 @@ namespace Codabix.Handlers.Configuration
                 });
                 if (!isPassword)
                 {
-                    if (d == null)
+                    if (baseNode == null)
                     {
                         virtualDomainProperty.Invoke(null, iterConfigEntry.DefaultValue);
                     }
                     else
                     {
-                        var value = d.FindNode(iterConfigEntry.NodePath)?.Value?.Value;
+                        var value = baseNode.FindNode(iterConfigEntry.NodePath)?.Value?.Value;
                         virtualDomainProperty.Invoke(null, value);
                     }
                 }
@@ -500,10 +480,10 @@ namespace Codabix.Handlers.Configuration
 
             node.HiddenNativeProperties = new[]
             {
-                CodabixDbConfigurationNodeColumn.Batch,
-                CodabixDbConfigurationNodeColumn.CallbackFunction,
-                CodabixDbConfigurationNodeColumn.DynamicFileStream,
-                CodabixDbConfigurationNodeColumn.FileStreamContext
+                CodabixDbConfigurationNodeColumn.Path,
+                CodabixDbConfigurationNodeColumn.ValueType,
+                CodabixDbConfigurationNodeColumn.HistoryOptions,
+                CodabixDbConfigurationNodeColumn.HistoryInterval
             };
 
             foreach (var iterHiddenProperty in node.HiddenNativeProperties)
@@ -512,11 +492,11 @@ namespace Codabix.Handlers.Configuration
             }
         }
 
-        private static void WriteNodeValues(ICodabixNodeSession _connection, Node node, CodabixAttachedNodeConfiguration prog, ICodabixNode d)
+        private static void WriteNodeValues(ICodabixNodeSession session, Node node, CodabixAttachedNodeConfiguration configuration, ICodabixNode baseNode)
         {
-            using var transaction = _connection.BeginTransaction();
+            using var transaction = session.BeginTransaction();
 
-            foreach (var iterConfigEntry in prog.Entries)
+            foreach (var iterConfigEntry in configuration.Entries)
             {
                 var virtualDomainProperty = node.VirtualProperties.FirstOrDefault(p => p.Name == iterConfigEntry.DisplayName);
 
@@ -525,7 +505,7 @@ namespace Codabix.Handlers.Configuration
                     continue;
                 }
 
-                var node2 = d.FindNode(iterConfigEntry.NodePath);
+                var node2 = baseNode.FindNode(iterConfigEntry.NodePath);
 
                 if (node2 == null)
                 {
@@ -543,7 +523,7 @@ namespace Codabix.Handlers.Configuration
                             value = CodabixPasswordSecurity.Instance.EncryptPassword(value.ToString(), true);
                         }
 
-                        _connection.WriteNodeValuesScheduled(new[] { new CodabixWriteNodeValueTuple(node2, new CodabixNodeValue(value), null, default, default) });
+                        session.WriteNodeValuesScheduled(new[] { new CodabixWriteNodeValueTuple(node2, new CodabixNodeValue(value), null, default, default) });
                     }
                 }
                 catch (Exception ex) when (ex.CanCatch())
@@ -571,27 +551,27 @@ namespace Codabix.Handlers.Configuration
                 {
                     var jsCode = (string)script.scriptObject[Script.scriptObjectSourceKey];
 
-                    if (jsCode.Length > 1000000)
+                    if (jsCode.Length > ICodabixScriptService.MaxScriptContentLength)
                     {
                         throw new ArgumentException($"Js Code is limited to 1000000");
                     }
 
                     keyValuePairs.Add(new KeyValuePair<string, object>("uSourceScript", jsCode));
 
-                    if (script.scriptObject.TryGetValue(Script.scriptObjectCompiledScriptKey, out var columnsJson))
+                    if (script.scriptObject.TryGetValue(Script.scriptObjectCompiledScriptKey, out var compiledScriptToken))
                     {
-                        var tableName = (string)columnsJson;
-                        var methodName = (string)script.scriptObject[Script.scriptObjectCompiledScriptDeclarationKey];
-                        var parameterInJsonRaw = (string)script.scriptObject[Script.scriptObjectCompiledScriptSourceMapKey];
-                        if (tableName.Length > 1000000 || methodName.Length > 1000000 || parameterInJsonRaw.Length > 1000000)
+                        var compiledScript = (string)compiledScriptToken;
+                        var compiledScriptDeclaration = (string)script.scriptObject[Script.scriptObjectCompiledScriptDeclarationKey];
+                        var compiledScriptSourceMap = (string)script.scriptObject[Script.scriptObjectCompiledScriptSourceMapKey];
+                        if (compiledScript.Length > ICodabixScriptService.MaxScriptContentLength || compiledScriptDeclaration.Length > ICodabixScriptService.MaxScriptContentLength || compiledScriptSourceMap.Length > ICodabixScriptService.MaxScriptContentLength)
                         {
                             throw new ArgumentException($"Js Code is limited to 1000000");
                         }
 
                         keyValuePairs.Add(new KeyValuePair<string, object>("uCompiledSourceScript", jsCode));
-                        keyValuePairs.Add(new KeyValuePair<string, object>("uCompiledScript", tableName));
-                        keyValuePairs.Add(new KeyValuePair<string, object>("uCompiledScriptDeclaration", methodName));
-                        keyValuePairs.Add(new KeyValuePair<string, object>("uCompiledScriptSourceMap", parameterInJsonRaw));
+                        keyValuePairs.Add(new KeyValuePair<string, object>("uCompiledScript", compiledScript));
+                        keyValuePairs.Add(new KeyValuePair<string, object>("uCompiledScriptDeclaration", compiledScriptDeclaration));
+                        keyValuePairs.Add(new KeyValuePair<string, object>("uCompiledScriptSourceMap", compiledScriptSourceMap));
                     }
                 }
             }
