@@ -80,15 +80,6 @@ namespace Codabix.EntityModel
             }
         }
     }
-
-    internal static class o
-    {
-        public static string? lg(this ICodabixEntityResourceContainer container) => container.GetPath();
-
-        public static string? lg(this ICodabixEntityResourceContainer container, string key) => container.GetText(key);
-
-        public static string? lh(this ICodabixEntityResourceContainer container) => container.GetText();
-    }
 }
 
 namespace Codabix.EntityModel.Schema

@@ -98,7 +98,7 @@ namespace Codabix.EntityModel.Schema
 			get
 			{
 				object obj;
-				string str = o.lg(this, "Description");
+				string str = this.GetText("Description");
 				if (str == null)
 				{
 					CodabixEntityAttribute cbxEntityAttribute = memberEntityAttribute;
@@ -138,7 +138,7 @@ namespace Codabix.EntityModel.Schema
 			get
 			{
 				object obj;
-				string str = o.lh(this);
+				string str = this.GetText();
 				if (str == null)
 				{
 					CodabixEntityAttribute cbxEntityAttribute = memberEntityAttribute;
@@ -178,7 +178,7 @@ namespace Codabix.EntityModel.Schema
 			get
 			{
 				object obj;
-				if (!string.IsNullOrEmpty(o.lg(this, "Description")))
+				if (!string.IsNullOrEmpty(this.GetText("Description")))
 				{
 					return true;
 				}
@@ -206,7 +206,7 @@ namespace Codabix.EntityModel.Schema
 			get
 			{
 				object obj;
-				if (!string.IsNullOrEmpty(o.lh(this)))
+				if (!string.IsNullOrEmpty(this.GetText()))
 				{
 					return true;
 				}
@@ -570,7 +570,7 @@ namespace Codabix.EntityModel.Schema
 		{
 			get
 			{
-				return o.lg(this);
+				return this.GetPath();
 			}
 		}
 

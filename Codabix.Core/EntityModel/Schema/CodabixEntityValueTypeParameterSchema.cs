@@ -95,11 +95,11 @@ namespace Codabix.EntityModel.Schema
         #region Properties
 
         public override CodabixEntityBindingMode BindingMode                                        => this.parameterBinding?.Mode ?? this.typeBinding?.Mode ?? base.BindingMode;
-        public override String                   Description                                        => this.lg( aa.mo(111066176)) ?? this.parameterEntity?.Description ?? this.typeEntity?.Description ?? base.Description;
-        public override String                   DisplayName                                        => this.lh() ?? this.parameterEntity?.DisplayName ?? this.typeEntity?.DisplayName ?? base.DisplayName;
+        public override String                   Description                                        => this.GetText( aa.mo(111066176)) ?? this.parameterEntity?.Description ?? this.typeEntity?.Description ?? base.Description;
+        public override String                   DisplayName                                        => this.GetText() ?? this.parameterEntity?.DisplayName ?? this.typeEntity?.DisplayName ?? base.DisplayName;
 
-        public override Boolean                  HasDescription                                     => !String.IsNullOrEmpty( this.lg( aa.mo(111066176)) ) || !String.IsNullOrEmpty( this.parameterEntity?.Description ) || !String.IsNullOrEmpty( this.typeEntity?.Description );
-        public override Boolean                  HasDisplayName                                     => !String.IsNullOrEmpty( this.lh() ) || !String.IsNullOrEmpty( this.parameterEntity?.DisplayName ) || !String.IsNullOrEmpty( this.typeEntity?.DisplayName );
+        public override Boolean                  HasDescription                                     => !String.IsNullOrEmpty( this.GetText( aa.mo(111066176)) ) || !String.IsNullOrEmpty( this.parameterEntity?.Description ) || !String.IsNullOrEmpty( this.typeEntity?.Description );
+        public override Boolean                  HasDisplayName                                     => !String.IsNullOrEmpty( this.GetText() ) || !String.IsNullOrEmpty( this.parameterEntity?.DisplayName ) || !String.IsNullOrEmpty( this.typeEntity?.DisplayName );
         public override Boolean                  HasHistoryInterval                                 => (this.parameterHistory?.HasInterval ?? false) || (this.typeHistory?.HasInterval ?? false);
         public override Boolean                  HasHistoryOptions                                  => this.parameterHistory != null || this.typeHistory != null;
         public override Boolean                  HasHistoryResolution                               => (this.parameterHistory?.HasResolution ?? false) || (this.typeHistory?.HasResolution ?? false);
@@ -116,7 +116,7 @@ namespace Codabix.EntityModel.Schema
         String ICodabixEntityResourceContainer.Name                                                 => this.parameterResources?.Name ?? this.typeResources?.Name ?? this.Name;
         public override CodabixNodeOperationAccess OperationAccess                                  => this.parameterOperationAccess?.Access ?? this.typeOperationAccess?.Access ?? base.OperationAccess;
         public override Int32                    Order                                              => this.parameterEntity?.Order ?? this.typeEntity?.Order ?? base.Order;
-        String ICodabixEntityResourceContainer.Path                                                 => this.lg();
+        String ICodabixEntityResourceContainer.Path                                                 => this.GetPath();
         ICodabixEntityResourceContainer ICodabixEntityResourceContainer.Parent                      => this.Owner as ICodabixEntityResourceContainer;
         public override CodabixNodePropertyAccess ReadAccess                                        => this.parameterReadAccess?.Access ?? this.typeReadAccess?.Access ?? base.ReadAccess;
         public ICustomAttributeProvider          Target                                             => this.parameter;
