@@ -34,7 +34,7 @@ namespace Codabix.IO
         /// <returns>The access context that must be kept alive until you don't need access anymore</returns>
         public static CodabixFileAccessContext VerifyReadAccess(string path)
         {
-            return CodabixProjectSettings.Instance.AccessSecurity.bxl(path, true, false);
+            return CodabixProjectSettings.Instance.AccessSecurity.GetAccessContext(path, true, false);
         }
 
         /// <summary>
@@ -44,7 +44,7 @@ namespace Codabix.IO
         /// <returns>The access context that must be kept alive until you don't need access anymore</returns>
         public static CodabixFileAccessContext VerifyWriteAccess(string path)
         {
-            return CodabixProjectSettings.Instance.AccessSecurity.bxl(path, false, true);
+            return CodabixProjectSettings.Instance.AccessSecurity.GetAccessContext(path, false, true);
         }
         
         /// <summary>
@@ -54,7 +54,7 @@ namespace Codabix.IO
         /// <returns>The access context that must be kept alive until you don't need access anymore</returns>
         public static CodabixFileAccessContext VerifyReadWriteAccess(string path)
         {
-            return CodabixProjectSettings.Instance.AccessSecurity.bxl(path, true, true);
+            return CodabixProjectSettings.Instance.AccessSecurity.GetAccessContext(path, true, true);
         }
 
         /// <summary>

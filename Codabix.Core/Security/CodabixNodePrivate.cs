@@ -106,8 +106,6 @@ public class CodabixAccessSecurity
     /// </summary>
     internal void ApplyDirectoryNeedAccess(string projectDirectory) => Init(projectDirectory);
 
-    internal CodabixFileAccessContext bxl(string path, bool requiredRead, bool requiredWrite) => GetAccessContext(path, requiredRead, requiredWrite);
-
     internal CodabixFileAccessContext GetAccessContext(string path, bool requiredRead, bool requiredWrite)
     {
         if (effectivePermissions == null)
