@@ -31,9 +31,9 @@ public partial class CodabixWindowsNetworkResource : IDisposable
 
         var netResource = new NetResource
         {
-            Scope = c.GlobalNetwork,
-            ResourceType = d.Disk,
-            DisplayType = b.Share,
+            Scope = NetResourceScope.GlobalNetwork,
+            ResourceType = NetResourceType.Disk,
+            DisplayType = NetResourceDisplayType.Share,
             LocalName = _localNamePointer,
             RemoteName = _remoteNamePointer,
         };
@@ -80,19 +80,19 @@ public partial class CodabixWindowsNetworkResource : IDisposable
     }
 
     // RESOURCEDISPLAYTYPE_*
-    private enum b
+    private enum NetResourceDisplayType
     {
         Share = 3,
     }
 
     // RESOURCE_* (scope)
-    private enum c
+    private enum NetResourceScope
     {
         GlobalNetwork = 2,
     }
 
     // RESOURCETYPE_*
-    private enum d
+    private enum NetResourceType
     {
         Disk = 1,
     }

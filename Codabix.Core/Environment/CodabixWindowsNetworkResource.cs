@@ -44,11 +44,11 @@ public partial class CodabixWindowsNetworkResource
     [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
     private struct NetResource
     {
-        public c Scope;
+        public NetResourceScope Scope;
 
-        public d ResourceType;
+        public NetResourceType ResourceType;
 
-        public b DisplayType;
+        public NetResourceDisplayType DisplayType;
 
         public int Usage;
 
