@@ -5,7 +5,7 @@ namespace Codabix.ComponentModel.Dataflow
         /// <summary>
         /// The context returned by <see cref="None"/>: no driver, no logger, only its own cancellation.
         /// </summary>
-        private sealed class dc : CodabixDataContext
+        private sealed class NoneDataContext : CodabixDataContext
         {
         }
     }

@@ -16,7 +16,7 @@ namespace Codabix.ComponentModel.Dataflow
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
         private readonly CancellationTokenSource cancellationTokenSource;
 
-        public static CodabixDataContext None => new dc();
+        public static CodabixDataContext None => new NoneDataContext();
 
         public bool Cancel => GetCancellationTokenSource().Token.IsCancellationRequested;
 
