@@ -18,11 +18,11 @@ public partial class CodabixSettingsJData : CodabixSettingsData
 {
     #region Constructors
 
-    public CodabixSettingsJData() { this.arc = new JObject(); }
+    public CodabixSettingsJData() { this.raw = new JObject(); }
 
     public CodabixSettingsJData(JObject raw) {
         Guard.DenyNull(raw, aa.mo(111066458));
-        this.arc = raw;
+        this.raw = raw;
     }
 
     #endregion
@@ -30,13 +30,13 @@ public partial class CodabixSettingsJData : CodabixSettingsData
     #region Data
 
     [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-    private readonly JObject arc;
+    private readonly JObject raw;
 
     #endregion
 
     #region Public Properties
 
-    public JObject Raw => this.arc;
+    public JObject Raw => this.raw;
 
     #endregion
 
@@ -65,17 +65,17 @@ public partial class CodabixSettingsJData : CodabixSettingsData
 
     public override void ClearSection(string sectionName) {
         Guard.DenyNullOrEmpty(sectionName, aa.mo(111066476));
-        this.arc.Remove(sectionName);
+        this.raw.Remove(sectionName);
     }
 
     public override void ClearSections() {
-        foreach (JProperty section in this.arc.Properties().Where(p => p.Value is JObject).ToArray())
+        foreach (JProperty section in this.raw.Properties().Where(p => p.Value is JObject).ToArray())
             section.Remove();
     }
 
     public override void ClearValue(string propertyName) {
         Guard.DenyNullOrEmpty(propertyName, aa.mo(111066404));
-        this.arc.Remove(propertyName);
+        this.raw.Remove(propertyName);
     }
 
     public override CodabixSettingsData GetSection(
@@ -88,14 +88,14 @@ public partial class CodabixSettingsJData : CodabixSettingsData
 
         if (options.IsSet(CodabixSettingsSectionRetrievalOptions.CreateNew)) {
             result = new JObject();
-            this.arc[sectionName] = result;
+            this.raw[sectionName] = result;
         } else {
-            var resultToken = this.arc[sectionName];
+            var resultToken = this.raw[sectionName];
 
             if (resultToken == null &&
                 options.IsSet(CodabixSettingsSectionRetrievalOptions.CreateIfMissing)) {
                 result = new JObject();
-                this.arc[sectionName] = result;
+                this.raw[sectionName] = result;
             } else if (resultToken != null)
                 result = resultToken.Value<JObject>();
         }
@@ -109,7 +109,7 @@ public partial class CodabixSettingsJData : CodabixSettingsData
     }
 
     public override IEnumerable<CodabixSettingsData> GetSections() {
-        foreach (var section in this.arc.PropertyValues().OfType<JObject>())
+        foreach (var section in this.raw.PropertyValues().OfType<JObject>())
             yield return new CodabixSettingsJData(section);
     }
 
@@ -122,16 +122,16 @@ public partial class CodabixSettingsJData : CodabixSettingsData
         if (options.IsSet(CodabixSettingsSectionRetrievalOptions.CreateNew)) {
             var newSection = new JArray();
 
-            this.arc[sectionName] = newSection;
+            this.raw[sectionName] = newSection;
         } else {
-            var container      = this.arc[sectionName];
+            var container      = this.raw[sectionName];
             JArray currentArray = null;
 
             if (container == null &&
                 options.IsSet(CodabixSettingsSectionRetrievalOptions.CreateIfMissing)) {
                 currentArray = new JArray();
 
-                this.arc.Add(new JProperty(sectionName, currentArray));
+                this.raw.Add(new JProperty(sectionName, currentArray));
             } else if (container != null) {
                 currentArray = container.Value<JArray>();
             }
@@ -152,16 +152,16 @@ public partial class CodabixSettingsJData : CodabixSettingsData
     public override T GetValue<T>(string propertyName, [AllowNull] T defaultValue = default) {
         Guard.DenyNullOrEmpty(propertyName, aa.mo(111066404));
 
-        if (this.arc.Property(propertyName) == null)
+        if (this.raw.Property(propertyName) == null)
             return defaultValue;
 
-        return this.arc.Value<T>(propertyName);
+        return this.raw.Value<T>(propertyName);
     }
 
     public IEnumerable<T> GetArrayValue<T>(string propertyName) {
         Guard.DenyNullOrEmpty(propertyName, aa.mo(111066404));
 
-        var propertyArray = this.arc[propertyName];
+        var propertyArray = this.raw[propertyName];
 
         if (propertyArray == null)
             return Array.Empty<T>();
@@ -182,17 +182,17 @@ public partial class CodabixSettingsJData : CodabixSettingsData
     public override void Save(TextWriter writer) {
         Guard.DenyNull(writer, aa.mo(111066385));
 
-        writer.Write(this.arc.ToString());
+        writer.Write(this.raw.ToString());
     }
 
     public override void SetValue<T>(string propertyName, T value) {
         Guard.DenyNullOrEmpty(propertyName, aa.mo(111066404));
 
-        this.arc[propertyName] = value != null ? JToken.FromObject(value) : null;
+        this.raw[propertyName] = value != null ? JToken.FromObject(value) : null;
     }
 
     public override string ToString() {
-        return this.arc.ToString();
+        return this.raw.ToString();
     }
 
     #endregion
