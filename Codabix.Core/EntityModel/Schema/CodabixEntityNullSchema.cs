@@ -9,7 +9,7 @@ public sealed partial class CodabixEntityNullSchema : CodabixEntitySchema
     private static CodabixEntityNullSchema? instance;
 
     [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-    private static object lo = new object();
+    private static object syncRoot = new object();
 
     /// <summary>
     /// Ruft die einzige Instanz des Schemas ab.
@@ -18,7 +18,7 @@ public sealed partial class CodabixEntityNullSchema : CodabixEntitySchema
     {
         get
         {
-            lock (lo)
+            lock (syncRoot)
             {
                 // Create instance if not existent
                 instance ??= new CodabixEntityNullSchema();
