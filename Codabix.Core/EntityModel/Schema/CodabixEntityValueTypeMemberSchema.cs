@@ -97,39 +97,39 @@ namespace Codabix.EntityModel.Schema
 		{
 			get
 			{
-				object obj;
-				string str = this.GetText("Description");
-				if (str == null)
+				object attributeDescription;
+				string description = this.GetText("Description");
+				if (description == null)
 				{
 					CodabixEntityAttribute cbxEntityAttribute = memberEntityAttribute;
 					if (cbxEntityAttribute == null)
 					{
-						obj = null;
+						attributeDescription = null;
 					}
 					else
 					{
-						obj = cbxEntityAttribute.Description;
+						attributeDescription = cbxEntityAttribute.Description;
 					}
-					str = (string)obj;
-					if (str == null)
+					description = (string)attributeDescription;
+					if (description == null)
 					{
 						CodabixEntityAttribute cbxEntityAttribute1 = typeEntityAttribute;
 						if (cbxEntityAttribute1 == null)
 						{
-							obj = null;
+							attributeDescription = null;
 						}
 						else
 						{
-							obj = cbxEntityAttribute1.Description;
+							attributeDescription = cbxEntityAttribute1.Description;
 						}
-						str = (string)obj;
-						if (str == null)
+						description = (string)attributeDescription;
+						if (description == null)
 						{
-							str = base.Description;
+							description = base.Description;
 						}
 					}
 				}
-				return str;
+				return description;
 			}
 		}
 
@@ -137,39 +137,39 @@ namespace Codabix.EntityModel.Schema
 		{
 			get
 			{
-				object obj;
-				string str = this.GetText();
-				if (str == null)
+				object attributeDisplayName;
+				string displayName = this.GetText();
+				if (displayName == null)
 				{
 					CodabixEntityAttribute cbxEntityAttribute = memberEntityAttribute;
 					if (cbxEntityAttribute == null)
 					{
-						obj = null;
+						attributeDisplayName = null;
 					}
 					else
 					{
-						obj = cbxEntityAttribute.DisplayName;
+						attributeDisplayName = cbxEntityAttribute.DisplayName;
 					}
-					str = (string)obj;
-					if (str == null)
+					displayName = (string)attributeDisplayName;
+					if (displayName == null)
 					{
 						CodabixEntityAttribute cbxEntityAttribute1 = typeEntityAttribute;
 						if (cbxEntityAttribute1 == null)
 						{
-							obj = null;
+							attributeDisplayName = null;
 						}
 						else
 						{
-							obj = cbxEntityAttribute1.DisplayName;
+							attributeDisplayName = cbxEntityAttribute1.DisplayName;
 						}
-						str = (string)obj;
-						if (str == null)
+						displayName = (string)attributeDisplayName;
+						if (displayName == null)
 						{
-							str = base.DisplayName;
+							displayName = base.DisplayName;
 						}
 					}
 				}
-				return str;
+				return displayName;
 			}
 		}
 
@@ -177,7 +177,7 @@ namespace Codabix.EntityModel.Schema
 		{
 			get
 			{
-				object obj;
+				object attributeDescription;
 				if (!string.IsNullOrEmpty(this.GetText("Description")))
 				{
 					return true;
@@ -185,17 +185,17 @@ namespace Codabix.EntityModel.Schema
 				CodabixEntityAttribute cbxEntityAttribute = memberEntityAttribute;
 				if (cbxEntityAttribute == null)
 				{
-					obj = null;
+					attributeDescription = null;
 				}
 				else
 				{
-					obj = cbxEntityAttribute.Description;
+					attributeDescription = cbxEntityAttribute.Description;
 				}
-				string str = (string)obj;
-				if (string.IsNullOrEmpty(str))
+				string memberDescription = (string)attributeDescription;
+				if (string.IsNullOrEmpty(memberDescription))
 				{
-					CodabixEntityAttribute str1 = typeEntityAttribute;
-					return !string.IsNullOrEmpty(str1 != null ? str1.Description : null);
+					CodabixEntityAttribute typeAttribute = typeEntityAttribute;
+					return !string.IsNullOrEmpty(typeAttribute != null ? typeAttribute.Description : null);
 				}
 				return true;
 			}
@@ -205,7 +205,7 @@ namespace Codabix.EntityModel.Schema
 		{
 			get
 			{
-				object obj;
+				object attributeDisplayName;
 				if (!string.IsNullOrEmpty(this.GetText()))
 				{
 					return true;
@@ -213,17 +213,17 @@ namespace Codabix.EntityModel.Schema
 				CodabixEntityAttribute cbxEntityAttribute = memberEntityAttribute;
 				if (cbxEntityAttribute == null)
 				{
-					obj = null;
+					attributeDisplayName = null;
 				}
 				else
 				{
-					obj = cbxEntityAttribute.DisplayName;
+					attributeDisplayName = cbxEntityAttribute.DisplayName;
 				}
-				string str = (string)obj;
-				if (string.IsNullOrEmpty(str))
+				string memberDisplayName = (string)attributeDisplayName;
+				if (string.IsNullOrEmpty(memberDisplayName))
 				{
-					CodabixEntityAttribute str1 = typeEntityAttribute;
-					return !string.IsNullOrEmpty(str1 != null ? str1.DisplayName : null);
+					CodabixEntityAttribute typeAttribute = typeEntityAttribute;
+					return !string.IsNullOrEmpty(typeAttribute != null ? typeAttribute.DisplayName : null);
 				}
 				return true;
 			}
@@ -233,17 +233,17 @@ namespace Codabix.EntityModel.Schema
 		{
 			get
 			{
-				bool flag;
+				bool memberHasInterval;
 				CodabixEntityHistoryAttribute cbxEntityHistoryAttribute = memberHistoryAttribute;
 				if (cbxEntityHistoryAttribute == null)
 				{
-					flag = false;
+					memberHasInterval = false;
 				}
 				else
 				{
-					flag = cbxEntityHistoryAttribute.HasInterval;
+					memberHasInterval = cbxEntityHistoryAttribute.HasInterval;
 				}
-				if (!flag)
+				if (!memberHasInterval)
 				{
 					CodabixEntityHistoryAttribute cbxEntityHistoryAttribute1 = typeHistoryAttribute;
 					if (cbxEntityHistoryAttribute1 == null)
@@ -272,17 +272,17 @@ namespace Codabix.EntityModel.Schema
 		{
 			get
 			{
-				bool flag;
+				bool memberHasResolution;
 				CodabixEntityHistoryAttribute cbxEntityHistoryAttribute = memberHistoryAttribute;
 				if (cbxEntityHistoryAttribute == null)
 				{
-					flag = false;
+					memberHasResolution = false;
 				}
 				else
 				{
-					flag = cbxEntityHistoryAttribute.HasResolution;
+					memberHasResolution = cbxEntityHistoryAttribute.HasResolution;
 				}
-				if (!flag)
+				if (!memberHasResolution)
 				{
 					CodabixEntityHistoryAttribute cbxEntityHistoryAttribute1 = typeHistoryAttribute;
 					if (cbxEntityHistoryAttribute1 == null)
