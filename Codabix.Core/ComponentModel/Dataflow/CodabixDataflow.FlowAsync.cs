@@ -12,14 +12,14 @@ public static partial class CodabixDataflow {
     // Summary:
     //      Yields the flow of every sink bound to the target, then the startup of
     //      the target's driver if it has one.
-    private static IEnumerable<Task> FlowAsync<T, TSink>(CodabixDataflow<T>.Sink<TSink>[] Sinks, CodabixDataContext Target, CancellationToken token) where TSink : CodabixDataflow<T> {
-        foreach (var Sink in Sinks) {
-            yield return Sink.Use(Target).FlowAsync(token);
+    private static IEnumerable<Task> FlowAsync<T, TSink>(CodabixDataflow<T>.Sink<TSink>[] sinks, CodabixDataContext target, CancellationToken token) where TSink : CodabixDataflow<T> {
+        foreach (var sink in sinks) {
+            yield return sink.Use(target).FlowAsync(token);
         }
 
-        var Startup = Target.Driver?.StartupAsync(token);
-        if (Startup != null) {
-            yield return Startup;
+        var startup = target.Driver?.StartupAsync(token);
+        if (startup != null) {
+            yield return startup;
         }
     }
 
