@@ -19,7 +19,7 @@ namespace Codabix.EntityModel
         public CodabixEntitySaveSettings(CodabixEntitySaveSettings original)
         {
             Lorvirix.Guard.DenyNull(original, nameof(original));
-            this.setOriginal(original);
+            this.SetOriginal(original);
             this.Options = original.Options;
         }
 
@@ -33,7 +33,7 @@ namespace Codabix.EntityModel
 
         public CodabixEntitySaveSettings Original => this.original;
 
-        private void setOriginal(CodabixEntitySaveSettings original)
+        private void SetOriginal(CodabixEntitySaveSettings original)
         {
             this.original = original;
         }
@@ -41,7 +41,7 @@ namespace Codabix.EntityModel
         public CodabixEntitySaveSettings Clone()
         {
             var clone = new CodabixEntitySaveSettings(this.Options);
-            clone.setOriginal(Original);
+            clone.SetOriginal(Original);
             return clone;
         }
 

@@ -49,7 +49,7 @@ namespace Codabix.EntityModel
 
         public Operation SaveOperation => this.saveOperation;
 
-        internal static string getId(ICodabixEntity entity)
+        internal static string GetId(ICodabixEntity entity)
         {
             ICodabixEntityMember ownedEntityMember = null;
             string parentId = null;
@@ -57,7 +57,7 @@ namespace Codabix.EntityModel
             if ((ownedEntityMember = entity as ICodabixEntityMember) != null &&
                 ownedEntityMember.Owner != null)
             {
-                parentId = getId(ownedEntityMember.Owner) + @"\";
+                parentId = GetId(ownedEntityMember.Owner) + @"\";
             }
 
             var node = entity as ICodabixEntityNode;
@@ -158,7 +158,7 @@ namespace Codabix.EntityModel
                 OperationDepth += 1;
                 var entity = this.parent.entity;
                 this.indentText = string.Empty.PadRight(OperationDepth * 4, ' ');
-                var id = getId(this.parent.entity);
+                var id = GetId(this.parent.entity);
 
                 this.callCount++;
 
