@@ -557,14 +557,14 @@ namespace Codabix.EntityModel
                 return;
             }
 
-            var PropertyChanged = this.PropertyChanged;
+            var propertyChanged = this.PropertyChanged;
 
-            if (PropertyChanged == null)
+            if (propertyChanged == null)
             {
                 return;
             }
 
-            PropertyChanged.Invoke(this, e);
+            propertyChanged.Invoke(this, e);
         }
 
         protected virtual void OnPropertyChanging(PropertyChangingEventArgs e)
@@ -574,14 +574,14 @@ namespace Codabix.EntityModel
                 return;
             }
 
-            var PropertyChanging = this.PropertyChanging;
+            var propertyChanging = this.PropertyChanging;
 
-            if (PropertyChanging == null)
+            if (propertyChanging == null)
             {
                 return;
             }
 
-            PropertyChanging.Invoke(this, e);
+            propertyChanging.Invoke(this, e);
         }
 
         protected void RaisePropertyChanged(String propertyName)

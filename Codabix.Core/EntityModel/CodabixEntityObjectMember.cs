@@ -221,9 +221,7 @@ namespace Codabix.EntityModel
 
         protected sealed override void LoadCore(CodabixEntityLoadSettings settings)
         {
-            var _settings = settings;
-
-            (instance as ICodabixEntity)?.Load(_settings);
+            (instance as ICodabixEntity)?.Load(settings);
 
             base.LoadCore(settings);            
         }
@@ -233,9 +231,9 @@ namespace Codabix.EntityModel
             if (!IsInitializing)
                 State = CodabixEntityState.Modified;
 
-            EventHandler<ICodabixEntityObjectMember, InstanceChangedEventArgs> temp = InstanceChanged;
-            if (temp != null)
-                temp(this, e);
+            EventHandler<ICodabixEntityObjectMember, InstanceChangedEventArgs> handler = InstanceChanged;
+            if (handler != null)
+                handler(this, e);
         }
 
         protected void RaiseInstanceChanged(ICodabixEntityObject oldInstance, ICodabixEntityObject newInstance)
@@ -246,12 +244,12 @@ namespace Codabix.EntityModel
         protected sealed override void SaveCore(CodabixEntitySaveSettings settings)
         {
             // If we save an instance, we should never clear data lists and we always want to save history data!
-            var _settings = new CodabixEntitySaveSettings(settings)
+            var instanceSettings = new CodabixEntitySaveSettings(settings)
             {
                 Options = settings.Options & ~CodabixEntitySaveOptions.ClearDataList & ~CodabixEntitySaveOptions.IgnoreHistoryData
             };
 
-            (instance as ICodabixEntity)?.Save(_settings);            
+            (instance as ICodabixEntity)?.Save(instanceSettings);            
 
             base.SaveCore(settings);            
         }
