@@ -169,7 +169,7 @@ namespace Codabix
             var nodeType = _node.Type;
             var nodeValueType = _node.ValueType;
             if ( nodeType == CodabixNodeType.File || nodeType == CodabixNodeType.Directory )
-                return (T)( _node.Path ?? (object)defaultValue );
+                return (T)( _node.Path ?? defaultValue );
 
             var value = _node.Value;
 
@@ -260,11 +260,11 @@ namespace Codabix
                         if ( nodeValueType.TypeCode == CodabixTypeCode.String )
                         {
                             object enumValue = Enum.ToObject( type, value );
-                            nodeValue = new CodabixNodeValue( (object)Enum.GetName( type, enumValue ) );
+                            nodeValue = new CodabixNodeValue( Enum.GetName( type, enumValue ) );
                         }
                         else if ( nodeValueType.IsNumeric )
                         {
-                            nodeValue = new CodabixNodeValue( (object)Convert.ToInt32( (object)value ) );
+                            nodeValue = new CodabixNodeValue( Convert.ToInt32( value ) );
                         }
                         else
                         {

@@ -53,7 +53,7 @@ namespace Codabix
             }
             else
             {
-                IReadOnlyList<string> parts = ((IReadOnlyList<object>)valuesArray).SelectList(x => EscapeEx(SerializeEx(x, valueType)));
+                IReadOnlyList<string> parts = valuesArray.SelectList(x => EscapeEx(SerializeEx(x, valueType)));
                 if (parts.Count > 0) return "," + string.Join(",", parts);
                 else return string.Empty;
             }

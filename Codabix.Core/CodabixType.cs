@@ -601,12 +601,12 @@ namespace Codabix
                 this.values = new CodabixTypeValueReadOnlyCollection(values ?? Array.Empty<CodabixTypeValue>());
                 this.validators = new CodabixTypeValidatorReadOnlyCollection(validators ?? Array.Empty<ICodabixTypeValidator>());
 
-                if (this.fields.Contains((CodabixTypeField)null))
+                if (this.fields.Contains(null))
                 {
                     throw new ArgumentException($"{nameof(fields)} must not contain null.");
                 }
 
-                if (this.values.Contains((CodabixTypeValue)null))
+                if (this.values.Contains(null))
                 {
                     throw new ArgumentException($"{nameof(values)} must not contain null.");
                 }

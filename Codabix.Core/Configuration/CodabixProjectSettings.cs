@@ -387,7 +387,7 @@ public class CodabixProjectSettings : CodabixSettings
 
         ThrowIfReadOnly();
 
-        var content = (projectSettings as CodabixProjectSettings);
+        var content = projectSettings;
         if (content != null)
         {
             _passwordSecurity = content._passwordSecurity;

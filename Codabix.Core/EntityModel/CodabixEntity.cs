@@ -117,7 +117,7 @@ namespace Codabix.EntityModel
                             oldStructure = CodabixNodeStructure.Of(binding.Node);
                         }
 
-                        CodabixNodeStructure newStructure = CodabixNodeStructure.Of((ICodabixEntity)this);
+                        CodabixNodeStructure newStructure = CodabixNodeStructure.Of(this);
 
                         // ...on history values?
                         if (newStructure.HistoryIntervalIsSet)
@@ -440,7 +440,7 @@ namespace Codabix.EntityModel
                             {
                                 CodabixNodeRetrievalResult retrievalResult;
 
-                                ICodabixNode retrievedNode = service.GetNode((ICodabixEntity)this, retrievalOptions, out retrievalResult);
+                                ICodabixNode retrievedNode = service.GetNode(this, retrievalOptions, out retrievalResult);
 
                                 // Handle node change (different identifier)...
                                 if (node != retrievedNode)

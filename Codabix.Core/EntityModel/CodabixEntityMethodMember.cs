@@ -298,7 +298,7 @@ namespace Codabix.EntityModel {
         }
 
         protected virtual void LoadCore(CodabixEntityLoadSettings settings, ICodabixEntityParameter parameter) {
-            ((ICodabixEntity)parameter).Load(settings);
+            parameter.Load(settings);
         }
 
         protected override void SaveCore(CodabixEntitySaveSettings settings) {
@@ -324,7 +324,7 @@ namespace Codabix.EntityModel {
         }
 
         protected virtual void SaveCore(CodabixEntitySaveSettings settings, ICodabixEntityParameter parameter) {
-            ((ICodabixEntity)parameter).Save(settings);
+            parameter.Save(settings);
         }
 
         private void InitializeParameters() {

@@ -546,7 +546,7 @@ namespace Codabix.EntityModel
         {
             if (!(member is ICodabixEntityObjectMember) || this.IsFolder)
             {
-                ((ICodabixEntity)member).Load(settings);
+                member.Load(settings);
             }
         }
 
@@ -630,7 +630,7 @@ namespace Codabix.EntityModel
         {
             if (!(member is ICodabixEntityObjectMember) || this.IsFolder)
             {
-                ((ICodabixEntity)member).Save(settings);
+                member.Save(settings);
             }
         }
 

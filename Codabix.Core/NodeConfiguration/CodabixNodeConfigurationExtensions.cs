@@ -69,12 +69,12 @@ namespace Codabix.NodeConfiguration
 
         public static void SetAttachedItemConfiguration<T>(this ICodabixEntityCollection<T> entity, params CodabixNodePath[] entityPaths) where T : ICodabixEntity
         {
-            SetAttachedConfiguration((ICodabixEntity)entity, () => entity?.ItemSchema, schema => CodabixNodeConfiguration.Of(schema, entityPaths));
+            SetAttachedConfiguration(entity, () => entity?.ItemSchema, schema => CodabixNodeConfiguration.Of(schema, entityPaths));
         }
 
         public static void SetAttachedItemConfiguration<T>(this ICodabixEntityCollection<T> entity, string title, params CodabixNodePath[] entityPaths) where T : ICodabixEntity
         {
-            SetAttachedConfiguration((ICodabixEntity)entity, () => entity?.ItemSchema, schema => CodabixNodeConfiguration.Of(schema, title, entityPaths));
+            SetAttachedConfiguration(entity, () => entity?.ItemSchema, schema => CodabixNodeConfiguration.Of(schema, title, entityPaths));
         }
 
         private static void SetAttachedConfiguration(this ICodabixEntity entity, Func<ICodabixEntitySchema?> schema, Func<ICodabixEntityObjectSchema, CodabixAttachedNodeConfiguration> configuration)
@@ -139,7 +139,7 @@ namespace Codabix.NodeConfiguration
 
         public static CodabixAttachedNodeConfiguration? GetAttachedItemConfiguration<T>(this ICodabixEntityCollection<T> entity) where T : ICodabixEntity
         {
-            return GetAttachedConfiguration((ICodabixEntity)entity);
+            return GetAttachedConfiguration(entity);
         }
 
         public static void RegisterContextMenuAction(this ICodabixNode node, ICodabixNodeService nodeService, CodabixContextMenuAction action)

@@ -81,7 +81,7 @@ public class CodabixAccessSecurity
             else if (fileAccessLevel is CodabixFileAccessLevel.Administrator or CodabixFileAccessLevel.SuperUser)
             {
                 // permit the whole file system if access level is an administrative one
-                AddPermission(fullAccess, (string?)null, CodabixFileAccess.Allow, CodabixFileAccess.Allow, null, null);
+                AddPermission(fullAccess, null, CodabixFileAccess.Allow, CodabixFileAccess.Allow, null, null);
             }
 
             // user specified permissions

@@ -42,22 +42,22 @@ namespace Codabix.EntityModel.Schema
 
         public override String Description
         {
-            get => ((ICodabixEntityResourceContainer)this).GetText("Description") ?? this.attribute?.Description ?? base.Description;
+            get => this.GetText("Description") ?? this.attribute?.Description ?? base.Description;
         }
 
         public override String DisplayName
         {
-            get => ((ICodabixEntityResourceContainer)this).GetText() ?? this.attribute?.DisplayName ?? base.DisplayName;
+            get => this.GetText() ?? this.attribute?.DisplayName ?? base.DisplayName;
         }
 
         public override Boolean HasDescription
         {
-            get => !String.IsNullOrEmpty(((ICodabixEntityResourceContainer)this).GetText("Description")) || !String.IsNullOrEmpty(this.attribute?.Description);
+            get => !String.IsNullOrEmpty(this.GetText("Description")) || !String.IsNullOrEmpty(this.attribute?.Description);
         }
 
         public override Boolean HasDisplayName
         {
-            get => !String.IsNullOrEmpty(((ICodabixEntityResourceContainer)this).GetText()) || !String.IsNullOrEmpty(this.attribute?.DisplayName);
+            get => !String.IsNullOrEmpty(this.GetText()) || !String.IsNullOrEmpty(this.attribute?.DisplayName);
         }
 
         public override Boolean HasHistoryInterval
@@ -97,7 +97,7 @@ namespace Codabix.EntityModel.Schema
 
         public override Int32? HistoryInterval
         {
-            get => this.historyAttribute?.HasInterval ?? false ? this.historyAttribute.Interval : (Int32?)null;
+            get => this.historyAttribute?.HasInterval ?? false ? this.historyAttribute.Interval : null;
         }
 
         public override CodabixNodeHistoryOptions HistoryOptions
@@ -107,7 +107,7 @@ namespace Codabix.EntityModel.Schema
 
         public override Double? HistoryResolution
         {
-            get => this.historyAttribute?.HasResolution ?? false ? this.historyAttribute.Resolution : (Double?)null;
+            get => this.historyAttribute?.HasResolution ?? false ? this.historyAttribute.Resolution : null;
         }
 
         public override Guid Identifier
@@ -142,7 +142,7 @@ namespace Codabix.EntityModel.Schema
 
         String ICodabixEntityResourceContainer.Path
         {
-            get => ((ICodabixEntityResourceContainer)this).GetPath();
+            get => this.GetPath();
         }
 
         ICodabixEntityResourceContainer ICodabixEntityResourceContainer.Parent

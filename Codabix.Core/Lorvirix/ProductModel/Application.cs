@@ -94,7 +94,7 @@ namespace Lorvirix.ProductModel {
         public static System.Diagnostics.Process Start(params string[] arguments) {
             string fileName = Path ?? Process.GetCurrentProcess().MainModule.FileName;
 
-            return System.Diagnostics.Process.Start(fileName, (IEnumerable<string>)arguments);
+            return System.Diagnostics.Process.Start(fileName, arguments);
         }
 
         public T GetExtension<T>([CallerMemberName] string extensionName = "") {
