@@ -23,7 +23,7 @@ namespace Codabix
             }
 
             this.isByteArray = typeof(T) == typeof(byte);
-            var maxArrayLength = this.isByteArray ? 1000000 : CodabixArray<T>.MaxArrayLength;
+            var maxArrayLength = this.isByteArray ? CodabixBlob.MaxValueStringAndBlobLength : CodabixArray<T>.MaxArrayLength;
             if (this.value.Length > maxArrayLength)
             {
                 throw new ArgumentException($"array length is maximum {maxArrayLength}");

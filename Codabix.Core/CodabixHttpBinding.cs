@@ -204,7 +204,7 @@ namespace Codabix
                 }
             }
 
-            if (this.port is <= 0 or > 65535)
+            if (this.port is <= 0 or > IPEndPoint.MaxPort)
             {
                 throw new InvalidOperationException($"invalid port {this.port}");
             }

@@ -998,7 +998,7 @@ public class CodabixProjectSettings : CodabixSettings
             "The configured web server mode is not available on this platform.");
         }
 
-        if (_httpPort <= 0 || _httpPort > 65535)
+        if (_httpPort <= 0 || _httpPort > IPEndPoint.MaxPort)
             throw new InvalidOperationException($"The configured HTTP port '{_httpPort}' is out of range.");
 
         foreach (var entry in _contentSecurityPolicyFrameAncestorSources)

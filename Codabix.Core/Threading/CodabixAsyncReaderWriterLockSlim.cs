@@ -26,7 +26,7 @@ namespace Codabix.Threading
                 return Timeout.Infinite;
             }
 
-            return (int)Math.Max(0L, millisecondsTimeout - (CodabixTimeUtils.GetTimestampTicks(true) - startTime) / 10000L);
+            return (int)Math.Max(0L, millisecondsTimeout - (CodabixTimeUtils.GetTimestampTicks(true) - startTime) / TimeSpan.TicksPerMillisecond);
         }
 
         /// <inheritdoc />

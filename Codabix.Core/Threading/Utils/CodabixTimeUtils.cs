@@ -52,7 +52,7 @@ namespace Codabix.Threading.Utils
                 return time;
             }
 
-            return (long)((double)1e7 * (ulong)System.Diagnostics.Stopwatch.GetTimestamp() / (ulong)System.Diagnostics.Stopwatch.Frequency);
+            return (long)((double)TimeSpan.TicksPerSecond * (ulong)System.Diagnostics.Stopwatch.GetTimestamp() / (ulong)System.Diagnostics.Stopwatch.Frequency);
         }
 
         /// <summary>
