@@ -765,7 +765,7 @@ public class CodabixProjectSettings : CodabixSettings
 
         if (data.GetValue<Newtonsoft.Json.Linq.JObject>("files", null) is { } fileAccessSettingsSec)
         {
-            var clsr_fileAccessPermissions = new List<CodabixFileAccessPermission>();
+            var fileAccessPermissions = new List<CodabixFileAccessPermission>();
 
             var fileAccessPermissionList = (Newtonsoft.Json.Linq.JArray?)fileAccessSettingsSec["permissions"];
             if (fileAccessPermissionList != null)
@@ -826,7 +826,7 @@ public class CodabixProjectSettings : CodabixSettings
                         networkConnectionDrive: (string?)fileAccessPermission[isAlternativeFormat ? "NetPath" : "netpath"]
                     );
 
-                    clsr_fileAccessPermissions.Add(fileAccess);
+                    fileAccessPermissions.Add(fileAccess);
                 }
             }
 
@@ -851,7 +851,7 @@ public class CodabixProjectSettings : CodabixSettings
 
             _accessSecurity = new(
                 fileAccessLevel,
-                clsr_fileAccessPermissions,
+                fileAccessPermissions,
                 ((bool?)fileAccessSettingsSec["allowOutboundConnections"]) ?? true,
                 ((bool?)fileAccessSettingsSec["allowCSharp"]) == true
                 );
