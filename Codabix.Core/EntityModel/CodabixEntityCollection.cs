@@ -36,27 +36,27 @@ public partial class CodabixEntityCollection<T> : CodabixEntityObject, ICodabixE
 	{
 		add
 		{
-			NotifyCollectionChangedEventHandler eventHandler = collectionChanged;
-			NotifyCollectionChangedEventHandler eventHandler2;
+			NotifyCollectionChangedEventHandler current = collectionChanged;
+			NotifyCollectionChangedEventHandler original;
 			do
 			{
-				eventHandler2 = eventHandler;
-				NotifyCollectionChangedEventHandler value2 = (NotifyCollectionChangedEventHandler)Delegate.Combine(eventHandler2, value);
-				eventHandler = Interlocked.CompareExchange(ref collectionChanged, value2, eventHandler2);
+				original = current;
+				NotifyCollectionChangedEventHandler combined = (NotifyCollectionChangedEventHandler)Delegate.Combine(original, value);
+				current = Interlocked.CompareExchange(ref collectionChanged, combined, original);
 			}
-			while (eventHandler != eventHandler2);
+			while (current != original);
 		}
 		remove
 		{
-			NotifyCollectionChangedEventHandler eventHandler = collectionChanged;
-			NotifyCollectionChangedEventHandler eventHandler2;
+			NotifyCollectionChangedEventHandler current = collectionChanged;
+			NotifyCollectionChangedEventHandler original;
 			do
 			{
-				eventHandler2 = eventHandler;
-				NotifyCollectionChangedEventHandler value2 = (NotifyCollectionChangedEventHandler)Delegate.Remove(eventHandler2, value);
-				eventHandler = Interlocked.CompareExchange(ref collectionChanged, value2, eventHandler2);
+				original = current;
+				NotifyCollectionChangedEventHandler remaining = (NotifyCollectionChangedEventHandler)Delegate.Remove(original, value);
+				current = Interlocked.CompareExchange(ref collectionChanged, remaining, original);
 			}
-			while (eventHandler != eventHandler2);
+			while (current != original);
 		}
 	}
 
@@ -664,20 +664,20 @@ public partial class CodabixEntityCollection<T> : CodabixEntityObject, ICodabixE
 				{
 					using (var writeLock = Service.LockWrite())
 					{
-						var old = e.OldItems;
-						if (old != null)
+						var oldItems = e.OldItems;
+						if (oldItems != null)
 						{
-							for (int i = old.Count, j = 0; j < i; j++)
+							for (int i = oldItems.Count, j = 0; j < i; j++)
 							{
-								((T)old[j]).Delete();
+								((T)oldItems[j]).Delete();
 							}
 						}
-						var new2 = e.NewItems;
-						if (new2 != null)
+						var newItems = e.NewItems;
+						if (newItems != null)
 						{
-							for (int k = new2.Count, l = 0; l < k; l++)
+							for (int k = newItems.Count, l = 0; l < k; l++)
 							{
-								((T)new2[l]).Save();
+								((T)newItems[l]).Save();
 							}
 						}
 					}
