@@ -412,9 +412,9 @@ public partial class CodabixEntityBinding
     protected bool TryGetEntity<T>(out T? entity)
         where T : ICodabixEntity
     {
-        ICodabixEntity? nspace = null;
-        bool flag = this.entity.TryGetTarget(out nspace);
-        entity = (T?)nspace;
-        return flag;
+        ICodabixEntity? target = null;
+        bool found = this.entity.TryGetTarget(out target);
+        entity = (T?)target;
+        return found;
     }
 }

@@ -231,9 +231,9 @@ namespace Codabix.EntityModel.Modules
                 }
             }
 
-            for (Int32 num = 0; num < numberOfChannels; num++)
+            for (Int32 index = 0; index < numberOfChannels; index++)
             {
-                var channel = channels[num];
+                var channel = channels[index];
 
                 if (channel.Control.IsActive)
                     channel.Start();
