@@ -204,12 +204,12 @@ namespace Codabix
                         }
                     case CodabixTypeCode.Object:
                         {
-                            var obj = ((CodabixObject)value!).GetFieldValues();
+                            var fieldValues = ((CodabixObject)value!).GetFieldValues();
                             var sb = new StringBuilder();
                             for (int i = 0; i < valueType.Fields!.Count; i++)
                             {
                                 var field = valueType.Fields[i];
-                                var currentValue = obj[i];
+                                var currentValue = fieldValues[i];
                                 if (currentValue == null) sb.Append("_");
                                 else
                                 {

@@ -80,9 +80,9 @@ namespace Codabix.NodeConfiguration
                         children.Add(newChild);
                     }
                 }
-                else if(schema is ICodabixEntityObjectMemberSchema obj)
+                else if(schema is ICodabixEntityObjectMemberSchema objectMemberSchema)
                 {
-                    children.AddRange(CreateMemberDescriptors(nodePath, obj));
+                    children.AddRange(CreateMemberDescriptors(nodePath, objectMemberSchema));
                 }
             }
 

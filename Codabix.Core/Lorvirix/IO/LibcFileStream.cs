@@ -204,10 +204,10 @@ public partial class LibcFileStream
     /// </remarks>
     public int Ioctl(int request, int data)
     {
-        var data0 = IntPtr.Size == 8
+        var dataPointer = IntPtr.Size == 8
             ? new IntPtr((uint)data)
             : new IntPtr(data);
-        return Ioctl(request, data0);
+        return Ioctl(request, dataPointer);
     }
 
     /// <summary>
