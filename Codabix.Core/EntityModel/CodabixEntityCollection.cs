@@ -447,11 +447,11 @@ public partial class CodabixEntityCollection<T> : CodabixEntityObject, ICodabixE
 
 		protected override void ClearItems()
 		{
-			var monitor_obj = syncRoot;
-			bool lock_taken = false;
+			var lockObject = syncRoot;
+			bool lockTaken = false;
 			try
 			{
-				Monitor.Enter(monitor_obj, ref lock_taken);
+				Monitor.Enter(lockObject, ref lockTaken);
 				var array = new T1[Count];
 				Items.CopyTo(array, 0);
 				base.ClearItems();
@@ -462,9 +462,9 @@ public partial class CodabixEntityCollection<T> : CodabixEntityObject, ICodabixE
 			}
 			finally
 			{
-				if (lock_taken)
+				if (lockTaken)
 				{
-					Monitor.Exit(monitor_obj);
+					Monitor.Exit(lockObject);
 				}
 			}
 		}
@@ -477,11 +477,11 @@ public partial class CodabixEntityCollection<T> : CodabixEntityObject, ICodabixE
 
 		protected override void InsertItem(int index, T1 item)
 		{
-			var monitor_obj = syncRoot;
-			bool lock_taken = false;
+			var lockObject = syncRoot;
+			bool lockTaken = false;
 			try
 			{
-				Monitor.Enter(monitor_obj, ref lock_taken);
+				Monitor.Enter(lockObject, ref lockTaken);
 				base.InsertItem(index, item);
 				if (notifyChanges)
 				{
@@ -490,56 +490,56 @@ public partial class CodabixEntityCollection<T> : CodabixEntityObject, ICodabixE
 			}
 			finally
 			{
-				if (lock_taken)
+				if (lockTaken)
 				{
-					Monitor.Exit(monitor_obj);
+					Monitor.Exit(lockObject);
 				}
 			}
 		}
 
 		protected override void RemoveItem(int index)
 		{
-			var monitor_obj = syncRoot;
-			bool lock_taken = false;
+			var lockObject = syncRoot;
+			bool lockTaken = false;
 			try
 			{
-				Monitor.Enter(monitor_obj, ref lock_taken);
-				T1 val = Items[index];
+				Monitor.Enter(lockObject, ref lockTaken);
+				T1 removedItem = Items[index];
 				base.RemoveItem(index);
 				if (notifyChanges)
 				{
-					owner.RaiseCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, val));
+					owner.RaiseCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, removedItem));
 				}
 
 			}
 			finally
 			{
-				if (lock_taken)
+				if (lockTaken)
 				{
-					Monitor.Exit(monitor_obj);
+					Monitor.Exit(lockObject);
 				}
 			}
 		}
 
 		protected override void SetItem(int index, T1 item)
 		{
-			var monitor_obj = syncRoot;
-			bool lock_taken = false;
+			var lockObject = syncRoot;
+			bool lockTaken = false;
 			try
 			{
-				Monitor.Enter(monitor_obj, ref lock_taken);
-				T1 val = Items[index];
+				Monitor.Enter(lockObject, ref lockTaken);
+				T1 replacedItem = Items[index];
 				base.SetItem(index, item);
 				if (notifyChanges)
 				{
-					owner.RaiseCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Replace, item, val));
+					owner.RaiseCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Replace, item, replacedItem));
 				}
 			}
 			finally
 			{
-				if (lock_taken)
+				if (lockTaken)
 				{
-					Monitor.Exit(monitor_obj);
+					Monitor.Exit(lockObject);
 				}
 			}
 		}

@@ -111,7 +111,7 @@ public partial class CodabixLogger : ICodabixRuntimeLogListener, IDisposable
 	public void LogAndWait(CodabixRuntimeLogCategory category, string message, DateTime? logDate = null)
 	{
 		var syncObj = new object();
-		var everything_logged = false;
+		var everythingLogged = false;
 		var semaphore = new SemaphoreSlim(0);
 		try
 		{
@@ -120,7 +120,7 @@ public partial class CodabixLogger : ICodabixRuntimeLogListener, IDisposable
 			{
 				lock (syncObj)
 				{
-					if (!everything_logged)
+					if (!everythingLogged)
 					{
 						semaphore.Release();
 					}
@@ -132,7 +132,7 @@ public partial class CodabixLogger : ICodabixRuntimeLogListener, IDisposable
 		{
 			lock (syncObj)
 			{
-				everything_logged = true;
+				everythingLogged = true;
 				semaphore.Dispose();
 			}
 		}
