@@ -70,7 +70,7 @@ public class CodabixSimpleThreadPool : IDisposable
 		list  = new();
 
 		// spawn all initial threads
-		for (Int32 p0 = 0; p0 < minThreads; p0++)
+		for (Int32 i = 0; i < minThreads; i++)
 			Spawn();
 
 		// watch the queue until stopped
