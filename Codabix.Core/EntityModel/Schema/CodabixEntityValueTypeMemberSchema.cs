@@ -71,23 +71,23 @@ namespace Codabix.EntityModel.Schema
 		{
 			get
 			{
-				CodabixEntityBindingAttribute cbxEntityBindingAttribute = memberBindingAttribute;
+				CodabixEntityBindingAttribute attribute = memberBindingAttribute;
 				CodabixEntityBindingMode mode;
-				if (cbxEntityBindingAttribute == null)
+				if (attribute == null)
 				{
-					cbxEntityBindingAttribute = typeBindingAttribute;
-					if (cbxEntityBindingAttribute == null)
+					attribute = typeBindingAttribute;
+					if (attribute == null)
 					{
 						mode = base.BindingMode;
 					}
 					else
 					{
-						mode = cbxEntityBindingAttribute.Mode;
+						mode = attribute.Mode;
 					}
 				}
 				else
 				{
-					mode = cbxEntityBindingAttribute.Mode;
+					mode = attribute.Mode;
 				}
 				return mode;
 			}
@@ -101,26 +101,26 @@ namespace Codabix.EntityModel.Schema
 				string description = this.GetText("Description");
 				if (description == null)
 				{
-					CodabixEntityAttribute cbxEntityAttribute = memberEntityAttribute;
-					if (cbxEntityAttribute == null)
+					CodabixEntityAttribute memberAttribute = memberEntityAttribute;
+					if (memberAttribute == null)
 					{
 						attributeDescription = null;
 					}
 					else
 					{
-						attributeDescription = cbxEntityAttribute.Description;
+						attributeDescription = memberAttribute.Description;
 					}
 					description = (string)attributeDescription;
 					if (description == null)
 					{
-						CodabixEntityAttribute cbxEntityAttribute1 = typeEntityAttribute;
-						if (cbxEntityAttribute1 == null)
+						CodabixEntityAttribute typeAttribute = typeEntityAttribute;
+						if (typeAttribute == null)
 						{
 							attributeDescription = null;
 						}
 						else
 						{
-							attributeDescription = cbxEntityAttribute1.Description;
+							attributeDescription = typeAttribute.Description;
 						}
 						description = (string)attributeDescription;
 						if (description == null)
@@ -141,26 +141,26 @@ namespace Codabix.EntityModel.Schema
 				string displayName = this.GetText();
 				if (displayName == null)
 				{
-					CodabixEntityAttribute cbxEntityAttribute = memberEntityAttribute;
-					if (cbxEntityAttribute == null)
+					CodabixEntityAttribute memberAttribute = memberEntityAttribute;
+					if (memberAttribute == null)
 					{
 						attributeDisplayName = null;
 					}
 					else
 					{
-						attributeDisplayName = cbxEntityAttribute.DisplayName;
+						attributeDisplayName = memberAttribute.DisplayName;
 					}
 					displayName = (string)attributeDisplayName;
 					if (displayName == null)
 					{
-						CodabixEntityAttribute cbxEntityAttribute1 = typeEntityAttribute;
-						if (cbxEntityAttribute1 == null)
+						CodabixEntityAttribute typeAttribute = typeEntityAttribute;
+						if (typeAttribute == null)
 						{
 							attributeDisplayName = null;
 						}
 						else
 						{
-							attributeDisplayName = cbxEntityAttribute1.DisplayName;
+							attributeDisplayName = typeAttribute.DisplayName;
 						}
 						displayName = (string)attributeDisplayName;
 						if (displayName == null)
@@ -182,14 +182,14 @@ namespace Codabix.EntityModel.Schema
 				{
 					return true;
 				}
-				CodabixEntityAttribute cbxEntityAttribute = memberEntityAttribute;
-				if (cbxEntityAttribute == null)
+				CodabixEntityAttribute memberAttribute = memberEntityAttribute;
+				if (memberAttribute == null)
 				{
 					attributeDescription = null;
 				}
 				else
 				{
-					attributeDescription = cbxEntityAttribute.Description;
+					attributeDescription = memberAttribute.Description;
 				}
 				string memberDescription = (string)attributeDescription;
 				if (string.IsNullOrEmpty(memberDescription))
@@ -210,14 +210,14 @@ namespace Codabix.EntityModel.Schema
 				{
 					return true;
 				}
-				CodabixEntityAttribute cbxEntityAttribute = memberEntityAttribute;
-				if (cbxEntityAttribute == null)
+				CodabixEntityAttribute memberAttribute = memberEntityAttribute;
+				if (memberAttribute == null)
 				{
 					attributeDisplayName = null;
 				}
 				else
 				{
-					attributeDisplayName = cbxEntityAttribute.DisplayName;
+					attributeDisplayName = memberAttribute.DisplayName;
 				}
 				string memberDisplayName = (string)attributeDisplayName;
 				if (string.IsNullOrEmpty(memberDisplayName))
@@ -234,23 +234,23 @@ namespace Codabix.EntityModel.Schema
 			get
 			{
 				bool memberHasInterval;
-				CodabixEntityHistoryAttribute cbxEntityHistoryAttribute = memberHistoryAttribute;
-				if (cbxEntityHistoryAttribute == null)
+				CodabixEntityHistoryAttribute memberAttribute = memberHistoryAttribute;
+				if (memberAttribute == null)
 				{
 					memberHasInterval = false;
 				}
 				else
 				{
-					memberHasInterval = cbxEntityHistoryAttribute.HasInterval;
+					memberHasInterval = memberAttribute.HasInterval;
 				}
 				if (!memberHasInterval)
 				{
-					CodabixEntityHistoryAttribute cbxEntityHistoryAttribute1 = typeHistoryAttribute;
-					if (cbxEntityHistoryAttribute1 == null)
+					CodabixEntityHistoryAttribute typeAttribute = typeHistoryAttribute;
+					if (typeAttribute == null)
 					{
 						return false;
 					}
-					return cbxEntityHistoryAttribute1.HasInterval;
+					return typeAttribute.HasInterval;
 				}
 				return true;
 			}
@@ -273,23 +273,23 @@ namespace Codabix.EntityModel.Schema
 			get
 			{
 				bool memberHasResolution;
-				CodabixEntityHistoryAttribute cbxEntityHistoryAttribute = memberHistoryAttribute;
-				if (cbxEntityHistoryAttribute == null)
+				CodabixEntityHistoryAttribute memberAttribute = memberHistoryAttribute;
+				if (memberAttribute == null)
 				{
 					memberHasResolution = false;
 				}
 				else
 				{
-					memberHasResolution = cbxEntityHistoryAttribute.HasResolution;
+					memberHasResolution = memberAttribute.HasResolution;
 				}
 				if (!memberHasResolution)
 				{
-					CodabixEntityHistoryAttribute cbxEntityHistoryAttribute1 = typeHistoryAttribute;
-					if (cbxEntityHistoryAttribute1 == null)
+					CodabixEntityHistoryAttribute typeAttribute = typeHistoryAttribute;
+					if (typeAttribute == null)
 					{
 						return false;
 					}
-					return cbxEntityHistoryAttribute1.HasResolution;
+					return typeAttribute.HasResolution;
 				}
 				return true;
 			}
@@ -300,25 +300,25 @@ namespace Codabix.EntityModel.Schema
 			get
 			{
 				object name;
-				CodabixEntityAttribute cbxEntityAttribute = memberEntityAttribute;
-				if (cbxEntityAttribute == null)
+				CodabixEntityAttribute memberAttribute = memberEntityAttribute;
+				if (memberAttribute == null)
 				{
 					name = null;
 				}
 				else
 				{
-					name = cbxEntityAttribute.Name;
+					name = memberAttribute.Name;
 				}
 				if (string.IsNullOrEmpty((string)name))
 				{
-					CodabixEntityAttribute cbxEntityAttribute1 = typeEntityAttribute;
-					if (cbxEntityAttribute1 == null)
+					CodabixEntityAttribute typeAttribute = typeEntityAttribute;
+					if (typeAttribute == null)
 					{
 						name = null;
 					}
 					else
 					{
-						name = cbxEntityAttribute1.Name;
+						name = typeAttribute.Name;
 					}
 					if (string.IsNullOrEmpty((string)name))
 					{
@@ -378,23 +378,23 @@ namespace Codabix.EntityModel.Schema
 		{
 			get
 			{
-				CodabixEntityHistoryAttribute cbxEntityHistoryAttribute = memberHistoryAttribute;
+				CodabixEntityHistoryAttribute attribute = memberHistoryAttribute;
 				int? interval;
-				if (cbxEntityHistoryAttribute == null)
+				if (attribute == null)
 				{
-					cbxEntityHistoryAttribute = typeHistoryAttribute;
-					if (cbxEntityHistoryAttribute == null)
+					attribute = typeHistoryAttribute;
+					if (attribute == null)
 					{
 						interval = base.HistoryInterval;
 					}
 					else
 					{
-						interval = new int?(cbxEntityHistoryAttribute.Interval);
+						interval = new int?(attribute.Interval);
 					}
 				}
 				else
 				{
-					interval = new int?(cbxEntityHistoryAttribute.Interval);
+					interval = new int?(attribute.Interval);
 				}
 				return interval;
 			}
@@ -404,16 +404,16 @@ namespace Codabix.EntityModel.Schema
 		{
 			get
 			{
-				CodabixEntityHistoryAttribute cbxEntityHistoryAttribute = memberHistoryAttribute;
+				CodabixEntityHistoryAttribute memberAttribute = memberHistoryAttribute;
 				CodabixNodeHistoryOptions? options;
-				if (cbxEntityHistoryAttribute == null)
+				if (memberAttribute == null)
 				{
-					CodabixEntityHistoryAttribute cbxEntityHistoryAttribute1 = typeHistoryAttribute;
-					options = (cbxEntityHistoryAttribute1 != null ? new CodabixNodeHistoryOptions?(cbxEntityHistoryAttribute1.Options) : null);
+					CodabixEntityHistoryAttribute typeAttribute = typeHistoryAttribute;
+					options = (typeAttribute != null ? new CodabixNodeHistoryOptions?(typeAttribute.Options) : null);
 				}
 				else
 				{
-					options = new CodabixNodeHistoryOptions?(cbxEntityHistoryAttribute.Options);
+					options = new CodabixNodeHistoryOptions?(memberAttribute.Options);
 				}
 				CodabixNodeHistoryOptions? nullable = options;
 				return (nullable.HasValue ? nullable.GetValueOrDefault() : base.HistoryOptions);
@@ -424,23 +424,23 @@ namespace Codabix.EntityModel.Schema
 		{
 			get
 			{
-				CodabixEntityHistoryAttribute cbxEntityHistoryAttribute = memberHistoryAttribute;
+				CodabixEntityHistoryAttribute attribute = memberHistoryAttribute;
 				double? resolution;
-				if (cbxEntityHistoryAttribute == null)
+				if (attribute == null)
 				{
-					cbxEntityHistoryAttribute = typeHistoryAttribute;
-					if (cbxEntityHistoryAttribute == null)
+					attribute = typeHistoryAttribute;
+					if (attribute == null)
 					{
 						resolution = base.HistoryResolution;
 					}
 					else
 					{
-						resolution = new double?(cbxEntityHistoryAttribute.Resolution);
+						resolution = new double?(attribute.Resolution);
 					}
 				}
 				else
 				{
-					resolution = new double?(cbxEntityHistoryAttribute.Resolution);
+					resolution = new double?(attribute.Resolution);
 				}
 				return resolution;
 			}
@@ -450,23 +450,23 @@ namespace Codabix.EntityModel.Schema
 		{
 			get
 			{
-				CodabixEntityIdentifierAttribute cbxEntityIdentifierAttribute = memberIdentifierAttribute;
+				CodabixEntityIdentifierAttribute attribute = memberIdentifierAttribute;
 				Guid value;
-				if (cbxEntityIdentifierAttribute == null)
+				if (attribute == null)
 				{
-					cbxEntityIdentifierAttribute = typeIdentifierAttribute;
-					if (cbxEntityIdentifierAttribute == null)
+					attribute = typeIdentifierAttribute;
+					if (attribute == null)
 					{
 						value = base.Identifier;
 					}
 					else
 					{
-						value = cbxEntityIdentifierAttribute.Value;
+						value = attribute.Value;
 					}
 				}
 				else
 				{
-					value = cbxEntityIdentifierAttribute.Value;
+					value = attribute.Value;
 				}
 				return value;
 			}
@@ -485,25 +485,25 @@ namespace Codabix.EntityModel.Schema
 			get
 			{
 				object name;
-				CodabixEntityResourcesAttribute cbxEntityResourcesAttribute = memberResourcesAttribute;
-				if (cbxEntityResourcesAttribute == null)
+				CodabixEntityResourcesAttribute memberAttribute = memberResourcesAttribute;
+				if (memberAttribute == null)
 				{
 					name = null;
 				}
 				else
 				{
-					name = cbxEntityResourcesAttribute.Name;
+					name = memberAttribute.Name;
 				}
 				if (name == null)
 				{
-					CodabixEntityResourcesAttribute cbxEntityResourcesAttribute1 = typeResourcesAttribute;
-					if (cbxEntityResourcesAttribute1 == null)
+					CodabixEntityResourcesAttribute typeAttribute = typeResourcesAttribute;
+					if (typeAttribute == null)
 					{
 						name = null;
 					}
 					else
 					{
-						name = cbxEntityResourcesAttribute1.Name;
+						name = typeAttribute.Name;
 					}
 					if (name == null)
 					{
@@ -519,22 +519,22 @@ namespace Codabix.EntityModel.Schema
 			get
 			{
 				CodabixNodeOperationAccess access;
-				CodabixEntityOperationAccessAttribute cbxEntityOperationAccessAttribute = memberOperationAccessAttribute;
-				if (cbxEntityOperationAccessAttribute == null)
+				CodabixEntityOperationAccessAttribute attribute = memberOperationAccessAttribute;
+				if (attribute == null)
 				{
-					cbxEntityOperationAccessAttribute = typeOperationAccessAttribute;
-					if (cbxEntityOperationAccessAttribute == null)
+					attribute = typeOperationAccessAttribute;
+					if (attribute == null)
 					{
 						access = base.OperationAccess;
 					}
 					else
 					{
-						access = cbxEntityOperationAccessAttribute.Access;
+						access = attribute.Access;
 					}
 				}
 				else
 				{
-					access = cbxEntityOperationAccessAttribute.Access;
+					access = attribute.Access;
 				}
 				return access;
 			}
@@ -545,22 +545,22 @@ namespace Codabix.EntityModel.Schema
 			get
 			{
 				int order;
-				CodabixEntityAttribute cbxEntityAttribute = memberEntityAttribute;
-				if (cbxEntityAttribute == null)
+				CodabixEntityAttribute attribute = memberEntityAttribute;
+				if (attribute == null)
 				{
-					cbxEntityAttribute = typeEntityAttribute;
-					if (cbxEntityAttribute == null)
+					attribute = typeEntityAttribute;
+					if (attribute == null)
 					{
 						order = base.Order;
 					}
 					else
 					{
-						order = cbxEntityAttribute.Order;
+						order = attribute.Order;
 					}
 				}
 				else
 				{
-					order = cbxEntityAttribute.Order;
+					order = attribute.Order;
 				}
 				return order;
 			}
@@ -587,22 +587,22 @@ namespace Codabix.EntityModel.Schema
 			get
 			{
 				CodabixNodePropertyAccess access;
-				CodabixEntityReadAccessAttribute cbxEntityReadAccessAttribute = memberReadAccessAttribute;
-				if (cbxEntityReadAccessAttribute == null)
+				CodabixEntityReadAccessAttribute attribute = memberReadAccessAttribute;
+				if (attribute == null)
 				{
-					cbxEntityReadAccessAttribute = typeReadAccessAttribute;
-					if (cbxEntityReadAccessAttribute == null)
+					attribute = typeReadAccessAttribute;
+					if (attribute == null)
 					{
 						access = base.ReadAccess;
 					}
 					else
 					{
-						access = cbxEntityReadAccessAttribute.Access;
+						access = attribute.Access;
 					}
 				}
 				else
 				{
-					access = cbxEntityReadAccessAttribute.Access;
+					access = attribute.Access;
 				}
 				return access;
 			}
@@ -629,22 +629,22 @@ namespace Codabix.EntityModel.Schema
 			get
 			{
 				CodabixNodePropertyAccess access;
-				CodabixEntityWriteAccessAttribute cbxEntityWriteAccessAttribute = memberWriteAccessAttribute;
-				if (cbxEntityWriteAccessAttribute == null)
+				CodabixEntityWriteAccessAttribute attribute = memberWriteAccessAttribute;
+				if (attribute == null)
 				{
-					cbxEntityWriteAccessAttribute = typeWriteAccessAttribute;
-					if (cbxEntityWriteAccessAttribute == null)
+					attribute = typeWriteAccessAttribute;
+					if (attribute == null)
 					{
 						access = base.WriteAccess;
 					}
 					else
 					{
-						access = cbxEntityWriteAccessAttribute.Access;
+						access = attribute.Access;
 					}
 				}
 				else
 				{
-					access = cbxEntityWriteAccessAttribute.Access;
+					access = attribute.Access;
 				}
 				return access;
 			}
