@@ -53,7 +53,7 @@ namespace Codabix
             }
             else
             {
-                IReadOnlyList<string> parts = ((IReadOnlyList<object>)valuesArray).SelectList(x => EscapeEx(SerializeEx(x, valueType)));
+                IReadOnlyList<string> parts = valuesArray.SelectList(x => EscapeEx(SerializeEx(x, valueType)));
                 if (parts.Count > 0) return "," + string.Join(",", parts);
                 else return string.Empty;
             }
@@ -204,12 +204,12 @@ namespace Codabix
                         }
                     case CodabixTypeCode.Object:
                         {
-                            var obj = ((CodabixObject)value!).GetFieldValues();
+                            var fieldValues = ((CodabixObject)value!).GetFieldValues();
                             var sb = new StringBuilder();
                             for (int i = 0; i < valueType.Fields!.Count; i++)
                             {
                                 var field = valueType.Fields[i];
-                                var currentValue = obj[i];
+                                var currentValue = fieldValues[i];
                                 if (currentValue == null) sb.Append("_");
                                 else
                                 {

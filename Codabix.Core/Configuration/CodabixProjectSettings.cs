@@ -387,7 +387,7 @@ public class CodabixProjectSettings : CodabixSettings
 
         ThrowIfReadOnly();
 
-        var content = (projectSettings as CodabixProjectSettings);
+        var content = projectSettings;
         if (content != null)
         {
             _passwordSecurity = content._passwordSecurity;
@@ -765,7 +765,7 @@ public class CodabixProjectSettings : CodabixSettings
 
         if (data.GetValue<Newtonsoft.Json.Linq.JObject>("files", null) is { } fileAccessSettingsSec)
         {
-            var clsr_fileAccessPermissions = new List<CodabixFileAccessPermission>();
+            var fileAccessPermissions = new List<CodabixFileAccessPermission>();
 
             var fileAccessPermissionList = (Newtonsoft.Json.Linq.JArray?)fileAccessSettingsSec["permissions"];
             if (fileAccessPermissionList != null)
@@ -826,7 +826,7 @@ public class CodabixProjectSettings : CodabixSettings
                         networkConnectionDrive: (string?)fileAccessPermission[isAlternativeFormat ? "NetPath" : "netpath"]
                     );
 
-                    clsr_fileAccessPermissions.Add(fileAccess);
+                    fileAccessPermissions.Add(fileAccess);
                 }
             }
 
@@ -851,7 +851,7 @@ public class CodabixProjectSettings : CodabixSettings
 
             _accessSecurity = new(
                 fileAccessLevel,
-                clsr_fileAccessPermissions,
+                fileAccessPermissions,
                 ((bool?)fileAccessSettingsSec["allowOutboundConnections"]) ?? true,
                 ((bool?)fileAccessSettingsSec["allowCSharp"]) == true
                 );
@@ -998,7 +998,7 @@ public class CodabixProjectSettings : CodabixSettings
             "The configured web server mode is not available on this platform.");
         }
 
-        if (_httpPort <= 0 || _httpPort > 65535)
+        if (_httpPort <= 0 || _httpPort > IPEndPoint.MaxPort)
             throw new InvalidOperationException($"The configured HTTP port '{_httpPort}' is out of range.");
 
         foreach (var entry in _contentSecurityPolicyFrameAncestorSources)

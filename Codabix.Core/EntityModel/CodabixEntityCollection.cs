@@ -36,27 +36,27 @@ public partial class CodabixEntityCollection<T> : CodabixEntityObject, ICodabixE
 	{
 		add
 		{
-			NotifyCollectionChangedEventHandler eventHandler = collectionChanged;
-			NotifyCollectionChangedEventHandler eventHandler2;
+			NotifyCollectionChangedEventHandler current = collectionChanged;
+			NotifyCollectionChangedEventHandler original;
 			do
 			{
-				eventHandler2 = eventHandler;
-				NotifyCollectionChangedEventHandler value2 = (NotifyCollectionChangedEventHandler)Delegate.Combine(eventHandler2, value);
-				eventHandler = Interlocked.CompareExchange(ref collectionChanged, value2, eventHandler2);
+				original = current;
+				NotifyCollectionChangedEventHandler combined = (NotifyCollectionChangedEventHandler)Delegate.Combine(original, value);
+				current = Interlocked.CompareExchange(ref collectionChanged, combined, original);
 			}
-			while (eventHandler != eventHandler2);
+			while (current != original);
 		}
 		remove
 		{
-			NotifyCollectionChangedEventHandler eventHandler = collectionChanged;
-			NotifyCollectionChangedEventHandler eventHandler2;
+			NotifyCollectionChangedEventHandler current = collectionChanged;
+			NotifyCollectionChangedEventHandler original;
 			do
 			{
-				eventHandler2 = eventHandler;
-				NotifyCollectionChangedEventHandler value2 = (NotifyCollectionChangedEventHandler)Delegate.Remove(eventHandler2, value);
-				eventHandler = Interlocked.CompareExchange(ref collectionChanged, value2, eventHandler2);
+				original = current;
+				NotifyCollectionChangedEventHandler remaining = (NotifyCollectionChangedEventHandler)Delegate.Remove(original, value);
+				current = Interlocked.CompareExchange(ref collectionChanged, remaining, original);
 			}
-			while (eventHandler != eventHandler2);
+			while (current != original);
 		}
 	}
 
@@ -447,11 +447,11 @@ public partial class CodabixEntityCollection<T> : CodabixEntityObject, ICodabixE
 
 		protected override void ClearItems()
 		{
-			var monitor_obj = syncRoot;
-			bool lock_taken = false;
+			var lockObject = syncRoot;
+			bool lockTaken = false;
 			try
 			{
-				Monitor.Enter(monitor_obj, ref lock_taken);
+				Monitor.Enter(lockObject, ref lockTaken);
 				var array = new T1[Count];
 				Items.CopyTo(array, 0);
 				base.ClearItems();
@@ -462,9 +462,9 @@ public partial class CodabixEntityCollection<T> : CodabixEntityObject, ICodabixE
 			}
 			finally
 			{
-				if (lock_taken)
+				if (lockTaken)
 				{
-					Monitor.Exit(monitor_obj);
+					Monitor.Exit(lockObject);
 				}
 			}
 		}
@@ -477,11 +477,11 @@ public partial class CodabixEntityCollection<T> : CodabixEntityObject, ICodabixE
 
 		protected override void InsertItem(int index, T1 item)
 		{
-			var monitor_obj = syncRoot;
-			bool lock_taken = false;
+			var lockObject = syncRoot;
+			bool lockTaken = false;
 			try
 			{
-				Monitor.Enter(monitor_obj, ref lock_taken);
+				Monitor.Enter(lockObject, ref lockTaken);
 				base.InsertItem(index, item);
 				if (notifyChanges)
 				{
@@ -490,56 +490,56 @@ public partial class CodabixEntityCollection<T> : CodabixEntityObject, ICodabixE
 			}
 			finally
 			{
-				if (lock_taken)
+				if (lockTaken)
 				{
-					Monitor.Exit(monitor_obj);
+					Monitor.Exit(lockObject);
 				}
 			}
 		}
 
 		protected override void RemoveItem(int index)
 		{
-			var monitor_obj = syncRoot;
-			bool lock_taken = false;
+			var lockObject = syncRoot;
+			bool lockTaken = false;
 			try
 			{
-				Monitor.Enter(monitor_obj, ref lock_taken);
-				T1 val = Items[index];
+				Monitor.Enter(lockObject, ref lockTaken);
+				T1 removedItem = Items[index];
 				base.RemoveItem(index);
 				if (notifyChanges)
 				{
-					owner.RaiseCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, val));
+					owner.RaiseCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, removedItem));
 				}
 
 			}
 			finally
 			{
-				if (lock_taken)
+				if (lockTaken)
 				{
-					Monitor.Exit(monitor_obj);
+					Monitor.Exit(lockObject);
 				}
 			}
 		}
 
 		protected override void SetItem(int index, T1 item)
 		{
-			var monitor_obj = syncRoot;
-			bool lock_taken = false;
+			var lockObject = syncRoot;
+			bool lockTaken = false;
 			try
 			{
-				Monitor.Enter(monitor_obj, ref lock_taken);
-				T1 val = Items[index];
+				Monitor.Enter(lockObject, ref lockTaken);
+				T1 replacedItem = Items[index];
 				base.SetItem(index, item);
 				if (notifyChanges)
 				{
-					owner.RaiseCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Replace, item, val));
+					owner.RaiseCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Replace, item, replacedItem));
 				}
 			}
 			finally
 			{
-				if (lock_taken)
+				if (lockTaken)
 				{
-					Monitor.Exit(monitor_obj);
+					Monitor.Exit(lockObject);
 				}
 			}
 		}
@@ -664,20 +664,20 @@ public partial class CodabixEntityCollection<T> : CodabixEntityObject, ICodabixE
 				{
 					using (var writeLock = Service.LockWrite())
 					{
-						var old = e.OldItems;
-						if (old != null)
+						var oldItems = e.OldItems;
+						if (oldItems != null)
 						{
-							for (int i = old.Count, j = 0; j < i; j++)
+							for (int i = oldItems.Count, j = 0; j < i; j++)
 							{
-								((T)old[j]).Delete();
+								((T)oldItems[j]).Delete();
 							}
 						}
-						var new2 = e.NewItems;
-						if (new2 != null)
+						var newItems = e.NewItems;
+						if (newItems != null)
 						{
-							for (int k = new2.Count, l = 0; l < k; l++)
+							for (int k = newItems.Count, l = 0; l < k; l++)
 							{
-								((T)new2[l]).Save();
+								((T)newItems[l]).Save();
 							}
 						}
 					}

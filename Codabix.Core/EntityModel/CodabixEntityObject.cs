@@ -546,7 +546,7 @@ namespace Codabix.EntityModel
         {
             if (!(member is ICodabixEntityObjectMember) || this.IsFolder)
             {
-                ((ICodabixEntity)member).Load(settings);
+                member.Load(settings);
             }
         }
 
@@ -557,14 +557,14 @@ namespace Codabix.EntityModel
                 return;
             }
 
-            var PropertyChanged = this.PropertyChanged;
+            var propertyChanged = this.PropertyChanged;
 
-            if (PropertyChanged == null)
+            if (propertyChanged == null)
             {
                 return;
             }
 
-            PropertyChanged.Invoke(this, e);
+            propertyChanged.Invoke(this, e);
         }
 
         protected virtual void OnPropertyChanging(PropertyChangingEventArgs e)
@@ -574,14 +574,14 @@ namespace Codabix.EntityModel
                 return;
             }
 
-            var PropertyChanging = this.PropertyChanging;
+            var propertyChanging = this.PropertyChanging;
 
-            if (PropertyChanging == null)
+            if (propertyChanging == null)
             {
                 return;
             }
 
-            PropertyChanging.Invoke(this, e);
+            propertyChanging.Invoke(this, e);
         }
 
         protected void RaisePropertyChanged(String propertyName)
@@ -630,7 +630,7 @@ namespace Codabix.EntityModel
         {
             if (!(member is ICodabixEntityObjectMember) || this.IsFolder)
             {
-                ((ICodabixEntity)member).Save(settings);
+                member.Save(settings);
             }
         }
 

@@ -81,7 +81,7 @@ public class CodabixAccessSecurity
             else if (fileAccessLevel is CodabixFileAccessLevel.Administrator or CodabixFileAccessLevel.SuperUser)
             {
                 // permit the whole file system if access level is an administrative one
-                AddPermission(fullAccess, (string?)null, CodabixFileAccess.Allow, CodabixFileAccess.Allow, null, null);
+                AddPermission(fullAccess, null, CodabixFileAccess.Allow, CodabixFileAccess.Allow, null, null);
             }
 
             // user specified permissions
@@ -105,8 +105,6 @@ public class CodabixAccessSecurity
     /// <see cref="CodabixFileAccessLevel.Normal"/> are taken relative to it). Must be called before access checks.
     /// </summary>
     internal void ApplyDirectoryNeedAccess(string projectDirectory) => Init(projectDirectory);
-
-    internal CodabixFileAccessContext bxl(string path, bool requiredRead, bool requiredWrite) => GetAccessContext(path, requiredRead, requiredWrite);
 
     internal CodabixFileAccessContext GetAccessContext(string path, bool requiredRead, bool requiredWrite)
     {
