@@ -1,43 +1,37 @@
-using System;
-using System.Data.Common;
-using System.Runtime.ExceptionServices;
-using System.Threading.Tasks;
 using Codabix;
+using Codabix.EntityModel;
+using Codabix.SqlExchangePlugin;
+using Microsoft.Data.SqlClient;
+using MySqlConnector;
+using Npgsql;
+using Oracle.ManagedDataAccess.Client;
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Collections.Specialized;
+using System.Data.Common;
+using System.Data.Odbc;
+using System.Runtime.CompilerServices;
+using System.Text.RegularExpressions;
 
 internal sealed partial class NodeCommandHost
 {
-	internal sealed partial class NodeCommandAdapter : ICodabixNodeAsyncCommand, ICodabixNodeCommand
+	private readonly SqlExchangeChannel entity;
+	private readonly ICodabixEntityService entityService;
+	private readonly long? timeout;
+
+	public NodeCommandHost(SqlExchangeChannel data, long? timeout)
 	{
-		public NodeCommandAdapter(NodeCommandHost host, ICodabixNode node, ExchangeOperation operation)
-		{
-			this.host = host;
-			this.node = node;
-			this.operation = operation;
-		}
-
-		public Task ExecuteAsync(CodabixNodeCommandContext _ctx)
-		{
-			NodeCommandAdapter.CommandState state = new NodeCommandAdapter.CommandState
-			{
-				mh = _ctx,
-				mi = this,
-				mj = new TaskCompletionSource(TaskCreationOptions.RunContinuationsAsynchronously)
-			};
-			Action<ExceptionDispatchInfo, DbConnection> callback = new Action<ExceptionDispatchInfo, DbConnection>(state.mk);
-			ExecutionRequest request = new ExecutionRequest(ExecutionMode.nj);
-			request.jg(callback);
-			bool flag = this.host.fb(request);
-			if (!flag)
-			{
-				throw new InvalidOperationException(StringTable.oe(813054814));
-			}
-			return state.mj.Task;
-		}
-
-		public ICodabixNode node;
-
-		public ExchangeOperation operation;
-
-		public NodeCommandHost host;
+		entity = data;
+		this.timeout = timeout;
+		entityService = ((CodabixEntity)data).Binding.Service ?? throw new ArgumentException();
+		subscriptions = new Dictionary<TableEntity, (SqlNodeReader, SqlNodeWriter, SqlNodeReader, SqlNodeWriter, NotifyCollectionChangedRecursiveEventHandler, NotifyCollectionChangedRecursiveEventHandler)>();
+		pendingRequests = new();
+		requestSignal = new(0);
 	}
+
+	/// <summary>Without a licence volume the channel hands its worker the free-use count instead: the worker does not connect.</summary>
+	private string LicenceRefusal => $"Free-use license exceeded, channel is limited by one. (count = {timeout})";
+
+	private static readonly Regex validationPattern = new(@"(?=(?:^|(?:[^a-zA-Z_]))DECLARE[ \t\r\n]+(?!\z))", RegexOptions.Compiled);
 }
