@@ -6,30 +6,26 @@ using Codabix.EntityModel;
 // The snapshots of the channel's settings and endpoints that its runtime works with (taken under the entity service's read lock).
 partial class LicensedDeviceChannel
 {
-    internal ChannelBinding ok() => new ChannelBinding(this);
+    internal ChannelBinding CreateBinding() => new ChannelBinding(this);
 
     partial class ChannelBinding
     {
-        internal ConnectionSettings.SettingsSnapshot po() => this.settings;
+        internal ConnectionSettings.SettingsSnapshot GetSettings() => this.settings;
 
-        internal EndpointSet.EndpointSetBinding pp() => this.endpoints;
+        internal EndpointSet.EndpointSetBinding GetEndpoints() => this.endpoints;
     }
 
     partial class ChannelDataContext
     {
-        internal static ChannelDataContext os(LicensedDeviceChannel channel) => new ChannelDataContext(channel);
+        internal static ChannelDataContext Create(LicensedDeviceChannel channel) => new ChannelDataContext(channel);
 
-        internal ChannelLifetime os() => this.lifetime;
+        internal ChannelLifetime GetLifetime() => this.lifetime;
 
-        internal EndpointBase.LineEndingResolver ot() => this.receiveResolver;
+        internal EndpointBase.LineEndingResolver GetReceiveResolver() => this.receiveResolver;
 
-        internal EndpointBase.LineEndingResolver ov() => this.transmitResolver;
+        internal EndpointBase.LineEndingResolver GetTransmitResolver() => this.transmitResolver;
 
-        internal ConnectionSettings.SettingsSnapshot GetExclusive() => this.settings;
-
-        internal ChannelLifetime TryReconnect() => this.lifetime;
-
-        internal EndpointBase.LineEndingResolver GetNodeInformation() => this.receiveResolver;
+        internal ConnectionSettings.SettingsSnapshot GetSettings() => this.settings;
 
         internal Task NodeDataReceived(string message) => this.logger.LogInformationAsync(message);
 
@@ -39,13 +35,13 @@ partial class LicensedDeviceChannel
 
 partial class EndpointSet
 {
-    internal EndpointSetBinding pq() => new EndpointSetBinding(this);
+    internal EndpointSetBinding CreateBinding() => new EndpointSetBinding(this);
 
     partial class EndpointSetBinding
     {
-        internal EndpointBase.LineEndingResolver pt() => this.receive;
+        internal EndpointBase.LineEndingResolver GetReceive() => this.receive;
 
-        internal EndpointBase.LineEndingResolver pu() => this.transmit;
+        internal EndpointBase.LineEndingResolver GetTransmit() => this.transmit;
     }
 }
 
@@ -54,17 +50,15 @@ partial class EndpointBase
     /// <summary>The node of the endpoint's buffer.</summary>
     internal ICodabixNode Owner => this.GetMember(nameof(Buffer))!.Binding.Node!;
 
-    internal LineEndingResolver nj() => new LineEndingResolver(this);
+    internal LineEndingResolver CreateResolver() => new LineEndingResolver(this);
 
     partial class LineEndingResolver
     {
-        internal ICodabixNode sl => _selfReference;
-
-        internal ICodabixNode NodeSelector => _selfReference;
+        internal ICodabixNode Node => _selfReference;
 
         internal Encoding Encoding => _encoding;
 
-        internal string GetRxPath() => _separator;
+        internal string GetLineEnding() => _separator;
 
         /// <summary>The bytes to send for a line: the text and the line ending.</summary>
         internal byte[] Encode(string text) => _encoding.GetBytes(text + _separator);
@@ -98,7 +92,7 @@ partial class EndpointBase
 
 partial class ConnectionSettings
 {
-    internal SettingsSnapshot ef() => new SettingsSnapshot(this);
+    internal SettingsSnapshot CreateSnapshot() => new SettingsSnapshot(this);
 
     partial class SettingsSnapshot
     {
@@ -115,6 +109,6 @@ partial class ConnectionSettings
         internal bool RequiresAuthentication() => this.useSsl;
 
         // a timeout of -1 (the default) or 0 is none
-        private static int em(int milliseconds) => milliseconds > 0 ? milliseconds : Timeout.Infinite;
+        private static int ToTimeout(int milliseconds) => milliseconds > 0 ? milliseconds : Timeout.Infinite;
     }
 }

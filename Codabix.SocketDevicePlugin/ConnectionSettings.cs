@@ -64,9 +64,9 @@ internal sealed partial class ConnectionSettings : CodabixDeviceChannelSettings
 			this.address = settings.Address;
 			this.port = settings.Port;
 			this.useSsl = settings.UseSsl;
-			this.connectTimeout = em(settings.ConnectTimeout);
-			this.receiveTimeout = em(settings.ReceiveTimeout);
-			this.transmitTimeout = em(settings.TransmitTimeout);
+			this.connectTimeout = ToTimeout(settings.ConnectTimeout);
+			this.receiveTimeout = ToTimeout(settings.ReceiveTimeout);
+			this.transmitTimeout = ToTimeout(settings.TransmitTimeout);
 		}
 
 		private readonly string address;

@@ -4,17 +4,17 @@ using Codabix.ComponentModel.Dataflow;
 // The dataflow path of the channel (taken while useDataflow is set): the transmit and receive ends of its data.
 partial class NodeRequestProcessor
 {
-    private Task cv(CodabixDataContext context, CancellationToken token) => base.RunCoreAsync(context, token);
+    private Task RunBaseCoreAsync(CodabixDataContext context, CancellationToken token) => base.RunCoreAsync(context, token);
 
-    private byte[] cv(string text) => this.channelContext.ov().Encode(text);
+    private byte[] Encode(string text) => this.channelContext.GetTransmitResolver().Encode(text);
 
     partial class WriteValuesState
     {
-        public void ee() => this.writeValues.Respond(this.statuses);
+        public void Respond() => this.writeValues.Respond(this.statuses);
     }
 }
 
 partial class NodeConnectionProvider
 {
-    private string decodePayload(ReadOnlySequence<byte> payload) => this.socketDevice.ot().Decode(payload);
+    private string decodePayload(ReadOnlySequence<byte> payload) => this.socketDevice.GetReceiveResolver().Decode(payload);
 }

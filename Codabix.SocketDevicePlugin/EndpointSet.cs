@@ -31,8 +31,8 @@ sealed partial class EndpointSet : CodabixEntityObject
         
         internal EndpointSetBinding(EndpointSet endpoints)
         {
-            this.receive = endpoints.Receive.nj();
-            this.transmit = endpoints.Transmit.nj();
+            this.receive = endpoints.Receive.CreateResolver();
+            this.transmit = endpoints.Transmit.CreateResolver();
         }
     }
 }

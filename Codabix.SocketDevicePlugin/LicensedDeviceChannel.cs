@@ -73,13 +73,13 @@ sealed partial class LicensedDeviceChannel : CodabixDeviceChannel
                 else
                 {
                     CodabixProjectSettings.Instance.AccessSecurity.DenyIfOutboundConnectionsNotAllowed();
-                    LicensedDeviceChannel.ChannelDataContext context = LicensedDeviceChannel.ChannelDataContext.os(this);
+                    LicensedDeviceChannel.ChannelDataContext context = LicensedDeviceChannel.ChannelDataContext.Create(this);
                     try
                     {
                         base.LogWarning(ResourceMessages.hn(), Array.Empty<object>());
                         CodabixDataflow<CodabixNodeRequest>.Sink<CodabixNodeDataflow> writeSink = CodabixNodeDataflow.FromWrite(this, new ICodabixNode[]
                         {
-                            context.ov().sl
+                            context.GetTransmitResolver().Node
                         }).To(new ICodabixDataConsumer<CodabixNodeRequest>[]
                         {
                             new NodeRequestProcessor(base.Binding.Service.NodeService)
@@ -89,7 +89,7 @@ sealed partial class LicensedDeviceChannel : CodabixDeviceChannel
                             new NodeConnectionProvider()
                         }).To(this, new ICodabixNode[]
                         {
-                            context.ot().sl
+                            context.GetReceiveResolver().Node
                         });
                         this.dataflowController = CodabixDataflow.RunWith<CodabixNodeRequest, CodabixNodeDataflow>(context, new CodabixDataflow<CodabixNodeRequest>.Sink<CodabixNodeDataflow>[]
                         {
@@ -130,7 +130,7 @@ sealed partial class LicensedDeviceChannel : CodabixDeviceChannel
                 durationInRevokedStateLimitSeconds = new long?(revokedLimitSeconds);
             }
             this.standbyController = new StandbyController(this, durationInRevokedStateLimitSeconds);
-            this.standbyController.ir();
+            this.standbyController.Start();
         }
         return true;
     }
@@ -159,7 +159,7 @@ sealed partial class LicensedDeviceChannel : CodabixDeviceChannel
         }
         else
         {
-            this.standbyController.it();
+            this.standbyController.Stop();
             this.standbyController = null;
         }
         if (this.licenseAcquired)
@@ -193,10 +193,10 @@ sealed partial class LicensedDeviceChannel : CodabixDeviceChannel
             using (channel.Binding.Service.LockRead())
             {
                 channel.Load();
-                LicensedDeviceChannel.ChannelBinding binding = channel.ok();
-                this.settings = binding.po();
-                this.transmitResolver = binding.pp().pu();
-                this.receiveResolver = binding.pp().pt();
+                LicensedDeviceChannel.ChannelBinding binding = channel.CreateBinding();
+                this.settings = binding.GetSettings();
+                this.transmitResolver = binding.GetEndpoints().GetTransmit();
+                this.receiveResolver = binding.GetEndpoints().GetReceive();
                 this.lifetime = new ChannelLifetime();
             }
         }
@@ -214,7 +214,7 @@ sealed partial class LicensedDeviceChannel : CodabixDeviceChannel
             base.Dispose(disposing);
             if (disposing)
             {
-                this.os().Dispose();
+                this.GetLifetime().Dispose();
             }
         }
     }
@@ -227,8 +227,8 @@ sealed partial class LicensedDeviceChannel : CodabixDeviceChannel
         
         internal ChannelBinding(LicensedDeviceChannel channel)
         {
-            this.endpoints = channel.Endpoints.pq();
-            this.settings = ((ConnectionSettings)channel.Settings).ef();
+            this.endpoints = channel.Endpoints.CreateBinding();
+            this.settings = ((ConnectionSettings)channel.Settings).CreateSnapshot();
         }
     }
 }

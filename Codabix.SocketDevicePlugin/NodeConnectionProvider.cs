@@ -56,7 +56,7 @@ internal sealed partial class NodeConnectionProvider : CodabixDataProvider<Codab
 	private async Task writeNodeValueAsync(CodabixNodeValue value)
 	{
 		CodabixNodeRequest.WriteValues writeValuesReq = CodabixNodeRequest.WriteValues.Create(
-			new CodabixWriteNodeValueTuple[] { new CodabixWriteNodeValueTuple(socketDevice.GetNodeInformation().NodeSelector, value) }
+			new CodabixWriteNodeValueTuple[] { new CodabixWriteNodeValueTuple(socketDevice.GetReceiveResolver().Node, value) }
 		);
 
 		await OfferAsync(writeValuesReq);
@@ -91,14 +91,14 @@ internal sealed partial class NodeConnectionProvider : CodabixDataProvider<Codab
 
 		try
 		{
-			using var responseWaiter = await SocketConnection.OpenAsync(socketDevice.GetExclusive(), cancellationToken);
+			using var responseWaiter = await SocketConnection.OpenAsync(socketDevice.GetSettings(), cancellationToken);
 
-			if (socketDevice.GetExclusive().RequiresAuthentication())
+			if (socketDevice.GetSettings().RequiresAuthentication())
 				await responseWaiter.AuthenticateAsync(cancellationToken);
 
 			isDone = true;
 
-			socketDevice.TryReconnect().Reset(responseWaiter);
+			socketDevice.GetLifetime().Reset(responseWaiter);
 			await socketDevice.Logger.LogInformationAsync($"Connected to {responseWaiter.RemoteEndPoint}");
 
 			await reportStatusAsync(CodabixNodeValueStatusCode.Good, null);
@@ -153,7 +153,7 @@ internal sealed partial class NodeConnectionProvider : CodabixDataProvider<Codab
 	private async Task readPipeAsync(Pipe pipe, CancellationToken cancellationToken)
 	{
 		var reader = pipe.Reader;
-		string rxpath = socketDevice.GetNodeInformation().GetRxPath();
+		string rxpath = socketDevice.GetReceiveResolver().GetLineEnding();
 
 		while (!cancellationToken.IsCancellationRequested)
 		{

@@ -39,7 +39,7 @@ internal sealed partial class NodeRequestProcessor : CodabixDataProcessor<Codabi
 
 			using (ICodabixNodeLock nodeLock = await this.nodeService.EnterLockAsync(CodabixNodeLockMode.Write))
 			{
-				CodabixTaskFactory.WrapCallContextChange(new Action(state.ee));
+				CodabixTaskFactory.WrapCallContextChange(new Action(state.Respond));
 			}
 		}), true);
 	}
@@ -52,7 +52,7 @@ internal sealed partial class NodeRequestProcessor : CodabixDataProcessor<Codabi
 			throw new ArgumentException("node context is null", nameof(context));
 		}
 
-		await this.cv(context, token);
+		await this.RunBaseCoreAsync(context, token);
 	}
 
 	private async Task<CodabixNodeValueStatus?> WriteValueAsync(CodabixNodeValue nodeValue, CancellationToken token)
@@ -67,7 +67,7 @@ internal sealed partial class NodeRequestProcessor : CodabixDataProcessor<Codabi
 			}
 			else
 			{
-				data = this.cv(text);
+				data = this.Encode(text);
 			}
 
 			return await this.WriteDataAsync(data, token);
@@ -80,7 +80,7 @@ internal sealed partial class NodeRequestProcessor : CodabixDataProcessor<Codabi
 	{
 		try
 		{
-			await this.channelContext.os().SendAsync(data, token);
+			await this.channelContext.GetLifetime().SendAsync(data, token);
 			return new CodabixNodeValueStatus(CodabixNodeValueStatusCode.Good, null);
 		}
 		catch (Exception ex) when (ex.CanCatch())

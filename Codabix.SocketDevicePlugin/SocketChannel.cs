@@ -19,8 +19,8 @@ internal sealed partial class StandbyController
 
     private ConnectionSettings.SettingsSnapshot? _settings;
     private EndpointSet.EndpointSetBinding? _endpoints;
-    private ICodabixNode? SynchronizationNode;
-    private ICodabixNode? ConnectionNode;
+    private ICodabixNode? _receiveNode;
+    private ICodabixNode? _transmitNode;
 
     private CancellationTokenSource? _cts;
     private Task? _receiveLoopTask;

@@ -9,7 +9,7 @@ using Lorvirix;
 // received lines into the Receive buffer and sends the text written to the Transmit buffer; reconnects when the connection ends.
 partial class StandbyController
 {
-    public void ir()
+    public void Start()
     {
         _cts = new CancellationTokenSource();
         _messageSendingQueue = new ConcurrentQueue<(ReadOnlyMemory<byte> Message, Func<Exception?, Task> CompletedCallback)>();
@@ -18,24 +18,24 @@ partial class StandbyController
         using (Entity.LockRead())
         {
             Instance.Load();
-            var binding = Instance.ok();
-            _settings = binding.po();
-            _endpoints = binding.pp();
-            SynchronizationNode = _endpoints.pt().sl;
-            ConnectionNode = _endpoints.pu().sl;
+            var binding = Instance.CreateBinding();
+            _settings = binding.GetSettings();
+            _endpoints = binding.GetEndpoints();
+            _receiveNode = _endpoints.GetReceive().Node;
+            _transmitNode = _endpoints.GetTransmit().Node;
 
             _currentWriter = new QueueNodeWriter(EnqueueWrittenValues);
-            ConnectionNode.RegisterWriter(_currentWriter);
+            _transmitNode.RegisterWriter(_currentWriter);
         }
 
         _receiveLoopTask = Task.Run(() => RunAsync(_cts.Token));
     }
 
-    public void it()
+    public void Stop()
     {
         using (Entity.LockRead())
         {
-            ConnectionNode!.UnregisterWriter(_currentWriter!);
+            _transmitNode!.UnregisterWriter(_currentWriter!);
         }
 
         _cts!.Cancel();
@@ -106,7 +106,7 @@ partial class StandbyController
 
     private async Task ReceiveLinesAsync(SocketConnection connection, CancellationToken token)
     {
-        var receive = _endpoints!.pt();
+        var receive = _endpoints!.GetReceive();
         var decoder = receive.Encoding.GetDecoder();
         var buffer = new byte[4096];
         var chars = new char[receive.Encoding.GetMaxCharCount(buffer.Length)];
@@ -119,7 +119,7 @@ partial class StandbyController
             if (lines.Count > 0)
             {
                 // values from the device: written without a completion callback, so they are stored directly
-                Entity.NodeService.WriteNodeValuesScheduled(lines.Select(line => new CodabixWriteNodeValueTuple(SynchronizationNode!, new CodabixNodeValue(line))).ToArray());
+                Entity.NodeService.WriteNodeValuesScheduled(lines.Select(line => new CodabixWriteNodeValueTuple(_receiveNode!, new CodabixNodeValue(line))).ToArray());
             }
         }
     }
@@ -148,7 +148,7 @@ partial class StandbyController
             return;
         }
 
-        var transmit = _endpoints!.pu();
+        var transmit = _endpoints!.GetTransmit();
         for (var i = 0; i < values.Count; i++)
         {
             var context = new WriteContext { index = i, batch = batch };

@@ -37,7 +37,7 @@ public class SocketDeviceTests
                 if (lines.Count == 3) threeLines.TrySetResult();
             }
         };
-        var controller = StartLicensed(channel, "StandbyController", "ir");
+        var controller = StartLicensed(channel, "StandbyController");
 
         using var peer = await listener.AcceptTcpClientAsync().WaitAsync(TimeSpan.FromSeconds(10));
         var stream = peer.GetStream();
@@ -58,7 +58,7 @@ public class SocketDeviceTests
         var length = await stream.ReadAsync(sent).AsTask().WaitAsync(TimeSpan.FromSeconds(10));
         Assert.Equal("Grüße\n", Encoding.Latin1.GetString(sent, 0, length));
 
-        Invoke(controller, "it");
+        Invoke(controller, "Stop");
     }
 
     [Fact]
@@ -83,9 +83,9 @@ public class SocketDeviceTests
         channel.Stop();
 
         // nothing listens at the port
-        var controller = StartLicensed(channel, "StandbyController", "ir");
+        var controller = StartLicensed(channel, "StandbyController");
         await WaitForAsync(() => channel.Status.Text.Contains("refused"));
-        Invoke(controller, "it");
+        Invoke(controller, "Stop");
     }
 
     /// <summary>Adds a channel to the plugin's device; its Receive endpoint splits lines at CR+LF.</summary>
