@@ -65,7 +65,7 @@ internal partial class AsyncMessageWriter
         }
         catch (Exception ex) when (ex.CanCatch())
         {
-            pl(ex);
+            LogWarning(ex);
         }
 
         await OnStoppedAsync().ConfigureAwait(false);
@@ -94,10 +94,10 @@ internal partial class AsyncMessageWriter
     protected virtual ValueTask OnStoppedAsync() => default;
 
     /// <summary>Sets the wait (ms) before a pending write fails, -1 for none.</summary>
-    private protected void pn(int timeoutMilliseconds) => _timeoutMilliseconds = timeoutMilliseconds;
+    private protected void SetWriteTimeout(int timeoutMilliseconds) => _timeoutMilliseconds = timeoutMilliseconds;
 
     /// <summary>Logs an error no caller can take.</summary>
-    internal static void pl(Exception error) => Codabix.CodabixRuntimeLog.LogWarning("RFC-1006: " + error.Message);
+    internal static void LogWarning(Exception error) => Codabix.CodabixRuntimeLog.LogWarning("RFC-1006: " + error.Message);
 
     private FramedStream _current;
     private bool _connectedOnce;

@@ -41,7 +41,7 @@ internal partial class AsyncMessageWriter : IAsyncDisposable, IDisposable
         : this()
     {
         Lorvirix.Guard.DenyNull(stream, StringTable.Get(1046595275), false);
-        if (!stream.GetConnectionId().HasValue)
+        if (!stream.GetTpduSize().HasValue)
             throw new InvalidOperationException(StringTable.Get(1046595286));
         _stream = stream;
     }

@@ -16,7 +16,7 @@ namespace Codabix.Rfc1006DevicePlugin
         /// <summary>
         /// Checks the handshake parameters and gives the length of the connection request's TPDU and the TPDU size code.
         /// </summary>
-        public static void GetMemory(int bufferSize, ReadOnlyMemory<byte>? callingTsap, ReadOnlyMemory<byte>? calledTsap, int reference, out int payloadLength, out int tpduSizeCode)
+        public static void CheckHandshakeParameters(int bufferSize, ReadOnlyMemory<byte>? callingTsap, ReadOnlyMemory<byte>? calledTsap, int reference, out int payloadLength, out int tpduSizeCode)
         {
             if (bufferSize < 128 || bufferSize > 65536 || (bufferSize & (bufferSize - 1)) != 0)
                 throw new ArgumentOutOfRangeException(nameof(bufferSize));
@@ -36,7 +36,7 @@ namespace Codabix.Rfc1006DevicePlugin
         /// </summary>
         public async ValueTask<ParsedFrame> HandshakeAsync(ReadOnlyMemory<byte>? callingTsap, ReadOnlyMemory<byte>? calledTsap, int reference, CancellationToken cancellation)
         {
-            GetMemory(bufferSize, callingTsap, calledTsap, reference, out var payloadLength, out _);
+            CheckHandshakeParameters(bufferSize, callingTsap, calledTsap, reference, out var payloadLength, out _);
 
             var request = new WriteRequest
             {
@@ -55,7 +55,7 @@ namespace Codabix.Rfc1006DevicePlugin
         sealed partial class ReadContext
         {
             /// <summary>A parameter of the connection confirm.</summary>
-            public void dw(int parameterId, ReadOnlyMemory<byte> parameter)
+            public void OnParameter(int parameterId, ReadOnlyMemory<byte> parameter)
             {
                 switch (parameterId)
                 {

@@ -34,7 +34,7 @@ namespace Codabix.Rfc1006DevicePlugin
                     try
                     {
                         var frame = buffer.AsMemory().Slice(0, length);
-                        var position = SpanParser.ft(frame.Span, PayloadLength);
+                        var position = SpanParser.WriteHeader(frame.Span, PayloadLength);
 
                         frame.Span[position++] = (byte)(PayloadLength - 1);
                         frame.Span[position++] = 0xe0;
@@ -81,7 +81,7 @@ namespace Codabix.Rfc1006DevicePlugin
 
                     await Owner.stream.FlushAsync(CancelToken).ConfigureAwait(false);
 
-                    var (header, rentedBuffer) = await Owner.sm(CancelToken).ConfigureAwait(false);
+                    var (header, rentedBuffer) = await Owner.ReceiveAsync(CancelToken).ConfigureAwait(false);
 
                     try
                     {
@@ -92,9 +92,9 @@ namespace Codabix.Rfc1006DevicePlugin
                             throw new EndOfStreamException(StringTable.eg(1046593949));
                         }
 
-                        if (header.Value.oi())
+                        if (header.Value.IsDisconnectRequest())
                         {
-                            var (reason, data) = Owner.sm(header.Value);
+                            var (reason, data) = Owner.GetDisconnectReason(header.Value);
 
                             var details = string.Empty;
 
@@ -121,13 +121,13 @@ namespace Codabix.Rfc1006DevicePlugin
 
                             throw new InvalidOperationException(StringTable.eg(1046593773) + details);
                         }
-                        else if (!header.Value.oh())
+                        else if (!header.Value.IsConnectionConfirm())
                         {
                             throw new InvalidDataException(StringTable.eg(1046593583));
                         }
 
                         var offset = 2;
-                        var destinationReference = BinaryPrimitives.ReadUInt16BigEndian(header.Value.od().Span.Slice(offset));
+                        var destinationReference = BinaryPrimitives.ReadUInt16BigEndian(header.Value.Body.Span.Slice(offset));
 
                         offset += 2;
 
@@ -136,10 +136,10 @@ namespace Codabix.Rfc1006DevicePlugin
                             throw new InvalidDataException(StringTable.eg(1046593651));
                         }
 
-                        int sourceReference = BinaryPrimitives.ReadUInt16BigEndian(header.Value.od().Span.Slice(offset));
+                        int sourceReference = BinaryPrimitives.ReadUInt16BigEndian(header.Value.Body.Span.Slice(offset));
                         offset += 2;
 
-                        if (header.Value.od().Span[offset++] != 0)
+                        if (header.Value.Body.Span[offset++] != 0)
                         {
                             throw new InvalidDataException(StringTable.eg(1046594473));
                         }
@@ -148,7 +148,7 @@ namespace Codabix.Rfc1006DevicePlugin
                         context.CallingTsap = default;
                         context.CalledTsap = default;
 
-                        FramedStream.sm(header.Value.od(), ref offset, context.dw);
+                        FramedStream.ReadChain(header.Value.Body, ref offset, context.OnParameter);
 
                         if (context.TpduSize < 4 || context.TpduSize > Owner.bufferSize || context.TpduSize > 65531)
                         {

@@ -18,20 +18,6 @@ internal readonly partial struct FrameHeader
 
 	public bool IsDisconnectRequest() => this.Code == DisconnectRequest;
 
-	public bool oi() => this.IsDisconnectRequest();
-
-	public bool oh() => this.IsConnectionConfirm();
-
-	public ReadOnlyMemory<byte> od() => this.Body;
-
-	public bool IsHeartbeat => this.IsDisconnectRequest();
-
-	public bool IsRequest => this.IsConnectionRequest();
-
-	public bool IsResponse => this.IsConnectionConfirm();
-
-	public bool IsMessage => this.IsData();
-
 	/// <summary>The data TPDU ends the message (EOT bit).</summary>
 	public bool IsLastPart => (this.Body.Span[2] & 0x80) != 0;
 }
@@ -61,18 +47,16 @@ internal readonly partial struct ChannelOptions
 	public int TpduSize => this.version;
 
 	/// <summary>The called (local) TSAP.</summary>
-	public ReadOnlyMemory<byte>? hb() => this.receiveMemory;
+	public ReadOnlyMemory<byte>? GetCalledTsap() => this.receiveMemory;
 
 	/// <summary>The calling (remote) TSAP.</summary>
-	public ReadOnlyMemory<byte>? hc() => this.sendMemory;
+	public ReadOnlyMemory<byte>? GetCallingTsap() => this.sendMemory;
 }
 
 /// <summary>The TPKT header: version 3, reserved, the frame's length (header included, big endian).</summary>
 internal static class SpanParser
 {
-	public static int WriteHeader(Span<byte> span, int tpduLength) => ft(span, tpduLength);
-
-	public static int ft(Span<byte> span, int tpduLength)
+	public static int WriteHeader(Span<byte> span, int tpduLength)
 	{
 		span[0] = 3;
 		span[1] = 0;
@@ -80,7 +64,7 @@ internal static class SpanParser
 		return 4;
 	}
 
-	public static void ft(ArraySegment<byte> segment, out int tpduLength)
+	public static void ReadHeader(ArraySegment<byte> segment, out int tpduLength)
 	{
 		if (segment[0] != 3)
 			throw new System.IO.InvalidDataException("The frame is no TPKT frame (version " + segment[0] + ").");
@@ -91,9 +75,7 @@ internal static class SpanParser
 
 internal static class SocketConfigurator
 {
-	public static void Configure(System.Net.Sockets.Socket socket, ConnectionSettings? settings) => lj(socket, settings);
-
-	public static void lj(System.Net.Sockets.Socket socket, ConnectionSettings? settings)
+	public static void Configure(System.Net.Sockets.Socket socket, ConnectionSettings? settings)
 	{
 		socket.NoDelay = true;
 		socket.SetSocketOption(System.Net.Sockets.SocketOptionLevel.Socket, System.Net.Sockets.SocketOptionName.KeepAlive, true);
@@ -102,7 +84,7 @@ internal static class SocketConfigurator
 
 internal static class ArgumentGuard
 {
-	public static void li(int value, string parameterName)
+	public static void DenyNotPositive(int value, string parameterName)
 	{
 		if (value <= 0)
 			throw new ArgumentOutOfRangeException(parameterName);

@@ -9,7 +9,7 @@ using System.Threading.Tasks;
 internal abstract partial class FramedStream
 {
 	/// <summary>The TPDU size agreed in the handshake; null before.</summary>
-	public int? GetConnectionId() => this.frameLength;
+	public int? GetTpduSize() => this.frameLength;
 
 	private protected bool AutoFlush() => this.autoFlush;
 
@@ -44,10 +44,8 @@ internal abstract partial class FramedStream
 	/// <summary>Reads the next TPKT frame (null at the end of the stream); the buffer goes back to the shared pool.</summary>
 	private protected ValueTask<(FrameHeader? Header, byte[] Buffer)> ReceiveAsync(CancellationToken token) => this.ReadNextFrameAsync(token);
 
-	private protected ValueTask<(FrameHeader? Header, byte[] Buffer)> sm(CancellationToken token) => this.ReadNextFrameAsync(token);
-
 	/// <summary>The reason and the additional information of a disconnect request.</summary>
-	private protected (int Reason, byte[]? Data) sm(FrameHeader header)
+	private protected (int Reason, byte[]? Data) GetDisconnectReason(FrameHeader header)
 	{
 		byte[]? data = null;
 		var index = 7;
@@ -59,8 +57,6 @@ internal abstract partial class FramedStream
 
 		return (header.Body.Span[6], data);
 	}
-
-	private protected static void sm(ReadOnlyMemory<byte> body, ref int index, Action<int, ReadOnlyMemory<byte>> handler) => ReadChain(body, ref index, handler);
 
 	/// <summary>Reads the variable part of a TPDU: parameters of code, length and value up to the header's end.</summary>
 	private protected static void ReadChain(ReadOnlyMemory<byte> body, ref int index, Action<int, ReadOnlyMemory<byte>> handler)
@@ -106,7 +102,7 @@ internal abstract partial class FramedStream
 			return;
 
 		var span = current.Payload.Span;
-		var index = SpanParser.ft(span, 3 + pending.chunkWritten.Value);
+		var index = SpanParser.WriteHeader(span, 3 + pending.chunkWritten.Value);
 		span[index++] = 2;
 		span[index++] = 0xF0;
 		span[index] = (byte)(isFinal ? 0x80 : 0);

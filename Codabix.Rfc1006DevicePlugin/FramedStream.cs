@@ -39,7 +39,7 @@ internal abstract partial class FramedStream : IAsyncDisposable, IDisposable
 	private protected FramedStream(Stream stream, int bufferSize = 8192, bool leaveOpen = false)
 	{
 		Guard.DenyNull(stream, StringTable.eg(1046597348), false);
-		ArgumentGuard.li(bufferSize, StringTable.eg(1046594430));
+		ArgumentGuard.DenyNotPositive(bufferSize, StringTable.eg(1046594430));
 		if (!stream.CanRead || !stream.CanWrite)
 		{
 			throw new ArgumentException(StringTable.eg(1046597367));
@@ -197,7 +197,7 @@ internal abstract partial class FramedStream : IAsyncDisposable, IDisposable
 			{
 				return null;
 			}
-			SpanParser.ft(segment, out int length);
+			SpanParser.ReadHeader(segment, out int length);
 			return length;
 		}
 		finally
@@ -239,17 +239,17 @@ internal abstract partial class FramedStream : IAsyncDisposable, IDisposable
 					{
 						return new ProxyOptions(FrameKind.Close, 0, true);
 					}
-					if (frame.Value.IsHeartbeat)
+					if (frame.Value.IsDisconnectRequest())
 					{
 						ArrayPool<byte>.Shared.Return(frameBuffer);
 						return new ProxyOptions(FrameKind.Close, 0, true);
 					}
-					if (frame.Value.IsRequest || frame.Value.IsResponse)
+					if (frame.Value.IsConnectionRequest() || frame.Value.IsConnectionConfirm())
 					{
 						ArrayPool<byte>.Shared.Return(frameBuffer);
 						throw new InvalidDataException(StringTable.eg(1046597483));
 					}
-					if (frame.Value.IsMessage)
+					if (frame.Value.IsData())
 					{
 						if (frame.Value.Body.Length == frame.Value.GetCotpLength() && !frame.Value.IsLastPart)
 						{

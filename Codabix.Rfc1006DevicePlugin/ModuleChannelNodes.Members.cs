@@ -19,7 +19,7 @@ internal sealed partial class ModuleChannelNodes
 	private ChannelSession? session;
 
 	/// <summary>Starts the channel.</summary>
-	public void ij()
+	public void Start()
 	{
 		var settings = (DeviceSettings)this.channel.Settings;
 		using (var nodeLock = this.nodeService.EnterLock(CodabixNodeLockMode.Write))
@@ -27,8 +27,8 @@ internal sealed partial class ModuleChannelNodes
 			// the settings as their nodes hold them now (as the user wrote them)
 			settings.Load();
 			var parent = this.channel.Binding.Service.GetNode((ICodabixEntity?)this.channel.Nodes ?? this.channel, CodabixNodeRetrievalOptions.CreateIfMissing);
-			this.primaryNode = this.GetOrCreateNode(nodeLock, parent, TransmitNodeName);
-			this.secondaryNode = this.GetOrCreateNode(nodeLock, parent, ReceiveNodeName);
+			this.transmitNode = this.GetOrCreateNode(nodeLock, parent, TransmitNodeName);
+			this.receiveNode = this.GetOrCreateNode(nodeLock, parent, ReceiveNodeName);
 		}
 
 		if (this.nodeId.HasValue)
@@ -37,7 +37,7 @@ internal sealed partial class ModuleChannelNodes
 			return;
 		}
 
-		this.session = new ChannelSession { Owner = this, Mode = settings.Mode, Node = this.secondaryNode };
+		this.session = new ChannelSession { Owner = this, Mode = settings.Mode, Node = this.receiveNode };
 		var localTsap = ParseTsap(settings.LocalTSAP);
 		var remoteTsap = ParseTsap(settings.RemoteTSAP);
 		var address = settings.Address;
@@ -49,16 +49,16 @@ internal sealed partial class ModuleChannelNodes
 		this.messageWriter.Start(_ => session.OnConnectedAsync(), (data, _) => session.OnDataReceivedAsync(data), (exception, _) => session.OnClosedAsync(exception));
 		this.nodeWriter = new DelegateNodeWriter(this.Transmit);
 		using (this.nodeService.EnterLock(CodabixNodeLockMode.Write))
-			this.primaryNode.RegisterWriter(this.nodeWriter, 100);
+			this.transmitNode.RegisterWriter(this.nodeWriter, 100);
 	}
 
 	/// <summary>Stops the channel.</summary>
-	public void ik()
+	public void Stop()
 	{
 		if (this.nodeWriter != null)
 		{
 			using (this.nodeService.EnterLock(CodabixNodeLockMode.Write))
-				this.primaryNode?.UnregisterWriter(this.nodeWriter, 100);
+				this.transmitNode?.UnregisterWriter(this.nodeWriter, 100);
 		}
 
 		this.messageWriter?.StopAsync().AsTask().GetAwaiter().GetResult();

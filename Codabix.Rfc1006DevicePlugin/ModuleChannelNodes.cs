@@ -15,8 +15,8 @@ internal sealed partial class ModuleChannelNodes {
 	private readonly ICodabixNodeService nodeService;
 	private readonly Rfc1006Channel channel;
 	private readonly long? nodeId;
-	private ICodabixNode? primaryNode;
-	private ICodabixNode? secondaryNode;
+	private ICodabixNode? transmitNode;
+	private ICodabixNode? receiveNode;
 	private ModuleChannelNodes.DelegateNodeWriter? nodeWriter;
 	private AsyncMessageWriter? messageWriter;
 	private static readonly Encoding textEncoding = Encoding.GetEncoding(StringTable.Get(1046595561));

@@ -12,22 +12,22 @@ internal sealed partial class RecordStream
 	}
 
 	/// <summary>Checks the server's handshake parameters.</summary>
-	public static void na(int bufferSize, int maxFrameSize, ReadOnlyMemory<byte>? localTsap, ReadOnlyMemory<byte>? remoteTsap, int reference, out int confirmLength, out int tpduSize, out int tpduSizeCode)
+	public static void CheckHandshakeParameters(int bufferSize, int maxFrameSize, ReadOnlyMemory<byte>? localTsap, ReadOnlyMemory<byte>? remoteTsap, int reference, out int confirmLength, out int tpduSize, out int tpduSizeCode)
 	{
-		Codabix.Rfc1006DevicePlugin.FrameConnection.GetMemory(bufferSize, remoteTsap, localTsap, reference, out confirmLength, out tpduSizeCode);
+		Codabix.Rfc1006DevicePlugin.FrameConnection.CheckHandshakeParameters(bufferSize, remoteTsap, localTsap, reference, out confirmLength, out tpduSizeCode);
 		tpduSize = Math.Min(bufferSize, maxFrameSize);
 	}
 
 	/// <summary>Receives the partner's connection request and confirms it; the request names the TSAPs.</summary>
-	public async ValueTask<ChannelOptions> na(CancellationToken token)
+	public async ValueTask<ChannelOptions> AcceptAsync(CancellationToken token)
 	{
 		var request = await this.ReceiveConnectionRequestAsync(token).ConfigureAwait(false);
 
 		// the TPDU size: the partner's, at most the buffer's (a power of two, as its code says)
 		this.frameLength = 1 << System.Numerics.BitOperations.Log2((uint)Math.Min(request.TpduSize, this.bufferSize));
 
-		var called = request.hb();
-		var calling = request.hc();
+		var called = request.GetCalledTsap();
+		var calling = request.GetCallingTsap();
 		var segmentCount = 7 + (called.HasValue ? 2 + called.Value.Length : 0) + (calling.HasValue ? 2 + calling.Value.Length : 0) + 3;
 		await this.SendConnectionConfirmAsync(segmentCount, request.RemoteReference, 1, called, calling, true, token).ConfigureAwait(false);
 		return request;

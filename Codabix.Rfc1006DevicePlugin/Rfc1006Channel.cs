@@ -44,14 +44,14 @@ namespace Codabix.Rfc1006DevicePlugin
             volumeAcquired = acquired > 0;
 
             nodes = new ModuleChannelNodes(service.NodeService, this, volumeAcquired ? null : available);
-            nodes.ij();
+            nodes.Start();
 
             return true;
         }
 
         protected override bool StopCore()
         {
-            nodes.ik();
+            nodes.Stop();
             nodes = null;
 
             if (volumeAcquired)

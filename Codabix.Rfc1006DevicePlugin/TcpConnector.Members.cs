@@ -34,7 +34,7 @@ internal sealed partial class TcpServer
 	/// <summary>The end point the server listens on.</summary>
 	public IPEndPoint EndPoint { get; init; } = new(IPAddress.Any, 102);
 
-	private StreamTransformAsync ls() => streamTransform;
+	private StreamTransformAsync GetStreamTransform() => streamTransform;
 
 	/// <summary>Accepts partners until one completes the handshake with matching TSAPs; that one is the connection.</summary>
 	protected override async ValueTask<FramedStream?> ConnectAsync(CancellationToken cancellation)

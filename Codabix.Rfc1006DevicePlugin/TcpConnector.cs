@@ -26,7 +26,7 @@ internal sealed partial class TcpConnector : AsyncMessageWriter
     private TcpConnector(EndPoint endPoint, ReadOnlyMemory<byte>? sendMemory = null, ReadOnlyMemory<byte>? receiveMemory = null)
     {
         Guard.DenyNull(endPoint, nameof(endPoint), false);
-        FrameConnection.GetMemory(8 * 1024, sendMemory, receiveMemory, 1, out _, out _);
+        FrameConnection.CheckHandshakeParameters(8 * 1024, sendMemory, receiveMemory, 1, out _, out _);
 
         this.endPoint = endPoint;
         this.sendMemory = sendMemory;

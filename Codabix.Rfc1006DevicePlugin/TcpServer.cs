@@ -22,11 +22,11 @@ internal sealed partial class TcpServer : AsyncMessageWriter
 
     public TcpServer(int readTimeout, ReadOnlyMemory<byte>? lTSAPFilter = null, ReadOnlyMemory<byte>? rTSAPFilter = null)
     {
-        RecordStream.na(8192, 8192, lTSAPFilter, rTSAPFilter, 1, out _, out _, out _);
+        RecordStream.CheckHandshakeParameters(8192, 8192, lTSAPFilter, rTSAPFilter, 1, out _, out _, out _);
         this.readTimeout = readTimeout;
         localTSAPFilter = lTSAPFilter;
         remoteTSAPFilter = rTSAPFilter;
-        pn(-1);
+        SetWriteTimeout(-1);
     }
 
     private sealed class SharedState
@@ -51,11 +51,11 @@ internal sealed partial class TcpServer : AsyncMessageWriter
             try
             {
                 var socket = tcpClient.Client;
-                SocketConfigurator.lj(socket, state.Owner.connectionSettings);
+                SocketConfigurator.Configure(socket, state.Owner.connectionSettings);
 
                 stream = new NetworkStream(tcpClient.Client, false);
 
-                var processStreamAsync = state.Owner.ls();
+                var processStreamAsync = state.Owner.GetStreamTransform();
                 if (null != processStreamAsync)
                 {
                     var processedStream = await processStreamAsync.Invoke(stream, state.Cancellation.Token).ConfigureAwait(false);
@@ -65,12 +65,12 @@ internal sealed partial class TcpServer : AsyncMessageWriter
 
                 framedStream = new RecordStream(stream, 8192, false);
 
-                var request = await framedStream.na(state.Cancellation.Token).ConfigureAwait(false);
+                var request = await framedStream.AcceptAsync(state.Cancellation.Token).ConfigureAwait(false);
 
-                if (null != state.Owner.localTSAPFilter && (request.hb() is not {} localTSAP || !CryptographicOperations.FixedTimeEquals(localTSAP.Span, state.Owner.localTSAPFilter.Value.Span)))
+                if (null != state.Owner.localTSAPFilter && (request.GetCalledTsap() is not {} localTSAP || !CryptographicOperations.FixedTimeEquals(localTSAP.Span, state.Owner.localTSAPFilter.Value.Span)))
                     throw new InvalidDataException("");
 
-                if (null != state.Owner.remoteTSAPFilter && (request.hc() is not {} remoteTSAP || !CryptographicOperations.FixedTimeEquals(remoteTSAP.Span, state.Owner.remoteTSAPFilter.Value.Span)))
+                if (null != state.Owner.remoteTSAPFilter && (request.GetCallingTsap() is not {} remoteTSAP || !CryptographicOperations.FixedTimeEquals(remoteTSAP.Span, state.Owner.remoteTSAPFilter.Value.Span)))
                     throw new InvalidDataException("");
 
                 lock (state.SyncRoot)
@@ -98,7 +98,7 @@ internal sealed partial class TcpServer : AsyncMessageWriter
         }
         catch (Exception error) when (ExceptionExtensions.CanCatch(error))
         {
-            AsyncMessageWriter.pl(error);
+            AsyncMessageWriter.LogWarning(error);
         }
         finally
         {

@@ -36,15 +36,15 @@ public class Rfc1006DeviceTests
             await WaitForAsync(() => Received(client) == "hello client");
 
             // the server channel's stop closes the connection
-            Invoke(serverNodes, "ik");
+            Invoke(serverNodes, "Stop");
             serverNodes = null;
             await WaitForAsync(() => client.Status.Text == "Disconnected");
         }
         finally
         {
-            Invoke(clientNodes, "ik");
+            Invoke(clientNodes, "Stop");
             if (serverNodes != null)
-                Invoke(serverNodes, "ik");
+                Invoke(serverNodes, "Stop");
         }
     }
 
@@ -78,8 +78,8 @@ public class Rfc1006DeviceTests
         }
         finally
         {
-            Invoke(clientNodes, "ik");
-            Invoke(serverNodes, "ik");
+            Invoke(clientNodes, "Stop");
+            Invoke(serverNodes, "Stop");
         }
     }
 
@@ -105,7 +105,7 @@ public class Rfc1006DeviceTests
     private static object Start(ProjectHost host, CodabixDeviceChannel channel)
     {
         var nodes = Activator.CreateInstance(channel.GetType().Assembly.GetType("ModuleChannelNodes")!, host.GetService<ICodabixNodeService>(), channel, null)!;
-        Invoke(nodes, "ij");
+        Invoke(nodes, "Start");
         return nodes;
     }
 
