@@ -17,15 +17,15 @@ internal sealed class ChannelHost : IDisposable
     }
 
     /// <summary>Reads the jobs.</summary>
-    public void ck(IEnumerable<IChannelSource> sources)
+    public void Read(IEnumerable<IChannelSource> sources)
     {
         foreach (var source in sources)
         {
-            H1Tag tag = source.GetState();
+            H1Tag tag = source.GetTag();
             try
             {
                 byte[] buffer = this.Fetch(tag);
-                source.ApplyDescriptor(tag.Decode(buffer));
+                source.SetData(tag.Decode(buffer));
                 source.ApplyDescriptor(new ValueWrapper());
             }
             catch (Exception ex) when (IsJobError(ex))
@@ -36,11 +36,11 @@ internal sealed class ChannelHost : IDisposable
     }
 
     /// <summary>Writes the jobs (bits into the data words fetched before).</summary>
-    public void cl(IEnumerable<IChannelSource> sources)
+    public void Write(IEnumerable<IChannelSource> sources)
     {
         foreach (var source in sources)
         {
-            H1Tag tag = source.GetState();
+            H1Tag tag = source.GetTag();
             try
             {
                 byte[] buffer = tag.Address.Bit is null ? new byte[tag.FetchLength] : this.Fetch(tag);

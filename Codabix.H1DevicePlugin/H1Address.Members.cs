@@ -25,7 +25,7 @@ internal sealed partial class H1Address
     };
 
     /// <summary>Parses the text <see cref="ToString"/> writes.</summary>
-    private static H1Address ir(string text)
+    private static H1Address Parse(string text)
     {
         var match = textPattern.Match(text.Trim());
         if (!match.Success)

@@ -62,7 +62,7 @@ internal sealed partial class H1Address
     }
 
     [DebuggerStepThrough]
-    public static implicit operator H1Address(string text) => ir(text);
+    public static implicit operator H1Address(string text) => Parse(text);
 
     public override string ToString()
     {
@@ -105,21 +105,21 @@ internal class ArrayWrapper<T> : ValueHolder<T[]>, IIndexedList<T>, IValueHolder
 
     public int GetLength()
     {
-        return GetState().ji();
+        return GetTag().GetCount();
     }
     public int Count => this.GetLength();
     public override T[] GetData()
     {
         return base.GetData();
     }
-    public override void ApplyDescriptor(T[] value)
+    public override void SetData(T[] value)
     {
         Guard.DenyNull(value, nameof(value), recursive: false);
         if(value.Length != this.GetLength())
         {
             throw new ArgumentException();
         }
-        base.ApplyDescriptor(value);
+        base.SetData(value);
     }
 
     public IEnumerator<T> GetEnumerator()
@@ -131,5 +131,5 @@ internal class ArrayWrapper<T> : ValueHolder<T[]>, IIndexedList<T>, IValueHolder
         return this.GetEnumerator();
     }
 
-    public override string ToString() => $"{typeof(T).Name}[{this.GetState().ji()}]";
+    public override string ToString() => $"{typeof(T).Name}[{this.GetTag().GetCount()}]";
 }

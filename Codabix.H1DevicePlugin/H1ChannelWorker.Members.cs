@@ -57,7 +57,7 @@ internal sealed partial class H1ChannelWorker
     }
 
     /// <summary>Parses a variable's path.</summary>
-    private static (H1Address, int?, H1Format) ic(string path)
+    private static (H1Address, int?, H1Format) ParsePath(string path)
     {
         var match = pathPattern.Match(path.Trim());
         if (!match.Success)
@@ -71,17 +71,17 @@ internal sealed partial class H1ChannelWorker
     }
 
     /// <summary>The read job of a node of the given type.</summary>
-    private static IChannelSource ic(H1Address address, int? length, H1Format format, CodabixType type)
+    private static IChannelSource CreateReadJob(H1Address address, int? length, H1Format format, CodabixType type)
     {
         return CreateSource(address, format, type.UnderlyingType, length ?? 1);
     }
 
     /// <summary>The write job of a value.</summary>
-    private static IChannelSource ic(H1Address address, H1Format format, CodabixNodeValue value)
+    private static IChannelSource CreateWriteJob(H1Address address, H1Format format, CodabixNodeValue value)
     {
         object data = value.Value ?? throw new ArgumentException("There is no value to write.");
         IChannelSource source = CreateSource(address, format, data.GetType(), data is Array array ? array.Length : 1);
-        source.ApplyDescriptor(data);
+        source.SetData(data);
         return source;
     }
 
@@ -92,5 +92,5 @@ internal sealed partial class H1ChannelWorker
         return (IChannelSource)create.MakeGenericMethod(type.IsArray ? type.GetElementType() : type).Invoke(null, new object[] { tag, type.IsArray });
     }
 
-    private static IChannelSource CreateSource<T>(H1Tag tag, bool isArray) => isArray ? new ArrayWrapper<T> { State = tag } : new ValueHolder<T> { State = tag };
+    private static IChannelSource CreateSource<T>(H1Tag tag, bool isArray) => isArray ? new ArrayWrapper<T> { Tag = tag } : new ValueHolder<T> { Tag = tag };
 }

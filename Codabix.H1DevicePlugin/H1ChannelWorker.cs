@@ -59,7 +59,7 @@ internal sealed partial class H1ChannelWorker : CodabixBasicChannelWorker<H1Requ
             var type = item.Item4;
             try
             {
-                var parsed = ic((string)address ?? string.Empty);
+                var parsed = ParsePath((string)address ?? string.Empty);
                 H1Address h1Address;
                 int? length;
                 H1Format format;
@@ -70,7 +70,7 @@ internal sealed partial class H1ChannelWorker : CodabixBasicChannelWorker<H1Requ
                 {
                     length = null;
                 }
-                jobs[i].Source = ic(h1Address, length, format, type);
+                jobs[i].Source = CreateReadJob(h1Address, length, format, type);
             }
             catch (Exception ex) when (ex.CanCatch())
             {
@@ -79,7 +79,7 @@ internal sealed partial class H1ChannelWorker : CodabixBasicChannelWorker<H1Requ
         }
         try
         {
-            host.ck(jobs.Select(job => job.Source).Where(source => source is not null));
+            host.Read(jobs.Select(job => job.Source).Where(source => source is not null));
         }
         catch (Exception ex) when (ex.CanCatch())
         {
@@ -96,7 +96,7 @@ internal sealed partial class H1ChannelWorker : CodabixBasicChannelWorker<H1Requ
             if (jobs[i].Value is null && jobs[i].Source is not null)
             {
                 ValueWrapper descriptor = jobs[i].Source.GetDescriptor();
-                var status = new CodabixNodeValueStatus(descriptor.hg() == null ? CodabixNodeValueStatusCode.Good : CodabixNodeValueStatusCode.Bad, descriptor.hg()?.Message);
+                var status = new CodabixNodeValueStatus(descriptor.GetException() == null ? CodabixNodeValueStatusCode.Good : CodabixNodeValueStatusCode.Bad, descriptor.GetException()?.Message);
                 try
                 {
                     jobs[i].Value = new CodabixNodeValue(status.IsBad() ? null : jobs[i].Source.GetData(), status);
@@ -136,12 +136,12 @@ internal sealed partial class H1ChannelWorker : CodabixBasicChannelWorker<H1Requ
             var value = item.Item4;
             try
             {
-                var parsed = ic((string)address ?? string.Empty);
+                var parsed = ParsePath((string)address ?? string.Empty);
                 H1Address h1Address;
                 H1Format format;
                 h1Address = parsed.Item1;
                 format = parsed.Item3;
-                var job = ic(h1Address, format, value);
+                var job = CreateWriteJob(h1Address, format, value);
                 jobs.Add((job, i));
             }
             catch (Exception ex) when (ex.CanCatch())
@@ -156,7 +156,7 @@ internal sealed partial class H1ChannelWorker : CodabixBasicChannelWorker<H1Requ
 
         try
         {
-            (secondary ?? primary).cl(jobs.Select(x => x.job));
+            (secondary ?? primary).Write(jobs.Select(x => x.job));
         }
         catch (Exception ex) when (ex.CanCatch())
         {
@@ -185,10 +185,10 @@ internal sealed partial class H1ChannelWorker : CodabixBasicChannelWorker<H1Requ
             {
                 var source = entry.job;
                 var position = entry.wpos;
-                if (source.GetDescriptor().hg() != null)
+                if (source.GetDescriptor().GetException() != null)
                 {
-                    string message = source.GetDescriptor().hg().Message;
-                    Log($@"批量指令内容 [{source.GetState().jf()}] 操作失败，此内容已被忽略：{message}", CodabixRuntimeLogCategory.Error);
+                    string message = source.GetDescriptor().GetException().Message;
+                    Log($@"批量指令内容 [{source.GetTag().ToPath()}] 操作失败，此内容已被忽略：{message}", CodabixRuntimeLogCategory.Error);
                     results[position] = new CodabixNodeValueStatus(CodabixNodeValueStatusCode.Bad, message);
                 }
                 else

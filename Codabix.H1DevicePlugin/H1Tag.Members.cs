@@ -10,13 +10,13 @@ internal sealed partial class H1Tag
     /// <summary>The bytes a job fetches: whole data words for bits, else the elements' bytes.</summary>
     internal int FetchLength => this.layout.Bits == 1 ? (this.address.Bit.GetValueOrDefault() + this.count + 15) / 16 * 2 : this.byteLength;
 
-    private static int jf(H1DataLayout layout, int count) => layout.Bits * count;
+    private static int GetBitLength(H1DataLayout layout, int count) => layout.Bits * count;
 
     /// <summary>The address and element count, as a path names them.</summary>
-    public string jf() => this.count == 1 ? this.address.ToString() : this.address + "," + this.count.ToString(CultureInfo.InvariantCulture);
+    public string ToPath() => this.count == 1 ? this.address.ToString() : this.address + "," + this.count.ToString(CultureInfo.InvariantCulture);
 
     /// <summary>The number of elements.</summary>
-    public int ji() => this.count;
+    public int GetCount() => this.count;
 
     /// <summary>The value (or array of values) of the fetched bytes.</summary>
     internal object Decode(byte[] bytes)

@@ -17,7 +17,7 @@ internal sealed partial class H1Tag
         this.layout = layout;
         this.type = type;
         this.count = count;
-        this.bitLength = jf(layout, count);
+        this.bitLength = GetBitLength(layout, count);
         this.byteLength = (this.bitLength + 7) / 8;
     }
 }

@@ -10,7 +10,7 @@ internal sealed class ValueWrapper
         this.exception = exception;
     }
 
-    public Exception hg() => this.exception;
+    public Exception GetException() => this.exception;
 }
 
 internal interface IDescriptorProvider
@@ -21,11 +21,11 @@ internal interface IDescriptorProvider
 /// <summary>A read or write job of the H1 transport: the tag it reads or writes, its data and its outcome.</summary>
 internal interface IChannelSource : IDescriptorProvider
 {
-    H1Tag GetState();
+    H1Tag GetTag();
 
     object GetData();
 
-    void ApplyDescriptor(object value);
+    void SetData(object value);
 
     void ApplyDescriptor(ValueWrapper descriptor);
 }
@@ -34,7 +34,7 @@ internal interface IValueHolder<T> : IChannelSource
 {
     new T GetData();
 
-    void ApplyDescriptor(T value);
+    void SetData(T value);
 }
 
 internal interface IDataCollection
@@ -57,20 +57,20 @@ internal class ValueHolder<T> : IValueHolder<T>, IChannelSource, IDescriptorProv
     private ValueWrapper descriptor;
 
     /// <summary>The tag the job reads or writes.</summary>
-    internal H1Tag State { get; init; }
+    internal H1Tag Tag { get; init; }
 
-    public H1Tag GetState() => this.State;
+    public H1Tag GetTag() => this.Tag;
 
     public virtual T GetData() => this.value;
 
-    public virtual void ApplyDescriptor(T value)
+    public virtual void SetData(T value)
     {
         this.value = value;
     }
 
     object IChannelSource.GetData() => this.GetData();
 
-    void IChannelSource.ApplyDescriptor(object value) => this.ApplyDescriptor((T)value);
+    void IChannelSource.SetData(object value) => this.SetData((T)value);
 
     public ValueWrapper GetDescriptor() => this.descriptor;
 
