@@ -23,9 +23,9 @@ internal sealed partial class BlockLayout
 		return bitCount;
 	}
 
-	public DeviceAddress GetModel()
+	public DeviceAddress GetDeviceAddress()
 	{
-		return model;
+		return deviceAddress;
 	}
 
 	public AddressInfo GetAddressInfo()

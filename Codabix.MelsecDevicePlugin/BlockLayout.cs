@@ -2,7 +2,7 @@ using System;
 
 internal sealed partial class BlockLayout
 {
-	private readonly DeviceAddress model;
+	private readonly DeviceAddress deviceAddress;
 
 	private readonly AddressInfo address;
 
@@ -17,7 +17,7 @@ internal sealed partial class BlockLayout
 	public BlockLayout(DeviceAddress model, AddressInfo address, System.Type valueType, int count = 1)
 	{
 		Lorvirix.Guard.DenyNull(model, "model", false);
-		this.model = model;
+		this.deviceAddress = model;
 		this.address = address;
 		this.valueType = valueType;
 		this.count = count;

@@ -15,10 +15,10 @@ internal sealed partial class BlockReader
 		{
 			Values.Add(value);
 			var layout = value.GetLayout();
-			var model = layout.GetModel();
-			Code = model.Code;
-			Bits = model.IsBit && layout.GetAddressInfo() == AddressInfo.Bit;
-			offset = model.Address;
+			var address = layout.GetDeviceAddress();
+			Code = address.Code;
+			Bits = address.IsBit && layout.GetAddressInfo() == AddressInfo.Bit;
+			offset = address.Address;
 			length = Bits ? layout.GetElementCount() : Words(layout) * PointsPerWord;
 		}
 
@@ -32,7 +32,7 @@ internal sealed partial class BlockReader
 
 		public int End => offset + length;
 
-		private int PointsPerWord => Values[0].GetLayout().GetModel().IsBit ? 16 : 1;
+		private int PointsPerWord => Values[0].GetLayout().GetDeviceAddress().IsBit ? 16 : 1;
 
 		/// <summary>Takes the entry in when it overlaps or adjoins this one.</summary>
 		public bool TryMerge(BlockEntry other)
@@ -65,10 +65,10 @@ internal sealed partial class BlockReader
 
 			foreach (var value in Values)
 			{
-				value.SetLayout(new ReadOutcome(error));
+				value.SetOutcome(new ReadOutcome(error));
 				if (error is null)
 				{
-					value.SetLayout(Decode(value));
+					value.SetValue(Decode(value));
 				}
 			}
 		}
@@ -76,8 +76,8 @@ internal sealed partial class BlockReader
 		private object Decode(IBlockValue value)
 		{
 			var layout = value.GetLayout();
-			var model = layout.GetModel();
-			var start = Bits ? model.Address - offset : (model.Address - offset) / PointsPerWord;
+			var address = layout.GetDeviceAddress();
+			var start = Bits ? address.Address - offset : (address.Address - offset) / PointsPerWord;
 			var elements = Array.CreateInstance(layout.GetValueType(), layout.GetElementCount());
 			for (var i = 0; i < elements.Length; i++)
 			{
@@ -91,7 +91,7 @@ internal sealed partial class BlockReader
 					var words = (short[])values;
 					element = layout.GetAddressInfo() switch
 					{
-						AddressInfo.Bit => (words[start + ((model.Bit ?? 0) + i) / 16] >> ((model.Bit ?? 0) + i) % 16 & 1) != 0,
+						AddressInfo.Bit => (words[start + ((address.Bit ?? 0) + i) / 16] >> ((address.Bit ?? 0) + i) % 16 & 1) != 0,
 						AddressInfo.Word => words[start + i],
 						AddressInfo.DoubleWord => MemoryMarshal.Cast<short, int>(words.AsSpan(start + 2 * i, 2))[0],
 						_ => MemoryMarshal.Cast<short, float>(words.AsSpan(start + 2 * i, 2))[0]
@@ -111,7 +111,7 @@ internal sealed partial class BlockReader
 
 		private static int Words(BlockLayout layout)
 		{
-			var bit = layout.GetModel().Bit ?? 0;
+			var bit = layout.GetDeviceAddress().Bit ?? 0;
 			return (bit + layout.GetBitCount() + 15) / 16;
 		}
 	}
@@ -163,7 +163,7 @@ internal sealed partial class BlockReader
 		foreach (var block in SortedEntries.Merge(values.Select(v => new BlockEntry(v))))
 		{
 			block.Read(session);
-			if (block.Values.Count > 1 && block.Values[0].GetDescriptor().GetException() is not null)
+			if (block.Values.Count > 1 && block.Values[0].GetOutcome().GetException() is not null)
 			{
 				foreach (var value in block.Values)
 				{
@@ -178,7 +178,7 @@ internal sealed partial class BlockReader
 	{
 		ObjectDisposedException.ThrowIf(isDisposed, this);
 		var layout = value.GetLayout();
-		var model = layout.GetModel();
+		var address = layout.GetDeviceAddress();
 		var type = layout.GetValueType();
 		var elements = data is Array array ? array : new[] { data };
 		if (elements.Length != layout.GetElementCount())
@@ -191,33 +191,33 @@ internal sealed partial class BlockReader
 		ProtocolException error;
 		switch (layout.GetAddressInfo())
 		{
-			case AddressInfo.Bit when model.IsBit:
-				error = session.WriteBits(model.Code, model.Address, Elements<bool>().Select(b => (byte)(b ? 1 : 0)).ToArray());
+			case AddressInfo.Bit when address.IsBit:
+				error = session.WriteBits(address.Code, address.Address, Elements<bool>().Select(b => (byte)(b ? 1 : 0)).ToArray());
 				break;
 			case AddressInfo.Bit:
-				var words = new short[(model.Bit.Value + elements.Length + 15) / 16];
-				error = session.ReadWords(model.Code, model.Address, words);
+				var words = new short[(address.Bit.Value + elements.Length + 15) / 16];
+				error = session.ReadWords(address.Code, address.Address, words);
 				if (error is null)
 				{
 					var bits = Elements<bool>();
 					for (var i = 0; i < bits.Length; i++)
 					{
-						var n = model.Bit.Value + i;
+						var n = address.Bit.Value + i;
 						words[n / 16] = (short)(bits[i] ? words[n / 16] | 1 << n % 16 : words[n / 16] & ~(1 << n % 16));
 					}
 
-					error = session.WriteWords(model.Code, model.Address, words);
+					error = session.WriteWords(address.Code, address.Address, words);
 				}
 
 				break;
 			case AddressInfo.Word:
-				error = session.WriteWords(model.Code, model.Address, type == typeof(ushort) ? Elements<ushort>().Select(u => (short)u).ToArray() : Elements<short>());
+				error = session.WriteWords(address.Code, address.Address, type == typeof(ushort) ? Elements<ushort>().Select(u => (short)u).ToArray() : Elements<short>());
 				break;
 			case AddressInfo.DoubleWord:
-				error = session.WriteDoubleWords(model.Code, model.Address, type == typeof(uint) ? Elements<uint>().Select(u => (int)u).ToArray() : Elements<int>());
+				error = session.WriteDoubleWords(address.Code, address.Address, type == typeof(uint) ? Elements<uint>().Select(u => (int)u).ToArray() : Elements<int>());
 				break;
 			default:
-				error = session.WriteReals(model.Code, model.Address, Elements<float>());
+				error = session.WriteReals(address.Code, address.Address, Elements<float>());
 				break;
 		}
 

@@ -10,11 +10,11 @@ internal interface IBlockValue : IDescriptorProvider
 
 	object GetValue();
 
-	void SetLayout(object value);
+	void SetValue(object value);
 
-	new ReadOutcome GetDescriptor();
+	new ReadOutcome GetOutcome();
 
-	void SetLayout(ReadOutcome value);
+	void SetOutcome(ReadOutcome value);
 }
 internal interface IBlockSource
 {
@@ -32,11 +32,11 @@ internal interface ITypedBlockValue<T0> : IBlockValue, IDescriptorProvider
 {
 	new T0 GetValue();
 
-	void SetLayout(T0 value);
+	void SetValue(T0 value);
 }
 internal interface IDescriptorProvider
 {
-	ReadOutcome GetDescriptor();
+	ReadOutcome GetOutcome();
 }
 internal interface IBlockCursor
 {

@@ -62,14 +62,14 @@ sealed partial class MelsecQjChannelWorker
             var (node, channelNodeSettings, _, value, _) = items[i];
             try
             {
-                var (deviceAddress, count) = MelsecReadAddressConverter((string?)channelNodeSettings ?? string.Empty);
+                var (deviceAddress, count) = ParseAddress((string?)channelNodeSettings ?? string.Empty);
                 var data = value.Value switch
                 {
                     null => throw new ArgumentException("There is no value to write."),
                     ICodabixArray array => array.ToArray(),
                     var v => v
                 };
-                state.Connection.WriteValue(MelsecNodeAddressForVariable(deviceAddress, node.ValueType.IsArray ? count : null, node.ValueType), data);
+                state.Connection.WriteValue(CreateBlockValue(deviceAddress, node.ValueType.IsArray ? count : null, node.ValueType), data);
                 statuses[i] = new CodabixNodeValueStatus();
             }
             catch (Exception ex) when (ex.CanCatch())
@@ -82,7 +82,7 @@ sealed partial class MelsecQjChannelWorker
     }
 
     /// <summary>Parses a node's address: a device address (e.g. <c>D100</c>, <c>M20</c>, <c>D200.2</c>), for arrays with the element count (<c>D100[4]</c>).</summary>
-    private static (DeviceAddress Address, int Count) MelsecReadAddressConverter(string path)
+    private static (DeviceAddress Address, int Count) ParseAddress(string path)
     {
         var count = 1;
         var bracket = path.IndexOf('[');
@@ -100,7 +100,7 @@ sealed partial class MelsecQjChannelWorker
     }
 
     /// <summary>The block value that reads or writes the node's type at the address: bool as bits, (U)Int16 as words, (U)Int32 as double words, Single as reals.</summary>
-    private static IBlockValue MelsecNodeAddressForVariable(DeviceAddress address, int? count, CodabixType type)
+    private static IBlockValue CreateBlockValue(DeviceAddress address, int? count, CodabixType type)
     {
         IBlockValue Create<T>(AddressInfo info)
         {

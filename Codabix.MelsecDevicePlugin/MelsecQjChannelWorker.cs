@@ -58,15 +58,15 @@ sealed partial class MelsecQjChannelWorker : CodabixBasicChannelWorker<DeviceReq
 
             try
             {
-                var (deviceAddress, count) = MelsecReadAddressConverter((string?)channelNodeSettings ?? string.Empty);
+                var (deviceAddress, count) = ParseAddress((string?)channelNodeSettings ?? string.Empty);
 
                 if (type.IsArray)
                 {
-                    dataToRead[i].BlockValue = MelsecNodeAddressForVariable(deviceAddress, count, type);
+                    dataToRead[i].BlockValue = CreateBlockValue(deviceAddress, count, type);
                 }
                 else
                 {
-                    dataToRead[i].BlockValue = MelsecNodeAddressForVariable(deviceAddress, null, type);
+                    dataToRead[i].BlockValue = CreateBlockValue(deviceAddress, null, type);
                 }
             }
             catch (Exception ex) when (ex.CanCatch())
@@ -96,7 +96,7 @@ sealed partial class MelsecQjChannelWorker : CodabixBasicChannelWorker<DeviceReq
                 continue;
             }
 
-            ReadOutcome readOutcome = dataToRead[i].BlockValue!.GetDescriptor();
+            ReadOutcome readOutcome = dataToRead[i].BlockValue!.GetOutcome();
             var valueStatus = new CodabixNodeValueStatus(readOutcome.GetException() == null ? CodabixNodeValueStatusCode.Good : CodabixNodeValueStatusCode.Bad, readOutcome.GetException()?.Message);
             try
             {

@@ -39,7 +39,7 @@ internal partial class ValueArray<T> : ValueHolder<T[]>, IArrayValue<T>, ITypedB
         return base.GetValue();
     }
 
-    public override void SetLayout(T[] value)
+    public override void SetValue(T[] value)
     {
         Guard.DenyNull(value, nameof(value), false);
 
@@ -48,7 +48,7 @@ internal partial class ValueArray<T> : ValueHolder<T[]>, IArrayValue<T>, ITypedB
             throw new ArgumentException();
         }
 
-        base.SetLayout(value);
+        base.SetValue(value);
     }
 
     public IEnumerator<T> GetEnumerator()

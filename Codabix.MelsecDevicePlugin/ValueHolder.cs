@@ -22,7 +22,7 @@ internal abstract class ValueHolder<T> : ITypedBlockValue<T>, IBlockValue, IDesc
         return this.value;
     }
 
-    public virtual void SetLayout(T value)
+    public virtual void SetValue(T value)
     {
         this.value = value;
     }
@@ -32,17 +32,17 @@ internal abstract class ValueHolder<T> : ITypedBlockValue<T>, IBlockValue, IDesc
         return this.GetValue();
     }
 
-    void IBlockValue.SetLayout(object value)
+    void IBlockValue.SetValue(object value)
     {
-        this.SetLayout((T)value);
+        this.SetValue((T)value);
     }
 
-    public ReadOutcome GetDescriptor()
+    public ReadOutcome GetOutcome()
     {
         return this.outcome;
     }
 
-    public void SetLayout(ReadOutcome outcome)
+    public void SetOutcome(ReadOutcome outcome)
     {
         this.outcome = outcome;
     }
