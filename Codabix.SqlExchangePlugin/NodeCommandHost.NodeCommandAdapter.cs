@@ -15,23 +15,22 @@ internal sealed partial class NodeCommandHost
 			this.operation = operation;
 		}
 
-		public Task ExecuteAsync(CodabixNodeCommandContext _ctx)
+		public Task ExecuteAsync(CodabixNodeCommandContext context)
 		{
 			NodeCommandAdapter.CommandState state = new NodeCommandAdapter.CommandState
 			{
-				mh = _ctx,
-				mi = this,
-				mj = new TaskCompletionSource(TaskCreationOptions.RunContinuationsAsynchronously)
+				Context = context,
+				Command = this,
+				CompletionSource = new TaskCompletionSource(TaskCreationOptions.RunContinuationsAsynchronously)
 			};
-			Action<ExceptionDispatchInfo, DbConnection> callback = new Action<ExceptionDispatchInfo, DbConnection>(state.mk);
-			ExecutionRequest request = new ExecutionRequest(ExecutionMode.nj);
-			request.jg(callback);
-			bool flag = this.host.fb(request);
-			if (!flag)
+			Action<ExceptionDispatchInfo, DbConnection> callback = new Action<ExceptionDispatchInfo, DbConnection>(state.OnCompleted);
+			ExecutionRequest request = new ExecutionRequest(ExecutionMode.ExecuteCommand);
+			request.SetCompletionCallback(callback);
+			if (!this.host.TryEnqueueOperation(request))
 			{
 				throw new InvalidOperationException(StringTable.oe(813054814));
 			}
-			return state.mj.Task;
+			return state.CompletionSource.Task;
 		}
 
 		public ICodabixNode node;

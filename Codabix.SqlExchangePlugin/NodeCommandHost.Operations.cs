@@ -14,25 +14,25 @@ internal sealed partial class NodeCommandHost
 	{
 		internal sealed class CommandState
 		{
-			public CodabixNodeCommandContext mh = null!;
+			public CodabixNodeCommandContext Context = null!;
 
-			public NodeCommandAdapter mi = null!;
+			public NodeCommandAdapter Command = null!;
 
-			public TaskCompletionSource mj = null!;
+			public TaskCompletionSource CompletionSource = null!;
 
 			/// <summary>Runs the operation with the connection of the worker (or passes on its error).</summary>
-			public void mk(ExceptionDispatchInfo? error, DbConnection? connection)
+			public void OnCompleted(ExceptionDispatchInfo? error, DbConnection? connection)
 			{
 				try
 				{
 					error?.Throw();
-					mi.host.ExecuteOperation(connection!, mi.node, mi.operation, mh);
-					mj.SetResult();
+					Command.host.ExecuteOperation(connection!, Command.node, Command.operation, Context);
+					CompletionSource.SetResult();
 				}
 				catch (Exception ex)
 				{
-					mi.host.entity.LogError(ex, "SQL Exchange: {0}", ex.Message);
-					mj.TrySetException(ex);
+					Command.host.entity.LogError(ex, "SQL Exchange: {0}", ex.Message);
+					CompletionSource.TrySetException(ex);
 				}
 			}
 		}

@@ -120,7 +120,7 @@ internal sealed partial class NodeCommandHost : IDisposable
 		public IReadOnlyList<CodabixNodeArgument>? Arguments { get => arguments; init => arguments = value; }
 
 		/// <summary>The callback that runs a command with the connection (or gets the error).</summary>
-		public void jg(Action<ExceptionDispatchInfo?, DbConnection?> callback) => payload = callback;
+		public void SetCompletionCallback(Action<ExceptionDispatchInfo?, DbConnection?> callback) => payload = callback;
 
 		public object? Payload { get => payload; init => payload = value; }
 	}
@@ -212,12 +212,12 @@ internal sealed partial class NodeCommandHost : IDisposable
 	/// <summary>Queues a request for the worker thread.</summary>
 	private void AddExchangeOperationContext(ExecutionRequest request)
 	{
-		if (!fb(request))
+		if (!TryEnqueueOperation(request))
 			CompleteRequest(request, ExceptionDispatchInfo.Capture(new InvalidOperationException("The channel is stopped.")));
 	}
 
 	/// <summary>Queues a request for the worker thread: false when the worker has stopped.</summary>
-	private bool fb(ExecutionRequest request)
+	private bool TryEnqueueOperation(ExecutionRequest request)
 	{
 		lock (pendingRequests)
 		{
@@ -234,7 +234,7 @@ internal sealed partial class NodeCommandHost : IDisposable
 	{
 		var tcs = new TaskCompletionSource(TaskCreationOptions.RunContinuationsAsynchronously);
 		var request = new ExecutionRequest(ExecutionMode.Operation) { FolderBasicIdentifiers = (table.Item1!, table.Item2), FolderRootNodeIdentifier = rowId ?? 0 };
-		request.jg((error, connection) =>
+		request.SetCompletionCallback((error, connection) =>
 		{
 			try
 			{
@@ -247,7 +247,7 @@ internal sealed partial class NodeCommandHost : IDisposable
 				tcs.TrySetException(ex);
 			}
 		});
-		if (!fb(request))
+		if (!TryEnqueueOperation(request))
 			throw new InvalidOperationException("Not Connected.");
 		return tcs.Task;
 	}
@@ -266,14 +266,14 @@ internal sealed partial class NodeCommandHost : IDisposable
 			Arguments = arguments,
 			NodeSettPairs = new List<NodeValueRow>(),
 		};
-		request.jg((error, _) =>
+		request.SetCompletionCallback((error, _) =>
 		{
 			if (error != null)
 				tcs.TrySetException(error.SourceException);
 			else
 				tcs.TrySetResult();
 		});
-		if (!fb(request))
+		if (!TryEnqueueOperation(request))
 			throw new InvalidOperationException("Not Connected.");
 		return tcs.Task;
 	}
