@@ -70,9 +70,9 @@ internal sealed partial class ColumnDefinition
 		}
 
 		var fields = new List<(string field, object value)>();
-		if (_operationType == DataKind.Secondary)
+		if (_operationType == DataKind.NonQuery)
 			fields.Add((ResultQueryId ?? GetId(), command.ExecuteNonQuery()));
-		else if (_operationType == DataKind.Tertiary)
+		else if (_operationType == DataKind.Scalar)
 			fields.Add((ResultQueryId ?? GetId(), command.ExecuteScalar()));
 		else
 		{

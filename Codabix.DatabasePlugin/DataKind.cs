@@ -7,14 +7,14 @@ internal sealed partial class DataKind
 		_value = value;
 	}
 
-	public static readonly DataKind Primary = new DataKind(StringTable.Get(-1632505836)),
-	Secondary = new DataKind(StringTable.Get(-1632505856)),
-	Tertiary = new DataKind(StringTable.Get(-1632505604));
+	public static readonly DataKind Reader = new DataKind(StringTable.Get(-1632505836)),
+	NonQuery = new DataKind(StringTable.Get(-1632505856)),
+	Scalar = new DataKind(StringTable.Get(-1632505604));
 
-	static readonly DataKind[] _byCappedInOperationType =
+	static readonly DataKind[] _all =
 		[
-			Primary,
-			Secondary,
-			Tertiary
+			Reader,
+			NonQuery,
+			Scalar
 		];
 }

@@ -70,7 +70,7 @@ internal sealed partial class SettingsNode
 	// the loader passes: section (the command the setting comes from, any when empty), default, key (the result field)
 	public override void Accept(string field, object? value, string commandId)
 	{
-		if (!_read && field == _valueColumnName && (_idColumnName == null || _idColumnName == commandId))
+		if (!_read && field == _key && (_section == null || _section == commandId))
 			SetPending(value);
 	}
 
@@ -82,7 +82,7 @@ internal sealed partial class SettingsNode
 		_read = true;
 		var node = GetNode();
 		if (node != null)
-			WriteNode(nodeLock, node, TakePending(out var value) && value is not null and not DBNull ? value : _nameColumnName);
+			WriteNode(nodeLock, node, TakePending(out var value) && value is not null and not DBNull ? value : _default);
 	}
 }
 
@@ -128,6 +128,6 @@ internal sealed partial class NodeValueWriter
 	public override void Apply(ICodabixNodeLock nodeLock)
 	{
 		if (_node != null)
-			NodeBase.WriteNode(nodeLock, _node, _dbConnectionName);
+			NodeBase.WriteNode(nodeLock, _node, _value);
 	}
 }

@@ -1,7 +1,7 @@
 using Codabix;
 
-internal sealed partial class NodeValueWriter(ICodabixNode node, string dbConnectionName) : NodeLinkBase
+internal sealed partial class NodeValueWriter(ICodabixNode node, string value) : NodeLinkBase
 {
 	private readonly ICodabixNode _node = node;
-	private readonly string _dbConnectionName = dbConnectionName;
+	private readonly string _value = value;
 }

@@ -59,8 +59,8 @@ internal sealed partial class ExpressionOperation
 internal sealed partial class DataKind
 {
 	/// <summary>The command's type: reader (the first row's columns), nonquery (the count of rows changed) or scalar; reader when not given.</summary>
-	public static DataKind Parse(string? value) => value == null ? Primary
-		: _byCappedInOperationType.FirstOrDefault(kind => string.Equals(kind._value, value, StringComparison.OrdinalIgnoreCase)) ?? throw new ArgumentException("Unknown command type: " + value);
+	public static DataKind Parse(string? value) => value == null ? Reader
+		: _all.FirstOrDefault(kind => string.Equals(kind._value, value, StringComparison.OrdinalIgnoreCase)) ?? throw new ArgumentException("Unknown command type: " + value);
 }
 
 internal sealed partial class TableKind

@@ -2,16 +2,16 @@ using Codabix;
 
 internal sealed partial class SettingsNode : NodeBinding
 {
-	readonly string _idColumnName;
-	readonly string _nameColumnName;
-	readonly string _valueColumnName;
+	readonly string _section;
+	readonly string _default;
+	readonly string _key;
 	bool _read = false;
 
-	public SettingsNode(string jobId, ICodabixNode node, string idColumnName, string nameColumnName, string valueColumnName)
+	public SettingsNode(string jobId, ICodabixNode node, string section, string defaultValue, string key)
 		: base(jobId, node)
 	{
-		_idColumnName = idColumnName;
-		_nameColumnName = nameColumnName;
-		_valueColumnName = valueColumnName;
+		_section = section;
+		_default = defaultValue;
+		_key = key;
 	}
 }

@@ -1,14 +1,14 @@
-internal sealed partial class SyncSession(TableSync client, string jobId, int? chunkSize, int? tablesPerSingleScan)
+internal sealed partial class SyncSession(TableSync connection, string nodePath, int? interval, int? timeout)
 {
-	private readonly TableSync _client = client;
-	private readonly string _jobId = jobId;
-	private readonly int? _chunkSize = chunkSize;
-	private readonly int? _tablesPerSingleScan = tablesPerSingleScan;
-	private ArgumentList? _currentOperation;
+	private readonly TableSync _connection = connection;
+	private readonly string _nodePath = nodePath;
+	private readonly int? _interval = interval;
+	private readonly int? _timeout = timeout;
+	private ArgumentList? _currentResult;
 	private readonly System.Diagnostics.Stopwatch _stopwatch = System.Diagnostics.Stopwatch.StartNew();
-	private readonly List<ColumnDefinition> _syncRules = new();
-	private readonly List<NodeBase> _customChecks = new();
-	private readonly List<Operation> _refRules = new();
-	private readonly List<NodeLinkBase> _maintenanceRules = new();
-	private readonly List<ArgumentList> _operations = new();
+	private readonly List<ColumnDefinition> _commands = new();
+	private readonly List<NodeBase> _queries = new();
+	private readonly List<Operation> _operations = new();
+	private readonly List<NodeLinkBase> _aborts = new();
+	private readonly List<ArgumentList> _results = new();
 }

@@ -14,31 +14,31 @@ internal sealed partial class SyncSession
 	private ICodabixNodeSubscription? _subscription;
 	private Codabix.EventHandler<ICodabixNode, CodabixNodeValueChangedEventArgs>? _valueChanged;
 
-	public List<ColumnDefinition> GetCommands() => _syncRules;
+	public List<ColumnDefinition> GetCommands() => _commands;
 
-	public List<NodeBase> GetQueries() => _customChecks;
+	public List<NodeBase> GetQueries() => _queries;
 
-	public List<Operation> GetOperations() => _refRules;
+	public List<Operation> GetOperations() => _operations;
 
-	public List<NodeLinkBase> GetNodeLinks() => _maintenanceRules;
+	public List<NodeLinkBase> GetNodeLinks() => _aborts;
 
 	public void Start(ICodabixNodeLock nodeLock)
 	{
-		if (string.IsNullOrEmpty(_jobId))
+		if (string.IsNullOrEmpty(_nodePath))
 			return;
-		_node = nodeLock.FindNode((CodabixNodeQueryIdentifier)_jobId, CodabixFindNodeOptions.WithoutCreation);
+		_node = nodeLock.FindNode((CodabixNodeQueryIdentifier)_nodePath, CodabixFindNodeOptions.WithoutCreation);
 		if (_node == null)
 		{
-			Plugin.Instance.WriteTrace("Node not found: " + _jobId + ". Make sure the node of the event exists", CodabixRuntimeLogCategory.Warning);
+			Plugin.Instance.WriteTrace("Node not found: " + _nodePath + ". Make sure the node of the event exists", CodabixRuntimeLogCategory.Warning);
 			return;
 		}
 		_valueChanged = (node, e) =>
 		{
 			if (e.IsValueChanged)
-				_client.Enqueue(() => Run(new QueryContext(null, Phase.ValueChanged, this), e.NewValue));
+				_connection.Enqueue(() => Run(new QueryContext(null, Phase.ValueChanged, this), e.NewValue));
 		};
 		_node.ValueChanged += _valueChanged;
-		_subscription = nodeLock.SubscribeNodes(new[] { _node }, _chunkSize);
+		_subscription = nodeLock.SubscribeNodes(new[] { _node }, _interval);
 	}
 
 	public void Stop(ICodabixNodeLock nodeLock)
@@ -63,59 +63,59 @@ internal sealed partial class SyncSession
 			{
 				if (value == null && _node != null)
 					value = nodeLock.ReadNodeValues(new[] { _node }, null).Single();
-				foreach (var option in _refRules.OfType<NodePathOperation>())
+				foreach (var option in _operations.OfType<NodePathOperation>())
 				{
 					if (!(bool)option.Evaluate(context, nodeLock, value))
 						return;
 				}
 
-				var operations = _refRules.OfType<ExpressionOperation>().ToList();
+				var operations = _operations.OfType<ExpressionOperation>().ToList();
 				if (operations.Count == 0)
-					commands.AddRange(_syncRules);
+					commands.AddRange(_commands);
 				foreach (var operation in operations)
 				{
 					var result = operation.Evaluate(context, nodeLock, value);
 					if (result is string commandId)
-						commands.Add(_syncRules.FirstOrDefault(command => command.GetId() == commandId) ?? throw new InvalidOperationException(Consts.DB_PLUGIN_EXTENSION_SETTINGS_OPTIONS_EVENT_ENTRY_UNKNOWN_REFERENCE + commandId));
-					else if (result == TableKind.Standard)
-						throw new OperationCanceledException("Aborted by an operation of event " + _jobId + ".");
-					else if (result == TableKind.Extended)
+						commands.Add(_commands.FirstOrDefault(command => command.GetId() == commandId) ?? throw new InvalidOperationException(Consts.DB_PLUGIN_EXTENSION_SETTINGS_OPTIONS_EVENT_ENTRY_UNKNOWN_REFERENCE + commandId));
+					else if (result == TableKind.Abort)
+						throw new OperationCanceledException("Aborted by an operation of event " + _nodePath + ".");
+					else if (result == TableKind.Break)
 						break;
 				}
 			}
 
-			_operations.Clear();
+			_results.Clear();
 			foreach (var command in commands)
 			{
-				_currentOperation = command.Execute(value?.Value);
-				_operations.Add(_currentOperation);
-				if (_tablesPerSingleScan is int timeout && DateTime.UtcNow - context.GetStartTime() > TimeSpan.FromMilliseconds(timeout))
-					throw new TimeoutException("Event " + _jobId + " took longer than " + timeout + " ms.");
+				_currentResult = command.Execute(value?.Value);
+				_results.Add(_currentResult);
+				if (_timeout is int timeout && DateTime.UtcNow - context.GetStartTime() > TimeSpan.FromMilliseconds(timeout))
+					throw new TimeoutException("Event " + _nodePath + " took longer than " + timeout + " ms.");
 			}
 
 			using (var nodeLock = plugin.EnterNodeLock(CodabixNodeLockMode.WriteLock))
 			{
-				for (int i = 0; i < _operations.Count; i++)
+				for (int i = 0; i < _results.Count; i++)
 				{
-					foreach (var (field, fieldValue) in _operations[i].GetPairs())
+					foreach (var (field, fieldValue) in _results[i].GetPairs())
 					{
-						foreach (var query in _customChecks)
+						foreach (var query in _queries)
 							query.Accept(field, fieldValue, commands[i].GetId());
 					}
 				}
-				foreach (var query in _customChecks)
+				foreach (var query in _queries)
 					query.Synchronize(nodeLock);
 			}
 			return;
 		}
 		catch (Exception ex) when (ex.CanCatch())
 		{
-			plugin.WriteTrace(_client.GetId() + ": " + ex.Message, ex is OperationCanceledException ? CodabixRuntimeLogCategory.Information : CodabixRuntimeLogCategory.Error);
+			plugin.WriteTrace(_connection.GetId() + ": " + ex.Message, ex is OperationCanceledException ? CodabixRuntimeLogCategory.Information : CodabixRuntimeLogCategory.Error);
 		}
 
 		using (var nodeLock = plugin.EnterNodeLock(CodabixNodeLockMode.WriteLock))
 		{
-			foreach (var link in _maintenanceRules)
+			foreach (var link in _aborts)
 			{
 				try
 				{
@@ -123,7 +123,7 @@ internal sealed partial class SyncSession
 				}
 				catch (Exception ex) when (ex.CanCatch())
 				{
-					plugin.WriteTrace(_client.GetId() + ": " + ex.Message, CodabixRuntimeLogCategory.Error);
+					plugin.WriteTrace(_connection.GetId() + ": " + ex.Message, CodabixRuntimeLogCategory.Error);
 				}
 			}
 		}

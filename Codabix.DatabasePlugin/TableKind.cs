@@ -7,14 +7,14 @@ internal sealed partial class TableKind
 		_value = value;
 	}
 
-	public static readonly TableKind Standard = new TableKind(StringTable.Get(-1632503856)),
-	Extended = new TableKind(StringTable.Get(-1632503877)),
-	Legacy = new TableKind(StringTable.Get(-1632503897));
+	public static readonly TableKind Abort = new TableKind(StringTable.Get(-1632503856)),
+	Break = new TableKind(StringTable.Get(-1632503877)),
+	Continue = new TableKind(StringTable.Get(-1632503897));
 
 	static TableKind[] _all =
 		[
-			Standard,
-			Extended,
-			Legacy
+			Abort,
+			Break,
+			Continue
 		];
 }

@@ -5,16 +5,16 @@ internal sealed partial class TableSync
 {
 	private readonly object _syncRoot = new();
 	private bool _meterPausedByClockAdjustment = false;
-	private readonly string _tracePrefix;
-	private List<NodeBase>? _customChecks;
-	private List<SyncSession>? _syncJobs;
-	private Thread? _assemblyWorkerThread;
-	private List<Action>? _assemblyQueue;
-	private SemaphoreSlim? _assemblyQueueSignal;
+	private readonly string _id;
+	private List<NodeBase>? _queries;
+	private List<SyncSession>? _events;
+	private Thread? _workerThread;
+	private List<Action>? _queue;
+	private SemaphoreSlim? _queueSignal;
 
-	public TableSync(string tracePrefix)
+	public TableSync(string id)
 	{
-		Guard.DenyNull(tracePrefix, StringTable.Get(-1632504962), false);
-		_tracePrefix = tracePrefix;
+		Guard.DenyNull(id, StringTable.Get(-1632504962), false);
+		_id = id;
 	}
 }

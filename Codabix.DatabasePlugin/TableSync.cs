@@ -8,20 +8,20 @@ internal sealed partial class TableSync
 	private List<NodeBase>? _allQueries;
 	private List<Action>? _completions;
 
-	public string GetId() => _tracePrefix;
+	public string GetId() => _id;
 
-	public void AttachQueries(List<NodeBase> queries) => _customChecks = queries;
+	public void AttachQueries(List<NodeBase> queries) => _queries = queries;
 
-	public void AttachEvents(List<SyncSession> events) => _syncJobs = events;
+	public void AttachEvents(List<SyncSession> events) => _events = events;
 
 	public void Start()
 	{
-		_assemblyQueue = new List<Action>();
-		_assemblyQueueSignal = new SemaphoreSlim(0);
-		_assemblyWorkerThread = new Thread(RunQueue) { IsBackground = true, Name = "Database connection " + _tracePrefix };
-		_assemblyWorkerThread.Start();
+		_queue = new List<Action>();
+		_queueSignal = new SemaphoreSlim(0);
+		_workerThread = new Thread(RunQueue) { IsBackground = true, Name = "Database connection " + _id };
+		_workerThread.Start();
 
-		_allQueries = (_customChecks ?? new()).Concat((_syncJobs ?? new()).SelectMany(session => session.GetQueries())).Distinct().ToList();
+		_allQueries = (_queries ?? new()).Concat((_events ?? new()).SelectMany(session => session.GetQueries())).Distinct().ToList();
 		_completions = new List<Action>();
 		using (var nodeLock = Plugin.Instance.EnterNodeLock(CodabixNodeLockMode.WriteLock))
 		{
@@ -32,10 +32,10 @@ internal sealed partial class TableSync
 					_completions.Add(completion);
 				query.Changed += OnQueryChanged;
 			}
-			foreach (var session in _syncJobs ?? new())
+			foreach (var session in _events ?? new())
 				session.Start(nodeLock);
 		}
-		Plugin.Instance.WriteTrace("Connection " + _tracePrefix + " started.", CodabixRuntimeLogCategory.Information);
+		Plugin.Instance.WriteTrace("Connection " + _id + " started.", CodabixRuntimeLogCategory.Information);
 	}
 
 	public void Stop()
@@ -46,32 +46,32 @@ internal sealed partial class TableSync
 			completion();
 		using (var nodeLock = Plugin.Instance.EnterNodeLock(CodabixNodeLockMode.WriteLock))
 		{
-			foreach (var session in _syncJobs ?? new())
+			foreach (var session in _events ?? new())
 				session.Stop(nodeLock);
 		}
 
 		lock (_syncRoot)
-			_assemblyQueue = null;
-		_assemblyQueueSignal?.Release();
+			_queue = null;
+		_queueSignal?.Release();
 		// a run may wait for the node lock its stopper holds: the worker is not waited for longer
-		_assemblyWorkerThread?.Join(TimeSpan.FromSeconds(5));
-		_assemblyWorkerThread = null;
+		_workerThread?.Join(TimeSpan.FromSeconds(5));
+		_workerThread = null;
 	}
 
 	internal void Enqueue(Action action)
 	{
 		lock (_syncRoot)
 		{
-			if (_assemblyQueue == null)
+			if (_queue == null)
 				return;
-			_assemblyQueue.Add(action);
+			_queue.Add(action);
 		}
-		_assemblyQueueSignal!.Release();
+		_queueSignal!.Release();
 	}
 
 	private void OnQueryChanged(NodeBase query, NodeEventArgs e)
 	{
-		foreach (var session in _syncJobs ?? new())
+		foreach (var session in _events ?? new())
 		{
 			if (session.GetQueries().Contains(query))
 				Enqueue(() => session.Run(new QueryContext(query, e.GetPhase(), session), null));
@@ -80,19 +80,19 @@ internal sealed partial class TableSync
 
 	private void RunQueue()
 	{
-		var signal = _assemblyQueueSignal!;
+		var signal = _queueSignal!;
 		while (true)
 		{
 			signal.Wait();
 			Action action;
 			lock (_syncRoot)
 			{
-				if (_assemblyQueue == null)
+				if (_queue == null)
 					return;
-				if (_assemblyQueue.Count == 0)
+				if (_queue.Count == 0)
 					continue;
-				action = _assemblyQueue[0];
-				_assemblyQueue.RemoveAt(0);
+				action = _queue[0];
+				_queue.RemoveAt(0);
 			}
 			try
 			{
@@ -100,7 +100,7 @@ internal sealed partial class TableSync
 			}
 			catch (Exception ex) when (ex.CanCatch())
 			{
-				Plugin.Instance?.WriteTrace(_tracePrefix + ": " + ex.Message, CodabixRuntimeLogCategory.Error);
+				Plugin.Instance?.WriteTrace(_id + ": " + ex.Message, CodabixRuntimeLogCategory.Error);
 			}
 		}
 	}
