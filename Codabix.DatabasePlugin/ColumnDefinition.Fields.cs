@@ -2,36 +2,36 @@ using Codabix;
 
 internal sealed partial class ColumnDefinition
 {
-	readonly string _varName;
-	readonly DataKind _operationType;
-	readonly string? _warningOutput;
-	readonly int? _customCommandCommandTimeout;
-	readonly string? _firstCommand;
-	readonly string? _customCommand;
-	readonly bool? _useFirstCommand;
-	readonly int? _firstCommandThreshold;
-	readonly int? _systemTransactionTimeout;
-	readonly int? _commandTimeout;
-	readonly string? _dbName;
-	readonly string? _sourceTable;
-	readonly string? _isolationLevel;
-	readonly string _ownerKey;
+	readonly string _connectionId;
+	readonly DataKind _type;
+	readonly string? _sql;
+	readonly int? _timeout;
+	readonly string? _resultQueryId;
+	readonly string? _password;
+	readonly bool? _nullable;
+	readonly int? _length;
+	readonly int? _precision;
+	readonly int? _scale;
+	readonly string? _connectionString;
+	readonly string? _serverType;
+	readonly string? _format;
+	readonly string _id;
 
-	public ColumnDefinition(string ownerKey, string varName, DataKind operationType, string? warningOutput, int? customCommandCommandTimeout, string? firstCommand, string? customCommand, bool? useFirstCommand, int? firstCommandThreshold, int? systemTransactionTimeout, int? commandTimeout, string? dbName, string? sourceTable, string? isolationLevel)
+	public ColumnDefinition(string id, string connectionId, DataKind type, string? sql, int? timeout, string? resultQueryId, string? password, bool? nullable, int? length, int? precision, int? scale, string? connectionString, string? serverType, string? format)
 	{
-		_ownerKey = ownerKey;
-		_varName = varName;
-		_operationType = operationType;
-		_warningOutput = warningOutput;
-		_customCommandCommandTimeout = customCommandCommandTimeout;
-		_firstCommand = firstCommand;
-		_customCommand = customCommand;
-		_useFirstCommand = useFirstCommand;
-		_firstCommandThreshold = firstCommandThreshold;
-		_systemTransactionTimeout = systemTransactionTimeout;
-		_commandTimeout = commandTimeout;
-		_dbName = dbName;
-		_sourceTable = sourceTable;
-		_isolationLevel = isolationLevel;
+		_id = id;
+		_connectionId = connectionId;
+		_type = type;
+		_sql = sql;
+		_timeout = timeout;
+		_resultQueryId = resultQueryId;
+		_password = password;
+		_nullable = nullable;
+		_length = length;
+		_precision = precision;
+		_scale = scale;
+		_connectionString = connectionString;
+		_serverType = serverType;
+		_format = format;
 	}
 }

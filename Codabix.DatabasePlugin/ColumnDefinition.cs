@@ -13,21 +13,21 @@ using Npgsql;
 /// </summary>
 internal sealed partial class ColumnDefinition
 {
-	public string GetId() => _ownerKey;
+	public string GetId() => _id;
 
-	private string Sql => _warningOutput ?? "";
+	private string Sql => _sql ?? "";
 
-	private int? Timeout => _customCommandCommandTimeout;
+	private int? Timeout => _timeout;
 
-	private string? ResultQueryId => _firstCommand;
+	private string? ResultQueryId => _resultQueryId;
 
-	private string? Password => _customCommand;
+	private string? Password => _password;
 
-	private string ConnectionString => _dbName ?? "";
+	private string ConnectionString => _connectionString ?? "";
 
-	private string ServerType => _sourceTable ?? "";
+	private string ServerType => _serverType ?? "";
 
-	private string? Format => _isolationLevel;
+	private string? Format => _format;
 
 	private DbConnection CreateConnection()
 	{
@@ -58,21 +58,21 @@ internal sealed partial class ColumnDefinition
 			var parameter = command.CreateParameter();
 			parameter.ParameterName = "@value";
 			parameter.Value = (Format != null && value != null ? string.Format(CultureInfo.InvariantCulture, Format, value) : value) ?? DBNull.Value;
-			if (_firstCommandThreshold is int length)
+			if (_length is int length)
 				parameter.Size = length;
-			if (_systemTransactionTimeout is int precision)
+			if (_precision is int precision)
 				parameter.Precision = (byte)precision;
-			if (_commandTimeout is int scale)
+			if (_scale is int scale)
 				parameter.Scale = (byte)scale;
-			if (_useFirstCommand is bool nullable)
+			if (_nullable is bool nullable)
 				parameter.IsNullable = nullable;
 			command.Parameters.Add(parameter);
 		}
 
 		var fields = new List<(string field, object value)>();
-		if (_operationType == DataKind.NonQuery)
+		if (_type == DataKind.NonQuery)
 			fields.Add((ResultQueryId ?? GetId(), command.ExecuteNonQuery()));
-		else if (_operationType == DataKind.Scalar)
+		else if (_type == DataKind.Scalar)
 			fields.Add((ResultQueryId ?? GetId(), command.ExecuteScalar()));
 		else
 		{
