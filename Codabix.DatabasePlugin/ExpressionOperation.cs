@@ -1,12 +1,12 @@
 internal sealed partial class ExpressionOperation : Operation
 {
-	readonly string _expression;
-	readonly TableKind _tableKind;
+	readonly string _commandId;
+	readonly TableKind _kind;
 
-	public ExpressionOperation(string jobId, string expression, TableKind tableKind)
-		: base(jobId)
+	public ExpressionOperation(string when, string commandId, TableKind kind)
+		: base(when)
 	{
-		_expression = expression;
-		_tableKind = tableKind;
+		_commandId = commandId;
+		_kind = kind;
 	}
 }

@@ -2,11 +2,11 @@ using Codabix;
 
 internal abstract partial class Operation
 {
-	readonly string _jobId;
+	readonly string _when;
 
-	protected Operation(string jobId)
+	protected Operation(string when)
 	{
-		_jobId = jobId;
+		_when = when;
 	}
 
 	public abstract object Evaluate(QueryContext scope, ICodabixNodeLock lock_, CodabixNodeValue value);

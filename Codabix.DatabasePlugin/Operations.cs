@@ -4,7 +4,7 @@ using Codabix;
 internal abstract partial class Operation
 {
 	/// <summary>The "when" of the option or operation.</summary>
-	protected string GetJobId() => _jobId;
+	protected string GetWhen() => _when;
 
 	/// <summary>The text form of a node value, as the settings file writes values.</summary>
 	internal static string? ToText(object? value) => value switch
@@ -26,14 +26,14 @@ internal sealed partial class NodePathOperation
 		_targetNode ??= lock_.FindNode((CodabixNodeQueryIdentifier)("/" + string.Join("/", GetSourcePath().PathElements)), CodabixFindNodeOptions.WithoutCreation)
 			?? throw new InvalidOperationException("Node not found: /" + string.Join("/", GetSourcePath().PathElements));
 		var current = ToText(lock_.ReadNodeValues(new[] { _targetNode }, null).Single()?.Value) ?? "";
-		var expected = GetJobId();
-		if (_provider == CompareOperator.Contains)
+		var expected = GetWhen();
+		if (_operator == CompareOperator.Contains)
 			return current.Contains(expected, StringComparison.Ordinal);
 
 		var comparison = double.TryParse(current, NumberStyles.Float, CultureInfo.InvariantCulture, out var left) && double.TryParse(expected, NumberStyles.Float, CultureInfo.InvariantCulture, out var right)
 			? left.CompareTo(right)
 			: string.CompareOrdinal(current, expected);
-		return _provider switch
+		return _operator switch
 		{
 			CompareOperator.Equal => comparison == 0,
 			CompareOperator.NotEqual => comparison != 0,
@@ -50,9 +50,9 @@ internal sealed partial class ExpressionOperation
 {
 	public override object Evaluate(QueryContext scope, ICodabixNodeLock lock_, CodabixNodeValue value)
 	{
-		if (ToText(value?.Value) != GetJobId())
+		if (ToText(value?.Value) != GetWhen())
 			return null;
-		return (object)_expression ?? _tableKind;
+		return (object)_commandId ?? _kind;
 	}
 }
 
