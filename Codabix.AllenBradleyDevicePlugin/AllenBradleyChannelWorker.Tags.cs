@@ -17,7 +17,7 @@ internal sealed partial class AllenBradleyChannelWorker
     /// "Tag[i..j]" (elements i to j, for an array node): the tag name, the index given (-1: none), the number of elements
     /// given, the first element, the element after the last, the read cache (ms).
     /// </summary>
-    private static (string Name, int Index, int Count, int Start, int End, int ReadCache) GetNodeEnvitalParameters(string address)
+    private static (string Name, int Index, int Count, int Start, int End, int ReadCache) ParseAddress(string address)
     {
         var match = addressRegex.Match(address);
         if (!match.Success)

@@ -27,21 +27,12 @@ internal sealed partial class AllenBradleyChannelWorker : CodabixBasicChannelWor
     public AllenBradleyChannelWorker(AllenBradleyChannel channel, long? maximumDataTransferrableBytes = null)
         : base("Allen-Bradley Device: Worker", channel)
     {
-        CodabixModuleChannelSettings settings = channel.Settings;
-        AllenBradleyChannelSettings deviceChannelSettings;
-        if (!(settings is AllenBradleyChannelSettings))
-            deviceChannelSettings = (AllenBradleyChannelSettings)null;
-        else
-            deviceChannelSettings = (AllenBradleyChannelSettings)settings;
-        AllenBradleyChannelSettings deviceChannelSettings1 = deviceChannelSettings;
-        ICodabixEntityService codabixEntityService = base.EntityService;
-        AllenBradleyChannelSettings.ChannelSettingsSnapshot immutable;
-        using (codabixEntityService.LockRead())
+        var settings = channel.Settings as AllenBradleyChannelSettings;
+        using (EntityService.LockRead())
         {
-            ((CodabixEntity)deviceChannelSettings1).Load();
-            immutable = deviceChannelSettings1.CreateSnapshot();
+            settings.Load();
+            channelSettings = settings.CreateSnapshot();
         }
-        channelSettings = immutable;
         this.maximumDataTransferrableBytes = maximumDataTransferrableBytes;
     }
 
@@ -63,76 +54,75 @@ internal sealed partial class AllenBradleyChannelWorker : CodabixBasicChannelWor
         connectionState.Connection?.Dispose();
     }
 
-    protected override IReadOnlyList<CodabixWriteNodeValueTuple> ReadValuesFromDevice(ConnectionState connectionState, IReadOnlyList<(ICodabixNode node, object? variable, object? target, CodabixType type, CodabixNodeValue? value)> nodes, object? cancellationToken)
+    protected override IReadOnlyList<CodabixWriteNodeValueTuple> ReadValuesFromDevice(ConnectionState connectionState, IReadOnlyList<(ICodabixNode node, object? variable, object? target, CodabixType type, CodabixNodeValue? value)> nodes, object? state)
     {
         var connection = connectionState.Connection;
-        var codabixNodeValueArray = new CodabixNodeValue[nodes.Count];
-        var list = new List<ConnectionStringBuilder>();
-        var tagList = new List<(int Index, ConnectionStringBuilder DeviceChannelProtocolSettings, Func<Array> PlcValueFunc)>();
+        var values = new CodabixNodeValue[nodes.Count];
+        var tags = new List<ConnectionStringBuilder>();
+        var reads = new List<(int Index, ConnectionStringBuilder Tag, Func<Array> Read)>();
         try
         {
             for (var i = 0; i < nodes.Count; i++)
             {
-                var (node, obj, obj2, codabixType, _) = nodes[i];
+                var (node, variable, target, type, _) = nodes[i];
                 try
                 {
-                    var obj3 = (string)(obj ?? (object)string.Empty);
-                    var (text, num, num2, num3, num4, num5) = GetNodeEnvitalParameters(obj3);
-                    var codabixType2 = codabixType;
-                    if (!codabixType2.IsArray)
-                        num4 = num3 + 1;
-                    var (deviceChannelProtocolSettings, plcValueFunc, _) = CreateTag(connection, codabixType2, text, num, num2, num3, num4, num5);
-                    connection.AddTag(deviceChannelProtocolSettings, 0);
-                    list.Add(deviceChannelProtocolSettings);
-                    tagList.Add((i, deviceChannelProtocolSettings, plcValueFunc));
+                    var address = (string)(variable ?? string.Empty);
+                    var (name, index, count, start, end, readCache) = ParseAddress(address);
+                    if (!type.IsArray)
+                        end = start + 1;
+                    var (tag, read, _) = CreateTag(connection, type, name, index, count, start, end, readCache);
+                    connection.AddTag(tag, 0);
+                    tags.Add(tag);
+                    reads.Add((i, tag, read));
                 }
                 catch (Exception ex) when (ex.CanCatch())
                 {
-                    codabixNodeValueArray[i] = new CodabixNodeValue(null, new CodabixNodeValueStatus(CodabixNodeValueStatusCode.Bad, ex.Message));
+                    values[i] = new CodabixNodeValue(null, new CodabixNodeValueStatus(CodabixNodeValueStatusCode.Bad, ex.Message));
                 }
             }
 
             var stopwatch = Stopwatch.StartNew();
             RefreshTags(ref connectionState);
-            for (var i = 0; i < tagList.Count; i++)
+            for (var i = 0; i < reads.Count; i++)
             {
-                var (j, deviceChannelProtocolSettings, plcValueFunc) = tagList[i];
+                var (j, tag, read) = reads[i];
 
                 try
                 {
-                    connection.InitializeTag(deviceChannelProtocolSettings, 0);
+                    connection.InitializeTag(tag, 0);
                 }
                 catch (Exception ex) when (ex.CanCatch())
                 {
-                    tagList.RemoveAt(i--);
-                    codabixNodeValueArray[j] = new CodabixNodeValue(null, new CodabixNodeValueStatus(CodabixNodeValueStatusCode.Bad, ex.Message));
+                    reads.RemoveAt(i--);
+                    values[j] = new CodabixNodeValue(null, new CodabixNodeValueStatus(CodabixNodeValueStatusCode.Bad, ex.Message));
                 }
             }
 
             RefreshTags(ref connectionState);
             stopwatch.Stop();
-            Log($"ReadMultiple of {tagList.Count} tags took {stopwatch.ElapsedMilliseconds}ms", CodabixRuntimeLogCategory.Debug);
-            for (var i = 0; i < tagList.Count; i++)
+            Log($"ReadMultiple of {reads.Count} tags took {stopwatch.ElapsedMilliseconds}ms", CodabixRuntimeLogCategory.Debug);
+            for (var i = 0; i < reads.Count; i++)
             {
-                var (j, _, plcValueFunc) = tagList[i];
+                var (j, _, read) = reads[i];
                 try
                 {
-                    var array = plcValueFunc();
-                    object? obj4;
+                    var array = read();
+                    object? value;
                     if (!nodes[j].type.IsArray)
                     {
-                        obj4 = array.GetValue(0);
+                        value = array.GetValue(0);
                     }
                     else
                     {
-                        obj4 = array;
+                        value = array;
                     }
 
-                    codabixNodeValueArray[j] = new CodabixNodeValue(obj4);
+                    values[j] = new CodabixNodeValue(value);
                 }
                 catch (Exception ex) when (ex.CanCatch())
                 {
-                    codabixNodeValueArray[j] = new CodabixNodeValue(
+                    values[j] = new CodabixNodeValue(
                         null,
                         new CodabixNodeValueStatus(
                             CodabixNodeValueStatusCode.Bad,
@@ -144,57 +134,57 @@ internal sealed partial class AllenBradleyChannelWorker : CodabixBasicChannelWor
         }
         finally
         {
-            foreach (var v in list)
-                    connection.RemoveTag(v);
+            foreach (var tag in tags)
+                    connection.RemoveTag(tag);
         }
 
-        var arrayList = new List<CodabixWriteNodeValueTuple>();
+        var changes = new List<CodabixWriteNodeValueTuple>();
         for (var i = 0; i < nodes.Count; i++)
         {
-            var (node, obj, obj2, dataValue, lastValue) = nodes[i];
-            var val = codabixNodeValueArray[i];
+            var (node, variable, target, type, lastValue) = nodes[i];
+            var value = values[i];
             if (lastValue is null ||
-                !SubscriptionNodeValueEquals(val, lastValue))
+                !SubscriptionNodeValueEquals(value, lastValue))
             {
-                arrayList.Add(new CodabixWriteNodeValueTuple(
+                changes.Add(new CodabixWriteNodeValueTuple(
                     node,
-                    val,
+                    value,
                     null));
             }
         }
 
-        return arrayList;
+        return changes;
     }
 
     protected override IReadOnlyList<CodabixNodeValueStatus?> WriteValuesToDevice(ConnectionState connectionState, IReadOnlyList<(ICodabixNode node, object? variable, object? target, CodabixNodeValue value, object? tag)> tuples,
-        object? cancellationToken)
+        object? state)
     {
         var connection = connectionState.Connection;
-        var array = new CodabixNodeValueStatus?[tuples.Count];
-        var list = new List<ConnectionStringBuilder>();
-        var list2 = new List<(int Index, ConnectionStringBuilder Immutable, Action<Array> ValueAction)>();
+        var statuses = new CodabixNodeValueStatus?[tuples.Count];
+        var tags = new List<ConnectionStringBuilder>();
+        var writes = new List<(int Index, ConnectionStringBuilder Tag, Action<Array> Write)>();
         try
         {
             for (var i = 0; i < tuples.Count; i++)
             {
-                var (obj, obj2, obj3, codabixNodeValue, _) = tuples[i];
+                var (node, variable, target, value, _) = tuples[i];
                 try
                 {
-                    var obj4 = (string)(obj2 ?? (object)string.Empty);
-                    var (text, num, num2, num3, num4, num5) = GetNodeEnvitalParameters(obj4);
-                    int count;
-                    if (!codabixNodeValue.ValueType.IsArray)
-                        count = 1;
+                    var address = (string)(variable ?? string.Empty);
+                    var (name, index, count, start, end, readCache) = ParseAddress(address);
+                    int elementCount;
+                    if (!value.ValueType.IsArray)
+                        elementCount = 1;
                     else
-                        count = ((IReadOnlyCollection<object>)(ICodabixArray)codabixNodeValue.Value).Count;
-                    var (deviceChannelProtocolSettings, _, action) = CreateTag(connection, codabixNodeValue.ValueType, text, num, num2, num3, num3 + count, num5);
-                    connection.AddTag(deviceChannelProtocolSettings, 0);
-                    list.Add(deviceChannelProtocolSettings);
-                    list2.Add((i, deviceChannelProtocolSettings, action));
+                        elementCount = ((IReadOnlyCollection<object>)(ICodabixArray)value.Value).Count;
+                    var (tag, _, write) = CreateTag(connection, value.ValueType, name, index, count, start, start + elementCount, readCache);
+                    connection.AddTag(tag, 0);
+                    tags.Add(tag);
+                    writes.Add((i, tag, write));
                 }
                 catch (Exception ex) when (ex.CanCatch())
                 {
-                    array[i] = new CodabixNodeValueStatus(CodabixNodeValueStatusCode.Bad, ex.Message);
+                    statuses[i] = new CodabixNodeValueStatus(CodabixNodeValueStatusCode.Bad, ex.Message);
                     Log($"WriteMultiple for node {tuples[i].Item2} failed: {ex.Message}", CodabixRuntimeLogCategory.Warning);
                     continue;
                 }
@@ -202,50 +192,50 @@ internal sealed partial class AllenBradleyChannelWorker : CodabixBasicChannelWor
 
             var stopwatch = Stopwatch.StartNew();
             RefreshTags(ref connectionState);
-            for (var i = 0; i < list2.Count; i++)
+            for (var i = 0; i < writes.Count; i++)
             {
-                var (j, deviceChannelProtocolSettings, action) = list2[i];
-                var codabixNodeValue = tuples[j].value;
+                var (j, tag, write) = writes[i];
+                var value = tuples[j].value;
                 try
                 {
-                    Array array2;
-                    if (codabixNodeValue.ValueType.IsArray)
+                    Array elements;
+                    if (value.ValueType.IsArray)
                     {
-                        array2 = ((ICodabixArray)codabixNodeValue.Value).ToArray();
+                        elements = ((ICodabixArray)value.Value).ToArray();
                     }
                     else
                     {
-                        codabixNodeValue.Value.GetType().MakeArrayType();
-                        array2 = Array.CreateInstance(codabixNodeValue.Value.GetType(), 1);
-                        array2.SetValue(codabixNodeValue.Value, 0);
+                        value.Value.GetType().MakeArrayType();
+                        elements = Array.CreateInstance(value.Value.GetType(), 1);
+                        elements.SetValue(value.Value, 0);
                     }
 
-                    action(array2);
-                    connection.WriteTag(deviceChannelProtocolSettings, 0);
+                    write(elements);
+                    connection.WriteTag(tag, 0);
                 }
                 catch (Exception ex) when (ex.CanCatch())
                 {
-                    list2.RemoveAt(i--);
-                    array[j] = new CodabixNodeValueStatus(CodabixNodeValueStatusCode.Bad, ex.Message);
+                    writes.RemoveAt(i--);
+                    statuses[j] = new CodabixNodeValueStatus(CodabixNodeValueStatusCode.Bad, ex.Message);
                     Log($"WriteMultiple for node {tuples[j].Item2} failed: {ex.Message}", CodabixRuntimeLogCategory.Warning);
                 }
             }
 
             RefreshTags(ref connectionState);
             stopwatch.Stop();
-            Log($"WriteMultiple of {list2.Count} tags took {stopwatch.ElapsedMilliseconds}ms", CodabixRuntimeLogCategory.Debug);
-            for (int i = 0; i < list2.Count; i++)
+            Log($"WriteMultiple of {writes.Count} tags took {stopwatch.ElapsedMilliseconds}ms", CodabixRuntimeLogCategory.Debug);
+            for (int i = 0; i < writes.Count; i++)
             {
-                int num6 = (list2[i]).Item1;
-                array[num6] = new CodabixNodeValueStatus?(new CodabixNodeValueStatus());
+                int index = writes[i].Index;
+                statuses[index] = new CodabixNodeValueStatus();
             }
         }
         finally
         {
-            foreach (var v in list)
-                    connection.RemoveTag(v);
+            foreach (var tag in tags)
+                    connection.RemoveTag(tag);
         }
 
-        return array;
+        return statuses;
     }
 }
