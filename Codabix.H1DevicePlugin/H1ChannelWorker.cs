@@ -59,13 +59,7 @@ internal sealed partial class H1ChannelWorker : CodabixBasicChannelWorker<H1Requ
             var type = item.Item4;
             try
             {
-                var parsed = ParsePath((string)address ?? string.Empty);
-                H1Address h1Address;
-                int? length;
-                H1Format format;
-                h1Address = parsed.Item1;
-                length = parsed.Item2;
-                format = parsed.Item3;
+                var (h1Address, length, format) = ParsePath((string)address ?? string.Empty);
                 if (!type.IsArray)
                 {
                     length = null;
@@ -74,7 +68,7 @@ internal sealed partial class H1ChannelWorker : CodabixBasicChannelWorker<H1Requ
             }
             catch (Exception ex) when (ex.CanCatch())
             {
-                jobs[i].Value = new CodabixNodeValue((object)null, new CodabixNodeValueStatus(CodabixNodeValueStatusCode.Bad, ex.Message));
+                jobs[i].Value = new CodabixNodeValue(null, new CodabixNodeValueStatus(CodabixNodeValueStatusCode.Bad, ex.Message));
             }
         }
         try
@@ -87,7 +81,7 @@ internal sealed partial class H1ChannelWorker : CodabixBasicChannelWorker<H1Requ
             {
                 if (jobs[i].Value is null)
                 {
-                    jobs[i].Value = new CodabixNodeValue((object)null, new CodabixNodeValueStatus(CodabixNodeValueStatusCode.Bad, ex.Message));
+                    jobs[i].Value = new CodabixNodeValue(null, new CodabixNodeValueStatus(CodabixNodeValueStatusCode.Bad, ex.Message));
                 }
             }
         }
@@ -103,7 +97,7 @@ internal sealed partial class H1ChannelWorker : CodabixBasicChannelWorker<H1Requ
                 }
                 catch (Exception ex) when (ex.CanCatch())
                 {
-                    jobs[i].Value = new CodabixNodeValue((object)null, new CodabixNodeValueStatus(CodabixNodeValueStatusCode.Bad, ex.Message));
+                    jobs[i].Value = new CodabixNodeValue(null, new CodabixNodeValueStatus(CodabixNodeValueStatusCode.Bad, ex.Message));
                 }
             }
         }
@@ -136,11 +130,7 @@ internal sealed partial class H1ChannelWorker : CodabixBasicChannelWorker<H1Requ
             var value = item.Item4;
             try
             {
-                var parsed = ParsePath((string)address ?? string.Empty);
-                H1Address h1Address;
-                H1Format format;
-                h1Address = parsed.Item1;
-                format = parsed.Item3;
+                var (h1Address, _, format) = ParsePath((string)address ?? string.Empty);
                 var job = CreateWriteJob(h1Address, format, value);
                 jobs.Add((job, i));
             }
