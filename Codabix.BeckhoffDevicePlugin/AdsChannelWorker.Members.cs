@@ -50,7 +50,7 @@ sealed partial class AdsChannelWorker
 	/// <summary>
 	/// A DateTime read from the PLC as Codabix keeps it (UTC): the PLC's value is UTC or local time as the channel says.
 	/// </summary>
-	private static DateTime getDateTimeToEntity(DateTime value, ChannelDateTimeInterpretation interpretation)
+	private static DateTime ToCodabixDateTime(DateTime value, ChannelDateTimeInterpretation interpretation)
 	{
 		return interpretation == ChannelDateTimeInterpretation.Local
 			? DateTime.SpecifyKind(value, DateTimeKind.Local).ToUniversalTime()
@@ -60,7 +60,7 @@ sealed partial class AdsChannelWorker
 	/// <summary>
 	/// A DateTime of Codabix as the PLC keeps it (UTC or local time as the channel says).
 	/// </summary>
-	private static DateTime setDateTimeToEntity(DateTime value, ChannelDateTimeInterpretation interpretation)
+	private static DateTime ToPlcDateTime(DateTime value, ChannelDateTimeInterpretation interpretation)
 	{
 		var utc = value.Kind == DateTimeKind.Local ? value.ToUniversalTime() : DateTime.SpecifyKind(value, DateTimeKind.Utc);
 		return interpretation == ChannelDateTimeInterpretation.Local

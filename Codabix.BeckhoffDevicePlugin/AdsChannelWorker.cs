@@ -114,13 +114,13 @@ sealed partial class AdsChannelWorker :
 
 				if (value is DateTime dt)
 				{
-					value = getDateTimeToEntity(dt, channelDateTimeInterpretation);
+					value = ToCodabixDateTime(dt, channelDateTimeInterpretation);
 				}
 				else if (value is DateTime[] dts)
 				{
 					for (int i = 0; i < dts.Length; i++)
 					{
-						dts[i] = getDateTimeToEntity(dts[i], channelDateTimeInterpretation);
+						dts[i] = ToCodabixDateTime(dts[i], channelDateTimeInterpretation);
 					}
 				}
 
@@ -166,13 +166,13 @@ sealed partial class AdsChannelWorker :
 
 				if (value is DateTime dt)
 				{
-					value = setDateTimeToEntity(dt, channelDateTimeInterpretation);
+					value = ToPlcDateTime(dt, channelDateTimeInterpretation);
 				}
 				else if (value is DateTime[] dts)
 				{
 					for (int i = 0; i < dts.Length; i++)
 					{
-						dts[i] = setDateTimeToEntity(dts[i], channelDateTimeInterpretation);
+						dts[i] = ToPlcDateTime(dts[i], channelDateTimeInterpretation);
 					}
 				}
 
