@@ -16,5 +16,5 @@ partial class NodeRequestProcessor
 
 partial class NodeConnectionProvider
 {
-    private string decodePayload(ReadOnlySequence<byte> payload) => this.socketDevice.GetReceiveResolver().Decode(payload);
+    private string decodePayload(ReadOnlySequence<byte> payload) => this.channelContext.GetReceiveResolver().Decode(payload);
 }

@@ -12,30 +12,30 @@ using Lorvirix;
 internal sealed partial class NodeConnectionProvider : CodabixDataProvider<CodabixNodeRequest>.Async
 {
 
-	private LicensedDeviceChannel.ChannelDataContext socketDevice;
+	private LicensedDeviceChannel.ChannelDataContext channelContext;
 
 
 	/// <inheritdoc/>
 	protected override async Task RunCoreAsync(CodabixDataContext nodeDataContext, CancellationToken cancellationToken)
 	{
-		if ((this.socketDevice = nodeDataContext as LicensedDeviceChannel.ChannelDataContext) == null) throw new ArgumentException("NotFound", "SocketDevice");
+		if ((this.channelContext = nodeDataContext as LicensedDeviceChannel.ChannelDataContext) == null) throw new ArgumentException("NotFound", "SocketDevice");
 
 		while (!cancellationToken.IsCancellationRequested)
 		{
 			var pipe = new Pipe();
-			bool isSmartMeterAnswered = false;
+			bool isConnected = false;
 			Exception remoteException = null;
 
 			var tasks = new Task[] {
-				Codabix.Threading.CodabixTaskFactory.WrapTaskExecution(async ()=>(isSmartMeterAnswered, remoteException) = await writePipeAsync(pipe,cancellationToken),true),
+				Codabix.Threading.CodabixTaskFactory.WrapTaskExecution(async ()=>(isConnected, remoteException) = await writePipeAsync(pipe,cancellationToken),true),
 				Codabix.Threading.CodabixTaskFactory.WrapTaskExecution(()=>readPipeAsync(pipe,cancellationToken),true),
 			};
 			await Task.WhenAll(tasks);
 
-			if (isSmartMeterAnswered)
-				await socketDevice.NodeDataReceived(ResourceMessages.RequestPullAnswerMessage());
+			if (isConnected)
+				await channelContext.NodeDataReceived(ResourceMessages.RequestPullAnswerMessage());
 			else
-				await socketDevice.ReportConnectionErrorAsync(remoteException.Message);
+				await channelContext.ReportConnectionErrorAsync(remoteException.Message);
 
 			//waits 1 sec before next connection attempt. returns early on cancel
 			if (!cancellationToken.IsCancellationRequested)
@@ -56,7 +56,7 @@ internal sealed partial class NodeConnectionProvider : CodabixDataProvider<Codab
 	private async Task writeNodeValueAsync(CodabixNodeValue value)
 	{
 		CodabixNodeRequest.WriteValues writeValuesReq = CodabixNodeRequest.WriteValues.Create(
-			new CodabixWriteNodeValueTuple[] { new CodabixWriteNodeValueTuple(socketDevice.GetReceiveResolver().Node, value) }
+			new CodabixWriteNodeValueTuple[] { new CodabixWriteNodeValueTuple(channelContext.GetReceiveResolver().Node, value) }
 		);
 
 		await OfferAsync(writeValuesReq);
@@ -91,15 +91,15 @@ internal sealed partial class NodeConnectionProvider : CodabixDataProvider<Codab
 
 		try
 		{
-			using var responseWaiter = await SocketConnection.OpenAsync(socketDevice.GetSettings(), cancellationToken);
+			using var connection = await SocketConnection.OpenAsync(channelContext.GetSettings(), cancellationToken);
 
-			if (socketDevice.GetSettings().RequiresAuthentication())
-				await responseWaiter.AuthenticateAsync(cancellationToken);
+			if (channelContext.GetSettings().RequiresAuthentication())
+				await connection.AuthenticateAsync(cancellationToken);
 
 			isDone = true;
 
-			socketDevice.GetLifetime().Reset(responseWaiter);
-			await socketDevice.Logger.LogInformationAsync($"Connected to {responseWaiter.RemoteEndPoint}");
+			channelContext.GetLifetime().Reset(connection);
+			await channelContext.Logger.LogInformationAsync($"Connected to {connection.RemoteEndPoint}");
 
 			await reportStatusAsync(CodabixNodeValueStatusCode.Good, null);
 
@@ -113,7 +113,7 @@ internal sealed partial class NodeConnectionProvider : CodabixDataProvider<Codab
 
 					var memory = writer.GetMemory(rented.Length);
 
-					var length = await responseWaiter.ReadOnceAsync(rented, cancellationToken);
+					var length = await connection.ReadOnceAsync(rented, cancellationToken);
 
 					if (length == 0)
 						break;
@@ -153,14 +153,14 @@ internal sealed partial class NodeConnectionProvider : CodabixDataProvider<Codab
 	private async Task readPipeAsync(Pipe pipe, CancellationToken cancellationToken)
 	{
 		var reader = pipe.Reader;
-		string rxpath = socketDevice.GetReceiveResolver().GetLineEnding();
+		string lineEnding = channelContext.GetReceiveResolver().GetLineEnding();
 
 		while (!cancellationToken.IsCancellationRequested)
 		{
 			var readResult = await reader.ReadAsync(default(CancellationToken));
 			var buffer = readResult.Buffer;
 
-			if (rxpath.Length == 0)
+			if (lineEnding.Length == 0)
 			{
 				await sendPipeAsync(buffer);
 				buffer = buffer.Slice(buffer.End);
@@ -168,7 +168,6 @@ internal sealed partial class NodeConnectionProvider : CodabixDataProvider<Codab
 			else
 			{
 				SequencePosition? position;
-				var serialized = rxpath;
 				do
 				{
 					SequencePosition? previous = null;
@@ -182,13 +181,13 @@ internal sealed partial class NodeConnectionProvider : CodabixDataProvider<Codab
 							unread = buffer.Slice(start);
 						}
 
-						position = unread.PositionOf((byte)serialized[0]);
+						position = unread.PositionOf((byte)lineEnding[0]);
 
 						if (position == null) break;
 
 						var next = 1L;
 
-						for (var i = 1; i < serialized.Length; i++)
+						for (var i = 1; i < lineEnding.Length; i++)
 						{
 							next = i;
 
@@ -198,7 +197,7 @@ internal sealed partial class NodeConnectionProvider : CodabixDataProvider<Codab
 							if (seq.Length > 1)
 								seq = seq.Slice(0, 1);
 
-							if (seq.PositionOf((byte)serialized[i]) == null)
+							if (seq.PositionOf((byte)lineEnding[i]) == null)
 							{
 								previous = position;
 								position = null;
@@ -214,7 +213,7 @@ internal sealed partial class NodeConnectionProvider : CodabixDataProvider<Codab
 
 						await sendPipeAsync(databyte);
 
-						buffer = buffer.Slice(buffer.GetPosition(serialized.Length, position.Value));
+						buffer = buffer.Slice(buffer.GetPosition(lineEnding.Length, position.Value));
 					}
 				}
 				while (position != null);
