@@ -290,12 +290,12 @@ internal abstract partial class FramedStream : IAsyncDisposable, IDisposable
 
 	private async ValueTask<bool> ReadExactlyAsync(ArraySegment<byte> segment, bool allowEndOfStream, CancellationToken token)
 	{
-		int num = await stream.ReadAtLeastAsync(segment.AsMemory(), segment.Count, false, token).ConfigureAwait(false);
-		if (allowEndOfStream && num == 0 && segment.Count > 0)
+		int count = await stream.ReadAtLeastAsync(segment.AsMemory(), segment.Count, false, token).ConfigureAwait(false);
+		if (allowEndOfStream && count == 0 && segment.Count > 0)
 		{
 			return false;
 		}
-		if (num < segment.Count)
+		if (count < segment.Count)
 		{
 			throw new EndOfStreamException(StringTable.eg(1046597300));
 		}

@@ -61,22 +61,19 @@ internal sealed partial class ModuleChannelNodes {
 		public ICodabixNode? Node;
 		public Func<Task>? Operation;
 		internal async ValueTask OnConnectedAsync() {
-			var taskFactory = CodabixTaskFactory.WrapTaskExecution(this.Operation ?? (this.Operation = new Func<Task>(this.HandleConnectedAsync)), false);
-			await taskFactory;
+			await CodabixTaskFactory.WrapTaskExecution(this.Operation ?? (this.Operation = new Func<Task>(this.HandleConnectedAsync)), false);
 		}
 		internal async ValueTask OnDataReceivedAsync(ReadOnlyMemory<byte> payload) {
 			ModuleChannelNodes.ByteWriteRequest request = new ModuleChannelNodes.ByteWriteRequest();
 			request.session = this;
 			request.payload = payload;
-			var taskFactory = CodabixTaskFactory.WrapTaskExecution(new Func<Task>(request.WriteAsync), false);
-			await taskFactory;
+			await CodabixTaskFactory.WrapTaskExecution(new Func<Task>(request.WriteAsync), false);
 		}
 		internal async ValueTask OnClosedAsync(Exception? exception) {
 			ModuleChannelNodes.FaultRequest request = new ModuleChannelNodes.FaultRequest();
 			request.session = this;
 			request.exception = exception;
-			var taskFactory = CodabixTaskFactory.WrapTaskExecution(new Func<Task>(request.ReportAsync), false);
-			await taskFactory;
+			await CodabixTaskFactory.WrapTaskExecution(new Func<Task>(request.ReportAsync), false);
 		}
 		internal async Task HandleConnectedAsync() {
 			this.IsOpen = true;
@@ -99,19 +96,18 @@ internal sealed partial class ModuleChannelNodes {
 		public Exception? exception;
 		public ModuleChannelNodes.ChannelSession session = null!;
 		internal async Task ReportAsync() {
-			int num;
-			string text;
+			int statusValue;
+			string statusText;
 			if (!this.session.IsOpen && this.session.Mode != Rfc1006DeviceChannelMode.Server) {
-				num = -1;
-				text = string.Concat(StringTable.Get(1046594601), this.exception?.Message ?? StringTable.Get(1046594563));
+				statusValue = -1;
+				statusText = string.Concat(StringTable.Get(1046594601), this.exception?.Message ?? StringTable.Get(1046594563));
 			}
 			else {
-				num = 0;
-				text = StringTable.Get(1046594590);
+				statusValue = 0;
+				statusText = StringTable.Get(1046594590);
 			}
 			this.session.IsOpen = false;
-			var taskFactory = this.session.Owner.UpdateStatusAsync(num, text);
-			await taskFactory;
+			await this.session.Owner.UpdateStatusAsync(statusValue, statusText);
 			using (ICodabixNodeLock nodeLock = await this.session.Owner.nodeService.EnterLockAsync(CodabixNodeLockMode.Update)) {
 				this.session.WriteNodeValue(nodeLock, null, new CodabixNodeValueStatus(CodabixNodeValueStatusCode.Bad, StringTable.Get(1046594685)));
 			}
@@ -124,8 +120,7 @@ internal sealed partial class ModuleChannelNodes {
 			ModuleChannelNodes.SlotError error = new ModuleChannelNodes.SlotError();
 			error.slot = this;
 			error.exception = exception;
-			var taskFactory = CodabixTaskFactory.WrapTaskExecution(new Func<Task>(error.StoreAsync), false);
-			await taskFactory;
+			await CodabixTaskFactory.WrapTaskExecution(new Func<Task>(error.StoreAsync), false);
 		}
 	}
 	private sealed class SlotError {
