@@ -38,9 +38,9 @@ internal static class SocketConfiguration
         socket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.KeepAlive, true);
         socket.SetSocketOption(SocketOptionLevel.Tcp, SocketOptionName.TcpKeepAliveTime, defaults.TimeoutInSeconds ?? 15);
         socket.SetSocketOption(SocketOptionLevel.Tcp, SocketOptionName.TcpKeepAliveInterval, defaults.RetryTimeoutInSeconds ?? 3);
-        if (defaults.UpdatesPerSecondSpecified)
+        if (defaults.RetryCountSpecified)
         {
-            socket.SetSocketOption(SocketOptionLevel.Tcp, SocketOptionName.TcpKeepAliveRetryCount, defaults.UpdatesPerSecond!.Value);
+            socket.SetSocketOption(SocketOptionLevel.Tcp, SocketOptionName.TcpKeepAliveRetryCount, defaults.RetryCount!.Value);
         }
     }
 }
@@ -51,9 +51,9 @@ partial class TimeoutDefaults
 
     public int? RetryTimeoutInSeconds { get => _retryTimeoutInSeconds; init => _retryTimeoutInSeconds = value; }
 
-    public int? UpdatesPerSecond { get => _updatesPerSecond; init => (_updatesPerSecond, _UpdatesPerSecondSpecified) = (value, value != null); }
+    public int? RetryCount { get => _retryCount; init => (_retryCount, _retryCountSpecified) = (value, value != null); }
 
-    public bool UpdatesPerSecondSpecified => _UpdatesPerSecondSpecified;
+    public bool RetryCountSpecified => _retryCountSpecified;
 }
 
 partial class ChannelLifetime

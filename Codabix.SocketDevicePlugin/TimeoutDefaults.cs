@@ -4,10 +4,10 @@
 /// </summary>
 internal sealed partial class TimeoutDefaults
 {
-    private readonly bool _UpdatesPerSecondSpecified;
+    private readonly bool _retryCountSpecified;
     private readonly int? _timeoutInSeconds;
     private readonly int? _retryTimeoutInSeconds;
-    private readonly int? _updatesPerSecond;
+    private readonly int? _retryCount;
 
     public TimeoutDefaults()
     {
@@ -15,6 +15,6 @@ internal sealed partial class TimeoutDefaults
 
         RetryTimeoutInSeconds = 3;
 
-        UpdatesPerSecond = 5;
+        RetryCount = 5;
     }
 }
