@@ -19,7 +19,7 @@ internal sealed class AssemblyBuildInfoAttribute : Attribute
 
 	public AssemblyBuildInfoAttribute(string buildDate, int buildNumber)
 	{
-		this.buildDate = DateTime.ParseExact(buildDate, "O", (IFormatProvider)CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind);
+		this.buildDate = DateTime.ParseExact(buildDate, "O", CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind);
 		this.buildNumber = buildNumber;
 	}
 
