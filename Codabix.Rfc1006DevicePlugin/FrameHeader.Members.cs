@@ -34,23 +34,23 @@ internal readonly partial struct ProxyOptions
 {
 	public FrameKind Kind => this.kind;
 
-	public int Count => this.size;
+	public int Count => this.count;
 
-	public bool EndOfMessage => this.enabled;
+	public bool EndOfMessage => this.endOfMessage;
 }
 
 /// <summary>A connection request: the partner's reference, its TPDU size and its calling and called TSAPs.</summary>
 internal readonly partial struct ChannelOptions
 {
-	public int RemoteReference => this.bufferSize;
+	public int RemoteReference => this.remoteReference;
 
-	public int TpduSize => this.version;
+	public int TpduSize => this.tpduSize;
 
 	/// <summary>The called (local) TSAP.</summary>
-	public ReadOnlyMemory<byte>? GetCalledTsap() => this.receiveMemory;
+	public ReadOnlyMemory<byte>? GetCalledTsap() => this.calledTsap;
 
 	/// <summary>The calling (remote) TSAP.</summary>
-	public ReadOnlyMemory<byte>? GetCallingTsap() => this.sendMemory;
+	public ReadOnlyMemory<byte>? GetCallingTsap() => this.callingTsap;
 }
 
 /// <summary>The TPKT header: version 3, reserved, the frame's length (header included, big endian).</summary>

@@ -30,8 +30,8 @@ internal sealed partial class RecordStream : FramedStream
 
 			try
 			{
-				ReadOnlyMemory<byte>? prefix = default;
-				ReadOnlyMemory<byte>? suffix = default;
+				ReadOnlyMemory<byte>? callingTsap = default;
+				ReadOnlyMemory<byte>? calledTsap = default;
 				var payloadLength = 65531;
 
 				if (packet is not FrameHeader packetValue)
@@ -63,11 +63,11 @@ internal sealed partial class RecordStream : FramedStream
 							break;
 
 						case 0xC1:
-							prefix = parameter;
+							callingTsap = parameter;
 							break;
 
 						case 0xC2:
-							suffix = parameter;
+							calledTsap = parameter;
 							break;
 					}
 				}
@@ -79,7 +79,7 @@ internal sealed partial class RecordStream : FramedStream
 
 				_tsaps = (destinationTsap, payloadLength);
 
-				return new(destinationTsap, payloadLength, prefix, suffix);
+				return new(destinationTsap, payloadLength, callingTsap, calledTsap);
 			}
 			finally
 			{

@@ -13,8 +13,8 @@ using Codabix.Rfc1006DevicePlugin;
 internal sealed partial class TcpConnector : AsyncMessageWriter
 {
     private readonly EndPoint endPoint;
-    private readonly ReadOnlyMemory<byte>? sendMemory;
-    private readonly ReadOnlyMemory<byte>? receiveMemory;
+    private readonly ReadOnlyMemory<byte>? callingTsap;
+    private readonly ReadOnlyMemory<byte>? calledTsap;
     private volatile bool allowReconnect;
     private volatile int reconnectTimeout;
     private volatile ConnectionSettings? settings;
@@ -23,14 +23,14 @@ internal sealed partial class TcpConnector : AsyncMessageWriter
     private bool connected;
     private StreamTransformAsync? streamTransform;
 
-    private TcpConnector(EndPoint endPoint, ReadOnlyMemory<byte>? sendMemory = null, ReadOnlyMemory<byte>? receiveMemory = null)
+    private TcpConnector(EndPoint endPoint, ReadOnlyMemory<byte>? callingTsap = null, ReadOnlyMemory<byte>? calledTsap = null)
     {
         Guard.DenyNull(endPoint, nameof(endPoint), false);
-        FrameConnection.CheckHandshakeParameters(8 * 1024, sendMemory, receiveMemory, 1, out _, out _);
+        FrameConnection.CheckHandshakeParameters(8 * 1024, callingTsap, calledTsap, 1, out _, out _);
 
         this.endPoint = endPoint;
-        this.sendMemory = sendMemory;
-        this.receiveMemory = receiveMemory;
+        this.callingTsap = callingTsap;
+        this.calledTsap = calledTsap;
 
         allowReconnect = true;
         reconnectTimeout = 1000;
@@ -97,7 +97,7 @@ internal sealed partial class TcpConnector : AsyncMessageWriter
             }
 
             connection = new FrameConnection(stream, 8 * 1024, false);
-            await connection.HandshakeAsync(sendMemory, receiveMemory, 1, cancellation).ConfigureAwait(false);
+            await connection.HandshakeAsync(callingTsap, calledTsap, 1, cancellation).ConfigureAwait(false);
         }
         catch (Exception)
         {
@@ -120,33 +120,33 @@ internal sealed partial class TcpConnector : AsyncMessageWriter
 
 internal readonly partial struct ChannelOptions
 {
-    private readonly int bufferSize;
-    private readonly int version;
-    private readonly ReadOnlyMemory<byte>? sendMemory;
-    private readonly ReadOnlyMemory<byte>? receiveMemory;
+    private readonly int remoteReference;
+    private readonly int tpduSize;
+    private readonly ReadOnlyMemory<byte>? callingTsap;
+    private readonly ReadOnlyMemory<byte>? calledTsap;
 
-    public ChannelOptions(int bufferSize, int version, ReadOnlyMemory<byte>? sendMemory, ReadOnlyMemory<byte>? receiveMemory)
+    public ChannelOptions(int remoteReference, int tpduSize, ReadOnlyMemory<byte>? callingTsap, ReadOnlyMemory<byte>? calledTsap)
     {
-        this.bufferSize = bufferSize;
-        this.version = version;
-        this.sendMemory = sendMemory;
-        this.receiveMemory = receiveMemory;
+        this.remoteReference = remoteReference;
+        this.tpduSize = tpduSize;
+        this.callingTsap = callingTsap;
+        this.calledTsap = calledTsap;
     }
 }
 
 internal readonly partial struct ProxyOptions
 {
     private readonly FrameKind kind;
-    private readonly int size;
-    private readonly bool enabled;
+    private readonly int count;
+    private readonly bool endOfMessage;
 
-    public ProxyOptions(FrameKind kind, int size = 0, bool enabled = true)
+    public ProxyOptions(FrameKind kind, int count = 0, bool endOfMessage = true)
     {
-        if (kind != default && !(size == 0 && enabled))
+        if (kind != default && !(count == 0 && endOfMessage))
             throw new ArgumentException(StringTable.Get(1046596874));
 
         this.kind = kind;
-        this.size = size;
-        this.enabled = enabled;
+        this.count = count;
+        this.endOfMessage = endOfMessage;
     }
 }
