@@ -28,8 +28,8 @@ internal sealed partial class RecordStream
 
 		var called = request.GetCalledTsap();
 		var calling = request.GetCallingTsap();
-		var segmentCount = 7 + (called.HasValue ? 2 + called.Value.Length : 0) + (calling.HasValue ? 2 + calling.Value.Length : 0) + 3;
-		await this.SendConnectionConfirmAsync(segmentCount, request.RemoteReference, 1, called, calling, true, token).ConfigureAwait(false);
+		var payloadLength = 7 + (called.HasValue ? 2 + called.Value.Length : 0) + (calling.HasValue ? 2 + calling.Value.Length : 0) + 3;
+		await this.SendConnectionConfirmAsync(payloadLength, request.RemoteReference, 1, called, calling, true, token).ConfigureAwait(false);
 		return request;
 	}
 }

@@ -97,55 +97,55 @@ internal sealed partial class RecordStream : FramedStream
 	/// <summary>
 	/// Sends a connection confirm via the connection.
 	/// </summary>
-	private async ValueTask SendConnectionConfirmAsync(int segmentCount, int minSize, int maxSize, ReadOnlyMemory<byte>? firstBlob, ReadOnlyMemory<byte>? secondBlob, bool includeCounter, CancellationToken token)
+	private async ValueTask SendConnectionConfirmAsync(int payloadLength, int destinationReference, int sourceReference, ReadOnlyMemory<byte>? calledTsap, ReadOnlyMemory<byte>? callingTsap, bool includeTpduSize, CancellationToken token)
 	{
 		try
 		{
-			var length = 4 + segmentCount;
+			var length = 4 + payloadLength;
 			var data = ArrayPool<byte>.Shared.Rent(length);
 
 			try
 			{
 				var body = data.AsMemory();
 				Memory<byte> package = body.Slice(0, length);
-				var index = SpanParser.WriteHeader(package.Span, segmentCount);
+				var index = SpanParser.WriteHeader(package.Span, payloadLength);
 
-				package.Span[index++] = (byte)(segmentCount - 1);
+				package.Span[index++] = (byte)(payloadLength - 1);
 				package.Span[index++] = 0xD0;
 
-				BinaryPrimitives.WriteUInt16BigEndian(package.Span.Slice(index), (ushort)minSize);
+				BinaryPrimitives.WriteUInt16BigEndian(package.Span.Slice(index), (ushort)destinationReference);
 				index += 2;
 
-				BinaryPrimitives.WriteUInt16BigEndian(package.Span.Slice(index), (ushort)maxSize);
+				BinaryPrimitives.WriteUInt16BigEndian(package.Span.Slice(index), (ushort)sourceReference);
 				index += 2;
 
 				package.Span[index++] = 0x00;
 
-				if (firstBlob.HasValue)
+				if (calledTsap.HasValue)
 				{
 					package.Span[index++] = 0xC2;
-					package.Span[index++] = checked((byte)firstBlob.Value.Length);
+					package.Span[index++] = checked((byte)calledTsap.Value.Length);
 
-					firstBlob.Value.CopyTo(package.Slice(index));
-					index += firstBlob.Value.Length;
+					calledTsap.Value.CopyTo(package.Slice(index));
+					index += calledTsap.Value.Length;
 				}
 
-				if (secondBlob.HasValue)
+				if (callingTsap.HasValue)
 				{
 					package.Span[index++] = 0xC1;
-					package.Span[index++] = checked((byte)secondBlob.Value.Length);
+					package.Span[index++] = checked((byte)callingTsap.Value.Length);
 
-					secondBlob.Value.CopyTo(package.Slice(index));
-					index += secondBlob.Value.Length;
+					callingTsap.Value.CopyTo(package.Slice(index));
+					index += callingTsap.Value.Length;
 				}
 
-				if (includeCounter)
+				if (includeTpduSize)
 				{
-					var classValue = (byte)BitOperations.Log2((uint)this.frameLength.Value);
+					var tpduSizeCode = (byte)BitOperations.Log2((uint)this.frameLength.Value);
 
 					package.Span[index++] = 0xC0;
 					package.Span[index++] = 0x01;
-					package.Span[index++] = classValue;
+					package.Span[index++] = tpduSizeCode;
 				}
 
 				await this.stream.WriteAsync(package, token).ConfigureAwait(false);
