@@ -18,20 +18,6 @@ internal readonly partial struct FrameHeader
 
 	public bool IsDisconnectRequest() => this.Code == DisconnectRequest;
 
-	public bool oi() => this.IsDisconnectRequest();
-
-	public bool oh() => this.IsConnectionConfirm();
-
-	public ReadOnlyMemory<byte> od() => this.Body;
-
-	public bool IsHeartbeat => this.IsDisconnectRequest();
-
-	public bool IsRequest => this.IsConnectionRequest();
-
-	public bool IsResponse => this.IsConnectionConfirm();
-
-	public bool IsMessage => this.IsData();
-
 	/// <summary>The data TPDU ends the message (EOT bit).</summary>
 	public bool IsLastPart => (this.Body.Span[2] & 0x80) != 0;
 }
@@ -48,31 +34,29 @@ internal readonly partial struct ProxyOptions
 {
 	public FrameKind Kind => this.kind;
 
-	public int Count => this.size;
+	public int Count => this.count;
 
-	public bool EndOfMessage => this.enabled;
+	public bool EndOfMessage => this.endOfMessage;
 }
 
 /// <summary>A connection request: the partner's reference, its TPDU size and its calling and called TSAPs.</summary>
 internal readonly partial struct ChannelOptions
 {
-	public int RemoteReference => this.bufferSize;
+	public int RemoteReference => this.remoteReference;
 
-	public int TpduSize => this.version;
+	public int TpduSize => this.tpduSize;
 
 	/// <summary>The called (local) TSAP.</summary>
-	public ReadOnlyMemory<byte>? hb() => this.receiveMemory;
+	public ReadOnlyMemory<byte>? GetCalledTsap() => this.calledTsap;
 
 	/// <summary>The calling (remote) TSAP.</summary>
-	public ReadOnlyMemory<byte>? hc() => this.sendMemory;
+	public ReadOnlyMemory<byte>? GetCallingTsap() => this.callingTsap;
 }
 
 /// <summary>The TPKT header: version 3, reserved, the frame's length (header included, big endian).</summary>
 internal static class SpanParser
 {
-	public static int WriteHeader(Span<byte> span, int tpduLength) => ft(span, tpduLength);
-
-	public static int ft(Span<byte> span, int tpduLength)
+	public static int WriteHeader(Span<byte> span, int tpduLength)
 	{
 		span[0] = 3;
 		span[1] = 0;
@@ -80,7 +64,7 @@ internal static class SpanParser
 		return 4;
 	}
 
-	public static void ft(ArraySegment<byte> segment, out int tpduLength)
+	public static void ReadHeader(ArraySegment<byte> segment, out int tpduLength)
 	{
 		if (segment[0] != 3)
 			throw new System.IO.InvalidDataException("The frame is no TPKT frame (version " + segment[0] + ").");
@@ -91,9 +75,7 @@ internal static class SpanParser
 
 internal static class SocketConfigurator
 {
-	public static void Configure(System.Net.Sockets.Socket socket, ConnectionSettings? settings) => lj(socket, settings);
-
-	public static void lj(System.Net.Sockets.Socket socket, ConnectionSettings? settings)
+	public static void Configure(System.Net.Sockets.Socket socket, ConnectionSettings? settings)
 	{
 		socket.NoDelay = true;
 		socket.SetSocketOption(System.Net.Sockets.SocketOptionLevel.Socket, System.Net.Sockets.SocketOptionName.KeepAlive, true);
@@ -102,7 +84,7 @@ internal static class SocketConfigurator
 
 internal static class ArgumentGuard
 {
-	public static void li(int value, string parameterName)
+	public static void DenyNotPositive(int value, string parameterName)
 	{
 		if (value <= 0)
 			throw new ArgumentOutOfRangeException(parameterName);
