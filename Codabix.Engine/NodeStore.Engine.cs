@@ -26,8 +26,18 @@ internal sealed partial class NodeStore
         if (change.ThreadContextChanged && !threadPinned && change.PreviousValue?.Value is { } left && ReferenceEquals(threadSession, left))
         {
             threadSession = null;
+            left.GetStore().parkedSession = left;
         }
     });
+
+    /// <summary>
+    /// The asynchronous holder whose flow no thread runs while it awaits: the thread that goes on with its flow takes it up
+    /// (its continuation may come on another thread, also right after the lock was acquired).
+    /// </summary>
+    private NodeLockSession parkedSession;
+
+    /// <summary>The holder that took the lock synchronously (its thread runs its flow until it releases it).</summary>
+    private NodeLockSession pinnedSession;
 
     /// <summary>The session whose flow the current thread runs (it acquired, resumed or used the lock in it).</summary>
     [ThreadStatic]
@@ -173,6 +183,21 @@ internal sealed partial class NodeStore
     internal static NodeLockSession GetCurrentLockSession()
     {
         var session = flowSession.Value?.Value;
+        if (session != null && !ReferenceEquals(threadSession, session))
+        {
+            // the thread that ran an asynchronous holder may still be leaving its flow when the holder goes on here
+            var store = session.GetStore();
+            if (!ReferenceEquals(store.pinnedSession, session))
+            {
+                SpinWait.SpinUntil(() => ReferenceEquals(Volatile.Read(ref store.parkedSession), session) || session.IsDisposed || session.IsSuspended, 100);
+            }
+
+            if (Interlocked.CompareExchange(ref store.parkedSession, null, session) == session)
+            {
+                threadSession = session;
+            }
+        }
+
         if (session == null || session.IsDisposed || session.IsSuspended || !ReferenceEquals(threadSession, session))
         {
             // a suspended session waits for readers or writers: its flow (and the tasks it started) must lock anew; a timer or
@@ -348,6 +373,7 @@ internal sealed partial class NodeStore
 
         OnLockAcquired(session);
         threadPinned = true;
+        pinnedSession = session;
     }
 
     /// <summary>Releases the lock for good (the session is disposed).</summary>

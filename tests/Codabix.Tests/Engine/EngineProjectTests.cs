@@ -110,6 +110,24 @@ public class EngineProjectTests
         }
     }
 
+    /// <summary>
+    /// An awaited lock stays its holder's where the holder goes on on another thread (after an await, or as the lock was
+    /// acquired): the holder's nested lock does not wait for it.
+    /// </summary>
+    [Fact(Timeout = 60_000)]
+    public async Task AnAwaitedLock_IsHeldByItsHolderAfterAnAwait()
+    {
+        using var project = new ProjectHost();
+        project.Start();
+        var nodeService = project.GetService<ICodabixNodeService>();
+        using var lck = await nodeService.EnterLockAsync(CodabixNodeLockMode.Write);
+        await Task.Yield();
+        using (nodeService.EnterLock())
+        {
+            Assert.Same(lck, nodeService.CurrentNodeLock);
+        }
+    }
+
     [Theory]
     [InlineData(CodabixHistoryValueMode.Default, CodabixHistoryValueMode.TablePerNode)]
     [InlineData(CodabixHistoryValueMode.TablePerNode, CodabixHistoryValueMode.Default)]
