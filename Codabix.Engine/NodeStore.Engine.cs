@@ -183,7 +183,7 @@ internal sealed partial class NodeStore
     internal static NodeLockSession GetCurrentLockSession()
     {
         var session = flowSession.Value?.Value;
-        if (session != null && !ReferenceEquals(threadSession, session))
+        if (session is { IsDisposed: false, IsSuspended: false } && !ReferenceEquals(threadSession, session))
         {
             // the thread that ran an asynchronous holder may still be leaving its flow when the holder goes on here
             var store = session.GetStore();
