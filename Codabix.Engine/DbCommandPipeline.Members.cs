@@ -136,9 +136,9 @@ internal sealed partial class DbCommandPipeline
             {
                 requestQueue.Enqueue((entry, false));
             }
-        }
 
-        requestReady.Release();
+            requestReady.Release();
+        }
     }
 
     /// <summary>Returns once the commands and history values queued so far are written.</summary>

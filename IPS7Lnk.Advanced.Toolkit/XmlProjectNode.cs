@@ -23,7 +23,7 @@ internal sealed partial class XmlProjectNode : GuidedXmlElement
 		});
 		if (this.IsActive())
 		{
-			element.Add(new XAttribute("v291", this.IsActive()));
+			element.Add(new XAttribute(ResourceStrings.caa(-1055688976), this.IsActive()));
 		}
 		XElement configsElement = new XElement("v278");
 		foreach (FileLoggerConfig config in this.configs)

@@ -26,7 +26,7 @@ namespace Codabix.Configuration
         public CodabixSettingsXDocumentData()
             : base()
         {
-            document = new XDocument();
+            document = new XDocument(new XElement("Settings"));
         }
         /// <summary>
         /// Inits a new instance of the <see cref="CodabixSettingsXDocumentData" /> class.

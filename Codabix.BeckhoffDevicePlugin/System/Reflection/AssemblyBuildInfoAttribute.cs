@@ -11,7 +11,7 @@ internal sealed class AssemblyBuildInfoAttribute : Attribute
 
 	public AssemblyBuildInfoAttribute(string buildDate, int buildNumber)
 	{
-		this.buildDate = DateTime.ParseExact(buildDate, "BUILD_DATE_FORMAT", CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind);
+		this.buildDate = DateTime.ParseExact(buildDate, "o", CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind);
 		this.buildNumber = buildNumber;
 	}
 

@@ -166,6 +166,32 @@ public class EngineProjectTests
         Assert.Equal(inRange, ReadHistory("/Nodes/Counter", now.AddSeconds(-35)));
     }
 
+    /// <summary>
+    /// One write of more history values than the history buffer holds waits for the history writer, which takes them all.
+    /// (Should the write hang, the project is left running: its stop would wait for the write's lock.)
+    /// </summary>
+    [Fact]
+    public void HistoryValues_MoreThanTheBufferHolds_AreWritten()
+    {
+        var project = new ProjectHost(settings => settings.HistoryBufferCapacity = 2);
+        project.Start();
+        var nodeService = project.GetService<ICodabixNodeService>();
+        var write = Task.Run(() =>
+        {
+            using var lck = nodeService.EnterLock(CodabixNodeLockMode.Write);
+            var nodes = new[] { "A", "B", "C" }.Select(name => CreateValueNode(lck, lck.FindNode("/Nodes")!, name, CodabixTypeCode.Int32, CodabixNodeHistoryOptions.ValueChange)).ToList();
+            lck.WriteNodeValues(nodes.Select(node => new CodabixWriteNodeValueTuple(node, new CodabixNodeValue(7, DateTime.UtcNow))).ToArray());
+        });
+        Assert.True(write.Wait(TimeSpan.FromSeconds(30)));
+
+        Assert.True(SpinWait.SpinUntil(() =>
+        {
+            using var lck = nodeService.EnterLock();
+            return nodeService.ReadNodeHistoryValues(lck.FindNode("/Nodes/C")!, null, DateTime.UtcNow.AddMinutes(1)).Count() == 1;
+        }, TimeSpan.FromSeconds(10)));
+        project.Dispose();
+    }
+
     [Fact]
     public void Users_CreatedWithAPassword_AreVerified_AWrongPasswordIsRefused_AndTheAdminPasswordIsReset()
     {
