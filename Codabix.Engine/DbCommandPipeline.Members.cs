@@ -130,15 +130,21 @@ internal sealed partial class DbCommandPipeline
         ThrowIfDisposed();
         foreach (var entry in inserts)
         {
-            // wait while the buffer is full (the history writer releases a place for each value it has written)
-            requestPlcReady.Wait();
+            // wait while the buffer is full (the history writer releases a place for each value it has written); the
+            // history writer is woken first, to take the values queued so far
+            if (!requestPlcReady.Wait(0))
+            {
+                requestReady.Release();
+                requestPlcReady.Wait();
+            }
+
             lock (requestTaskCompletionSourceLock)
             {
                 requestQueue.Enqueue((entry, false));
             }
-
-            requestReady.Release();
         }
+
+        requestReady.Release();
     }
 
     /// <summary>Returns once the commands and history values queued so far are written.</summary>
